@@ -1,0 +1,64 @@
+using System.Collections.ObjectModel;
+
+namespace DalneTec.Communication.Opc;
+
+/// <summary>
+/// Lock-guarded list of published nodes, shared by the node manager and its callbacks. Null pairs
+/// are ignored, and duplicates are kept.
+/// </summary>
+public class OpcUAPairConfiguration
+{
+    private readonly List<OpcUAPair> _opcUAPairs = new();
+
+    private readonly object _syncObj = new();
+
+    public ReadOnlyCollection<OpcUAPair> OpcUAPairs
+    {
+        get
+        {
+            lock (_syncObj)
+            {
+                // The lock only covers creating the wrapper. The returned collection is a live
+                // view of the list, so enumerating it while another thread adds or removes can
+                // throw.
+                var list = new ReadOnlyCollection<OpcUAPair>(_opcUAPairs);
+                return list;
+            }
+        }
+    }
+
+    public List<OpcUAPair> OpcUAPairsList
+    {
+        get
+        {
+            lock (_syncObj)
+            {
+                // Copies under the lock, giving callers a snapshot they can enumerate safely.
+                var list = OpcUAPairs.ToList();
+                return list;
+            }
+        }
+    }
+
+    public void AddOpcUAPair(OpcUAPair opcUAPair)
+    {
+        lock (_syncObj)
+        {
+            if (opcUAPair != null)
+            {
+                _opcUAPairs.Add(opcUAPair);
+            }
+        }
+    }
+
+    public void RemoveOpcUAPair(OpcUAPair opcUAPair)
+    {
+        lock (_syncObj)
+        {
+            if (opcUAPair != null)
+            {
+                _opcUAPairs.Remove(opcUAPair);
+            }
+        }
+    }
+}

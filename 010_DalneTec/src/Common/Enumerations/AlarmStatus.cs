@@ -1,0 +1,27 @@
+namespace DalneTec.Common.Enumerations;
+/// <summary>
+/// Values do not rise with severity; Normal is zero, the default.
+/// </summary>
+public enum AlarmStatus
+{
+    /// <summary>
+    /// The normal
+    /// </summary>
+    Normal = 0,
+    /// <summary>
+    /// The high alarm
+    /// </summary>
+    HighAlarm = 1,
+    /// <summary>
+    /// The high warning
+    /// </summary>
+    HighWarning = 2,
+    /// <summary>
+    /// The low warning
+    /// </summary>
+    LowWarning = 3,
+    /// <summary>
+    /// The low alarm
+    /// </summary>
+    LowAlarm = 4
+}

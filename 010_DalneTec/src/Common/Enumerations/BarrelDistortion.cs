@@ -1,0 +1,10 @@
+namespace DalneTec.Common.Enumerations;
+
+/// <summary>
+/// Off is zero, so a default-initialised value reads as Off.
+/// </summary>
+public enum BarrelDistortion
+{
+    Off = 0,
+    On = 1
+}

@@ -1,0 +1,78 @@
+namespace DalneTec.Common.Enumerations
+{
+	/// <summary>
+	/// Type of devices. Which device is being used, can be determined via this value.
+	/// </summary>
+	public enum Cameras
+	{
+		/// <summary>
+		/// Arc camera
+		/// </summary>
+		ARC = 1,
+
+		/// <summary>
+		/// FTIR camera
+		/// </summary>
+		NIR = 2,
+
+		/// <summary>
+		/// Arc Borescope camera
+		/// </summary>
+		ARCBorescope = 3,
+
+		/// <summary>
+		/// Agilicam Pemtex NIR2K camera.
+		/// </summary>
+		NIR2K = 30,
+
+		/// <summary>
+		/// Agilicam Pemtex NIR2K camera model 656.
+		/// </summary>
+		NIR656 = 31,
+
+		/// <summary>
+		/// Cedip Titanium 640 MIR Camera
+		/// </summary>
+		MIR640 = 40,
+
+		/// <summary>
+		/// Cedip Titanium-G 640 MIR Camera
+		/// </summary>
+		MIRB640 = 41,
+
+		/// <summary>
+		/// SDS MWIR Camera
+		/// </summary>
+		MWIRSDS = 42,
+
+		/// <summary>
+		/// FTIEA camera
+		/// </summary>
+		FTIEA = 4,
+
+		/// <summary>
+		/// The LWIR 640 camera
+		/// </summary>
+		LWIR640 = 50,
+
+		/// <summary>
+		/// A virtual camera device used to simulate camera input.
+		/// </summary>
+		CameraSimulator = 6,
+
+		/// <summary>
+		/// SierraDevices 640 camera.
+		/// </summary>
+		SDS640 = 10,
+
+		/// <summary>
+		/// A virtual camera device used to display previously recorded data.
+		/// </summary>
+		PlaybackDevice = 7,
+
+		/// <summary>
+		/// A device that is not any kind of camera.
+		/// </summary>
+		CommonCamera = 5
+	}
+}

@@ -1,0 +1,10 @@
+namespace DalneTec.Common.Enumerations;
+
+/// <summary>
+/// Scale shape filter choices.
+/// </summary>
+public enum Ftie1000ScaleShapeFilters
+{
+    Standard,
+    Borescope
+}

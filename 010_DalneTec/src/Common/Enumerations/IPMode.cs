@@ -1,0 +1,11 @@
+namespace DalneTec.Common.Enumerations;
+
+/// <summary>
+/// How an IP address is obtained.
+/// </summary>
+public enum IPMode
+{
+    Fixed,
+    DHCP,
+    Auto
+}

@@ -1,0 +1,11 @@
+namespace DalneTec.Common.Enumerations;
+
+/// <summary>
+/// Condition under which logging happens.
+/// </summary>
+public enum LogType
+{
+    Continuous,
+    Triggered,
+    Alarmed
+}

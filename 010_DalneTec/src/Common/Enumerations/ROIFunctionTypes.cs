@@ -1,0 +1,10 @@
+namespace DalneTec.Common.Enumerations;
+
+/// <summary>
+/// Kinds of ROI function.
+/// </summary>
+public enum ROIFunctionTypes
+{
+    Wedge,
+    AnchorBasedRegionTracking
+}

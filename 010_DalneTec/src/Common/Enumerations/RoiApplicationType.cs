@@ -1,0 +1,10 @@
+namespace DalneTec.Common.Enumerations;
+
+/// <summary>
+/// Application that an ROI belongs to.
+/// </summary>
+public enum RoiApplicationType
+{
+    ImagePro,
+    SDS
+}

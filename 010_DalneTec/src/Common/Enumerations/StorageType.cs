@@ -1,0 +1,12 @@
+namespace DalneTec.Common.Enumerations;
+
+/// <summary>
+/// Storage backends.
+/// </summary>
+public enum StorageType
+{
+    Xml,
+    Csv,
+    Tsv,
+    SQLServer
+}

@@ -1,0 +1,16 @@
+namespace DalneTec.Common.Enumerations;
+
+/// <summary>
+/// Unit or meaning of a tag value. Unknown is the default value.
+/// </summary>
+public enum TagDataContext
+{
+    Unknown,
+    TemperatureC,
+    TemperatureF,
+    TemperatureK,
+    DistanceMetres,
+    SpeedMetresSec,
+    RocTemperatureCSec,
+    Percent
+}

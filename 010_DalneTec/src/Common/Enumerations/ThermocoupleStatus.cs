@@ -1,0 +1,13 @@
+namespace DalneTec.Common.Enumerations;
+
+/// <summary>
+/// OK is 0 and is the default value.
+/// </summary>
+public enum ThermocoupleStatus
+{
+    OK = 0,
+    Warning,
+    Alarm,
+    Fail,
+    NotUsed
+}

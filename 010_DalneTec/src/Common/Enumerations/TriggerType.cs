@@ -1,0 +1,10 @@
+namespace DalneTec.Common.Enumerations;
+
+/// <summary>
+/// Kind of trigger.
+/// </summary>
+public enum TriggerType
+{
+    Conditional,
+    Percentage
+}

@@ -1,0 +1,10 @@
+namespace DalneTec.Common.Imaging;
+
+/// <summary>
+/// Whether frame pixels hold temperature or brightness.
+/// </summary>
+public enum FrameDataType
+{
+    Temperature,
+    Brightness
+}

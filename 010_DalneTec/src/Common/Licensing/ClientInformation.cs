@@ -1,0 +1,10 @@
+namespace DalneTec.Common.Licensing;
+
+/// <summary>
+/// Client identity for licensing.
+/// </summary>
+public enum ClientInformation
+{
+    Land,
+    Garsatec
+}

@@ -1,0 +1,11 @@
+namespace DalneTec.Common.Settings;
+
+/// <summary>
+/// Kind of device change.
+/// </summary>
+public enum DeviceChangeType
+{
+    Add,
+    Remove,
+    Change
+}

@@ -1,0 +1,10 @@
+namespace DalneTec.Common.Settings;
+
+/// <summary>
+/// Kind of user data change.
+/// </summary>
+public enum UserDataChangeType
+{
+    Add,
+    Remove
+}

@@ -1,0 +1,11 @@
+using Prism.Events;
+
+namespace DalneTec.Processors.Applications.AssetMonitor.Alarms
+{
+    /// <summary>
+    /// Published whenever an alarm is raised, deactivated or acknowledged.
+    /// </summary>
+    public class AlarmEvent : PubSubEvent<AssetMonitorAlarm>
+    {
+    }
+}

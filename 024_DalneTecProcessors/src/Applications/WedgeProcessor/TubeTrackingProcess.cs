@@ -1,0 +1,21 @@
+using DalneTec.Common;
+using DalneTec.Common.Settings.ROIFunction;
+using DalneTec.Processed.DataStructures;
+using DalneTec.Processors.Infrastructure;
+using DalneTec.Processors.Processing.Image;
+using DalneTec.Processors.Resources;
+using System.Windows;
+
+namespace DalneTec.Processors.Applications.WedgeProcessor
+{
+    /// <summary>
+    /// The constructor currently keeps nothing from the settings it receives.
+    /// </summary>
+    internal class TubeTrackingProcess
+    {
+        public TubeTrackingProcess(ROIFunctionBlockSettings rOIFunctionBlockSettings)
+        {
+
+        }
+    }
+}

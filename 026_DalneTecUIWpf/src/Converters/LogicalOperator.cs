@@ -1,0 +1,11 @@
+namespace DalneTec.UI.Wpf.Converters
+{
+    /// <summary>
+    /// Selects how several conditions are combined: all must hold, or any one.
+    /// </summary>
+    public enum LogicalOperator
+    {
+        And,
+        Or
+    }
+}

@@ -1,0 +1,17 @@
+namespace DalneTec.UI.Wpf.Enums
+{
+    using DalneTec.Common.Localization;
+    using DalneTec.UI.Wpf.Resources;
+
+    /// <summary>
+    /// Values are explicit, so reordering members leaves stored settings unchanged.
+    /// </summary>
+    public enum CalibrationEnum
+    {
+        [LocalizableDescriptionAttribute("CalibrationEnum_FieldCalibration", typeof(StringResources))]
+        FieldCalibration = 0,
+
+        [LocalizableDescriptionAttribute("CalibrationEnum_LaboratoryCalibration", typeof(StringResources))]
+        LaboratoryCalibration = 1,
+    }
+}

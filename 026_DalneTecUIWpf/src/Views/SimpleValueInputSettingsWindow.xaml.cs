@@ -1,0 +1,37 @@
+using DalneTec.UI.Wpf.ViewModels;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Markup;
+using Telerik.Windows.Controls;
+
+namespace DalneTec.UI.Wpf.Views
+{
+    /// <summary>
+    /// Interaction logic for SimpleValueInputSettingsWindow.xaml
+    /// </summary>
+    public partial class SimpleValueInputSettingsWindow : RadWindow
+    {
+        public SimpleValueInputSettingsWindow()
+        {
+            InitializeComponent();
+            this.Language = XmlLanguage.GetLanguage(System.Globalization.CultureInfo.CurrentCulture.Name);
+        }
+
+        private void OKButton_Click(object sender, RoutedEventArgs e)
+        {
+            // DialogResult is true from here on, even if validation then fails.
+            this.DialogResult = true;
+            var viewModel = this.DataContext as SimpleValueInputSettingsViewModel;
+            // Close runs only when a view model is present and its settings validate.
+            if (viewModel != null && viewModel.ValidateSettings())
+                this.Close();
+        }
+
+        private void CancelButton_Click(object sender, RoutedEventArgs e)
+        {
+            // Cancel closes without validating the settings.
+            this.DialogResult = false;
+            this.Close();
+        }
+    }
+}

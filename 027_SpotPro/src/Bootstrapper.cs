@@ -1,0 +1,98 @@
+using DalneTec.Common;
+using DalneTec.Common.Settings;
+using System.Windows;
+using DalneTec.UI.Wpf;
+using DalneTec.Devices.Api;
+using Microsoft.Practices.Unity;
+using Prism.Unity;
+using SpotPro.Views;
+using DalneTec.Tags;
+using DalneTec.Processors.Triggers;
+using DalneTec.Processors.Logging;
+using System;
+
+namespace SpotPro
+{
+    class Bootstrapper : UnityBootstrapper
+    {
+        protected override DependencyObject CreateShell()
+        {
+            return Container.Resolve<MainWindow>();
+        }
+
+        /// <summary>
+        /// Shell is shown only after services are wired up, since ServicesRegistered resolves
+        /// settings from the container.
+        /// </summary>
+        protected override void InitializeShell()
+        {
+            try
+            {
+                MainWindow window = Application.Current.MainWindow as MainWindow;
+                window.ServicesRegistered();
+                window.Show();
+            }
+            catch (Exception e)
+            {
+                ErrorLogService.Fatal(this.GetType(), "Error in bootstrapper", e, "InitializeShell");
+                throw;
+            }
+            }
+
+        /// <summary>
+        /// Services are registered as singletons in dependency order: settings and tag store first,
+        /// then services built from them.
+        /// </summary>
+        protected override void ConfigureServiceLocator()
+        {
+            try
+            {
+                base.ConfigureServiceLocator();
+
+                // This instance loads registry values, unlike the one created in App.
+                Settings settings = new Settings(true);
+                Container.RegisterInstance<SettingsBase>(settings);
+
+                var tagStore = new TagStore();
+                Container.RegisterInstance(tagStore);
+
+                var tagCreator = new TagCreator(tagStore);
+                Container.RegisterInstance(tagCreator);
+
+                //Create and register the internal database service
+                var databaseService = new DataBaseService();
+                Container.RegisterInstance(databaseService);
+
+                //Create and register the device service
+                var deviceService = new DeviceService(settings, tagCreator);
+                Container.RegisterInstance(deviceService);
+
+                //Create and register the trigger service
+                var triggerService = new TriggerService(settings, tagStore);
+                Container.RegisterInstance(triggerService);
+
+                //Create and register the log service
+                Container.RegisterInstance(new LogService(settings, databaseService));
+
+                //Create and register the cleanup service
+                Container.RegisterInstance(new DalneTec.Tags.DataArchiveDeleteService(settings, databaseService));
+
+                //Run the soft IOServer
+                var ioServer = DalneTec.Devices.Api.IO.IORunner.Run(false, tagStore, settings);
+                if (ioServer != null)
+                {
+                    Container.RegisterInstance(ioServer);
+                }
+
+                //Create and register the view service
+                ViewService viewService = new ViewService(settings);
+                Container.RegisterInstance(viewService);
+            }
+            catch (Exception e)
+            {
+                ErrorLogService.Fatal(this.GetType(), "Error in bootstrapper, unable to configure container", e, "ConfigureServiceLocator");
+                throw;
+            }
+        }
+    }
+}
