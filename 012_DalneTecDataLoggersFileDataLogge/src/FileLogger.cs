@@ -12,7 +12,7 @@ using DalneTec.Common.Settings;
 using DalneTec.DALTATO.Common;
 using DalneTec.DALTATO.Common.EntityDataModel;
 using DalneTec.Tags;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 namespace DalneTec.DataLoggers.FileDataLogger
 {

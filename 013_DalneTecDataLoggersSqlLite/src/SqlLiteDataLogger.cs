@@ -9,7 +9,7 @@ using DalneTec.Common;
 using DalneTec.Common.Settings;
 using DalneTec.DALTATO.Common.EntityDataModel;
 using DalneTec.Tags;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 namespace DalneTec.DataLoggers.SqlLite
 {

@@ -10,7 +10,7 @@ using System.Text;
 using System.Threading.Tasks;
 using System.Globalization;
 using DalneTec.Tags.Resources;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using DalneTec.DALTATO.Common.SimpleExpressionEvaluator;
 
 namespace DalneTec.Tags {

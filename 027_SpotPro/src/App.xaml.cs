@@ -5,7 +5,7 @@ using DalneTec.UI.Wpf;
 using DalneTec.UI.Wpf.Themes;
 using DalneTec.UI.Wpf.ViewModels;
 using DalneTec.UI.Wpf.Views;
-using Microsoft.Practices.Unity;
+using Unity;
 using System;
 using System.Globalization;
 using System.Threading;

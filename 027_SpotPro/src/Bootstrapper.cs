@@ -3,7 +3,7 @@ using DalneTec.Common.Settings;
 using System.Windows;
 using DalneTec.UI.Wpf;
 using DalneTec.Devices.Api;
-using Microsoft.Practices.Unity;
+using Unity;
 using Prism.Unity;
 using SpotPro.Views;
 using DalneTec.Tags;

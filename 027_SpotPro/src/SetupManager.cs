@@ -4,7 +4,7 @@ using DalneTec.Common.Settings;
 using DalneTec.Devices.Api;
 using DalneTec.DALTATO.Common;
 using DalneTec.UI.Wpf;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using System;
 using System.Collections.Generic;
 using System.Linq;

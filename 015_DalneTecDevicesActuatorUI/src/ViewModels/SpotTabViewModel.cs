@@ -11,7 +11,7 @@ using DalneTec.Devices.Api.Level1;
 using DalneTec.Devices.Api.Level2;
 using DalneTec.DALTATO.Common;
 using DalneTec.UI.Wpf.ViewModels;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Prism.Commands;
 using Prism.Mvvm;
 

@@ -9,7 +9,7 @@ using DalneTec.Devices.Api.Level2;
 using DalneTec.Processors.Applications.ASPS;
 using DalneTec.DALTATO.Common;
 using DalneTec.Tags;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 namespace DalneTec.Processors.Applications
 {

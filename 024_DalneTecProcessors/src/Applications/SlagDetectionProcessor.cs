@@ -8,7 +8,7 @@ using DalneTec.Devices.Api;
 using DalneTec.Devices.Api.Level2;
 using DalneTec.DALTATO.Common;
 using DalneTec.Tags;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using System;
 using System.Timers;
 using TagsSet = System.Tuple<float, float>;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using DalneTec.Common;
 using DalneTec.Common.Settings;
 using DalneTec.DALTATO.Common;

@@ -13,7 +13,7 @@ using DalneTec.Processors.Annotation;
 using DalneTec.DALTATO.Common;
 using DalneTec.DALTATO.Common.Recording;
 using DalneTec.Tags;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 namespace DalneTec.Processors.Recording
 {

@@ -4,7 +4,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Timers;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using DalneTec.Common;
 using DalneTec.DALTATO.Common;
 using DalneTec.Common.Settings;

@@ -2,7 +2,7 @@ using DalneTec.Common;
 using DalneTec.Common.Settings;
 using DalneTec.DALTATO.Common;
 using DalneTec.DALTATO.Common.EntityDataModel;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

@@ -9,7 +9,7 @@ using DalneTec.Common.Settings;
 using DalneTec.Common.Roi;
 using DalneTec.DALTATO.Common;
 using DalneTec.UI.Wpf.Converters;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Telerik.Windows.Documents.Fixed.FormatProviders.Pdf;
 using Telerik.Windows.Documents.Fixed.Model;
 using Telerik.Windows.Documents.Fixed.Model.ColorSpaces;

@@ -11,7 +11,7 @@ using DalneTec.DALTATO.Common;
 using DalneTec.UI.Wpf;
 using DalneTec.UI.Wpf.ViewModels;
 using DalneTec.UI.Wpf.Views;
-using Microsoft.Practices.Unity;
+using Unity;
 using Prism.Regions;
 using Telerik.Windows.Controls;
 using System.Windows.Controls;

@@ -2,7 +2,7 @@ using System.ComponentModel.DataAnnotations;
 using System.Data.SqlClient;
 using System.Runtime.CompilerServices;
 
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 using System.ComponentModel;
 using System.Windows;

@@ -16,7 +16,7 @@ using DalneTec.Processors.Applications.AssetMonitor.Alarms;
 using DalneTec.Processors.Applications.AssetMonitor.Calculations;
 using DalneTec.DALTATO.Common;
 using DalneTec.Tags;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Prism.Events;
 using DalneTec.Common.Settings;
 

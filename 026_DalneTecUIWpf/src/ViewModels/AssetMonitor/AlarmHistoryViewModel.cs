@@ -1,5 +1,5 @@
 using DalneTec.Processors.Applications.AssetMonitor.Alarms;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Prism.Events;
 using Prism.Mvvm;
 using System;

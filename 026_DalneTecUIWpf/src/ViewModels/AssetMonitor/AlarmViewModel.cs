@@ -2,7 +2,7 @@ using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Windows.Input;
 
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 using Prism.Commands;
 using Prism.Events;

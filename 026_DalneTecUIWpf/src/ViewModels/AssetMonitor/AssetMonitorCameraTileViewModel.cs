@@ -1,7 +1,7 @@
 using DalneTec.Common;
 using DalneTec.UI.Wpf.Events;
 using DalneTec.UI.Wpf.Views.AssetMonitor;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Prism.Events;
 using Prism.Mvvm;
 using System;

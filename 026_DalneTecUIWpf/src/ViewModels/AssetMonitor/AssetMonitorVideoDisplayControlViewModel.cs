@@ -6,7 +6,7 @@ using DalneTec.Common.Settings.AssetMonitor;
 using DalneTec.Processors.Applications.AssetMonitor;
 using DalneTec.Tags;
 using DalneTec.UI.Wpf.Converters;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using FrameDisplay = DalneTec.Common.Settings.AssetMonitor.FrameDisplay;
 
 namespace DalneTec.UI.Wpf.ViewModels.AssetMonitor

@@ -1,4 +1,4 @@
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using DalneTec.UI.Wpf.Resources;
 using Prism.Commands;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using DalneTec.Common;
 using DalneTec.DALTATO.Common;
 using DalneTec.UI.Wpf.Resources;

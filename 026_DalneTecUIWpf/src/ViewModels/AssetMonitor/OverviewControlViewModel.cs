@@ -14,7 +14,7 @@ using DalneTec.Processors.Applications.AssetMonitor;
 using DalneTec.Processors.Applications.AssetMonitor.Alarms;
 using DalneTec.DALTATO.Common;
 using DalneTec.UI.Wpf.Resources;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Prism.Commands;
 using Prism.Events;
 using Telerik.Windows.Controls;

@@ -6,7 +6,7 @@ using DalneTec.Devices.Api;
 using DalneTec.Processors.Applications;
 using DalneTec.Tags;
 using DalneTec.UI.Wpf.DisplaySettings;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 namespace DalneTec.UI.Wpf.ViewModels.SlagDetection
 {

@@ -16,7 +16,7 @@ using DalneTec.Processors.Applications;
 using DalneTec.DALTATO.Common;
 using DalneTec.DALTATO.PresentationLayer.UIControlPlugins;
 using DalneTec.UI.Wpf.DisplaySettings;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Prism.Commands;
 using Telerik.Windows.Controls;
 

@@ -20,7 +20,7 @@ using DalneTec.DALTATO.Common;
 using DalneTec.Tags;
 using DalneTec.UI.Wpf.AOI;
 using DalneTec.UI.Wpf.ViewModels.AssetMonitor;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 namespace DalneTec.UI.Wpf.Views.AssetMonitor
 {

@@ -7,7 +7,7 @@ using DalneTec.UI.Wpf.AOI;
 using DalneTec.UI.Wpf.CustomControl;
 using DalneTec.UI.Wpf.Helpers;
 using DalneTec.UI.Wpf.ViewModels.SlagDetection;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -7,7 +7,7 @@ using DalneTec.Common.Settings.AssetMonitor;
 using DalneTec.Database.AssetMonitor;
 using DalneTec.Database.AssetMonitor.Model;
 using DalneTec.Tags;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Prism.Events;
 
 namespace DalneTec.Processors.Applications.AssetMonitor.Alarms
