@@ -1,0 +1,82 @@
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using Xunit;
+
+namespace DalneTec.Modbus.Tests;
+
+public class ModbusTests
+{
+    private const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
+
+    // Server and client are fixed to port 502; both are pointed at a free port on 127.0.0.1 instead.
+    private static ModbusServer StartServer(out int port)
+    {
+        var probe = new TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        port = ((IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
+        var server = new ModbusServer(new Dictionary<ushort, RegisterEntry> { [10] = new(10, 7), [11] = new(11, -3), [12] = new(12) });
+        typeof(ModbusServer).GetField("_endPoint", Private)!.SetValue(server, new IPEndPoint(IPAddress.Loopback, port));
+        Assert.True(SpinWait.SpinUntil(() => server.State == ServerState.WaitingForConnection, 5000));
+        return server;
+    }
+
+    private static ModbusClient Connect(int port)
+    {
+        var client = new ModbusClient();
+        typeof(ModbusClient).GetField("_modbusTcpPort", Private)!.SetValue(client, port);
+        Assert.True(client.Connect(IPAddress.Loopback).Succeeded);
+        return client;
+    }
+
+    [Fact]
+    public void ClientReadsAndWritesTheServersRegisterTable()
+    {
+        var server = StartServer(out var port);
+        var updates = new List<string>();
+        server.RegisterTableUpdate += (_, e) => updates.Add(e.ToString());
+        try
+        {
+            using var client = Connect(port);
+            Assert.True(client.Read(10, 4, out var values).Succeeded);
+            Assert.Equal(new short[] { 7, -3, 0, 0 }, values);
+            Assert.True(client.Write(12, 500).Succeeded);
+            Assert.True(client.Write(10, 2, [1, -2]).Succeeded);
+            Assert.True(client.Read(12, out var value).Succeeded);
+            Assert.Equal(500, value);
+            Assert.True(server.ReadRegister(11, out value));
+            Assert.Equal(-2, value);
+            Assert.Equal(["12 - 12", "10 - 11"], updates);
+        }
+        finally
+        {
+            server.ShutDown();
+        }
+    }
+
+    [Fact]
+    public void RefusedRequestsComeBackAsModbusExceptions()
+    {
+        var server = StartServer(out var port);
+        try
+        {
+            using var client = Connect(port);
+            var result = client.Write(13, 1); // not in the register table: illegal data address
+            Assert.Equal(StatusCode.InvalidParameters, result.StatusCode);
+            Assert.Equal((byte)2, result.ExceptionCode);
+            Assert.Throws<DeviceException>(() => client.Read(0, out _)); // register addresses start at one
+
+            using var raw = new TcpClient { ReceiveTimeout = 2000 };
+            raw.Connect(IPAddress.Loopback, port);
+            raw.GetStream().Write([0, 9, 0, 0, 0, 6, 1, 0x2B, 0, 0, 0, 1]); // function 0x2B is not served
+            var reply = new byte[9];
+            raw.GetStream().ReadExactly(reply);
+            Assert.Equal(new byte[] { 0, 9, 0, 0, 0, 3, 1, 0xAB, 1 }, reply); // illegal function
+        }
+        finally
+        {
+            server.ShutDown();
+        }
+    }
+}
