@@ -1,0 +1,13 @@
+namespace DalneTec.Common.Settings;
+
+/// <summary>
+/// A group of tags logged together with one strategy to one storage.
+/// </summary>
+public class LoggingGroupConfiguration
+{
+    public string ID { get; set; } = Guid.NewGuid().ToString();
+    public bool IsLogging { get; set; }
+    public List<TagId> TagIDs { get; set; } = new List<TagId>();
+    public LoggingStrategyConfiguration StrategyConfiguration { get; set; } = new LoggingStrategyConfiguration();
+    public LogStorageConfiguration StorageConfiguration { get; set; } = new LogStorageConfiguration();
+}

@@ -1,0 +1,9 @@
+namespace DalneTec.Common.Settings;
+
+/// <summary>
+/// The triggers defined by the user.
+/// </summary>
+public class TriggerConfiguration
+{
+    public List<TriggerSettings> Triggers { get; set; } = new List<TriggerSettings>();
+}
