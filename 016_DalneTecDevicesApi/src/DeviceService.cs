@@ -11,7 +11,6 @@ using DalneTec.Common.Enumerations;
 using DalneTec.Common.Settings;
 using DalneTec.Common.TemperatureProcessing.TemperatureCorrections;
 using DalneTec.Devices.Api.Level1;
-using DalneTec.Devices.Api.Level2.Events;
 using DalneTec.Devices.IOModules.Modbus;
 using DalneTec.Tags;
 using OpenCvSharp;

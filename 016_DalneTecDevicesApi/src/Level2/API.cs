@@ -12,25 +12,7 @@ public interface IVideoObserver
     void OnVideoUpdate(string serverName, ImageFrame imageFrame);
 }
 
-public class PlaybackStateChangedEventArgs : EventArgs
-{
-    public bool IsPaused;
-}
-
-public class FramePositionChangedEventArgs : EventArgs
-{
-    public int FrameIndex;
-}
-
-/// <summary>
-/// Carries no data; raising the event is the whole signal.
-/// </summary>
-public class FileLoadedChangedEventArgs : EventArgs
-{
-
-}
-
-public static class DeviceCameraLevel2Enumerations
+public static partial class DeviceCameraLevel2Enumerations
 {
     /// <summary>
     /// Off is zero, so a default NucState is Off.

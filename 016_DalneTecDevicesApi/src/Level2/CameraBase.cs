@@ -196,7 +196,7 @@ namespace DalneTec.Devices.Api.Level2
         }
 
         internal VideoService VideoService { get; set; }
-        public abstract CameraPresets Presets { get; }
+        public virtual CameraPresets Presets => null;
 
         #region Abstract Methods
 

@@ -1,0 +1,8 @@
+namespace DalneTec.Devices.Api.Level2;
+
+/// <summary>
+/// Preset configurations a camera offers.
+/// </summary>
+public class CameraPresets
+{
+}
