@@ -48,6 +48,7 @@ namespace SpotPro
             try
             {
                 base.ConfigureServiceLocator();
+                CommonServiceLocator.ServiceLocator.SetLocatorProvider(() => new UnityServiceLocatorAdapter(Container));
 
                 // This instance loads registry values, unlike the one created in App.
                 Settings settings = new Settings(true);

@@ -17,7 +17,6 @@ using System.Windows.Media;
 using DalneTec.Common.Settings;
 using DalneTec.UI.Wpf.AOI;
 using DalneTec.UI.Wpf.ViewModels;
-using Prism.Ioc;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Diagrams.Core;
 using Point = System.Windows.Point;
