@@ -47,9 +47,9 @@ namespace DalneTec.Common
                 ExceptionMessage = exceptionMessages;
                 Time = logEventInfo.TimeStamp.ToString(System.Globalization.CultureInfo.InvariantCulture);
 
-                // Trace_ shows every level. Any other selection shows only entries whose level
+                // All shows every level. Any other selection shows only entries whose level
                 // name matches it exactly.
-                Visibility = selectedLogLevel == Enumerations.LogLevel.Trace_ ||
+                Visibility = selectedLogLevel == Enumerations.LogLevel.All ||
                     Level == selectedLogLevel.ToString() ? Visibility.Visible : Visibility.Collapsed;
             }
             catch (Exception)

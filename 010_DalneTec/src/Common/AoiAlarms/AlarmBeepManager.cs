@@ -42,7 +42,7 @@ public sealed class AlarmBeepManager
             _settings = CommonServiceLocator.ServiceLocator.Current.GetInstance<SettingsBase>();
             _settings.SettingChanged += Settings_SettingChanged;
             LoadSoundFile();
-            if (_settings.DisplaySettings.AlarmBeepStatus != AlarmBeepStatus.None)
+            if (_settings.DisplaySettings.AlarmBeepStatus != AlarmBeepStatus.NoBeepSound)
             {
                 StartBeepThread();
             }
@@ -54,7 +54,7 @@ public sealed class AlarmBeepManager
         if (e.SettingName == "DisplaySettings")
         {
             LoadSoundFile();
-            if (_settings.DisplaySettings.AlarmBeepStatus == AlarmBeepStatus.None)
+            if (_settings.DisplaySettings.AlarmBeepStatus == AlarmBeepStatus.NoBeepSound)
             {
                 StopBeepThread();
             }
@@ -88,7 +88,7 @@ public sealed class AlarmBeepManager
 
     private void LoadSoundFile()
     {
-        if (_settings.DisplaySettings.AlarmBeepStatus == AlarmBeepStatus.None)
+        if (_settings.DisplaySettings.AlarmBeepStatus == AlarmBeepStatus.NoBeepSound)
         {
             return;
         }

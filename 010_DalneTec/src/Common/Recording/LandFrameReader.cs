@@ -3,6 +3,7 @@ using System.IO;
 using System.Text;
 using DalneTec.Common.Enumerations;
 using DalneTec.Common.Imaging;
+using DalneTec.Common.Licensing;
 using DalneTec.Common.Recording;
 using DalneTec.Common.Settings;
 using DalneTec.Common.TemperatureProcessing.TemperatureCorrections;

@@ -139,7 +139,7 @@ namespace DalneTec.Common.Recording
                     SingleFrameDecompress(frame, _varintBuffer.AsSpan(0..varintDataLength));
                     break;
                 case 0: // Full frame
-                    LZ4Codec.Decode(_readBuffer.AsSpan(0..fileInfo.FrameDataLength), MemoryMarshal.Cast<ushort, byte>(frame.FrameData.RawValues));
+                    LZ4Codec.Decode(_readBuffer.AsSpan(0..fileInfo.FrameDataLength), MemoryMarshal.Cast<ushort, byte>(frame.FrameData.RawValues.AsSpan()));
 
                     if (_keyFrameData.Length != frame.FrameData.Length)
                         _keyFrameData = GC.AllocateUninitializedArray<ushort>(frame.FrameData.Length, true);

@@ -974,5 +974,29 @@ namespace DalneTec.Common.Resources {
                 return ResourceManager.GetString("UserRole_Supervisor", resourceCulture);
             }
         }
+        
+        public static string Batch_View {
+            get {
+                return ResourceManager.GetString("Batch_View", resourceCulture);
+            }
+        }
+        
+        public static string Camera_View {
+            get {
+                return ResourceManager.GetString("Camera_View", resourceCulture);
+            }
+        }
+        
+        public static string GlassConfiguration_FlameDetectType_Auto_AI {
+            get {
+                return ResourceManager.GetString("GlassConfiguration_FlameDetectType_Auto_AI", resourceCulture);
+            }
+        }
+        
+        public static string GlassConfiguration_FlameDetectType_Auto_Threshold {
+            get {
+                return ResourceManager.GetString("GlassConfiguration_FlameDetectType_Auto_Threshold", resourceCulture);
+            }
+        }
     }
 }

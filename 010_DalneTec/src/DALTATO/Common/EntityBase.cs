@@ -3,6 +3,7 @@ using System.IO;
 using System.ComponentModel;
 using System.Xml;
 using System.Xml.Serialization;
+using DalneTec.Common.EncryptionDecryption;
 
 namespace DalneTec.DALTATO.Common
 {

@@ -7,7 +7,7 @@ using System.Resources;
 namespace DalneTec.DALTATO.Common
 {
     [AttributeUsage(AttributeTargets.All, Inherited = false, AllowMultiple = true)]
-    public sealed class LocalizableDescriptionAttribute : DescriptionAttribute
+    public class LocalizableDescriptionAttribute : DescriptionAttribute
     {
         private readonly Type _resourcesType;
 

@@ -1,6 +1,7 @@
 using System;
 using System.ServiceModel;
 using System.Timers;
+using Timer = System.Timers.Timer;
 
 namespace DalneTec.DALTATO.Common
 {

@@ -1,5 +1,4 @@
 using DalneTec.Common;
-using DalneTec.Processors.TimeFunction;
 using System;
 using System.Linq;
 using System.Reflection;

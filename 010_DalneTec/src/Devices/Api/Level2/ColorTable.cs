@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using DalneTec.Common;
 using DalneTec.Common.Enumerations;
 
 namespace DalneTec.Devices.Api.Level2

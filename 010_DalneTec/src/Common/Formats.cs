@@ -1,0 +1,10 @@
+namespace DalneTec.Common
+{
+    /// <summary>
+    /// Text formats shared by displays, logs and exports.
+    /// </summary>
+    public static class Formats
+    {
+        public const string DisplayTimeMillisecond = "HH:mm:ss.fff";
+    }
+}

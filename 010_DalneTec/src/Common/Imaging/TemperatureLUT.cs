@@ -1,0 +1,86 @@
+using System;
+using System.Threading.Tasks;
+using DalneTec.Common.Enumerations;
+using DalneTec.Common.TemperatureProcessing;
+using DalneTec.Common.TemperatureProcessing.TemperatureCorrections;
+
+namespace DalneTec.Common.Imaging
+{
+    /// <summary>
+    /// Look-up table from every 16-bit raw value to a temperature in deci-Kelvin, for one
+    /// emissivity and background. With the background mode off no background is corrected; the
+    /// internal mode takes the ambient (camera) temperature as the background.
+    /// </summary>
+    public class TemperatureLUT
+    {
+        private const int LutSize = ushort.MaxValue + 1;
+
+        public TemperatureLUT(TemperatureCorrection correction, double emissivity, double backgroundTemperatureC,
+            BackgroundMode backgroundMode, double ambientTemperatureC)
+        {
+            Correction = correction;
+            InvalidateCacheNow(emissivity, backgroundTemperatureC, backgroundMode, ambientTemperatureC);
+        }
+
+        public TemperatureCorrection Correction { get; }
+
+        public ushort[] LUT { get; private set; }
+
+        public void InvalidateCacheNow(double emissivity, double backgroundTemperatureC, BackgroundMode backgroundMode,
+            double ambientTemperatureC)
+        {
+            double? backgroundC = backgroundMode switch
+            {
+                BackgroundMode.Off => null,
+                BackgroundMode.Internal => ambientTemperatureC,
+                _ => backgroundTemperatureC
+            };
+
+            var lut = new ushort[LutSize];
+            for (var raw = 0; raw < LutSize; raw++)
+                lut[raw] = (ushort)Math.Clamp(Math.Round(Correction.GetTemperaturedK(raw, emissivity, backgroundC)), 0, ushort.MaxValue);
+            LUT = lut;
+        }
+
+        /// <summary>
+        /// Rebuilds the table in the background; LUT keeps the previous table until then.
+        /// </summary>
+        public void BeginInvalidateCache(double emissivity, double backgroundTemperatureC, BackgroundMode backgroundMode,
+            double ambientTemperatureC)
+        {
+            Task.Run(() => InvalidateCacheNow(emissivity, backgroundTemperatureC, backgroundMode, ambientTemperatureC));
+        }
+
+        public void CopyLut(ref ushort[] buffer)
+        {
+            var lut = LUT;
+            if (buffer == null || buffer.Length != lut.Length)
+                buffer = new ushort[lut.Length];
+            Array.Copy(lut, buffer, lut.Length);
+        }
+
+        public ushort GetTemperatureDeciK(int rawValue) => LUT[rawValue];
+
+        public float GetTemperatureC(int rawValue) => TemperatureConverter.ConvertDeciKelvinToCelsius(LUT[rawValue]);
+
+        /// <summary>
+        /// The lowest raw value whose temperature is at least the given one; the highest raw value
+        /// when none is.
+        /// </summary>
+        public ushort GetRawFromTemperature(float temperatureC)
+        {
+            var lut = LUT;
+            var deciK = TemperatureConverter.ConvertCelsiusToDeciKelvin(temperatureC);
+            int low = 0, high = lut.Length - 1;
+            while (low < high)
+            {
+                var middle = (low + high) / 2;
+                if (lut[middle] < deciK)
+                    low = middle + 1;
+                else
+                    high = middle;
+            }
+            return (ushort)low;
+        }
+    }
+}
