@@ -9,7 +9,7 @@ namespace DalneTec.Devices.Actuator.UI.Views
 {
     [Export(typeof(IDeviceSettingsUI))]
     [DeviceMetaData(DeviceType = "Actuator")]
-    public partial class Settings
+    public partial class Settings : IDeviceSettingsUI, IDisposable
     {
         public Settings()
         {
