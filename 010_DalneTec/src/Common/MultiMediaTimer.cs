@@ -1,0 +1,68 @@
+using System;
+using System.Runtime.InteropServices;
+using DalneTec.Common.Timer;
+
+namespace DalneTec.Common
+{
+    /// <summary>
+    /// The Windows multimedia timer (winmm): raises Tick every Period milliseconds, or once in
+    /// one-shot mode, with a precision of Resolution milliseconds. Tick is raised on a thread of
+    /// the timer.
+    /// </summary>
+    public sealed class MultiMediaTimer : IDisposable
+    {
+        private delegate void TimeProc(int id, int msg, IntPtr user, IntPtr param1, IntPtr param2);
+
+        [DllImport("winmm.dll")]
+        private static extern int timeGetDevCaps(ref TimerCaps caps, int sizeOfTimerCaps);
+
+        [DllImport("winmm.dll")]
+        private static extern int timeSetEvent(int delay, int resolution, TimeProc proc, IntPtr user, int mode);
+
+        [DllImport("winmm.dll")]
+        private static extern int timeKillEvent(int id);
+
+        private readonly TimeProc _timeProc;
+        private int _timerId;
+
+        public MultiMediaTimer()
+        {
+            // Kept in a field so the delegate lives as long as the native timer calls it.
+            _timeProc = (id, msg, user, param1, param2) => Tick?.Invoke(this, EventArgs.Empty);
+        }
+
+        public event EventHandler Tick;
+
+        public TimerMode Mode { get; set; } = TimerMode.Periodic;
+
+        public int Period { get; set; } = 1;
+
+        public int Resolution { get; set; } = 1;
+
+        public bool IsRunning => _timerId != 0;
+
+        public void Start()
+        {
+            if (IsRunning)
+                return;
+
+            var caps = new TimerCaps();
+            timeGetDevCaps(ref caps, Marshal.SizeOf(caps));
+            var period = Math.Clamp(Period, caps.periodMin, caps.periodMax);
+            _timerId = timeSetEvent(period, Resolution, _timeProc, IntPtr.Zero, (int)Mode);
+            if (_timerId == 0)
+                throw new InvalidOperationException("The multimedia timer could not be started.");
+        }
+
+        public void Stop()
+        {
+            if (!IsRunning)
+                return;
+
+            timeKillEvent(_timerId);
+            _timerId = 0;
+        }
+
+        public void Dispose() => Stop();
+    }
+}
