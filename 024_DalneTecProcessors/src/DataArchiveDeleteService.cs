@@ -11,7 +11,6 @@ using DalneTec.Common.Enumerations;
 using DalneTec.Common.Logging;
 using DalneTec.Common.Settings;
 using DalneTec.Processors.Recording;
-using DalneTec.DevicesApi.Common;
 
 namespace DalneTec.Processors
 {

@@ -1,9 +1,7 @@
 using DalneTec.Common.Logging;
-using DalneTec.DevicesApi.Common;
 using System.Collections.Generic;
 using System;
 using DalneTec.Common.Enumerations;
-using DalneTec.Common.Serializers;
 using DalneTec.Common.TemperatureProcessing;
 using DalneTec.Common;
 

@@ -7,6 +7,7 @@ using Unity;
 using Prism.Unity;
 using SpotPro.Views;
 using DalneTec.Tags;
+using DalneTec.Processors;
 using DalneTec.Processors.Triggers;
 using DalneTec.Processors.Logging;
 using System;
@@ -69,14 +70,14 @@ namespace SpotPro
                 Container.RegisterInstance(deviceService);
 
                 //Create and register the trigger service
-                var triggerService = new TriggerService(settings, tagStore);
+                var triggerService = new TriggerService(settings, tagStore, Container.Resolve<VideoService>());
                 Container.RegisterInstance(triggerService);
 
                 //Create and register the log service
-                Container.RegisterInstance(new LogService(settings, databaseService));
+                Container.RegisterInstance(new DataLogService(settings, databaseService));
 
                 //Create and register the cleanup service
-                Container.RegisterInstance(new DalneTec.Tags.DataArchiveDeleteService(settings, databaseService));
+                Container.RegisterInstance(new DataArchiveDeleteService(settings, databaseService));
 
                 //Run the soft IOServer
                 var ioServer = DalneTec.Devices.Api.IO.IORunner.Run(false, tagStore, settings);

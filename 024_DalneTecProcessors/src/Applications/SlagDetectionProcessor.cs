@@ -1,9 +1,5 @@
-using DalneTec.Base.Constants;
 using DalneTec.Common;
 using DalneTec.Common.Imaging;
-using DalneTec.Database;
-using DalneTec.Database.Constants;
-using DalneTec.Database.Entities;
 using DalneTec.Devices.Api;
 using DalneTec.Devices.Api.Level2;
 using DalneTec.DALTATO.Common;
@@ -11,6 +7,7 @@ using DalneTec.Tags;
 using CommonServiceLocator;
 using System;
 using System.Timers;
+using Timer = System.Timers.Timer;
 using TagsSet = System.Tuple<float, float>;
 
 namespace DalneTec.Processors.Applications

@@ -12,6 +12,7 @@ using DalneTec.Common.Settings;
 using DalneTec.Common.Timer;
 using DalneTec.DataLoggers.Csv;
 using DalneTec.Tags;
+using IDataLogger = DalneTec.Common.Logging.IDataLogger;
 using DalneTec.Processors.Resources;
 
 namespace DalneTec.Processors.Logging

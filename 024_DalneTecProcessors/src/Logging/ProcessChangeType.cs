@@ -1,9 +1,6 @@
 using DalneTec.Common;
-using DalneTec.Common.Settings.Logging;
 using DalneTec.Tags;
-using DalneTec.Processors.Logger;
 using DalneTec.Devices.Api.Level2;
-using DalneTec.Common.Settings.TagSetting;
 
 namespace DalneTec.Processors.Logging
 {

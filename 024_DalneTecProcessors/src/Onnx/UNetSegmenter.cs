@@ -1,5 +1,4 @@
 using System;
-using ImagePulseModule;
 using Microsoft.ML.OnnxRuntime;
 using System.Linq;
 using DalneTec.Common;

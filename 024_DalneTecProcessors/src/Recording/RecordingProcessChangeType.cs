@@ -1,11 +1,9 @@
-using DalneTec.Recorders;
 using DalneTec.Common;
 using DalneTec.DataLoggers;
 using DalneTec.Tags;
 using DalneTec.Common.Roi;
 using DalneTec.Common.Imaging;
 using System.Collections.Concurrent;
-using DalneTec.Common.Settings.Recording;
 using DalneTec.Devices.Api.Level2;
 
 namespace DalneTec.Processors.Recording

@@ -9,7 +9,6 @@ using DalneTec.Common.Settings;
 using DalneTec.Devices.Api;
 using DalneTec.Devices.Api.Level1;
 using DalneTec.Devices.Api.Level2;
-using DalneTec.Processors.Annotation;
 using DalneTec.DALTATO.Common;
 using DalneTec.DALTATO.Common.Recording;
 using DalneTec.Tags;

@@ -1,5 +1,6 @@
 using System;
 using System.Timers;
+using Timer = System.Timers.Timer;
 using DalneTec.Common;
 using DalneTec.Common.Settings;
 using DalneTec.Tags;

@@ -1,10 +1,8 @@
 using DalneTec.Common;
 using DalneTec.Tags;
-using DalneTec.Common.Settings.Trigger;
 using DalneTec.Common.Enumerations;
 using DalneTec.DataLoggers;
 using NLog;
-using DalneTec.Recorders;
 using NCalc;
 using DalneTec.Devices.Api.Level2;
 using DalneTec.Devices.Api;

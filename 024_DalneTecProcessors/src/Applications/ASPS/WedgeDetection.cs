@@ -1,4 +1,5 @@
 using DalneTec.Common.Settings.ASPS;
+using DalneTec.Processors.Applications.WedgeProcessor;
 using System;
 using System.Collections.Generic;
 using System.Drawing;

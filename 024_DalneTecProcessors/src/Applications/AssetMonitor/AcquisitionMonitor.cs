@@ -14,7 +14,6 @@ using DalneTec.Devices.Api;
 using DalneTec.Devices.Api.Level2;
 using DalneTec.Processors.Applications.AssetMonitor.Alarms;
 using DalneTec.Processors.Applications.AssetMonitor.Calculations;
-using DalneTec.DALTATO.Common;
 using DalneTec.Tags;
 using CommonServiceLocator;
 using Prism.Events;

@@ -4,14 +4,10 @@ using System.Diagnostics;
 using System.Linq;
 using System.Runtime.InteropServices;
 using DalneTec.Common;
-using DalneTec.Common.Configuration;
 using DalneTec.Common.Enumerations;
-using DalneTec.Common.Helpers;
 using DalneTec.Common.Imaging;
-using DalneTec.Devices.Services;
 using DalneTec.Processors.Onnx;
 using OpenCvSharp;
-using OpenCvSharp.Extensions;
 using Microsoft.ML.OnnxRuntime;
 using Microsoft.ML.OnnxRuntime.Tensors;
 

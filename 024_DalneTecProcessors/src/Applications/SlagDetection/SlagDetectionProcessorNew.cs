@@ -1,7 +1,6 @@
 using CommonServiceLocator;
 using DalneTec.Common;
 using DalneTec.Common.Enumerations;
-using DalneTec.Common.Helper;
 using DalneTec.Common.Imaging;
 using DalneTec.Common.Roi;
 using DalneTec.Common.Settings;

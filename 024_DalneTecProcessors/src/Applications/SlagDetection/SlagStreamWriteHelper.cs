@@ -1,7 +1,5 @@
 using System;
 using System.IO;
-using DalneTec.Common.Configuration;
-using DalneTec.Common.Helpers;
 using static DalneTec.Processors.Applications.SlagDetection.SlagStreamDataFormat;
 
 namespace DalneTec.Processors.Applications.SlagDetection

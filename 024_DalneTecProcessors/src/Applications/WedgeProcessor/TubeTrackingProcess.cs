@@ -1,8 +1,5 @@
 using DalneTec.Common;
 using DalneTec.Common.Settings.ROIFunction;
-using DalneTec.Processed.DataStructures;
-using DalneTec.Processors.Infrastructure;
-using DalneTec.Processors.Processing.Image;
 using DalneTec.Processors.Resources;
 using System.Windows;
 
