@@ -1,9 +1,15 @@
+using System.IO;
 using System.Net;
 using System.Runtime.CompilerServices;
 using System.Xml.Linq;
 using System.Runtime.Serialization;
+using System.Xml;
+using DalneTec.Common.Enumerations;
 using DalneTec.Common.Licensing;
 using DalneTec.Common.Settings;
+using DalneTec.Common.Settings.ProcessControl;
+using DalneTec.Common.Settings.ROIFunction;
+using Microsoft.Win32;
 
 namespace DalneTec.Common;
 
@@ -15,6 +21,7 @@ namespace DalneTec.Common;
 public abstract class SettingsBase
 {
     private readonly Dictionary<string, object> _values = new Dictionary<string, object>();
+    private const string RegistryPath = @"Software\DalneTec\";
     protected string _solutionName;
 
     public event EventHandler<SettingChangedEventArgs> SettingChanged;
@@ -71,12 +78,174 @@ public abstract class SettingsBase
         set => Set(value);
     }
 
+    public ProcessControlSettings ProcessControlSettings
+    {
+        get => Get(() => new ProcessControlSettings(), ProcessControlSettings.FromXml);
+        set => Set(value, v => v.ToXml());
+    }
+
+    public ROIFunctionSettings ROIFunctionSettings
+    {
+        get => Get(() => new ROIFunctionSettings());
+        set => Set(value);
+    }
+
+    public ApplicationSettings ApplicationSettings
+    {
+        get => Get(() => new ApplicationSettings());
+        set => Set(value);
+    }
+
+    public CommunicationSettings CommunicationSettings
+    {
+        get => Get(() => new CommunicationSettings());
+        set => Set(value);
+    }
+
+    public LogGroupConfiguration LogGroupConfiguration
+    {
+        get => Get(() => new LogGroupConfiguration());
+        set => Set(value);
+    }
+
+    public VideoRecordingConfiguration VideoRecordingConfiguration
+    {
+        get => Get(() => new VideoRecordingConfiguration());
+        set => Set(value);
+    }
+
+    public UserDataConfiguration UserDataConfiguration
+    {
+        get => Get(() => new UserDataConfiguration());
+        set => Set(value);
+    }
+
+    public UserSettings UserSettings
+    {
+        get => Get(() => new UserSettings());
+        set => Set(value);
+    }
+
+    public ViewSettings ViewSettings
+    {
+        get => Get(() => new ViewSettings());
+        set => Set(value);
+    }
+
+    public NestedViewSettings NestedViewSettings
+    {
+        get => Get(() => new NestedViewSettings());
+        set => Set(value);
+    }
+
+    public MediaStreamSettings MediaStreamSettings
+    {
+        get => Get(() => new MediaStreamSettings());
+        set => Set(value);
+    }
+
+    public OpcUASettings OpcUASettings
+    {
+        get => Get(() => new OpcUASettings());
+        set => Set(value);
+    }
+
+    public SpotActuatorSettings SpotActuatorSettings
+    {
+        get => Get(() => new SpotActuatorSettings());
+        set => Set(value);
+    }
+
+    /// <summary>
+    /// The emissivity table of the System 5 user interface, in its own text form.
+    /// </summary>
+    public string EmissivitySettings
+    {
+        get => Get(() => (string)null);
+        set => Set(value);
+    }
+
+    public ClientInformation ClientInformation
+    {
+        get => Get(() => default(ClientInformation));
+        set => Set(value);
+    }
+
+    /// <summary>
+    /// The role of the user signed in now; not saved.
+    /// </summary>
+    public UserRole CurrentUser { get; set; }
+
+    public List<BrokerConfiguration> GetBrokerConfigurations()
+    {
+        return Get(() => new List<BrokerConfiguration>(), name: "BrokerConfigurations");
+    }
+
+    public string SQLiteDatabaseName => _solutionName + ".db";
+
+    public string SQLServerDatabaseName => _solutionName;
+
+    /// <summary>
+    /// The SQLite tables of logged tags, recordings and stored settings.
+    /// </summary>
+    public IEnumerable<string> CreateTableCommands =>
+    [
+        "create table if not exists DataTag (DataTagId integer primary key autoincrement, DateTime integer, DeviceName text, TagName text, IsTriggered integer, Label text, Value real, TriggerInformation text, DataContext integer)",
+        "create table if not exists Recording (RecordingId integer primary key autoincrement, " + InsertColumns + ")",
+        "create table if not exists Settings (SettingId integer primary key autoincrement, SettingName text, Settings text)"
+    ];
+
+    public string RecordingColumns => "RecordingId," + InsertColumns;
+
+    public string InsertColumns => "DateTime,Path,DeviceName,IsTriggered,PreviewImage,MinTemp,MaxTemp,Duration,FrameRate,CameraType,Label";
+
+    public string InsertValues => "@dateTime,@path,@deviceName,@isTriggered,@previewImage,@minTemp,@maxTemp,@duration,@frameRate,@cameraType,@label";
+
+    public string SettingColumns => "SettingId," + InsertSettingColumns;
+
+    public string InsertSettingColumns => "SettingName,Settings";
+
+    public string InsertSettingValues => "@settingName,@settings";
+
     public IEnumerable<string> SupportedDevices => DefaultSupportedDevices();
 
     /// <summary>
     /// The folder that device plug-ins keep their own files in.
     /// </summary>
     public string SettingsFolder => Path.Combine(Constant.Constants.SolutionRootPath, _solutionName);
+
+    /// <summary>
+    /// Takes the database settings kept in the registry (by WriteDatabaseSettingsToRegistry)
+    /// over the stored ones.
+    /// </summary>
+    protected void LoadRegistrySettings()
+    {
+        if (!OperatingSystem.IsWindows())
+        {
+            return;
+        }
+        using var key = Registry.CurrentUser.OpenSubKey(RegistryPath + _solutionName);
+        if (key?.GetValue(nameof(DataManagementSettings)) is string text)
+        {
+            lock (_values)
+            {
+                _values[nameof(DataManagementSettings)] = FromXml<DataManagementSettings>(XElement.Parse(text));
+            }
+        }
+    }
+
+    /// <summary>
+    /// Keeps the database settings in the registry, for other programs on the machine.
+    /// </summary>
+    public void WriteDatabaseSettingsToRegistry()
+    {
+        if (!OperatingSystem.IsWindows())
+        {
+            return;
+        }
+        using var key = Registry.CurrentUser.CreateSubKey(RegistryPath + _solutionName);
+        key.SetValue(nameof(DataManagementSettings), ToXml(DataManagementSettings).ToString());
+    }
 
     /// <summary>
     /// Returns the stored value of the calling property, or the default when nothing is stored or
@@ -140,7 +309,7 @@ public abstract class SettingsBase
 
     private static DataContractSerializer Serializer<T>()
     {
-        var serializer = new DataContractSerializer(typeof(T), typeof(T).Name, string.Empty);
+        var serializer = new DataContractSerializer(typeof(T), XmlConvert.EncodeLocalName(typeof(T).Name), string.Empty);
         serializer.SetSerializationSurrogateProvider(new TextSurrogates());
         return serializer;
     }
@@ -150,17 +319,24 @@ public abstract class SettingsBase
     /// </summary>
     private class TextSurrogates : ISerializationSurrogateProvider
     {
-        public Type GetSurrogateType(Type type) => type == typeof(TagId) || type == typeof(IPAddress) ? typeof(string) : type;
+        public Type GetSurrogateType(Type type) => type == typeof(TagId) || type == typeof(IPAddress) ? typeof(Text) : type;
 
-        public object GetObjectToSerialize(object obj, Type targetType) => obj is TagId || obj is IPAddress ? obj.ToString() : obj;
+        public object GetObjectToSerialize(object obj, Type targetType) => obj is TagId || obj is IPAddress ? new Text { Value = obj.ToString() } : obj;
 
         public object GetDeserializedObject(object obj, Type targetType)
         {
-            if (obj is string text && targetType == typeof(TagId))
+            if (obj is Text text)
             {
-                return TagId.TagIdFromString(text);
+                return targetType == typeof(TagId) ? TagId.TagIdFromString(text.Value) : IPAddress.Parse(text.Value);
             }
-            return obj is string address && targetType == typeof(IPAddress) ? IPAddress.Parse(address) : obj;
+            return obj;
         }
+    }
+
+    [DataContract(Namespace = "")]
+    private class Text
+    {
+        [DataMember]
+        public string Value { get; set; }
     }
 }

@@ -1,0 +1,12 @@
+using System.Runtime.Serialization;
+
+namespace DalneTec.Common.Settings.ROIFunction;
+
+/// <summary>
+/// The settings particular to one kind of ROI function.
+/// </summary>
+[KnownType(typeof(WedgeFunctionSetting))]
+[KnownType(typeof(AnchorBasedRegionTrackingFunctionSetting))]
+public abstract class FunctionSetting
+{
+}
