@@ -1,0 +1,306 @@
+// Plain stand-in for Telerik UI for WPF, not the vendor's code.
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+
+namespace Telerik.Windows
+{
+    public class RadRoutedEventArgs : RoutedEventArgs
+    {
+    }
+
+    public delegate void RadRoutedEventHandler(object sender, RadRoutedEventArgs e);
+}
+
+namespace Telerik.Windows.Controls.FileDialogs
+{
+    public class DialogOpeningEventArgs : System.ComponentModel.CancelEventArgs
+    {
+    }
+}
+
+namespace Telerik.Windows.Controls.MaskedInput.Tokens
+{
+    public enum TokenTypes
+    {
+        AlphaNumeric
+    }
+
+    public interface ITokenValidationRule
+    {
+        char Token { get; }
+
+        TokenTypes Type { get; }
+
+        string ValidChars { get; }
+
+        bool IsRequired { get; }
+
+        bool IsValid(char character);
+    }
+
+    public static class TokenLocator
+    {
+        public static List<ITokenValidationRule> CustomRules { get; } = new List<ITokenValidationRule>();
+
+        public static void AddCustomValidationRule(ITokenValidationRule rule) => CustomRules.Add(rule);
+    }
+}
+
+namespace Telerik.Windows.Controls
+{
+    public class Label : System.Windows.Controls.Label
+    {
+    }
+
+    public class GroupBox : System.Windows.Controls.GroupBox
+    {
+    }
+
+    public class RadButton : Button
+    {
+    }
+
+    public class RadPathButton : RadButton
+    {
+    }
+
+    public class RadToggleButton : ToggleButton
+    {
+    }
+
+    public class RadComboBox : ComboBox
+    {
+    }
+
+    public class RadListBox : ListBox
+    {
+    }
+
+    public class RadTreeView : TreeView
+    {
+        public string PathSeparator { get; set; } = "\\";
+
+        public void BringPathIntoView(string path)
+        {
+        }
+    }
+
+    public class RadWatermarkTextBox : TextBox
+    {
+        public object WatermarkContent { get; set; }
+    }
+
+    public class RadBusyIndicator : ContentControl
+    {
+        public static readonly DependencyProperty IsBusyProperty =
+            DependencyProperty.Register(nameof(IsBusy), typeof(bool), typeof(RadBusyIndicator));
+
+        public bool IsBusy
+        {
+            get => (bool)GetValue(IsBusyProperty);
+            set => SetValue(IsBusyProperty, value);
+        }
+    }
+
+    public class RadTabControl : TabControl
+    {
+    }
+
+    public class RadTabItem : TabItem
+    {
+    }
+
+    public class RadToolBar : ToolBar
+    {
+    }
+
+    public class RadExpander : HeaderedContentControl
+    {
+        public static readonly DependencyProperty IsExpandedProperty =
+            DependencyProperty.Register(nameof(IsExpanded), typeof(bool), typeof(RadExpander), new PropertyMetadata(false, OnIsExpandedChanged));
+
+        public event RadRoutedEventHandler Expanded;
+
+        public event RadRoutedEventHandler Collapsed;
+
+        public bool IsExpanded
+        {
+            get => (bool)GetValue(IsExpandedProperty);
+            set => SetValue(IsExpandedProperty, value);
+        }
+
+        private static void OnIsExpandedChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            var expander = (RadExpander)d;
+            ((bool)e.NewValue ? expander.Expanded : expander.Collapsed)?.Invoke(expander, new RadRoutedEventArgs());
+        }
+    }
+
+    public class RadRangeBaseValueChangedEventArgs : RadRoutedEventArgs
+    {
+        public double? OldValue { get; set; }
+
+        public double? NewValue { get; set; }
+    }
+
+    public class RadRangeBase : Control
+    {
+        public static readonly DependencyProperty ValueProperty =
+            DependencyProperty.Register(nameof(Value), typeof(double?), typeof(RadRangeBase), new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, OnValueChanged));
+
+        public event EventHandler<RadRangeBaseValueChangedEventArgs> ValueChanged;
+
+        public double? Value
+        {
+            get => (double?)GetValue(ValueProperty);
+            set => SetValue(ValueProperty, value);
+        }
+
+        public double Minimum { get; set; }
+
+        public double Maximum { get; set; } = 100;
+
+        private static void OnValueChanged(DependencyObject d, DependencyPropertyChangedEventArgs e) =>
+            ((RadRangeBase)d).ValueChanged?.Invoke(d, new RadRangeBaseValueChangedEventArgs { OldValue = (double?)e.OldValue, NewValue = (double?)e.NewValue });
+    }
+
+    public class RadNumericUpDown : RadRangeBase
+    {
+    }
+
+    public class RadMaskedTextInput : Control
+    {
+        public RadMaskedTextInput()
+        {
+        }
+
+        public static readonly DependencyProperty ValueProperty =
+            DependencyProperty.Register(nameof(Value), typeof(string), typeof(RadMaskedTextInput), new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
+
+        public string Value
+        {
+            get => (string)GetValue(ValueProperty);
+            set => SetValue(ValueProperty, value);
+        }
+
+        public string Mask { get; set; }
+
+        public char Placeholder { get; set; }
+    }
+
+    public class RadMaskedDateTimeInput : Control
+    {
+        public int SelectionStart { get; set; }
+    }
+
+    public class RadFilePathPicker : Control
+    {
+        public static readonly DependencyProperty FilePathProperty =
+            DependencyProperty.Register(nameof(FilePath), typeof(string), typeof(RadFilePathPicker), new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
+
+        public event EventHandler<FileDialogs.DialogOpeningEventArgs> DialogOpening;
+
+        public string FilePath
+        {
+            get => (string)GetValue(FilePathProperty);
+            set => SetValue(FilePathProperty, value);
+        }
+    }
+
+    /// <summary>Asks for a file through the system open file dialog.</summary>
+    public class RadOpenFileDialog
+    {
+        public string Filter { get; set; }
+
+        public bool Multiselect { get; set; }
+
+        public string FileName { get; private set; }
+
+        public bool? ShowDialog()
+        {
+            var dialog = new Microsoft.Win32.OpenFileDialog { Filter = Filter, Multiselect = Multiselect };
+            bool? result = dialog.ShowDialog();
+            FileName = dialog.FileName;
+            return result;
+        }
+    }
+
+    public class RadColorPicker : Control
+    {
+        public static readonly DependencyProperty SelectedColorProperty =
+            DependencyProperty.Register(nameof(SelectedColor), typeof(System.Windows.Media.Color), typeof(RadColorPicker), new FrameworkPropertyMetadata(default(System.Windows.Media.Color), FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, (d, e) => ((RadColorPicker)d).SelectedColorChanged?.Invoke(d, EventArgs.Empty)));
+
+        public event EventHandler SelectedColorChanged;
+
+        public System.Windows.Media.Color SelectedColor
+        {
+            get => (System.Windows.Media.Color)GetValue(SelectedColorProperty);
+            set => SetValue(SelectedColorProperty, value);
+        }
+    }
+
+    public class RadContextMenu : ContextMenu
+    {
+        public static void SetContextMenu(FrameworkElement element, RadContextMenu menu) => element.ContextMenu = menu;
+
+        /// <summary>The element of the given type under the mouse, or null.</summary>
+        public T GetClickedElement<T>()
+            where T : DependencyObject
+        {
+            var element = System.Windows.Input.Mouse.DirectlyOver as DependencyObject;
+            while (element != null && element is not T)
+            {
+                element = System.Windows.Media.VisualTreeHelper.GetParent(element);
+            }
+            return element as T;
+        }
+    }
+
+    public class RadMenuItem : MenuItem
+    {
+    }
+
+    public class RadRibbonGroup : HeaderedItemsControl
+    {
+    }
+
+    public class Theme
+    {
+    }
+
+    public class Windows8Theme : Theme
+    {
+    }
+
+    public static class CollectionExtensions
+    {
+        public static void AddRange<T>(this ICollection<T> collection, IEnumerable<T> items)
+        {
+            foreach (T item in items)
+            {
+                collection.Add(item);
+            }
+        }
+    }
+
+    public static class StyleManager
+    {
+        public static readonly DependencyProperty ThemeProperty =
+            DependencyProperty.RegisterAttached("Theme", typeof(Theme), typeof(StyleManager), new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.Inherits));
+
+        public static Theme ApplicationTheme { get; set; }
+
+        public static Theme GetTheme(DependencyObject element) => (Theme)element.GetValue(ThemeProperty);
+
+        public static void SetTheme(DependencyObject element, Theme value) => element.SetValue(ThemeProperty, value);
+    }
+
+    public class RadDatePicker : DatePicker
+    {
+    }
+
+    public class RadDateTimePicker : Control
+    {
+    }
+}
