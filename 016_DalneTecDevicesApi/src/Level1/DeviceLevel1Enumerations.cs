@@ -18,7 +18,12 @@ namespace DalneTec.Devices.Api.Level1
             None = 0x0,
             Pyrometer = 0x1,
             Camera = 0x2,
-            Scanner = 0x4
+            Scanner = 0x4,
+            CcvCamera = 0x8,
+            Imager = 0x10,
+            Temperature = 0x20,
+            Instrument = 0x40,
+            Line = 0x80
         }
         /// <summary>
         /// Connecting is zero, so a default-initialised status reads as Connecting.
@@ -28,7 +33,10 @@ namespace DalneTec.Devices.Api.Level1
             Connecting = 0,
             Connected,
             Disconnected,
-            Disconnecting
+            Disconnecting,
+            NotConnected,
+            ConnectionError,
+            ErrorInConfiguration
         }
         #endregion
     }

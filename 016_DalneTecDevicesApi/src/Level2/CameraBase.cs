@@ -1289,6 +1289,16 @@ namespace DalneTec.Devices.Api.Level2
         }
 
         /// <summary>
+        /// The camera dropped its link (an SDK event, or a frame wait that timed out on the stream
+        /// thread). It is disconnected off that thread; DeviceService then connects it again.
+        /// </summary>
+        protected void OnConnectionLost(object sender = null, EventArgs e = null)
+        {
+            ErrorLogService.Warn(GetType(), "Connection to the camera lost", nameof(OnConnectionLost));
+            Task.Run(Disconnect);
+        }
+
+        /// <summary>
         /// This starts a new tag update task and replaces any previous one.
         /// </summary>
         protected void StartUpdateTagTimer()
