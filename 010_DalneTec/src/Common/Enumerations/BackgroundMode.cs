@@ -23,5 +23,11 @@ public enum BackgroundMode
     /// <summary>
     /// Imager accepts background compensation from an external input
     /// </summary>
-    IO = 0x03
+    IO = 0x03,
+
+    Manual = 0x04,
+    Disabled = 0x05,
+    AutoWithAmbient = 0x06,
+    UseAmbientAsBackground = 0x07,
+    AirTemperature = 0x08
 }

@@ -73,6 +73,16 @@ namespace DalneTec.Common.Enumerations
 		/// <summary>
 		/// A device that is not any kind of camera.
 		/// </summary>
-		CommonCamera = 5
+		CommonCamera = 5,
+
+		/// <summary>
+		/// Bel thermal cameras, reached through the DDAQ library.
+		/// </summary>
+		BelCamera = 60,
+
+		/// <summary>
+		/// The Bel HyperCam model, the subtype its discovery reports.
+		/// </summary>
+		HyperCam = 61
 	}
 }

@@ -7,5 +7,10 @@ public enum IPMode
 {
     Fixed,
     DHCP,
-    Auto
+    Auto,
+    AutoIP,
+    DHCPAutoIP,
+    Static,
+    StaticIP,
+    Manual
 }

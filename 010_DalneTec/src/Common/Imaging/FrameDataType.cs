@@ -6,5 +6,7 @@ namespace DalneTec.Common.Imaging;
 public enum FrameDataType
 {
     Temperature,
-    Brightness
+    Brightness,
+    TemperaturesC,
+    Blackbody_LBC7plus
 }
