@@ -7,6 +7,7 @@ using System.Xml;
 using DalneTec.Common.Enumerations;
 using DalneTec.Common.Licensing;
 using DalneTec.Common.Settings;
+using DalneTec.Common.Settings.AssetMonitor;
 using DalneTec.Common.Settings.ProcessControl;
 using DalneTec.Common.Settings.ROIFunction;
 using Microsoft.Win32;
@@ -87,6 +88,12 @@ public abstract class SettingsBase
     public ROIFunctionSettings ROIFunctionSettings
     {
         get => Get(() => new ROIFunctionSettings());
+        set => Set(value);
+    }
+
+    public AssetManagerSettings AssetManagerSettings
+    {
+        get => Get(() => new AssetManagerSettings());
         set => Set(value);
     }
 

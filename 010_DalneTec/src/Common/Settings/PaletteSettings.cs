@@ -51,8 +51,18 @@ public class PaletteSettings
     public PaletteState PaletteState { get; set; }
     public int PaletteRangeMinC { get; set; }
     public int PaletteRangeMaxC { get; set; }
-    public int PaletteRangeMin => PaletteRangeMinC;
-    public int PaletteRangeMax => PaletteRangeMaxC;
+    public int PaletteRangeMin
+    {
+        get => PaletteRangeMinC;
+        set => PaletteRangeMinC = value;
+    }
+
+    public int PaletteRangeMax
+    {
+        get => PaletteRangeMaxC;
+        set => PaletteRangeMaxC = value;
+    }
+
     public int SelectedPalette { get; set; }
     public bool IsPaletteInverted { get; set; }
     public int SplitTopLevel { get; set; }
