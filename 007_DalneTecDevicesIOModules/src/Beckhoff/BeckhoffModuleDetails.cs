@@ -3,7 +3,7 @@ namespace DalneTec.Devices.IOModules.Beckhoff;
 using DalneTec.Devices.IOModules.Information;
 using DalneTec.Common.Settings;
 
-public class BeckhoffModuleDetails : ModuleDetailsBase
+public class BeckhoffModuleDetails : ModuleDetailsBase, IModuleDetails
 {
     public int StartPinIndex { get; set; }
 

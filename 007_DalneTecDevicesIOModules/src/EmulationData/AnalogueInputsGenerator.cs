@@ -52,7 +52,7 @@ public class AnalogueInputsGenerator : IAnalogueInputsGenerator
         short[] shortValues = new short[_offsets.Length];
         // Treats the shorts' memory as bytes, so a single GetBytes call fills every short without
         // copying.
-        Span<byte> bytes = MemoryMarshal.Cast<short, byte>(shortValues);
+        Span<byte> bytes = MemoryMarshal.Cast<short, byte>(shortValues.AsSpan());
         _random.GetBytes(bytes);
 
         for (int i = 0; i < _offsets.Length; i++)
