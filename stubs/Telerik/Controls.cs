@@ -273,6 +273,22 @@ namespace Telerik.Windows.Controls
     {
     }
 
+    public class DelegateCommand : System.Windows.Input.ICommand
+    {
+        private readonly Action<object> _execute;
+
+        public DelegateCommand(Action<object> execute)
+        {
+            _execute = execute;
+        }
+
+        public event EventHandler CanExecuteChanged;
+
+        public bool CanExecute(object parameter) => true;
+
+        public void Execute(object parameter) => _execute(parameter);
+    }
+
     public static class CollectionExtensions
     {
         public static void AddRange<T>(this ICollection<T> collection, IEnumerable<T> items)
