@@ -30,12 +30,17 @@ namespace DalneTec.Common.Imaging
                 ApplicationMetaData?.AsXml());
 
         /// <summary>
-        /// A missing part is read back as its defaults.
+        /// A part that was not written is read back as null.
         /// </summary>
-        public static ImageFileMetaData FromXml(XElement xMetaData) =>
-            new ImageFileMetaData(
-                DeviceConfiguration.FromXml(xMetaData.Element("DeviceConfiguration")),
-                PaletteSettings.FromXml(xMetaData.Element("PaletteSettings")),
-                ApplicationMetaData.FromXml(xMetaData.Element("ApplicationMetaData")));
+        public static ImageFileMetaData FromXml(XElement xMetaData)
+        {
+            var xDevice = xMetaData.Element("DeviceConfiguration");
+            var xPalette = xMetaData.Element("PaletteSettings");
+            var xApplication = xMetaData.Element("ApplicationMetaData");
+            return new ImageFileMetaData(
+                xDevice == null ? null : DeviceConfiguration.FromXml(xDevice),
+                xPalette == null ? null : PaletteSettings.FromXml(xPalette),
+                xApplication == null ? null : ApplicationMetaData.FromXml(xApplication));
+        }
     }
 }

@@ -8,8 +8,9 @@ namespace DalneTec.Common.Imaging
 {
     /// <summary>
     /// Look-up table from every 16-bit raw value to a temperature in deci-Kelvin, for one
-    /// emissivity and background. With the background mode off no background is corrected; the
-    /// internal mode takes the ambient (camera) temperature as the background.
+    /// emissivity and background. With the background mode off or disabled no background is
+    /// corrected; the internal and ambient modes take the ambient (camera) temperature as the
+    /// background.
     /// </summary>
     public class TemperatureLUT
     {
@@ -31,8 +32,8 @@ namespace DalneTec.Common.Imaging
         {
             double? backgroundC = backgroundMode switch
             {
-                BackgroundMode.Off => null,
-                BackgroundMode.Internal => ambientTemperatureC,
+                BackgroundMode.Off or BackgroundMode.Disabled => null,
+                BackgroundMode.Internal or BackgroundMode.AutoWithAmbient or BackgroundMode.UseAmbientAsBackground => ambientTemperatureC,
                 _ => backgroundTemperatureC
             };
 

@@ -1,0 +1,47 @@
+using System.Reflection;
+using DalneTec.Common;
+using DalneTec.Common.AoiAlarms;
+using DalneTec.Common.Enumerations;
+using Xunit;
+
+namespace DalneTec.Tests;
+
+public class CommonRulesTests
+{
+    [Fact]
+    public void NumbersInNamesSortByValue()
+    {
+        var names = new List<string> { "Camera10", "Camera2", "Bel", "Camera1" };
+
+        names.Sort(new AlphaNumericComparer());
+
+        Assert.Equal(["Bel", "Camera1", "Camera2", "Camera10"], names);
+    }
+
+    [Fact]
+    public void TheHistoryBufferKeepsTheNewestValuesWhenItWraps()
+    {
+        var buffer = new CircularHistoryBuffer<int>(3);
+        foreach (var value in new[] { 1, 2, 3, 4, 5 })
+            buffer.Add(value);
+
+        Assert.Equal(3, buffer.Count);
+        Assert.Equal([5, 4, 3], new[] { buffer[0], buffer[1], buffer[2] });
+    }
+
+    [Theory]
+    [InlineData(AlarmStatus.HighAlarm, true)]
+    [InlineData(AlarmStatus.LowAlarm, true)]
+    [InlineData(AlarmStatus.HighWarning, false)]
+    [InlineData(AlarmStatus.Normal, false)]
+    public void OnlyAlarmsStartTheBeep(AlarmStatus status, bool beeps)
+    {
+        var alarmSync = (ManualResetEvent)typeof(AlarmBeepManager)
+            .GetField("_alarmSync", BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(AlarmBeepManager.Instance)!;
+        alarmSync.Reset();
+
+        AlarmBeepManager.Instance.TriggerBeep(status);
+
+        Assert.Equal(beeps, alarmSync.WaitOne(0));
+    }
+}
