@@ -21,7 +21,12 @@ public static partial class DeviceCameraLevel2Enumerations
     {
         Off = 0,
         On,
-        Inhibit
+        Inhibit,
+        Enable,
+        Disable,
+        Auto,
+        Automatic,
+        Manual
     }
 
     /// <summary>
@@ -32,13 +37,17 @@ public static partial class DeviceCameraLevel2Enumerations
         Stop = 0,
         MoveOut,
         MoveIn,
-        SetToValue
+        SetToValue,
+        NearStep,
+        FarStep,
+        AbsPosition
     }
 
     public enum UndistortZoomModes
     {
         None=0,
         FitVertical,
-        FitHorizontal
+        FitHorizontal,
+        UndistortAndZoom
     }
 } 

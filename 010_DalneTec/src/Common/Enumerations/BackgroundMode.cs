@@ -29,5 +29,6 @@ public enum BackgroundMode
     Disabled = 0x05,
     AutoWithAmbient = 0x06,
     UseAmbientAsBackground = 0x07,
-    AirTemperature = 0x08
+    AirTemperature = 0x08,
+    Constant = 0x09
 }
