@@ -12,5 +12,8 @@ public enum TagDataContext
     DistanceMetres,
     SpeedMetresSec,
     RocTemperatureCSec,
-    Percent
+    Percent,
+    SelectFromUIAndAlarm,
+    ForRead,
+    DoNotSave
 }
