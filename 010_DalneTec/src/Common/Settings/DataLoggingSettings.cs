@@ -12,7 +12,7 @@ public class DataLoggingSettings
         LoggingGroups.Add(loggingGroup);
     }
 
-    public void RemoveLoggingGroup(string id)
+    public void RemoveLoggingGroup(Guid id)
     {
         LoggingGroups.RemoveAll(x => x.ID == id);
     }

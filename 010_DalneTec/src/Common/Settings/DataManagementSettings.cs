@@ -10,17 +10,22 @@ public class DataManagementSettings
     }
 
     public DataManagementSettings(string storageType, bool useDatabase, string sqlitePath, string recordingPath,
-        string userName, string password, bool isSQLAuthentication, bool isSQLServerSupported)
+        string serverName, string userName, bool isSQLAuthentication, bool isSQLServerSupported)
     {
         StorageType = storageType;
         UseDatabase = useDatabase;
         SQLitePath = sqlitePath;
         RecordingPath = recordingPath;
+        ServerName = serverName;
         UserName = userName;
-        Password = password;
         IsSQLAuthentication = isSQLAuthentication;
         IsSQLServerSupported = isSQLServerSupported;
     }
+
+    /// <summary>
+    /// Raised by OnDatabaseConnectionStatusChanged when the database connection comes or goes.
+    /// </summary>
+    public event Action DatabaseConnectionStatusChanged;
 
     public string StorageType { get; set; }
     public bool UseDatabase { get; set; }
@@ -30,4 +35,29 @@ public class DataManagementSettings
     public string Password { get; set; }
     public bool IsSQLAuthentication { get; set; }
     public bool IsSQLServerSupported { get; set; }
+    public string ServerName { get; set; }
+    public string ReferenceImagePath { get; set; }
+
+    /// <summary>
+    /// The percentage of disk use above which no recording is started.
+    /// </summary>
+    public int ReserveLevel { get; set; }
+
+    public bool IsVideoStorageSupported { get; set; }
+    public bool IsVideoArchiveSupported { get; set; }
+    public bool IsDeleteLoggedDataEnabled { get; set; }
+    public bool IsArchiveLoggedDataEnabled { get; set; }
+    public string DeleteLoggedDataInterval { get; set; }
+    public string ArchiveLoggedDataInterval { get; set; }
+    public string ArchiveLoggedDataPath { get; set; }
+    public bool IsDeleteVideoDataEnabled { get; set; }
+    public bool IsArchiveVideoDataEnabled { get; set; }
+    public string DeleteVideoDataInterval { get; set; }
+    public string ArchiveVideoDataInterval { get; set; }
+    public string ArchiveVideoDataPath { get; set; }
+
+    public void OnDatabaseConnectionStatusChanged()
+    {
+        DatabaseConnectionStatusChanged?.Invoke();
+    }
 }

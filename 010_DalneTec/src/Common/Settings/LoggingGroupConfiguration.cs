@@ -5,7 +5,7 @@ namespace DalneTec.Common.Settings;
 /// </summary>
 public class LoggingGroupConfiguration
 {
-    public string ID { get; set; } = Guid.NewGuid().ToString();
+    public Guid ID { get; set; } = Guid.NewGuid();
     public bool IsLogging { get; set; }
     public List<TagId> TagIDs { get; set; } = new List<TagId>();
     public LoggingStrategyConfiguration StrategyConfiguration { get; set; } = new LoggingStrategyConfiguration();

@@ -5,6 +5,10 @@ namespace DalneTec.DALTATO.Common.EntityDataModel
     [Table("Settings")]
     public class Settings
     {
-        public int SettingsId { set; get; }
+        public int SettingId { set; get; }
+        public string SettingName { set; get; }
+
+        [Column("Settings")]
+        public string SettingValue { set; get; }
     }
 }
