@@ -115,25 +115,22 @@ namespace Telerik.Windows.Controls
     {
     }
 
-    public class RadExpander : HeaderedContentControl
+    public class RadExpander : Expander
     {
-        public static readonly DependencyProperty IsExpandedProperty =
-            DependencyProperty.Register(nameof(IsExpanded), typeof(bool), typeof(RadExpander), new PropertyMetadata(false, OnIsExpandedChanged));
+        public new event RadRoutedEventHandler Expanded;
 
-        public event RadRoutedEventHandler Expanded;
+        public new event RadRoutedEventHandler Collapsed;
 
-        public event RadRoutedEventHandler Collapsed;
-
-        public bool IsExpanded
+        protected override void OnExpanded()
         {
-            get => (bool)GetValue(IsExpandedProperty);
-            set => SetValue(IsExpandedProperty, value);
+            base.OnExpanded();
+            Expanded?.Invoke(this, new RadRoutedEventArgs());
         }
 
-        private static void OnIsExpandedChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        protected override void OnCollapsed()
         {
-            var expander = (RadExpander)d;
-            ((bool)e.NewValue ? expander.Expanded : expander.Collapsed)?.Invoke(expander, new RadRoutedEventArgs());
+            base.OnCollapsed();
+            Collapsed?.Invoke(this, new RadRoutedEventArgs());
         }
     }
 
@@ -171,18 +168,7 @@ namespace Telerik.Windows.Controls
 
     public class RadMaskedTextInput : Control
     {
-        public RadMaskedTextInput()
-        {
-        }
-
-        public static readonly DependencyProperty ValueProperty =
-            DependencyProperty.Register(nameof(Value), typeof(string), typeof(RadMaskedTextInput), new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
-
-        public string Value
-        {
-            get => (string)GetValue(ValueProperty);
-            set => SetValue(ValueProperty, value);
-        }
+        public string Value { get; set; }
 
         public string Mask { get; set; }
 
@@ -194,18 +180,18 @@ namespace Telerik.Windows.Controls
         public int SelectionStart { get; set; }
     }
 
-    public class RadFilePathPicker : Control
+    /// <summary>A button showing the path; a click raises DialogOpening.</summary>
+    public class RadFilePathPicker : Button
     {
-        public static readonly DependencyProperty FilePathProperty =
-            DependencyProperty.Register(nameof(FilePath), typeof(string), typeof(RadFilePathPicker), new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
-
         public event EventHandler<FileDialogs.DialogOpeningEventArgs> DialogOpening;
 
         public string FilePath
         {
-            get => (string)GetValue(FilePathProperty);
-            set => SetValue(FilePathProperty, value);
+            get => Content as string;
+            set => Content = value;
         }
+
+        protected override void OnClick() => DialogOpening?.Invoke(this, new FileDialogs.DialogOpeningEventArgs());
     }
 
     /// <summary>Asks for a file through the system open file dialog.</summary>

@@ -34,16 +34,22 @@ namespace Telerik.Windows.Controls.Docking
 
 namespace Telerik.Windows.Controls
 {
-    /// <summary>Panes in groups, laid out by split containers; layouts are not saved.</summary>
-    public class RadDocking : ContentControl
+    /// <summary>Split containers docked around the document host; layouts are not saved.</summary>
+    public class RadDocking : DockPanel
     {
+        private object _documentHost;
+
         public static readonly DependencyProperty SerializationTagProperty =
             DependencyProperty.RegisterAttached("SerializationTag", typeof(string), typeof(RadDocking));
 
         public object DocumentHost
         {
-            get => Content;
-            set => Content = value;
+            get => _documentHost;
+            set
+            {
+                _documentHost = value;
+                Children.Add((UIElement)value);
+            }
         }
 
         public IEnumerable<RadPane> Panes => Descendants(this).OfType<RadPane>();
@@ -68,14 +74,17 @@ namespace Telerik.Windows.Controls
         {
         }
 
-        private static IEnumerable<object> Descendants(object parent)
+        private static IEnumerable<object> Descendants(DependencyObject parent)
         {
-            foreach (object child in LogicalTreeHelper.GetChildren(parent as DependencyObject ?? new DependencyObject()))
+            foreach (object child in LogicalTreeHelper.GetChildren(parent))
             {
                 yield return child;
-                foreach (object descendant in Descendants(child))
+                if (child is DependencyObject element)
                 {
-                    yield return descendant;
+                    foreach (object descendant in Descendants(element))
+                    {
+                        yield return descendant;
+                    }
                 }
             }
         }
@@ -93,7 +102,11 @@ namespace Telerik.Windows.Controls
 
     public class RadPane : TabItem
     {
-        public bool IsHidden { get; set; }
+        public bool IsHidden
+        {
+            get => Visibility != Visibility.Visible;
+            set => Visibility = value ? Visibility.Collapsed : Visibility.Visible;
+        }
 
         public bool CanFloat { get; set; }
 

@@ -11,9 +11,6 @@ namespace Telerik.Windows.Controls
         public static readonly DependencyProperty DialogResultProperty =
             DependencyProperty.Register(nameof(DialogResult), typeof(bool?), typeof(RadWindow));
 
-        public static readonly DependencyProperty WindowStartupLocationProperty =
-            DependencyProperty.Register(nameof(WindowStartupLocation), typeof(WindowStartupLocation), typeof(RadWindow));
-
         private Window _host;
 
         public event EventHandler<WindowClosedEventArgs> Closed;
@@ -24,11 +21,7 @@ namespace Telerik.Windows.Controls
             set => SetValue(DialogResultProperty, value);
         }
 
-        public WindowStartupLocation WindowStartupLocation
-        {
-            get => (WindowStartupLocation)GetValue(WindowStartupLocationProperty);
-            set => SetValue(WindowStartupLocationProperty, value);
-        }
+        public WindowStartupLocation WindowStartupLocation { get; set; }
 
         public ContentControl Owner { get; set; }
 
@@ -55,12 +48,12 @@ namespace Telerik.Windows.Controls
             {
                 Content = this,
                 Title = Header?.ToString(),
-                Owner = Owner as Window,
+                Owner = Owner == null ? null : Window.GetWindow(Owner),
                 WindowStartupLocation = WindowStartupLocation,
                 ResizeMode = ResizeMode,
                 SizeToContent = SizeToContent.WidthAndHeight
             };
-            _host.Closing += (s, e) => e.Cancel = !OnClosing() || (!CanClose && DialogResult == null);
+            _host.Closing += (s, e) => e.Cancel = !OnClosing();
             _host.Closed += (s, e) =>
             {
                 _host.Content = null;
@@ -84,10 +77,6 @@ namespace Telerik.Windows.Controls
         public object OkButtonContent { get; set; }
 
         public ContentControl Owner { get; set; }
-
-        public ResizeMode ResizeMode { get; set; }
-
-        public bool CanClose { get; set; } = true;
 
         public WindowStartupLocation DialogStartupLocation { get; set; }
     }
