@@ -62,7 +62,7 @@ namespace DalneTec.Processors
         //config db with the settings from the json file
         private void InitConfig() // this function is called only if the db flag in the json is up
         {
-            var dbStorage = StorageType.Database.ToString();
+            var dbStorage = StorageType.SQLServer.ToString();
             _dataLogger = _dbService.GetLoggingDBInstance(dbStorage);
         }
 

@@ -76,7 +76,7 @@ namespace DalneTec.Processors
             {
                 // With no level selected, or when asked, everything is cleared; otherwise only
                 // entries of the selected level are removed.
-                if (removeAllEntries || SelectedLogLevel == LogLevel.Disabled)
+                if (removeAllEntries || SelectedLogLevel == LogLevel.All)
                 {
                     LogEntries.Clear();
                 }

@@ -26,5 +26,10 @@ namespace DalneTec.Common
                 TagDataContext.TemperatureK => TemperatureUnits.K,
                 _ => TemperatureUnits.C
             };
+
+        /// <summary>
+        /// The value's description text, or its name when it has none.
+        /// </summary>
+        public static string GetEnumDescription(Enum value) => value.ToFriendlyString();
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Xml.Linq;
 using DalneTec.Common;
 using DalneTec.DALTATO.Common;
+using DalneTec.Common.TemperatureProcessing.TemperatureCorrections;
 
 namespace DalneTec.Processors.Applications
 {

@@ -37,7 +37,7 @@ namespace DalneTec.Processors.CalculatedImage
             ushort[] value2 = referenceImageDeciKValues;
 
             // NotSwapped means reference minus live; Swapped means live minus reference.
-            if (order == ImageOperandOrder.NotSwapped)
+            if (order == ImageOperandOrder.ReferenceFrameMinusLive)
             {
                 value1 = referenceImageDeciKValues;
                 value2 = imageFrame.FrameData.DeciKValues;

@@ -83,9 +83,9 @@ namespace DalneTec.Processors.CustomTag
                 {
                     // Once any camera temperature tag feeds the expression, the user item is
                     // flagged as a temperature tag; the flag is never cleared here.
-                    if (tag.DataContext == TagDataContext.CameraMaxTempC ||
-                    tag.DataContext == TagDataContext.CameraMinTempC ||
-                    tag.DataContext == TagDataContext.CameraMeanTempC)
+                    if (tag.DataContext == TagDataContext.TemperatureC ||
+                    tag.DataContext == TagDataContext.TemperatureF ||
+                    tag.DataContext == TagDataContext.TemperatureK)
                     {
                         _userDataItem.TemperatureTag = true;
                     }
@@ -110,7 +110,6 @@ namespace DalneTec.Processors.CustomTag
                 if (_userDataItem != null)
                 {
                     Expression expression = new(_remappedExpression);
-                    expression.Parameters = new Dictionary<string, object>();
                     foreach (var tagExpInfo in _tagIdValueDictionary)
                     {
                         expression.Parameters.Add(tagExpInfo.Value.RemapName, tagExpInfo.Value.Value);
@@ -183,7 +182,6 @@ namespace DalneTec.Processors.CustomTag
                 var tunits = ServiceLocator.Current.GetInstance<SettingsBase>().DisplaySettings.TemperatureUnits;
                 TagStore store = ServiceLocator.Current.GetInstance<TagStore>();
                 Expression expression = new(rv.Item2);
-                expression.Parameters = new Dictionary<string, object>();
                 foreach (var kvp in rv.Item1)
                 {
                     if (store.ContainsTag(kvp.Key))
@@ -198,9 +196,9 @@ namespace DalneTec.Processors.CustomTag
                             {
                                 value = tag.DataContext switch
                                 {
-                                    TagDataContext.CameraMaxTempC => TemperatureConverter.ConvertValue(value, TemperatureUnits.CELSIUS, tunits),
-                                    TagDataContext.CameraMinTempC => TemperatureConverter.ConvertValue(value, TemperatureUnits.FAHRENHEIT, tunits),
-                                    TagDataContext.CameraMeanTempC => TemperatureConverter.ConvertValue(value, TemperatureUnits.KELVIN, tunits),
+                                    TagDataContext.TemperatureC => TemperatureConverter.ConvertValue(value, TemperatureUnits.C, tunits),
+                                    TagDataContext.TemperatureF => TemperatureConverter.ConvertValue(value, TemperatureUnits.F, tunits),
+                                    TagDataContext.TemperatureK => TemperatureConverter.ConvertValue(value, TemperatureUnits.K, tunits),
                                     _ => value
                                 };
                             }

@@ -74,22 +74,22 @@ namespace DalneTec.Processors.CustomTag
             }
             switch (userDataItem.TagType)
             {
-                case TypeOfTag.UserString:
+                case TypeOfTag.String:
                     _tagCreator.AddTag(customTagId, "User data " + userDataItem.Name, userDataItem.QueryExpressionString, string.Empty, string.Empty, TagAccess.ReadOnly, TagStatus.Ok, true, true);
                     break;
-                case TypeOfTag.UserInt:
+                case TypeOfTag.Number:
                     // An unparsable number leaves 0; an unparsable bool leaves false.
                     double.TryParse(userDataItem.QueryExpressionString, NumberStyles.Any, CultureInfo.InvariantCulture, out var userIntValue);
                     _tagCreator.AddTag(customTagId, "User data " + userDataItem.Name, userIntValue, -10000d, 10000d, TagAccess.ReadOnly, TagStatus.Ok, true, true, false, TagDataContext.Default);
                     break;
-                case TypeOfTag.UserBool:
+                case TypeOfTag.Bool:
                     bool.TryParse(userDataItem.QueryExpressionString, out var userBoolValue);
                     _tagCreator.AddTag(customTagId, "User data " + userDataItem.Name, userBoolValue, false, true, TagAccess.ReadOnly, TagStatus.Ok, true, true, true);
                     break;
                 default:
                     // Expression tags that read camera temperatures are tagged with a temperature
                     // context, presumably so they are shown in temperature units.
-                    TagDataContext customTagDataContext = userDataItem.TemperatureTag ? TagDataContext.CameraMaxTempC : TagDataContext.Default;
+                    TagDataContext customTagDataContext = userDataItem.TemperatureTag ? TagDataContext.TemperatureC : TagDataContext.Default;
                     _tagCreator.AddTag(customTagId, "User data " + userDataItem.Name, 0d, -10000d, 10000d,
                         TagAccess.ReadOnly, TagStatus.Ok, true, true, false, customTagDataContext, true);
                     if (evaluateExpression)
@@ -113,7 +113,7 @@ namespace DalneTec.Processors.CustomTag
             // Assigning the property to itself makes the settings object see a change and persist
             // the configuration.
             _settings.UserDataConfiguration = _settings.UserDataConfiguration;
-            _settings.UserDataConfiguration.OnConfigurationChanged(userDataItem, UserDataChangeType.Added);
+            _settings.UserDataConfiguration.OnConfigurationChanged(userDataItem, UserDataChangeType.Add);
         }
 
         public void RemoveTagFromTagStore(UserDataItem userDataItem)
@@ -133,7 +133,7 @@ namespace DalneTec.Processors.CustomTag
             }
             _settings.UserDataConfiguration.RemoveUserDataItem(userDataItem);
             _settings.UserDataConfiguration = _settings.UserDataConfiguration;
-            _settings.UserDataConfiguration.OnConfigurationChanged(userDataItem, UserDataChangeType.Removed);
+            _settings.UserDataConfiguration.OnConfigurationChanged(userDataItem, UserDataChangeType.Remove);
         }
 
         public bool CheckForDuplicateName(string name)

@@ -44,7 +44,7 @@ public class DataLogService : IDisposable
 
         if (_settings.DataManagementSettings.UseDatabase)
         {
-            _dataLogger = _dataBaseService.GetLoggingDBInstance(StorageType.Database.ToString());
+            _dataLogger = _dataBaseService.GetLoggingDBInstance(StorageType.SQLServer.ToString());
         }
 
         _logProcesses = new List<LogProcessBase>();
@@ -145,16 +145,16 @@ public class DataLogService : IDisposable
             var useDBChanged = _settings.DataManagementSettings.UseDatabase;
             if (useDBChanged)
             {
-                _dataLogger = _dataBaseService.GetLoggingDBInstance(StorageType.Database.ToString());
+                _dataLogger = _dataBaseService.GetLoggingDBInstance(StorageType.SQLServer.ToString());
             }
             if (!useDBChanged)
             {
                 foreach (var process in _logProcesses)
                 {
                     var storage = process.LogSettings.LogStorageConfiguration;
-                    if (storage.LogStorage == LogStorageType.Database)
+                    if (storage.LogStorage == LogStorageType.DatabaseStorage)
                     {
-                        storage.LogStorage = LogStorageType.File;
+                        storage.LogStorage = LogStorageType.FileStorage;
                         storage.FileType = "CSV";
                         storage.FilePath = _settings.DataManagementSettings.RecordingPath;
                         process.UpdateSettings();

@@ -259,10 +259,10 @@ namespace DalneTec.Processors.Logging
         /// </summary>
         protected void InitializeStorage()
         {
-            if (_logSettings.LogStorageConfiguration.LogStorage == LogStorageType.File)
+            if (_logSettings.LogStorageConfiguration.LogStorage == LogStorageType.FileStorage)
             {
                 _storageSubType = _logSettings.LogStorageConfiguration.FileType;
-                if (_logSettings.LogMode == LogType.Alarm)
+                if (_logSettings.LogMode == LogType.Alarmed)
                 {
                     // Alarm mode always uses the alarm CSV writer, whatever file type is
                     // configured.
@@ -285,7 +285,7 @@ namespace DalneTec.Processors.Logging
             }
             else
             {
-                _storageSubType = StorageType.MSSQL.ToString();
+                _storageSubType = StorageType.SQLServer.ToString();
                 _dataLogger = _dataBaseService.GetLoggingDBInstance(_storageSubType);
             }
         }
@@ -314,7 +314,7 @@ namespace DalneTec.Processors.Logging
                 {
                     isSettingsChanged = true;
                 }
-                if (_logSettings.LogStorageConfiguration.LogStorage == LogStorageType.File)
+                if (_logSettings.LogStorageConfiguration.LogStorage == LogStorageType.FileStorage)
                 {
                     // In alarm mode _storageSubType is "AlarmCSV", which differs from the file
                     // type, so this check always reports a change.
@@ -323,9 +323,9 @@ namespace DalneTec.Processors.Logging
                         isSettingsChanged = true;
                     }
                 }
-                if (_logSettings.LogStorageConfiguration.LogStorage == LogStorageType.DB)
+                if (_logSettings.LogStorageConfiguration.LogStorage == LogStorageType.DatabaseStorage)
                 {
-                    if (_storageSubType != StorageType.MSSQL.ToString())
+                    if (_storageSubType != StorageType.SQLServer.ToString())
                     {
                         isSettingsChanged = true;
                     }
@@ -543,11 +543,11 @@ namespace DalneTec.Processors.Logging
                         {
                              tagValue = _tagStore.ReadTagValue<object>(tag);
                         }
-                        if (tagValue != null && _logSettings.LogMode == LogType.Alarm)
+                        if (tagValue != null && _logSettings.LogMode == LogType.Alarmed)
                         {
                             // Adding for alarm log
                             TimedDouble tagValueAlarm = (TimedDouble)tagValue;
-                            AlarmStatus alarmStatus = tagValueAlarm.AlarmStatus ?? AlarmStatus.NoAlarm;
+                            AlarmStatus alarmStatus = tagValueAlarm.AlarmStatus ?? AlarmStatus.Normal;
                             if (ShouldLogAlarm(alarmStatus))
                             {
                                 AddLogDataToQueue(tag, tagValue);
@@ -654,7 +654,7 @@ namespace DalneTec.Processors.Logging
                     return true;
 
                 default:
-                    return !_logSettings.IsAlarmLoggingOnly && alarmStatus is not AlarmStatus.NoAlarm;
+                    return !_logSettings.IsAlarmLoggingOnly && alarmStatus is not AlarmStatus.Normal;
             }
         }
 

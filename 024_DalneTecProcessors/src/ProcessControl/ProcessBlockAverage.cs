@@ -19,7 +19,7 @@ internal sealed class ProcessBlockAverage : ProcessBlock
 
     #region Overrides
 
-    internal override ProcessFunctionTypes BlockFunction => ProcessFunctionTypes.Average;
+    internal override ProcessFunctionTypes BlockFunction => ProcessFunctionTypes.Averaging;
 
     internal override void ProcessNewInputValue(double input)
     {

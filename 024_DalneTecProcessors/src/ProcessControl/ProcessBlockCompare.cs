@@ -37,13 +37,13 @@ internal sealed class ProcessBlockCompare : ProcessBlock
 
         switch (_settings.ThresholdSettings.Mode)
         {
-            case ThresholdModes.High:
+            case ThresholdModes.IsAbove:
                 result = _inputValue > _settings.ThresholdSettings.Level;
                 break;
-            case ThresholdModes.Low:
+            case ThresholdModes.IsBelow:
                 result = _inputValue < _settings.ThresholdSettings.Level;
                 break;
-            case ThresholdModes.Range:
+            case ThresholdModes.IsBetween:
                 // Range mode is exclusive at both ends, so a value equal to either threshold gives
                 // false.
                 result = _inputValue > _settings.ThresholdSettings.LowerThreshold &&

@@ -20,7 +20,7 @@ namespace DalneTec.Processors.ProcessControl
         #endregion Constructors
 
         #region Properties
-        internal override ProcessFunctionTypes BlockFunction => ProcessFunctionTypes.Meltmaster;
+        internal override ProcessFunctionTypes BlockFunction => ProcessFunctionTypes.MeltMaster;
         #endregion Properties
 
         #region Private Members

@@ -12,7 +12,7 @@ namespace DalneTec.Processors.ProcessControl
         {
         }
 
-        internal override ProcessFunctionTypes BlockFunction => ProcessFunctionTypes.PeakPick;
+        internal override ProcessFunctionTypes BlockFunction => ProcessFunctionTypes.PeakPicking;
 
         internal override void ProcessNewInputValue(double input)
         {

@@ -16,7 +16,7 @@ namespace DalneTec.Processors.ProcessControl
         {
         }
 
-        internal override ProcessFunctionTypes BlockFunction => ProcessFunctionTypes.PeakSample;
+        internal override ProcessFunctionTypes BlockFunction => ProcessFunctionTypes.PeakSampling;
 
         internal override void ProcessNewInputValue(double input)
         {

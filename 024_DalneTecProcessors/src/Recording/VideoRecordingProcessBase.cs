@@ -13,6 +13,7 @@ using DalneTec.Common;
 using DalneTec.Common.Enumerations;
 using DalneTec.Common.Imaging;
 using DalneTec.Common.Recording;
+using DalneTec.DALTATO.Common.Recording;
 using DalneTec.Common.Roi;
 using DalneTec.Common.Settings;
 using DalneTec.Common.TemperatureProcessing;

@@ -54,7 +54,7 @@ namespace DalneTec.Processors.Triggers
             // The store notifies every tag; only the configured source tag is evaluated.
             if (tag.Id == _triggerSettings.Source)
             {
-                if (_triggerSettings.Condition == TriggerCondition.Variance)
+                if (_triggerSettings.Condition == TriggerCondition.ValueChanged)
                 {
                     // Detect Variation from last data
                     if (tag.DataType == typeof(bool))
@@ -100,17 +100,17 @@ namespace DalneTec.Processors.Triggers
         // Check the Condition - Boolean
         private bool IsTriggerActive(bool tagValue)
         {
-            if (_triggerSettings.Condition == TriggerCondition.Equal)
+            if (_triggerSettings.Condition == TriggerCondition.EqualsTo)
             {
                 // Equal Type
                 return tagValue == _triggerSettings.BoolValue;
             }
-            else if (_triggerSettings.Condition == TriggerCondition.NotEqual)
+            else if (_triggerSettings.Condition == TriggerCondition.NotEqualTo)
             {
                 // Not Equal Type
                 return tagValue != _triggerSettings.BoolValue;
             }
-            else if (_triggerSettings.Condition == TriggerCondition.Variance)
+            else if (_triggerSettings.Condition == TriggerCondition.ValueChanged)
             {
                 // Variation Type
                 return tagValue != _lastBoolValue;
@@ -125,21 +125,21 @@ namespace DalneTec.Processors.Triggers
         {
             switch (_triggerSettings.Condition)
             {
-                case TriggerCondition.Higher:
+                case TriggerCondition.HighThreshold:
                     return tagValue > _triggerSettings.HighThreshold;
 
-                case TriggerCondition.Lower:
+                case TriggerCondition.LowThreshold:
                     return tagValue < _triggerSettings.LowThreshold;
 
-                case TriggerCondition.Between:
+                case TriggerCondition.InsideRange:
                     // Between includes both limits, while NotBetween excludes them, so the two are
                     // exact complements.
                     return tagValue >= _triggerSettings.LowThreshold && tagValue <= _triggerSettings.HighThreshold;
 
-                case TriggerCondition.NotBetween:
+                case TriggerCondition.OutsideRange:
                     return tagValue < _triggerSettings.LowThreshold || tagValue > _triggerSettings.HighThreshold;
 
-                case TriggerCondition.Variance:
+                case TriggerCondition.ValueChanged:
                     // Only reached after a previous value exists; a change above 0.001 counts as
                     // variation.
                     return Math.Abs(tagValue - _lastDoubleValue!.Value) > 0.001;

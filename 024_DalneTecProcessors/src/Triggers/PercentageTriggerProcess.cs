@@ -99,23 +99,23 @@ namespace DalneTec.Processors.Triggers
                     switch (_triggerSettings.Condition)
                     {
                         // Unlike the conditional trigger, Between here excludes both limits.
-                        case TriggerCondition.Between:
+                        case TriggerCondition.InsideRange:
                             // Count for Between
                             predicate = (x) => x > lowThresholdDK && x < highThresholdDK;
                             break;
 
-                        case TriggerCondition.NotBetween:
+                        case TriggerCondition.OutsideRange:
                             // Count for Not Between
                             predicate = (x) => x < lowThresholdDK || x > highThresholdDK;
                             break;
 
-                        case TriggerCondition.Lower:
+                        case TriggerCondition.LowThreshold:
                             // Count for Lower
                             predicate = (x) => x < lowThresholdDK;
                             break;
 
                         // Any condition other than the three above counts as Higher.
-                        case TriggerCondition.Higher:
+                        case TriggerCondition.HighThreshold:
                         default:
                             // Count for Higher
                             predicate = (x) => x > highThresholdDK;

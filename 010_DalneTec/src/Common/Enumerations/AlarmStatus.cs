@@ -23,5 +23,13 @@ public enum AlarmStatus
     /// <summary>
     /// The low alarm
     /// </summary>
-    LowAlarm = 4
+    LowAlarm = 4,
+    /// <summary>
+    /// A warning that has cleared
+    /// </summary>
+    WarningCleared = 5,
+    /// <summary>
+    /// An alarm that has cleared
+    /// </summary>
+    CriticalCleared = 6
 }

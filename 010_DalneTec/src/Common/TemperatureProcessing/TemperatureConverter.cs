@@ -29,7 +29,7 @@ namespace DalneTec.Common.TemperatureProcessing
         public static double ConvertFahrenheitToCelsius(double fahrenheit, bool isOffset = false) =>
             isOffset ? fahrenheit / 1.8 : (fahrenheit - 32) / 1.8;
 
-        public static double ConvertValue(double value, TemperatureUnits sourceUnit, TemperatureUnits targetUnit, bool isOffset)
+        public static double ConvertValue(double value, TemperatureUnits sourceUnit, TemperatureUnits targetUnit, bool isOffset = false)
         {
             if (sourceUnit == targetUnit)
                 return value;
