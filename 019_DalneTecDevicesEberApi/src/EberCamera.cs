@@ -132,7 +132,7 @@ namespace DalneTec.Devices.Eber.Api
         }
         public override double[] GetTemperatureRange()
         {
-            var ret = new[] { _settings.Calibration.MinTempC, _settings.Calibration.MaxTempC };
+            var ret = new double[] { _settings.Calibration.MinTempC, _settings.Calibration.MaxTempC };
             _cameraMinTempRangeC = ret[0];
             _cameraMaxTempRangeC = ret[1];
             return ret;
@@ -383,7 +383,7 @@ namespace DalneTec.Devices.Eber.Api
                         !ValidateCalDateFromInstrument(_settings.Calibration.CalibrationDate)
                     )
                     {
-                        this.TagCreator?.UpdateTag(new TagId(TagIdPrefix, nameof(CommsSettings.ConnectionStatus)), _connectionStatus.ToString());
+                        this.TagCreator?.UpdateTag(new TagId(TagIdPrefix, nameof(DeviceLevel1Enumerations.ConnectionStatus)), _connectionStatus.ToString());
 
                         // load calibration from device nvm
                         var calData = ReadCalibrationData(-1);

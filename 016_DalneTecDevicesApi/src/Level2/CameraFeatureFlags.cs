@@ -13,5 +13,7 @@ public enum CameraFeatureFlags
     Borescope = 1,
     RetractIndicator = 2,
     ThermocoupleTemperature = 4,
-    OnCameraProfiles = 8
+    OnCameraProfiles = 8,
+    HasThermocoupleAlarm = 16,
+    HasRetractableThermocouple = 32
 }

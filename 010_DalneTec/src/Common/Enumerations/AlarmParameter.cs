@@ -27,4 +27,6 @@ public enum AlarmParameter
     /// </summary>
     [LocalizableDescription("Min", typeof(CommonStrings))]
     Min = 2,
+
+    Temperature = 3,
 }

@@ -83,6 +83,28 @@ namespace DalneTec.Common.Enumerations
 		/// <summary>
 		/// The Bel HyperCam model, the subtype its discovery reports.
 		/// </summary>
-		HyperCam = 61
+		HyperCam = 61,
+
+		/// <summary>
+		/// NIR cameras whose calibration is a text label (Ftie1000 format); Eber is the Basler
+		/// scout camera of this kind.
+		/// </summary>
+		CAM2K = 20,
+		Nirvana = CAM2K,
+		Eber = CAM2K,
+
+		/// <summary>
+		/// NIR cameras whose calibration is a binary block read from the camera.
+		/// </summary>
+		CAM2K_UVEXT = 21,
+		NirvanaPv2 = CAM2K_UVEXT,
+		Eber_klsvn = CAM2K_UVEXT,
+
+		/// <summary>
+		/// The 656x492 NIR camera, named so by its binary calibration block.
+		/// </summary>
+		SmartEyeNIR = 22,
+		NirvanaSCL = SmartEyeNIR,
+		AlsaVio = SmartEyeNIR
 	}
 }

@@ -6,5 +6,8 @@ namespace DalneTec.Common.Enumerations;
 public enum ExposureMode
 {
     Auto,
-    Manual
+    Manual,
+    AutoExposure,
+    AutoExposureManaged,
+    FixedExposure
 }

@@ -6,5 +6,6 @@ namespace DalneTec.Common.Enumerations;
 public enum Ftie1000ScaleShapeFilters
 {
     Standard,
-    Borescope
+    Borescope,
+    GreaterThan1pt6
 }

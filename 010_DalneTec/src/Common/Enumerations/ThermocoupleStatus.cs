@@ -9,5 +9,10 @@ public enum ThermocoupleStatus
     Warning,
     Alarm,
     Fail,
-    NotUsed
+    NotUsed,
+    NoThermocouple,
+    NoAlarmPresent,
+    Deployed,
+    Retracted,
+    ProtectionMode
 }
