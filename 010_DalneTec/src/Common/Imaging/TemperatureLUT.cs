@@ -8,13 +8,12 @@ namespace DalneTec.Common.Imaging
 {
     /// <summary>
     /// Look-up table from every 16-bit raw value to a temperature in deci-Kelvin, for one
-    /// emissivity and background. With the background mode off or disabled no background is
-    /// corrected; the internal and ambient modes take the ambient (camera) temperature as the
-    /// background.
+    /// emissivity, background and ambient (camera) temperature.
     /// </summary>
     public class TemperatureLUT
     {
         private const int LutSize = ushort.MaxValue + 1;
+        private const double KelvinZeroDeciK = 2731.5;
 
         public TemperatureLUT(TemperatureCorrection correction, double emissivity, double backgroundTemperatureC,
             BackgroundMode backgroundMode, double ambientTemperatureC)
@@ -30,16 +29,11 @@ namespace DalneTec.Common.Imaging
         public void InvalidateCacheNow(double emissivity, double backgroundTemperatureC, BackgroundMode backgroundMode,
             double ambientTemperatureC)
         {
-            double? backgroundC = backgroundMode switch
-            {
-                BackgroundMode.Off or BackgroundMode.Disabled => null,
-                BackgroundMode.Internal or BackgroundMode.AutoWithAmbient or BackgroundMode.UseAmbientAsBackground => ambientTemperatureC,
-                _ => backgroundTemperatureC
-            };
-
+            var backgrounddK = backgroundTemperatureC * 10 + KelvinZeroDeciK;
+            var ambientdK = ambientTemperatureC * 10 + KelvinZeroDeciK;
             var lut = new ushort[LutSize];
             for (var raw = 0; raw < LutSize; raw++)
-                lut[raw] = (ushort)Math.Clamp(Math.Round(Correction.GetTemperaturedK(raw, emissivity, backgroundC)), 0, ushort.MaxValue);
+                lut[raw] = Correction.RawToTemperaturedK(raw, emissivity, backgrounddK, backgroundMode, ambientdK, 1.0);
             LUT = lut;
         }
 

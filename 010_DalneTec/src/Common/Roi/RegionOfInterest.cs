@@ -65,9 +65,9 @@ namespace DalneTec.Common.Roi
         public float ExternalTemperature { get; set; }
 
         public bool IsCorrectionHighThreshold { get; set; }
-        public double CorrectionHighThresholdC { get; set; }
+        public int CorrectionHighThresholdC { get; set; }
         public bool IsCorrectionLowThreshold { get; set; }
-        public double CorrectionLowThresholdC { get; set; }
+        public int CorrectionLowThresholdC { get; set; }
         public bool IsLevelTemperatureEnabled { get; set; }
         public double LevelTemperatureC { get; set; }
 
@@ -264,9 +264,9 @@ namespace DalneTec.Common.Roi
                 RoiBackgroundReferenceId = Text("RoiBackgroundReferenceId"),
                 RoiBackgroundReferenceTagId = Tag("RoiBackgroundReferenceTagId"),
                 IsCorrectionHighThreshold = (bool)element.Element("IsCorrectionHighThreshold"),
-                CorrectionHighThresholdC = (double)element.Element("CorrectionHighThresholdC"),
+                CorrectionHighThresholdC = (int)element.Element("CorrectionHighThresholdC"),
                 IsCorrectionLowThreshold = (bool)element.Element("IsCorrectionLowThreshold"),
-                CorrectionLowThresholdC = (double)element.Element("CorrectionLowThresholdC"),
+                CorrectionLowThresholdC = (int)element.Element("CorrectionLowThresholdC"),
                 IsLevelTemperatureEnabled = (bool)element.Element("IsLevelTemperatureEnabled"),
                 LevelTemperatureC = (double)element.Element("LevelTemperatureC")
             };

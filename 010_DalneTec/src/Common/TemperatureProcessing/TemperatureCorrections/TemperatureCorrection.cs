@@ -1,3 +1,6 @@
+using System;
+using DalneTec.Common.Enumerations;
+
 namespace DalneTec.Common.TemperatureProcessing.TemperatureCorrections;
 
 /// <summary>
@@ -43,21 +46,30 @@ public abstract class TemperatureCorrection
     }
 
     /// <summary>
-    /// The object temperature in deci-Kelvin for a raw value, seen with the given emissivity, with
-    /// the background at the given temperature, or with no background correction when null.
+    /// The object temperature in deci-Kelvin for a raw value, seen with the given emissivity
+    /// through a window of the given transmission. With the background mode off or disabled no
+    /// background is corrected; the internal and ambient modes take the ambient temperature as the
+    /// background, the other modes the background temperature.
     /// </summary>
-    public double GetTemperaturedK(int rawValue, double emissivity, double? backgroundTemperatureC)
+    public ushort RawToTemperaturedK(int rawValue, double emissivity, double backgroundTemperaturedK,
+        BackgroundMode backgroundMode, double ambientTemperaturedK, double transmission)
     {
         // The brightness that reached the instrument, before its own corrections.
         var brightness = RawEmissivity * RawToBrightness(rawValue);
         if (RawIsBackgroundCorrected)
             brightness += (1 - RawEmissivity) * TemperaturedKToBrightness(RawBackgroundTemperaturedK);
-        brightness /= RawWindowCorrection;
+        brightness /= RawWindowCorrection * transmission;
 
-        if (backgroundTemperatureC.HasValue)
-            brightness -= (1 - emissivity) * TemperaturedKToBrightness(backgroundTemperatureC.Value * 10 + KelvinZeroDeciK);
+        double? backgrounddK = backgroundMode switch
+        {
+            BackgroundMode.Off or BackgroundMode.Disabled => null,
+            BackgroundMode.Internal or BackgroundMode.AutoWithAmbient or BackgroundMode.UseAmbientAsBackground => ambientTemperaturedK,
+            _ => backgroundTemperaturedK
+        };
+        if (backgrounddK.HasValue)
+            brightness -= (1 - emissivity) * TemperaturedKToBrightness(backgrounddK.Value);
 
-        return BrightnessToTemperaturedK(brightness / emissivity);
+        return (ushort)Math.Clamp(Math.Round(BrightnessToTemperaturedK(brightness / emissivity)), 0, ushort.MaxValue);
     }
 
     /// <summary>
