@@ -34,7 +34,7 @@ namespace DalneTec.Devices.CameraSimulator.Api
             {
                 var listSupportedDevices = new List<SupportedDevice>
                 {
-                    new SupportedDevice(DeviceCategory.CcvCamera, "CameraSimulator",
+                    new SupportedDevice(DeviceLevel1Enumerations.DeviceCategory.CcvCamera, "CameraSimulator",
                         Cameras.CameraSimulator.ToString(), Cameras.CameraSimulator.ToFriendlyString())
                 };
 

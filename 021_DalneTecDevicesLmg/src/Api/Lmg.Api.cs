@@ -1,5 +1,4 @@
 using DalneTec.Devices.Api;
-using DalneTec.Devices.Api.Common;
 using DalneTec.Devices.Api.Level1;
 using DalneTec.Devices.Lmg;
 using System;
