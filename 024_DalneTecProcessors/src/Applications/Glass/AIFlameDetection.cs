@@ -69,7 +69,7 @@ namespace DalneTec.Processors.Applications.Glass
       if (frameWidth == 0 || frameHeight == 0)
       {
         ErrorLogService.Error(GetType(), $"Inside FlameDetection, framewidth and frameheight is 0, ImageFrame.MetaData.FrameWidth is 0.", "FlameDetection");
-        return (false, GlassFlameDirection.Neither);
+        return (false, GlassFlameDirection.None);
       }
 
       // Preprocessing reads the frame as a full width-by-height grid, so a shorter or longer pixel
@@ -77,7 +77,7 @@ namespace DalneTec.Processors.Applications.Glass
       if (imageFrame.FrameData.DeciKValues.Length != (frameHeight * frameWidth))
       {
         ErrorLogService.Error(GetType(), "Inside FlameDetection, imageFrame.FrameData.DeciKValues.Length != FrameHeight * FrameWidth", "FlameDetection");
-        return (false, GlassFlameDirection.Neither);
+        return (false, GlassFlameDirection.None);
       }
       
       Stopwatch clock = Stopwatch.StartNew();

@@ -125,7 +125,7 @@ namespace DalneTec.Processors.Applications.Glass
                         SetResolution(imageFrame.MetaData.FrameWidth, imageFrame.MetaData.FrameHeight);
                     }
 
-                    if (_furnaceSettings.FlameFilterMode == GlassFlameFilterMode.PixelFilter)
+                    if (_furnaceSettings.FlameFilterMode == GlassFlameFilterMode.Pixel)
                     {
                         ApplyPixelFilter(imageFrame);
                     }
@@ -144,7 +144,7 @@ namespace DalneTec.Processors.Applications.Glass
 
         public bool UsesLockedBuffers
         {
-            get { return _furnaceSettings.FlameFilterMode == GlassFlameFilterMode.PixelFilter; }
+            get { return _furnaceSettings.FlameFilterMode == GlassFlameFilterMode.Pixel; }
         }
 
         public bool PubliclyVisible
@@ -272,16 +272,16 @@ namespace DalneTec.Processors.Applications.Glass
                 GlassFlameDirection detectedFlameStatus = DetectFlames(currentFrame);
                 _flameDirStatus.Add(detectedFlameStatus);
 
-                if (_furnaceSettings.FlameDetectionType != GlassFlameDetectionType.IoFlameDetection)
+                if (_furnaceSettings.FlameDetectionType != GlassFlameDetectionType.IO)
                 {
                     UpdateTags(detectedFlameStatus);
                 }
 
-                if (detectedFlameStatus == GlassFlameDirection.NoFlame || !_processorInitialised)
+                if (detectedFlameStatus == GlassFlameDirection.None || !_processorInitialised)
                 {
                     for (var i = 0; i < _flameDirStatus.Count; i++)
                     {
-                        if (_flameDirStatus[i] == GlassFlameDirection.NoFlame)
+                        if (_flameDirStatus[i] == GlassFlameDirection.None)
                         {
                             inactiveCounter++;
                         }
@@ -300,11 +300,11 @@ namespace DalneTec.Processors.Applications.Glass
                             _flameReversed = true;
                             if (_leftFlameCounter > _rightFlameCounter)
                             {
-                                ReversalFlameDirection = GlassFlameDirection.LeftFlame;
+                                ReversalFlameDirection = GlassFlameDirection.Left;
                             }
                             else if (_rightFlameCounter > _leftFlameCounter)
                             {
-                                ReversalFlameDirection = GlassFlameDirection.RightFlame;
+                                ReversalFlameDirection = GlassFlameDirection.Right;
                             }
                             else
                             {
@@ -362,7 +362,7 @@ namespace DalneTec.Processors.Applications.Glass
                     _flameReversed = false;
                     _flameDelay.Restart();
                     _flameStatus = FlameStatus.Flame;
-                    if (detectedFlameStatus == GlassFlameDirection.LeftFlame)
+                    if (detectedFlameStatus == GlassFlameDirection.Left)
                     {
                         _leftFlameCounter++;
                     }
@@ -380,21 +380,21 @@ namespace DalneTec.Processors.Applications.Glass
 
         private GlassFlameDirection DetectFlames(ImageFrame currentFrame)
         {
-            if (_furnaceSettings.FlameDetectionType == GlassFlameDetectionType.IoFlameDetection)
+            if (_furnaceSettings.FlameDetectionType == GlassFlameDetectionType.IO)
             {
                 // In IO mode the flame tags are inputs from the plant, not outputs, which is why
                 // ApplyFrameFilter does not write them in this mode. Left is checked first.
                 if (_tagStore.ReadTagValue<bool>(_leftFlameTagId))
                 {
-                    return GlassFlameDirection.LeftFlame;
+                    return GlassFlameDirection.Left;
                 }
 
                 if (_tagStore.ReadTagValue<bool>(_rightFlameTagId))
                 {
-                    return GlassFlameDirection.RightFlame;
+                    return GlassFlameDirection.Right;
                 }
             }
-            else if (_furnaceSettings.FlameDetectionType == GlassFlameDetectionType.AIFlameDetection &&
+            else if (_furnaceSettings.FlameDetectionType == GlassFlameDetectionType.Auto_AI &&
                     _flameDetectionAI != null)
             {
                 if (currentFrame != null)
@@ -408,16 +408,16 @@ namespace DalneTec.Processors.Applications.Glass
 
                         // With LeftToRight flow the model's left and right are swapped to match
                         // the furnace sides; other flow directions keep the model's answer.
-                        if (flameDirection == GlassFlameDirection.LeftFlame)
+                        if (flameDirection == GlassFlameDirection.Left)
                         {
-                            flameDirection = _furnaceSettings.FlowDirection == GlassFlowDirection.LeftToRight
-                                        ? GlassFlameDirection.RightFlame
+                            flameDirection = _furnaceSettings.FlowDirection == GlassFlowDirection.Towards
+                                        ? GlassFlameDirection.Right
                                         : flameDirection;
                         }
-                        else if (flameDirection == GlassFlameDirection.RightFlame)
+                        else if (flameDirection == GlassFlameDirection.Right)
                         {
-                            flameDirection = _furnaceSettings.FlowDirection == GlassFlowDirection.LeftToRight
-                                        ? GlassFlameDirection.LeftFlame
+                            flameDirection = _furnaceSettings.FlowDirection == GlassFlowDirection.Towards
+                                        ? GlassFlameDirection.Left
                                         : flameDirection;
                         }
 
@@ -433,16 +433,16 @@ namespace DalneTec.Processors.Applications.Glass
                 // LeftFlame.
                 if (AreFlamesInArea(currentFrame, _leftFlameArea, _furnaceSettings.FlameFilterThreshold))
                 {
-                    return GlassFlameDirection.LeftFlame;
+                    return GlassFlameDirection.Left;
                 }
 
                 if (AreFlamesInArea(currentFrame, _rightFlameArea, _furnaceSettings.FlameFilterThreshold))
                 {
-                    return GlassFlameDirection.RightFlame;
+                    return GlassFlameDirection.Right;
                 }
             }
 
-            return GlassFlameDirection.NoFlame;
+            return GlassFlameDirection.None;
         }
 
         private bool AreFlamesInArea(ImageFrame currentFrame, Rect flameArea, int flameThreshold)
@@ -505,7 +505,7 @@ namespace DalneTec.Processors.Applications.Glass
                 InitializeCamera();
                 ApplyFlameAreaRotation();
 
-                if (_furnaceSettings.FlameFilterMode == GlassFlameFilterMode.FrameFilter)
+                if (_furnaceSettings.FlameFilterMode == GlassFlameFilterMode.Frame)
                 {
                     _flameDelay.Start();
                 }
@@ -661,9 +661,9 @@ namespace DalneTec.Processors.Applications.Glass
 
         private void UpdateTags(GlassFlameDirection direction)
         {
-            _tagCreator.UpdateTag(_leftFlameTagId, direction == GlassFlameDirection.LeftFlame);
-            _tagCreator.UpdateTag(_rightFlameTagId, direction == GlassFlameDirection.RightFlame);
-            _tagCreator.UpdateTag(_reversalTagId, direction == GlassFlameDirection.NoFlame);
+            _tagCreator.UpdateTag(_leftFlameTagId, direction == GlassFlameDirection.Left);
+            _tagCreator.UpdateTag(_rightFlameTagId, direction == GlassFlameDirection.Right);
+            _tagCreator.UpdateTag(_reversalTagId, direction == GlassFlameDirection.None);
         }
 
         #region Event handlers
