@@ -9,10 +9,12 @@ using System.Threading;
 using System.Xml.Linq;
 using DalneTec.Common;
 using DalneTec.Common.Settings;
+using DalneTec.Common.TemperatureProcessing;
 using DalneTec.DALTATO.Common;
 using DalneTec.DALTATO.Common.EntityDataModel;
 using DalneTec.Tags;
 using CommonServiceLocator;
+using TagDataContext = DalneTec.Common.Enumerations.TagDataContext;
 
 namespace DalneTec.DataLoggers.FileDataLogger
 {

@@ -15,5 +15,9 @@ public enum TagDataContext
     Percent,
     SelectFromUIAndAlarm,
     ForRead,
-    DoNotSave
+    DoNotSave,
+    /// <summary>
+    /// No context: the value is taken as it is.
+    /// </summary>
+    None = Unknown
 }
