@@ -1,8 +1,10 @@
+using System.Globalization;
 using System.IO;
 using System.Net;
 using System.Runtime.CompilerServices;
 using System.Xml.Linq;
 using System.Runtime.Serialization;
+using System.Security.Cryptography;
 using System.Xml;
 using DalneTec.Common.Enumerations;
 using DalneTec.Common.Licensing;
@@ -213,6 +215,51 @@ public abstract class SettingsBase
     public string InsertSettingColumns => "SettingName,Settings";
 
     public string InsertSettingValues => "@settingName,@settings";
+
+    public LicenseSettings LicenseSettings
+    {
+        get => Get(() => new LicenseSettings());
+        set => Set(value);
+    }
+
+    /// <summary>
+    /// The machine key pair is kept by the operating system under the product's name and made on
+    /// first use; the licence server's public key is the stored "PublicServerKey" blob, if any.
+    /// Both are null where there is no Windows key store.
+    /// </summary>
+    public MachineSettings MachineSettings
+    {
+        get
+        {
+            if (!OperatingSystem.IsWindows())
+            {
+                return new MachineSettings(null, null);
+            }
+            var keyName = "DalneTec" + ProductCode;
+            var machineKey = CngKey.Exists(keyName, CngProvider.MicrosoftSoftwareKeyStorageProvider, CngKeyOpenOptions.MachineKey)
+                ? CngKey.Open(keyName, CngProvider.MicrosoftSoftwareKeyStorageProvider, CngKeyOpenOptions.MachineKey)
+                : CngKey.Create(CngAlgorithm.ECDiffieHellmanP256, keyName,
+                    new CngKeyCreationParameters { KeyCreationOptions = CngKeyCreationOptions.MachineKey, ExportPolicy = CngExportPolicies.AllowPlaintextExport });
+            var serverKey = Read("PublicServerKey");
+            return new MachineSettings(machineKey,
+                serverKey == null ? null : CngKey.Import(Convert.FromBase64String(serverKey.Trim()), CngKeyBlobFormat.EccPublicBlob));
+        }
+    }
+
+    /// <summary>
+    /// The number of devices allowed when no valid licence says otherwise.
+    /// </summary>
+    public int NumberOfDevices => DefaultNumberOfDevicesOnTrialMode();
+
+    /// <summary>
+    /// English, and each culture whose translated resources are installed beside the program:
+    /// culture name and native name.
+    /// </summary>
+    public IEnumerable<Tuple<string, string>> SupportedLanguages =>
+        new[] { CultureInfo.GetCultureInfo("en-GB") }
+            .Concat(CultureInfo.GetCultures(CultureTypes.AllCultures).Where(x => x.Name.Length > 0
+                && File.Exists(Path.Combine(AppContext.BaseDirectory, x.Name, "DalneTec.UI.Wpf.resources.dll"))))
+            .Select(x => Tuple.Create(x.Name, x.NativeName));
 
     public IEnumerable<string> SupportedDevices => DefaultSupportedDevices();
 
