@@ -7,7 +7,7 @@ namespace DalneTec.Common
     /// <summary>
     /// The Windows multimedia timer (winmm): raises Tick every Period milliseconds, or once in
     /// one-shot mode, with a precision of Resolution milliseconds. Tick is raised on a thread of
-    /// the timer.
+    /// the timer. Where winmm does not exist (not Windows), a thread-pool timer raises Tick.
     /// </summary>
     public sealed class MultiMediaTimer : IDisposable
     {
@@ -24,6 +24,7 @@ namespace DalneTec.Common
 
         private readonly TimeProc _timeProc;
         private int _timerId;
+        private System.Threading.Timer _poolTimer;
 
         public MultiMediaTimer()
         {
@@ -39,12 +40,19 @@ namespace DalneTec.Common
 
         public int Resolution { get; set; } = 1;
 
-        public bool IsRunning => _timerId != 0;
+        public bool IsRunning => _timerId != 0 || _poolTimer != null;
 
         public void Start()
         {
             if (IsRunning)
                 return;
+
+            if (!OperatingSystem.IsWindows())
+            {
+                _poolTimer = new System.Threading.Timer(_ => Tick?.Invoke(this, EventArgs.Empty), null, Period,
+                    Mode == TimerMode.Periodic ? Period : System.Threading.Timeout.Infinite);
+                return;
+            }
 
             var caps = new TimerCaps();
             timeGetDevCaps(ref caps, Marshal.SizeOf(caps));
@@ -58,6 +66,13 @@ namespace DalneTec.Common
         {
             if (!IsRunning)
                 return;
+
+            if (_poolTimer != null)
+            {
+                _poolTimer.Dispose();
+                _poolTimer = null;
+                return;
+            }
 
             timeKillEvent(_timerId);
             _timerId = 0;
