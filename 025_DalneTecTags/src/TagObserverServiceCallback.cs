@@ -8,8 +8,7 @@ namespace DalneTec.Tags
     /// on worker threads, never on the UI thread.
     /// </summary>
     [CallbackBehavior(ConcurrencyMode = ConcurrencyMode.Multiple,
-                      UseSynchronizationContext = false,
-                      IncludeExceptionDetailInFaults = true)]
+                      UseSynchronizationContext = false)]
     internal class TagObserverServiceCallback : ITagServerCallback
     {
         private ObservedTagDataChangedDelegate _tagDataChangedHandler;

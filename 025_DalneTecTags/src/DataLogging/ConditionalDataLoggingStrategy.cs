@@ -278,7 +278,7 @@ namespace DalneTec.Tags.DataLogging
                 //just clear out de-queued items
             }
 
-            if (_loggingGroupConfiguration.StrategyConfiguration.StrategyType == DataLoggingStrategyEnum.Condition)
+            if (_loggingGroupConfiguration.StrategyConfiguration.StrategyType == DataLoggingStrategyEnum.Conditional)
             {
                 IsConditionalLogging = true;
                 _conditionId = _loggingGroupConfiguration.StrategyConfiguration.ConditionID;
@@ -301,7 +301,7 @@ namespace DalneTec.Tags.DataLogging
             }
             else
             {
-                _settings.DataManagementSettings.StorageType = DBType.LocalDB.ToString();
+                _settings.DataManagementSettings.StorageType = DBType.SQLServer.ToString();
                 settings = new DataLogSettings( true, 100, 100, _loggingGroupConfiguration.StorageConfiguration.FilePath, 90,
                                 "Archive", false, 200, "", true );
             }
@@ -407,8 +407,24 @@ namespace DalneTec.Tags.DataLogging
 
         private bool CheckCondition( object tagUnconvertedValue )
         {
-            tagUnconvertedValue.ToString();
-            return false;
+            double value = tagUnconvertedValue is TimedDouble timedDouble ? timedDouble.Value : Convert.ToDouble( tagUnconvertedValue );
+            switch (_condition.Condition)
+            {
+                case Common.Enumerations.TriggerCondition.HighThreshold:
+                    return value > _condition.HighThreshold;
+                case Common.Enumerations.TriggerCondition.LowThreshold:
+                    return value < _condition.LowThreshold;
+                case Common.Enumerations.TriggerCondition.InsideRange:
+                    return value >= _condition.LowThreshold && value <= _condition.HighThreshold;
+                case Common.Enumerations.TriggerCondition.OutsideRange:
+                    return value < _condition.LowThreshold || value > _condition.HighThreshold;
+                case Common.Enumerations.TriggerCondition.EqualsTo:
+                    return (value != 0) == _condition.BoolValue;
+                case Common.Enumerations.TriggerCondition.NotEqualTo:
+                    return (value != 0) != _condition.BoolValue;
+                default:
+                    return false;
+            }
         }
 
     }

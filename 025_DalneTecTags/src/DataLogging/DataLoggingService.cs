@@ -59,14 +59,15 @@ namespace DalneTec.Tags.DataLogging
 
             switch (strategyType)
             {
-                // Both conditional kinds share the same strategy class.
-                case DataLoggingStrategyEnum.ConditionalDataLogging:
+                // Conditional and all-data groups share the same strategy class; with no condition it logs
+                // every sample.
+                case DataLoggingStrategyEnum.Conditional:
                     dataLoggingStrategy = new ConditionalDataLoggingStrategy();
                     break;
-                case DataLoggingStrategyEnum.ConditionalCode:
+                case DataLoggingStrategyEnum.AllData:
                     dataLoggingStrategy = new ConditionalDataLoggingStrategy();
                     break;
-                case DataLoggingStrategyEnum.TimeBasedDataLogging:
+                case DataLoggingStrategyEnum.TimeBased:
                     dataLoggingStrategy = new TimeBasedDataLoggingStrategy();
                     break;
                 // Any other strategy type stops construction or the add with a bare exception.

@@ -164,7 +164,7 @@ namespace DalneTec.Tags.DataLogging
             {
                 // Database storage always uses SQLite, and the last argument is true instead of
                 // false.
-                _settings.DataManagementSettings.StorageType = DBType.SQLite.ToString();
+                _settings.DataManagementSettings.StorageType = DBType.SQLLite.ToString();
                 dataLogSettings = new Common.Settings.DataLogSettings(true, 100, 100, _loggingGroupConfiguration.StorageConfiguration.FilePath, 90, "Archive", false, 200, "", true);
             }
 
