@@ -28,6 +28,7 @@ namespace DalneTec.Common.Roi
             Name = name ?? "ROI" + number;
             DisplayName = Name;
             MetaData = new RoiMetaData(this);
+            RoiLabel = new RoiLabel { DisplayName = DisplayName };
         }
 
         public string Id { get; }
@@ -39,6 +40,17 @@ namespace DalneTec.Common.Roi
         public RoiApplicationType RoiApplicationType { get; set; }
         public bool IsDynamicRoi { get; set; }
         public Color DisplayColor { get; set; } = Colors.White;
+        public bool ShowRoi { get; set; } = true;
+        public bool ShowRoiMinMax { get; set; }
+        public RoiLabel RoiLabel { get; set; }
+        public RoiLabelType RoiLabelType { get; set; }
+        public bool IsRoiTemperatureSelected { get; set; }
+        public AlarmParameter RoiTemperatureParameter { get; set; }
+
+        /// <summary>
+        /// The leading, centre and trailing points that a wedge profile marks on the region's pixels.
+        /// </summary>
+        public ProfileMarker[] ProfileMarkers { get; set; } = { new ProfileMarker(), new ProfileMarker(), new ProfileMarker() };
 
         public Point Position { get; set; }
         public double Width { get; set; }
@@ -70,6 +82,7 @@ namespace DalneTec.Common.Roi
         public int CorrectionLowThresholdC { get; set; }
         public bool IsLevelTemperatureEnabled { get; set; }
         public double LevelTemperatureC { get; set; }
+        public ROILevelTemperatureType LevelTemperatureType { get; set; }
 
         public TagId MinTagId => GetTagId("Min");
         public TagId MeanTagId => GetTagId("Mean");
@@ -208,6 +221,12 @@ namespace DalneTec.Common.Roi
                 new XElement("DisplayName", DisplayName),
                 new XElement("RoiApplicationType", RoiApplicationType),
                 new XElement("DisplayColor", DisplayColor.ToString()),
+                new XElement("ShowRoi", ShowRoi),
+                new XElement("ShowRoiMinMax", ShowRoiMinMax),
+                RoiLabel.AsXml(),
+                new XElement("RoiLabelType", RoiLabelType),
+                new XElement("IsRoiTemperatureSelected", IsRoiTemperatureSelected),
+                new XElement("RoiTemperatureParameter", RoiTemperatureParameter),
                 new XElement("Position", Position.ToString(System.Globalization.CultureInfo.InvariantCulture)),
                 new XElement("Width", Width),
                 new XElement("Height", Height),
@@ -230,7 +249,8 @@ namespace DalneTec.Common.Roi
                 new XElement("IsCorrectionLowThreshold", IsCorrectionLowThreshold),
                 new XElement("CorrectionLowThresholdC", CorrectionLowThresholdC),
                 new XElement("IsLevelTemperatureEnabled", IsLevelTemperatureEnabled),
-                new XElement("LevelTemperatureC", LevelTemperatureC));
+                new XElement("LevelTemperatureC", LevelTemperatureC),
+                new XElement("LevelTemperatureType", LevelTemperatureType));
         }
 
         /// <summary>
@@ -246,6 +266,12 @@ namespace DalneTec.Common.Roi
                 DisplayName = Text("DisplayName"),
                 RoiApplicationType = Enum.Parse<RoiApplicationType>(Text("RoiApplicationType")),
                 DisplayColor = (Color)ColorConverter.ConvertFromString(Text("DisplayColor")),
+                ShowRoi = (bool)element.Element("ShowRoi"),
+                ShowRoiMinMax = (bool)element.Element("ShowRoiMinMax"),
+                RoiLabel = RoiLabel.FromXml(element.Element("RoiLabel")),
+                RoiLabelType = Enum.Parse<RoiLabelType>(Text("RoiLabelType")),
+                IsRoiTemperatureSelected = (bool)element.Element("IsRoiTemperatureSelected"),
+                RoiTemperatureParameter = Enum.Parse<AlarmParameter>(Text("RoiTemperatureParameter")),
                 Position = Point.Parse(Text("Position")),
                 Width = (double)element.Element("Width"),
                 Height = (double)element.Element("Height"),
@@ -268,7 +294,8 @@ namespace DalneTec.Common.Roi
                 IsCorrectionLowThreshold = (bool)element.Element("IsCorrectionLowThreshold"),
                 CorrectionLowThresholdC = (int)element.Element("CorrectionLowThresholdC"),
                 IsLevelTemperatureEnabled = (bool)element.Element("IsLevelTemperatureEnabled"),
-                LevelTemperatureC = (double)element.Element("LevelTemperatureC")
+                LevelTemperatureC = (double)element.Element("LevelTemperatureC"),
+                LevelTemperatureType = Enum.Parse<ROILevelTemperatureType>(Text("LevelTemperatureType"))
             };
             return roi;
         }

@@ -1,0 +1,10 @@
+namespace DalneTec.Common.Roi
+{
+    /// <summary>
+    /// A point marked on a profile: the flat index of its pixel, or -1 while unset.
+    /// </summary>
+    public class ProfileMarker
+    {
+        public int Value { get; set; } = -1;
+    }
+}
