@@ -11,7 +11,6 @@ using DalneTec.Common.Enumerations;
 using DalneTec.Common.Settings;
 using DalneTec.Common.TemperatureProcessing.TemperatureCorrections;
 using DalneTec.Devices.Api.Level1;
-using DalneTec.Devices.IOModules.Modbus;
 using DalneTec.Tags;
 using OpenCvSharp;
 
@@ -58,7 +57,7 @@ namespace DalneTec.Devices.Api
             SettingChangedEventManager.AddHandler(_settings, SettingChanged);
             _deviceSettings = _settings.DeviceSettings;
             
-            tagCreator.AddTag(TagId.TagIdFromString("Application", "Status"), "Command for status", true, false, true);
+            tagCreator.AddTag(TagId.TagIdFromString("Application", "Status"), "Command for status", true, false, true, TagAccess.Read, null, TagStatus.StatusTag, false, false);
             ConnectDevices(tagCreator);
             _deviceManagementThread = new Thread(DeviceManagementLoop);
             tagCreator.UpdateTag(TagId.TagIdFromString("Application", "Status"), true);
@@ -72,7 +71,7 @@ namespace DalneTec.Devices.Api
             var cancellationToken = (CancellationToken)cancellationTokenObj!;
             TagStore TagStoreInstance = ServiceLocator.Current.GetInstance<TagStore>();
             var serviceUptimeTag = TagId.TagIdFromString("Application", "UptimeDevSrvc");
-            var tagSysUptime = new Tag(serviceUptimeTag, "Device Service System Uptime", typeof(int), 0, 0, 100, TagState.TagStateUnknown, TagAccess.TagAccessReadWrite, TagUserLevel.UserLevelOperator, TagStatus.StatusGood, false, true, true);
+            var tagSysUptime = new Tag(serviceUptimeTag, "Device Service System Uptime", typeof(int), 0, 0, 100, TagState.Unknown, TagAccess.ReadWrite, TagUserLevel.Customer, TagStatus.StatusTag, false, true, true);
             TagStoreInstance.AddTag(tagSysUptime);
             var sysWatch = Stopwatch.StartNew();
 
@@ -636,7 +635,7 @@ namespace DalneTec.Devices.Api
                     _listReadWriteLockSlim.ExitWriteLock();
                 }
 
-                _deviceSettings.OnConfigurationChanged(deviceConfig, DeviceChangeType.Added);
+                _deviceSettings.OnConfigurationChanged(deviceConfig, DeviceChangeType.Add);
             }
         }
 
@@ -665,7 +664,7 @@ namespace DalneTec.Devices.Api
                     if (deviceConfig != null)
                     {
                         _deviceSettings.RemoveDeviceConfiguration(deviceConfig);
-                        _deviceSettings.OnConfigurationChanged(deviceConfig, DeviceChangeType.Deleted);
+                        _deviceSettings.OnConfigurationChanged(deviceConfig, DeviceChangeType.Remove);
                     }
                 }
             }
@@ -737,7 +736,7 @@ namespace DalneTec.Devices.Api
                     // skips.
                     _connectedDeviceInfoList[_connectedDeviceInfoList.FindIndex(di => di.Name == deviceInformation.Name)] = ConnectDevice(deviceConfiguration, (deviceInformation.DeviceInstance as Device)!.TagCreator, (deviceInformation.DeviceInstance as Device))!;
                     _listReadWriteLockSlim.ExitWriteLock();
-                    _deviceSettings.OnConfigurationChanged(deviceConfiguration, DeviceChangeType.Updated);
+                    _deviceSettings.OnConfigurationChanged(deviceConfiguration, DeviceChangeType.Change);
                 }
             }
 
@@ -828,7 +827,7 @@ namespace DalneTec.Devices.Api
 
                 DeviceRegistered?.Invoke(this, new DeviceRegisteredEventArgs(deviceName));
 
-                _deviceSettings.OnConfigurationChanged(config, DeviceChangeType.Added);
+                _deviceSettings.OnConfigurationChanged(config, DeviceChangeType.Add);
                 return true;
             }
             catch (Exception ex)
@@ -868,7 +867,7 @@ namespace DalneTec.Devices.Api
                     if (deviceConfig != null)
                     {
                         _deviceSettings.RemoveDeviceConfiguration(deviceConfig);
-                        _deviceSettings.OnConfigurationChanged(deviceConfig, DeviceChangeType.Deleted);
+                        _deviceSettings.OnConfigurationChanged(deviceConfig, DeviceChangeType.Remove);
                     }
                     TransientDeviceListChanged?.Invoke(null, EventArgs.Empty);
                 }

@@ -21,6 +21,7 @@ using DalneTec.Processors.Imaging;
 using DalneTec.Tags;
 using OpenCvSharp;
 using CameraSettings = DalneTec.Devices.Api.Level2.CameraSettings;
+using LensCorrection = DalneTec.Processors.Imaging.LensCorrection;
 
 namespace DalneTec.Devices.Api;
 
@@ -330,13 +331,13 @@ public class FrameProcessPipeline
         // frame buffer. Any other value yields 0.
         switch (_cameraSettings?.FrameRocAlarmParameter)
         {
-            case AlarmParameter.MeanTemperature:
+            case AlarmParameter.Mean:
                 rocValue = buffer[0].Mean - buffer[buffer.Count -1].Mean;
                 break;
-            case AlarmParameter.MaxTemperature:
+            case AlarmParameter.Max:
                 rocValue = buffer[0].Max - buffer[buffer.Count - 1].Max;
                 break;
-            case AlarmParameter.MinTemperature:
+            case AlarmParameter.Min:
                 rocValue = buffer[0].Min - buffer[buffer.Count - 1].Min;
                 break;
         }
@@ -999,19 +1000,19 @@ public class FrameProcessPipeline
                 default:
                     roi.MetaData.Emissivity = frame.MetaData.Emissivity;
                     break;
-                case RoiEmissivityMode.FIXED:
-                case RoiEmissivityMode.AUTO_BACKGROUND:
-                case RoiEmissivityMode.AUTO_EMISSIVITY:
+                case RoiEmissivityMode.Emissivity:
+                case RoiEmissivityMode.IO:
+                case RoiEmissivityMode.ExternalTemperature:
                     roi.MetaData.Emissivity = roi.Emissivity;
                     break;
-                case RoiEmissivityMode.FROM_ROI:
+                case RoiEmissivityMode.ReferenceRoi:
                     // A referenced ROI resolves from whatever values it currently holds. If it
                     // comes later in the array, that means its values from the previous frame.
                     var refRoi = allRois.FirstOrDefault(x => x.Id == roi.RoiEmissivityReferenceId);
                     if (refRoi != null)
                         roi.MetaData.Emissivity = refRoi.MetaData.Emissivity;
                     break;
-                case RoiEmissivityMode.FROM_TAG:
+                case RoiEmissivityMode.Tag:
                     var tag = _tagStore.GetTag(roi.RoiEmissivityReferenceTagId);
                     if (tag != null)
                     {
@@ -1037,16 +1038,16 @@ public class FrameProcessPipeline
                 default:
                     roi.MetaData.BgTempC = frame.MetaData.BgTempC;
                     break;
-                case RoiBackgroundMode.FIXED:
-                case RoiBackgroundMode.AUTO_EMISSIVITY:
+                case RoiBackgroundMode.Background:
+                case RoiBackgroundMode.IO:
                     roi.MetaData.BgTempC = roi.BackgroundTemperature;
                     break;
-                case RoiBackgroundMode.FROM_ROI:
+                case RoiBackgroundMode.ReferenceRoi:
                     var refRoi = allRois.FirstOrDefault(x => x.Id == roi.RoiBackgroundReferenceId);
                     if (refRoi != null)
                         roi.MetaData.BgTempC = refRoi.MetaData.MeanTempC;
                     break;
-                case RoiBackgroundMode.FROM_TAG:
+                case RoiBackgroundMode.Tag:
                     var tag = _tagStore.GetTag(roi.RoiBackgroundReferenceTagId);
                     if (tag != null)
                     {
@@ -1059,18 +1060,15 @@ public class FrameProcessPipeline
                             var d = (float)tag.GetValue<TimedDouble>().Value;
                             switch (tag.DataContext)
                             {
-                                case TagDataContext.CELSIUS:
-                                case TagDataContext.OFFSET:
+                                case TagDataContext.TemperatureC:
                                     val = d;
                                     break;
-                                case TagDataContext.FAHRENHEIT:
+                                case TagDataContext.TemperatureF:
                                     val = (float)TemperatureConverter.ConvertFahrenheitToCelsius(d);
                                     break;
-                                case TagDataContext.KELVIN:
+                                case TagDataContext.TemperatureK:
                                     val = (float)TemperatureConverter.ConvertKelvinToCelsius(d);
                                     break;
-                                case TagDataContext.ORIGINAL_RAW:
-                                case TagDataContext.INTERNAL_RAW:
                                 default:
                                     val = roi.MetaData.CameraMinTempC;
                                     break;
@@ -1111,7 +1109,7 @@ public class FrameProcessPipeline
 
             roi.GeneratePixelList(width, height);
 
-            var bgMode = hasRoiBackground ? BackgroundMode.AT_CAMERA : frame.MetaData.OnCameraBgMode;
+            var bgMode = hasRoiBackground ? BackgroundMode.Manual : frame.MetaData.OnCameraBgMode;
 
             if (hasRoiEmissivity || hasRoiBackground)
             {

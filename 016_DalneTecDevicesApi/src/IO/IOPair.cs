@@ -389,9 +389,9 @@ namespace DalneTec.Devices.Api.IO
                         case "m":
                             return value;
                         case "ft":
-                            return DistanceConverter.ConvertValue(value, DistanceUnits.Ft, DistanceUnits.M);
+                            return DistanceConverter.ConvertValue(value, DistanceUnits.Feet, DistanceUnits.Metres);
                         case "in":
-                            return DistanceConverter.ConvertValue(value, DistanceUnits.In, DistanceUnits.M);
+                            return DistanceConverter.ConvertValue(value, DistanceUnits.Inches, DistanceUnits.Metres);
                     }
                     break;
                 case UnitType.Speed:
@@ -402,9 +402,9 @@ namespace DalneTec.Devices.Api.IO
                         case "ft/s":
                             // Speed reuses the length conversion, because converting the distance
                             // part of a per-second unit gives the same factor.
-                            return DistanceConverter.ConvertValue(value, DistanceUnits.Ft, DistanceUnits.M);
+                            return DistanceConverter.ConvertValue(value, DistanceUnits.Feet, DistanceUnits.Metres);
                         case "in/s":
-                            return DistanceConverter.ConvertValue(value, DistanceUnits.In, DistanceUnits.M);
+                            return DistanceConverter.ConvertValue(value, DistanceUnits.Inches, DistanceUnits.Metres);
                     }
                     break;
             }
@@ -447,9 +447,9 @@ namespace DalneTec.Devices.Api.IO
                         case "m":
                             return value;
                         case "ft":
-                            return DistanceConverter.ConvertValue(value, DistanceUnits.M, DistanceUnits.Ft);
+                            return DistanceConverter.ConvertValue(value, DistanceUnits.Metres, DistanceUnits.Feet);
                         case "in":
-                            return DistanceConverter.ConvertValue(value, DistanceUnits.M, DistanceUnits.In);
+                            return DistanceConverter.ConvertValue(value, DistanceUnits.Metres, DistanceUnits.Inches);
                     }
 
                     break;
@@ -459,9 +459,9 @@ namespace DalneTec.Devices.Api.IO
                         case "m/s":
                             return value;
                         case "ft/s":
-                            return DistanceConverter.ConvertValue(value, DistanceUnits.M, DistanceUnits.Ft);
+                            return DistanceConverter.ConvertValue(value, DistanceUnits.Metres, DistanceUnits.Feet);
                         case "in/s":
-                            return DistanceConverter.ConvertValue(value, DistanceUnits.M, DistanceUnits.In);
+                            return DistanceConverter.ConvertValue(value, DistanceUnits.Metres, DistanceUnits.Inches);
                     }
 
                     break;

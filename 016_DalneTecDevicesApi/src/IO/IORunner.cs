@@ -116,8 +116,8 @@ public static class IORunner
                     if (pairSettings.DataType == (int)DataType.Digital)
                     {
                         // Create tag (if it doesn't already exist in the tag store
-                        tag ??= new Tag(tagId, string.Empty, typeof(bool), false, false, true, TagState.Active, TagAccess.ReadWrite, TagUserLevel.Lowest,
-                                        TagStatus.Valid, false);
+                        tag ??= new Tag(tagId, string.Empty, typeof(bool), false, false, true, TagState.Good, TagAccess.ReadWrite, TagUserLevel.Customer,
+                                        TagStatus.DataTag, false, true);
 
                         // Create pair...
                         try
@@ -135,8 +135,8 @@ public static class IORunner
                     else if (pairSettings.DataType == (int)DataType.Analogue)
                     {
                         // A missing analogue tag takes its limits from the pair's scaling range.
-                        tag ??= new Tag(tagId, string.Empty, typeof(double), 0.0d, pairSettings.ScalingMinimum, pairSettings.ScalingMaximum, TagState.Active,
-                                        TagAccess.ReadWrite, TagUserLevel.Lowest, TagStatus.Valid, false);
+                        tag ??= new Tag(tagId, string.Empty, typeof(double), 0.0d, pairSettings.ScalingMinimum, pairSettings.ScalingMaximum, TagState.Good,
+                                        TagAccess.ReadWrite, TagUserLevel.Customer, TagStatus.DataTag, false, true);
 
                         try
                         {

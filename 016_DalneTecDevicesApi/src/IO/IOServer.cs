@@ -255,7 +255,7 @@ namespace DalneTec.Devices.Api.IO
             var connectionCheckInterval = TimeSpan.FromSeconds(10);
 
             var id = TagId.TagIdFromString("Application", "UptimeIOSrvc");
-            var uptimeTag = new Tag(id, "IO Service System Uptime", typeof(int), 0, 0, 100, TagState.Normal, TagAccess.ReadOnly, TagUserLevel.Administrators, TagStatus.NoData);
+            var uptimeTag = new Tag(id, "IO Service System Uptime", typeof(int), 0, 0, 100, TagState.Good, TagAccess.Read, TagUserLevel.Admin, TagStatus.StatusTag, false, false);
             _tagStore.AddTag(uptimeTag);
             var sw = Stopwatch.StartNew();
 
@@ -401,7 +401,7 @@ namespace DalneTec.Devices.Api.IO
                                 var time = DateTime.Now;
                                 while (DateTime.Now < time + TimeSpan.FromSeconds(5))
                                 {
-                                    if (server.State != ServerState.RunningReceive)
+                                    if (server.State != ServerState.Connected)
                                     {
                                         Thread.Sleep(100);
                                     }
@@ -1093,7 +1093,7 @@ namespace DalneTec.Devices.Api.IO
 
         public static Tag CreateWatchdogTimerTag()
         {
-            return new Tag(_watchdogTagId, "Watchdog Timer", typeof(bool), false, false, true, TagState.Normal, TagAccess.ReadOnly, TagUserLevel.Administrators, TagStatus.NoData, false, false, true);
+            return new Tag(_watchdogTagId, "Watchdog Timer", typeof(bool), false, false, true, TagState.Good, TagAccess.Read, TagUserLevel.Admin, TagStatus.StatusTag, false, false, true);
         }
 
         private IEnumerable<IOPair> GetWatchdogTimerPairs()

@@ -265,7 +265,7 @@ namespace DalneTec.Devices.Api.Level2
             return _currentFrame;
         }
 
-        public virtual FrameDataType FrameDataType => FrameDataType.Images;
+        public virtual FrameDataType FrameDataType => FrameDataType.Brightness;
         #endregion
 
         #region Overridable Methods
@@ -310,7 +310,7 @@ namespace DalneTec.Devices.Api.Level2
         /// <summary>
         /// The base class reports barrel distortion as disabled.
         /// </summary>
-        public virtual string GetBarrelDistortionDALTATO() => BarrelDistortion.Disabled.ToString();
+        public virtual string GetBarrelDistortionDALTATO() => BarrelDistortion.Off.ToString();
 
         public virtual void SetBarrelDistortionDALTATO(string barrelDistortion) { }
 
@@ -330,7 +330,7 @@ namespace DalneTec.Devices.Api.Level2
                     Dictionary<CameraDeviceTagId, TagId> cameraDeviceTagIds = CameraDeviceTagConfiguration.CameraDeviceTagIds;
 
                     bool isConnected = IsConnected;
-                    const TagDataContext tdCtxtNumber = TagDataContext.Number;
+                    const TagDataContext tdCtxtNumber = TagDataContext.None;
                     AlarmStatus? statusAmb = _currentFrame.MetaData.Alarm.Status;
                     AlarmConfiguration frameAlarmConfig = GetFrameAlarmConfiguration();
 
@@ -362,8 +362,8 @@ namespace DalneTec.Devices.Api.Level2
                             TagCreator.UpdateTag(roi.MaxTagId, new TimedDouble(ValidateRoiWithCameraRange(roi.MetaData.MaxTempC, roi.IsCorrectionHighThreshold, roi.CorrectionHighThresholdC , true), now, isConnected, tdCtxtNumber, diParameter == AlarmParameter.Max ? status : null));
                             TagCreator.UpdateTag(roi.MeanTagId, new TimedDouble(ValidateRoiWithCameraRange(roi.MetaData.MeanTempC, roi.IsCorrectionLowThreshold, roi.CorrectionLowThresholdC, false), now, isConnected, tdCtxtNumber, diParameter == AlarmParameter.Mean ? status : null));
                             TagCreator.UpdateTag(roi.MinTagId , new TimedDouble(ValidateRoiWithCameraRange(roi.MetaData.MinTempC, roi.IsCorrectionLowThreshold, roi.CorrectionLowThresholdC, false), now, isConnected, tdCtxtNumber, diParameter == AlarmParameter.Min ? status : null));
-                            TagCreator.UpdateTag(roi.ROILevelTemperatureAboveTagId, new TimedDouble(roi.MetaData.ROILevelTemperatureAbove, now, isConnected, TagDataContext.Temperature));
-                            TagCreator.UpdateTag(roi.ROILevelTemperatureBelowTagId, new TimedDouble(roi.MetaData.ROILevelTemperatureBelow, now, isConnected, TagDataContext.Temperature));
+                            TagCreator.UpdateTag(roi.ROILevelTemperatureAboveTagId, new TimedDouble(roi.MetaData.ROILevelTemperatureAbove, now, isConnected, TagDataContext.TemperatureC));
+                            TagCreator.UpdateTag(roi.ROILevelTemperatureBelowTagId, new TimedDouble(roi.MetaData.ROILevelTemperatureBelow, now, isConnected, TagDataContext.TemperatureC));
                             TagCreator.UpdateTag(roi.HighAlarmTagId, status == AlarmStatus.HighAlarm);
                             TagCreator.UpdateTag(roi.HighWarningTagId, status == AlarmStatus.HighWarning);
                             TagCreator.UpdateTag(roi.LowWarningTagId, status == AlarmStatus.LowWarning);
@@ -391,8 +391,8 @@ namespace DalneTec.Devices.Api.Level2
                     Dictionary<CameraDeviceTagId, TagId> cameraDeviceTagIds = CameraDeviceTagConfiguration.CameraDeviceTagIds;
 
                     bool isConnected = IsConnected;
-                    const TagDataContext tdCtxtNumber = TagDataContext.Number;
-                    const TagDataContext tdCtxtTempRate = TagDataContext.TemperatureRate;
+                    const TagDataContext tdCtxtNumber = TagDataContext.None;
+                    const TagDataContext tdCtxtTempRate = TagDataContext.RocTemperatureCSec;
                     AlarmStatus? status = _currentFrame.MetaData.Alarm.Status;
                     AlarmStatus? ambientStatus = _currentFrame.AmbientAlarm.Status;
                     AlarmStatus? rocStatus = _currentFrame.MetaData.RocAlarmStatus;
@@ -412,10 +412,10 @@ namespace DalneTec.Devices.Api.Level2
                             AlarmStatus? rocStatusroi = roi.MetaData.RocAlarmStatus;
 
                             AlarmParameter diParameter = roi.AlarmConfig.Parameter;
-                            TagCreator.UpdateTag(roi.EmissivityTagId, new TimedDouble(roi.MetaData.Emissivity, DateTime.Now, isConnected, TagDataContext.Temperature));
+                            TagCreator.UpdateTag(roi.EmissivityTagId, new TimedDouble(roi.MetaData.Emissivity, DateTime.Now, isConnected, TagDataContext.TemperatureC));
                             TagCreator.UpdateTag(roi.BackgroundTempTagId, new TimedDouble(roi.MetaData.BgTempC, DateTime.Now, isConnected, tdCtxtNumber));
-                            TagCreator.UpdateTag(roi.RocRisingAlarmTagId, rocStatusroi == AlarmStatus.RisingAlarm);
-                            TagCreator.UpdateTag(roi.RocFallingAlarmTagId, rocStatusroi == AlarmStatus.FallingAlarm);
+                            TagCreator.UpdateTag(roi.RocRisingAlarmTagId, rocStatusroi == AlarmStatus.HighAlarm);
+                            TagCreator.UpdateTag(roi.RocFallingAlarmTagId, rocStatusroi == AlarmStatus.LowAlarm);
                             TagCreator.UpdateTag(roi.RocValueTagId, new TimedDouble(roi.MetaData.RocTemperatureCpS, DateTime.Now, isConnected, tdCtxtTempRate, rocStatusroi));
                         }
                     }
@@ -435,8 +435,8 @@ namespace DalneTec.Devices.Api.Level2
                     TagCreator.UpdateTag(cameraDeviceTagIds[CameraDeviceTagId.AmbientHighWarning], ambientStatus == AlarmStatus.HighWarning);
                     TagCreator.UpdateTag(cameraDeviceTagIds[CameraDeviceTagId.AmbientLowWarning], ambientStatus == AlarmStatus.LowWarning);
                     TagCreator.UpdateTag(cameraDeviceTagIds[CameraDeviceTagId.AmbientLowAlarm], ambientStatus == AlarmStatus.LowAlarm);
-                    TagCreator.UpdateTag(cameraDeviceTagIds[CameraDeviceTagId.FrameRocRisingAlarm], rocStatus == AlarmStatus.RisingAlarm);
-                    TagCreator.UpdateTag(cameraDeviceTagIds[CameraDeviceTagId.FrameRocFallingAlarm], rocStatus == AlarmStatus.FallingAlarm);
+                    TagCreator.UpdateTag(cameraDeviceTagIds[CameraDeviceTagId.FrameRocRisingAlarm], rocStatus == AlarmStatus.HighAlarm);
+                    TagCreator.UpdateTag(cameraDeviceTagIds[CameraDeviceTagId.FrameRocFallingAlarm], rocStatus == AlarmStatus.LowAlarm);
                     // The frame rate-of-change value is taken from the last processed frame,
                     // because the tag thread runs separately from the stream.
                     TagCreator.UpdateTag(cameraDeviceTagIds[CameraDeviceTagId.FrameRocValue], new TimedDouble(_frameRocTemperatureCpS, DateTime.Now, isConnected, tdCtxtTempRate, rocStatus));
@@ -456,12 +456,11 @@ namespace DalneTec.Devices.Api.Level2
         {
             switch (e.RoiChangeType)
             {
-                case RoiChangeType.RoiAdded:
+                case RoiChangeType.Add:
                     RegisterRoiTags(e.Roi);
                     break;
-                // Both deletion kinds unregister only the region passed in the event arguments.
-                case RoiChangeType.AllRoisDeleted:
-                case RoiChangeType.RoiDeleted:
+                // A deletion unregisters only the region passed in the event arguments.
+                case RoiChangeType.Remove:
                     UnregisterRoiTags(e.Roi);
                     break;
             }
@@ -585,13 +584,13 @@ namespace DalneTec.Devices.Api.Level2
                     TagCreator.UpdateTag(cameraDeviceTagIds[CameraDeviceTagId.WindowTransmission], GetWindowTransmissionFactor());
                     TagCreator.UpdateTag(cameraDeviceTagIds[CameraDeviceTagId.CalibrationLabel1], GetCalibrationLabel1DALTATO());
                     TagCreator.UpdateTag(cameraDeviceTagIds[CameraDeviceTagId.CalibrationLabel2], GetCalibrationLabel2DALTATO());
-                    TagCreator.UpdateTag(cameraDeviceTagIds[CameraDeviceTagId.BackgroundTemperature], new TimedDouble(GetBackgroundTemperatureDALTATO(), DateTime.Now, isConnected, TagDataContext.Number));
+                    TagCreator.UpdateTag(cameraDeviceTagIds[CameraDeviceTagId.BackgroundTemperature], new TimedDouble(GetBackgroundTemperatureDALTATO(), DateTime.Now, isConnected, TagDataContext.None));
                     // The mode is published as text, the enum name.
                     TagCreator.UpdateTag(cameraDeviceTagIds[CameraDeviceTagId.BackgroundTemperatureMode], GetBackgroundTemperatureModeDALTATO());
                     TagCreator.UpdateTag(cameraDeviceTagIds[CameraDeviceTagId.Emissivity], GetEmissivityDALTATO());
                     // The camera temperature tag carries the ambient alarm status of the current
                     // frame, if there is one.
-                    TagCreator.UpdateTag(cameraDeviceTagIds[CameraDeviceTagId.CameraTemperature], new TimedDouble(GetCameraTemperatureDALTATO(), DateTime.Now, isConnected, TagDataContext.Number, _currentFrame?.AmbientAlarm.Status));
+                    TagCreator.UpdateTag(cameraDeviceTagIds[CameraDeviceTagId.CameraTemperature], new TimedDouble(GetCameraTemperatureDALTATO(), DateTime.Now, isConnected, TagDataContext.None, _currentFrame?.AmbientAlarm.Status));
                     TagCreator.UpdateTag(cameraDeviceTagIds[CameraDeviceTagId.FrameRate], GetFrameRateDALTATO());
                     TagCreator.UpdateTag(cameraDeviceTagIds[CameraDeviceTagId.NUCTime], GetAutomaticTimeNucDALTATO());
                     // Index 0 of the range is the minimum and index 1 the maximum.
@@ -888,15 +887,15 @@ namespace DalneTec.Devices.Api.Level2
             // Each case refreshes only the tags of one UI tab. Unknown values do nothing.
             switch(cameraSettings)
             {
-                case CameraUISettings.Settings:
+                case CameraUISettings.SettingsTab:
                     UpdateSettingsTab();
                     break;
 
-                case CameraUISettings.Network:
+                case CameraUISettings.NetworkTab:
                     UpdateNetworkTab();
                     break;
 
-                case CameraUISettings.Alarm:
+                case CameraUISettings.AlarmsTab:
                     UpdateAlarmTab();
                     break;
             }
@@ -954,7 +953,7 @@ namespace DalneTec.Devices.Api.Level2
 
         internal virtual string GetExposureModeDALTATO()
         {
-            return ExposureMode.Disabled.ToString();
+            return ExposureMode.FixedExposure.ToString();
         }
 
         protected internal virtual void SetFocusTypeDALTATO(int focusValue)
@@ -1691,19 +1690,19 @@ namespace DalneTec.Devices.Api.Level2
                 // These tags are zeroed with the connected flag false, so consumers can tell a
                 // reset value from a real reading.
                 TagCreator.UpdateTag(cameraDeviceTagIds[CameraDeviceTagId.FrameMax],
-                                                            new TimedDouble(0.0, DateTime.Now, false, TagDataContext.Number));
+                                                            new TimedDouble(0.0, DateTime.Now, false, TagDataContext.None));
                 TagCreator.UpdateTag(cameraDeviceTagIds[CameraDeviceTagId.FrameMean],
-                                                            new TimedDouble(0.0, DateTime.Now, false, TagDataContext.Number));
+                                                            new TimedDouble(0.0, DateTime.Now, false, TagDataContext.None));
                 TagCreator.UpdateTag(cameraDeviceTagIds[CameraDeviceTagId.FrameMin],
-                                                            new TimedDouble(0.0, DateTime.Now, false, TagDataContext.Number));
+                                                            new TimedDouble(0.0, DateTime.Now, false, TagDataContext.None));
                 // The camera temperature is reset too.
                 TagCreator.UpdateTag(cameraDeviceTagIds[CameraDeviceTagId.CameraTemperature],
-                                                            new TimedDouble(0.0, DateTime.Now, false, TagDataContext.Number));
+                                                            new TimedDouble(0.0, DateTime.Now, false, TagDataContext.None));
                 TagCreator.UpdateTag(cameraDeviceTagIds[CameraDeviceTagId.BackgroundTemperature],
-                                                            new TimedDouble(0.0, DateTime.Now, false, TagDataContext.Number));
+                                                            new TimedDouble(0.0, DateTime.Now, false, TagDataContext.None));
                 // The thermocouple temperature is reset even when the camera has no thermocouple.
                 TagCreator.UpdateTag(cameraDeviceTagIds[CameraDeviceTagId.ThermocoupleTemperature],
-                                                           new TimedDouble(0.0, DateTime.Now, false, TagDataContext.Number));
+                                                           new TimedDouble(0.0, DateTime.Now, false, TagDataContext.None));
 
                 // When the region list is null, only the device-level tags are reset.
                 List<RegionOfInterest> rois = DeviceConfiguration.RoiConfiguration.Rois?.ToList();
@@ -1713,15 +1712,15 @@ namespace DalneTec.Devices.Api.Level2
                 foreach (RegionOfInterest roi in rois)
                 {
                     // The region temperatures are reset.
-                    TagCreator.UpdateTag(roi.MaxTagId, new TimedDouble(0.0, DateTime.Now, false, TagDataContext.Number));
-                    TagCreator.UpdateTag(roi.MeanTagId, new TimedDouble(0.0, DateTime.Now, false, TagDataContext.Number));
-                    TagCreator.UpdateTag(roi.MinTagId, new TimedDouble(0.0, DateTime.Now, false, TagDataContext.Number));
+                    TagCreator.UpdateTag(roi.MaxTagId, new TimedDouble(0.0, DateTime.Now, false, TagDataContext.None));
+                    TagCreator.UpdateTag(roi.MeanTagId, new TimedDouble(0.0, DateTime.Now, false, TagDataContext.None));
+                    TagCreator.UpdateTag(roi.MinTagId, new TimedDouble(0.0, DateTime.Now, false, TagDataContext.None));
                     // The emissivity tag uses the temperature context.
-                    TagCreator.UpdateTag(roi.EmissivityTagId, new TimedDouble(0.0, DateTime.Now, false, TagDataContext.Temperature));
-                    TagCreator.UpdateTag(roi.BackgroundTempTagId, new TimedDouble(0.0, DateTime.Now, false, TagDataContext.Number));
+                    TagCreator.UpdateTag(roi.EmissivityTagId, new TimedDouble(0.0, DateTime.Now, false, TagDataContext.TemperatureC));
+                    TagCreator.UpdateTag(roi.BackgroundTempTagId, new TimedDouble(0.0, DateTime.Now, false, TagDataContext.None));
                     // The level tags are reset.
-                    TagCreator.UpdateTag(roi.ROILevelTemperatureAboveTagId, new TimedDouble(0.0, DateTime.Now, false, TagDataContext.Temperature));
-                    TagCreator.UpdateTag(roi.ROILevelTemperatureBelowTagId, new TimedDouble(0.0, DateTime.Now, false, TagDataContext.Temperature));
+                    TagCreator.UpdateTag(roi.ROILevelTemperatureAboveTagId, new TimedDouble(0.0, DateTime.Now, false, TagDataContext.TemperatureC));
+                    TagCreator.UpdateTag(roi.ROILevelTemperatureBelowTagId, new TimedDouble(0.0, DateTime.Now, false, TagDataContext.TemperatureC));
                 }
             }
         }
@@ -1814,7 +1813,7 @@ namespace DalneTec.Devices.Api.Level2
             // This is the mode text.
             TagCreator.UpdateTag(cameraDeviceTagIds[CameraDeviceTagId.BackgroundTemperatureMode], GetBackgroundTemperatureModeDALTATO());
             // This is the cached background temperature.
-            TagCreator.UpdateTag(cameraDeviceTagIds[CameraDeviceTagId.BackgroundTemperature], new TimedDouble(GetBackgroundTemperatureDALTATO(), DateTime.Now, IsConnected, TagDataContext.Number));
+            TagCreator.UpdateTag(cameraDeviceTagIds[CameraDeviceTagId.BackgroundTemperature], new TimedDouble(GetBackgroundTemperatureDALTATO(), DateTime.Now, IsConnected, TagDataContext.None));
             // The base class reports Disabled.
             TagCreator.UpdateTag(cameraDeviceTagIds[CameraDeviceTagId.ExposureMode], GetExposureModeDALTATO());
             // The base class reports Off.
@@ -1982,8 +1981,8 @@ namespace DalneTec.Devices.Api.Level2
             {
                 // Timed tags always start flagged as not connected. The live updates set the real
                 // state once frames arrive.
-                TagCreator.AddTag(tag.Id, tag.Description, new TimedDouble(value, DateTime.Now, false, TagDataContext.Number), new TimedDouble(tag.GetMinValue<double>()), new TimedDouble(tag.GetMaxValue<double>()), tag.AccessLevel,
-                                                                tag.Status, tag.OpcVisible, TagDataContext.Number, setDelegate);
+                TagCreator.AddTag(tag.Id, tag.Description, new TimedDouble(value, DateTime.Now, false, TagDataContext.None), new TimedDouble(tag.GetMinValue<double>()), new TimedDouble(tag.GetMaxValue<double>()), tag.AccessLevel,
+                                                                tag.Status, tag.OpcVisible, TagDataContext.None, setDelegate);
             }
         }
 
@@ -2101,44 +2100,44 @@ namespace DalneTec.Devices.Api.Level2
             // Region temperature tags are bounded to 0–3000 and start flagged as not connected.
             TagCreator.AddTag(roi.MinTagId,
                                                 roi.MinTagId.ToString(),
-                                                new TimedDouble(roi.MetaData.MinTempC, DateTime.Now, false, TagDataContext.Number),
+                                                new TimedDouble(roi.MetaData.MinTempC, DateTime.Now, false, TagDataContext.None),
                                                 new TimedDouble(0.0),
                                                 new TimedDouble(3000.0),
-                                                TagAccess.ReadOnly,
-                                                TagStatus.Normal,
+                                                TagAccess.Read,
+                                                TagStatus.DataTag,
                                                 true,
-                                                TagDataContext.Number);
+                                                TagDataContext.None);
             // The mean is registered the same way as the min.
             TagCreator.AddTag(roi.MeanTagId,
                                                 roi.MeanTagId.ToString(),
-                                                new TimedDouble(roi.MetaData.MeanTempC, DateTime.Now, false, TagDataContext.Number),
+                                                new TimedDouble(roi.MetaData.MeanTempC, DateTime.Now, false, TagDataContext.None),
                                                 new TimedDouble(0.0),
                                                 new TimedDouble(3000.0),
-                                                TagAccess.ReadOnly,
-                                                TagStatus.Normal,
+                                                TagAccess.Read,
+                                                TagStatus.DataTag,
                                                 true,
-                                                TagDataContext.Number);
+                                                TagDataContext.None);
             // The max is registered the same way as the min.
             TagCreator.AddTag(roi.MaxTagId,
                                                 roi.MaxTagId.ToString(),
-                                                new TimedDouble(roi.MetaData.MaxTempC, DateTime.Now, false, TagDataContext.Number),
+                                                new TimedDouble(roi.MetaData.MaxTempC, DateTime.Now, false, TagDataContext.None),
                                                 new TimedDouble(0.0),
                                                 new TimedDouble(3000.0),
-                                                TagAccess.ReadOnly,
-                                                TagStatus.Normal,
+                                                TagAccess.Read,
+                                                TagStatus.DataTag,
                                                 true,
-                                                TagDataContext.Number);
+                                                TagDataContext.None);
             // Region emissivity can be written in the range 0.01–1.2, and the write goes straight
             // to the region.
             TagCreator.AddTag(roi.EmissivityTagId,
                                                 roi.EmissivityTagId.ToString(),
-                                                new TimedDouble(roi.MetaData.Emissivity, DateTime.Now, false, TagDataContext.Temperature),
+                                                new TimedDouble(roi.MetaData.Emissivity, DateTime.Now, false, TagDataContext.TemperatureC),
                                                 new TimedDouble(0.01),
                                                 new TimedDouble(1.2),
                                                 TagAccess.ReadWrite,
-                                                TagStatus.Normal,
+                                                TagStatus.DataTag,
                                                 false,
-                                                TagDataContext.Temperature,
+                                                TagDataContext.TemperatureC,
                                                 roi.SetEmissivity);
             // Alarm flags are registered with a false/true range.
             TagCreator.AddTag(roi.HighAlarmTagId,
@@ -2146,11 +2145,11 @@ namespace DalneTec.Devices.Api.Level2
                                                 false,
                                                 false,
                                                 true,
-                                                TagAccess.ReadOnly,
-                                                TagStatus.Normal, true,
+                                                TagAccess.Read,
+                                                TagStatus.DataTag, true,
                                                 true,
                                                 false,
-                                                TagDataContext.Temperature,
+                                                TagDataContext.TemperatureC,
                                                 false);
             // This is registered the same way as the high alarm.
             TagCreator.AddTag(roi.HighWarningTagId,
@@ -2158,11 +2157,11 @@ namespace DalneTec.Devices.Api.Level2
                                                 false,
                                                 false,
                                                 true,
-                                                TagAccess.ReadOnly,
-                                                TagStatus.Normal, true,
+                                                TagAccess.Read,
+                                                TagStatus.DataTag, true,
                                                 true,
                                                 false,
-                                                TagDataContext.Temperature,
+                                                TagDataContext.TemperatureC,
                                                 false);
             // This is registered the same way as the high alarm.
             TagCreator.AddTag(roi.LowWarningTagId,
@@ -2170,11 +2169,11 @@ namespace DalneTec.Devices.Api.Level2
                                                 false,
                                                 false,
                                                 true,
-                                                TagAccess.ReadOnly,
-                                                TagStatus.Normal, true,
+                                                TagAccess.Read,
+                                                TagStatus.DataTag, true,
                                                 true,
                                                 false,
-                                                TagDataContext.Temperature,
+                                                TagDataContext.TemperatureC,
                                                 false);
             // This is registered the same way as the high alarm.
             TagCreator.AddTag(roi.LowAlarmTagId,
@@ -2182,41 +2181,41 @@ namespace DalneTec.Devices.Api.Level2
                                                 false,
                                                 false,
                                                 true,
-                                                TagAccess.ReadOnly,
-                                                TagStatus.Normal, true,
+                                                TagAccess.Read,
+                                                TagStatus.DataTag, true,
                                                 true,
                                                 false,
-                                                TagDataContext.Temperature,
+                                                TagDataContext.TemperatureC,
                                                 false);
             // A written background temperature goes straight to the region.
             TagCreator.AddTag(roi.BackgroundTempTagId,
                                                 roi.BackgroundTempTagId.ToString(),
-                                                new TimedDouble(roi.MetaData.BgTempC, DateTime.Now, false, TagDataContext.Number),
+                                                new TimedDouble(roi.MetaData.BgTempC, DateTime.Now, false, TagDataContext.None),
                                                 new TimedDouble(0),
                                                 new TimedDouble(3000),
                                                 TagAccess.ReadWrite,
-                                                TagStatus.Normal, false,
-                                                TagDataContext.Number,
+                                                TagStatus.DataTag, false,
+                                                TagDataContext.None,
                                                 roi.SetBackgroundTemperature);
 
             // The rate-of-change tag is created read-only, with a 0–3000 range.
             TagCreator.AddTag(roi.RocValueTagId,
                                                    roi.RocValueTagId.ToString(),
-                                                   new TimedDouble(roi.MetaData.RocTemperatureCpS, DateTime.Now, false, TagDataContext.Temperature),
+                                                   new TimedDouble(roi.MetaData.RocTemperatureCpS, DateTime.Now, false, TagDataContext.TemperatureC),
                                                    new TimedDouble(0),
                                                    new TimedDouble(3000.0),
-                                                   TagAccess.ReadOnly,
-                                                   TagStatus.Normal, false, TagDataContext.TemperatureRate);
+                                                   TagAccess.Read,
+                                                   TagStatus.DataTag, false, TagDataContext.RocTemperatureCSec);
             TagCreator.AddTag(roi.RocRisingAlarmTagId,
                                                    roi.RocRisingAlarmTagId.ToString(),
                                                    false,
                                                    false,
                                                    true,
-                                                   TagAccess.ReadOnly,
-                                                   TagStatus.Normal, false,
+                                                   TagAccess.Read,
+                                                   TagStatus.DataTag, false,
                                                    true,
                                                    false,
-                                                   TagDataContext.Temperature,
+                                                   TagDataContext.TemperatureC,
                                                    false);
             // This matches the rising alarm.
             TagCreator.AddTag(roi.RocFallingAlarmTagId,
@@ -2224,42 +2223,42 @@ namespace DalneTec.Devices.Api.Level2
                                                     false,
                                                     false,
                                                     true,
-                                                    TagAccess.ReadOnly,
-                                                    TagStatus.Normal, false,
+                                                    TagAccess.Read,
+                                                    TagStatus.DataTag, false,
                                                     true,
                                                     false,
-                                                    TagDataContext.Temperature,
+                                                    TagDataContext.TemperatureC,
                                                     false);
             // The level tags are bounded to 0–100.
             TagCreator.AddTag(roi.ROILevelTemperatureAboveTagId,
                                                     roi.ROILevelTemperatureAboveTagId.ToString(),
-                                                    new TimedDouble(roi.MetaData.ROILevelTemperatureAbove, DateTime.Now, false, TagDataContext.Temperature),
+                                                    new TimedDouble(roi.MetaData.ROILevelTemperatureAbove, DateTime.Now, false, TagDataContext.TemperatureC),
                                                     new TimedDouble(0.0),
                                                     new TimedDouble(100.0),
-                                                    TagAccess.ReadOnly,
-                                                    TagStatus.Normal,
+                                                    TagAccess.Read,
+                                                    TagStatus.DataTag,
                                                     false,
-                                                    TagDataContext.Temperature);
+                                                    TagDataContext.TemperatureC);
             // This matches the level above.
             TagCreator.AddTag(roi.ROILevelTemperatureBelowTagId,
                                                     roi.ROILevelTemperatureBelowTagId.ToString(),
-                                                    new TimedDouble(roi.MetaData.ROILevelTemperatureBelow, DateTime.Now, false, TagDataContext.Temperature),
+                                                    new TimedDouble(roi.MetaData.ROILevelTemperatureBelow, DateTime.Now, false, TagDataContext.TemperatureC),
                                                     new TimedDouble(0.0),
                                                     new TimedDouble(100.0),
-                                                    TagAccess.ReadOnly,
-                                                    TagStatus.Normal,
+                                                    TagAccess.Read,
+                                                    TagStatus.DataTag,
                                                     false,
-                                                    TagDataContext.Temperature);
+                                                    TagDataContext.TemperatureC);
             // An externally written reference temperature goes to the region, and the background
             // loop uses it to fit emissivity.
             TagCreator.AddTag(roi.ExternalTemperatureTagId,
                                                 roi.ExternalTemperatureTagId.ToString(),
-                                                new TimedDouble(roi.ExternalTemperature, DateTime.Now, false, TagDataContext.Number),
+                                                new TimedDouble(roi.ExternalTemperature, DateTime.Now, false, TagDataContext.None),
                                                 new TimedDouble(0),
                                                 new TimedDouble(3000),
                                                 TagAccess.ReadWrite,
-                                                TagStatus.Normal, false,
-                                                TagDataContext.Number,
+                                                TagStatus.DataTag, false,
+                                                TagDataContext.None,
                                                 roi.SetExternalTemperature);
         }
 
@@ -2291,20 +2290,20 @@ namespace DalneTec.Devices.Api.Level2
         {
             // This is a command flag for playback.
             TagCreator.AddTag(new TagId(TagIdPrefix, "IsPlaying"),
-                "Freeze or Restart live image acquisition", false, false, false, TagAccess.ReadOnly, null, TagStatus.Normal,
+                "Freeze or Restart live image acquisition", false, false, false, TagAccess.Read, null, TagStatus.DataTag,
                 false, false, false);
             // This is a command flag for recording.
             TagCreator.AddTag(new TagId(TagIdPrefix, "IsVideoRecording"),
-                "Start and Stop Recording Images in ERFX file", false, false, false, TagAccess.ReadOnly, null, TagStatus.Normal,
+                "Start and Stop Recording Images in ERFX file", false, false, false, TagAccess.Read, null, TagStatus.DataTag,
                 false, false, false);
             // This is a command flag for saving an image.
             TagCreator.AddTag(new TagId(TagIdPrefix, "IsSaveImage"),
-                "Save Image file to disk", false, false, false, TagAccess.ReadOnly, null, TagStatus.Normal, false, false, false);
+                "Save Image file to disk", false, false, false, TagAccess.Read, null, TagStatus.DataTag, false, false, false);
 
             // Added SaveImgx Tag since this needed on the native command to save IMGX file to disk.
 
             TagCreator.AddTag(new TagId(TagIdPrefix, "SaveImgx"),
-                               "Save IMGX file to disk", "", "", "", TagAccess.ReadOnly, null, TagStatus.Normal, false, false);
+                               "Save IMGX file to disk", "", "", "", TagAccess.Read, null, TagStatus.DataTag, false, false);
 
 
         }
@@ -2450,7 +2449,7 @@ namespace DalneTec.Devices.Api.Level2
                         foreach (RegionOfInterest roi in rois)
                         {
                             // This takes the background temperature from a reference region.
-                            if (roi.RoiEmissivityMode == RoiEmissivityMode.Background)
+                            if (roi.RoiEmissivityMode == RoiEmissivityMode.ReferenceRoi)
                             {
                                 // Background-mode regions take their background temperature from
                                 // the mean of their reference region. That value comes from the
@@ -2465,7 +2464,7 @@ namespace DalneTec.Devices.Api.Level2
                                 }
                             }
                             // Both modes can run for the same region.
-                            if (roi.RoiEmissivityMode == RoiEmissivityMode.External)
+                            if (roi.RoiEmissivityMode == RoiEmissivityMode.ExternalTemperature)
                             {
                                 // External emissivity is fitted only when this pass holds a lock
                                 // on the frame, or when the host does not use locked buffers.
@@ -2529,7 +2528,7 @@ namespace DalneTec.Devices.Api.Level2
                                     // with ambRaw as the background. All other regions follow the
                                     // background mode the camera reported for the frame.
                                     BackgroundMode bgModeToUse =
-                                        (roi.RoiBackgroundMode != RoiBackgroundMode.AmbientTemperature)
+                                        (roi.RoiBackgroundMode != RoiBackgroundMode.Off)
                                             ? frame.MetaData.OnCameraBgMode
                                             : BackgroundMode.Manual;
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using DalneTec.Common;
 using DalneTec.Tags;
+using CameraDeviceSdk = DalneTec.Devices.Api.Level2.CameraBase;
 
 namespace DalneTec.Devices.Api.Level2
 {
@@ -47,8 +48,8 @@ namespace DalneTec.Devices.Api.Level2
             // breaks the build here instead of silently breaking the lookup.
             CameraDeviceTags.Add(CameraDeviceTagId.BackgroundTemperature, new CameraDeviceTag(
                 CameraDeviceTagIds[CameraDeviceTagId.BackgroundTemperature], //double
-                "Background Temperature", "System.Double", "NA", "-20", "9999", TagStatus.DeveloperVerified,
-                TagAccess.ReadWrite, TagUserLevel.OemAdvanced, false, true, nameof(CameraDeviceSdk.GetBackgroundTemperatureDALTATO),
+                "Background Temperature", "System.Double", "NA", "-20", "9999", TagStatus.DataTag,
+                TagAccess.ReadWrite, TagUserLevel.FieldEngg, false, true, nameof(CameraDeviceSdk.GetBackgroundTemperatureDALTATO),
                 nameof(CameraDeviceSdk.SetBackgroundTemperatureDALTATO), true));
 
             #endregion BackgroundTemperature
@@ -61,8 +62,8 @@ namespace DalneTec.Devices.Api.Level2
             // to them.
             CameraDeviceTags.Add(CameraDeviceTagId.BackgroundTemperatureMode, new CameraDeviceTag(
                 CameraDeviceTagIds[CameraDeviceTagId.BackgroundTemperatureMode], //string
-                "Background Temperature Mode", "System.String", "NA", "NA", "NA", TagStatus.DeveloperVerified,
-                TagAccess.ReadWrite, TagUserLevel.OemAdvanced, false, false, nameof(CameraDeviceSdk.GetBackgroundTemperatureModeDALTATO),
+                "Background Temperature Mode", "System.String", "NA", "NA", "NA", TagStatus.DataTag,
+                TagAccess.ReadWrite, TagUserLevel.FieldEngg, false, false, nameof(CameraDeviceSdk.GetBackgroundTemperatureModeDALTATO),
                 nameof(CameraDeviceSdk.SetBackgroundTemperatureModeDALTATO), true));
 
             #endregion BackgroundTemperatureMode
@@ -73,8 +74,8 @@ namespace DalneTec.Devices.Api.Level2
 
             CameraDeviceTags.Add(CameraDeviceTagId.BarrelDistortion, new CameraDeviceTag(
                 CameraDeviceTagIds[CameraDeviceTagId.BarrelDistortion], //string
-                "Barrel Distortion Status", "System.String", "NA", "NA", "NA", TagStatus.DeveloperVerified,
-                TagAccess.ReadWrite, TagUserLevel.OemAdvanced, false, false, nameof(CameraDeviceSdk.GetBarrelDistortionDALTATO),
+                "Barrel Distortion Status", "System.String", "NA", "NA", "NA", TagStatus.DataTag,
+                TagAccess.ReadWrite, TagUserLevel.FieldEngg, false, false, nameof(CameraDeviceSdk.GetBarrelDistortionDALTATO),
                     nameof(CameraDeviceSdk.SetBarrelDistortionDALTATO), true));
 
             #endregion BarrelDistortion
@@ -86,8 +87,8 @@ namespace DalneTec.Devices.Api.Level2
             // Read only entries pass NA in the write routine slot; only a read routine is named.
             CameraDeviceTags.Add(CameraDeviceTagId.CalibrationLabel1, new CameraDeviceTag(
                 CameraDeviceTagIds[CameraDeviceTagId.CalibrationLabel1], //string
-                "Calibration label 1 of the camera", "System.String", "NA", "NA", "NA", TagStatus.DeveloperVerified,
-                TagAccess.ReadOnly, TagUserLevel.OemAdvanced, false, false, nameof(CameraDeviceSdk.GetCalibrationLabel1DALTATO), "NA", true));
+                "Calibration label 1 of the camera", "System.String", "NA", "NA", "NA", TagStatus.DataTag,
+                TagAccess.Read, TagUserLevel.FieldEngg, false, false, nameof(CameraDeviceSdk.GetCalibrationLabel1DALTATO), "NA", true));
 
             #endregion CalibrationLabel1
 
@@ -97,8 +98,8 @@ namespace DalneTec.Devices.Api.Level2
 
             CameraDeviceTags.Add(CameraDeviceTagId.CalibrationLabel2, new CameraDeviceTag(
                 CameraDeviceTagIds[CameraDeviceTagId.CalibrationLabel2], //string
-                "Calibration label 2 of the camera", "System.String", "NA", "NA", "NA", TagStatus.DeveloperVerified,
-                TagAccess.ReadOnly, TagUserLevel.OemAdvanced, false, false, nameof(CameraDeviceSdk.GetCalibrationLabel2DALTATO), "NA", true));
+                "Calibration label 2 of the camera", "System.String", "NA", "NA", "NA", TagStatus.DataTag,
+                TagAccess.Read, TagUserLevel.FieldEngg, false, false, nameof(CameraDeviceSdk.GetCalibrationLabel2DALTATO), "NA", true));
 
             #endregion CalibrationLabel2
 
@@ -110,8 +111,8 @@ namespace DalneTec.Devices.Api.Level2
             // or writing this value.
             CameraDeviceTags.Add(CameraDeviceTagId.CalibrationDate, new CameraDeviceTag(
                 CameraDeviceTagIds[CameraDeviceTagId.CalibrationDate], //string
-                "Calibration of the device", "System.String", "NA", "NA", "NA", TagStatus.DeveloperVerified,
-                TagAccess.ReadOnly, TagUserLevel.OemAdvanced, false, false, "NA", "NA", true));
+                "Calibration of the device", "System.String", "NA", "NA", "NA", TagStatus.DataTag,
+                TagAccess.Read, TagUserLevel.FieldEngg, false, false, "NA", "NA", true));
 
             #endregion CalibrationDate
 
@@ -123,8 +124,8 @@ namespace DalneTec.Devices.Api.Level2
             // matching status flags below are read only booleans with no routines named.
             CameraDeviceTags.Add(CameraDeviceTagId.AmbientAlarmConfiguration, new CameraDeviceTag(
                 CameraDeviceTagIds[CameraDeviceTagId.AmbientAlarmConfiguration], //string
-                "Ambient Alarm Configuration", "System.String", "NA", "NA", "NA", TagStatus.DeveloperVerified,
-                TagAccess.ReadWrite, TagUserLevel.OemAdvanced, false, false, nameof(CameraDeviceSdk.GetAmbientAlarmConfigurationDALTATO), nameof(CameraDeviceSdk.SetAmbientAlarmConfigurationDALTATO), true));
+                "Ambient Alarm Configuration", "System.String", "NA", "NA", "NA", TagStatus.DataTag,
+                TagAccess.ReadWrite, TagUserLevel.FieldEngg, false, false, nameof(CameraDeviceSdk.GetAmbientAlarmConfigurationDALTATO), nameof(CameraDeviceSdk.SetAmbientAlarmConfigurationDALTATO), true));
 
             #endregion AmbientAlarmConfiguration
 
@@ -136,8 +137,8 @@ namespace DalneTec.Devices.Api.Level2
             // System.Boolean type.
             CameraDeviceTags.Add(CameraDeviceTagId.AmbientHighAlarm, new CameraDeviceTag(
                 CameraDeviceTagIds[CameraDeviceTagId.AmbientHighAlarm], //bool
-                "Ambient High Alarm status value", "System.Boolean", "NA", "false", "true", TagStatus.DeveloperVerified,
-                TagAccess.ReadOnly, TagUserLevel.OemAdvanced, true, false, "NA", "NA", true));
+                "Ambient High Alarm status value", "System.Boolean", "NA", "false", "true", TagStatus.DataTag,
+                TagAccess.Read, TagUserLevel.FieldEngg, true, false, "NA", "NA", true));
 
             #endregion AmbientHighAlarm
 
@@ -147,8 +148,8 @@ namespace DalneTec.Devices.Api.Level2
 
             CameraDeviceTags.Add(CameraDeviceTagId.AmbientHighWarning, new CameraDeviceTag(
                 CameraDeviceTagIds[CameraDeviceTagId.AmbientHighWarning], //bool
-                "Ambient High Warning status value", "System.Boolean", "NA", "false", "true", TagStatus.DeveloperVerified,
-                TagAccess.ReadOnly, TagUserLevel.OemAdvanced, true, false, "NA", "NA", true));
+                "Ambient High Warning status value", "System.Boolean", "NA", "false", "true", TagStatus.DataTag,
+                TagAccess.Read, TagUserLevel.FieldEngg, true, false, "NA", "NA", true));
 
             #endregion AmbientHighWarning
 
@@ -158,8 +159,8 @@ namespace DalneTec.Devices.Api.Level2
 
             CameraDeviceTags.Add(CameraDeviceTagId.AmbientLowWarning, new CameraDeviceTag(
                 CameraDeviceTagIds[CameraDeviceTagId.AmbientLowWarning], //bool
-                "Ambient Low Warning status value", "System.Boolean", "NA", "false", "true", TagStatus.DeveloperVerified,
-                TagAccess.ReadOnly, TagUserLevel.OemAdvanced, true, false, "NA", "NA", true));
+                "Ambient Low Warning status value", "System.Boolean", "NA", "false", "true", TagStatus.DataTag,
+                TagAccess.Read, TagUserLevel.FieldEngg, true, false, "NA", "NA", true));
 
             #endregion AmbientLowWarning
 
@@ -169,8 +170,8 @@ namespace DalneTec.Devices.Api.Level2
 
             CameraDeviceTags.Add(CameraDeviceTagId.AmbientLowAlarm, new CameraDeviceTag(
                 CameraDeviceTagIds[CameraDeviceTagId.AmbientLowAlarm], //bool
-                "Ambient Low Alarm status value", "System.Boolean", "NA", "false", "true", TagStatus.DeveloperVerified,
-                TagAccess.ReadOnly, TagUserLevel.OemAdvanced, true, false, "NA", "NA", true));
+                "Ambient Low Alarm status value", "System.Boolean", "NA", "false", "true", TagStatus.DataTag,
+                TagAccess.Read, TagUserLevel.FieldEngg, true, false, "NA", "NA", true));
 
             #endregion AmbientLowAlarm
 
@@ -182,8 +183,8 @@ namespace DalneTec.Devices.Api.Level2
             // background temperatures.
             CameraDeviceTags.Add(CameraDeviceTagId.CameraTemperature, new CameraDeviceTag(
                 CameraDeviceTagIds[CameraDeviceTagId.CameraTemperature], //double
-                "Temperature of the camera", "System.Double", "NA", "-20", "100", TagStatus.DeveloperVerified,
-                TagAccess.ReadOnly, TagUserLevel.OemAdvanced, true, true, nameof(CameraDeviceSdk.GetCameraTemperatureDALTATO), "NA", true));
+                "Temperature of the camera", "System.Double", "NA", "-20", "100", TagStatus.DataTag,
+                TagAccess.Read, TagUserLevel.FieldEngg, true, true, nameof(CameraDeviceSdk.GetCameraTemperatureDALTATO), "NA", true));
 
             #endregion CameraTemperature
 
@@ -193,8 +194,8 @@ namespace DalneTec.Devices.Api.Level2
 
             CameraDeviceTags.Add(CameraDeviceTagId.CameraType, new CameraDeviceTag(
                 CameraDeviceTagIds[CameraDeviceTagId.CameraType], //string
-                "Type of the camera", "System.String", "NA", "NA", "NA", TagStatus.DeveloperVerified,
-                TagAccess.ReadOnly, TagUserLevel.OemAdvanced, false, false, "NA", "NA", true));
+                "Type of the camera", "System.String", "NA", "NA", "NA", TagStatus.DataTag,
+                TagAccess.Read, TagUserLevel.FieldEngg, false, false, "NA", "NA", true));
 
             #endregion CameraType
 
@@ -205,8 +206,8 @@ namespace DalneTec.Devices.Api.Level2
             // CapturedFrameRate allows 0 as its lower bound, while FrameRate below starts at 1.
             CameraDeviceTags.Add(CameraDeviceTagId.CapturedFrameRate, new CameraDeviceTag(
                 CameraDeviceTagIds[CameraDeviceTagId.CapturedFrameRate], //double
-                "Captured Frame Rate of the Device", "System.Double", "NA", "0", "30", TagStatus.DeveloperVerified,
-                TagAccess.ReadOnly, TagUserLevel.OemAdvanced, false, false, "NA", "NA", true));
+                "Captured Frame Rate of the Device", "System.Double", "NA", "0", "30", TagStatus.DataTag,
+                TagAccess.Read, TagUserLevel.FieldEngg, false, false, "NA", "NA", true));
 
             #endregion CapturedFrameRate
 
@@ -216,8 +217,8 @@ namespace DalneTec.Devices.Api.Level2
 
             CameraDeviceTags.Add(CameraDeviceTagId.ConnectionStatus, new CameraDeviceTag(
                 CameraDeviceTagIds[CameraDeviceTagId.ConnectionStatus], //string
-                "Connection status of the device from software", "System.String", "NA", "NA", "NA", TagStatus.DeveloperVerified,
-                TagAccess.ReadOnly, TagUserLevel.OemAdvanced, false, false, "NA", "NA", true));
+                "Connection status of the device from software", "System.String", "NA", "NA", "NA", TagStatus.DataTag,
+                TagAccess.Read, TagUserLevel.FieldEngg, false, false, "NA", "NA", true));
 
             #endregion ConnectionStatus
 
@@ -229,8 +230,8 @@ namespace DalneTec.Devices.Api.Level2
             // for it.
             CameraDeviceTags.Add(CameraDeviceTagId.DeviceName, new CameraDeviceTag(
                 CameraDeviceTagIds[CameraDeviceTagId.DeviceName], //string
-                "Name of the device", "System.String", "NA", "NA", "NA", TagStatus.DeveloperVerified,
-                TagAccess.ReadWrite, TagUserLevel.OemAdvanced, false, false, "NA", "NA", true));
+                "Name of the device", "System.String", "NA", "NA", "NA", TagStatus.DataTag,
+                TagAccess.ReadWrite, TagUserLevel.FieldEngg, false, false, "NA", "NA", true));
 
             #endregion DeviceName
 
@@ -241,8 +242,8 @@ namespace DalneTec.Devices.Api.Level2
             // Typed as a boolean yet read only, with a read routine and no write routine.
             CameraDeviceTags.Add(CameraDeviceTagId.DHCP, new CameraDeviceTag(
                 CameraDeviceTagIds[CameraDeviceTagId.DHCP],
-                "Ip Mode of the camera", "System.Boolean", "NA", "false", "true", TagStatus.DeveloperVerified,
-                TagAccess.ReadOnly, TagUserLevel.OemAdvanced,
+                "Ip Mode of the camera", "System.Boolean", "NA", "false", "true", TagStatus.DataTag,
+                TagAccess.Read, TagUserLevel.FieldEngg,
                 false, false, nameof(CameraDeviceSdk.GetDHCPSST), "NA", true));
 
             #endregion DHCP
@@ -257,8 +258,8 @@ namespace DalneTec.Devices.Api.Level2
             CameraDeviceTags.Add(CameraDeviceTagId.Emissivity, new CameraDeviceTag(
                 CameraDeviceTagIds[CameraDeviceTagId.Emissivity],
                 "Ratio of the energy radiated by the material to the energy radiated by a black body at the same temperature.",
-                "System.Double", "NA", "0.01", "1.2", TagStatus.DeveloperVerified,
-                TagAccess.ReadWrite, TagUserLevel.OemAdvanced,
+                "System.Double", "NA", "0.01", "1.2", TagStatus.DataTag,
+                TagAccess.ReadWrite, TagUserLevel.FieldEngg,
                 false, false, nameof(CameraDeviceSdk.GetEmissivityDALTATO),
                 nameof(CameraDeviceSdk.SetEmissivity), true));
 
@@ -270,8 +271,8 @@ namespace DalneTec.Devices.Api.Level2
 
             CameraDeviceTags.Add(CameraDeviceTagId.ExposureMode, new CameraDeviceTag(
                 CameraDeviceTagIds[CameraDeviceTagId.ExposureMode],
-                "Exposure mode of the camera", "System.String", "NA", "NA", "NA", TagStatus.DeveloperVerified,
-                TagAccess.ReadWrite, TagUserLevel.OemAdvanced,
+                "Exposure mode of the camera", "System.String", "NA", "NA", "NA", TagStatus.DataTag,
+                TagAccess.ReadWrite, TagUserLevel.FieldEngg,
                 false, false, nameof(CameraDeviceSdk.GetExposureModeDALTATO),
                 nameof(CameraDeviceSdk.SetExposureModeDALTATO), true));
 
@@ -283,8 +284,8 @@ namespace DalneTec.Devices.Api.Level2
 
             CameraDeviceTags.Add(CameraDeviceTagId.FirmwareVersion, new CameraDeviceTag(
                 CameraDeviceTagIds[CameraDeviceTagId.FirmwareVersion],
-                "Firmware version of the device", "System.String", "NA", "NA", "NA", TagStatus.DeveloperVerified,
-                TagAccess.ReadOnly, TagUserLevel.OemAdvanced,
+                "Firmware version of the device", "System.String", "NA", "NA", "NA", TagStatus.DataTag,
+                TagAccess.Read, TagUserLevel.FieldEngg,
                 false, false, "NA", "NA", true));
 
             #endregion FirmwareVersion
@@ -295,8 +296,8 @@ namespace DalneTec.Devices.Api.Level2
 
             CameraDeviceTags.Add(CameraDeviceTagId.FrameAlarmConfiguration, new CameraDeviceTag(
                 CameraDeviceTagIds[CameraDeviceTagId.FrameAlarmConfiguration], //string
-                "Frame Alarm Configuration", "System.String", "NA", "NA", "NA", TagStatus.DeveloperVerified,
-                TagAccess.ReadWrite, TagUserLevel.OemAdvanced, false, false, nameof(CameraDeviceSdk.GetFrameAlarmConfigurationDALTATO), nameof(CameraDeviceSdk.SetFrameAlarmConfigurationDALTATO), true));
+                "Frame Alarm Configuration", "System.String", "NA", "NA", "NA", TagStatus.DataTag,
+                TagAccess.ReadWrite, TagUserLevel.FieldEngg, false, false, nameof(CameraDeviceSdk.GetFrameAlarmConfigurationDALTATO), nameof(CameraDeviceSdk.SetFrameAlarmConfigurationDALTATO), true));
 
             #endregion FrameAlarmConfiguration
 
@@ -306,8 +307,8 @@ namespace DalneTec.Devices.Api.Level2
 
             CameraDeviceTags.Add(CameraDeviceTagId.FrameHighAlarm, new CameraDeviceTag(
                 CameraDeviceTagIds[CameraDeviceTagId.FrameHighAlarm], //bool
-                "Frame High Alarm status value", "System.Boolean", "NA", "false", "true", TagStatus.DeveloperVerified,
-                TagAccess.ReadOnly, TagUserLevel.OemAdvanced, true, false, "NA", "NA", true));
+                "Frame High Alarm status value", "System.Boolean", "NA", "false", "true", TagStatus.DataTag,
+                TagAccess.Read, TagUserLevel.FieldEngg, true, false, "NA", "NA", true));
 
             #endregion FrameHighAlarm
 
@@ -317,8 +318,8 @@ namespace DalneTec.Devices.Api.Level2
 
             CameraDeviceTags.Add(CameraDeviceTagId.FrameHighWarning, new CameraDeviceTag(
                 CameraDeviceTagIds[CameraDeviceTagId.FrameHighWarning], //bool
-                "Frame High Warning status value", "System.Boolean", "NA", "false", "true", TagStatus.DeveloperVerified,
-                TagAccess.ReadOnly, TagUserLevel.OemAdvanced, true, false, "NA", "NA", true));
+                "Frame High Warning status value", "System.Boolean", "NA", "false", "true", TagStatus.DataTag,
+                TagAccess.Read, TagUserLevel.FieldEngg, true, false, "NA", "NA", true));
 
             #endregion FrameHighWarning
 
@@ -328,8 +329,8 @@ namespace DalneTec.Devices.Api.Level2
 
             CameraDeviceTags.Add(CameraDeviceTagId.FrameLowWarning, new CameraDeviceTag(
                 CameraDeviceTagIds[CameraDeviceTagId.FrameLowWarning], //bool
-                "Frame Low Warning status value", "System.Boolean", "NA", "false", "true", TagStatus.DeveloperVerified,
-                TagAccess.ReadOnly, TagUserLevel.OemAdvanced, true, false, "NA", "NA", true));
+                "Frame Low Warning status value", "System.Boolean", "NA", "false", "true", TagStatus.DataTag,
+                TagAccess.Read, TagUserLevel.FieldEngg, true, false, "NA", "NA", true));
 
             #endregion FrameLowWarning
 
@@ -339,8 +340,8 @@ namespace DalneTec.Devices.Api.Level2
 
             CameraDeviceTags.Add(CameraDeviceTagId.FrameLowAlarm, new CameraDeviceTag(
                 CameraDeviceTagIds[CameraDeviceTagId.FrameLowAlarm], //bool
-                "Frame Low Alarm status value", "System.Boolean", "NA", "false", "true", TagStatus.DeveloperVerified,
-                TagAccess.ReadOnly, TagUserLevel.OemAdvanced, true, false, "NA", "NA", true));
+                "Frame Low Alarm status value", "System.Boolean", "NA", "false", "true", TagStatus.DataTag,
+                TagAccess.Read, TagUserLevel.FieldEngg, true, false, "NA", "NA", true));
 
             #endregion FrameLowAlarm
 
@@ -350,8 +351,8 @@ namespace DalneTec.Devices.Api.Level2
 
             CameraDeviceTags.Add(CameraDeviceTagId.FrameMax, new CameraDeviceTag(
                 CameraDeviceTagIds[CameraDeviceTagId.FrameMax], //double
-                "Current Frame Max Temperature", "System.Double", "NA", "-20", "9999", TagStatus.DeveloperVerified,
-                TagAccess.ReadOnly, TagUserLevel.OemAdvanced, true, true, "NA", "NA", true));
+                "Current Frame Max Temperature", "System.Double", "NA", "-20", "9999", TagStatus.DataTag,
+                TagAccess.Read, TagUserLevel.FieldEngg, true, true, "NA", "NA", true));
 
             #endregion FrameMax
 
@@ -361,8 +362,8 @@ namespace DalneTec.Devices.Api.Level2
 
             CameraDeviceTags.Add(CameraDeviceTagId.FrameMean, new CameraDeviceTag(
                 CameraDeviceTagIds[CameraDeviceTagId.FrameMean], //double
-                "Current Frame Mean Temperature", "System.Double", "NA", "-20", "9999", TagStatus.DeveloperVerified,
-                TagAccess.ReadOnly, TagUserLevel.OemAdvanced, true, true, "NA", "NA", true));
+                "Current Frame Mean Temperature", "System.Double", "NA", "-20", "9999", TagStatus.DataTag,
+                TagAccess.Read, TagUserLevel.FieldEngg, true, true, "NA", "NA", true));
 
             #endregion FrameMean
 
@@ -372,8 +373,8 @@ namespace DalneTec.Devices.Api.Level2
 
             CameraDeviceTags.Add(CameraDeviceTagId.FrameMin, new CameraDeviceTag(
                 CameraDeviceTagIds[CameraDeviceTagId.FrameMin], //double
-                "Current Frame Min Temperature", "System.Double", "NA", "-20", "9999", TagStatus.DeveloperVerified,
-                TagAccess.ReadOnly, TagUserLevel.OemAdvanced, true, true, "NA", "NA", true));
+                "Current Frame Min Temperature", "System.Double", "NA", "-20", "9999", TagStatus.DataTag,
+                TagAccess.Read, TagUserLevel.FieldEngg, true, true, "NA", "NA", true));
 
             #endregion FrameMin
 
@@ -385,8 +386,8 @@ namespace DalneTec.Devices.Api.Level2
             // member is not caught at compile time and the name would no longer resolve.
             CameraDeviceTags.Add(CameraDeviceTagId.FrameRate, new CameraDeviceTag(
                 CameraDeviceTagIds[CameraDeviceTagId.FrameRate], //double
-                "Frame Rate of the Camera", "System.Double", "NA", "1", "30", TagStatus.DeveloperVerified,
-                TagAccess.ReadOnly, TagUserLevel.OemAdvanced, true, false, "GetFrameRateDALTATO", "NA", true));
+                "Frame Rate of the Camera", "System.Double", "NA", "1", "30", TagStatus.DataTag,
+                TagAccess.Read, TagUserLevel.FieldEngg, true, false, "GetFrameRateDALTATO", "NA", true));
 
             #endregion FrameRate
 
@@ -398,8 +399,8 @@ namespace DalneTec.Devices.Api.Level2
             // compile time.
             CameraDeviceTags.Add(CameraDeviceTagId.IPAddress, new CameraDeviceTag(
                 CameraDeviceTagIds[CameraDeviceTagId.IPAddress], //string
-                "IP Address of the camera", "System.String", "NA", "NA", "NA", TagStatus.DeveloperVerified,
-                TagAccess.ReadOnly, TagUserLevel.OemAdvanced, false, false, "GetIPAddressDALTATO", "NA", true));
+                "IP Address of the camera", "System.String", "NA", "NA", "NA", TagStatus.DataTag,
+                TagAccess.Read, TagUserLevel.FieldEngg, false, false, "GetIPAddressDALTATO", "NA", true));
 
             #endregion IPAddress
 
@@ -410,8 +411,8 @@ namespace DalneTec.Devices.Api.Level2
             // The slot after the type name is "false" here, where most entries pass NA.
             CameraDeviceTags.Add(CameraDeviceTagId.IsConnected, new CameraDeviceTag(
                 CameraDeviceTagIds[CameraDeviceTagId.IsConnected], //bool
-                "Camera Is-Connected Status", "System.Boolean", "false", "false", "true", TagStatus.DeveloperVerified,
-                TagAccess.ReadOnly, TagUserLevel.OemAdvanced, true, false, "NA", "NA", true));
+                "Camera Is-Connected Status", "System.Boolean", "false", "false", "true", TagStatus.DataTag,
+                TagAccess.Read, TagUserLevel.FieldEngg, true, false, "NA", "NA", true));
 
             #endregion IsConnected
 
@@ -421,8 +422,8 @@ namespace DalneTec.Devices.Api.Level2
 
             CameraDeviceTags.Add(CameraDeviceTagId.IsDeviceEnabled, new CameraDeviceTag(
                 CameraDeviceTagIds[CameraDeviceTagId.IsDeviceEnabled], //bool
-                "Camera Is-Enabled Status", "System.Boolean", "false", "false", "true", TagStatus.DeveloperVerified,
-                TagAccess.ReadOnly, TagUserLevel.OemAdvanced, false, false, "NA", "NA", true));
+                "Camera Is-Enabled Status", "System.Boolean", "false", "false", "true", TagStatus.DataTag,
+                TagAccess.Read, TagUserLevel.FieldEngg, false, false, "NA", "NA", true));
 
             #endregion IsDeviceEnabled
 
@@ -432,8 +433,8 @@ namespace DalneTec.Devices.Api.Level2
 
             CameraDeviceTags.Add(CameraDeviceTagId.MacAddress, new CameraDeviceTag(
                 CameraDeviceTagIds[CameraDeviceTagId.MacAddress], //string
-                "Mac Address of the camera", "System.String", "NA", "NA", "NA", TagStatus.DeveloperVerified,
-                TagAccess.ReadOnly, TagUserLevel.OemAdvanced, false, false, "NA", "NA", true));
+                "Mac Address of the camera", "System.String", "NA", "NA", "NA", TagStatus.DataTag,
+                TagAccess.Read, TagUserLevel.FieldEngg, false, false, "NA", "NA", true));
 
             #endregion MacAddress
 
@@ -443,8 +444,8 @@ namespace DalneTec.Devices.Api.Level2
 
             CameraDeviceTags.Add(CameraDeviceTagId.NUCState, new CameraDeviceTag(
                 CameraDeviceTagIds[CameraDeviceTagId.NUCState], //string
-                "NUC State of the Camera", "System.String", "NA", "NA", "NA", TagStatus.DeveloperVerified,
-                TagAccess.ReadWrite, TagUserLevel.OemAdvanced, false, false, nameof(CameraDeviceSdk.GetNUCStateDALTATO),
+                "NUC State of the Camera", "System.String", "NA", "NA", "NA", TagStatus.DataTag,
+                TagAccess.ReadWrite, TagUserLevel.FieldEngg, false, false, nameof(CameraDeviceSdk.GetNUCStateDALTATO),
                 nameof(CameraDeviceSdk.SetNUCStateDALTATO), true));
 
             #endregion NUCState
@@ -456,8 +457,8 @@ namespace DalneTec.Devices.Api.Level2
             // Both range bounds are "0".
             CameraDeviceTags.Add(CameraDeviceTagId.NUCTime, new CameraDeviceTag(
                 CameraDeviceTagIds[CameraDeviceTagId.NUCTime], //int
-                "NUC Time of the Camera", "System.Int32", "NA", "0", "0", TagStatus.DeveloperVerified,
-                TagAccess.ReadWrite, TagUserLevel.OemAdvanced, false, false, nameof(CameraDeviceSdk.GetAutomaticTimeNucDALTATO),
+                "NUC Time of the Camera", "System.Int32", "NA", "0", "0", TagStatus.DataTag,
+                TagAccess.ReadWrite, TagUserLevel.FieldEngg, false, false, nameof(CameraDeviceSdk.GetAutomaticTimeNucDALTATO),
                 nameof(CameraDeviceSdk.SetAutomaticTimeNucDALTATO), true));
 
             #endregion NUCTime
@@ -470,8 +471,8 @@ namespace DalneTec.Devices.Api.Level2
             // literal not checked at compile time.
             CameraDeviceTags.Add(CameraDeviceTagId.NUCNow, new CameraDeviceTag(
                 CameraDeviceTagIds[CameraDeviceTagId.NUCNow], //bool
-                "NUC Now of the Camera", "System.Boolean", "NA", "false", "true", TagStatus.DeveloperVerified,
-                TagAccess.ReadWrite, TagUserLevel.OemAdvanced, false, false, "NA", "NucNowDALTATO", true));
+                "NUC Now of the Camera", "System.Boolean", "NA", "false", "true", TagStatus.DataTag,
+                TagAccess.ReadWrite, TagUserLevel.FieldEngg, false, false, "NA", "NucNowDALTATO", true));
 
             #endregion NUCNow
 
@@ -482,8 +483,8 @@ namespace DalneTec.Devices.Api.Level2
             // Same shape as NUCNow: only a write routine, given as an unchecked string literal.
             CameraDeviceTags.Add(CameraDeviceTagId.NUCInhibit, new CameraDeviceTag(
                 CameraDeviceTagIds[CameraDeviceTagId.NUCInhibit], //bool
-                "NUC Inhibit of the Camera", "System.Boolean", "NA", "false", "true", TagStatus.DeveloperVerified,
-                TagAccess.ReadWrite, TagUserLevel.OemAdvanced, false, false, "NA", "NucInhibitDALTATO", true));
+                "NUC Inhibit of the Camera", "System.Boolean", "NA", "false", "true", TagStatus.DataTag,
+                TagAccess.ReadWrite, TagUserLevel.FieldEngg, false, false, "NA", "NucInhibitDALTATO", true));
 
             #endregion NUCInhibit
 
@@ -493,8 +494,8 @@ namespace DalneTec.Devices.Api.Level2
 
             CameraDeviceTags.Add(CameraDeviceTagId.SDKVersion, new CameraDeviceTag(
                 CameraDeviceTagIds[CameraDeviceTagId.SDKVersion], //string
-                "Version of the SDK", "System.String", "NA", "NA", "NA", TagStatus.DeveloperVerified,
-                TagAccess.ReadOnly, TagUserLevel.OemAdvanced, false, false, "NA", "NA", true));
+                "Version of the SDK", "System.String", "NA", "NA", "NA", TagStatus.DataTag,
+                TagAccess.Read, TagUserLevel.FieldEngg, false, false, "NA", "NA", true));
 
             #endregion SDKVersion
 
@@ -506,8 +507,8 @@ namespace DalneTec.Devices.Api.Level2
             // the compiler.
             CameraDeviceTags.Add(CameraDeviceTagId.SubnetMask, new CameraDeviceTag(
                 CameraDeviceTagIds[CameraDeviceTagId.SubnetMask], //string
-                "Subnet mask of the camera", "System.String", "NA", "NA", "NA", TagStatus.DeveloperVerified,
-                TagAccess.ReadOnly, TagUserLevel.OemAdvanced, false, false, "GetSubnetMaskDALTATO", "NA", true));
+                "Subnet mask of the camera", "System.String", "NA", "NA", "NA", TagStatus.DataTag,
+                TagAccess.Read, TagUserLevel.FieldEngg, false, false, "GetSubnetMaskDALTATO", "NA", true));
 
             #endregion SubnetMask
 
@@ -518,8 +519,8 @@ namespace DalneTec.Devices.Api.Level2
             // The maximum and minimum range entries share the same -20 to 5000 bounds.
             CameraDeviceTags.Add(CameraDeviceTagId.TemperatureRangeMax, new CameraDeviceTag(
                 CameraDeviceTagIds[CameraDeviceTagId.TemperatureRangeMax], //double
-                "Maximum temperature range of the camera", "System.Double", "NA", "-20", "5000", TagStatus.DeveloperVerified,
-                TagAccess.ReadOnly, TagUserLevel.OemAdvanced, false, false, "NA", "NA", true));
+                "Maximum temperature range of the camera", "System.Double", "NA", "-20", "5000", TagStatus.DataTag,
+                TagAccess.Read, TagUserLevel.FieldEngg, false, false, "NA", "NA", true));
 
             #endregion TemperatureRangeMax
 
@@ -529,8 +530,8 @@ namespace DalneTec.Devices.Api.Level2
 
             CameraDeviceTags.Add(CameraDeviceTagId.TemperatureRangeMin, new CameraDeviceTag(
                 CameraDeviceTagIds[CameraDeviceTagId.TemperatureRangeMin], //double
-                "Minimum temperature range of the camera", "System.Double", "NA", "-20", "5000", TagStatus.DeveloperVerified,
-                TagAccess.ReadOnly, TagUserLevel.OemAdvanced, false, false, "NA", "NA", true));
+                "Minimum temperature range of the camera", "System.Double", "NA", "-20", "5000", TagStatus.DataTag,
+                TagAccess.Read, TagUserLevel.FieldEngg, false, false, "NA", "NA", true));
 
             #endregion TemperatureRangeMin
 
@@ -541,8 +542,8 @@ namespace DalneTec.Devices.Api.Level2
             // Integer range 0 to 1.
             CameraDeviceTags.Add(CameraDeviceTagId.ThermocoupleStatus, new CameraDeviceTag(
                 CameraDeviceTagIds[CameraDeviceTagId.ThermocoupleStatus], //int
-                "Thermocouple Status", "System.Int32", "NA", "0", "1", TagStatus.DeveloperVerified,
-                TagAccess.ReadOnly, TagUserLevel.OemAdvanced, false, false, nameof(CameraDeviceSdk.GetThermocoupleStatusDALTATO)
+                "Thermocouple Status", "System.Int32", "NA", "0", "1", TagStatus.DataTag,
+                TagAccess.Read, TagUserLevel.FieldEngg, false, false, nameof(CameraDeviceSdk.GetThermocoupleStatusDALTATO)
                 , "NA", true));
 
             #endregion ThermocoupleStatus
@@ -553,8 +554,8 @@ namespace DalneTec.Devices.Api.Level2
 
             CameraDeviceTags.Add(CameraDeviceTagId.ThermocoupleTemperature, new CameraDeviceTag(
                 CameraDeviceTagIds[CameraDeviceTagId.ThermocoupleTemperature], //double
-                "Thermocouple Temperature", "System.Double", "NA", "-20", "9999", TagStatus.DeveloperVerified,
-                TagAccess.ReadOnly, TagUserLevel.OemAdvanced, true, true, nameof(CameraDeviceSdk.GetThermocoupleTemperatureDALTATO), "NA", true));
+                "Thermocouple Temperature", "System.Double", "NA", "-20", "9999", TagStatus.DataTag,
+                TagAccess.Read, TagUserLevel.FieldEngg, true, true, nameof(CameraDeviceSdk.GetThermocoupleTemperatureDALTATO), "NA", true));
 
             #endregion ThermocoupleTemperature
 
@@ -566,8 +567,8 @@ namespace DalneTec.Devices.Api.Level2
             // constructor passes true.
             CameraDeviceTags.Add(CameraDeviceTagId.WindowTransmission, new CameraDeviceTag(
                 CameraDeviceTagIds[CameraDeviceTagId.WindowTransmission],
-                "Window transmission factor of the camera", "System.Double", "NA", "0", "1", TagStatus.DeveloperVerified,
-                TagAccess.ReadWrite, TagUserLevel.OemAdvanced,
+                "Window transmission factor of the camera", "System.Double", "NA", "0", "1", TagStatus.DataTag,
+                TagAccess.ReadWrite, TagUserLevel.FieldEngg,
                 false, false, nameof(CameraDeviceSdk.GetWindowTransmissionDALTATO),
                 nameof(CameraDeviceSdk.SetWindowTransmissionDALTATO), false));
 
@@ -582,8 +583,8 @@ namespace DalneTec.Devices.Api.Level2
             CameraDeviceTags.Add(CameraDeviceTagId.IsRecording, new CameraDeviceTag(
                 CameraDeviceTagIds[CameraDeviceTagId.IsRecording], //bool
                 "Start and stop recording from a remote signal such as Modbus or an IO Module",
-                "System.Boolean", "NA", "false", "true", TagStatus.DeveloperVerified,
-                TagAccess.ReadWrite, TagUserLevel.OemAdvanced, false, false, nameof(CameraDeviceSdk.GetSignalRecordingStatus), nameof(CameraDeviceSdk.SetSignalRecordingStatus), true));
+                "System.Boolean", "NA", "false", "true", TagStatus.DataTag,
+                TagAccess.ReadWrite, TagUserLevel.FieldEngg, false, false, nameof(CameraDeviceSdk.GetSignalRecordingStatus), nameof(CameraDeviceSdk.SetSignalRecordingStatus), true));
 
 
             #endregion 
@@ -595,8 +596,8 @@ namespace DalneTec.Devices.Api.Level2
 
             CameraDeviceTags.Add(CameraDeviceTagId.FrameRocTimePeriod, new CameraDeviceTag(
                 CameraDeviceTagIds[CameraDeviceTagId.FrameRocTimePeriod], //string
-                "Frame Roc Time Period", "System.String", "NA", "NA", "NA", TagStatus.DeveloperVerified,
-                TagAccess.ReadWrite, TagUserLevel.OemAdvanced, false, false, nameof(CameraDeviceSdk.GetFrameRocTimePeriodDALTATO),
+                "Frame Roc Time Period", "System.String", "NA", "NA", "NA", TagStatus.DataTag,
+                TagAccess.ReadWrite, TagUserLevel.FieldEngg, false, false, nameof(CameraDeviceSdk.GetFrameRocTimePeriodDALTATO),
                     nameof(CameraDeviceSdk.SetFrameRocTimePeriodDALTATO), true));
 
             #endregion
@@ -607,8 +608,8 @@ namespace DalneTec.Devices.Api.Level2
 
             CameraDeviceTags.Add(CameraDeviceTagId.FrameRocParameter, new CameraDeviceTag(
                 CameraDeviceTagIds[CameraDeviceTagId.FrameRocParameter], //string
-                "Frame Roc Parameter", "System.String", "NA", "NA", "NA", TagStatus.DeveloperVerified,
-                TagAccess.ReadWrite, TagUserLevel.OemAdvanced, false, false, nameof(CameraDeviceSdk.GetFrameRocParameterDALTATO),
+                "Frame Roc Parameter", "System.String", "NA", "NA", "NA", TagStatus.DataTag,
+                TagAccess.ReadWrite, TagUserLevel.FieldEngg, false, false, nameof(CameraDeviceSdk.GetFrameRocParameterDALTATO),
                     nameof(CameraDeviceSdk.SetFrameRocParameterDALTATO), true));
 
             #endregion
@@ -619,8 +620,8 @@ namespace DalneTec.Devices.Api.Level2
 
             CameraDeviceTags.Add(CameraDeviceTagId.FrameRocAlarmConfiguration, new CameraDeviceTag(
                 CameraDeviceTagIds[CameraDeviceTagId.FrameRocAlarmConfiguration], //string
-                "Frame Roc Alarm Configuration", "System.String", "NA", "NA", "NA", TagStatus.DeveloperVerified,
-                TagAccess.ReadWrite, TagUserLevel.OemAdvanced, false, false, nameof(CameraDeviceSdk.GetFrameRocAlarmConfigurationDALTATO),
+                "Frame Roc Alarm Configuration", "System.String", "NA", "NA", "NA", TagStatus.DataTag,
+                TagAccess.ReadWrite, TagUserLevel.FieldEngg, false, false, nameof(CameraDeviceSdk.GetFrameRocAlarmConfigurationDALTATO),
                     nameof(CameraDeviceSdk.SetFrameRocAlarmConfigurationDALTATO), true));
 
             #endregion
@@ -634,8 +635,8 @@ namespace DalneTec.Devices.Api.Level2
             // rate of change.
             CameraDeviceTags.Add(CameraDeviceTagId.FrameRocValue, new CameraDeviceTag(
                 CameraDeviceTagIds[CameraDeviceTagId.FrameRocValue], //double
-                "Frame Temperature ROC", "System.Double", "NA", "-20", "9999", TagStatus.DeveloperVerified,
-                TagAccess.ReadOnly, TagUserLevel.OemAdvanced, false, false, "NA", "NA", true));
+                "Frame Temperature ROC", "System.Double", "NA", "-20", "9999", TagStatus.DataTag,
+                TagAccess.Read, TagUserLevel.FieldEngg, false, false, "NA", "NA", true));
 
             #endregion
 
@@ -645,8 +646,8 @@ namespace DalneTec.Devices.Api.Level2
 
             CameraDeviceTags.Add(CameraDeviceTagId.FrameRocFallingAlarm, new CameraDeviceTag(
                 CameraDeviceTagIds[CameraDeviceTagId.FrameRocFallingAlarm], //bool
-                "Frame Roc Falling Alarm status value", "System.Boolean", "NA", "false", "true", TagStatus.DeveloperVerified,
-                TagAccess.ReadOnly, TagUserLevel.OemAdvanced, false, false, "NA", "NA", true));
+                "Frame Roc Falling Alarm status value", "System.Boolean", "NA", "false", "true", TagStatus.DataTag,
+                TagAccess.Read, TagUserLevel.FieldEngg, false, false, "NA", "NA", true));
 
             #endregion FrameRocFallingAlarm
 
@@ -656,8 +657,8 @@ namespace DalneTec.Devices.Api.Level2
 
             CameraDeviceTags.Add(CameraDeviceTagId.FrameRocRisingAlarm, new CameraDeviceTag(
                 CameraDeviceTagIds[CameraDeviceTagId.FrameRocRisingAlarm], //bool
-                "Frame Roc Rising Alarm status value", "System.Boolean", "NA", "false", "true", TagStatus.DeveloperVerified,
-                TagAccess.ReadOnly, TagUserLevel.OemAdvanced, false, false, "NA", "NA", true));
+                "Frame Roc Rising Alarm status value", "System.Boolean", "NA", "false", "true", TagStatus.DataTag,
+                TagAccess.Read, TagUserLevel.FieldEngg, false, false, "NA", "NA", true));
 
             #endregion FrameRocRisingAlarm
 
@@ -669,8 +670,8 @@ namespace DalneTec.Devices.Api.Level2
             // through a named CameraDeviceSdk routine.
             CameraDeviceTags.Add(CameraDeviceTagId.LoadROIConfiguration, new CameraDeviceTag(
                 CameraDeviceTagIds[CameraDeviceTagId.LoadROIConfiguration], //string
-                "Load ROI Configuration into system", "System.String", "NA", "NA", "NA", TagStatus.DeveloperVerified,
-                TagAccess.ReadWrite, TagUserLevel.OemAdvanced, false, true, "NA", "NA", true));
+                "Load ROI Configuration into system", "System.String", "NA", "NA", "NA", TagStatus.DataTag,
+                TagAccess.ReadWrite, TagUserLevel.FieldEngg, false, true, "NA", "NA", true));
 
             #endregion LoadROIConfiguration
 
@@ -680,8 +681,8 @@ namespace DalneTec.Devices.Api.Level2
 
             CameraDeviceTags.Add(CameraDeviceTagId.SaveROIConfiguration, new CameraDeviceTag(
                 CameraDeviceTagIds[CameraDeviceTagId.SaveROIConfiguration], //string
-                "Save ROI Configuration into system", "System.String", "NA", "NA", "NA", TagStatus.DeveloperVerified,
-                TagAccess.ReadWrite, TagUserLevel.OemAdvanced, false, true, "NA", "NA", true));
+                "Save ROI Configuration into system", "System.String", "NA", "NA", "NA", TagStatus.DataTag,
+                TagAccess.ReadWrite, TagUserLevel.FieldEngg, false, true, "NA", "NA", true));
 
             #endregion SaveROIConfiguration
 
@@ -692,53 +693,53 @@ namespace DalneTec.Devices.Api.Level2
             // the tag name is the only thing telling them apart.
             CameraDeviceTags.Add(CameraDeviceTagId.UserDefinedConfiguration1, new CameraDeviceTag(
                 new TagId(deviceName, "UserDefinedConfiguration1"), //bool
-                "Load user defined Configuration into system", "System.Boolean", "NA", "false", "true", TagStatus.DeveloperVerified,
-                TagAccess.ReadWrite, TagUserLevel.OemAdvanced, false, true, "NA", "NA", true));
+                "Load user defined Configuration into system", "System.Boolean", "NA", "false", "true", TagStatus.DataTag,
+                TagAccess.ReadWrite, TagUserLevel.FieldEngg, false, true, "NA", "NA", true));
 
             CameraDeviceTags.Add(CameraDeviceTagId.UserDefinedConfiguration2, new CameraDeviceTag(
                 new TagId(deviceName, "UserDefinedConfiguration2"), //bool
-                "Load user defined Configuration into system", "System.Boolean", "NA", "false", "true", TagStatus.DeveloperVerified,
-                TagAccess.ReadWrite, TagUserLevel.OemAdvanced, false, true, "NA", "NA", true));
+                "Load user defined Configuration into system", "System.Boolean", "NA", "false", "true", TagStatus.DataTag,
+                TagAccess.ReadWrite, TagUserLevel.FieldEngg, false, true, "NA", "NA", true));
 
             CameraDeviceTags.Add(CameraDeviceTagId.UserDefinedConfiguration3, new CameraDeviceTag(
                 new TagId(deviceName, "UserDefinedConfiguration3"), //bool
-                "Load user defined Configuration into system", "System.Boolean", "NA", "false", "true", TagStatus.DeveloperVerified,
-                TagAccess.ReadWrite, TagUserLevel.OemAdvanced, false, true, "NA", "NA", true));
+                "Load user defined Configuration into system", "System.Boolean", "NA", "false", "true", TagStatus.DataTag,
+                TagAccess.ReadWrite, TagUserLevel.FieldEngg, false, true, "NA", "NA", true));
 
             CameraDeviceTags.Add(CameraDeviceTagId.UserDefinedConfiguration4, new CameraDeviceTag(
                 new TagId(deviceName, "UserDefinedConfiguration4"), //bool
-                "Load user defined Configuration into system", "System.Boolean", "NA", "false", "true", TagStatus.DeveloperVerified,
-                TagAccess.ReadWrite, TagUserLevel.OemAdvanced, false, true, "NA", "NA", true));
+                "Load user defined Configuration into system", "System.Boolean", "NA", "false", "true", TagStatus.DataTag,
+                TagAccess.ReadWrite, TagUserLevel.FieldEngg, false, true, "NA", "NA", true));
 
             CameraDeviceTags.Add(CameraDeviceTagId.UserDefinedConfiguration5, new CameraDeviceTag(
                 new TagId(deviceName, "UserDefinedConfiguration5"), //bool
-                "Load user defined Configuration into system", "System.Boolean", "NA", "false", "true", TagStatus.DeveloperVerified,
-                TagAccess.ReadWrite, TagUserLevel.OemAdvanced, false, true, "NA", "NA", true));
+                "Load user defined Configuration into system", "System.Boolean", "NA", "false", "true", TagStatus.DataTag,
+                TagAccess.ReadWrite, TagUserLevel.FieldEngg, false, true, "NA", "NA", true));
 
             CameraDeviceTags.Add(CameraDeviceTagId.UserDefinedConfiguration6, new CameraDeviceTag(
                 new TagId(deviceName, "UserDefinedConfiguration6"), //bool
-                "Load user defined Configuration into system", "System.Boolean", "NA", "false", "true", TagStatus.DeveloperVerified,
-                TagAccess.ReadWrite, TagUserLevel.OemAdvanced, false, true, "NA", "NA", true));
+                "Load user defined Configuration into system", "System.Boolean", "NA", "false", "true", TagStatus.DataTag,
+                TagAccess.ReadWrite, TagUserLevel.FieldEngg, false, true, "NA", "NA", true));
 
             CameraDeviceTags.Add(CameraDeviceTagId.UserDefinedConfiguration7, new CameraDeviceTag(
                 new TagId(deviceName, "UserDefinedConfiguration7"), //bool
-                "Load user defined Configuration into system", "System.Boolean", "NA", "false", "true", TagStatus.DeveloperVerified,
-                TagAccess.ReadWrite, TagUserLevel.OemAdvanced, false, true, "NA", "NA", true));
+                "Load user defined Configuration into system", "System.Boolean", "NA", "false", "true", TagStatus.DataTag,
+                TagAccess.ReadWrite, TagUserLevel.FieldEngg, false, true, "NA", "NA", true));
 
             CameraDeviceTags.Add(CameraDeviceTagId.UserDefinedConfiguration8, new CameraDeviceTag(
                 new TagId(deviceName, "UserDefinedConfiguration8"), //bool
-                "Load user defined Configuration into system", "System.Boolean", "NA", "false", "true", TagStatus.DeveloperVerified,
-                TagAccess.ReadWrite, TagUserLevel.OemAdvanced, false, true, "NA", "NA", true));
+                "Load user defined Configuration into system", "System.Boolean", "NA", "false", "true", TagStatus.DataTag,
+                TagAccess.ReadWrite, TagUserLevel.FieldEngg, false, true, "NA", "NA", true));
 
             CameraDeviceTags.Add(CameraDeviceTagId.UserDefinedConfiguration9, new CameraDeviceTag(
                 new TagId(deviceName, "UserDefinedConfiguration9"), //bool
-                "Load user defined Configuration into system", "System.Boolean", "NA", "false", "true", TagStatus.DeveloperVerified,
-                TagAccess.ReadWrite, TagUserLevel.OemAdvanced, false, true, "NA", "NA", true));
+                "Load user defined Configuration into system", "System.Boolean", "NA", "false", "true", TagStatus.DataTag,
+                TagAccess.ReadWrite, TagUserLevel.FieldEngg, false, true, "NA", "NA", true));
 
             CameraDeviceTags.Add(CameraDeviceTagId.UserDefinedConfiguration10, new CameraDeviceTag(
                 new TagId(deviceName, "UserDefinedConfiguration10"), //bool
-                "Load user defined Configuration into system", "System.Boolean", "NA", "false", "true", TagStatus.DeveloperVerified,
-                TagAccess.ReadWrite, TagUserLevel.OemAdvanced, false, true, "NA", "NA", true));
+                "Load user defined Configuration into system", "System.Boolean", "NA", "false", "true", TagStatus.DataTag,
+                TagAccess.ReadWrite, TagUserLevel.FieldEngg, false, true, "NA", "NA", true));
 
             #endregion UserDefinedConfigurations
 
@@ -748,8 +749,8 @@ namespace DalneTec.Devices.Api.Level2
             // no entry in CameraDeviceTagIds.
             CameraDeviceTags.Add(CameraDeviceTagId.ContinuousPaletteAutoRange, new CameraDeviceTag(
                 new TagId(deviceName, "ContinuousPaletteAutoRange"), //boolean
-                "Set palette Continuous Palette AutoRange", "System.Boolean", "NA", "false", "true", TagStatus.DeveloperVerified,
-                TagAccess.ReadWrite, TagUserLevel.OemAdvanced, false, true, "NA", "NA", true));
+                "Set palette Continuous Palette AutoRange", "System.Boolean", "NA", "false", "true", TagStatus.DataTag,
+                TagAccess.ReadWrite, TagUserLevel.FieldEngg, false, true, "NA", "NA", true));
 
             #endregion ContinuousPaletteAutoRange
 
@@ -765,8 +766,8 @@ namespace DalneTec.Devices.Api.Level2
             // are NA.
             CameraDeviceTags.Add(CameraDeviceTagId.RetractionByFault, new CameraDeviceTag(
                 CameraDeviceTagIds[CameraDeviceTagId.RetractionByFault], //bool
-                "System fault caused retaction", "System.Boolean", "false", "false", "true", TagStatus.DeveloperVerified,
-                TagAccess.ReadOnly, TagUserLevel.OemAdvanced, true, true,
+                "System fault caused retaction", "System.Boolean", "false", "false", "true", TagStatus.DataTag,
+                TagAccess.Read, TagUserLevel.FieldEngg, true, true,
                 "NA", "NA", true));
 
             #endregion

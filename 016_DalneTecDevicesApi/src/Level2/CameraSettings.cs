@@ -85,8 +85,8 @@ public class CameraSettings
                     cs.FrameRocAlarmParameter = AlarmParameter.Max;
                 else if (xFrameRocAlarmParameter.Value == AlarmParameter.Min.ToString())
                     cs.FrameRocAlarmParameter = AlarmParameter.Min;
-                else if (xFrameRocAlarmParameter.Value == AlarmParameter.Avg.ToString())
-                    cs.FrameRocAlarmParameter = AlarmParameter.Avg;
+                else if (xFrameRocAlarmParameter.Value == AlarmParameter.Mean.ToString())
+                    cs.FrameRocAlarmParameter = AlarmParameter.Mean;
             }
         }
 
