@@ -16,7 +16,7 @@ namespace Telerik.Windows.Documents.Model
 
     public static class PaperTypeConverter
     {
-        public static Size ToSize(PaperTypes type) => new Size(Media.Unit.MmToDip(297), Media.Unit.MmToDip(210));
+        public static Size ToSize(PaperTypes type) => new Size(Media.Unit.MmToDip(210), Media.Unit.MmToDip(297));
     }
 }
 
@@ -148,9 +148,11 @@ namespace Telerik.Windows.Documents.Fixed.Model.Editing
 
         public Size Measure(Size availableSize)
         {
-            double width = Lines.Select(l => l.Text.Length * l.FontSize * 0.5).DefaultIfEmpty().Max();
+            double width = Lines.Select(l => Width(l)).DefaultIfEmpty().Max();
             return DesiredSize = new Size(Math.Min(width, availableSize.Width), Lines.Sum(l => l.FontSize * 1.2));
         }
+
+        internal static double Width((double FontSize, string Text) line) => line.Text.Length * line.FontSize * 0.5;
     }
 
     public enum BorderStyle
@@ -194,7 +196,14 @@ namespace Telerik.Windows.Documents.Fixed.Model.Editing
             double y = Position.Offset.Y;
             foreach (var line in block.Lines)
             {
-                _page.Texts.Add((new Point(Position.Offset.X, y), line.FontSize, line.Text));
+                double space = double.IsInfinity(size.Width) ? 0 : size.Width - Block.Width(line);
+                double x = block.HorizontalAlignment switch
+                {
+                    Flow.HorizontalAlignment.Center => space / 2,
+                    Flow.HorizontalAlignment.Right => space,
+                    _ => 0
+                };
+                _page.Texts.Add((new Point(Position.Offset.X + x, y), line.FontSize, line.Text));
                 y += line.FontSize * 1.2;
             }
         }
