@@ -30,7 +30,7 @@ namespace DalneTec.Processors
         private List<TagId> _tagHeaders;
         private StreamWriter _streamWriter;
         private string _filePath;
-        private TemperatureUnits _exportUnits = TemperatureUnits.Celsius;
+        private TemperatureUnits _exportUnits = TemperatureUnits.C;
 
         private string[] _currentLine;
         private DateTime? _currentTime;
@@ -194,7 +194,7 @@ namespace DalneTec.Processors
         {
             switch (_config.FileFormat)
             {
-                case DataExportFileFormat.TXT:
+                case DataExportFileFormat.CSV:
                     WriteDelimited(tags, _config.Delimeter);
                     break;
                 case DataExportFileFormat.XML:
@@ -391,7 +391,7 @@ namespace DalneTec.Processors
         {
             // Fahrenheit gets no leading " °"; every other unit is prefixed with " °". Example: "
             // °Celsius" versus "Fahrenheit".
-            return $"{((unit != TemperatureUnits.Fahrenheit) ? $" °{unit}" : $"{unit}")}";
+            return $"{((unit != TemperatureUnits.F) ? $" °{unit}" : $"{unit}")}";
         }
     }
 }

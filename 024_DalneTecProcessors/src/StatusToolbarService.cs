@@ -685,7 +685,7 @@ public class StatusToolbarService : ISlowObserver<Tag>, IDisposable
     private void AddTags()
     {
         _tagCreator = ServiceLocator.Current.GetInstance<TagCreator>();
-        _tagCreator.AddTag(_currentDateTimeTagId, "Current Date and Time", DateTime.Now, DateTime.Now, DateTime.Now, TagAccess.ReadOnly, TagStatus.Good, false, true, false, TagDataContext.Unit, false);
+        _tagCreator.AddTag(_currentDateTimeTagId, "Current Date and Time", DateTime.Now, DateTime.Now, DateTime.Now, TagAccess.Read, TagStatus.DataTag, false, true, false, TagDataContext.Unknown, false);
 
     }
     /// <summary>

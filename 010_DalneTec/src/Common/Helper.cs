@@ -19,7 +19,7 @@ namespace DalneTec.Common
         /// <summary>
         /// The temperature unit of a tag's data context; Celsius for any other context.
         /// </summary>
-        public static TemperatureUnits ConvertToTemperatureUnit(TagDataContext dataContext) =>
+        public static TemperatureUnits ConvertToTemperatureUnit(this TagDataContext dataContext) =>
             dataContext switch
             {
                 TagDataContext.TemperatureF => TemperatureUnits.F,

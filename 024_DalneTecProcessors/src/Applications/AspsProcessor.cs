@@ -80,8 +80,8 @@ namespace DalneTec.Processors.Applications
         false,
         false,
         true,
-        TagAccess.ReadOnly,
-        TagStatus.Good,
+        TagAccess.Read,
+        TagStatus.DataTag,
         true,
         true);
 
@@ -98,8 +98,8 @@ namespace DalneTec.Processors.Applications
             zone.TLower,
             zone.TUpper,
             -1,
-            TagAccess.ReadOnly,
-            TagStatus.Undefined,
+            TagAccess.Read,
+            TagStatus.DataTag,
             true,
             true);
 
@@ -108,8 +108,8 @@ namespace DalneTec.Processors.Applications
             false,
             true,
             false,
-            TagAccess.ReadOnly,
-            TagStatus.Good,
+            TagAccess.Read,
+            TagStatus.DataTag,
             true,
             true);
         }
@@ -202,7 +202,7 @@ namespace DalneTec.Processors.Applications
         {
           for (int x = 0; x < _imageWidth; x++)
           {
-            _temperatureData[x, y] = _imageFrame.FrameData[pixelIndex++, TemperatureUnits.Celsius];
+            _temperatureData[x, y] = _imageFrame.FrameData[pixelIndex++, TemperatureUnits.C];
           }
         }
 

@@ -64,10 +64,10 @@ namespace DalneTec.Processors.Applications
             // The speed tag is registered as read/write with a range of 0 to 100, so it can be
             // written from outside.
             _tagCreator.AddTag(new TagId(ExtrusionName, SpeedTagName), StringResources.SpeedTagDescription,
-                new TimedDouble(0), new TimedDouble(0), new TimedDouble(100), TagAccess.ReadWrite, TagStatus.ReadWrite, true);
+                new TimedDouble(0), new TimedDouble(0), new TimedDouble(100), TagAccess.ReadWrite, TagStatus.DataTag, true);
             // The quench rate tag is read-only because only the loop below writes it.
             _tagCreator.AddTag(new TagId(ExtrusionName, QuenchTagName), StringResources.QuenchRateTagDescription,
-                new TimedDouble(0), new TimedDouble(0), new TimedDouble(100), TagAccess.Read, TagStatus.ReadWrite, true);
+                new TimedDouble(0), new TimedDouble(0), new TimedDouble(100), TagAccess.Read, TagStatus.DataTag, true);
             // Starting last means the tags and settings the loop reads already exist.
             Start();
         }
@@ -136,7 +136,7 @@ namespace DalneTec.Processors.Applications
                     break;
                 var time = DateTime.Now;
                 double distance = _extrusionSettings.Distance;
-                TimedDouble speed = new TimedDouble(1.3 , time, true, Common.Enumerations.TagDataContext.Speed);
+                TimedDouble speed = new TimedDouble(1.3 , time, true, Common.Enumerations.TagDataContext.SpeedMetresSec);
                 // The shared readings are copied to locals so that one pass uses a consistent set
                 // even if OnNext replaces them meanwhile.
                 TimedDouble exitTemp = _exitTemp;
@@ -151,14 +151,14 @@ namespace DalneTec.Processors.Applications
                     {
                         // Both temperatures are converted to Fahrenheit from the unit in their own
                         // data context, so a mixed-unit input still gives a consistent difference.
-                        var exit = TemperatureConverter.ConvertValue(exitTemp.Value, exitTemp.DataContext.ConvertToTemperatureUnit(), Common.Enumerations.TemperatureUnits.Fahrenheit);
-                        var quench = TemperatureConverter.ConvertValue(quenchTemp.Value, quenchTemp.DataContext.ConvertToTemperatureUnit(), Common.Enumerations.TemperatureUnits.Fahrenheit);
+                        var exit = TemperatureConverter.ConvertValue(exitTemp.Value, exitTemp.DataContext.ConvertToTemperatureUnit(), Common.Enumerations.TemperatureUnits.F);
+                        var quench = TemperatureConverter.ConvertValue(quenchTemp.Value, quenchTemp.DataContext.ConvertToTemperatureUnit(), Common.Enumerations.TemperatureUnits.F);
                         // This is the transit time between the two points. For example, a distance
                         // of 10 at speed 2 gives 5.
                         var mpms = distance / speed.Value;
                         // With exit 900 °F and quench 400 °F over a transit time of 5, the rate is
                         // 500 / 5 = 100, rounded to one decimal.
-                        rate = new TimedDouble(Math.Round((exit - quench) / mpms,1), time, true, Common.Enumerations.TagDataContext.Rate);
+                        rate = new TimedDouble(Math.Round((exit - quench) / mpms,1), time, true, Common.Enumerations.TagDataContext.RocTemperatureCSec);
                     }
                 }
                 // The rate is published on every pass, including the invalid value, so consumers

@@ -306,43 +306,43 @@ namespace DalneTec.Processors.Applications
         {
             _tagCreator = ServiceLocator.Current.GetInstance<TagCreator>();
             _tagCreator.AddTag(new TagId(_deviceName, "SlagPercentage"),
-                               "Slag", .0, 0.0, 100.0, TagAccess.ReadOnly, TagStatus.Good, false, true);
+                               "Slag", .0, 0.0, 100.0, TagAccess.Read, TagStatus.DataTag, false, true);
             _tagCreator.AddTag(new TagId(_deviceName, "SteelPercentage"),
-                               "Steel", .0, 0.0, 100.0, TagAccess.ReadOnly, TagStatus.Good, false, true);
+                               "Steel", .0, 0.0, 100.0, TagAccess.Read, TagStatus.DataTag, false, true);
             _tagCreator.AddTag(new TagId(_deviceName, "SlagSteelPercentage"),
-                               "Slag and Steel", new TagsSet(0.0f, 0.0f), new TagsSet(0.0f, 0.0f), new TagsSet(100.0f, 100.0f), TagAccess.ReadOnly, TagStatus.Good, false, false);
+                               "Slag and Steel", new TagsSet(0.0f, 0.0f), new TagsSet(0.0f, 0.0f), new TagsSet(100.0f, 100.0f), TagAccess.Read, TagStatus.DataTag, false, false);
             _tagCreator.AddTag(new TagId(_deviceName, "AlarmStatus"),
-                               "Alarm Status", false, false, true, TagAccess.ReadOnly, TagStatus.Good, false, true);
+                               "Alarm Status", false, false, true, TagAccess.Read, TagStatus.DataTag, false, true);
             _tagCreator.AddTag(new TagId(_deviceName, "WarningStatus"),
-                               "Warning Status", false, false, true, TagAccess.ReadOnly, TagStatus.Good, false, true);
+                               "Warning Status", false, false, true, TagAccess.Read, TagStatus.DataTag, false, true);
             _tagCreator.AddTag(new TagId(_deviceName, "TotalSlagPercentage"),
-                               "Total Slag", (0.0), (0.0), 1000, TagAccess.ReadOnly, TagStatus.Good, false, true);
+                               "Total Slag", (0.0), (0.0), 1000, TagAccess.Read, TagStatus.DataTag, false, true);
             _tagCreator.AddTag(new TagId(_deviceName, "TotalSteelPercentage"),
-                               "Total Steel", (0.0), (0.0), 1000, TagAccess.ReadOnly, TagStatus.Good, false, true);
+                               "Total Steel", (0.0), (0.0), 1000, TagAccess.Read, TagStatus.DataTag, false, true);
             _tagCreator.AddTag(new TagId(_deviceName, "IsTapInProgress"),
-                                "Tap Inprogress", false, false, true, TagAccess.ReadOnly, TagStatus.Good, false, false);
+                                "Tap Inprogress", false, false, true, TagAccess.Read, TagStatus.DataTag, false, false);
             _tagCreator.AddTag(new TagId(_deviceName, "TapRunTime"),
-                               "Tap Run Time", 0.0, 0.0, 10000000, TagAccess.ReadOnly, TagStatus.Good, false, false);
+                               "Tap Run Time", 0.0, 0.0, 10000000, TagAccess.Read, TagStatus.DataTag, false, false);
             _tagCreator.AddTag(new TagId(_deviceName, "TapNumber"),
-                                "Tap Number", 0, 0, Int32.MaxValue, TagAccess.ReadOnly, TagStatus.Good, true, true);
+                                "Tap Number", 0, 0, Int32.MaxValue, TagAccess.Read, TagStatus.DataTag, true, true);
             _tagCreator.AddTag(new TagId(_deviceName, "TapStatus"),
-                                "Tap Status", 0, 0, Int32.MaxValue, TagAccess.ReadOnly, TagStatus.Good, true, true);
+                                "Tap Status", 0, 0, Int32.MaxValue, TagAccess.Read, TagStatus.DataTag, true, true);
 
             _tagCreator.AddTag(new TagId(_deviceName, "UserDataTag1"),
-                                "User Data Tag 1", 0.0, 0.0, double.MaxValue, TagAccess.ReadOnly, TagStatus.Good, true, true);
+                                "User Data Tag 1", 0.0, 0.0, double.MaxValue, TagAccess.Read, TagStatus.DataTag, true, true);
             _tagCreator.AddTag(new TagId(_deviceName, "UserDataTag2"),
-                                "User Data Tag 2", 0.0, 0.0, double.MaxValue, TagAccess.ReadOnly, TagStatus.Good, true, true);
+                                "User Data Tag 2", 0.0, 0.0, double.MaxValue, TagAccess.Read, TagStatus.DataTag, true, true);
             _tagCreator.AddTag(new TagId(_deviceName, "UserDataTag3"),
-                                "User Data Tag 3", 0.0, 0.0, double.MaxValue, TagAccess.ReadOnly, TagStatus.Good, true, true);
+                                "User Data Tag 3", 0.0, 0.0, double.MaxValue, TagAccess.Read, TagStatus.DataTag, true, true);
             _tagCreator.AddTag(new TagId(_deviceName, "UserDataTag4"),
-                                "User Data Tag 4", 0.0, 0.0, double.MaxValue, TagAccess.ReadOnly, TagStatus.Good, true, true);
+                                "User Data Tag 4", 0.0, 0.0, double.MaxValue, TagAccess.Read, TagStatus.DataTag, true, true);
             _tagCreator.AddTag(new TagId(_deviceName, "UserDataTag5"),
-                                "User Data Tag 5", 0.0, 0.0, double.MaxValue, TagAccess.ReadOnly, TagStatus.Good, true, true);
+                                "User Data Tag 5", 0.0, 0.0, double.MaxValue, TagAccess.Read, TagStatus.DataTag, true, true);
 
             _tagCreator.AddTag(new TagId(_deviceName, "DetectionAreaLeft"),
-                               "Detection Area Left", 0, 0, Int32.MaxValue, TagAccess.ReadOnly, TagStatus.Good, false, false);
+                               "Detection Area Left", 0, 0, Int32.MaxValue, TagAccess.Read, TagStatus.DataTag, false, false);
             _tagCreator.AddTag(new TagId(_deviceName, "DetectionAreaWidth"),
-                               "Detection Area Width", 0, 0, Int32.MaxValue, TagAccess.ReadOnly, TagStatus.Good, false, false);
+                               "Detection Area Width", 0, 0, Int32.MaxValue, TagAccess.Read, TagStatus.DataTag, false, false);
         }
         /// <summary>
         /// Removes the tags for this device

@@ -75,23 +75,23 @@ namespace DalneTec.Processors.CustomTag
             switch (userDataItem.TagType)
             {
                 case TypeOfTag.String:
-                    _tagCreator.AddTag(customTagId, "User data " + userDataItem.Name, userDataItem.QueryExpressionString, string.Empty, string.Empty, TagAccess.ReadOnly, TagStatus.Ok, true, true);
+                    _tagCreator.AddTag(customTagId, "User data " + userDataItem.Name, userDataItem.QueryExpressionString, string.Empty, string.Empty, TagAccess.Read, TagStatus.DataTag, true, true);
                     break;
                 case TypeOfTag.Number:
                     // An unparsable number leaves 0; an unparsable bool leaves false.
                     double.TryParse(userDataItem.QueryExpressionString, NumberStyles.Any, CultureInfo.InvariantCulture, out var userIntValue);
-                    _tagCreator.AddTag(customTagId, "User data " + userDataItem.Name, userIntValue, -10000d, 10000d, TagAccess.ReadOnly, TagStatus.Ok, true, true, false, TagDataContext.Default);
+                    _tagCreator.AddTag(customTagId, "User data " + userDataItem.Name, userIntValue, -10000d, 10000d, TagAccess.Read, TagStatus.DataTag, true, true, false, TagDataContext.Unknown);
                     break;
                 case TypeOfTag.Bool:
                     bool.TryParse(userDataItem.QueryExpressionString, out var userBoolValue);
-                    _tagCreator.AddTag(customTagId, "User data " + userDataItem.Name, userBoolValue, false, true, TagAccess.ReadOnly, TagStatus.Ok, true, true, true);
+                    _tagCreator.AddTag(customTagId, "User data " + userDataItem.Name, userBoolValue, false, true, TagAccess.Read, TagStatus.DataTag, true, true, true);
                     break;
                 default:
                     // Expression tags that read camera temperatures are tagged with a temperature
                     // context, presumably so they are shown in temperature units.
-                    TagDataContext customTagDataContext = userDataItem.TemperatureTag ? TagDataContext.TemperatureC : TagDataContext.Default;
+                    TagDataContext customTagDataContext = userDataItem.TemperatureTag ? TagDataContext.TemperatureC : TagDataContext.Unknown;
                     _tagCreator.AddTag(customTagId, "User data " + userDataItem.Name, 0d, -10000d, 10000d,
-                        TagAccess.ReadOnly, TagStatus.Ok, true, true, false, customTagDataContext, true);
+                        TagAccess.Read, TagStatus.DataTag, true, true, false, customTagDataContext, true);
                     if (evaluateExpression)
                     {
                         // Dictionary.Add throws if a process with this name already exists, so an

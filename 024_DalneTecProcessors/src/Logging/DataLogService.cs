@@ -134,7 +134,7 @@ public class DataLogService : IDisposable
         {
             foreach (var process in _logProcesses)
             {
-                if (process.LogSettings.LogMode == LogType.Trigger)
+                if (process.LogSettings.LogMode == LogType.Triggered)
                     process.UpdateSettings();
             }
         }
@@ -187,9 +187,9 @@ public class DataLogService : IDisposable
         {
             case LogType.Continuous:
                 return new ContinuousLogProcess(settings);
-            case LogType.Trigger:
+            case LogType.Triggered:
                 return new TriggerLogProcess(settings);
-            case LogType.Alarm:
+            case LogType.Alarmed:
                 return new AlarmLogProcess(settings);
             default:
                 return new LogProcessBase(settings);

@@ -435,7 +435,7 @@ namespace DalneTec.Processors.Logging
         /// <param name="key">The key.</param>
         /// <param name="value">The value.</param>
         /// <param name="dt">The dt.</param>
-        private void AddLoggedDataToQueue(TagId key, object value, DateTime dt, TagDataContext tagDataContext = TagDataContext.Scada)
+        private void AddLoggedDataToQueue(TagId key, object value, DateTime dt, TagDataContext tagDataContext = TagDataContext.Unknown)
         {
             // A null read is dropped entirely, so no row and no TagLogged event.
             if (value != null)

@@ -101,7 +101,7 @@ namespace DalneTec.Processors.Logging
                     if (value is TimedDouble)
                     {
                         dataTag.Value = Math.Round(((TimedDouble)value).Value, 2);
-                        dataTag.DataContext = Convert.ToInt16( TagDataContext.DataLoggerIO);
+                        dataTag.DataContext = Convert.ToInt16( TagDataContext.Unknown);
                     }
                     else if (value is DateTime || value is bool)
                     {

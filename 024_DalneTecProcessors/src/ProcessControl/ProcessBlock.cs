@@ -160,13 +160,13 @@ internal abstract class ProcessBlock
         // -10000..10000.
         if (!IsOutputBoolean)
         {
-            _tagCreator.AddTag(_outputTagId, $"ProcessControl {outputTagName}", 0.0, -10000, 10000, TagAccess.ReadOnly,
-                null, TagStatus.Default, false, true, true);
+            _tagCreator.AddTag(_outputTagId, $"ProcessControl {outputTagName}", 0.0, -10000, 10000, TagAccess.Read,
+                null, TagStatus.DataTag, false, true, true);
         }
         else
         {
-            _tagCreator.AddTag(_outputTagId, $"ProcessControl {outputTagName}", false, false, true, TagAccess.ReadOnly,
-                null, TagStatus.Default, false, true, true);
+            _tagCreator.AddTag(_outputTagId, $"ProcessControl {outputTagName}", false, false, true, TagAccess.Read,
+                null, TagStatus.DataTag, false, true, true);
         }
 
         _outputTag = _tagStore.GetTag(_outputTagId);
@@ -216,7 +216,7 @@ internal abstract class ProcessBlock
         // input's data context.
         if (IsOutputBoolean)
         {
-            _settings.DataContext = Common.Enumerations.TagDataContext.Raw; // compare block outputs bool
+            _settings.DataContext = Common.Enumerations.TagDataContext.Unknown; // compare block outputs bool
         }
         else
         {

@@ -321,7 +321,7 @@ namespace DalneTec.Processors.ProcessControl
         private void ProcessControlLoop()
         {
             TagId uptimeID = TagId.TagIdFromString("Application", "UptimeProcCtrl");
-            var uptimeTag = new Tag(uptimeID, "Process Control System Uptime", typeof(int), 0, 0, 100, TagState.Inactive, TagAccess.ReadOnly, TagUserLevel.Advanced, TagStatus.Good, false, true, true, TagDataContext.None);
+            var uptimeTag = new Tag(uptimeID, "Process Control System Uptime", typeof(int), 0, 0, 100, TagState.Unknown, TagAccess.Read, TagUserLevel.FieldEngg, TagStatus.StatusTag, false, true, true, TagDataContext.None);
             _tagStore.AddTag(uptimeTag);
             var uptimeTimer = Stopwatch.StartNew();
 

@@ -374,8 +374,8 @@ namespace DalneTec.Processors.Recording
                 var spotPlusImageHelper = new SpotPlusImageHelper();
                 using (var compositeImage = spotPlusImageHelper.GenerateSpotPlusCompositeImage(
                     imageDataBytes, DateTime.Now, TemperatureConverter.ConvertValue(
-                        temperature, tempUnits == "C" ? TemperatureUnits.Celcius : TemperatureUnits.Fahrenheit,
-                        TemperatureUnits.Celcius, false), (int)signalPc, emissOut, backgroundTemp,
+                        temperature, tempUnits == "C" ? TemperatureUnits.C : TemperatureUnits.F,
+                        TemperatureUnits.C, false), (int)signalPc, emissOut, backgroundTemp,
                     features.ProvidesSignalPc, features.ProvidesEmissOut))
                 {
                     // Save the composite image
@@ -497,7 +497,7 @@ namespace DalneTec.Processors.Recording
                             {
                                 // Frame data is held in deci-Kelvin. Each value is converted to
                                 // the display unit with one decimal place.
-                                string value = TemperatureConverter.ConvertValue((double)dataArray[rowIndex + column] / 10, TemperatureUnits.DeciKelvin, tempUnits, false).ToString("F1");
+                                string value = TemperatureConverter.ConvertValue((double)dataArray[rowIndex + column] / 10, TemperatureUnits.K, tempUnits, false).ToString("F1");
                                 line.Append(value);
                                 line.Append(listSeparator);
                             }

@@ -40,7 +40,7 @@ namespace DalneTec.Processors.Triggers
 
             if (!_tagStore.ContainsTag(_triggerStatusTag))
             {
-                _tagStore.AddTag(_triggerStatusTag, _triggerSettings.Name, false, false, true, TagAccess.ReadOnly, TagStatus.Bad);
+                _tagStore.AddTag(_triggerStatusTag, _triggerSettings.Name, false, false, true, TagAccess.Read, TagStatus.StatusTag);
             }
 
             CreateTimers();

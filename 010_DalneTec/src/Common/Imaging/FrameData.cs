@@ -56,6 +56,12 @@ namespace DalneTec.Common.Imaging
         public ushort[] DeciKValues { get; }
 
         /// <summary>
+        /// The temperature of the pixel at index in the given unit.
+        /// </summary>
+        public float this[int index, Enumerations.TemperatureUnits units] =>
+            (float)TemperatureProcessing.TemperatureConverter.ConvertValue(DeciKValues[index] / 10.0, Enumerations.TemperatureUnits.K, units);
+
+        /// <summary>
         /// When false, IntegratedRawValues is the raw buffer itself.
         /// </summary>
         public bool UsesIntegratedBuffer { get; set; }

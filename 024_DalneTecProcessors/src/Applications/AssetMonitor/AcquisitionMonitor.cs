@@ -785,19 +785,19 @@ namespace DalneTec.Processors.Applications.AssetMonitor
             string tagName;
 
             tagName = AlarmManager.SystemErrorName;
-            tagCreator.AddTag(new TagId(_deviceName, tagName), tagName, (bool?) false, (bool?) true, (bool?) false, TagAccess.Read, TagStatus.Ok, true, true);
+            tagCreator.AddTag(new TagId(_deviceName, tagName), tagName, (bool?) false, (bool?) true, (bool?) false, TagAccess.Read, TagStatus.DataTag, true, true);
             _tagNames.Add(tagName);
 
             tagName = AlarmManager.SystemWarningName;
-            tagCreator.AddTag(new TagId(_deviceName, tagName), tagName, (bool?) false, (bool?) true, (bool?) false, TagAccess.Read, TagStatus.Ok, true, true);
+            tagCreator.AddTag(new TagId(_deviceName, tagName), tagName, (bool?) false, (bool?) true, (bool?) false, TagAccess.Read, TagStatus.DataTag, true, true);
             _tagNames.Add(tagName);
 
             tagName = AlarmManager.CameraCountErrorName;
-            tagCreator.AddTag(new TagId(_deviceName, tagName), tagName, (bool?) false, (bool?) true, (bool?) false, TagAccess.Read, TagStatus.Ok, true, true);
+            tagCreator.AddTag(new TagId(_deviceName, tagName), tagName, (bool?) false, (bool?) true, (bool?) false, TagAccess.Read, TagStatus.DataTag, true, true);
             _tagNames.Add(tagName);
 
             tagName = AlarmManager.CameraCountWarningName;
-            tagCreator.AddTag(new TagId(_deviceName, tagName), tagName, (bool?) false, (bool?) true, (bool?) false, TagAccess.Read, TagStatus.Ok, true, true);
+            tagCreator.AddTag(new TagId(_deviceName, tagName), tagName, (bool?) false, (bool?) true, (bool?) false, TagAccess.Read, TagStatus.DataTag, true, true);
             _tagNames.Add(tagName);
 
             foreach (var group in _assetManagerSettings.Groups)
@@ -805,11 +805,11 @@ namespace DalneTec.Processors.Applications.AssetMonitor
                 // These names must match the Settings strings built in GetAllAlarms, or the hourly
                 // archive will not find the live alarm.
                 tagName = $"{group.Name} {AlarmManager.GroupErrorName}";
-                tagCreator.AddTag(new TagId(_deviceName, tagName), tagName, (bool?)false, (bool?)true, (bool?)false, TagAccess.Read, TagStatus.Ok, true, true);
+                tagCreator.AddTag(new TagId(_deviceName, tagName), tagName, (bool?)false, (bool?)true, (bool?)false, TagAccess.Read, TagStatus.DataTag, true, true);
                 _tagNames.Add(tagName);
 
                 tagName = $"{group.Name} {AlarmManager.GroupWarningName}";
-                tagCreator.AddTag(new TagId(_deviceName, tagName), tagName, (bool?)false, (bool?)true, (bool?)false, TagAccess.Read, TagStatus.Ok, true, true);
+                tagCreator.AddTag(new TagId(_deviceName, tagName), tagName, (bool?)false, (bool?)true, (bool?)false, TagAccess.Read, TagStatus.DataTag, true, true);
                 _tagNames.Add(tagName);
             }
 
@@ -821,7 +821,7 @@ namespace DalneTec.Processors.Applications.AssetMonitor
                 // The RoC tag starts invalid with status WrongValue, holding 0 within a range of
                 // -2000 to 2000, until the first ROI maximum arrives.
                 tagCreator.AddTag(new TagId(_deviceName, tagName), tagName, new TimedDouble(0, DateTime.Now, false), 
-                    new TimedDouble(-2000), new TimedDouble(2000), TagAccess.Read, TagStatus.WrongValue, true, true);
+                    new TimedDouble(-2000), new TimedDouble(2000), TagAccess.Read, TagStatus.DataTag, true, true);
                 _tagNames.Add(tagName);
 
                 AddTemperatureAlarmTags(tagCreator, $"{cameraName} Ambient", camera.CameraAlarms.AmbientAlarms);
@@ -851,7 +851,7 @@ namespace DalneTec.Processors.Applications.AssetMonitor
             {
                 var tagName = $"{alarmName} Low Alarm";
                 tagCreator.AddTag(new TagId(_deviceName, tagName), tagName, (bool?) false, (bool?) true, (bool?) false, TagAccess.Read,
-                    TagStatus.Ok, true, true);
+                    TagStatus.DataTag, true, true);
                 _tagNames.Add(tagName);
             }
 
@@ -859,7 +859,7 @@ namespace DalneTec.Processors.Applications.AssetMonitor
             {
                 var tagName = $"{alarmName} Low Warning";
                 tagCreator.AddTag(new TagId(_deviceName, tagName), tagName, (bool?) false, (bool?) true, (bool?) false, TagAccess.Read,
-                    TagStatus.Ok, true, true);
+                    TagStatus.DataTag, true, true);
                 _tagNames.Add(tagName);
             }
 
@@ -867,7 +867,7 @@ namespace DalneTec.Processors.Applications.AssetMonitor
             {
                 var tagName = $"{alarmName} High Warning";
                 tagCreator.AddTag(new TagId(_deviceName, tagName), tagName, (bool?) false, (bool?) true, (bool?) false, TagAccess.Read,
-                    TagStatus.Ok, true, true);
+                    TagStatus.DataTag, true, true);
                 _tagNames.Add(tagName);
             }
 
@@ -875,7 +875,7 @@ namespace DalneTec.Processors.Applications.AssetMonitor
             {
                 var tagName = $"{alarmName} High Alarm";
                 tagCreator.AddTag(new TagId(_deviceName, tagName), tagName, (bool?) false, (bool?) true, (bool?) false, TagAccess.Read,
-                    TagStatus.Ok, true, true);
+                    TagStatus.DataTag, true, true);
                 _tagNames.Add(tagName);
             }
         }

@@ -441,7 +441,7 @@ namespace DalneTec.Processors.Applications.SlagDetection
             tags.Add(SlagDetectionTagId.AlarmStatus, new Tag(tagIds[SlagDetectionTagId.AlarmStatus],
                                                                   "SDS Alarm Status",
                                                                   typeof(bool), false, false, true,
-                                                                  TagState.Normal, TagAccess.Read, TagUserLevel.Advanced, TagStatus.Good, false));
+                                                                  TagState.Good, TagAccess.Read, TagUserLevel.FieldEngg, TagStatus.DataTag, false));
             tags.Add(SlagDetectionTagId.TotalSlagPercentage, new Tag(tagIds[SlagDetectionTagId.TotalSlagPercentage],
                                                                            "Total Slag %",
                                                                            typeof(double), 0, 0, 100));
@@ -451,33 +451,33 @@ namespace DalneTec.Processors.Applications.SlagDetection
             tags.Add(SlagDetectionTagId.IsTapInProgress, new Tag(tagIds[SlagDetectionTagId.IsTapInProgress],
                                                                       "SDS Tap in Progress",
                                                                       typeof(bool), false, false, true,
-                                                                      TagState.Normal, TagAccess.Read, TagUserLevel.Advanced, TagStatus.Good, false));
+                                                                      TagState.Good, TagAccess.Read, TagUserLevel.FieldEngg, TagStatus.DataTag, false));
             tags.Add(SlagDetectionTagId.TapTemperature, new Tag(tagIds[SlagDetectionTagId.TapTemperature],
                                                                      "SDS Tap Temperature Setting",
                                                                      typeof(TimedDouble),
                                                                      new TimedDouble(0),
                                                                      new TimedDouble(20),
                                                                      new TimedDouble(3000),
-                                                                     TagState.Normal,
+                                                                     TagState.Good,
                                                                      TagAccess.Write,
-                                                                     TagUserLevel.Advanced,
-                                                                     TagStatus.Good,
+                                                                     TagUserLevel.FieldEngg,
+                                                                     TagStatus.DataTag,
                                                                      true,
                                                                      true,
                                                                      true,
-                                                                     TagDataContext.Apparent));
+                                                                     TagDataContext.Unknown));
             tags.Add(SlagDetectionTagId.TapStatus, new Tag(tagIds[SlagDetectionTagId.TapStatus],
                                                                 "SDS External Tap input",
                                                                  typeof(bool), false, false, true,
-                                                                 TagState.Normal, TagAccess.Write, TagUserLevel.Advanced, TagStatus.Good, false));
+                                                                 TagState.Good, TagAccess.Write, TagUserLevel.FieldEngg, TagStatus.DataTag, false));
 
             tags.Add(SlagDetectionTagId.TapRunTime, new Tag(tagIds[SlagDetectionTagId.TapRunTime],
                                                                  "Tap Run Time",
-                                                                 typeof(double), 0, 0, 3000, TagState.Normal, TagAccess.Write));
+                                                                 typeof(double), 0, 0, 3000, TagState.Good, TagAccess.Write));
 
             tags.Add(SlagDetectionTagId.TapNumber, new Tag(tagIds[SlagDetectionTagId.TapNumber],
                                                                 "Tap Number",
-                                                                typeof(int),0,0,100000, TagState.Normal, TagAccess.Write));
+                                                                typeof(int),0,0,100000, TagState.Good, TagAccess.Write));
 
             tags.Add(SlagDetectionTagId.SteelTemperature, new Tag(tagIds[SlagDetectionTagId.SteelTemperature],
                                                                        "Calculated Steel Temperature",
@@ -490,47 +490,47 @@ namespace DalneTec.Processors.Applications.SlagDetection
                                                                       typeof(double),
                                                                        0,
                                                                         0,
-                                                                       100000, TagState.Normal, TagAccess.Write));
+                                                                       100000, TagState.Good, TagAccess.Write));
             tags.Add(SlagDetectionTagId.UserDataTag2, new Tag(tagIds[SlagDetectionTagId.UserDataTag2],
                                                                      "User DataTag 2",
                                                                      typeof(double),
                                                                      0
                                                                      ,0,
-                                                                       100000, TagState.Normal, TagAccess.Write));
+                                                                       100000, TagState.Good, TagAccess.Write));
             tags.Add(SlagDetectionTagId.UserDataTag3, new Tag(tagIds[SlagDetectionTagId.UserDataTag3],
                                                                       "User DataTag 3",
                                                                       typeof(double),
                                                                        0,
                                                                       0,
-                                                                      100000, TagState.Normal, TagAccess.Write));
+                                                                      100000, TagState.Good, TagAccess.Write));
             tags.Add(SlagDetectionTagId.UserDataTag4, new Tag(tagIds[SlagDetectionTagId.UserDataTag4],
                                                                       "User DataTag 4",
                                                                       typeof(double), 
                                                                       0,
                                                                       0,
-                                                                      100000, TagState.Normal, TagAccess.Write));
+                                                                      100000, TagState.Good, TagAccess.Write));
             tags.Add(SlagDetectionTagId.UserDataTag5, new Tag(tagIds[SlagDetectionTagId.UserDataTag5],
                                                                       "User DataTag 5",
                                                                       typeof(double),
                                                                       0,
                                                                       0,
-                                                                      100000, TagState.Normal, TagAccess.Write));
+                                                                      100000, TagState.Good, TagAccess.Write));
             tags.Add(SlagDetectionTagId.LiveAngle, new Tag(tagIds[SlagDetectionTagId.LiveAngle],
                                                                      "Live Angle",
                                                                      typeof(double),
                                                                      0,
                                                                      -360,
-                                                                     360, TagState.Normal, TagAccess.Write));
+                                                                     360, TagState.Good, TagAccess.Write));
             tags.Add(SlagDetectionTagId.OverspillAlarmStatus, new Tag(tagIds[SlagDetectionTagId.OverspillAlarmStatus],
                                                                            "Overspill Alarm Status",
                                                                            typeof(bool),
                                                                            false,
                                                                            false,
                                                                            true,
-                                                                           TagState.Normal,
+                                                                           TagState.Good,
                                                                            TagAccess.Read,
-                                                                           TagUserLevel.Advanced,
-                                                                           TagStatus.Good,
+                                                                           TagUserLevel.FieldEngg,
+                                                                           TagStatus.DataTag,
                                                                            false));
 
             tags.Add(SlagDetectionTagId.AlarmSlagThreshold, new Tag(tagIds[SlagDetectionTagId.AlarmSlagThreshold],

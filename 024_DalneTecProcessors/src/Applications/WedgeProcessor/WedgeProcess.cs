@@ -574,19 +574,19 @@ public sealed partial class WedgeProcess : IVideoObserver, IDisposable
         if (_tagCreator is null) return;
 
         _tagCreator.AddTag(_leadingEdgeTagId, "Leading Edge Temperature",
-            0.0, 0.0, 3000.0, TagAccess.ReadOnly, TagStatus.NotOPC, 
-            true, true, true, Common.Enumerations.TagDataContext.Analog);
+            0.0, 0.0, 3000.0, TagAccess.Read, TagStatus.DataTag, 
+            true, true, true, Common.Enumerations.TagDataContext.Unknown);
 
         _tagCreator.AddTag(_trailingEdgeTagId, "Trailing Edge Temperature",
-            0.0, 0.0, 3000.0, TagAccess.ReadOnly, TagStatus.NotOPC, 
-            true, true, true, Common.Enumerations.TagDataContext.Analog);
+            0.0, 0.0, 3000.0, TagAccess.Read, TagStatus.DataTag, 
+            true, true, true, Common.Enumerations.TagDataContext.Unknown);
 
         _tagCreator.AddTag(_centreTemperatureTagId, "Center Temperature",
-            0.0, 0.0, 3000.0, TagAccess.ReadOnly, TagStatus.NotOPC, 
-            true, true, true, Common.Enumerations.TagDataContext.Analog);
+            0.0, 0.0, 3000.0, TagAccess.Read, TagStatus.DataTag, 
+            true, true, true, Common.Enumerations.TagDataContext.Unknown);
 
         _tagCreator.AddTag(_deltaAlarmTagId, "Delta Alarm",
-            false, false, true, TagAccess.ReadWrite, (TagDataWriteDelegate<bool>?)null, TagStatus.ReadOnly, false, true, false);
+            false, false, true, TagAccess.ReadWrite, (TagDataWriteDelegate<bool>?)null, TagStatus.DataTag, false, true, false);
     }
 
     private void UpdateTags(WedgeProfileResult result)
