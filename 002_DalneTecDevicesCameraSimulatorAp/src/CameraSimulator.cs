@@ -235,7 +235,7 @@ namespace DalneTec.Devices.CameraSimulator.Api
         {
             try
             {
-                if (this.IsConnected)
+                if (_simClient != null)
                 {
                     _simClient.Disconnect();
                     _simClient.ConnectionStateChanged -= new CameraSimulatorClient.ConnectionChangedDelegate(SimClient_ConnectionStateChanged);

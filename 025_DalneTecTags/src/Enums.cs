@@ -13,7 +13,8 @@ namespace DalneTec.Tags
         /// </summary>
         Read,
         Write,
-        ReadWrite
+        ReadWrite,
+        WriteAccess
     }
     /// <summary>
     /// State of the Tag.
@@ -31,7 +32,8 @@ namespace DalneTec.Tags
     {
         StatusTag,
         DataTag,
-        CachedTag
+        CachedTag,
+        Good
     }
 
     /// <summary>

@@ -1,6 +1,6 @@
 using DalneTec.Common;
 using DalneTec.Devices.Api.Level1;
-using DalneTec.DALTATO.Common;
+using DalneTec.Common.Enumerations;
 using DalneTec.Tags;
 using System;
 using System.Collections.Generic;

@@ -16,6 +16,7 @@ public enum TagDataContext
     SelectFromUIAndAlarm,
     ForRead,
     DoNotSave,
+    Public,
     /// <summary>
     /// No context: the value is taken as it is.
     /// </summary>
