@@ -39,8 +39,17 @@ public class ModuleManager
     /// </summary>
     public IEnumerable<IIOModule> Modules => AllModules.Where(m => m.IsEnabled);
 
+    /// <summary>
+    /// Lists the network adaptors to search modules on; an emulated manager needs none.
+    /// </summary>
     public ModuleError Initialise()
     {
+        if (IsEmulated)
+        {
+            IsInitialised = true;
+            return ModuleError.CreateSuccess(nameof(ModuleManager));
+        }
+
         var response = GetNetworkAdaptors();
         if (response.Failed)
         {
