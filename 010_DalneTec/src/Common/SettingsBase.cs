@@ -12,6 +12,7 @@ using DalneTec.Common.Settings;
 using DalneTec.Common.Settings.AssetMonitor;
 using DalneTec.Common.Settings.ProcessControl;
 using DalneTec.Common.Settings.ROIFunction;
+using DalneTec.Common.Settings.SlagDetection;
 using Microsoft.Win32;
 
 namespace DalneTec.Common;
@@ -96,6 +97,12 @@ public abstract class SettingsBase
     public AssetManagerSettings AssetManagerSettings
     {
         get => Get(() => new AssetManagerSettings());
+        set => Set(value);
+    }
+
+    public SlagUserDefinedConfiguration SlagUserDefinedConfiguration
+    {
+        get => Get(() => new SlagUserDefinedConfiguration());
         set => Set(value);
     }
 

@@ -2,6 +2,7 @@ using CommonServiceLocator;
 using DalneTec.Common.Enumerations;
 using DalneTec.Common.Licensing;
 using DalneTec.Common.Settings.ASPS;
+using DalneTec.Common.Settings.SlagDetection;
 
 namespace DalneTec.Common.Settings;
 
@@ -115,6 +116,12 @@ public static class RuntimeSettings
     {
         get => Settings.OpcUASettings;
         set => Settings.OpcUASettings = value;
+    }
+
+    public static SlagUserDefinedConfiguration SlagUserDefinedConfiguration
+    {
+        get => Settings.SlagUserDefinedConfiguration;
+        set => Settings.SlagUserDefinedConfiguration = value;
     }
 
     public static MediaStreamSettings MediaStreamSettings

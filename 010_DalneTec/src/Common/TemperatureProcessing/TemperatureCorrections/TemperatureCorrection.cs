@@ -75,6 +75,15 @@ public abstract class TemperatureCorrection
     /// <summary>
     /// Calculates blackbody brightness matching the specified raw value.
     /// </summary>
+    /// <summary>
+    /// The blackbody brightness (scale shape) of a temperature in deg C, and the temperature of
+    /// a brightness.
+    /// </summary>
+    public ulong TemperatureToScaleShape(double temperatureC) =>
+        (ulong)Math.Round(TemperaturedKToBrightness(temperatureC * 10 + KelvinZeroDeciK));
+
+    public double ScaleShapeToTemperature(ulong scaleShape) => (BrightnessToTemperaturedK(scaleShape) - KelvinZeroDeciK) / 10;
+
     internal abstract double RawToBrightness(int rawValue);
 
     protected abstract double TemperaturedKToBrightness(double temperaturedK);
