@@ -1,5 +1,6 @@
 // Plain stand-in for Telerik UI for WPF (RadDocking), not the vendor's code.
 using System.IO;
+using System.Xml.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using Telerik.Windows.Controls.Docking;
@@ -34,7 +35,7 @@ namespace Telerik.Windows.Controls.Docking
 
 namespace Telerik.Windows.Controls
 {
-    /// <summary>Split containers docked around the document host; layouts are not saved.</summary>
+    /// <summary>Split containers docked around the document host.</summary>
     public class RadDocking : DockPanel
     {
         private object _documentHost;
@@ -66,13 +67,23 @@ namespace Telerik.Windows.Controls
 
         public static void SetSerializationTag(DependencyObject obj, string value) => obj.SetValue(SerializationTagProperty, value);
 
+        /// <summary>Adds the saved panes, with their tags and headers, to the first pane group.</summary>
         public void LoadLayout(Stream source)
         {
+            var group = Descendants(this).OfType<RadPaneGroup>().FirstOrDefault();
+            foreach (XElement saved in XElement.Load(source).Elements(nameof(RadPane)))
+            {
+                var pane = new RadPane { Header = (string)saved.Attribute("Header") };
+                SetSerializationTag(pane, (string)saved.Attribute("SerializationTag"));
+                group?.Items.Add(pane);
+            }
         }
 
-        public void SaveLayout(Stream destination)
-        {
-        }
+        /// <summary>Writes the panes' tags and headers.</summary>
+        public void SaveLayout(Stream destination) =>
+            new XElement(nameof(RadDocking), Panes.Select(pane => new XElement(nameof(RadPane),
+                GetSerializationTag(pane) is string tag ? new XAttribute("SerializationTag", tag) : null,
+                pane.Header is object header ? new XAttribute("Header", header) : null))).Save(destination);
 
         private static IEnumerable<object> Descendants(DependencyObject parent)
         {
