@@ -36,7 +36,13 @@ namespace DalneTec.Common
         /// <summary>
         /// The value's description text, or its name when it has none.
         /// </summary>
-        public static string GetEnumDescription(Enum value) => value.ToFriendlyString();
+        public static string GetEnumDescription(this Enum value) => value.ToFriendlyString();
+
+        /// <summary>
+        /// A UTC offset as written in file headers, e.g. "+01:00" or "-05:30".
+        /// </summary>
+        public static string ToTimeZoneOffSet(this TimeSpan offset) =>
+            (offset < TimeSpan.Zero ? "-" : "+") + offset.ToString(@"hh\:mm");
 
         public static void CreateDirectoryIfNotExist(string path)
         {

@@ -11,5 +11,9 @@ public enum RecordingFormat
     Png,
     CaptureFullScreen,
     Jpeg,
-    Bmp
+    Bmp,
+    /// <summary>
+    /// A video file written through ffmpeg.
+    /// </summary>
+    Avi
 }

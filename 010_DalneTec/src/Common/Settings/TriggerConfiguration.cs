@@ -6,4 +6,8 @@ namespace DalneTec.Common.Settings;
 public class TriggerConfiguration
 {
     public List<TriggerSettings> Triggers { get; set; } = new List<TriggerSettings>();
+
+    public void AddTrigger(TriggerSettings trigger) => Triggers.Add(trigger);
+
+    public void RemoveTrigger(TriggerSettings trigger) => Triggers.Remove(trigger);
 }
