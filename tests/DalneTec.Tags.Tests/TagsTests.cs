@@ -103,14 +103,15 @@ public class TagsTests
         store.UpdateTag(Temperature, 21.5);
         Assert.Empty(queued);
 
-        Thread.Sleep(1000);
+        Assert.True(SpinWait.SpinUntil(() => queued.Count >= 3, 4000));
         strategy.StopLogging();
-        var count = queued.Count;
+        Thread.Sleep(100);
+        var samples = queued.ToArray();
         Thread.Sleep(700);
 
-        Assert.InRange(count, 2, 4);
-        Assert.Equal(count, queued.Count);
-        Assert.Equal(21.5, queued.Last().Value);
+        Assert.Equal(samples.Length, queued.Count);
+        Assert.All(samples.Zip(samples.Skip(1)), p => Assert.InRange((p.Second.DateTime - p.First.DateTime).TotalMilliseconds, 250, 2000));
+        Assert.Equal(21.5, samples.Last().Value);
         strategy.RemoveLogging();
     }
 
