@@ -29,6 +29,15 @@ public class CommonRulesTests
         Assert.Equal([5, 4, 3], new[] { buffer[0], buffer[1], buffer[2] });
     }
 
+    [Fact]
+    public void EnumDescriptionsComeFromTheStringResources()
+    {
+        var attribute = typeof(BackgroundRecordingMode).GetField(nameof(BackgroundRecordingMode.TimedAcquisition))!
+            .GetCustomAttribute<DalneTec.Common.Localization.LocalizableDescriptionAttribute>()!;
+
+        Assert.Equal("Timed Acquisition", attribute.Description);
+    }
+
     [Theory]
     [InlineData(AlarmStatus.HighAlarm, true)]
     [InlineData(AlarmStatus.LowAlarm, true)]
