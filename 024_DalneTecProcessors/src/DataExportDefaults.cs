@@ -8,7 +8,8 @@ namespace DalneTec.Processors
     public enum DataExportFileFormat
     {
         CSV,
-        XML
+        XML,
+        TXT
     }
 
     /// <summary>

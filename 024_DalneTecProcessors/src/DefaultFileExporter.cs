@@ -194,7 +194,7 @@ namespace DalneTec.Processors
         {
             switch (_config.FileFormat)
             {
-                case DataExportFileFormat.CSV:
+                case DataExportFileFormat.TXT:
                     WriteDelimited(tags, _config.Delimeter);
                     break;
                 case DataExportFileFormat.XML:

@@ -134,7 +134,7 @@ namespace DalneTec.Processors
         {
             // Only thermal image views for the streamed device affect which live view supplies the
             // palette.
-            if (viewConfiguration.ViewType == Common.Enumerations.DisplayView.ThermalImage && viewConfiguration.DeviceName == _deviceName)
+            if (viewConfiguration.ViewType == Common.Enumerations.DisplayView.ImagerLive && viewConfiguration.DeviceName == _deviceName)
             {
                 _paletteConfiguration = _viewService.GetImagerLiveView(_deviceName) as IPaletteConfiguration;
             }
@@ -296,7 +296,7 @@ namespace DalneTec.Processors
             _paletteSettings.PaletteRangeMaxC = paletteSettings.PaletteRangeMaxC;
             // In AGC mode the range comes from the frame's own auto min and max, so it can change
             // every frame and trigger a lookup table rebuild.
-            if (paletteSettings.PaletteState == Common.Enumerations.PaletteState.AGC)
+            if (paletteSettings.PaletteState == Common.Enumerations.PaletteState.ContinousAuto)
             {
                 _paletteSettings.PaletteRangeMinC = (int)imageFrame.MetaData.AutoPaletteMinC;
                 _paletteSettings.PaletteRangeMaxC = (int)imageFrame.MetaData.AutoPaletteMaxC;

@@ -445,7 +445,7 @@ public class StatusToolbarService : ISlowObserver<Tag>, IDisposable
             recordingProcess.FileErrorOccured += RecordingProcess_FileErrorOccured;
             // The screenshot subscription depends on the recording format at the moment of
             // subscribing. A format change later does not add or remove it.
-            if (recordingProcess.VideoRecordingSettings.RecordingFormat == RecordingFormat.ScreenShot)
+            if (recordingProcess.VideoRecordingSettings.RecordingFormat == RecordingFormat.CaptureFullScreen)
             {
                 recordingProcess.TriggerScreenshotEvent += RecordingProcess_TriggerScreenshotEvent;
             }
@@ -639,7 +639,7 @@ public class StatusToolbarService : ISlowObserver<Tag>, IDisposable
             case RecordingProcessChangeType.Add:
                 e.RecordingProcess.StatusChanged += RecordingProcess_StatusChanged;
                 e.RecordingProcess.FileErrorOccured += RecordingProcess_FileErrorOccured;
-                if (e.RecordingProcess.VideoRecordingSettings.RecordingFormat == RecordingFormat.ScreenShot)
+                if (e.RecordingProcess.VideoRecordingSettings.RecordingFormat == RecordingFormat.CaptureFullScreen)
                 {
                     e.RecordingProcess.TriggerScreenshotEvent += RecordingProcess_TriggerScreenshotEvent;
                 }
@@ -704,7 +704,7 @@ public class StatusToolbarService : ISlowObserver<Tag>, IDisposable
         // Levels are matched by name, and only Error and Critical increase the count. All other
         // levels are ignored.
         if (e.LogEvent.Level.Name == LogLevel.Error.ToString() ||
-               e.LogEvent.Level.Name == LogLevel.Critical.ToString())
+               e.LogEvent.Level.Name == LogLevel.Fatal.ToString())
         {
             ErrorCount++;
             OnErrorCountChanged(ErrorCount);

@@ -148,9 +148,9 @@ namespace DalneTec.Processors.Applications
       _videoReceiver?.Dispose();
       _videoReceiver = null;
 
-      var receiver = _videoService.GetReceiver(_deviceName);
+      var receiver = _videoService.GetVideoReceiver(_deviceName);
       if (receiver != null)
-        _videoReceiver = receiver.Subscribe(this);
+        _videoReceiver = receiver.SubscribeObserver(this);
     }
 
     void OnVideoServerChanged(object sender, VideoServerChangedEventArgs e)

@@ -38,7 +38,7 @@ namespace DalneTec.Processors.CalculatedImage
                 ImageFrame firstImageFrame = null;
                 fileReader.ReadFrame(0, ref firstImageFrame);
 
-                TemperatureLUT frameLUT = new TemperatureLUT(tempCorrection, firstImageFrame.MetaData.Emissivity, firstImageFrame.MetaData.BgTempC, BackgroundMode.REFLECTION, firstImageFrame.AmbientC);
+                TemperatureLUT frameLUT = new TemperatureLUT(tempCorrection, firstImageFrame.MetaData.Emissivity, firstImageFrame.MetaData.BgTempC, BackgroundMode.Manual, firstImageFrame.AmbientC);
                 ushort[] lut = new ushort[65536];
                 frameLUT.CopyLut(ref lut);
                 firstImageFrame.MetaData.FrameLUT = frameLUT;

@@ -57,7 +57,7 @@ namespace DalneTec.Processors.Logging
 
         private LogSettings InitializeLogSettings()
         {
-            LogStorageConfiguration logStorageConfiguration = new LogStorageConfiguration(LogStorageType.File, _logFilePath, "CSV");
+            LogStorageConfiguration logStorageConfiguration = new LogStorageConfiguration(LogStorageType.FileStorage, _logFilePath, "CSV");
             LogSettings  = new LogSettings(LogType.Slag, _deviceName, TimeSpan.FromMinutes(5), _slagSettings.LogSettings.SelectedTagIds, logStorageConfiguration);
             return LogSettings;
         }

@@ -18,7 +18,7 @@ namespace DalneTec.Processors.ROIFunctions
         /// <summary>
         /// Function Type Anchor
         /// </summary>
-        public override ROIFunctionTypes RoiFunctionType => ROIFunctionTypes.AnchorDetection;
+        public override ROIFunctionTypes RoiFunctionType => ROIFunctionTypes.AnchorBasedRegionTracking;
 
         public AnchorDetectionFunction(ROIFunctionBlockSettings settings) : base(settings)
         {

@@ -12,7 +12,7 @@ namespace DalneTec.Processors.ROIFunctions
         /// <summary>
         /// Registers this factory for the anchor detection function type.
         /// </summary>
-        public ROIFunctionTypes FunctionType => ROIFunctionTypes.AnchorDetection;
+        public ROIFunctionTypes FunctionType => ROIFunctionTypes.AnchorBasedRegionTracking;
 
         /// <summary>
         /// Each call builds a new function with its own anchor process.

@@ -15,7 +15,7 @@ public sealed class WedgeFunction : RoiFunctionBlock
 {
     private readonly WedgeProcess _wedgeProcess;
 
-    public override ROIFunctionTypes RoiFunctionType => ROIFunctionTypes.WedgeAssembly;
+    public override ROIFunctionTypes RoiFunctionType => ROIFunctionTypes.Wedge;
     /// <summary>
     /// A failure in WedgeProcess is logged rather than rethrown, so the block can exist with no
     /// process. A null settings also leaves _wedgeProcess unset.

@@ -10,7 +10,7 @@ namespace DalneTec.Processors.ROIFunctions;
 /// </summary>
 public sealed class WedgeFunctionFactory : IRoiFunctionFactory
 {
-    public ROIFunctionTypes FunctionType => ROIFunctionTypes.WedgeAssembly;
+    public ROIFunctionTypes FunctionType => ROIFunctionTypes.Wedge;
 
     public RoiFunctionBlock Create(ROIFunctionBlockSettings settings)
     {

@@ -55,7 +55,7 @@ public class SignalVideoRecordingProcess : VideoRecordingProcessBase, IObserver<
 
                     // For every format except Frames, the tag is reset to false at once, so the
                     // signal works as a pulse rather than a level.
-                    if (_recordingSettings.RecordingFormat != RecordingFormat.Frames)
+                    if (_recordingSettings.RecordingFormat != RecordingFormat.Erfx)
                     {
                         _tagStore.UpdateTag(new TagId(_recordingSettings.DeviceName, "IsRecording"), false);
                     }

@@ -42,7 +42,7 @@ internal class TimedAcquisitionRecordingProcess : VideoRecordingProcessBase
         StartRecording();
 
         // Other formats get no stop timer here and keep recording until stopped elsewhere.
-        if (_videoRecordingSettings.RecordingFormat == RecordingFormat.Frames)
+        if (_videoRecordingSettings.RecordingFormat == RecordingFormat.Erfx)
         {
             // A new stop timer replaces the field without disposing the previous one when
             // intervals are shorter than the duration.

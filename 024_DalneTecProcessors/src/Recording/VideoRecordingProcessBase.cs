@@ -135,23 +135,23 @@ namespace DalneTec.Processors.Recording
                 {
                     switch (_recordingSettings.RecordingFormat)
                     {
-                        case RecordingFormat.Single:
+                        case RecordingFormat.Imgx:
                             SaveSingleFrame();
                             break;
-                        case RecordingFormat.SingleCSV:
+                        case RecordingFormat.Csv:
                             SaveCsvFrame();
                             break;
-                        case RecordingFormat.PNG:
-                            SaveImageFrame(RecordingFormat.PNG);
+                        case RecordingFormat.Png:
+                            SaveImageFrame(RecordingFormat.Png);
                             break;
-                        case RecordingFormat.SingleTriggered:
+                        case RecordingFormat.CaptureFullScreen:
                             SaveScreenshotOnTrigger();
                             break;
-                        case RecordingFormat.SingleJpeg:
-                            SaveImageFrame(RecordingFormat.SingleJpeg);
+                        case RecordingFormat.Jpeg:
+                            SaveImageFrame(RecordingFormat.Jpeg);
                             break;
-                        case RecordingFormat.SingleBmp:
-                            SaveImageFrame(RecordingFormat.SingleBmp);
+                        case RecordingFormat.Bmp:
+                            SaveImageFrame(RecordingFormat.Bmp);
                             break;
                         default:
                             // Continuous recording runs on a pool thread so StartRecording returns
@@ -289,9 +289,9 @@ namespace DalneTec.Processors.Recording
 
                 string extension = recordingFormat switch
                 {
-                    RecordingFormat.PNG => PngExtn,
-                    RecordingFormat.SingleJpeg => JpegExtn,
-                    RecordingFormat.SingleBmp => BmpExtn,
+                    RecordingFormat.Png => PngExtn,
+                    RecordingFormat.Jpeg => JpegExtn,
+                    RecordingFormat.Bmp => BmpExtn,
                     _ => throw new ArgumentOutOfRangeException(nameof(recordingFormat), $"Unsupported recording format: {recordingFormat}")
                 };
 
@@ -345,11 +345,11 @@ namespace DalneTec.Processors.Recording
                 var modeWord = (int)_tagStore.GetTag(spotDevice.TagIds[SpotThermometerEnumerations.SpotRegisterParam.Mode]).GetValue<short>();
                 var features = SpotModeParser.Parse(modeWord);
                 if (features.ProvidesSignalPc)
-                    signalPc = _tagStore.GetTag(spotDevice.TagIds[SpotThermometerEnumerations.SpotRegisterParam.SignalPC]).GetValue<short>();
+                    signalPc = _tagStore.GetTag(spotDevice.TagIds[SpotThermometerEnumerations.SpotRegisterParam.SignalPercentage]).GetValue<short>();
                 if (features.ProvidesEmissOut)
                 {
-                    emissOut = _tagStore.GetTag(spotDevice.TagIds[SpotThermometerEnumerations.SpotRegisterParam.EmissivityOut]).GetValue<TimedDouble>().Value;
-                    backgroundTemp = _tagStore.GetTag(spotDevice.TagIds[SpotThermometerEnumerations.SpotRegisterParam.BackgroundTemperatureOut]).GetValue<TimedDouble>().Value;
+                    emissOut = _tagStore.GetTag(spotDevice.TagIds[SpotThermometerEnumerations.SpotRegisterParam.Emissivity1Out]).GetValue<TimedDouble>().Value;
+                    backgroundTemp = _tagStore.GetTag(spotDevice.TagIds[SpotThermometerEnumerations.SpotRegisterParam.Emissivity2Out]).GetValue<TimedDouble>().Value;
                 }
                 byte[] imageDataBytes = null;
                 var ev = new ManualResetEventSlim(false);
@@ -482,7 +482,7 @@ namespace DalneTec.Processors.Recording
                     string listSeparator = CultureInfo.CurrentCulture.TextInfo.ListSeparator;
                     using (StreamWriter streamWriter = new StreamWriter(filePath, false))
                     {
-                        ImageFileMetaData fileMetaData = currentRecordingFrame.MetaData;
+                        FrameMetaData fileMetaData = currentRecordingFrame.MetaData;
 
                         ushort[] dataArray = currentRecordingFrame.FrameData.DeciKValues;
 
@@ -588,7 +588,7 @@ namespace DalneTec.Processors.Recording
                 tzOffset);
 
             // Single recordings use .imgx and all continuous formats use .erfx.
-            _openFilePath = GetRecordingPathAndFilename(recordingPath, _recordingSettings.RecordingFormat == RecordingFormat.Single ? ImgxExtn : ErfxExtn);
+            _openFilePath = GetRecordingPathAndFilename(recordingPath, _recordingSettings.RecordingFormat == RecordingFormat.Imgx ? ImgxExtn : ErfxExtn);
 
             // Resets the min/max statistics before the first frame of the new file.
             _fileRecordingData.ResetFrameData();

@@ -68,7 +68,7 @@ public class VideoRecordingService : IDisposable
         foreach (var recordingSettings in _settings.VideoRecordingConfiguration.RecordingSettings)
         {
             var mode = recordingSettings.RecordingMode;
-            if (mode == BackgroundRecordingMode.Trigger || mode == BackgroundRecordingMode.Continuous ||
+            if (mode == BackgroundRecordingMode.Triggered || mode == BackgroundRecordingMode.Continuous ||
                 mode == BackgroundRecordingMode.TimedAcquisition)
             {
                 _videoRecordingProcesses.Add(CreateRecordingProcess(recordingSettings));
@@ -80,7 +80,7 @@ public class VideoRecordingService : IDisposable
                 continue;
             }
 
-            if (mode == BackgroundRecordingMode.Trigger)
+            if (mode == BackgroundRecordingMode.Triggered)
             {
                 RecordingDriveInfoList.Add(RecordingDriveInfo(recordingSettings.FileSaveLocation,
                     recordingSettings.TriggerName, recordingSettings.ID));
@@ -134,7 +134,7 @@ public class VideoRecordingService : IDisposable
         var path = settings.FileSaveLocation;
         // Only trigger recordings use their own save location. Every other mode records to the
         // shared recording path.
-        if (settings.RecordingMode != BackgroundRecordingMode.Trigger)
+        if (settings.RecordingMode != BackgroundRecordingMode.Triggered)
         {
             path = _settings.DataManagementSettings.RecordingPath;
         }
@@ -262,7 +262,7 @@ public class VideoRecordingService : IDisposable
         if (RecordingProcessChanged is null) return;
 
         var recordingSettings = process.VideoRecordingSettings;
-        if ((recordingSettings.RecordingMode == BackgroundRecordingMode.Trigger ||
+        if ((recordingSettings.RecordingMode == BackgroundRecordingMode.Triggered ||
              recordingSettings.RecordingMode == BackgroundRecordingMode.TimedAcquisition) &&
             !Helper.IsNetworkDrive(recordingSettings.FileSaveLocation))
         {
@@ -313,7 +313,7 @@ public class VideoRecordingService : IDisposable
         {
             case BackgroundRecordingMode.Continuous:
                 return new ContinuousVideoRecordingProcess(settings);
-            case BackgroundRecordingMode.Trigger:
+            case BackgroundRecordingMode.Triggered:
                 return new TriggerVideoRecordingProcess(settings);
             case BackgroundRecordingMode.Signal:
                 return new SignalVideoRecordingProcess(settings);
@@ -381,7 +381,7 @@ public class VideoRecordingService : IDisposable
         foreach (var process in _videoRecordingProcesses)
         {
             var path = process.VideoRecordingSettings.FileSaveLocation;
-            if (process.VideoRecordingSettings.RecordingMode != BackgroundRecordingMode.Trigger)
+            if (process.VideoRecordingSettings.RecordingMode != BackgroundRecordingMode.Triggered)
             {
                 path = _settings.DataManagementSettings.RecordingPath;
             }
@@ -408,7 +408,7 @@ public class VideoRecordingService : IDisposable
         foreach (var process in _videoRecordingProcesses)
         {
             var path = process.VideoRecordingSettings.FileSaveLocation;
-            if (process.VideoRecordingSettings.RecordingMode != BackgroundRecordingMode.Trigger)
+            if (process.VideoRecordingSettings.RecordingMode != BackgroundRecordingMode.Triggered)
             {
                 path = _settings.DataManagementSettings.RecordingPath;
             }
@@ -449,7 +449,7 @@ public class VideoRecordingService : IDisposable
 
         foreach (var process in _videoRecordingProcesses)
         {
-            if (process.VideoRecordingSettings.RecordingMode == BackgroundRecordingMode.Trigger)
+            if (process.VideoRecordingSettings.RecordingMode == BackgroundRecordingMode.Triggered)
             {
                 process.UpdateSettings();
             }
@@ -460,11 +460,11 @@ public class VideoRecordingService : IDisposable
     {
         switch (e.DeviceChangeType)
         {
-            case DeviceChangeType.Added:
+            case DeviceChangeType.Add:
                 var defaultSettings = GetDefaultSignalSettings(e.DeviceConfiguration.DeviceName);
                 AddProcess(VideoRecordingSettings.CreateSignalSettings(defaultSettings));
                 return;
-            case DeviceChangeType.Removed:
+            case DeviceChangeType.Remove:
                 // DeleteProcess ignores a null, so removing a device that has no signal process
                 // does nothing.
                 var process = _videoRecordingProcesses.FirstOrDefault(x =>

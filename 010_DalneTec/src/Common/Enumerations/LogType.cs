@@ -7,5 +7,9 @@ public enum LogType
 {
     Continuous,
     Triggered,
-    Alarmed
+    Alarmed,
+    /// <summary>
+    /// The slag detection system's own log.
+    /// </summary>
+    Slag
 }

@@ -8,7 +8,7 @@ namespace DalneTec.Common.Settings;
 /// </summary>
 public class VideoRecordingSettings
 {
-    public string ID { get; set; } = Guid.NewGuid().ToString();
+    public Guid ID { get; set; } = Guid.NewGuid();
     public BackgroundRecordingMode RecordingMode { get; set; }
     public string DeviceName { get; set; }
     public double FrameRate { get; set; }

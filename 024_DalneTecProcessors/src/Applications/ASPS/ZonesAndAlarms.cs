@@ -29,7 +29,7 @@ namespace DalneTec.Processors.Applications.ASPS
                 float[] zoneData;
                 // Absolute tracking applies zone percentages to the whole line; otherwise they
                 // apply only to the pixels above the threshold, so zones follow the hot region.
-                if (_alarmSettings.TrackMethod == ZoneTrackType.Absolute)
+                if (_alarmSettings.TrackMethod == ZoneTrackType.TrackLine)
                 {
                     zoneData = line;
                 }

@@ -689,11 +689,11 @@ namespace DalneTec.Processors.Applications.AssetMonitor
 
             foreach (var d in _settings.DeviceSettings.Devices)
             {
-                var receiver = _videoService.GetReceiver(d.DeviceName);
+                var receiver = _videoService.GetVideoReceiver(d.DeviceName);
                 // Devices without a receiver are skipped.
                 if (receiver != null)
                 {
-                    _videoReceivers.Add(receiver.Subscribe(this));
+                    _videoReceivers.Add(receiver.SubscribeObserver(this));
                 }
             }
         }

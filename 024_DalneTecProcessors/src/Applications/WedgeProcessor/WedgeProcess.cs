@@ -140,7 +140,7 @@ public sealed partial class WedgeProcess : IVideoObserver, IDisposable
         {
             DisplayColor = wedgeFunctionSetting.RoiDisplayColor,
             IsDynamicRoi = true,
-            RoiEmissivityMode = Common.Enumerations.RoiEmissivityMode.Custom,
+            RoiEmissivityMode = Common.Enumerations.RoiEmissivityMode.Emissivity,
             Emissivity = wedgeFunctionSetting.RoiEmissivity,
             DisplayName = DynamicWedgeRoiName
         };
@@ -520,7 +520,7 @@ public sealed partial class WedgeProcess : IVideoObserver, IDisposable
     {
         // Removing any dynamic ROI forces reinitialisation on the next frame. The target ROI
         // reference is kept, because the ??= below only looks it up again when it is null.
-        if (e.Roi.IsDynamicRoi && e.RoiChangeType == RoiChangeType.Removed)
+        if (e.Roi.IsDynamicRoi && e.RoiChangeType == RoiChangeType.Remove)
         {
             _isRoiParametersInitialized = false;
             return;
@@ -528,12 +528,12 @@ public sealed partial class WedgeProcess : IVideoObserver, IDisposable
 
         if (e.Roi.IsTargetRoi)
         {
-            if (e.RoiChangeType == RoiChangeType.Removed)
+            if (e.RoiChangeType == RoiChangeType.Remove)
             {
                 _targetRoi = null;
                 _isRoiParametersInitialized = false;
             }
-            else if (e.RoiChangeType == RoiChangeType.Changed)
+            else if (e.RoiChangeType == RoiChangeType.Change)
             {
                 _isRoiParametersInitialized = false;
             }

@@ -115,7 +115,7 @@ namespace DalneTec.Processors.Applications.AssetMonitor.Alarms
                 // null.
                 _eventAggregator?.GetEvent<AlarmEvent>().Publish(alarm);
 
-                UpdateCameraState(cameraName, hasAlarms ? CameraAlarmStatus.Status.Alarm : CameraAlarmStatus.Status.Ok);
+                UpdateCameraState(cameraName, hasAlarms ? CameraAlarmStatus.Status.Alarm : CameraAlarmStatus.Status.Connected);
             }
 
             UpdateSystemAndGroupAlarms();
@@ -297,7 +297,7 @@ namespace DalneTec.Processors.Applications.AssetMonitor.Alarms
 
             _eventAggregator?.GetEvent<AlarmEvent>().Publish(alarm);
             // The camera stays in alarm while any other alarm for it is still active.
-            UpdateCameraState(info.CameraName, hasAlarms ? CameraAlarmStatus.Status.Alarm : CameraAlarmStatus.Status.Ok);
+            UpdateCameraState(info.CameraName, hasAlarms ? CameraAlarmStatus.Status.Alarm : CameraAlarmStatus.Status.Connected);
 
             if (info.CameraIndex >= 0)
             {
@@ -335,7 +335,7 @@ namespace DalneTec.Processors.Applications.AssetMonitor.Alarms
             });
 
             _eventAggregator?.GetEvent<AlarmEvent>().Publish(alarm);
-            UpdateCameraState(alarm.CameraName, hasAlarms ? CameraAlarmStatus.Status.Alarm : CameraAlarmStatus.Status.Ok);
+            UpdateCameraState(alarm.CameraName, hasAlarms ? CameraAlarmStatus.Status.Alarm : CameraAlarmStatus.Status.Connected);
         }
 
         /// <summary>
