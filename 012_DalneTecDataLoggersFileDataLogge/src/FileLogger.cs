@@ -417,8 +417,9 @@ namespace DalneTec.DataLoggers.FileDataLogger
                 {
                     lock (_lock)
                     {
-                        // The 18-byte rewind applies only to the first record of this call, and
-                        // only while the file still has its bare header. Without the flag, a
+                        // The rewind of the line break after the closing tag applies only to the
+                        // first record of this call, and only while the file still has its bare
+                        // header (161 characters and a line break). Without the flag, a
                         // second record written before the length changes on disk would rewind too
                         // far and overwrite data.
                         var firstWriteToEmptyFile = true;
@@ -426,18 +427,18 @@ namespace DalneTec.DataLoggers.FileDataLogger
                         {
                             var fi = new FileInfo(_filePath);
                             //seek to end of file and overwrite the closing root tag
-                            if (fi.Length == 155 && firstWriteToEmptyFile)
+                            if (fi.Length == 161 + Environment.NewLine.Length && firstWriteToEmptyFile)
                             {
-                                stream.Position = stream.Length - 18;
+                                stream.Position = stream.Length - 20 - Environment.NewLine.Length;
                                 firstWriteToEmptyFile = false;
                             }
                             else
                             {
                                 // Every record appends "\n</DALTATOLoggedData>" with no trailing
-                                // newline, which is 16 bytes. Rewinding 16 bytes puts the next
-                                // record right after the previous one, each on its own line, so
-                                // the reader can parse the file line by line.
-                                stream.Position = stream.Length - 16;
+                                // newline. Rewinding the 20 bytes of the closing tag puts the next
+                                // record after the previous one's line break, each on its own
+                                // line, so the reader can parse the file line by line.
+                                stream.Position = stream.Length - 20;
                             }
                             var item = tags.Dequeue();
                             if (item != null)
@@ -450,8 +451,8 @@ namespace DalneTec.DataLoggers.FileDataLogger
                                     new XAttribute("Value", ReadValue(item)));
                                 //close root element and \n for the next write try seek operation.
                                 var data = node.ToString(SaveOptions.DisableFormatting) + "\n</DALTATOLoggedData>";
-                                // ASCII encoding keeps one byte per character, which the fixed 16-
-                                // and 18-byte rewinds depend on. Any non-ASCII character in a
+                                // ASCII encoding keeps one byte per character, which the fixed
+                                // rewinds depend on. Any non-ASCII character in a
                                 // device name, tag name or value is written as '?'.
                                 stream.Write(Encoding.ASCII.GetBytes(data), 0, Encoding.ASCII.GetByteCount(data));
                             }

@@ -94,7 +94,7 @@ namespace DalneTec.DataLoggers.Csv
 
                 foreach (FileInfo file in files)
                 {
-                    results.AddRange(ReadDelimitedFile("CSV", file, dtFrom, dtTo).Where(t => tagNames.Contains(t.TagId)));
+                    results.AddRange(ReadDelimitedFile(_separator, file, dtFrom, dtTo).Where(t => tagNames.Contains(t.TagId)));
                 }
             }
             catch (Exception ex)

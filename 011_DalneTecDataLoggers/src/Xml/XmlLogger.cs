@@ -128,16 +128,17 @@ namespace DalneTec.DataLoggers.Xml
 
                         while (tags.Count > 0)
                         {
-                            // Only the first tag of a call can take the 18-byte rewind, and only
-                            // when the file is exactly 155 bytes long. Every later tag rewinds 16
-                            // bytes.
-                            if (new FileInfo(_filePath!).Length == 155 && flag)
+                            // Only the first tag of a call can also rewind the line break after
+                            // the closing tag, and only while the file holds just its header (147
+                            // characters and a line break). Every later tag rewinds the 13 bytes of
+                            // "</LoggedData>".
+                            if (new FileInfo(_filePath!).Length == 147 + Environment.NewLine.Length && flag)
                             {
-                                stream.Position = stream.Length - 18;
+                                stream.Position = stream.Length - 13 - Environment.NewLine.Length;
                                 flag = false;
                             }
                             else
-                                stream.Position = stream.Length - 16; //adjusting position by 16 to remove </LoggedData> tag so that we can append data to file.
+                                stream.Position = stream.Length - 13; //adjusting position by 13 to remove </LoggedData> tag so that we can append data to file.
 
                             DataTag? dataTag = tags.Dequeue();
                             // Null entries are dequeued and dropped without writing.
