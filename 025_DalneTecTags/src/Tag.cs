@@ -29,7 +29,7 @@ namespace DalneTec.Tags
         /// <param name="opcVisible">Weather tag is available on the OPC server</param>
         /// <param name="loggingVisible">weather tag can be used to select data for plots and logs</param>
         /// <param name="isSelectableOnUi">Whether tag can be seen on the main screen in selection checkbox</param>
-        public Tag(TagId id, string description, Type dataType, object value, object minValue, object maxValue, TagState state, TagAccess accessLevel, TagUserLevel userLevel, TagStatus status, bool opcVisible, bool loggingVisible, bool dataPairVisible = true, TagDataContext tagDataContext = TagDataContext.SelectFromUIAndAlarm, bool isSelectableOnUi = false, bool isExpressionTag = false)
+        public Tag(TagId id, string description, Type dataType, object value, object minValue, object maxValue, TagState state = TagState.Good, TagAccess accessLevel = TagAccess.Read, TagUserLevel userLevel = TagUserLevel.Customer, TagStatus status = TagStatus.DataTag, bool opcVisible = false, bool loggingVisible = true, bool dataPairVisible = true, TagDataContext tagDataContext = TagDataContext.SelectFromUIAndAlarm, bool isSelectableOnUi = false, bool isExpressionTag = false)
         {
             // The literal "NA" is treated as no value, so the tag starts with a null value instead
             // of the text.

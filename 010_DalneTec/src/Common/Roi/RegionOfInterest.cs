@@ -39,6 +39,10 @@ namespace DalneTec.Common.Roi
         public RoiType RoiType { get; }
         public RoiApplicationType RoiApplicationType { get; set; }
         public bool IsDynamicRoi { get; set; }
+        /// <summary>
+        /// The region a tracking function moves other regions after.
+        /// </summary>
+        public bool IsTargetRoi { get; set; }
         public Color DisplayColor { get; set; } = Colors.White;
         public bool ShowRoi { get; set; } = true;
         public bool ShowRoiMinMax { get; set; }
@@ -105,6 +109,11 @@ namespace DalneTec.Common.Roi
         /// GeneratePixelList.
         /// </summary>
         public int[] Pixels { get; private set; }
+
+        /// <summary>
+        /// The pixels a dynamic region measures at present, set by the function that moves it.
+        /// </summary>
+        public int[] CalculatedPixels { get; set; }
 
         /// <summary>
         /// Set when the shape or the image size changed, so the next GeneratePixelList rebuilds Pixels.

@@ -440,7 +440,7 @@ namespace DalneTec.Processors.Applications.AnchorBasedTrackingProcessor
 
             foreach (var roi in roisCollection)
             {
-                if (roi.RoiType == RoiType.Circle || roi.RoiType == RoiType.Rectangle || roi.RoiType == RoiType.EllipseRoi)
+                if (roi.RoiType == RoiType.Point || roi.RoiType == RoiType.Rectangle || roi.RoiType == RoiType.Ellipse)
                 {
                     Vector correctedVector = BoundaryCheck_Rectangle(new Rect(roi.Position.X, roi.Position.Y, roi.Width, roi.Height), shiftVector);
 
@@ -459,7 +459,7 @@ namespace DalneTec.Processors.Applications.AnchorBasedTrackingProcessor
                     roi.ConnectionStartPoint = roi.Position;
                     roi.ConnectionEndPoint += correctedVector;
                 }
-                else if (roi.RoiType == RoiType.Graph || roi.RoiType == RoiType.NStarGraph)
+                else if (roi.RoiType == RoiType.Polyline || roi.RoiType == RoiType.FreeForm)
                 {
                     Rect connRect = GetRectanglePositions(roi);
                     Vector correctedVector = BoundaryCheck_Rectangle(connRect, shiftVector);

@@ -634,15 +634,15 @@ namespace DalneTec.Processors.Applications.Glass
 
             if (_tagCreator != null)
             {
-                _tagCreator.AddTag(_leftFlameTagId, "Left flame is activated", true, false, true, TagAccess.Read);
-                _tagCreator.AddTag(_rightFlameTagId, "Right flame is activated", true, false, true, TagAccess.Read);
-                _tagCreator.AddTag(_reversalTagId, "No flames are activated (reversal in progress)", false, false, true, TagAccess.Read);
-                _tagCreator.AddTag(_flameProcessorCompleteTagId, "Flame processor excution completed", true, false, true, TagAccess.Read);
+                _tagCreator.AddTag(_leftFlameTagId, "Left flame is activated", true, false, true, TagAccess.Read, null, TagStatus.DataTag, false, true);
+                _tagCreator.AddTag(_rightFlameTagId, "Right flame is activated", true, false, true, TagAccess.Read, null, TagStatus.DataTag, false, true);
+                _tagCreator.AddTag(_reversalTagId, "No flames are activated (reversal in progress)", false, false, true, TagAccess.Read, null, TagStatus.DataTag, false, true);
+                _tagCreator.AddTag(_flameProcessorCompleteTagId, "Flame processor excution completed", true, false, true, TagAccess.Read, null, TagStatus.DataTag, false, true);
                 // The tags are looked up only after AddTag has created them.
                 _flameProcessorCompleteTag = _tagStore.GetTag(_flameProcessorCompleteTagId);
                 _flameProcessorCompleteTag.SetValue(false);
 
-                _tagCreator.AddTag(_flameStatusOnTagId, "Flame status (Flame or No flame)", true, false, true, TagAccess.Read);
+                _tagCreator.AddTag(_flameStatusOnTagId, "Flame status (Flame or No flame)", true, false, true, TagAccess.Read, null, TagStatus.DataTag, false, true);
                 _flameStatusTag = _tagStore.GetTag(_flameStatusOnTagId);
             }
         }

@@ -16,6 +16,9 @@ using System.Threading;
 
 namespace DalneTec.Processors.Applications.SlagDetection
 {
+    // The slag settings of DalneTec.Common.Settings.SlagDetection, not the older Applications.SlagSettings.
+    using SlagSettings = DalneTec.Common.Settings.SlagDetection.SlagSettings;
+
     public class SlagDetectionProcessorNew : IDisposable
     {
         /// <summary>
@@ -329,11 +332,11 @@ namespace DalneTec.Processors.Applications.SlagDetection
                             RegionOfInterest detectRegion = null;
                             for (int index = 0; index < currentFrame.RoiMetaData.Length; index++)
                             {
-                                if (currentFrame.RoiMetaData[index].Roi.RoiApplicationType == RoiApplicationType.MeasurementPrimary)
+                                if (currentFrame.RoiMetaData[index].Roi.RoiApplicationType == RoiApplicationType.SDS)
                                 {
                                     detectRegion = currentFrame.RoiMetaData[index].Roi;
 
-                                    if (detectRegion.RoiType == Common.Roi.RoiType.Polygon)
+                                    if (detectRegion.RoiType == Common.Roi.RoiType.FreeForm)
                                     {
                                         stateVariables.DetectRegionROIIndex = index;
                                         break;
