@@ -106,6 +106,12 @@ public abstract class SettingsBase
         set => Set(value);
     }
 
+    public ReportConfiguration ReportConfiguration
+    {
+        get => Get(() => new ReportConfiguration());
+        set => Set(value);
+    }
+
     public ApplicationSettings ApplicationSettings
     {
         get => Get(() => new ApplicationSettings());

@@ -1,0 +1,12 @@
+namespace DalneTec.Common.Settings;
+
+/// <summary>
+/// A named section of the report and the views it prints.
+/// </summary>
+public class SectionSettings
+{
+    public string Name { get; set; }
+    public string Title { get; set; }
+    public string Header { get; set; }
+    public List<ReportItemSettings> ReportItemsSettings { get; set; } = new List<ReportItemSettings>();
+}
