@@ -1,0 +1,56 @@
+using System.Collections.Concurrent;
+using System.IO.Pipes;
+using CommonServiceLocator;
+using DalneTec.Common.Enumerations;
+using DalneTec.Common.Settings;
+using Xunit;
+
+namespace DalneTec.Devices.Api.Tests;
+
+public class DevicesApiTests
+{
+    [Fact]
+    public void PluginsHostComposesThePluginsBesideItsAssembly()
+    {
+        var host = new DevicePluginsHost();
+        host.Run();
+
+        var simulator = Assert.Single(host.AvailableDevices, d => d.DeviceType == "CameraSimulator");
+        Assert.Equal(Cameras.CameraSimulator.ToString(), simulator.DeviceIdentity);
+        Assert.Equal("CameraSimulator", host.GetDeviceInstance("CameraSimulator").GetDeviceType());
+        Assert.Null(host.GetDeviceInstance("NoSuchDevice"));
+    }
+
+    [Fact]
+    public void ScanBrokerHandsScannerLinesToItsSubscribers()
+    {
+        using var scanner = new NamedPipeServerStream("HMIPROC_", PipeDirection.InOut, 1);
+        var connected = scanner.WaitForConnectionAsync();
+        var settings = new TestSettings(new BrokerConfiguration { ScanSource = ScanDataSource.RealTimeProduct });
+        ServiceLocator.SetLocatorProvider(() => new TestLocator(settings));
+
+        var broker = Assert.Single(new ScanBrokerService(new N1StreamFactory(), null).ScanBrokers);
+        Assert.Equal("RealTimeProduct", broker.BrokerName);
+        var lines = new BlockingCollection<(int, short, bool)>();
+        using var subscription = broker.Subscribe(new Observer(sd => lines.Add((sd.LineNumber, sd.LineData[999], sd.IsWholeProductDetected))));
+
+        Assert.True(connected.Wait(5000));
+        Assert.Equal((int)ScanDataSource.RealTimeProduct, scanner.ReadByte());
+        scanner.WriteByte(0);
+        var record = new byte[N1StreamFactory.RecordSize];
+        record[58] = 1; // n1IsAProduct
+        record[60] = 7; // lineNumber
+        BitConverter.TryWriteBytes(record.AsSpan(238 + 999 * 2), (short)1234);
+        scanner.Write(record);
+        Assert.True(lines.TryTake(out var line, 5000));
+        Assert.Equal((7, (short)1234, true), line);
+        Assert.Equal(1, scanner.ReadByte());
+    }
+
+    private class Observer(Action<IScanStreamData> onNext) : IObserver<IScanStreamData>
+    {
+        public void OnNext(IScanStreamData value) => onNext(value);
+        public void OnError(Exception error) { }
+        public void OnCompleted() { }
+    }
+}
