@@ -74,8 +74,6 @@ namespace Telerik.Windows.Controls.ChartView
             get => (CartesianAxis)GetValue(AxisProperty);
             set => SetValue(AxisProperty, value);
         }
-
-        public object Value { get; set; }
     }
 
     [TypeConverter(typeof(DataPointBindingConverter))]
@@ -159,9 +157,7 @@ namespace Telerik.Windows.Controls.Gauge
 {
     public enum ScaleObjectLocation
     {
-        Inside,
-        OverCenter,
-        Outside
+        OverCenter
     }
 
     public struct GaugeMeasure
@@ -221,10 +217,6 @@ namespace Telerik.Windows.Controls.Gauge
             DependencyProperty.RegisterAttached("RotateForVertical", typeof(bool), typeof(LinearScale));
 
         public List<GraphicIndicator> Indicators { get; } = new List<GraphicIndicator>();
-
-        public double Min { get; set; }
-
-        public double Max { get; set; } = 100;
 
         public static void SetRotateForVertical(DependencyObject element, bool value) => element.SetValue(RotateForVerticalProperty, value);
     }

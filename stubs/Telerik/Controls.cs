@@ -41,9 +41,9 @@ namespace Telerik.Windows.Controls.MaskedInput.Tokens
 
     public static class TokenLocator
     {
-        public static List<ITokenValidationRule> CustomRules { get; } = new List<ITokenValidationRule>();
-
-        public static void AddCustomValidationRule(ITokenValidationRule rule) => CustomRules.Add(rule);
+        public static void AddCustomValidationRule(ITokenValidationRule rule)
+        {
+        }
     }
 }
 

@@ -334,9 +334,6 @@ namespace Telerik.Windows.Controls.Diagrams.Extensions.ViewModels
     public class LinkViewModelBase<T> : ItemViewModelBase
         where T : NodeViewModelBase
     {
-        public T Source { get; set; }
-
-        public T Target { get; set; }
     }
 
     public class GraphSourceBase<TNode, TLink> : IGraphSource, IRemovableGraphSource
@@ -346,8 +343,6 @@ namespace Telerik.Windows.Controls.Diagrams.Extensions.ViewModels
         public ObservableCollection<TLink> InternalLinks { get; } = new ObservableCollection<TLink>();
 
         public IEnumerable Items => InternalItems;
-
-        public IEnumerable Links => InternalLinks;
 
         public virtual void AddNode(TNode node) => InternalItems.Add(node);
 

@@ -9,12 +9,7 @@ namespace Telerik.Windows.Controls.Docking
 {
     public enum DockState
     {
-        DockedLeft,
-        DockedRight,
-        DockedTop,
-        DockedBottom,
-        FloatingDockable,
-        FloatingOnly
+        DockedRight
     }
 
     public class StateChangeEventArgs : RadRoutedEventArgs

@@ -224,7 +224,6 @@ namespace Telerik.Windows.Documents.Fixed.Model.Editing.Tables
 {
     public enum TableLayoutType
     {
-        AutoFit,
         FixedWidth
     }
 
@@ -380,20 +379,20 @@ namespace Telerik.Windows.Documents.Fixed.FormatProviders.Pdf
 
 namespace Telerik.Windows.Documents.Fixed.UI.Extensibility
 {
-    /// <summary>Keeps the dialogs the PDF viewer opens.</summary>
+    /// <summary>Takes the dialogs a PDF viewer would open; no viewer stands in here.</summary>
     public static class ExtensibilityManager
     {
-        public static object FindDialog { get; private set; }
+        public static void RegisterFindDialog(object dialog)
+        {
+        }
 
-        public static object SignaturePropertiesDialog { get; private set; }
+        public static void RegisterSignaturePropertiesDialog(object dialog)
+        {
+        }
 
-        public static object SignSignatureDialog { get; private set; }
-
-        public static void RegisterFindDialog(object dialog) => FindDialog = dialog;
-
-        public static void RegisterSignaturePropertiesDialog(object dialog) => SignaturePropertiesDialog = dialog;
-
-        public static void RegisterSignSignatureDialog(object dialog) => SignSignatureDialog = dialog;
+        public static void RegisterSignSignatureDialog(object dialog)
+        {
+        }
     }
 }
 

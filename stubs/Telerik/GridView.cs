@@ -10,7 +10,6 @@ namespace Telerik.Windows.Controls.GridView
 {
     public enum DataLoadMode
     {
-        Synchronous,
         Asynchronous
     }
 
@@ -30,9 +29,7 @@ namespace Telerik.Windows.Controls
 {
     public enum GridViewLengthUnitType
     {
-        Auto,
-        Pixel,
-        Star
+        Auto
     }
 
     public struct GridViewLength

@@ -57,7 +57,7 @@ namespace Telerik.Windows.Controls
             _host.Closed += (s, e) =>
             {
                 _host.Content = null;
-                Closed?.Invoke(this, new WindowClosedEventArgs { DialogResult = DialogResult });
+                Closed?.Invoke(this, new WindowClosedEventArgs());
             };
             return _host;
         }
@@ -65,7 +65,6 @@ namespace Telerik.Windows.Controls
 
     public class WindowClosedEventArgs : EventArgs
     {
-        public bool? DialogResult { get; set; }
     }
 
     public class DialogParameters
@@ -129,9 +128,7 @@ namespace Telerik.Windows.Automation.Peers
 {
     public enum AutomationMode
     {
-        Disabled,
-        Basic,
-        Advanced
+        Disabled
     }
 
     public static class AutomationManager
