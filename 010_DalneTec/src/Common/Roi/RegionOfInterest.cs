@@ -56,13 +56,22 @@ namespace DalneTec.Common.Roi
         /// </summary>
         public ProfileMarker[] ProfileMarkers { get; set; } = { new ProfileMarker(), new ProfileMarker(), new ProfileMarker() };
 
-        public Point Position { get; set; }
-        public double Width { get; set; }
-        public double Height { get; set; }
-        public double RotationAngle { get; set; }
-        public Point ConnectionStartPoint { get; set; }
-        public Point ConnectionEndPoint { get; set; }
-        public List<Point> ConnectionPoints { get; set; } = new List<Point>();
+        private Point _position;
+        private double _width;
+        private double _height;
+        private double _rotationAngle;
+        private Point _connectionStartPoint;
+        private Point _connectionEndPoint;
+        private List<Point> _connectionPoints = new List<Point>();
+
+        // Setting the shape marks the pixel list for rebuilding.
+        public Point Position { get => _position; set => SetShape(ref _position, value); }
+        public double Width { get => _width; set => SetShape(ref _width, value); }
+        public double Height { get => _height; set => SetShape(ref _height, value); }
+        public double RotationAngle { get => _rotationAngle; set => SetShape(ref _rotationAngle, value); }
+        public Point ConnectionStartPoint { get => _connectionStartPoint; set => SetShape(ref _connectionStartPoint, value); }
+        public Point ConnectionEndPoint { get => _connectionEndPoint; set => SetShape(ref _connectionEndPoint, value); }
+        public List<Point> ConnectionPoints { get => _connectionPoints; set => SetShape(ref _connectionPoints, value); }
 
         public RoiMetaData MetaData { get; }
         public AlarmConfiguration AlarmConfig { get; set; } = new AlarmConfiguration();
@@ -125,6 +134,12 @@ namespace DalneTec.Common.Roi
         public void SetBackgroundTemperature(double value) => BackgroundTemperature = (float)value;
 
         public void SetExternalTemperature(double value) => ExternalTemperature = (float)value;
+
+        private void SetShape<T>(ref T field, T value)
+        {
+            field = value;
+            IsRoiPixelsCalculationNeeded = true;
+        }
 
         private TagId GetTagId(string reading) => new TagId(DeviceName, Name + reading);
 
