@@ -34,6 +34,9 @@ public class DeviceConfiguration
     [IgnoreDataMember]
     public RoiConfiguration DisabledRoiConfiguration { get; set; } = new RoiConfiguration();
 
+    [IgnoreDataMember]
+    public RoiGroupSettings RoiGroupSettings { get; set; }
+
     /// <summary>
     /// Settings that a device's own user interface keeps, as XML.
     /// </summary>
@@ -46,6 +49,10 @@ public class DeviceConfiguration
         element.Add(new XElement("Rois", RoiConfiguration.AsXml()),
             new XElement("DisabledRois", DisabledRoiConfiguration.AsXml()),
             new XElement(InternalSettings));
+        if (RoiGroupSettings != null)
+        {
+            element.Add(new XElement("RoiGroups", SettingsBase.ToXml(RoiGroupSettings)));
+        }
         return element;
     }
 
@@ -57,6 +64,8 @@ public class DeviceConfiguration
         configuration.RoiConfiguration = RoiConfiguration.FromXml(element.Element("Rois")?.Elements().FirstOrDefault(), configuration.DeviceName);
         configuration.DisabledRoiConfiguration = RoiConfiguration.FromXml(element.Element("DisabledRois")?.Elements().FirstOrDefault(), configuration.DeviceName);
         configuration.InternalSettings = element.Element("InternalSettings") ?? new XElement("InternalSettings");
+        var roiGroups = element.Element("RoiGroups")?.Elements().FirstOrDefault();
+        configuration.RoiGroupSettings = roiGroups == null ? null : SettingsBase.FromXml<RoiGroupSettings>(roiGroups);
         return configuration;
     }
 }
