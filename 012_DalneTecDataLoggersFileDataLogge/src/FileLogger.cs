@@ -867,8 +867,21 @@ namespace DalneTec.DataLoggers.FileDataLogger
             return null;
         }
 
+        /// <summary>
+        /// The tag store's logging groups give their folder and their devices' tags; the file type
+        /// is the storage type they set in the data management settings.
+        /// </summary>
         public void Initialize(DataLogSettings dataLogSettings)
         {
+            Initialize(new LogSettings
+            {
+                TagIDs = dataLogSettings.Devices.SelectMany(d => d.Tags).Select(t => TagId.TagIdFromString(t.TagName)).ToList(),
+                LogStorageConfiguration = new LogStorageConfiguration
+                {
+                    FilePath = dataLogSettings.LogPath,
+                    FileType = ServiceLocator.Current.GetInstance<Common.SettingsBase>().DataManagementSettings.StorageType
+                }
+            });
         }
 
         #endregion IDataLogger implementation

@@ -163,7 +163,15 @@ public class DataLoggersTests
         var folder = Start();
         var host = new DatabasePluginHost();
         host.Run();
-        var logger = host.GetLoggingInstance(type, LogSettings(folder, type));
+        ServiceLocator.Current.GetInstance<SettingsBase>().DataManagementSettings.StorageType = type;
+        var settings = new DataLogSettings(true, 100, 100, folder, 90, "Archive", false, 200, "", false);
+        foreach (var device in Tags.GroupBy(t => t.DeviceName))
+        {
+            var configuration = new DeviceLogConfiguration(device.Key, true, "", TimeSpan.Zero);
+            foreach (var tag in device) configuration.AddTag(new TagLogConfiguration(true, tag.ToString(), "Continuous", TimeSpan.MinValue, "", ""));
+            settings.AddDevice(configuration);
+        }
+        var logger = host.GetLoggingInstance(type, settings);
 
         logger.Log(PluginLogged(Time, 20.5));
         logger.Log(PluginLogged(Time.AddSeconds(1), 30.5));
