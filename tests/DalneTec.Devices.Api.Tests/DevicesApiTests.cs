@@ -2,7 +2,9 @@ using System.Collections.Concurrent;
 using System.IO.Pipes;
 using CommonServiceLocator;
 using DalneTec.Common.Enumerations;
+using DalneTec.Common.Imaging;
 using DalneTec.Common.Settings;
+using DalneTec.Devices.Api.Level2;
 using Xunit;
 
 namespace DalneTec.Devices.Api.Tests;
@@ -45,6 +47,46 @@ public class DevicesApiTests
         Assert.True(lines.TryTake(out var line, 5000));
         Assert.Equal((7, (short)1234, true), line);
         Assert.Equal(1, scanner.ReadByte());
+    }
+
+    // CameraBase streams into a VideoServer registered with the VideoService; the camera itself
+    // cannot run here (its DeviceConfiguration holds a WPF Color), so a host stands in for it.
+    [Fact]
+    public void VideoServiceHandsEachNewFrameToTheSubscribedObservers()
+    {
+        var videoService = new VideoService();
+        var changes = new List<string>();
+        videoService.VideoServerChanged += (_, e) => changes.Add(e.Name);
+        var camera = new Camera();
+        var server = videoService.RegisterVideoServer(camera);
+        Assert.Same(server, videoService.RegisterVideoServer(camera));
+        var frames = new List<(string, ImageFrame)>();
+        var subscription = videoService.GetVideoReceiver("Cam").SubscribeObserver(new VideoObserver(frames));
+
+        camera.Frame = new ImageFrame(4);
+        server.NewFrameDataAvailable();
+        subscription.Dispose();
+        server.NewFrameDataAvailable();
+        videoService.UnRegisterVideoServer("Cam");
+
+        Assert.Equal([("Cam", camera.Frame)], frames);
+        Assert.Equal(["Cam", "Cam"], changes);
+        Assert.Null(videoService.GetVideoServer("Cam"));
+    }
+
+    private class Camera : IVideoHost
+    {
+        public ImageFrame Frame;
+        public string Name => "Cam";
+        public bool UsesLockedBuffers => true;
+        public bool PubliclyVisible => true;
+        public RoiConfiguration RoiConfiguration => null;
+        public ImageFrame GetImageFrame() => Frame;
+    }
+
+    private class VideoObserver(List<(string, ImageFrame)> frames) : IVideoObserver
+    {
+        public void OnVideoUpdate(string serverName, ImageFrame imageFrame) => frames.Add((serverName, imageFrame));
     }
 
     private class Observer(Action<IScanStreamData> onNext) : IObserver<IScanStreamData>
