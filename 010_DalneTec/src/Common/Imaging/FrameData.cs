@@ -58,8 +58,9 @@ namespace DalneTec.Common.Imaging
         /// <summary>
         /// The temperature of the pixel at index in the given unit.
         /// </summary>
-        public float this[int index, Enumerations.TemperatureUnits units] =>
-            (float)TemperatureProcessing.TemperatureConverter.ConvertValue(DeciKValues[index] / 10.0, Enumerations.TemperatureUnits.K, units);
+        public float this[int index, DALTATO.Common.TemperatureUnits units] =>
+            (float)TemperatureProcessing.TemperatureConverter.ConvertValue(DeciKValues[index] / 10.0, Enumerations.TemperatureUnits.K,
+                (Enumerations.TemperatureUnits)units);
 
         /// <summary>
         /// When false, IntegratedRawValues is the raw buffer itself.

@@ -1,5 +1,4 @@
 using DalneTec.Common.Settings.ASPS;
-using DalneTec.Processors.Applications.WedgeProcessor;
 using System;
 using System.Collections.Generic;
 using System.Drawing;

@@ -429,7 +429,7 @@ namespace DalneTec.Processors.Applications.AssetMonitor
                         _alarmManager.UpdateConnectionAlarm(alarmName, cameraName, tag.GetValue<bool>());
                         break;
                     }
-                case nameof(CameraBase.CameraTemperature):
+                case nameof(CameraDeviceTagId.CameraTemperature):
                     {
                         var alarmSettings = settings.AmbientAlarms;
 
@@ -448,7 +448,7 @@ namespace DalneTec.Processors.Applications.AssetMonitor
                             AlarmTemperatureTypeId.Ambient, status, temperature));
                         break;
                     }
-                case nameof(GenericProcessedMeasurement.FrameMin):
+                case nameof(CameraDeviceTagId.FrameMin):
                     {
                         var alarmSettings = settings.ImageAlarms.MinimumAlarms;
 
@@ -468,7 +468,7 @@ namespace DalneTec.Processors.Applications.AssetMonitor
 
                         break;
                     }
-                case nameof(RoiMeasurement.Min):
+                case nameof(DalneTec.DALTATO.Common.AlarmParameter.Min):
                     {
                         // Measurement could come in before the cameras configuration is updated
                         if (roiIndex >= settings.RegionAlarms.Count) break;
@@ -491,7 +491,7 @@ namespace DalneTec.Processors.Applications.AssetMonitor
 
                         break;
                     }
-                case nameof(GenericProcessedMeasurement.FrameMean):
+                case nameof(CameraDeviceTagId.FrameMean):
                     {
                         var alarmSettings = settings.ImageAlarms.MeanAlarms;
 
@@ -511,7 +511,7 @@ namespace DalneTec.Processors.Applications.AssetMonitor
 
                         break;
                     }
-                case nameof(RoiMeasurement.Mean):
+                case nameof(DalneTec.DALTATO.Common.AlarmParameter.Mean):
                     {
                         // Measurement could come in before the cameras configuration is updated
                         if (roiIndex >= settings.RegionAlarms.Count) break;
@@ -534,7 +534,7 @@ namespace DalneTec.Processors.Applications.AssetMonitor
 
                         break;
                     }
-                case nameof(GenericProcessedMeasurement.FrameMax):
+                case nameof(CameraDeviceTagId.FrameMax):
                     {
                         var alarmSettings = settings.ImageAlarms.MaximumAlarms;
 
@@ -607,7 +607,7 @@ namespace DalneTec.Processors.Applications.AssetMonitor
 
                         break;
                     }
-                case nameof(RoiMeasurement.Max):
+                case nameof(DalneTec.DALTATO.Common.AlarmParameter.Max):
                     {
                         // Measurement could come in before the cameras configuration is updated
                         if (roiIndex >= settings.RegionAlarms.Count) break;
@@ -895,8 +895,8 @@ namespace DalneTec.Processors.Applications.AssetMonitor
 
             // The maximum's linear pixel index is split into x and y using the image width. For
             // example, with Width 640, index 1300 gives X 20 and Y 2.
-            archiveImage.Image.MaximumTemperaturePixelX = imageFrame.CorrectedMaxIndex % archiveImage.Width;
-            archiveImage.Image.MaximumTemperaturePixelY = imageFrame.CorrectedMaxIndex / archiveImage.Width;
+            archiveImage.Image.MaximumTemperaturePixelX = imageFrame.MetaData.MaxIndex % archiveImage.Width;
+            archiveImage.Image.MaximumTemperaturePixelY = imageFrame.MetaData.MaxIndex / archiveImage.Width;
 
             if (_cameras.TryGetValue(archiveImage.CameraName, out var camera))
             {

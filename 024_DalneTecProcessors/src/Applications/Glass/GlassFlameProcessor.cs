@@ -85,10 +85,10 @@ namespace DalneTec.Processors.Applications.Glass
             ModelFileHandler.AllFilesInDirectory();
             List<ModelType> checkList = new List<ModelType>
             {
-                ModelType.Fp32,
-                ModelType.Fp16
+                ModelType.Unet,
+                ModelType.YOLOv8
             };
-            foreach (var keyValue in ModelFileHandler.GetModelNames(BaseModelType.Segmentation, checkList)) { }
+            foreach (var keyValue in ModelFileHandler.GetModelNames(BaseModelType.GlassBatchSegmentation, checkList)) { }
             InitializeProcessor(settings, videoService, tagCreator, tagStore);
             LoadSettings();
             // Created after LoadSettings because its size comes from the loaded furnace settings.
@@ -545,9 +545,9 @@ namespace DalneTec.Processors.Applications.Glass
         {
             List<ModelType> checkList = new List<ModelType>
             {
-                ModelType.Fp16
+                ModelType.Classification
             };
-            var foundModels = ModelFileHandler.GetModelNames(BaseModelType.Flame, checkList);
+            var foundModels = ModelFileHandler.GetModelNames(BaseModelType.GlassFlameClassification, checkList);
             Dictionary<int, ModelMetadata> modelsWithMetadata = new Dictionary<int, ModelMetadata>();
             foreach (var model in foundModels)
             {

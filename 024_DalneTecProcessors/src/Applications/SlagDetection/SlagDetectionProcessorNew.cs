@@ -790,13 +790,13 @@ namespace DalneTec.Processors.Applications.SlagDetection
 
             switch (slagDetectionSettings.TapEndCondition)
             {
-                case TapEndConditions.LowTemperature:
+                case TapEndConditions.AutoTap:
                     if (results.TotalValidPixels < slagDetectionSettings.AutoTapPixelCount)
                     {
                         ChangeProcessingState(slagDetectionSettings.EndTapDelayTime > 0 ? SlagProcessingStates.EndDelay : SlagProcessingStates.TapEnded, status);
                     }
                     break;
-                case TapEndConditions.Alarms:
+                case TapEndConditions.Alarm:
                     if (results.AlarmStatus)
                     {
                         ChangeProcessingState(slagDetectionSettings.EndTapDelayTime > 0 ? SlagProcessingStates.EndDelay : SlagProcessingStates.TapEnded, status);
@@ -811,7 +811,7 @@ namespace DalneTec.Processors.Applications.SlagDetection
                         ChangeProcessingState(SlagProcessingStates.TapEnded, status);
                     }
                     break;
-                case TapEndConditions.TapTagged:
+                case TapEndConditions.External:
                     if (!_tagCache[SlagDetectionTagId.TapStatus].GetValue<bool>())
                     {
                         ChangeProcessingState(SlagProcessingStates.TapEnded, status);
@@ -888,13 +888,13 @@ namespace DalneTec.Processors.Applications.SlagDetection
                 // In the end delay, a stream that comes back above the pixel count resumes the
                 // same tap. The accumulated totals are kept, because only leaving WaitingForTap
                 // clears them.
-                case TapEndConditions.LowTemperature:
+                case TapEndConditions.AutoTap:
                     if (results.TotalValidPixels > slagDetectionSettings.AutoTapPixelCount)
                     {
                         ChangeProcessingState(SlagProcessingStates.TapRunning, status);
                     }
                     break;
-                case TapEndConditions.Alarms:
+                case TapEndConditions.Alarm:
                     if (!results.AlarmStatus)
                     {
                         ChangeProcessingState(SlagProcessingStates.TapRunning, status);

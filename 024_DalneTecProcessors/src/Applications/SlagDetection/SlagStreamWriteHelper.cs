@@ -35,7 +35,7 @@ namespace DalneTec.Processors.Applications.SlagDetection
       byte[] buffer = new byte[SlagStreamDataFormat.StreamDataBlockSize];
 
       // Cast the byte array to a SlagStreamLayout struct with zero allocations
-      ref SlagStreamDataFormat.SlagStreamLayout slagStreamLayout = ref System.Runtime.InteropServices.MemoryMarshal.AsRef<SlagStreamDataFormat.SlagStreamLayout>(buffer);
+      ref SlagStreamDataFormat.SlagStreamLayout slagStreamLayout = ref System.Runtime.InteropServices.MemoryMarshal.AsRef<SlagStreamDataFormat.SlagStreamLayout>(buffer.AsSpan());
 
       // Populate the fields of the SlagStreamLayout struct
       slagStreamLayout.SteelPercent = slagResults.SteelPercentage;

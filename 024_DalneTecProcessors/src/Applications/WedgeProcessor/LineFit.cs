@@ -1,6 +1,6 @@
 namespace DalneTec.Processors.Applications.WedgeProcessor;
 
-public readonly record struct LineFit(double Gradient, double Offset)
+internal readonly record struct LineFit(double Gradient, double Offset)
 {
     /// <summary>
     /// G5 keeps five significant digits; a negative offset prints as "+ -".

@@ -6,7 +6,6 @@ namespace DalneTec.Common.Settings.ROIFunction;
 /// </summary>
 public class AnchorBasedRegionTrackingFunctionSetting : TrackingFunctionSetting
 {
-    public int ThresholdValue { get; set; }
     public int MaximumMovements { get; set; }
     public TimeSpan UpdateTimeInterval { get; set; }
 }

@@ -9,4 +9,10 @@ namespace DalneTec.Common.Settings.ROIFunction;
 [KnownType(typeof(AnchorBasedRegionTrackingFunctionSetting))]
 public abstract class FunctionSetting
 {
+    /// <summary>
+    /// Name of the region the function works on.
+    /// </summary>
+    public string InputROI { get; set; }
+
+    public int ThresholdValue { get; set; }
 }

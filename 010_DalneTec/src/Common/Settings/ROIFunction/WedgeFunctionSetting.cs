@@ -8,7 +8,6 @@ namespace DalneTec.Common.Settings.ROIFunction;
 /// </summary>
 public class WedgeFunctionSetting : FunctionSetting
 {
-    public int ThresholdValue { get; set; }
     public int DeltaThreshold { get; set; }
     public int LeadingEdgeOffset { get; set; }
     public int TrailingEdgeOffset { get; set; }
