@@ -439,6 +439,7 @@ namespace Telerik.Windows.Controls
 
     public class RadDiagramShape : RadDiagramItem, IShape
     {
+        public double RotationAngle { get; set; }
     }
 
     public class RadDiagramConnection : RadDiagramItem, IConnection
