@@ -61,4 +61,26 @@ public class SettingsTests
         Assert.Equal(TimeSpan.FromSeconds(3), loaded.TriggerWait);
         Assert.Equal(triggers.Triggers[0].Id, loaded.Id);
     }
+
+    [Fact]
+    public void UnreadableStoredSettingGivesTheDefault()
+    {
+        var folder = Directory.CreateTempSubdirectory().FullName;
+        File.WriteAllText(Path.Combine(folder, "TriggerConfiguration.xml"), "<TriggerConfiguration><Triggers>");
+
+        Assert.Empty(new FolderSettings(folder).TriggerConfiguration.Triggers);
+    }
+
+    [Fact]
+    public void PasswordChangeNeedsTheCurrentPassword()
+    {
+        var users = new UserSettings();
+        Assert.Throws<InvalidPasswordException>(() => users.SetPassword(UserRole.Administrator, "wrong", "secret"));
+
+        users.SetPassword(UserRole.Administrator, "", "secret");
+
+        users.ValidatePassword(UserRole.Administrator, "secret", false);
+        Assert.False(users.IsDefaultPassword(UserRole.Administrator));
+        Assert.Throws<InvalidPasswordException>(() => users.ValidatePassword(UserRole.Administrator, "", false));
+    }
 }
