@@ -498,7 +498,7 @@ namespace DalneTec.Devices.Actuator.Api
         /// The first element is the minimum and the second is the maximum, both in degrees. A
         /// failed read gives 0 for that element.
         /// </summary>
-        public override double[] GetTempRange()
+        public override double[] GetTemperatureRange()
         {
             return new double[] { this.GetScanMinTemp(), this.GetScanMaxTemp() };
         }
@@ -557,7 +557,7 @@ namespace DalneTec.Devices.Actuator.Api
         }
 
         // Attempt to get this to behave normally in simulation mode (ping will always fail).
-        protected override bool IsConnected
+        public override bool IsConnected
         {
             get
             {

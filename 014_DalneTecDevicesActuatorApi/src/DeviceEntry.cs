@@ -100,7 +100,7 @@ namespace DalneTec.Devices.Actuator.Api
                                     {
                                         // Adds new settings for the "newly discovered" device.
                                         CommsSettings settings = new TCPCommsSettings(instrumentEndpoint.Address, 502,
-                                            null, null, DalneTec.DALTATO.Common.IPMode.DHCPE, instrumentEndpoint.Address.ToString(), DalneTec.DALTATO.Common.OperationalMode.NotApplicable, true, "Actuator", "Actuator");
+                                            null, null, DalneTec.Common.Enumerations.IPMode.DHCP, instrumentEndpoint.Address.ToString(), true, "Actuator", "Actuator");
                                         settingsList.Add(settings);
                                         // One settings entry per matching datagram; a device that
                                         // answers twice, or on two adapters, is added twice.

@@ -33,7 +33,8 @@ namespace DalneTec.Tags
         StatusTag,
         DataTag,
         CachedTag,
-        Good
+        Good,
+        Unknown
     }
 
     /// <summary>

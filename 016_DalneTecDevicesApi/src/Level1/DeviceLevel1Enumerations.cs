@@ -36,7 +36,9 @@ namespace DalneTec.Devices.Api.Level1
             Disconnecting,
             NotConnected,
             ConnectionError,
-            ErrorInConfiguration
+            ErrorInConfiguration,
+            Ready,
+            Simulated
         }
         #endregion
     }

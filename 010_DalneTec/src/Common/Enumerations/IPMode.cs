@@ -12,5 +12,6 @@ public enum IPMode
     DHCPAutoIP,
     Static,
     StaticIP,
-    Manual
+    Manual,
+    V4
 }
