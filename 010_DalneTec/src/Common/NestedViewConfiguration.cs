@@ -1,4 +1,6 @@
-namespace DalneTec.Common.Settings;
+using DalneTec.Common.Settings;
+
+namespace DalneTec.Common;
 
 /// <summary>
 /// A view shown inside another view, the one with ParentViewId.
