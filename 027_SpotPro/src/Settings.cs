@@ -21,7 +21,7 @@ namespace SpotPro
         {
             _solutionName = "SpotPro";
             SolutionConfig.SolutionName = _solutionName;
-            _settingsFolder = Path.Combine(DalneTec.DALTATO.Common.Constants.SolutionRootPath, _solutionName);
+            _settingsFolder = Path.Combine(DalneTec.Common.Constant.Constants.SolutionRootPath, _solutionName);
             // Registry values are loaded only when asked; the early instance built during App
             // construction skips them.
             if (canLoadRegistry)
@@ -34,7 +34,7 @@ namespace SpotPro
         {
             get
             {
-                return ProductCode.SpotPro;
+                return ProductCode.SpotPro_1;
             }
         }
 
@@ -110,7 +110,7 @@ namespace SpotPro
 
         protected override DataManagementSettings DefaultDataManagementSettings()
         {
-            return new DataManagementSettings(DalneTec.DALTATO.Common.DBType.MicrosoftAccess.ToString(), true, DalneTec.DALTATO.Common.Constants.SolutionRootPath + _solutionName, "C:\\Land\\SpotPro\\Data", "", "", false, false);
+            return new DataManagementSettings(DalneTec.DALTATO.Common.DBType.SQLLite.ToString(), true, DalneTec.Common.Constant.Constants.SolutionRootPath + _solutionName, "C:\\Land\\SpotPro\\Data", "", "", false, false);
             
         }
     }
