@@ -1,5 +1,6 @@
 using System.Net;
 using System.Net.Sockets;
+using DalneTec.Common.Settings;
 using DalneTec.Devices.IOModules.Beckhoff;
 using DalneTec.Devices.IOModules.Information;
 using Xunit;
@@ -8,15 +9,11 @@ namespace DalneTec.Devices.IOModules.Tests;
 
 public class IOModulesTests
 {
+    // Created from its settings as IORunner creates the modules.
     private static IIOModule Create(ModuleType type, bool isEmulated)
     {
         var details = ModuleManager.ModuleTypeToDetails(type);
-        details.IpAddress = IPAddress.Loopback;
-        details.IsEmulated = isEmulated;
-        if (details is Moxa.MoxaModuleDetails moxa)
-        {
-            moxa.AnalogueIoRange = 1;
-        }
+        details.CopyFromSettings(new IOManagerModuleSettings { Type = (int)type, IPAddress = "127.0.0.1", IsEmulated = isEmulated, AnalogueIoRange = 1 });
         var module = ModuleManager.CreateModule(details);
         Assert.True(module.Connect().Succeeded);
         return module;
