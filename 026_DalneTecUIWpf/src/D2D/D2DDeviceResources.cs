@@ -26,9 +26,7 @@ using SharpDX.Direct3D9;
 using SharpDX.Direct3D11;
 using Size2 = SharpDX.Size2;
 using DeviceContextOptions = SharpDX.Direct2D1.DeviceContextOptions;
-using RenderTargetLayer = DalneTec.UI.Wpf.WaveformViewRenderTargetLayer;
 using Rectangle = System.Drawing.Rectangle;
-using DalneTec.Diagnostics;
 
 namespace DalneTec.UI.Wpf.D2D
 {

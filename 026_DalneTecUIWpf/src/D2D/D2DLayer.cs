@@ -5,7 +5,6 @@ using System.Security.Policy;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
-using DalneTec.Diagnostics;
 
 namespace DalneTec.UI.Wpf.D2D
 {

@@ -1,7 +1,4 @@
-using DalneTec.Common.Analysis.FrameProcessor;
-using DalneTec.Common.Qac;
 using DalneTec.Common.Roi;
-using DalneTec.Common.Tools;
 using DalneTec.UI.Wpf.D2D.Roi;
 using SharpDX;
 using System;

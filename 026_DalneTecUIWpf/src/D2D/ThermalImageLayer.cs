@@ -1,4 +1,3 @@
-using DalneTec.Common.D2D;
 using DalneTec.Common.Imaging;
 using SharpDX;
 using SharpDX.Direct2D1;

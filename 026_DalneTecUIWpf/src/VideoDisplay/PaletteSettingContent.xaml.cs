@@ -1,4 +1,3 @@
-using DalneTec.UI.Wpf.Commands;
 using System.Windows;
 using System.Windows.Controls;
 using Telerik.Windows.Controls;

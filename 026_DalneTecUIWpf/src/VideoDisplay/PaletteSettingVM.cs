@@ -1,8 +1,6 @@
 using DalneTec.Common;
-using DalneTec.Common.Modbus.Registers;
 using DalneTec.Common.Settings;
 using DalneTec.UI.Wpf.DisplaySettings;
-using DalneTec.UI.Wpf.Mappers.DisplaySettings;
 using DalneTec.UI.Wpf.Resources;
 using DalneTec.UI.Wpf.Services;
 using DalneTec.UI.Wpf.ViewModels;

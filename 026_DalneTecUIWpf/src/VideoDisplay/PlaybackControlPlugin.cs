@@ -10,7 +10,6 @@ using DalneTec.Common;
 using DalneTec.Common.Enumerations;
 using DalneTec.Common.Imaging;
 using DalneTec.Common.Recording;
-using DalneTec.Common.Serialization;
 using DalneTec.Common.Settings;
 using DalneTec.Devices.Api;
 using DalneTec.Devices.Api.Level2;

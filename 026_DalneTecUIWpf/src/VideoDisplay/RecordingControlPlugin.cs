@@ -11,7 +11,6 @@ using DalneTec.UI.Wpf.D2D;
 using DalneTec.UI.Wpf.Enums;
 using DalneTec.UI.Wpf.HelperClasses;
 using DalneTec.UI.Wpf.Interfaces;
-using DalneTec.UI.Wpf.Models;
 using DalneTec.UI.Wpf.Resources;
 using DalneTec.UI.Wpf.ViewModels;
 using DalneTec.UI.Wpf.VideoDisplay.Events;

@@ -15,7 +15,6 @@ using DalneTec.Common.Imaging;
 using DalneTec.Common.Roi;
 using DalneTec.Common.Settings;
 using DalneTec.Devices.Api;
-using DalneTec.Devices.Api.IrCamera;
 using DalneTec.UI.Wpf.D2D;
 using DalneTec.UI.Wpf.D2D.Roi;
 using DalneTec.UI.Wpf.DisplaySettings;

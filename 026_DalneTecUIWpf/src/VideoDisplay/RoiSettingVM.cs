@@ -29,7 +29,6 @@ namespace DalneTec.UI.Wpf.VideoDisplay
 
   using UI.Wpf.DisplaySettings;
   using UI.Wpf.ViewModels;
-  using UI.Wpf.Annotations;
 
   using Views;
   using UI.Wpf.Resources;

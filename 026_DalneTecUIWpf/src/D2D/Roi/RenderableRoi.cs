@@ -26,15 +26,16 @@ namespace DalneTec.UI.Wpf.D2D.Roi
         internal abstract Common.Roi.RoiType CompatibleRoiType { get; }
         internal abstract bool AllowRotation { get; }
 
-        internal abstract Vector2 GetRotationNode(float displayToImageScale);
+        // Only shapes that allow rotation override the rotation members.
+        internal virtual Vector2 GetRotationNode(float displayToImageScale) => GeometryCentre;
 
         internal abstract void DrawRegion(DeviceContext deviceContext, SolidColorBrush regionBrush, ThermalImageLayer thermalImage);
         internal abstract void CreateMove(Vector2 location, SharpDX.Size2 imageSize);
         internal abstract bool CreateNextNodeClick(Vector2 location, float renderToImageScale);
         internal abstract void MoveNode(int nodeIndex, Vector2 location, SharpDX.Size2 imageSize);
         internal abstract bool IsOverRoi(Vector2 location, float renderToImageScale);
-        internal abstract void RotateRoi(float angle);
-        internal abstract void RotateRoiToLocation(Vector2 location);
+        internal virtual void RotateRoi(float angle) { }
+        internal virtual void RotateRoiToLocation(Vector2 location) { }
         internal abstract void UpdateFromRoi(RegionOfInterest roi);
         internal abstract void ToRoi(RegionOfInterest roi);
 

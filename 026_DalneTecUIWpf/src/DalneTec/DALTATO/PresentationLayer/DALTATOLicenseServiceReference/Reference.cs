@@ -5,7 +5,6 @@ namespace DalneTec.DALTATO.PresentationLayer.DALTATOLicenseServiceReference {
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
     [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
     [System.SerializableAttribute()]
-    [System.ComponentModel.DesignerCategoryAttribute("code")]
     [System.Runtime.Serialization.DataContractAttribute(Name="ActivationKeyType", Namespace="http://schemas.datacontract.org/2004/07/DALTATOLicenseService")]
     public enum ActivationKeyType : int {
         
