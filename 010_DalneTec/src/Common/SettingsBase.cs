@@ -359,24 +359,27 @@ public abstract class SettingsBase
         SettingChanged?.Invoke(this, new SettingChangedEventArgs(name));
     }
 
-    internal static XElement ToXml<T>(T value)
+    /// <summary>
+    /// The value as XML, its root named after its type unless a name is given.
+    /// </summary>
+    internal static XElement ToXml<T>(T value, string name = null)
     {
         var document = new XDocument();
         using (var writer = document.CreateWriter())
         {
-            Serializer<T>().WriteObject(writer, value);
+            Serializer<T>(name).WriteObject(writer, value);
         }
         return document.Root;
     }
 
-    internal static T FromXml<T>(XElement element)
+    internal static T FromXml<T>(XElement element, string name = null)
     {
-        return (T)Serializer<T>().ReadObject(element.CreateReader());
+        return (T)Serializer<T>(name).ReadObject(element.CreateReader());
     }
 
-    private static DataContractSerializer Serializer<T>()
+    private static DataContractSerializer Serializer<T>(string name)
     {
-        var serializer = new DataContractSerializer(typeof(T), XmlConvert.EncodeLocalName(typeof(T).Name), string.Empty);
+        var serializer = new DataContractSerializer(typeof(T), name ?? XmlConvert.EncodeLocalName(typeof(T).Name), string.Empty);
         serializer.SetSerializationSurrogateProvider(new TextSurrogates());
         return serializer;
     }

@@ -85,7 +85,7 @@ public class GlassFurnaceSettings
         var values = new XElement(element);
         values.Elements().Where(x => x.Name.Namespace == XNamespace.None).Remove();
         var settings = SettingsBase.FromXml<GlassFurnaceSettings>(values);
-        var rows = element.Element("BatchCells")?.Elements().Select(x => x.Elements().Select(SettingsBase.FromXml<BatchCell>).ToList()).ToList() ?? [];
+        var rows = element.Element("BatchCells")?.Elements().Select(x => x.Elements().Select(cell => SettingsBase.FromXml<BatchCell>(cell)).ToList()).ToList() ?? [];
         settings.BatchCells = new BatchCell[rows.Count, rows.Count > 0 ? rows[0].Count : 0];
         for (var row = 0; row < rows.Count; row++)
         {

@@ -1,12 +1,18 @@
 using System.Windows.Media;
+using System.Xml.Linq;
 
 namespace DalneTec.Common.Settings.SlagDetection;
 
 /// <summary>
-/// How steel, slag, the detection area and the alarm thresholds are coloured.
+/// How steel, slag, the detection area and the alarm thresholds are coloured, and the palette
+/// range. Kept as text under SettingsName in the application settings, and in a slag recording's
+/// metadata as the element "SlagDisplay".
 /// </summary>
 public class SlagDisplaySettings
 {
+    public const string SettingsName = "SlagDisplaySettings";
+    private const string ElementName = "SlagDisplay";
+
     public SlagDisplaySettings()
         : this(true, Colors.Red, false, Colors.SlateGray, Colors.SteelBlue, Colors.Blue, Colors.Goldenrod, Colors.Red, true, true)
     {
@@ -38,4 +44,29 @@ public class SlagDisplaySettings
     public Color PlaybackSliderColor { get; set; }
     public bool ShowRemainingTime { get; set; }
     public bool ShowLastTapTime { get; set; }
+    public int PaletteMin { get; set; } = 600;
+    public int PaletteMax { get; set; } = 2000;
+
+    /// <summary>
+    /// Empty text gives the default settings.
+    /// </summary>
+    public static SlagDisplaySettings FromString(string settings)
+    {
+        return string.IsNullOrWhiteSpace(settings) ? new SlagDisplaySettings() : FromXml(XElement.Parse(settings));
+    }
+
+    public static SlagDisplaySettings FromXml(XElement element)
+    {
+        return SettingsBase.FromXml<SlagDisplaySettings>(element, ElementName);
+    }
+
+    public string AsString()
+    {
+        return AsXml().ToString(SaveOptions.DisableFormatting);
+    }
+
+    public XElement AsXml()
+    {
+        return SettingsBase.ToXml(this, ElementName);
+    }
 }
