@@ -29,6 +29,20 @@ public class ProcessControlBlockSettings
     public object LastOutput { get; set; }
     public bool Changed { get; set; }
 
+    /// <summary>
+    /// Takes the other block's settings, with copies of its threshold and time function settings.
+    /// </summary>
+    public void CopyFrom(ProcessControlBlockSettings settings)
+    {
+        ProcessFunctionType = settings.ProcessFunctionType;
+        InputTagName = settings.InputTagName;
+        OutputTagName = settings.OutputTagName;
+        ProcessValueTagName1 = settings.ProcessValueTagName1;
+        DataContext = settings.DataContext;
+        ThresholdSettings = settings.ThresholdSettings.ShallowCopy();
+        TimeFucntionSettings = settings.TimeFucntionSettings.ShallowCopy();
+    }
+
     public XElement ToXml()
     {
         var element = ElementPair.GetElementFromPairList(this, ElementPairs, "ProcessControlBlock");
