@@ -91,11 +91,11 @@ namespace DalneTec.Communication.Opc
         {
             try
             {
-                if (e.UserDataChangeType == UserDataChangeType.Added)
+                if (e.UserDataChangeType == UserDataChangeType.Add)
                 {
                     _opcUANodeManager.AddUserDataTagsNode(e.UserDataItem);
                 }
-                else if (e.UserDataChangeType == UserDataChangeType.Removed)
+                else if (e.UserDataChangeType == UserDataChangeType.Remove)
                 {
                     _opcUANodeManager.RemoveUserDataTagsNode(e.UserDataItem);
                 }
@@ -271,15 +271,15 @@ namespace DalneTec.Communication.Opc
         {
             // Edits are ignored because only adding or removing a device changes the node
             // structure.
-            if (e.DeviceChangeType == DeviceChangeType.Edited)
+            if (e.DeviceChangeType == DeviceChangeType.Change)
                 return;
             try
             {
-                if (e.DeviceChangeType == DeviceChangeType.Added)
+                if (e.DeviceChangeType == DeviceChangeType.Add)
                 {
                     RegisterDevice(e.DeviceConfiguration);
                 }
-                else if (e.DeviceChangeType == DeviceChangeType.Removed)
+                else if (e.DeviceChangeType == DeviceChangeType.Remove)
                 {
                     DeRegisterDevice(e.DeviceConfiguration);
                 }
@@ -293,18 +293,18 @@ namespace DalneTec.Communication.Opc
         private void RoiConfiguration_RoiConfigurationChanged(object? sender, RoiConfigurationChangedEventArgs e)
         {
             // ROI edits do not change the node set, so only adds and removes are handled.
-            if (e.RoiChangeType == RoiChangeType.Edited)
+            if (e.RoiChangeType == RoiChangeType.Change)
             {
                 return;
             }
 
             try
             {
-                if (e.RoiChangeType == RoiChangeType.Added)
+                if (e.RoiChangeType == RoiChangeType.Add)
                 {
                     _opcUANodeManager.AddRoiNode(e.Roi);
                 }
-                else if (e.RoiChangeType == RoiChangeType.Removed)
+                else if (e.RoiChangeType == RoiChangeType.Remove)
                 {
                     _opcUANodeManager.RemoveRoiNode(e.Roi);
                 }

@@ -26,7 +26,7 @@ namespace DalneTec.Communication.Opc
         {
             // Integer items are published as Double too, so clients may write values with a
             // fraction part.
-            if (_userDataItem.TagType == Common.Enumerations.TypeOfTag.Double || _userDataItem.TagType == Common.Enumerations.TypeOfTag.Integer)
+            if (_userDataItem.TagType == Common.Enumerations.TypeOfTag.Number)
             {
                 OpcDataVariableNode<Double> data = new(_rootNode, _userDataItem.TagId.ToString(), 0);
                 data.Tag = _userDataItem.TagId;
@@ -42,7 +42,7 @@ namespace DalneTec.Communication.Opc
                 data.AccessLevel = OpcAccessLevel.CurrentRead | OpcAccessLevel.CurrentWrite;
                 data.Description = "UserData Tag";
             }
-            else if (_userDataItem.TagType == Common.Enumerations.TypeOfTag.Boolean)
+            else if (_userDataItem.TagType == Common.Enumerations.TypeOfTag.Bool)
             {
                 OpcDataVariableNode<bool> data = new(_rootNode, _userDataItem.TagId.ToString(), false);
                 data.Tag = _userDataItem.TagId;
