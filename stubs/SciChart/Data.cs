@@ -85,6 +85,12 @@ namespace SciChart.Charting.Model.DataSeries
             YValues.Clear();
         }
 
+        public void RemoveAt(int index)
+        {
+            XValues.RemoveAt(index);
+            YValues.RemoveAt(index);
+        }
+
         public IDisposable SuspendUpdates()
         {
             Monitor.Enter(_syncRoot);

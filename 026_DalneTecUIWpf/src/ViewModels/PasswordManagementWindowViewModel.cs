@@ -1,5 +1,4 @@
 using DalneTec.Common.Enumerations;
-using DalneTec.Common.InstrumentServices;
 using DalneTec.UI.Wpf.Resources;
 using System.Linq;
 

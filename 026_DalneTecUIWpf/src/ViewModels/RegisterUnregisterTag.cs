@@ -3,8 +3,6 @@ using DalneTec.Common.Enumerations;
 using DalneTec.Common.Imaging;
 using DalneTec.Common.Roi;
 using DalneTec.Common.Settings;
-using DalneTec.Devices.Api.OutputModules;
-using DalneTec.Devices.Api.Processor;
 using DalneTec.Tags;
 
 using System;

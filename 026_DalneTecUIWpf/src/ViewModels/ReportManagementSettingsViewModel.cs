@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Input;
 using DalneTec.Common.Enumerations;
-using DalneTec.Processors.ROI.DTO;
 using DalneTec.UI.Wpf.Resources;
 using Microsoft.Win32;
 using Ookii.Dialogs.Wpf;

@@ -3,8 +3,6 @@ using DalneTec.Common;
 using DalneTec.Common.Enumerations;
 using DalneTec.Common.Imaging;
 using DalneTec.Common.Settings;
-using DalneTec.Common.ViewModels;
-using DalneTec.Processors.ROI.DTO;
 using DalneTec.UI.Wpf.Reports;
 using DalneTec.UI.Wpf.Resources;
 using DalneTec.UI.Wpf.Views;

@@ -13,14 +13,11 @@ namespace DalneTec.UI.Wpf.ViewModels
 
     using DalneTec.Common;
     using DalneTec.Common.Enumerations;
-    using DalneTec.Common.Groups;
     using DalneTec.Common.Licensing;
     using DalneTec.Common.Roi;
     using DalneTec.Common.Settings;
     using DalneTec.Common.Settings.SlagDetection;
-    using DalneTec.Common.Thermography;
     using DalneTec.Devices.Api;
-    using DalneTec.Devices.Api.Configuration;
     using DalneTec.Devices.Api.Level2;
     using DalneTec.UI.Wpf.AOI;
     using DalneTec.UI.Wpf.DisplaySettings;

@@ -4,11 +4,9 @@ using Prism.Mvvm;
 using DalneTec.UI.Wpf.Resources;
 using System.ComponentModel;
 using DalneTec.Common.Enumerations;
-using DalneTec.Common.Tags;
 using DalneTec.Devices.Api;
 using DalneTec.Common.Roi;
 using DalneTec.Common.Settings;
-using DalneTec.Processors.Common;
 using DalneTec.UI.Wpf.D2D;
 
 namespace DalneTec.UI.Wpf.ViewModels

@@ -2,10 +2,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Media;
+using DalneTec.Common;
 using DalneTec.Common.AoiAlarms;
 using DalneTec.Common.Enumerations;
 using DalneTec.Common.Roi;
-using ru = DalneTec.Common.Properties.Resources;
 
 namespace DalneTec.UI.Wpf.ViewModels;
 

@@ -3,7 +3,6 @@ using System.Windows;
 using DalneTec.Common.Enumerations;
 using DalneTec.Common.Roi;
 using DalneTec.UI.Wpf.D2D;
-using ru = DalneTec.Common.Properties.Resources;
 
 namespace DalneTec.UI.Wpf.ViewModels;
 

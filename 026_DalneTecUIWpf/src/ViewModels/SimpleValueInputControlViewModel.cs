@@ -3,7 +3,6 @@ using DalneTec.Common.Enumerations;
 using DalneTec.Common.Settings;
 using DalneTec.UI.Wpf.DisplaySettings;
 using DalneTec.UI.Wpf.ViewModels;
-using DalneTec.UI.Wpf.WpfWindows;
 using System.Globalization;
 
 namespace DalneTec.UI.Wpf.ViewModels

@@ -3,7 +3,6 @@ using DalneTec.Common;
 using DalneTec.Common.Resources;
 using DalneTec.Tags;
 using DalneTec.UI.Wpf.DisplaySettings;
-using DalneTec.UI.Wpf.Helpers;
 using DalneTec.UI.Wpf.Resources;
 using Prism.Mvvm;
 using SystemColors = System.Windows.SystemColors;

@@ -1,15 +1,12 @@
 using CommonServiceLocator;
 using DalneTec.Common;
 using DalneTec.Common.DeviceInformation;
-using DalneTec.Common.Events;
 using DalneTec.Common.Licensing;
 using DalneTec.Devices.Api;
 using DalneTec.Devices.Api.Level2;
 using DalneTec.Devices.IOModules;
 using DalneTec.Processors;
-using DalneTec.UI.Wpf.Helpers;
 using DalneTec.UI.Wpf.Resources;
-using DalneTec.UI.Wpf.ViewModels.EventViewer;
 using DalneTec.UI.Wpf.ViewModels.IOManager;
 using DalneTec.UI.Wpf.Views;
 using Microsoft.Win32;

@@ -41,9 +41,8 @@ using SharpDX.Direct3D9;
 using SharpDX.Direct3D11;
 using SharpDX.DirectWrite;
 using SharpDX.Mathematics.Interop;
-using ru = DalneTec.Common.Settings.ReportUpdateService;
-using rds = DalneTec.Common.Settings.ReportUpdateService.DataManagementSettings;
 using Device = SharpDX.Direct3D9.Device;
+using ImageSource = System.Windows.Media.ImageSource;
 using PixelFormat = SharpDX.Direct2D1.PixelFormat;
 using Point2 = System.Windows.Point;
 using PointF = System.Drawing.PointF;
@@ -1188,7 +1187,7 @@ public abstract class VideoControlViewModelBase : MessageViewModel
         // If the remembered folder is gone, the recording folder is used and created.
         if (!Directory.Exists(SaveFramePath))
         {
-            SaveFramePath = rds.RecordingPath;
+            SaveFramePath = ru.DataManagementSettings.RecordingPath;
             Helper.CreateDirectoryIfNotExist(SaveFramePath);
         }
 

@@ -6,7 +6,6 @@ using DalneTec.Common.Roi;
 using DalneTec.Common.Settings;
 using DalneTec.Devices.Api;
 using DalneTec.Devices.Api.Level2;
-using DalneTec.Processors.Display;
 using DalneTec.Tags;
 using DalneTec.UI.Wpf.AOI;
 using DalneTec.UI.Wpf.Enums;

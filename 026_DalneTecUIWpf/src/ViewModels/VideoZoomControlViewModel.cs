@@ -1,6 +1,5 @@
 using DalneTec.Common;
 using DalneTec.Common.Enumerations;
-using DalneTec.Common.Models;
 using DalneTec.Devices.IOModules;
 using DalneTec.UI.Wpf.DisplaySettings;
 using DalneTec.UI.Wpf.Enums;

@@ -1,5 +1,6 @@
 using DalneTec.Common;
 using DalneTec.Common.OPC;
+using Enumerations = DalneTec.Common.Enumerations;
 using DalneTec.Common.Settings;
 using DalneTec.Tags;
 using DalneTec.UI.Wpf.Resources;

@@ -12,9 +12,7 @@ using DalneTec.Common.Roi;
 using DalneTec.Common.Settings;
 using DalneTec.Common.Settings.ROIFunction;
 using DalneTec.Devices.Api;
-using DalneTec.Devices.Models;
 using DalneTec.Processors.ROIFunctions;
-using DalneTec.UI.Services.Interfaces;
 using DalneTec.UI.Wpf.Resources;
 using Prism.Commands;
 

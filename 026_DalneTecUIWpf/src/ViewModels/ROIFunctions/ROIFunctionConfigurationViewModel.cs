@@ -11,7 +11,6 @@ using DalneTec.Common.Settings.ROIFunction;
 
 using DalneTec.Common;
 
-using DalneTec.UI.Wpf.Modals;
 using DalneTec.UI.Wpf.Views.ROIFunctions;
 
 using System.Windows;

@@ -6,11 +6,8 @@ using DalneTec.Common;
 using DalneTec.Common.Settings;
 using DalneTec.Processors.Applications.SlagDetection;
 using DalneTec.UI.Wpf.Resources;
-using DalneTec.UI.Wpf.Services.DeviceList;
 using System.Windows.Media;
 using DalneTec.Common.Settings.SlagDetection;
-using DalneTec.UI.Wpf.Helpers;
-using DalneTec.UI.Wpf.Diagrams;
 using DalneTec.UI.Wpf.Views.SlagDetection;
 using DalneTec.UI.Wpf.Views;
 using DalneTec.Devices.Api;
@@ -24,12 +21,12 @@ namespace DalneTec.UI.Wpf.ViewModels.SlagDetection
         #region Fields
         private SlagVideoDisplayControlViewModel _slagVideoControlViewModel;
         private SlagPlayBackVideoControlViewModel _slagVideoPlaybackControlViewModel;
-        private SlagTrendViewModel _slagTrendControlViewModel;
-        private SlagTrendViewModel _slagTrendControlViewModelPlayback;
-        private SlagSimpleValueControlViewModel _simpleValueViewModelTotalSlagPercent;
-        private SlagSimpleValueControlViewModel _simpleValueViewModelTotalSteelPercent;
-        private SlagSimpleValueControlViewModel _simpleValueViewModelTotalSlagPercentPlayback;
-        private SlagSimpleValueControlViewModel _simpleValueViewModelTotalSteelPercentPlayback;
+        private TrendControlViewModel _slagTrendControlViewModel;
+        private TrendControlViewModel _slagTrendControlViewModelPlayback;
+        private SimpleValueControlViewModel _simpleValueViewModelTotalSlagPercent;
+        private SimpleValueControlViewModel _simpleValueViewModelTotalSteelPercent;
+        private SimpleValueControlViewModel _simpleValueViewModelTotalSlagPercentPlayback;
+        private SimpleValueControlViewModel _simpleValueViewModelTotalSteelPercentPlayback;
         private SimpleValueControlViewModel _simpleValueViewModelTapTemperature;
         private SimpleValueControlViewModel _simpleValueViewModelTapTemperaturePlayback;
         private SimpleValueControlViewModel _simpleValueViewModelTapNumber;
@@ -99,7 +96,7 @@ namespace DalneTec.UI.Wpf.ViewModels.SlagDetection
             }
         }
 
-        public SlagTrendViewModel SlagTrendControlViewModel
+        public TrendControlViewModel SlagTrendControlViewModel
         {
             get
             { return _slagTrendControlViewModel; }
@@ -110,7 +107,7 @@ namespace DalneTec.UI.Wpf.ViewModels.SlagDetection
             }
         }
 
-        public SlagTrendViewModel SlagTrendControlViewModelPlayback
+        public TrendControlViewModel SlagTrendControlViewModelPlayback
         {
             get { return _slagTrendControlViewModelPlayback; }
             set
@@ -141,7 +138,7 @@ namespace DalneTec.UI.Wpf.ViewModels.SlagDetection
                 RaisePropertyChanged();
             }
         }
-        public SlagSimpleValueControlViewModel SimpleValueViewModelTotalSlagPercent
+        public SimpleValueControlViewModel SimpleValueViewModelTotalSlagPercent
         {
             get
             {
@@ -154,13 +151,13 @@ namespace DalneTec.UI.Wpf.ViewModels.SlagDetection
             }
         }
 
-        public SlagSimpleValueControlViewModel SimpleValueViewModelTotalSlagPercentPlayback
+        public SimpleValueControlViewModel SimpleValueViewModelTotalSlagPercentPlayback
         {
             get { return _simpleValueViewModelTotalSlagPercentPlayback; }
             set { _simpleValueViewModelTotalSlagPercentPlayback = value; RaisePropertyChanged(); }
         }
 
-        public SlagSimpleValueControlViewModel SimpleValueViewModelTotalSteelPercent
+        public SimpleValueControlViewModel SimpleValueViewModelTotalSteelPercent
         {
             get
             {
@@ -225,7 +222,7 @@ namespace DalneTec.UI.Wpf.ViewModels.SlagDetection
             }
         }
 
-        public SlagSimpleValueControlViewModel SimpleValueViewModelTotalSteelPercentPlayback
+        public SimpleValueControlViewModel SimpleValueViewModelTotalSteelPercentPlayback
         {
             get { return _simpleValueViewModelTotalSteelPercentPlayback; }
             set { _simpleValueViewModelTotalSteelPercentPlayback = value; RaisePropertyChanged(); }
@@ -478,7 +475,7 @@ namespace DalneTec.UI.Wpf.ViewModels.SlagDetection
 
         public void InitializeLiveTrendViewControl(TrendControl viewConfig)
         {
-            SlagTrendControlViewModel = viewConfig.DataContext as SlagTrendViewModel;
+            SlagTrendControlViewModel = viewConfig.DataContext as TrendControlViewModel;
 
             // Default tags are applied only when no saved settings exist for this control's view
             // id. A saved layout always wins over these defaults. The same rule is used by every
@@ -503,7 +500,7 @@ namespace DalneTec.UI.Wpf.ViewModels.SlagDetection
 
         public void InitializeLiveSimpleSteelControl(SimpleValueControl viewConfig)
         {
-            SimpleValueViewModelTotalSteelPercent = viewConfig.DataContext as SlagSimpleValueControlViewModel;
+            SimpleValueViewModelTotalSteelPercent = viewConfig.DataContext as SimpleValueControlViewModel;
             if (!SettingsStore.DisplaySettings.ContainsControl(viewConfig.ViewConfiguration.ViewId))
             {
                 InitializeSimpleSteelControl(SimpleValueViewModelTotalSteelPercent);
@@ -566,7 +563,7 @@ namespace DalneTec.UI.Wpf.ViewModels.SlagDetection
 
         public void InitializeLiveSimpleSlagControl(SimpleValueControl viewConfig)
         {
-            SimpleValueViewModelTotalSlagPercent = viewConfig.DataContext as SlagSimpleValueControlViewModel;
+            SimpleValueViewModelTotalSlagPercent = viewConfig.DataContext as SimpleValueControlViewModel;
             if (!SettingsStore.DisplaySettings.ContainsControl(viewConfig.ViewConfiguration.ViewId))
             {
                 InitializeSimpleSlagControl(SimpleValueViewModelTotalSlagPercent);

@@ -2,7 +2,6 @@ using DalneTec.Common;
 using DalneTec.Common.Settings;
 using DalneTec.Common.Settings.SlagDetection;
 using DalneTec.UI.Wpf.DisplaySettings;
-using ru = DalneTec.Resources.Utilities;
 
 namespace DalneTec.UI.Wpf.ViewModels.SlagDetection
 {

@@ -1,10 +1,8 @@
 using DalneTec.Common;
 using DalneTec.Common.Enumerations;
-using DalneTec.Common.Payloads;
 using DalneTec.Common.Settings;
 using DalneTec.Common.Settings.SlagDetection;
 using DalneTec.Common.TemperatureProcessing.TemperatureCorrections;
-using DalneTec.Common.Validation;
 using DalneTec.Devices.Api;
 using DalneTec.Devices.Api.IO;
 using DalneTec.Devices.Api.Level1;

@@ -9,10 +9,10 @@ using System.Windows.Media;
 using System.Windows.Threading;
 using CommonServiceLocator;
 using DalneTec.Common;
-using DalneTec.Common.DataSources;
 using DalneTec.Common.Enumerations;
 using DalneTec.Common.Imaging;
 using DalneTec.Common.Recording;
+using DalneTec.DALTATO.Common.Recording;
 using DalneTec.Common.Roi;
 using DalneTec.Common.Settings;
 using DalneTec.Common.Settings.SlagDetection;
@@ -20,9 +20,9 @@ using DalneTec.Common.TemperatureProcessing.TemperatureCorrections;
 using DalneTec.Processors.Applications.SlagDetection;
 using DalneTec.Tags;
 using DalneTec.UI.Wpf.AOI;
-using DalneTec.UI.Wpf.Command;
 using DalneTec.UI.Wpf.Resources;
 using ErrorLogService = DalneTec.Common.ErrorLogService;
+using Timer = System.Timers.Timer;
 
 namespace DalneTec.UI.Wpf.ViewModels.SlagDetection;
 
