@@ -3,6 +3,7 @@ using DalneTec.Common.Imaging;
 using DalneTec.Common.Roi;
 using DalneTec.UI.Wpf.Converters;
 using DalneTec.UI.Wpf.Interfaces;
+using DalneTec.UI.Wpf.ViewModels;
 using Prism.Mvvm;
 using System;
 using System.Windows;
