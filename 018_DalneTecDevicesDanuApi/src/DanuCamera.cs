@@ -12,13 +12,13 @@ using DalneTec.Common.EncryptionDecryption;
 using DalneTec.Common.Enumerations;
 using DalneTec.Common.Imaging;
 using DalneTec.Common.InternalData;
-using DalneTec.Common.IO;
 using DalneTec.Common.TemperatureProcessing;
 using DalneTec.Common.TemperatureProcessing.TemperatureCorrections;
 using DalneTec.Devices.Api.Level1;
 using DalneTec.Devices.Api.Level2;
 using DalneTec.Tags;
 using static DalneTec.Devices.Api.Level1.DeviceLevel1Enumerations;
+using DeviceCategory = DalneTec.Devices.Api.Level1.DeviceLevel1Enumerations.DeviceCategory;
 
 namespace DalneTec.Devices.Danu.Api
 {
@@ -39,13 +39,13 @@ namespace DalneTec.Devices.Danu.Api
 
         public override IEnumerable<SupportedDevice> SupportedDevices => new List<SupportedDevice>
         {
-            new SupportedDevice(DeviceCategory.CAMERA, nameof(DanuCamera), Cameras.Moliere.ToString(), Cameras.Moliere.ToFriendlyString()),
-            new SupportedDevice(DeviceCategory.CAMERA, nameof(DanuCamera), Cameras.Mellor.ToString(), Cameras.Mellor.ToFriendlyString()),
-            new SupportedDevice(DeviceCategory.CAMERA, nameof(DanuCamera), Cameras.Doyle.ToString(), Cameras.Doyle.ToFriendlyString()),
-            new SupportedDevice(DeviceCategory.CAMERA, nameof(DanuCamera), Cameras.Richardson.ToString(), Cameras.Richardson.ToFriendlyString()),
-            new SupportedDevice(DeviceCategory.CAMERA, nameof(DanuCamera), Cameras.Kirchoff.ToString(), Cameras.Kirchoff.ToFriendlyString()),
-            new SupportedDevice(DeviceCategory.CAMERA, nameof(DanuCamera), Cameras.Hertz.ToString(), Cameras.Hertz.ToFriendlyString()),
-            new SupportedDevice(DeviceCategory.CAMERA, nameof(DanuCamera), Cameras.Newton.ToString(), Cameras.Newton.ToFriendlyString())
+            new SupportedDevice(DeviceCategory.Camera, nameof(DanuCamera), Cameras.Moliere.ToString(), Cameras.Moliere.ToFriendlyString()),
+            new SupportedDevice(DeviceCategory.Camera, nameof(DanuCamera), Cameras.Mellor.ToString(), Cameras.Mellor.ToFriendlyString()),
+            new SupportedDevice(DeviceCategory.Camera, nameof(DanuCamera), Cameras.Doyle.ToString(), Cameras.Doyle.ToFriendlyString()),
+            new SupportedDevice(DeviceCategory.Camera, nameof(DanuCamera), Cameras.Richardson.ToString(), Cameras.Richardson.ToFriendlyString()),
+            new SupportedDevice(DeviceCategory.Camera, nameof(DanuCamera), Cameras.Kirchoff.ToString(), Cameras.Kirchoff.ToFriendlyString()),
+            new SupportedDevice(DeviceCategory.Camera, nameof(DanuCamera), Cameras.Hertz.ToString(), Cameras.Hertz.ToFriendlyString()),
+            new SupportedDevice(DeviceCategory.Camera, nameof(DanuCamera), Cameras.Newton.ToString(), Cameras.Newton.ToFriendlyString())
         };
 
         public override string TagIdPrefix => _tagIdPrefix;
@@ -66,7 +66,7 @@ namespace DalneTec.Devices.Danu.Api
         {
             base.RegisterAllTags();
             // The alarm tag takes values from 0 to 4, matching the AlarmStatus values set below.
-            TagCreator.AddTag(_detAlarmTagId, "Internal detector alarm", 0, 0, 4);
+            TagCreator.AddTag(_detAlarmTagId, "Internal detector alarm", 0, 0, 4, TagAccess.Read, null, TagStatus.DataTag, false, false);
         }
 
         public override double GetBackgroundTemperature()

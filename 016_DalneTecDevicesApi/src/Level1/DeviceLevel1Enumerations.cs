@@ -38,7 +38,9 @@ namespace DalneTec.Devices.Api.Level1
             ConnectionError,
             ErrorInConfiguration,
             Ready,
-            Simulated
+            Simulated,
+            Error,
+            Waiting
         }
         #endregion
     }

@@ -15,5 +15,8 @@ public enum CameraFeatureFlags
     ThermocoupleTemperature = 4,
     OnCameraProfiles = 8,
     HasThermocoupleAlarm = 16,
-    HasRetractableThermocouple = 32
+    HasRetractableThermocouple = 32,
+    LWIR = 64,
+    DALTATOFocus = 128,
+    DALTATOGainMode = 256
 }

@@ -31,5 +31,10 @@ public enum AlarmStatus
     /// <summary>
     /// An alarm that has cleared
     /// </summary>
-    CriticalCleared = 6
+    CriticalCleared = 6,
+    OK = Normal,
+    White = HighAlarm,
+    Red = HighWarning,
+    Blue = LowWarning,
+    Black = LowAlarm
 }

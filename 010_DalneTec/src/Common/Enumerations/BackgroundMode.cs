@@ -30,5 +30,7 @@ public enum BackgroundMode
     AutoWithAmbient = 0x06,
     UseAmbientAsBackground = 0x07,
     AirTemperature = 0x08,
-    Constant = 0x09
+    Constant = 0x09,
+    BackgroundOff = Off,
+    Ambient = UseAmbientAsBackground
 }

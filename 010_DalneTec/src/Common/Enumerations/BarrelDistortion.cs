@@ -6,5 +6,6 @@ namespace DalneTec.Common.Enumerations;
 public enum BarrelDistortion
 {
     Off = 0,
-    On = 1
+    On = 1,
+    BarrelNeg11 = 2
 }

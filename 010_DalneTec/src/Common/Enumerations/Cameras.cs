@@ -105,6 +105,41 @@ namespace DalneTec.Common.Enumerations
 		/// </summary>
 		SmartEyeNIR = 22,
 		NirvanaSCL = SmartEyeNIR,
-		AlsaVio = SmartEyeNIR
+		AlsaVio = SmartEyeNIR,
+
+		/// <summary>
+		/// The camera type is not known, as for a file opened without its device.
+		/// </summary>
+		Unknown = 0,
+
+		/// <summary>
+		/// The glass furnace camera of the glass batch view.
+		/// </summary>
+		Glass = 70,
+
+		/// <summary>
+		/// An infrared camera of the asset monitor's archived images.
+		/// </summary>
+		Ir = 71,
+
+		/// <summary>
+		/// The standard device, left out of the device browser.
+		/// </summary>
+		STD = 72,
+
+		Mellor = 80,
+		Kirchoff = 81,
+		Richardson = 82,
+		Newton = 83,
+		Hertz = 84,
+		Doyle = 85,
+		Moliere = 86,
+		FTIE = 87,
+		CEDX = 88,
+		NIR3XR = 89,
+		LWIR = 90,
+		MIRPlus = 91,
+		MIRPlusBroadband = 92,
+		MWIRSFPA = 93
 	}
 }

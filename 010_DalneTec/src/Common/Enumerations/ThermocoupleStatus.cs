@@ -14,5 +14,6 @@ public enum ThermocoupleStatus
     NoAlarmPresent,
     Deployed,
     Retracted,
-    ProtectionMode
+    ProtectionMode,
+    NotInUse = NotUsed
 }

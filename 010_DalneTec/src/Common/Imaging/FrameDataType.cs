@@ -8,5 +8,8 @@ public enum FrameDataType
     Temperature,
     Brightness,
     TemperaturesC,
-    Blackbody_LBC7plus
+    Blackbody_LBC7plus,
+    Byte,
+    TemperatureLinear,
+    LWIR
 }

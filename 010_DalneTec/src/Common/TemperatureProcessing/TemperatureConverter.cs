@@ -14,7 +14,7 @@ namespace DalneTec.Common.TemperatureProcessing
         public static ushort ConvertCelsiusToDeciKelvin(double celsius, bool isOffset = false) =>
             (ushort)Math.Round((isOffset ? celsius : celsius + KelvinZeroC) * 10);
 
-        public static float ConvertDeciKelvinToCelsius(float deciKelvin, bool isOffset = false) =>
+        public static float ConvertDeciKelvinToCelsius(double deciKelvin, bool isOffset = false) =>
             (float)(isOffset ? deciKelvin / 10.0 : deciKelvin / 10.0 - KelvinZeroC);
 
         public static double ConvertCelsiusToKelvin(double celsius, bool isOffset = false) =>
