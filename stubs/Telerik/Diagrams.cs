@@ -386,6 +386,7 @@ namespace Telerik.Windows.Controls
         public RadDiagram()
         {
             Services.Register<IToolService>(new ToolService(this));
+            Services.Register<IManipulationPointService>(new ManipulationPointService());
         }
 
         internal DiagramServiceLocator Services { get; } = new DiagramServiceLocator();
