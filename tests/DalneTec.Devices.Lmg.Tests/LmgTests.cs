@@ -41,7 +41,7 @@ public class LmgTests
         var number = 7000 + Environment.ProcessId % 1000;
         var dir = Environment.CurrentDirectory;
         using var socat = Process.Start("socat", $"pty,raw,echo=0,link={dir}/COM{number} pty,raw,echo=0,link={dir}/LMG{number}");
-        for (var i = 0; i < 50 && !File.Exists($"{dir}/LMG{number}"); i++)
+        for (var i = 0; i < 50 && !(File.Exists($"{dir}/LMG{number}") && File.Exists($"{dir}/COM{number}")); i++)
             Thread.Sleep(100);
         using var card = new SerialPort($"{dir}/LMG{number}", 9600) { ReadTimeout = 200 };
         card.Open();
@@ -58,7 +58,7 @@ public class LmgTests
         lmg.Connect();
 
         var temperature = new TagId("Lmg1", "Temperature");
-        for (var i = 0; i < 50 && store.ReadTagValue<TimedDouble>(temperature)?.Value != 1234.5; i++)
+        for (var i = 0; i < 300 && store.ReadTagValue<TimedDouble>(temperature)?.Value != 1234.5; i++)
             Thread.Sleep(100);
         Assert.Equal(DeviceLevel1Enumerations.ConnectionStatus.Connected, lmg.GetConnectionStatus());
         Assert.Equal(1234.5, store.ReadTagValue<TimedDouble>(temperature)?.Value);
