@@ -4,7 +4,7 @@ namespace DalneTec.UI.Wpf.DisplaySettings;
 
 using System.Windows;
 using Common.Enumerations;
-using Xml.Linq;
+using System.Xml.Linq;
 
 #endregion
 

@@ -4,7 +4,7 @@ namespace DalneTec.UI.Wpf.DisplaySettings;
 
 using System.Windows;
 using System.Windows.Media;
-using Xml.Linq;
+using System.Xml.Linq;
 using Brushes = System.Windows.Media.Brushes;
 using Color = System.Windows.Media.Color;
 using Common;

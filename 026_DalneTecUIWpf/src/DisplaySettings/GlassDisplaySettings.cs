@@ -3,7 +3,7 @@ namespace DalneTec.UI.Wpf.DisplaySettings;
 #region
 
 using System.Windows.Media;
-using Xml.Linq;
+using System.Xml.Linq;
 using Brushes = System.Windows.Media.Brushes;
 using Colors = System.Windows.Media.Colors;
 using ColorConverter = System.Windows.Media.ColorConverter;

@@ -1,6 +1,5 @@
 namespace DalneTec.UI.Wpf.DisplaySettings
 {
-    using DalneTec.Common.Xml;
     using System.Collections.Generic;
     using System.Xml.Linq;
 

@@ -1,7 +1,6 @@
 using DalneTec.Devices.Api;
 using DalneTec.Devices.Api.Level2;
 using DalneTec.UI.Wpf.Resources;
-using DalneTec.UI.Wpf.Services.Interfaces;
 using DalneTec.UI.Wpf.Views;
 using System;
 using System.Diagnostics.CodeAnalysis;

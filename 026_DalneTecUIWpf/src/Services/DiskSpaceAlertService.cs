@@ -1,6 +1,5 @@
 using DalneTec.Processors.Recording;
 using DalneTec.UI.Wpf.Resources;
-using DalneTec.UI.Wpf.Services.Interfaces;
 using System;
 using System.Windows;
 using System.Windows.Media;

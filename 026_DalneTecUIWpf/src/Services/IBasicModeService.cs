@@ -1,8 +1,6 @@
 using DalneTec.Common.Logging;
 using DalneTec.Common.Enumerations;
-using DalneTec.Common.Interfaces;
 using DalneTec.UI.Wpf.Interfaces;
-using DalneTec.UI.Wpf.Properties;
 
 namespace DalneTec.UI.Wpf.Services;
 

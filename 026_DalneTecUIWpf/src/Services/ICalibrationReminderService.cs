@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using System.Windows.Threading;
 using DalneTec.Common.Logging;
 using DalneTec.UI.Wpf.Resources;
-using EventType = DalneTec.UI.Wpf.Properties.EventType;
 
 namespace DalneTec.UI.Wpf.Services;
 

@@ -2,7 +2,6 @@ using DalneTec.Common;
 using DalneTec.Common.Licensing;
 using DalneTec.Common.Settings;
 using DalneTec.UI.Wpf.Resources;
-using DalneTec.UI.Wpf.Services.Interfaces;
 using DalneTec.UI.Wpf.Views;
 using Prism.Commands;
 using System;

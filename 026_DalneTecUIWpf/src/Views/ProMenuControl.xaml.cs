@@ -1,6 +1,5 @@
 using System.Windows.Controls;
 using DalneTec.UI.Wpf.ViewModels;
-using DalneTec.UI.Wpf.Views.GeneralViewControl;
 using DalneTec.UI.Wpf.Views.SlagDetection;
 
 namespace DalneTec.UI.Wpf.Views;

@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Markup;
 using System.Windows.Media.Animation;
 using DalneTec.Common;
-using DalneTec.UI.Wpf.Properties;
 using DalneTec.Common.Settings;
 using DalneTec.Tags;
 using DalneTec.UI.Wpf.ViewModels;
