@@ -1,0 +1,15 @@
+using DalneTec.UI.Wpf.AOI;
+using Telerik.Windows.Diagrams.Core;
+
+namespace DalneTec.DALTATO.PresentationLayer.UIControlPlugins
+{
+    /// <summary>
+    /// The DALTATO name of the region dragging service.
+    /// </summary>
+    public class AOIDraggingService : ROIDraggingService
+    {
+        public AOIDraggingService(IGraph graph) : base(graph)
+        {
+        }
+    }
+}
