@@ -26,8 +26,8 @@ namespace DalneTec.UI.Wpf.ViewModels
 
         internal void RegisterFrameTags(string name)
         {
-            const TagAccess readOnly = TagAccess.ReadOnly;
-            const TagStatus goodStatus = TagStatus.Good;
+            const TagAccess readOnly = TagAccess.Read;
+            const TagStatus goodStatus = TagStatus.DataTag;
             const bool clearOnDisconnect = true;
 
             _tagIdFrameMax = new TagId(name, "FrameMax");
@@ -63,8 +63,8 @@ namespace DalneTec.UI.Wpf.ViewModels
 
         internal void RegisterRoiTags(RegionOfInterest roi)
         {
-            const TagAccess readOnly = TagAccess.ReadOnly;
-            const TagStatus goodStatus = TagStatus.Good;
+            const TagAccess readOnly = TagAccess.Read;
+            const TagStatus goodStatus = TagStatus.DataTag;
             const bool clearOnDisconnect = true;
 
             _tagCreator.AddTag(
@@ -87,7 +87,7 @@ namespace DalneTec.UI.Wpf.ViewModels
             _tagCreator.AddTag(
                              roi.EmissivityTagId, roi.EmissivityTagId.ToString(),
                              new TimedDouble(0.0, DateTime.Now, false, TagDataContext.Temperature),
-                             new TimedDouble(0.01), new TimedDouble(1.2), TagAccess.ReadWriteMemory, goodStatus, clearOnDisconnect, TagDataContext.Other);
+                             new TimedDouble(0.01), new TimedDouble(1.2), TagAccess.ReadWrite, goodStatus, clearOnDisconnect, TagDataContext.Other);
 
             _tagCreator.AddTag(roi.HighAlarmTagId, roi.HighAlarmTagId.ToString(), false, false, true, readOnly, goodStatus, clearOnDisconnect, true, false, TagDataContext.Other);
             _tagCreator.AddTag(roi.HighWarningTagId, roi.HighWarningTagId.ToString(), false, false, true, readOnly, goodStatus, clearOnDisconnect, true, false, TagDataContext.Other);
@@ -98,7 +98,7 @@ namespace DalneTec.UI.Wpf.ViewModels
             _tagCreator.AddTag(
                             roi.BackgroundTempTagId, roi.BackgroundTempTagId.ToString(),
                             new TimedDouble(0, DateTime.Now, false, TagDataContext.Temperature),
-                            new TimedDouble(0), new TimedDouble(3000), TagAccess.ReadWriteMemory, goodStatus, clearOnDisconnect, TagDataContext.Temperature);
+                            new TimedDouble(0), new TimedDouble(3000), TagAccess.ReadWrite, goodStatus, clearOnDisconnect, TagDataContext.Temperature);
 
 
             _tagCreator.AddTag(roi.ROILevelTemperatureAboveTagId, roi.ROILevelTemperatureAboveTagId.ToString(),

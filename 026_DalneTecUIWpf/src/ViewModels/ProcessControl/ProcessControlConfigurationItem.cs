@@ -446,7 +446,7 @@ namespace DalneTec.UI.Wpf.ViewModels.ProcessControl
             foreach (var tag in tagStore.TagList.Values)
             {
                 // Only tags open to all user levels are listed, and string tags are left out.
-                if (tag.UserLevel != TagUserLevel.All || (tag.DataType == typeof(string)))
+                if (tag.UserLevel != TagUserLevel.Customer || (tag.DataType == typeof(string)))
                     continue;
 
                 allTags.Add(tag.Id.TagID);
