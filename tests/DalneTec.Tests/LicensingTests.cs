@@ -38,4 +38,13 @@ public class LicensingTests
         Assert.Throws<InvalidLicenseException>(() => BaseConverter.FromBase32(text[..12]));
         Assert.Throws<InvalidLicenseException>(() => BaseConverter.FromBase32(text[..12] + "#"));
     }
+
+    [Fact]
+    public void ALicenceKeyThatCannotBeDecryptedAndNoTrialAreRefused()
+    {
+        var unpacker = new DalneTec.Common.Unpacker(ProductCode.SpotPro_1);
+
+        Assert.Throws<InvalidLicenseException>(() => unpacker.Unpack(null, BaseConverter.ToBase32(new byte[40])));
+        Assert.Throws<InvalidLicenseException>(() => new DalneTec.Common.Settings.TrialStore(ProductCode.SpotPro_1).Validate());
+    }
 }
