@@ -108,7 +108,7 @@ namespace DalneTec.Streaming.Processors.Rtsp
 
         private void SetPaletteConfiguration(ViewConfiguration viewConfiguration)
         {
-            if (viewConfiguration.ViewType == DisplayView.FullLiveView && viewConfiguration.DeviceName == CameraName)
+            if (viewConfiguration.ViewType == DisplayView.ImagerLive && viewConfiguration.DeviceName == CameraName)
             {
                 _paletteConfiguration = _viewService.GetImagerLiveView(CameraName) as IPaletteConfiguration;
             }
@@ -533,7 +533,7 @@ namespace DalneTec.Streaming.Processors.Rtsp
         {
             _paletteSettings.PaletteRangeMinC = paletteSettings.PaletteRangeMinC;
             _paletteSettings.PaletteRangeMaxC = paletteSettings.PaletteRangeMaxC;
-            if (paletteSettings.PaletteState == PaletteState.Auto)
+            if (paletteSettings.PaletteState == PaletteState.ContinousAuto)
             {
                 _paletteSettings.PaletteRangeMinC = (int)imageFrame.MetaData.AutoPaletteMinC;
                 _paletteSettings.PaletteRangeMaxC = (int)imageFrame.MetaData.AutoPaletteMaxC;
