@@ -1,4 +1,4 @@
-using DalneTec.UI.Wpf.AOI;
+using DalneTec.UI.Wpf.Managers;
 using Telerik.Windows.Diagrams.Core;
 
 namespace DalneTec.DALTATO.PresentationLayer.UIControlPlugins
