@@ -7,7 +7,6 @@ using System.Windows.Input;
 using DalneTec.Common;
 using DalneTec.Common.Settings;
 using DalneTec.UI.Wpf.ViewModels;
-using Telerik.Windows.Controls.Annotations;
 using System.Windows.Automation.Peers;
 using System.Windows.Automation.Provider;
 

@@ -14,7 +14,6 @@ using DalneTec.UI.Wpf.ViewModels;
 using SciChart.Charting;
 using SciChart.Charting.Visuals;
 
-using Telerik.Windows.Controls.Data.DataFilter;
 
 namespace DalneTec.UI.Wpf.Views
 {

@@ -1,5 +1,6 @@
 using DalneTec.Common;
 using DalneTec.Common.Enumerations;
+using DalneTec.Common.Settings;
 using DalneTec.UI.Wpf.Themes;
 using DalneTec.UI.Wpf.ViewModels;
 using SciChart.Charting;
@@ -36,7 +37,7 @@ namespace DalneTec.UI.Wpf.Views
 
             // The chart theme is chosen only once here; later theme changes do not reach an open
             // control.
-            if (ThemeController.CurrentTheme == ThemeStyle.Default)
+            if (ThemeController.CurrentTheme == ThemeStyle.Light)
             {
                 ThemeManager.SetTheme(ProfileLineChart, "BrightSpark");
             }

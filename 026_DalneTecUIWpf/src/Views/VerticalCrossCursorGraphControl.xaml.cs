@@ -14,7 +14,7 @@ namespace DalneTec.UI.Wpf.Views
 
             // The chart theme is picked once here to match the app theme; later theme changes are
             // not applied to this chart.
-            if(ThemeController.CurrentTheme == Common.Enumerations.ThemeStyle.Brightness)
+            if(ThemeController.CurrentTheme == Common.Enumerations.ThemeStyle.Light)
                 SciChart.Charting.ThemeManager.SetTheme(verticalSciChart, "BrightSpark");
             else
                 SciChart.Charting.ThemeManager.SetTheme(verticalSciChart, "SciChartv4Dark");

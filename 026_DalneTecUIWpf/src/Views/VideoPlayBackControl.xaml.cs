@@ -3,7 +3,7 @@ using DalneTec.Common.Enumerations;
 using DalneTec.Common.Roi;
 using DalneTec.Common.Settings;
 using DalneTec.UI.Wpf.AOI;
-using DalneTec.UI.Wpf.Common;
+using DalneTec.UI.Wpf.Managers;
 using DalneTec.UI.Wpf.HelperClasses;
 using DalneTec.UI.Wpf.ViewModels;
 using Telerik.Windows.Diagrams.Core;

@@ -3,7 +3,6 @@ using Telerik.Windows.Controls;
 using System.Globalization;
 using System.Windows;
 using System.Windows.Markup;
-using DalneTec.Common.Tags;
 
 namespace DalneTec.UI.Wpf.Views;
 

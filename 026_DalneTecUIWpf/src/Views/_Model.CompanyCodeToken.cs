@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Telerik.Windows.Controls.MaskedInput.Tokens;
-using Telerik.Windows.Controls.MaskedInput.Validation;
 
 namespace DalneTec.UI.Wpf.Views;
 

@@ -3,8 +3,6 @@ using System.Windows.Controls;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.GridView;
 using DalneTec.UI.Wpf.ViewModels.AssetMonitor;
-using DalneTec.UI.Wpf.CustomControl;
-using DalneTec.UI.Wpf.Helpers;
 using System.Globalization;
 using System.Windows.Markup;
 

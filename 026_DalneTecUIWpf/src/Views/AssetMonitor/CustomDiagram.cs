@@ -4,7 +4,7 @@ using Prism.Events;
 using System.Windows.Data;
 using DalneTec.DALTATO.Common;
 using DalneTec.UI.Wpf.ViewModels.AssetMonitor;
-using DalneTec.UI.Wpf.ViewModels.AssetMonitor.Events;
+using static DalneTec.UI.Wpf.ViewModels.AssetMonitor.Events;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Diagrams.Core;
 

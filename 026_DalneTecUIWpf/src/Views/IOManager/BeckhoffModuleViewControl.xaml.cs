@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using DalneTec.Devices.IOModules;
-using DalneTec.Devices.IOModules.Interfaces.DigitalOutput;
 using DalneTec.UI.Wpf.ViewModels.IOManager;
 
 namespace DalneTec.UI.Wpf.Views.IOManager;

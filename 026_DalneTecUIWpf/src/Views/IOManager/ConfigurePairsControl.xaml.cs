@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using DalneTec.Common.DataModel.Configuration;
 
 namespace DalneTec.UI.Wpf.Views.IOManager
 {

@@ -2,7 +2,6 @@ using DalneTec.UI.Wpf.ViewModels.OPC;
 using System.Windows;
 using System.Windows.Controls;
 using Telerik.Windows.Controls;
-using Telerik.Windows.Controls.TreeView;
 
 namespace DalneTec.UI.Wpf.Views.OPC;
 

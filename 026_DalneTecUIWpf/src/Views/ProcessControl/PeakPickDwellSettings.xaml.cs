@@ -1,6 +1,5 @@
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using DalneTec.UI.Wpf.ViewModels.Processes.ParameterClass;
 
 namespace DalneTec.UI.Wpf.Views.ProcessControl;
 

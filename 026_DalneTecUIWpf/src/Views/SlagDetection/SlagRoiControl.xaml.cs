@@ -4,7 +4,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Interop;
 using System.Globalization;
 using DalneTec.UI.Wpf.ViewModels.SlagDetection;
-using DalneTec.DALTATO.SlagDetection;
 using Telerik.Windows.Controls;
 using System.Windows.Markup;
 
