@@ -7,7 +7,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using DalneTec.Common;
-using DalneTec.UI.Wpf.Extensions;
 using DalneTec.UI.Wpf.Resources;
 using Microsoft.Win32;
 

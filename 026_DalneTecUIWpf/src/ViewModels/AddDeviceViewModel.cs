@@ -1,6 +1,5 @@
 using DalneTec.Common;
 using DalneTec.Common.DeviceInformation;
-using DalneTec.Common.Logger;
 using Prism.Commands;
 using Prism.Mvvm;
 using System;

@@ -1,4 +1,3 @@
-using DalneTec.Common.Logger;
 using DalneTec.Common.Settings;
 using DalneTec.Common;
 using DalneTec.UI.Wpf.Resources;

@@ -10,6 +10,7 @@ using System.Collections.ObjectModel;
 using System.Text;
 using System.Windows.Data;
 using System.Timers;
+using Timer = System.Timers.Timer;
 using System.Linq;
 using System.ComponentModel;
 using System.Globalization;

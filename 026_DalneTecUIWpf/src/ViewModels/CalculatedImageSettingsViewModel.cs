@@ -1,7 +1,6 @@
 using DalneTec.Common.Enumerations;
 using DalneTec.Devices.Api;
 using DalneTec.UI.Wpf.DisplaySettings;
-using DalneTec.UI.Wpf.Events;
 using Prism.Commands;
 using Prism.Events;
 using Resources = DalneTec.UI.Wpf.Resources;
@@ -9,7 +8,6 @@ using Resources = DalneTec.UI.Wpf.Resources;
 namespace DalneTec.UI.Wpf.ViewModels;
 
 using DalneTec.Common;
-using DalneTec.Common.Interfaces;
 using System.Collections.Generic;
 using System.Windows.Input;
 using Telerik.Windows.Controls;

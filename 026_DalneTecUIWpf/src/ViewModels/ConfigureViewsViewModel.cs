@@ -2,7 +2,6 @@ using DalneTec.Common;
 using DalneTec.Common.Enumerations;
 using DalneTec.Common.Settings;
 using DalneTec.UI.Wpf.Resources;
-using DalneTec.UI.Wpf.View;
 using Prism.Commands;
 using System;
 using System.Collections.Generic;

@@ -299,7 +299,7 @@ namespace DalneTec.UI.Wpf.ViewModels
         /// Persists all ViewModel properties to ru.DisplaySettings.
         /// Immediately applies theme via ThemeController and prompts for restart if units, theme or language changed.
         /// </summary>
-        public DisplaySettings UpdateSettings()
+        public Common.Settings.DisplaySettings UpdateSettings()
         {
             bool recommendApplicationRestart = false;
 

@@ -1,5 +1,4 @@
 using DalneTec.Common;
-using DalneTec.Common.Extensions;
 using DalneTec.Common.Recording;
 using DalneTec.Common.Settings;
 using DalneTec.Common.TemperatureProcessing.TemperatureCorrections;

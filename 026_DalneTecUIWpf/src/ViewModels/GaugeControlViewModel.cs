@@ -1,6 +1,5 @@
 using CommonServiceLocator;
 using DalneTec.Common;
-using DalneTec.Common.Extensions;
 using DalneTec.Common.Settings;
 using DalneTec.Processors.CustomTag;
 using DalneTec.Tags;

@@ -8,7 +8,6 @@ using DalneTec.Devices.Api;
 using DalneTec.Devices.Api.Level2;
 using DalneTec.Tags;
 using DalneTec.UI.Wpf.DisplaySettings;
-using DalneTec.UI.Wpf.Helpers;
 using DalneTec.UI.Wpf.Views;
 using Prism.Commands;
 using SciChart.Charting.ViewportManagers;

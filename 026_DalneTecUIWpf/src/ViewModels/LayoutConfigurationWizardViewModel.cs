@@ -9,9 +9,6 @@ using DalneTec.Devices.Api;
 using DalneTec.Devices.IOModules;
 using DalneTec.UI.Wpf.Resources;
 using Prism.Commands;
-using DalneTec.UI.Wpf.Configuration;
-using DalneTec.UI.Wpf.Settings;
-using EnumConverter = DalneTec.Common.Settings.EnumConverter;
 
 namespace DalneTec.UI.Wpf.ViewModels;
 public class LayoutConfigurationWizardViewModel : MessageViewModel

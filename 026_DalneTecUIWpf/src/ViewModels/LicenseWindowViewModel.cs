@@ -187,7 +187,7 @@ namespace DalneTec.UI.Wpf.ViewModels
         /// Builds a comma-separated extension list, e.g. special number 7 plus ITP features gives
         /// "ZT7," followed by the feature flag names.
         /// </summary>
-        private string ReadExtensions( Licensing.LicenseInfo licenseInfo )
+        private string ReadExtensions( Common.Licensing.LicenseInfo licenseInfo )
         {
             var extensionsBuilder = new StringBuilder();
 

@@ -7,6 +7,7 @@ using System.Windows.Input;
 
 using CommonServiceLocator;
 using DalneTec.Common.Enumerations;
+using DalneTec.Common;
 using DalneTec.Common.Settings;
 using DalneTec.Processors.Logging;
 using DalneTec.UI.Wpf.HelperClasses;

@@ -10,7 +10,6 @@ using Prism.Mvvm;
 
 using DalneTec.Database.AssetMonitor.Model;
 using DalneTec.Processors.Applications.AssetMonitor.Alarms;
-using DalneTec.UI.Wpf.Events;
 using DalneTec.UI.Wpf.Resources;
 
 namespace DalneTec.UI.Wpf.ViewModels.AssetMonitor

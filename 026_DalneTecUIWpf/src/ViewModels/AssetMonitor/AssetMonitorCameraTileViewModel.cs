@@ -1,5 +1,4 @@
 using DalneTec.Common;
-using DalneTec.UI.Wpf.Events;
 using DalneTec.UI.Wpf.Views.AssetMonitor;
 using CommonServiceLocator;
 using Prism.Events;

@@ -2,6 +2,7 @@ using DalneTec.Common;
 using DalneTec.Common.Settings;
 using DalneTec.Common.Settings.AssetMonitor;
 using DalneTec.DALTATO.Common;
+using IDialogService = DalneTec.DALTATO.Common.IDialogService;
 using DalneTec.UI.Wpf.Views.AssetMonitor;
 using Prism.Mvvm;
 using Prism.Commands;

@@ -6,8 +6,8 @@ using System.Windows.Input;
 using DalneTec.Common;
 using DalneTec.Common.Settings.AssetMonitor;
 using DalneTec.Database.AssetMonitor;
-using DalneTec.Database.AssetMonitor.Extensions;
 using DalneTec.DALTATO.Common;
+using IDialogService = DalneTec.DALTATO.Common.IDialogService;
 using Prism.Commands;
 
 namespace DalneTec.UI.Wpf.ViewModels.AssetMonitor

@@ -7,6 +7,7 @@ using System.Collections.ObjectModel;
 using DalneTec.Common;
 using DalneTec.Common.Settings.AssetMonitor;
 using DalneTec.DALTATO.Common;
+using IDialogService = DalneTec.DALTATO.Common.IDialogService;
 
 namespace DalneTec.UI.Wpf.ViewModels.AssetMonitor
 {

@@ -1,6 +1,7 @@
 using CommonServiceLocator;
 using DalneTec.Common;
 using DalneTec.DALTATO.Common;
+using IDialogService = DalneTec.DALTATO.Common.IDialogService;
 using DalneTec.UI.Wpf.Resources;
 using Prism.Commands;
 using Prism.Events;

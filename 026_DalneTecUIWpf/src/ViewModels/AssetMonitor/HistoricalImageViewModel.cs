@@ -2,7 +2,6 @@ using System;
 
 using DalneTec.Common.Settings;
 using DalneTec.Database.AssetMonitor.Model;
-using DalneTec.Database.AssetMonitor.Services;
 using DalneTec.UI.Wpf.Converters;
 using DalneTec.UI.Wpf.DisplaySettings;
 
@@ -28,10 +27,12 @@ public class HistoricalImageViewModel : VideoControlViewModelBase, IDisposable
             IsVisible = false
         };
 
-        CameraType = DalneTec.DALTATO.Common.Cameras.Ir;
+        CameraType = DalneTec.Common.Enumerations.Cameras.Ir;
     }
 
-    internal override RoiConfiguration? RoiConfiguration => _roiConfiguration;
+    public override RoiConfiguration? RoiConfiguration => _roiConfiguration;
+
+    public AOI.RoiGraphSource RoiDiagramShapeCollection { get; set; }
 
     public new VideoDisplayLiveControlSettings? DisplaySettings
     {
@@ -107,7 +108,7 @@ public class HistoricalImageViewModel : VideoControlViewModelBase, IDisposable
 
     #region: Private Methods
 
-    protected override void ReinitializeVideoPane(DalneTec.DALTATO.Common.Cameras cameraType)
+    protected override void ReinitializeVideoPane(DalneTec.Common.Enumerations.Cameras cameraType)
     {
         // The pane falls back to 384x288 only when no frame has been set yet.
         int frameWidth = _currentFrame?.MetaData.FrameWidth ?? 384;

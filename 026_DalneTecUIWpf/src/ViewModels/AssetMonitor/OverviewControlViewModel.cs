@@ -13,6 +13,7 @@ using DalneTec.Common.Settings.AssetMonitor;
 using DalneTec.Processors.Applications.AssetMonitor;
 using DalneTec.Processors.Applications.AssetMonitor.Alarms;
 using DalneTec.DALTATO.Common;
+using IDialogService = DalneTec.DALTATO.Common.IDialogService;
 using DalneTec.UI.Wpf.Resources;
 using CommonServiceLocator;
 using Prism.Commands;
@@ -21,7 +22,6 @@ using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.Diagrams.Extensions;
 using Telerik.Windows.Controls.Diagrams.Extensions.ViewModels;
 using Telerik.Windows.Controls.GridView;
-using Telerik.Windows.Controls.Map;
 using Telerik.Windows.Diagrams.Core;
 
 namespace DalneTec.UI.Wpf.ViewModels.AssetMonitor

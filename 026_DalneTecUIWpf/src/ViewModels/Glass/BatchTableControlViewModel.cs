@@ -1,4 +1,3 @@
-using DalneTec.Common.EventArgs;
 using DalneTec.Common.Settings.Glass;
 using DalneTec.Common.TemperatureProcessing;
 using DalneTec.Processors.Applications.Glass;

@@ -10,7 +10,6 @@ using System.Windows;
 using DalneTec.Common;
 using DalneTec.Common.Enumerations;
 using DalneTec.UI.Wpf.HelperClasses;
-using Telerik.Windows.Media.Imaging;
 
 namespace DalneTec.UI.Wpf.ViewModels.Glass
 {

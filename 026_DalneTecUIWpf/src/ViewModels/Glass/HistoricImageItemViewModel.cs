@@ -15,7 +15,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
-using static DalneTec.Common.Recording.ImageFileMetaData;
+using static DalneTec.Common.Imaging.ImageFileMetaData;
 
 namespace DalneTec.UI.Wpf.ViewModels.Glass
 {

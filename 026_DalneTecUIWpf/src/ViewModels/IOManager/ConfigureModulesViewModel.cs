@@ -16,10 +16,8 @@ using DalneTec.Devices.Api.IO;
 using DalneTec.Devices.IOModules;
 using DalneTec.Devices.IOModules.Beckhoff;
 using DalneTec.Devices.IOModules.Information;
-using DalneTec.Devices.IOModules.Local;
 using DalneTec.Modbus;
 using DalneTec.Tags;
-using DalneTec.UI.Wpf.Properties;
 using Prism.Commands;
 using Prism.Events;
 // ReSharper disable MoreSpecificForeachVariableTypeAvailable

@@ -18,7 +18,6 @@ using DalneTec.UI.Wpf.Views.IOManager;
 using DalneTec.Common;
 using DalneTec.Common.Settings;
 using DalneTec.Devices.IOModules;
-using DalneTec.UI.Wpf.ViewModels.Windows;
 using DalneTec.Devices.IOModules.Beckhoff;
 
 namespace DalneTec.UI.Wpf.ViewModels.IOManager

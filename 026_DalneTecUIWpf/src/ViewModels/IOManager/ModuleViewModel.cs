@@ -7,7 +7,6 @@ using DalneTec.Devices.IOModules;
 using DalneTec.Devices.IOModules.Beckhoff;
 using DalneTec.Devices.IOModules.Information;
 using DalneTec.Devices.IOModules.Moxa;
-using DalneTec.Tags.Tags;
 using Prism.Events;
 using Prism.Mvvm;
 using DalneTec.Devices.Api.Level1;

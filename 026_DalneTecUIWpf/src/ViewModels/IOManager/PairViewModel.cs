@@ -7,7 +7,6 @@ using DalneTec.UI.Wpf.HelperClasses;
 using CommonServiceLocator;
 using Prism.Events;
 using Prism.Mvvm;
-using DalneTec.Processors.Registry;
 using DalneTec.UI.Wpf.Resources;
 
 namespace DalneTec.UI.Wpf.ViewModels.IOManager
