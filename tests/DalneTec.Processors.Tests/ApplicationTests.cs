@@ -1,0 +1,49 @@
+using DalneTec.Common;
+using DalneTec.Common.Settings.AssetMonitor;
+using DalneTec.Database.AssetMonitor;
+using DalneTec.Database.AssetMonitor.Model;
+using DalneTec.Processors.Applications.AssetMonitor;
+using DalneTec.Processors.Applications.AssetMonitor.Alarms;
+using DalneTec.Tags;
+using Xunit;
+
+namespace DalneTec.Processors.Tests;
+
+public class ApplicationTests
+{
+    private class Archive : IDatabaseManager
+    {
+        public readonly List<AlarmArchive> Alarms = [];
+        public void AddAlarm(AlarmArchive alarm) => Alarms.Add(alarm);
+        public void AddImage(ImageArchive image) { }
+    }
+
+    [Fact]
+    public void RisingMaximumRaisesTheRateOfChangeAlarmAndASteadyOneClearsIt()
+    {
+        var settings = new TestSettings();
+        var assetSettings = new AssetManagerSettings { General = { RateOfChangedPeriod = 10 } };
+        var camera = new AssetManagerCameraAlarmConfiguration { CameraName = "Cam1" };
+        camera.CameraAlarms.ImageAlarms.RateOfChangeAlarms.HighAlarm = new AssetManagerLevelAlarmSettings { IsEnabled = true, Level = 1 };
+        assetSettings.CameraAlarms.Add(camera);
+        settings.AssetManagerSettings = assetSettings;
+        var store = new TagStore();
+        TestLocator.Set(settings, new TagCreator(store));
+        var archive = new Archive();
+        var manager = new AlarmManager(store, archive);
+        var monitor = new AcquisitionMonitor(store, archive, manager);
+        var start = new DateTime(2026, 1, 1);
+        void Max(int second, double value) =>
+            monitor.OnNext(new Tag(new TagId("Cam1", "FrameMax"), "", typeof(TimedDouble), new TimedDouble(value, start.AddSeconds(second)), null, null));
+
+        Max(0, 20);
+        Max(2, 26);
+        var alarm = Assert.Single(manager.Alarms, a => a.Name == "Cam1 RoC High Alarm");
+        Assert.Equal((true, 3.0), (alarm.Active, Math.Round(alarm.Temperature, 6)));
+        Max(20, 26);
+        Max(22, 26);
+        Assert.False(alarm.Active);
+        Assert.Equal([AlarmStatusId.Alarmed, AlarmStatusId.Deactivated],
+            archive.Alarms.Where(a => a.TemperatureType == AlarmTemperatureTypeId.RateOfChange).Select(a => a.Status));
+    }
+}
