@@ -428,7 +428,7 @@ namespace DalneTec.Online.Api
                 {
                     if (roiConfigItem is RoiConfigurationResponse)
                     {
-                        roiSettings.ListRoiConfiguration.Add(new RoiConfiguration
+                        roiSettings.ListRoiConfiguration.Add(new Models.RoiConfiguration
                         {
                             Id = roiConfigItem.Id,
                             Name = roiConfigItem.Name,

@@ -28,8 +28,8 @@ namespace DalneTec.Online.Api
             }
         }
 
-        static string _solutionRootPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData)
-                                          + @"\DalneTec\";
+        static string _solutionRootPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
+                                          "DalneTec");
 
         static string _configPath = Path.Combine(_solutionRootPath, "ImageProV2");
 
