@@ -34,6 +34,12 @@ namespace DalneTec.Common
             };
 
         /// <summary>
+        /// True for the temperature contexts (C, F, K).
+        /// </summary>
+        public static bool IsTemperature(this TagDataContext dataContext) =>
+            dataContext is TagDataContext.TemperatureC or TagDataContext.TemperatureF or TagDataContext.TemperatureK;
+
+        /// <summary>
         /// The value's description text, or its name when it has none.
         /// </summary>
         public static string GetEnumDescription(this Enum value) => value.ToFriendlyString();

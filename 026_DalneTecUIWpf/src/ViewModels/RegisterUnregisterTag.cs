@@ -38,20 +38,20 @@ namespace DalneTec.UI.Wpf.ViewModels
             // Temperature context.
             _tagCreator.AddTag(
                                 _tagIdFrameMax, "Frame max temperature",
-                                new TimedDouble(0, DateTime.Now, false, TagDataContext.Temperature),
-                                new TimedDouble(0), new TimedDouble(3000), readOnly, goodStatus, clearOnDisconnect, TagDataContext.Temperature);
+                                new TimedDouble(0, DateTime.Now, false, TagDataContext.TemperatureC),
+                                new TimedDouble(0), new TimedDouble(3000), readOnly, goodStatus, clearOnDisconnect, TagDataContext.TemperatureC);
 
 
             _tagCreator.AddTag(
                              _tagIdFrameMean, "Frame mean temperature",
-                             new TimedDouble(0, DateTime.Now, false, TagDataContext.Temperature),
-                             new TimedDouble(0), new TimedDouble(3000), readOnly, goodStatus, clearOnDisconnect, TagDataContext.Temperature);
+                             new TimedDouble(0, DateTime.Now, false, TagDataContext.TemperatureC),
+                             new TimedDouble(0), new TimedDouble(3000), readOnly, goodStatus, clearOnDisconnect, TagDataContext.TemperatureC);
 
 
             _tagCreator.AddTag(
                              _tagIdFrameMin, "Frame min temperature",
-                             new TimedDouble(0, DateTime.Now, false, TagDataContext.Temperature),
-                             new TimedDouble(0), new TimedDouble(3000), readOnly, goodStatus, clearOnDisconnect, TagDataContext.Temperature);
+                             new TimedDouble(0, DateTime.Now, false, TagDataContext.TemperatureC),
+                             new TimedDouble(0), new TimedDouble(3000), readOnly, goodStatus, clearOnDisconnect, TagDataContext.TemperatureC);
 
             // Frame registration also registers the tags of every ROI that is currently
             // configured.
@@ -69,43 +69,43 @@ namespace DalneTec.UI.Wpf.ViewModels
 
             _tagCreator.AddTag(
                                 roi.MinTagId, roi.MinTagId.ToString(),
-                                new TimedDouble(0, DateTime.Now, false, TagDataContext.Temperature),
-                                new TimedDouble(0), new TimedDouble(3000), readOnly, goodStatus, clearOnDisconnect, TagDataContext.Temperature);
+                                new TimedDouble(0, DateTime.Now, false, TagDataContext.TemperatureC),
+                                new TimedDouble(0), new TimedDouble(3000), readOnly, goodStatus, clearOnDisconnect, TagDataContext.TemperatureC);
 
             _tagCreator.AddTag(
                              roi.MeanTagId, roi.MeanTagId.ToString(),
-                             new TimedDouble(0, DateTime.Now, false, TagDataContext.Temperature),
-                             new TimedDouble(0), new TimedDouble(3000), readOnly, goodStatus, clearOnDisconnect, TagDataContext.Temperature);
+                             new TimedDouble(0, DateTime.Now, false, TagDataContext.TemperatureC),
+                             new TimedDouble(0), new TimedDouble(3000), readOnly, goodStatus, clearOnDisconnect, TagDataContext.TemperatureC);
 
             _tagCreator.AddTag(
                              roi.MaxTagId, roi.MaxTagId.ToString(),
-                             new TimedDouble(0, DateTime.Now, false, TagDataContext.Temperature),
-                             new TimedDouble(0), new TimedDouble(3000), readOnly, goodStatus, clearOnDisconnect, TagDataContext.Temperature);
+                             new TimedDouble(0, DateTime.Now, false, TagDataContext.TemperatureC),
+                             new TimedDouble(0), new TimedDouble(3000), readOnly, goodStatus, clearOnDisconnect, TagDataContext.TemperatureC);
 
             // Emissivity is writable in memory and limited to 0.01..1.2. Its initial value of 0
             // lies below that minimum.
             _tagCreator.AddTag(
                              roi.EmissivityTagId, roi.EmissivityTagId.ToString(),
-                             new TimedDouble(0.0, DateTime.Now, false, TagDataContext.Temperature),
-                             new TimedDouble(0.01), new TimedDouble(1.2), TagAccess.ReadWrite, goodStatus, clearOnDisconnect, TagDataContext.Other);
+                             new TimedDouble(0.0, DateTime.Now, false, TagDataContext.TemperatureC),
+                             new TimedDouble(0.01), new TimedDouble(1.2), TagAccess.ReadWrite, goodStatus, clearOnDisconnect, TagDataContext.Unknown);
 
-            _tagCreator.AddTag(roi.HighAlarmTagId, roi.HighAlarmTagId.ToString(), false, false, true, readOnly, goodStatus, clearOnDisconnect, true, false, TagDataContext.Other);
-            _tagCreator.AddTag(roi.HighWarningTagId, roi.HighWarningTagId.ToString(), false, false, true, readOnly, goodStatus, clearOnDisconnect, true, false, TagDataContext.Other);
-            _tagCreator.AddTag(roi.LowWarningTagId, roi.LowWarningTagId.ToString(), false, false, true, readOnly, goodStatus, clearOnDisconnect, true, false, TagDataContext.Other);
-            _tagCreator.AddTag(roi.LowAlarmTagId, roi.LowAlarmTagId.ToString(), false, false, true, readOnly, goodStatus, clearOnDisconnect, true, false, TagDataContext.Other);
+            _tagCreator.AddTag(roi.HighAlarmTagId, roi.HighAlarmTagId.ToString(), false, false, true, readOnly, goodStatus, clearOnDisconnect, true, false, TagDataContext.Unknown);
+            _tagCreator.AddTag(roi.HighWarningTagId, roi.HighWarningTagId.ToString(), false, false, true, readOnly, goodStatus, clearOnDisconnect, true, false, TagDataContext.Unknown);
+            _tagCreator.AddTag(roi.LowWarningTagId, roi.LowWarningTagId.ToString(), false, false, true, readOnly, goodStatus, clearOnDisconnect, true, false, TagDataContext.Unknown);
+            _tagCreator.AddTag(roi.LowAlarmTagId, roi.LowAlarmTagId.ToString(), false, false, true, readOnly, goodStatus, clearOnDisconnect, true, false, TagDataContext.Unknown);
             // The background temperature is writable so an external system can supply it. Other
             // temperature tags are read-only.
             _tagCreator.AddTag(
                             roi.BackgroundTempTagId, roi.BackgroundTempTagId.ToString(),
-                            new TimedDouble(0, DateTime.Now, false, TagDataContext.Temperature),
-                            new TimedDouble(0), new TimedDouble(3000), TagAccess.ReadWrite, goodStatus, clearOnDisconnect, TagDataContext.Temperature);
+                            new TimedDouble(0, DateTime.Now, false, TagDataContext.TemperatureC),
+                            new TimedDouble(0), new TimedDouble(3000), TagAccess.ReadWrite, goodStatus, clearOnDisconnect, TagDataContext.TemperatureC);
 
 
             _tagCreator.AddTag(roi.ROILevelTemperatureAboveTagId, roi.ROILevelTemperatureAboveTagId.ToString(),
-                          new TimedDouble(roi.MetaData.ROILevelTemperatureAbove, DateTime.Now, false, TagDataContext.Temperature), new TimedDouble(0), new TimedDouble(100), readOnly, goodStatus, clearOnDisconnect, TagDataContext.Other);
+                          new TimedDouble(roi.MetaData.ROILevelTemperatureAbove, DateTime.Now, false, TagDataContext.TemperatureC), new TimedDouble(0), new TimedDouble(100), readOnly, goodStatus, clearOnDisconnect, TagDataContext.Unknown);
 
             _tagCreator.AddTag(roi.ROILevelTemperatureBelowTagId, roi.ROILevelTemperatureBelowTagId.ToString(),
-                          new TimedDouble(roi.MetaData.ROILevelTemperatureBelow, DateTime.Now, false, TagDataContext.Temperature), new TimedDouble(0), new TimedDouble(100), readOnly, goodStatus, clearOnDisconnect, TagDataContext.Other);
+                          new TimedDouble(roi.MetaData.ROILevelTemperatureBelow, DateTime.Now, false, TagDataContext.TemperatureC), new TimedDouble(0), new TimedDouble(100), readOnly, goodStatus, clearOnDisconnect, TagDataContext.Unknown);
         }
 
         internal void UnRegisterFrameTags()
@@ -146,7 +146,7 @@ namespace DalneTec.UI.Wpf.ViewModels
         /// </summary>
         internal void UpdateTags(ImageFrame _currentFrame)
         {
-            const TagDataContext temperature = TagDataContext.Temperature;
+            const TagDataContext temperature = TagDataContext.TemperatureC;
             var minimumTemperature = _currentFrame.MetaData.CameraMinTempC;
             var maximumTemperature = _currentFrame.MetaData.CameraMaxTempC;
 
@@ -176,7 +176,7 @@ namespace DalneTec.UI.Wpf.ViewModels
                                         roi.MaxTagId,
                                         new TimedDouble(ValidateDisplayValue(roi.MetaData.MaxTempC, minimumTemperature, maximumTemperature), 
                                         DateTime.Now, true, temperature,
-                                        (parameter == AlarmParameter.Maximum) ? raised : null));
+                                        (parameter == AlarmParameter.Max) ? raised : null));
 
 
                 _tagCreator.UpdateTag(
@@ -189,29 +189,29 @@ namespace DalneTec.UI.Wpf.ViewModels
                                         roi.MinTagId,
                                         new TimedDouble(ValidateDisplayValue(roi.MetaData.MinTempC, minimumTemperature, maximumTemperature), 
                                         DateTime.Now, true, temperature,
-                                        (parameter == AlarmParameter.Minimum) ? raised : null));
+                                        (parameter == AlarmParameter.Min) ? raised : null));
 
 
                 _tagCreator.UpdateTag(
                                         roi.EmissivityTagId,
-                      new TimedDouble(roi.MetaData.Emissivity, DateTime.Now, true, TagDataContext.Other));
+                      new TimedDouble(roi.MetaData.Emissivity, DateTime.Now, true, TagDataContext.Unknown));
 
 
-                // These values are published with the Percentage context, while registration uses
-                // Other with a 0..100 range.
+                // These values are published with the Percent context, while registration uses
+                // Unknown with a 0..100 range.
                 _tagCreator.UpdateTag(roi.ROILevelTemperatureAboveTagId,
-                                                      new TimedDouble(roi.MetaData.ROILevelTemperatureAbove, DateTime.Now, true, TagDataContext.Percentage));
+                                                      new TimedDouble(roi.MetaData.ROILevelTemperatureAbove, DateTime.Now, true, TagDataContext.Percent));
 
                 _tagCreator.UpdateTag(roi.ROILevelTemperatureBelowTagId,
-                                                      new TimedDouble(roi.MetaData.ROILevelTemperatureBelow, DateTime.Now, true, TagDataContext.Percentage));
+                                                      new TimedDouble(roi.MetaData.ROILevelTemperatureBelow, DateTime.Now, true, TagDataContext.Percent));
 
 
                 // Each boolean tag is true only for its own status, so at most one of the four is
                 // set at a time.
-                _tagCreator.UpdateTag(roi.HighAlarmTagId, raised == AlarmStatus.High);
+                _tagCreator.UpdateTag(roi.HighAlarmTagId, raised == AlarmStatus.HighAlarm);
                 _tagCreator.UpdateTag(roi.HighWarningTagId, raised == AlarmStatus.HighWarning);
                 _tagCreator.UpdateTag(roi.LowWarningTagId, raised == AlarmStatus.LowWarning);
-                _tagCreator.UpdateTag(roi.LowAlarmTagId, raised == AlarmStatus.Low);
+                _tagCreator.UpdateTag(roi.LowAlarmTagId, raised == AlarmStatus.LowAlarm);
                 _tagCreator.UpdateTag(roi.BackgroundTempTagId,
                             new TimedDouble(roi.MetaData.BgTempC, DateTime.Now, true, temperature));
             }

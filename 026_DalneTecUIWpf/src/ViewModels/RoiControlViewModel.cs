@@ -27,6 +27,7 @@ namespace DalneTec.UI.Wpf.ViewModels
     using Microsoft.Win32;
 
     using Prism.Commands;
+    using DelegateCommand = Prism.Commands.DelegateCommand;
     using Prism.Mvvm;
 
     using Telerik.Windows.Controls;

@@ -11,6 +11,7 @@ using DalneTec.UI.Wpf.ViewModels.IOManager;
 using DalneTec.UI.Wpf.Views;
 using Microsoft.Win32;
 using Prism.Commands;
+using DelegateCommand = Prism.Commands.DelegateCommand;
 using System.Collections.Generic;
 using System.IO;
 using System.Windows;

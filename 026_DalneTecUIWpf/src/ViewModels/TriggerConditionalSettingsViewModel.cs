@@ -110,13 +110,13 @@ namespace DalneTec.UI.Wpf.ViewModels
         /// Drives which inputs the view shows: bool dropdown for Boolean conditions, no value for
         /// Changed, a second value only for range conditions.
         /// </summary>
-        public bool ShowBoolDropDown => _selectedCondition == TriggerCondition.BooleanIsTrue ||
-                                        _selectedCondition == TriggerCondition.BooleanIsFalse;
+        public bool ShowBoolDropDown => _selectedCondition == TriggerCondition.EqualsTo ||
+                                        _selectedCondition == TriggerCondition.NotEqualTo;
 
-        public bool IsValue1Visible => _selectedCondition != TriggerCondition.Changed;
+        public bool IsValue1Visible => _selectedCondition != TriggerCondition.ValueChanged;
 
-        public bool IsValue2Visible => _selectedCondition == TriggerCondition.Between ||
-                                       _selectedCondition == TriggerCondition.NotBetween;
+        public bool IsValue2Visible => _selectedCondition == TriggerCondition.InsideRange ||
+                                       _selectedCondition == TriggerCondition.OutsideRange;
 
         public double Value1
         {
@@ -192,19 +192,19 @@ namespace DalneTec.UI.Wpf.ViewModels
             // ReadAsSettings writes them back the same way.
             switch (_selectedCondition)
             {
-                case TriggerCondition.LessThan:
+                case TriggerCondition.LowThreshold:
                     _value1 = trigger.LowThreshold;
                     break;
-                case TriggerCondition.GreaterThan:
+                case TriggerCondition.HighThreshold:
                     _value1 = trigger.HighThreshold;
                     break;
-                case TriggerCondition.Between:
-                case TriggerCondition.NotBetween:
+                case TriggerCondition.InsideRange:
+                case TriggerCondition.OutsideRange:
                     _value1 = trigger.LowThreshold;
                     _value2 = trigger.HighThreshold;
                     break;
-                case TriggerCondition.BooleanIsFalse:
-                case TriggerCondition.BooleanIsTrue:
+                case TriggerCondition.NotEqualTo:
+                case TriggerCondition.EqualsTo:
                     _boolValue = trigger.BoolValue;
                     break;
             }
@@ -285,27 +285,27 @@ namespace DalneTec.UI.Wpf.ViewModels
             
             if (tagType == typeof(double) || tagType == typeof(int) || tagType == typeof(TimedDouble))
             {
-                conditions.Add(new Tuple<TriggerCondition, string>(TriggerCondition.GreaterThan,
-                    TriggerCondition.GreaterThan.ToLocalisedString()));
-                conditions.Add(new Tuple<TriggerCondition, string>(TriggerCondition.LessThan,
-                    TriggerCondition.LessThan.ToLocalisedString()));
-                conditions.Add(new Tuple<TriggerCondition, string>(TriggerCondition.Between,
-                    TriggerCondition.Between.ToLocalisedString()));
-                conditions.Add(new Tuple<TriggerCondition, string>(TriggerCondition.NotBetween,
-                    TriggerCondition.NotBetween.ToLocalisedString()));
-                conditions.Add(new Tuple<TriggerCondition, string>(TriggerCondition.Changed,
-                    TriggerCondition.Changed.ToLocalisedString()));
+                conditions.Add(new Tuple<TriggerCondition, string>(TriggerCondition.HighThreshold,
+                    TriggerCondition.HighThreshold.ToLocalisedString()));
+                conditions.Add(new Tuple<TriggerCondition, string>(TriggerCondition.LowThreshold,
+                    TriggerCondition.LowThreshold.ToLocalisedString()));
+                conditions.Add(new Tuple<TriggerCondition, string>(TriggerCondition.InsideRange,
+                    TriggerCondition.InsideRange.ToLocalisedString()));
+                conditions.Add(new Tuple<TriggerCondition, string>(TriggerCondition.OutsideRange,
+                    TriggerCondition.OutsideRange.ToLocalisedString()));
+                conditions.Add(new Tuple<TriggerCondition, string>(TriggerCondition.ValueChanged,
+                    TriggerCondition.ValueChanged.ToLocalisedString()));
             }
 
             // Any other data type gets an empty list.
             if (tagType == typeof(bool))
             {
-                conditions.Add(new Tuple<TriggerCondition, string>(TriggerCondition.BooleanIsTrue,
-                    TriggerCondition.BooleanIsTrue.ToLocalisedString()));
-                conditions.Add(new Tuple<TriggerCondition, string>(TriggerCondition.BooleanIsFalse,
-                    TriggerCondition.BooleanIsFalse.ToLocalisedString()));
-                conditions.Add(new Tuple<TriggerCondition, string>(TriggerCondition.Changed,
-                    TriggerCondition.Changed.ToLocalisedString()));
+                conditions.Add(new Tuple<TriggerCondition, string>(TriggerCondition.EqualsTo,
+                    TriggerCondition.EqualsTo.ToLocalisedString()));
+                conditions.Add(new Tuple<TriggerCondition, string>(TriggerCondition.NotEqualTo,
+                    TriggerCondition.NotEqualTo.ToLocalisedString()));
+                conditions.Add(new Tuple<TriggerCondition, string>(TriggerCondition.ValueChanged,
+                    TriggerCondition.ValueChanged.ToLocalisedString()));
             }
 
             AvailableConditions = conditions;
@@ -396,14 +396,14 @@ namespace DalneTec.UI.Wpf.ViewModels
             _trigger.Condition = SelectedCondition;
             switch (_selectedCondition)
             {
-                case TriggerCondition.LessThan:
+                case TriggerCondition.LowThreshold:
                     _trigger.LowThreshold = _value1;
                     break;
-                case TriggerCondition.GreaterThan:
+                case TriggerCondition.HighThreshold:
                     _trigger.HighThreshold = _value1;
                     break;
-                case TriggerCondition.Between:
-                case TriggerCondition.NotBetween:
+                case TriggerCondition.InsideRange:
+                case TriggerCondition.OutsideRange:
                     // Range thresholds are stored low then high whichever order they were entered;
                     // e.g. 1500 and 500 give low 500 and high 1500.
                     if (_value1 > _value2)
@@ -417,8 +417,8 @@ namespace DalneTec.UI.Wpf.ViewModels
                         _trigger.HighThreshold = _value2;
                     }
                     break;
-                case TriggerCondition.BooleanIsTrue:
-                case TriggerCondition.BooleanIsFalse:
+                case TriggerCondition.EqualsTo:
+                case TriggerCondition.NotEqualTo:
                     _trigger.BoolValue = _boolValue;
                     break;
             }

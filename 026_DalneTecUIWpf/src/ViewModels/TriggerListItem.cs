@@ -84,8 +84,8 @@ namespace DalneTec.UI.Wpf.ViewModels
 					source = $" {trigger.SelectedHost} ROI{roi}";
 					// Percentage thresholds are always formatted as temperatures, because no tag
 					// is looked up for an ROI source.
-					low = MetricToDisplayUnitConverter.ConvertAndAppendUnit(trigger.LowThreshold, Common.Enumerations.TagDataContext.Temperature, "F1");
-					high = MetricToDisplayUnitConverter.ConvertAndAppendUnit(trigger.HighThreshold, Common.Enumerations.TagDataContext.Temperature, "F1");
+					low = MetricToDisplayUnitConverter.ConvertAndAppendUnit(trigger.LowThreshold, Common.Enumerations.TagDataContext.TemperatureC, "F1");
+					high = MetricToDisplayUnitConverter.ConvertAndAppendUnit(trigger.HighThreshold, Common.Enumerations.TagDataContext.TemperatureC, "F1");
 				}
 				else
 				{
@@ -107,10 +107,10 @@ namespace DalneTec.UI.Wpf.ViewModels
 				{
 					// GreaterThan shows only the high threshold and LessThan only the low one,
 					// matching which field the editor writes for each condition.
-					case Common.Enumerations.TriggerCondition.GreaterThan:
+					case Common.Enumerations.TriggerCondition.HighThreshold:
 						sb.Append($"{source} > {high}");
 						break;
-					case Common.Enumerations.TriggerCondition.LessThan:
+					case Common.Enumerations.TriggerCondition.LowThreshold:
 						sb.Append($"{source} < {low}");
 						break;
 					case Common.Enumerations.TriggerCondition.InsideRange:

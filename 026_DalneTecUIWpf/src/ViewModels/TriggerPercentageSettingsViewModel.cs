@@ -327,13 +327,13 @@ namespace DalneTec.UI.Wpf.ViewModels
 			{
 				// A single-value condition writes only one threshold. The other threshold keeps
 				// whatever value it had before.
-				case TriggerCondition.LessThan:
+				case TriggerCondition.LowThreshold:
 				{
 					_trigger.LowThreshold = this._value1;
 					break;
 				}
 
-				case TriggerCondition.GreaterThan:
+				case TriggerCondition.HighThreshold:
 				{
 					_trigger.HighThreshold = this._value1;
 					break;
@@ -383,13 +383,13 @@ namespace DalneTec.UI.Wpf.ViewModels
 
 			switch (_selectedCondition)
 			{
-				case TriggerCondition.LessThan:
+				case TriggerCondition.LowThreshold:
 				{
 					_value1 = trigger.LowThreshold;
 					break;
 				}
 
-				case TriggerCondition.GreaterThan:
+				case TriggerCondition.HighThreshold:
 				{
 					_value1 = trigger.HighThreshold;
 					break;
@@ -416,8 +416,8 @@ namespace DalneTec.UI.Wpf.ViewModels
 
 			// Only threshold conditions are offered here. Equal, NotEqual and ValueChanged are
 			// never offered for percentage triggers.
-			availableConditions.Add(new Tuple<TriggerCondition, string>(TriggerCondition.GreaterThan, TriggerCondition.GreaterThan.ToLocalisedString()));
-			availableConditions.Add(new Tuple<TriggerCondition, string>(TriggerCondition.LessThan, TriggerCondition.LessThan.ToLocalisedString()));
+			availableConditions.Add(new Tuple<TriggerCondition, string>(TriggerCondition.HighThreshold, TriggerCondition.HighThreshold.ToLocalisedString()));
+			availableConditions.Add(new Tuple<TriggerCondition, string>(TriggerCondition.LowThreshold, TriggerCondition.LowThreshold.ToLocalisedString()));
 			availableConditions.Add(new Tuple<TriggerCondition, string>(TriggerCondition.InsideRange, TriggerCondition.InsideRange.ToLocalisedString()));
 			availableConditions.Add(new Tuple<TriggerCondition, string>(TriggerCondition.OutsideRange, TriggerCondition.OutsideRange.ToLocalisedString()));
 

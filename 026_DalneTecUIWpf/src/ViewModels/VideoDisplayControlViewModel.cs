@@ -71,17 +71,17 @@ namespace DalneTec.UI.Wpf.ViewModels
         public VideoDisplayControlViewModel(string deviceName, string viewId)
         {
             _viewId = viewId;
-            DisplaySettings = Wpf.DisplaySettings.VideoDisplayLiveControlSettings.FromString(RuntimeVariables.DisplaySettings.GetControlSetting(_viewId).Value);
+            DisplaySettings = Wpf.DisplaySettings.VideoDisplayLiveControlSettings.FromString(ru.DisplaySettings.GetControlSetting(_viewId).Value);
             _deviceService = ServiceLocator.Current.GetInstance<DeviceService>();
             _videoService = ServiceLocator.Current.GetInstance<VideoService>();
             _videoRecordingService = ServiceLocator.Current.GetInstance<VideoRecordingService>();
             _tagStore = ServiceLocator.Current.GetInstance<TagStore>();
             _unsubscriber = _tagStore.Subscribe(this);
-            _deviceConfiguration = RuntimeVariables.DeviceSettings.GetDeviceConfiguration(deviceName);
+            _deviceConfiguration = ru.DeviceSettings.GetDeviceConfiguration(deviceName);
             _ipAddress = _deviceConfiguration?.IPAddress?.ToString();
             _videoService.VideoServerChanged += VideoService_VideoServerChanged;
-            RuntimeVariables.DeviceSettings.DeviceConfigurationChanged += DeviceSettings_DeviceConfigurationChanged;
-            RuntimeVariables.DisplaySettings.DisplayUnitsChanged += DisplaySettings_DisplayUnitsChanged;
+            ru.DeviceSettings.DeviceConfigurationChanged += DeviceSettings_DeviceConfigurationChanged;
+            ru.DisplaySettings.DisplayUnitsChanged += DisplaySettings_DisplayUnitsChanged;
             RoiConfiguration.RoiConfigurationChanged += RoiConfiguration_RoiConfigurationChanged;
             InitializeAnalysisGridControl();
             DeviceName = deviceName;
@@ -489,12 +489,12 @@ namespace DalneTec.UI.Wpf.ViewModels
 
 
             //reset tcp register of "IsVideoRecording" when satisfied with the recording settings.
-            if ((RuntimeVariables.CommunicationSettings.IsTCPEnabled && DisplaySettings.IsLooped && isInSinglShotMode) && _tagStore.ReadTagValue<bool>(new TagId(DeviceName, "IsVideoRecording")))
+            if ((ru.CommunicationSettings.IsTCPEnabled && DisplaySettings.IsLooped && isInSinglShotMode) && _tagStore.ReadTagValue<bool>(new TagId(DeviceName, "IsVideoRecording")))
             {
                 _tagStore.UpdateTag(new TagId(DeviceName, "IsVideoRecording"), false);
             }
 
-            if (RuntimeVariables.CommunicationSettings.IsTCPEnabled && !DisplaySettings.IsLooped && _tagStore.ReadTagValue<bool>(new TagId(DeviceName, "IsVideoRecording")) && !_recordingProcess.IsRecording)
+            if (ru.CommunicationSettings.IsTCPEnabled && !DisplaySettings.IsLooped && _tagStore.ReadTagValue<bool>(new TagId(DeviceName, "IsVideoRecording")) && !_recordingProcess.IsRecording)
             {
                 _tagStore.UpdateTag(new TagId(DeviceName, "IsVideoRecording"), false);
             }
@@ -512,11 +512,11 @@ namespace DalneTec.UI.Wpf.ViewModels
         {
             try
             {
-                var calculatedImageViewConfiguration = RuntimeVariables.ViewSettings.Views.FirstOrDefault(item => item.ViewId == ViewConfiguration.GetSystemViewID(DisplayView.CalculatedImageView, DeviceName));
+                var calculatedImageViewConfiguration = ru.ViewSettings.Views.FirstOrDefault(item => item.ViewId == ViewConfiguration.GetSystemViewID(DisplayView.CalculatedImageView, DeviceName));
                 if (calculatedImageViewConfiguration != null)
                 {
                     var id = calculatedImageViewConfiguration.ViewId;
-                    var CalculatedsettingsConfig = Wpf.DisplaySettings.CalculatedImageDisplayControlSettings.FromString(RuntimeVariables.DisplaySettings.GetControlSetting(id).Value);
+                    var CalculatedsettingsConfig = Wpf.DisplaySettings.CalculatedImageDisplayControlSettings.FromString(ru.DisplaySettings.GetControlSetting(id).Value);
                     var referenceImageSavePath = CalculatedsettingsConfig.CalculatedImageSettings.ReferenceImagePath;
                     var isDirectoryExist = false;
                     var hasWriteAccess = false;
@@ -526,7 +526,7 @@ namespace DalneTec.UI.Wpf.ViewModels
                     if (Helper.ValidateRecording(Path.GetDirectoryName(referenceImageSavePath), 99.99, out isDirectoryExist, out hasWriteAccess, out isSpaceAvailable, out driveName))
                     {
                         SaveIMGXFrame(referenceImageSavePath);
-                        RuntimeVariables.DisplaySettings = RuntimeVariables.DisplaySettings;
+                        ru.DisplaySettings = ru.DisplaySettings;
                     }
                     else
                     {
@@ -587,7 +587,7 @@ namespace DalneTec.UI.Wpf.ViewModels
             {
                 _deviceConfiguration.RoiGroupSettings.RoiGroupEnabledChanged -= RoiGroupEnabledChanged;
             }
-            _deviceConfiguration = RuntimeVariables.DeviceSettings.GetDeviceConfiguration(deviceName);
+            _deviceConfiguration = ru.DeviceSettings.GetDeviceConfiguration(deviceName);
             AnalysisGridControlVM?.UpdateRoiConfiguration(_deviceConfiguration.RoiConfiguration);
             RoiControlVM.UpdateRoiConfiguration(_deviceConfiguration.RoiConfiguration);
             RoiControlVM.DeviceName = deviceName;
@@ -618,9 +618,9 @@ namespace DalneTec.UI.Wpf.ViewModels
 
         public void UpdateControlSetting()
         {
-            if (RuntimeVariables != null)
+            if (ru != null)
             {
-                RuntimeVariables.DisplaySettings.UpdateControlSetting(new SimpleConfiguration(_viewId, _displaySettings.AsString()));
+                ru.DisplaySettings.UpdateControlSetting(new SimpleConfiguration(_viewId, _displaySettings.AsString()));
             }
         }
 
@@ -714,8 +714,8 @@ namespace DalneTec.UI.Wpf.ViewModels
             _recordingProcess.UpdateSettings(GetRecordingSettings(), DisplaySettings.PaletteSettings);
             InitAcquisitionTimer();
             CalculateRecordingSummary();
-            RuntimeVariables.DisplaySettings.UpdateControlSetting(new SimpleConfiguration(_viewId, _displaySettings.AsString()));
-            RuntimeVariables.DisplaySettings = RuntimeVariables.DisplaySettings;
+            ru.DisplaySettings.UpdateControlSetting(new SimpleConfiguration(_viewId, _displaySettings.AsString()));
+            ru.DisplaySettings = ru.DisplaySettings;
         }
         private void DeleteCurrentRecordedFile()
         {
@@ -867,12 +867,12 @@ namespace DalneTec.UI.Wpf.ViewModels
                         break;
                     }
                 case nameof(Tag.IsSaveImage):
-                    string saveFolderPath = RuntimeVariables.DataManagementSettings.RecordingPath;
+                    string saveFolderPath = ru.DataManagementSettings.RecordingPath;
                     var imageSaveFilePath = System.IO.Path.Combine(saveFolderPath, DateTime.Now.ToString("yyyy-MM-dd-HH-mm-ss"));
                     CaptureImage(imageSaveFilePath, FrameImageFormat.PNG, false);
                     break;
                 case nameof(Tag.SaveImgx):
-                    var imgxSaveFolderPath = RuntimeVariables.DataManagementSettings.RecordingPath;
+                    var imgxSaveFolderPath = ru.DataManagementSettings.RecordingPath;
                     var imgxSaveFilePath = System.IO.Path.Combine(imgxSaveFolderPath, tag.GetValue<string>());
                     if (IsPathInsideFolder(imgxSaveFolderPath, imgxSaveFilePath))
                     {
@@ -1053,8 +1053,8 @@ namespace DalneTec.UI.Wpf.ViewModels
                     _recordingProcess = null;
                 }
 
-                RuntimeVariables.DisplaySettings.UpdateControlSetting(new SimpleConfiguration(_viewId, _displaySettings.AsString()));
-                RuntimeVariables.DisplaySettings = RuntimeVariables.DisplaySettings;
+                ru.DisplaySettings.UpdateControlSetting(new SimpleConfiguration(_viewId, _displaySettings.AsString()));
+                ru.DisplaySettings = ru.DisplaySettings;
                 base.Dispose();
             }
         }
@@ -1239,8 +1239,8 @@ namespace DalneTec.UI.Wpf.ViewModels
             RoiControlVM.ZoomDiagramChanged -= RoiControlVM_ZoomDiagramChanged;
             RoiControlVM.RoiSettingsChanged -= RoiControlVM_RoiSettingsChanged;
             RoiControlVM.ImportRoiFunctionCalled -= RoiControlVM_ImportRoiFunctionCalled;
-            RuntimeVariables.DeviceSettings.DeviceConfigurationChanged -= DeviceSettings_DeviceConfigurationChanged;
-            RuntimeVariables.DisplaySettings.DisplayUnitsChanged -= DisplaySettings_DisplayUnitsChanged;
+            ru.DeviceSettings.DeviceConfigurationChanged -= DeviceSettings_DeviceConfigurationChanged;
+            ru.DisplaySettings.DisplayUnitsChanged -= DisplaySettings_DisplayUnitsChanged;
         }
 
         protected virtual void DrawRoi(RegionOfInterest roi)
@@ -1268,7 +1268,7 @@ namespace DalneTec.UI.Wpf.ViewModels
         protected void StartRecording()
         {
             string path = GetRecordingPath();
-            if (Helper.ValidateRecording(path, RuntimeVariables.DataManagementSettings.ReserveLevel, out _isDirectoryExist, out _hasWriteAccess,
+            if (Helper.ValidateRecording(path, ru.DataManagementSettings.ReserveLevel, out _isDirectoryExist, out _hasWriteAccess,
                 out _isSpaceAvailable, out _driveName))
             {
                 RecordingStart();
@@ -1305,7 +1305,7 @@ namespace DalneTec.UI.Wpf.ViewModels
 
         protected string GetRecordingPath()
         {
-            return RuntimeVariables.DataManagementSettings.RecordingPath;
+            return ru.DataManagementSettings.RecordingPath;
         }
         public void ShowMessageBox(string message)
         {
