@@ -1,7 +1,9 @@
 using DalneTec.Common;
+using DalneTec.Common.Settings;
 using DalneTec.Common.Settings.AssetMonitor;
 using DalneTec.Database.AssetMonitor;
 using DalneTec.Database.AssetMonitor.Model;
+using DalneTec.Processors.Applications;
 using DalneTec.Processors.Applications.AssetMonitor;
 using DalneTec.Processors.Applications.AssetMonitor.Alarms;
 using DalneTec.Tags;
@@ -45,5 +47,21 @@ public class ApplicationTests
         Assert.False(alarm.Active);
         Assert.Equal([AlarmStatusId.Alarmed, AlarmStatusId.Deactivated],
             archive.Alarms.Where(a => a.TemperatureType == AlarmTemperatureTypeId.RateOfChange).Select(a => a.Status));
+    }
+
+    [Fact]
+    public void ExtrusionPublishesTheQuenchRateOverTheSetDistance()
+    {
+        var settings = new TestSettings();
+        settings.ApplicationSettings.UpdateSetting(new SimpleConfiguration(ExtrusionSettings.SettingsName, new ExtrusionSettings(13).AsString()));
+        var store = new TagStore();
+        using var extrusion = new ExtrusionProcessor(settings, store, new TagCreator(store));
+        var rate = new TagId("Extrusion", "QuenchRate");
+
+        extrusion.OnNext(new Tag(new TagId("Exit", "Temperature"), "", typeof(TimedDouble), new TimedDouble(500), null, null));
+        extrusion.OnNext(new Tag(new TagId("Quench", "Temperature"), "", typeof(TimedDouble), new TimedDouble(300), null, null));
+
+        // 360 F apart over 13 m at the loop's fixed 1.3 m/s
+        Assert.True(TestLocator.WaitFor(() => store.ReadTagValue<TimedDouble>(rate).Value == 36.0));
     }
 }
