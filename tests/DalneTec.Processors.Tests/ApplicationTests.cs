@@ -1,11 +1,15 @@
 using DalneTec.Common;
+using DalneTec.Common.Enumerations;
+using DalneTec.Common.Imaging;
 using DalneTec.Common.Settings;
+using DalneTec.Common.TemperatureProcessing.TemperatureCorrections;
 using DalneTec.Common.Settings.AssetMonitor;
 using DalneTec.Database.AssetMonitor;
 using DalneTec.Database.AssetMonitor.Model;
 using DalneTec.Processors.Applications;
 using DalneTec.Processors.Applications.AssetMonitor;
 using DalneTec.Processors.Applications.AssetMonitor.Alarms;
+using DalneTec.Processors.Applications.WedgeProcessor;
 using DalneTec.Tags;
 using Xunit;
 
@@ -63,5 +67,24 @@ public class ApplicationTests
 
         // 360 F apart over 13 m at the loop's fixed 1.3 m/s
         Assert.True(TestLocator.WaitFor(() => store.ReadTagValue<TimedDouble>(rate).Value == 36.0));
+    }
+
+    [Fact]
+    public void WedgeProfileFindsTheHotProductOnTheLineAndAlarmsOnItsEdgeDelta()
+    {
+        var lut = new TemperatureLUT(TemperatureCorrectionFactory.GetTemperatureCorrectionInstance(Cameras.ARCBorescope, null, null, 0, 0), 1, 20, BackgroundMode.Off, 20);
+        var deciK = new ushort[20];
+        var raw = new ushort[20];
+        for (var i = 0; i < 20; i++)
+        {
+            deciK[i] = (ushort)(i is >= 5 and <= 14 ? 10730 : 3000);
+            raw[i] = lut.GetRawFromTemperature(i == 9 ? 900 : 800);
+        }
+
+        var wedge = WedgeProfileResult.ComputeWedgeProfile(deciK, Enumerable.Range(0, 20).ToArray(), 500, 10, 10, 50, lut, raw);
+
+        Assert.Equal((5, 14, 10, 6, 13, 9, true), (wedge.StartIndex, wedge.FinishIndex, wedge.ProductWidth,
+            wedge.LeadingIndex, wedge.TrailingIndex, wedge.CenterIndex, wedge.EdgeDeltaAlarm));
+        Assert.Equal(900, wedge.CenterTempC, 0.5);
     }
 }
