@@ -14,5 +14,10 @@ namespace DalneTec.Common
             var attributes = (DescriptionAttribute[])field?.GetCustomAttributes(typeof(DescriptionAttribute), false);
             return attributes is { Length: > 0 } ? attributes[0].Description : value.ToString();
         }
+
+        /// <summary>
+        /// The value's text in the current language: its description, as ToFriendlyString.
+        /// </summary>
+        public static string ToLocalisedString(this Enum value) => value.ToFriendlyString();
     }
 }

@@ -199,10 +199,10 @@ namespace DalneTec.UI.Wpf.ViewModels
 
         public bool IsContinuousAuto
         {
-            get { return PaletteState == PaletteState.Auto; }
+            get { return PaletteState == PaletteState.ContinousAuto; }
             set
             {
-                PaletteState = value ? PaletteState.Auto : PaletteState.Manual;
+                PaletteState = value ? PaletteState.ContinousAuto : PaletteState.Manual;
                 RaisePropertyChanged(nameof(IsContinuousAuto));
                 RaisePropertyChanged(nameof(TemperatureTopLevel));
                 RaisePropertyChanged(nameof(TemperatureMidLevel));

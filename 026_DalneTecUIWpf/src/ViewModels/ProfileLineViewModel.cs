@@ -373,7 +373,7 @@ namespace DalneTec.UI.Wpf.ViewModels
                                                         }
 
                                                         // Do the temperature conversion here
-                                                        double tempValue = TemperatureConverter.ConvertValue((temp / 10.0), TemperatureUnits.DeciKelvin, units, false);
+                                                        double tempValue = TemperatureConverter.ConvertValue((temp / 10.0), TemperatureUnits.K, units, false);
 
                                                         xySeries.Update(j, tempValue);
                                                     }
@@ -431,8 +431,8 @@ namespace DalneTec.UI.Wpf.ViewModels
                     {
                         // Values are cut to whole numbers in the display unit. Autoscale therefore
                         // only reacts to changes of at least one unit, not to tenths.
-                        int localMinTemp = (int)TemperatureConverter.ConvertValue(minTemp / 10.0, TemperatureUnits.DeciKelvin, units, false);
-                        int localMaxTemp = (int)TemperatureConverter.ConvertValue(maxTemp / 10.0, TemperatureUnits.DeciKelvin, units, false);
+                        int localMinTemp = (int)TemperatureConverter.ConvertValue(minTemp / 10.0, TemperatureUnits.K, units, false);
+                        int localMaxTemp = (int)TemperatureConverter.ConvertValue(maxTemp / 10.0, TemperatureUnits.K, units, false);
 
                         bool autoscaleUpdated = false;
 
@@ -519,15 +519,15 @@ namespace DalneTec.UI.Wpf.ViewModels
                 {
                     switch (e.RoiChangeType)
                     {
-                        case RoiChangeType.Added:
+                        case RoiChangeType.Add:
                             AddProfileRoi(e.Roi);
                             break;
 
-                        case RoiChangeType.Removed:
+                        case RoiChangeType.Remove:
                             RemoveProfileRoi(e.Roi);
                             break;
 
-                        case RoiChangeType.Changed:
+                        case RoiChangeType.Change:
                             ChangeProfileRoi(e.Roi);
                             break;
                     }
@@ -647,7 +647,7 @@ namespace DalneTec.UI.Wpf.ViewModels
                 // which keeps it from being attached twice.
                 server.RoiConfiguration.RoiConfigurationChanged += RoiConfiguration_RoiConfigurationChanged;
                 // Add only the profileline,profile markers
-                foreach (var roi in server.RoiConfiguration.Rois.Where(x => x.RoiType == RoiType.ProfileMarkers || x.RoiType == RoiType.ProfileLine).OrderBy(x => x.Number).ToList())
+                foreach (var roi in server.RoiConfiguration.Rois.Where(x => x.RoiType == RoiType.Polyline || x.RoiType == RoiType.Line).OrderBy(x => x.Number).ToList())
                 {
                     ProfileLineRenderableSeriesViewModel series = new ProfileLineRenderableSeriesViewModel(roi, _displaySettings);
                     profileSeries.Add(series);
@@ -683,7 +683,7 @@ namespace DalneTec.UI.Wpf.ViewModels
                     {
                         profileSeriesConfiguration.ProfileDataSeries = serverProfileSeries;
 
-                        foreach (var roi in server.RoiConfiguration.Rois.Where(x => x.RoiType == RoiType.ProfileMarkers || x.RoiType == RoiType.ProfileLine).ToList())
+                        foreach (var roi in server.RoiConfiguration.Rois.Where(x => x.RoiType == RoiType.Polyline || x.RoiType == RoiType.Line).ToList())
                         {
                             // The cast assumes every item in the collection is a
                             // ProfileLineRenderableSeriesViewModel.
@@ -725,7 +725,7 @@ namespace DalneTec.UI.Wpf.ViewModels
         {
             try
             {
-                if (roi.RoiType == RoiType.ProfileMarkers || roi.RoiType == RoiType.ProfileLine)
+                if (roi.RoiType == RoiType.Polyline || roi.RoiType == RoiType.Line)
                 {
                     // ROIs are compared by reference. The same ROI object reported twice does not
                     // add a second series.
@@ -754,7 +754,7 @@ namespace DalneTec.UI.Wpf.ViewModels
         /// <param name="roi"></param>
         private void RemoveProfileRoi(RegionOfInterest roi)
         {
-            if (roi.RoiType == RoiType.ProfileMarkers || roi.RoiType == RoiType.ProfileLine)
+            if (roi.RoiType == RoiType.Polyline || roi.RoiType == RoiType.Line)
             {
                 if (_profileDataSeries.Any(x => ((ProfileLineRenderableSeriesViewModel)x).Roi == roi))
                 {
@@ -772,7 +772,7 @@ namespace DalneTec.UI.Wpf.ViewModels
         /// </summary> 
         private void ChangeProfileRoi(RegionOfInterest roi)
         {
-            if (roi.RoiType == RoiType.ProfileMarkers || roi.RoiType == RoiType.ProfileLine)
+            if (roi.RoiType == RoiType.Polyline || roi.RoiType == RoiType.Line)
             {
                 var profileSeriesConfig = _profileSeriesConfigurations.FirstOrDefault(x => x.DeviceName == roi.DeviceName);
                 if (profileSeriesConfig != null)
@@ -972,7 +972,7 @@ namespace DalneTec.UI.Wpf.ViewModels
             // Finds the greatest Pixels length over all profile ROIs. The loop only exists to walk
             // the query; length ends up as the maximum.
             var longerRois = from server in videoServers
-                             let rois = server.RoiConfiguration.Rois.Where(x => x.RoiType == RoiType.ProfileMarkers || x.RoiType == RoiType.ProfileLine).ToList()
+                             let rois = server.RoiConfiguration.Rois.Where(x => x.RoiType == RoiType.Polyline || x.RoiType == RoiType.Line).ToList()
                              from profileRoi in rois
                              where profileRoi.Pixels.Length > length
                              select profileRoi;
@@ -983,7 +983,7 @@ namespace DalneTec.UI.Wpf.ViewModels
 
             foreach (var server in videoServers)
             {
-                foreach (var roi in server.RoiConfiguration.Rois.Where(x => x.RoiType == RoiType.ProfileMarkers || x.RoiType == RoiType.ProfileLine).ToList())
+                foreach (var roi in server.RoiConfiguration.Rois.Where(x => x.RoiType == RoiType.Polyline || x.RoiType == RoiType.Line).ToList())
                 {
                     // reset markers that are uninitialized or out-of-bounds
                     if (_displaySettings.Marker1XAxis == -1 || _displaySettings.Marker1XAxis > length)
@@ -1055,7 +1055,7 @@ namespace DalneTec.UI.Wpf.ViewModels
             var videoServers = _activeServers.Values.ToList();
             foreach (var server in videoServers)
             {
-                foreach (var roi in server.RoiConfiguration.Rois.Where(x => x.RoiType == RoiType.ProfileMarkers || x.RoiType == RoiType.ProfileLine).ToList())
+                foreach (var roi in server.RoiConfiguration.Rois.Where(x => x.RoiType == RoiType.Polyline || x.RoiType == RoiType.Line).ToList())
                 {
                     var tag = roi.ProfileMarkers.FirstOrDefault(x => x.Name == markertagName);
                     tag.Value = -1;
@@ -1150,7 +1150,7 @@ namespace DalneTec.UI.Wpf.ViewModels
                     int markerCount = _displaySettings.MarkerCount;
                     foreach (var server in videoServers)
                     {
-                        foreach (var roi in server.RoiConfiguration.Rois.Where(x => x.RoiType == RoiType.ProfileMarkers || x.RoiType == RoiType.ProfileLine).ToList())
+                        foreach (var roi in server.RoiConfiguration.Rois.Where(x => x.RoiType == RoiType.Polyline || x.RoiType == RoiType.Line).ToList())
                         {
                             // On a dynamic ROI the marker values are taken as given and converted
                             // back into X positions before being written again below.
@@ -1231,7 +1231,7 @@ namespace DalneTec.UI.Wpf.ViewModels
             var videoServers = _activeServers.Values.ToList();
             foreach (var server in videoServers)
             {
-                foreach (var roi in server.RoiConfiguration.Rois.Where(x => x.RoiType == RoiType.ProfileMarkers || x.RoiType == RoiType.ProfileLine).ToList())
+                foreach (var roi in server.RoiConfiguration.Rois.Where(x => x.RoiType == RoiType.Polyline || x.RoiType == RoiType.Line).ToList())
                 {
                     foreach (var profileMarker in roi.ProfileMarkers)
                     {

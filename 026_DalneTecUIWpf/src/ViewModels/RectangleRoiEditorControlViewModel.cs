@@ -166,7 +166,7 @@ namespace DalneTec.UI.Wpf.ViewModels
             {
                 if (e.Roi.RoiApplicationType == RoiApplicationType.UserDefined && e.Roi.RoiType == RoiType.Rectangle)
                 {
-                    if (e.RoiChangeType == RoiChangeType.Changed)
+                    if (e.RoiChangeType == RoiChangeType.Change)
                     {
                         if (SelectedRectangleRoi is not null && SelectedRectangleRoi.RegionOfInterest.Name == e.Roi.Name)
                         {
@@ -178,7 +178,7 @@ namespace DalneTec.UI.Wpf.ViewModels
                         return;
                     }
 
-                    if (e.RoiChangeType == RoiChangeType.Added)
+                    if (e.RoiChangeType == RoiChangeType.Add)
                     {
                         _rectangleRoiConfiguration.Add(new RegionOfInterestShape(e.Roi));
 
@@ -189,7 +189,7 @@ namespace DalneTec.UI.Wpf.ViewModels
                             SelectedRectangleRoi = RectangleRoiConfiguration.FirstOrDefault();                            
                         }
                     }
-                    else if (e.RoiChangeType == RoiChangeType.Removed)
+                    else if (e.RoiChangeType == RoiChangeType.Remove)
                     {
                         var roi = new RegionOfInterestShape(e.Roi);
                         if (_rectangleRoiConfiguration.Count > 0)

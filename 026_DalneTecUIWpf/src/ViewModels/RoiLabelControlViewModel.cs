@@ -167,8 +167,8 @@ namespace DalneTec.UI.Wpf.ViewModels
         {
 
             LabelRotations = new List<Tuple<LabelRotation, int>>();
-            LabelRotations.Add(new Tuple<LabelRotation, int>(LabelRotation.None, 0));
-            LabelRotations.Add(new Tuple<LabelRotation, int>(LabelRotation.Clockwise90, 90));
+            LabelRotations.Add(new Tuple<LabelRotation, int>(LabelRotation.Rotate0, 0));
+            LabelRotations.Add(new Tuple<LabelRotation, int>(LabelRotation.Rotate90, 90));
         }
 
         /// <summary>

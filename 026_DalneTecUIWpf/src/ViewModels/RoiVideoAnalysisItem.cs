@@ -120,7 +120,7 @@ namespace DalneTec.UI.Wpf.ViewModels
             {
                 // Emissivity is only shown when the region overrides the default; otherwise the
                 // dash is shown.
-                if (_roi.RoiEmissivityMode != RoiEmissivityMode.Default)
+                if (_roi.RoiEmissivityMode != RoiEmissivityMode.Off)
                 {
                     return Visibility.Visible;
                 }
@@ -133,7 +133,7 @@ namespace DalneTec.UI.Wpf.ViewModels
         {
             get
             {
-                if (_roi.RoiEmissivityMode != RoiEmissivityMode.Default)
+                if (_roi.RoiEmissivityMode != RoiEmissivityMode.Off)
                 {
                     return Visibility.Hidden;
                 }
@@ -149,7 +149,7 @@ namespace DalneTec.UI.Wpf.ViewModels
             {
                 // Same rule as emissivity: a background value is only shown for a region with its
                 // own background mode.
-                if (_roi.RoiBackgroundMode != RoiBackgroundMode.Default)
+                if (_roi.RoiBackgroundMode != RoiBackgroundMode.Off)
                 {
                     return Visibility.Visible;
                 }
@@ -162,7 +162,7 @@ namespace DalneTec.UI.Wpf.ViewModels
         {
             get
             {
-                if (_roi.RoiBackgroundMode != RoiBackgroundMode.Default)
+                if (_roi.RoiBackgroundMode != RoiBackgroundMode.Off)
                 {
                     return Visibility.Hidden;
                 }

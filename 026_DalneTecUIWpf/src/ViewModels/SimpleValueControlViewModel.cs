@@ -290,7 +290,7 @@ public class SimpleValueControlViewModel : MessageViewModel, ISlowObserver<Tag>,
                 }
                 else if (tag.DataType == typeof(bool))
                 {
-                    SelectedTypeOfTag(TypeOfTag.Boolean);
+                    SelectedTypeOfTag(TypeOfTag.Bool);
                     SetTagValueFromStream(tag.GetValue<bool>().ToString());
                 }
                 else

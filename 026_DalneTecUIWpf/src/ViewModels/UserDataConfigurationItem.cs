@@ -36,7 +36,7 @@ namespace DalneTec.UI.Wpf.ViewModels
             // the UserDataItem's list unchanged; the source list must not be null.
             QueryExpressions = new ObservableCollection<QueryExpression>(userDataItem.QueryExpressions);
             // SelectedBoolType is only taken for Boolean tags and stays null for the others.
-            if (TagType == Common.Enumerations.TypeOfTag.Boolean)
+            if (TagType == Common.Enumerations.TypeOfTag.Bool)
                 SelectedBoolType = userDataItem.SelectedBoolType;
             Units = userDataItem.Units;
             TemperatureTag = userDataItem.TemperatureTag;

@@ -59,7 +59,7 @@ namespace DalneTec.UI.Wpf.ViewModels
             {
                 // Value and Boolean tags show their current store value in place of an expression;
                 // this overwrites QueryExpressionString on the shared configuration item itself.
-                if (item.TagType != Common.Enumerations.TypeOfTag.Query)
+                if (item.TagType != Common.Enumerations.TypeOfTag.Expression)
                 {
                     // ReadTagValue must return a non-null value here, or ToString throws and the
                     // constructor fails.
@@ -80,7 +80,7 @@ namespace DalneTec.UI.Wpf.ViewModels
                     Name = viewModel.Name,
                     TagType = viewModel.SelectedTagType,
                 };
-                if (viewModel.SelectedTagType == Common.Enumerations.TypeOfTag.Boolean)
+                if (viewModel.SelectedTagType == Common.Enumerations.TypeOfTag.Bool)
                 {
                     item.SelectedBoolType = viewModel.SelectedBoolType;
                 }
@@ -88,7 +88,7 @@ namespace DalneTec.UI.Wpf.ViewModels
                 item.QueryExpressionString = viewModel.QueryExpressionString;
                 // Only Query tags carry the expression list; other types keep whatever default the
                 // new item has.
-                if (viewModel.SelectedTagType == Common.Enumerations.TypeOfTag.Query)
+                if (viewModel.SelectedTagType == Common.Enumerations.TypeOfTag.Expression)
                 {
                     item.QueryExpressions = new ObservableCollection<QueryExpression>(viewModel.QueryExpressions);
                 }
@@ -118,7 +118,7 @@ namespace DalneTec.UI.Wpf.ViewModels
                     Name = viewModel.Name,
                     TagType = viewModel.SelectedTagType,
                 };
-                if (item.TagType == Common.Enumerations.TypeOfTag.Boolean)
+                if (item.TagType == Common.Enumerations.TypeOfTag.Bool)
                 {
                     item.SelectedBoolType = viewModel.SelectedBoolType;
                 }

@@ -1082,7 +1082,7 @@ public abstract class VideoControlViewModelBase : MessageViewModel
 
     private void ShowRoiProfileMarks()
     {
-        var Rois = RoiConfiguration.Rois.Where(x => x.RoiType == RoiType.Profile || x.RoiType == RoiType.Line).ToList();
+        var Rois = RoiConfiguration.Rois.Where(x => x.RoiType == RoiType.Polyline || x.RoiType == RoiType.Line).ToList();
         foreach (RegionOfInterest roi in Rois)
         {
             foreach (ProfileMarker profileMarker in roi.ProfileMarkers)
@@ -1386,7 +1386,7 @@ public abstract class VideoControlViewModelBase : MessageViewModel
 
             // In Auto mode the range comes from the frame's own auto min and max, so the palette
             // follows each arriving frame and ignores the stored range.
-            if (tr.PaletteState == PaletteState.Auto)
+            if (tr.PaletteState == PaletteState.ContinousAuto)
             {
                 // Ignore any changes coming in the frame - continuously track the newly arriving data
                 paletteMin = tr.AutoTemperatureMinC;

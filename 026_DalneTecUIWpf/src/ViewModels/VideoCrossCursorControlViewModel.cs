@@ -680,7 +680,7 @@ namespace DalneTec.UI.Wpf.ViewModels
                                         // Converts deci-Kelvin to Kelvin before unit conversion.
                                         // For example, 2982 dK becomes 298.2 K, which is about
                                         // 25.05 °C.
-                                        var converted = TemperatureConverter.ConvertValue(temperature / 10.0, TemperatureUnits.Kelvin, displayUnit);
+                                        var converted = TemperatureConverter.ConvertValue(temperature / 10.0, TemperatureUnits.K, displayUnit);
                                         s.Append(i, converted);
                                     }
                                 }
@@ -705,10 +705,10 @@ namespace DalneTec.UI.Wpf.ViewModels
                     // 10 display units on each side.
                     var minDisplayValue = (int)TemperatureConverter.ConvertValue(
                         ValidateDisplayValue(_dictProfileMinMax.Values.Min(x => x.Item1), cameraMinDeciKelvin, cameraMaxDeciKelvin) / 10.0,
-                        TemperatureUnits.Kelvin, displayUnit);
+                        TemperatureUnits.K, displayUnit);
                     var maxDisplayValue = (int)TemperatureConverter.ConvertValue(
                         ValidateDisplayValue(_dictProfileMinMax.Values.Max(x => x.Item2), cameraMinDeciKelvin, cameraMaxDeciKelvin) / 10.0,
-                        TemperatureUnits.Kelvin, displayUnit);
+                        TemperatureUnits.K, displayUnit);
 
                     if ((Line == CursorLine.Horizontal &&
                          (videoZoomControlVM.ImageRotation == 0 || videoZoomControlVM.ImageRotation == 180)) ||

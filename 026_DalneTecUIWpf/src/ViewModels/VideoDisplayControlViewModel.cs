@@ -410,7 +410,7 @@ namespace DalneTec.UI.Wpf.ViewModels
                 {
                     UpdateDevice(e.DeviceConfiguration.DeviceName);
                 }
-                else if (e.DeviceChangeType == DeviceChangeType.Removed)
+                else if (e.DeviceChangeType == DeviceChangeType.Remove)
                 {
                     StopRecording();
                 }

@@ -3,7 +3,7 @@ using DalneTec.Common.Localization;
 namespace DalneTec.Common.Enumerations;
 
 /// <summary>
-/// What ends a tap; every member has a localized description.
+/// What ends a tap; every member but None and Time has a localized description.
 /// </summary>
 public enum TapEndConditions
 {
@@ -14,5 +14,7 @@ public enum TapEndConditions
     [LocalizableDescription(nameof(Resources.CommonStrings.TapEndConditions_Trigger), typeof(Resources.CommonStrings))]
     Trigger,
     [LocalizableDescription(nameof(Resources.CommonStrings.TapEndConditions_External), typeof(Resources.CommonStrings))]
-    External
+    External,
+    None,
+    Time
 }

@@ -147,10 +147,10 @@ namespace DalneTec.UI.Wpf.ViewModels.ProcessControl
         /// level. Exactly one of these two panels is visible at a time.
         /// </summary>
         public Visibility CompareSingleLevelVisible => 
-            ItemSettings.ThresholdSettings.Mode == ThresholdModes.Between ? Visibility.Collapsed : Visibility.Visible;
+            ItemSettings.ThresholdSettings.Mode == ThresholdModes.IsBetween ? Visibility.Collapsed : Visibility.Visible;
 
         public Visibility CompareMultiLevelVisible =>
-            ItemSettings.ThresholdSettings.Mode != ThresholdModes.Between ? Visibility.Collapsed : Visibility.Visible;
+            ItemSettings.ThresholdSettings.Mode != ThresholdModes.IsBetween ? Visibility.Collapsed : Visibility.Visible;
 
         public double ThresholdLevel
         {
@@ -296,15 +296,15 @@ namespace DalneTec.UI.Wpf.ViewModels.ProcessControl
                 {
                     switch ((ThresholdModes)compareItems.GetValue(i))
                     {
-                        case ThresholdModes.Above:
+                        case ThresholdModes.IsAbove:
                             CompareModesTextList[i] = StringResources.ProcessControl_Threshold_AboveValue;
                             break;
 
-                        case ThresholdModes.Below:
+                        case ThresholdModes.IsBelow:
                             CompareModesTextList[i] = StringResources.ProcessControl_Threshold_BelowValue;
                             break;
 
-                        case ThresholdModes.Between:
+                        case ThresholdModes.IsBetween:
                             CompareModesTextList[i] = StringResources.ProcessControl_Threshold_BetweenValue;
                             break;
                     }

@@ -131,7 +131,7 @@ namespace DalneTec.UI.Wpf.ViewModels.ProcessControl
             bool isWireless = false;
             // Stored thresholds are taken to be in the unit implied by the input tag's data
             // context; an unknown or missing tag leaves them unconverted.
-            TemperatureUnits fromUnits = TemperatureUnits.Celsius;
+            TemperatureUnits fromUnits = TemperatureUnits.C;
             TemperatureUnits toUnits = displaySettings.TemperatureUnits;
             Tag tag = null;
             if ((editItem.InputTagName != null))
@@ -146,17 +146,17 @@ namespace DalneTec.UI.Wpf.ViewModels.ProcessControl
             switch (tagDataContext)
             {
                 case TagDataContext.PT1000:
-                    fromUnits = TemperatureUnits.Celsius;
+                    fromUnits = TemperatureUnits.C;
                     break;
                 case TagDataContext.PT100:
-                    fromUnits = TemperatureUnits.Fahrenheit;
+                    fromUnits = TemperatureUnits.F;
                     break;
                 case TagDataContext.Voltage_Percent:
-                    fromUnits = TemperatureUnits.Kelvin;
+                    fromUnits = TemperatureUnits.K;
                     break;
                 case TagDataContext.Wireless_DataFiltered:
                     isWireless = true;
-                    fromUnits = TemperatureUnits.Celsius;
+                    fromUnits = TemperatureUnits.C;
                     break;
                 default:
                     successfulCast = false;
@@ -191,19 +191,19 @@ namespace DalneTec.UI.Wpf.ViewModels.ProcessControl
                 switch (tagDataContext)
                 {
                     case TagDataContext.PT1000:
-                        toUnits = TemperatureUnits.Celsius;
+                        toUnits = TemperatureUnits.C;
                         break;
                     case TagDataContext.PT100:
-                        toUnits = TemperatureUnits.Fahrenheit;
+                        toUnits = TemperatureUnits.F;
                         break;
                     case TagDataContext.Voltage_Percent:
-                        toUnits = TemperatureUnits.Kelvin;
+                        toUnits = TemperatureUnits.K;
                         break;
                     case TagDataContext.Wireless_DataFiltered:
                         // isWireless keeps any true value from the opening conversion, so it stays
                         // set even if the new tag is not wireless.
                         isWireless = true;
-                        toUnits = TemperatureUnits.Celsius;
+                        toUnits = TemperatureUnits.C;
                         break;
                     default:
                         successfulCast = false;

@@ -315,7 +315,7 @@ public sealed class ROIFunctionConfigurationItem
         var name = roiFunctionTypes switch
         {
             ROIFunctionTypes.Wedge => StringResources.ROIFunction_Wedge,
-            ROIFunctionTypes.AnchorTracking => StringResources.ROIFunction_AnchorTracking,
+            ROIFunctionTypes.AnchorBasedRegionTracking => StringResources.ROIFunction_AnchorTracking,
             _ => string.Empty,
         };
         return name;
@@ -333,7 +333,7 @@ public sealed class ROIFunctionConfigurationItem
             return;
         }
 
-        if (ROIFunction == ROIFunctionTypes.Wedge || ROIFunction == ROIFunctionTypes.AnchorTracking)
+        if (ROIFunction == ROIFunctionTypes.Wedge || ROIFunction == ROIFunctionTypes.AnchorBasedRegionTracking)
         {
             foreach (var roi in device.RoiConfiguration.Rois)
             {
@@ -363,7 +363,7 @@ public sealed class ROIFunctionConfigurationItem
                     ItemSettings.FunctionSetting = new WedgeFunctionSetting();
                 break;
 
-            case ROIFunctionTypes.AnchorTracking:
+            case ROIFunctionTypes.AnchorBasedRegionTracking:
                 if (ItemSettings.FunctionSetting is not AnchorBasedRegionTrackingFunctionSetting)
                     ItemSettings.FunctionSetting = new AnchorBasedRegionTrackingFunctionSetting();
                 break;
@@ -504,10 +504,10 @@ public sealed class ROIFunctionConfigurationItem
         }
 
         //6. Anchor - one df per device only to prevent conflicting computations
-        if (ItemSettings.FunctionType == ROIFunctionTypes.AnchorTracking &&
+        if (ItemSettings.FunctionType == ROIFunctionTypes.AnchorBasedRegionTracking &&
             !string.Equals(ItemSettings.DeviceName, _originalDeviceName, StringComparison.OrdinalIgnoreCase))
         {
-            var anchorConflict = _roiFunctionService.Settings.Functions.Any(item => item.FunctionType == ROIFunctionTypes.AnchorTracking &&
+            var anchorConflict = _roiFunctionService.Settings.Functions.Any(item => item.FunctionType == ROIFunctionTypes.AnchorBasedRegionTracking &&
                                                                                     string.Equals(item.DeviceName, ItemSettings.DeviceName, StringComparison.OrdinalIgnoreCase) &&
                                                                                     item.Id != _originalId);
             if (anchorConflict)

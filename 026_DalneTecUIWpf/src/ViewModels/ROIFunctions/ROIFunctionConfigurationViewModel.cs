@@ -116,7 +116,7 @@ namespace DalneTec.UI.Wpf.ViewModels.ROIFunctions
 
          private static string GetDefaultName(ROIFunctionTypes type) => type switch
         {
-            ROIFunctionTypes.WedgeFunction            => "WedgeFunction",
+            ROIFunctionTypes.Wedge            => "WedgeFunction",
             ROIFunctionTypes.AnchorBasedRegionTracking => "AnchorBasedRegionTracking",
             _                                          => $"{type}Function",
         };
@@ -129,7 +129,7 @@ namespace DalneTec.UI.Wpf.ViewModels.ROIFunctions
         {
             return type switch
             {
-                ROIFunctionTypes.WedgeFunction            => new WedgeFunctionSetting(),
+                ROIFunctionTypes.Wedge            => new WedgeFunctionSetting(),
                 ROIFunctionTypes.AnchorBasedRegionTracking => new AnchorBasedRegionTrackingFunctionSetting(),
 
                 _ => throw new NotSupportedException($"Function type {type} is not supported.")

@@ -68,7 +68,7 @@ namespace DalneTec.UI.Wpf.ViewModels.SlagDetection
                 _isAutoTap = value;
                 if (!_isAutoTap)
                 {
-                    if (TapEndCondition == TapEndConditions.Auto)
+                    if (TapEndCondition == TapEndConditions.AutoTap)
                     {
                         TapEndCondition = TapEndConditions.None;
                     }
@@ -77,7 +77,7 @@ namespace DalneTec.UI.Wpf.ViewModels.SlagDetection
                 {
                     if (TapEndCondition == TapEndConditions.None)
                     {
-                        TapEndCondition = TapEndConditions.Auto;
+                        TapEndCondition = TapEndConditions.AutoTap;
                     }
                 }
                 RaisePropertyChanged(nameof(IsAutoTap));
@@ -128,7 +128,7 @@ namespace DalneTec.UI.Wpf.ViewModels.SlagDetection
                 {
                     IsAutoTap = false;
                 }
-                if (_tapEndCondition == TapEndConditions.Auto)
+                if (_tapEndCondition == TapEndConditions.AutoTap)
                 {
                     IsAutoTap = true;
                 }
@@ -420,10 +420,10 @@ namespace DalneTec.UI.Wpf.ViewModels.SlagDetection
         {
             if (TapEndCondition == TapEndConditions.Trigger)
             {
-                if (e.TriggerProcessChangeType == TriggerProcessChangeType.Removed
+                if (e.TriggerProcessChangeType == TriggerProcessChangeType.Remove
                     && e.TriggerProcess.TriggerSettings.Name == TriggerName)
                 {
-                    _slagSettings.DetectionSettings.TapEndCondition = TapEndConditions.Auto;
+                    _slagSettings.DetectionSettings.TapEndCondition = TapEndConditions.AutoTap;
                     _slagSettings.DetectionSettings.TriggerName = string.Empty;
                     _settings.ApplicationSettings.UpdateSetting(
                         new Common.Settings.SimpleConfiguration(SlagSettings.SettingsName, _slagSettings.AsString()));
@@ -436,7 +436,7 @@ namespace DalneTec.UI.Wpf.ViewModels.SlagDetection
 
         private void ShowTapConditions()
         {
-            ShowEndDelay = _tapEndCondition == TapEndConditions.Auto || _tapEndCondition == TapEndConditions.Time;
+            ShowEndDelay = _tapEndCondition == TapEndConditions.AutoTap || _tapEndCondition == TapEndConditions.Time;
             ShowTriggers = _tapEndCondition == TapEndConditions.Trigger;
 
             RaisePropertyChanged(nameof(ShowEndDelay));

@@ -41,7 +41,7 @@ namespace DalneTec.UI.Wpf.ViewModels.SlagDetection
         private void ApplicationSettings_SettingChanged(object sender, Common.SettingChangedEventArgs e)
         {
             _slagSettings = SlagSettings.FromString(ru.ApplicationSettings.GetSetting(_settingsName).Value);
-            if (_dataViewType == DataViewType.Steel || _dataViewType == DataViewType.SteelPlayback)
+            if (_dataViewType == DataViewType.LiveSteel || _dataViewType == DataViewType.PlaybackSteel)
             {
                 TextColor = new System.Windows.Media.SolidColorBrush(_slagSettings.DisplaySettings.SteelColor);
                 if (_slagSettings.DetectionSettings.IsSlagAlarm)
@@ -55,7 +55,7 @@ namespace DalneTec.UI.Wpf.ViewModels.SlagDetection
                     UpdateGaugeAlarms(true, false);
                 }
             }
-            else if (_dataViewType == DataViewType.Slag || _dataViewType == DataViewType.SlagPlayback)
+            else if (_dataViewType == DataViewType.LiveSlag || _dataViewType == DataViewType.PlaybackSlag)
             {
                 TextColor = new System.Windows.Media.SolidColorBrush(_slagSettings.DisplaySettings.SlagColor);
                 if (_slagSettings.DetectionSettings.IsSlagAlarm)
@@ -148,14 +148,14 @@ namespace DalneTec.UI.Wpf.ViewModels.SlagDetection
         {
             switch (_dataViewType)
             {
-                case DataViewType.Steel:
-                case DataViewType.Slag:
+                case DataViewType.LiveSteel:
+                case DataViewType.LiveSlag:
                 case DataViewType.Gauge:
                     _settingsName = SlagSettings.SettingsName;
                     break;
 
-                case DataViewType.SteelPlayback:
-                case DataViewType.SlagPlayback:
+                case DataViewType.PlaybackSteel:
+                case DataViewType.PlaybackSlag:
                 case DataViewType.GaugePlayback:
                     _settingsName = SlagSettings.PlaybackSettingsName;
                     break;
@@ -177,7 +177,7 @@ namespace DalneTec.UI.Wpf.ViewModels.SlagDetection
         public override void UpdateSettings(GaugeSettingsViewModel vm)
         {
             base.UpdateSettings(vm);
-            if (_dataViewType == DataViewType.Steel || _dataViewType == DataViewType.SteelPlayback)
+            if (_dataViewType == DataViewType.LiveSteel || _dataViewType == DataViewType.PlaybackSteel)
             {
                 _slagSettings.DisplaySettings.SteelColor = (TextColor as System.Windows.Media.SolidColorBrush).Color;
                 if (_slagSettings.DetectionSettings.IsSlagAlarm)
@@ -189,7 +189,7 @@ namespace DalneTec.UI.Wpf.ViewModels.SlagDetection
                     _slagSettings.DetectionSettings.AlarmThresholdForSteel = vm.MaxUpperThreshold;
                 }
             }
-            else if (_dataViewType == DataViewType.Slag || _dataViewType == DataViewType.SlagPlayback)
+            else if (_dataViewType == DataViewType.LiveSlag || _dataViewType == DataViewType.PlaybackSlag)
             {
                 _slagSettings.DisplaySettings.SlagColor = (TextColor as System.Windows.Media.SolidColorBrush).Color;
                 if (_slagSettings.DetectionSettings.IsSlagAlarm)
@@ -226,11 +226,11 @@ namespace DalneTec.UI.Wpf.ViewModels.SlagDetection
         void ISlagResultsViewModel.UpdateResults(SlagResults results)
         {
             _alarm = results.AlarmStatus;
-            if (_dataViewType == DataViewType.Steel || _dataViewType == DataViewType.SteelPlayback)
+            if (_dataViewType == DataViewType.LiveSteel || _dataViewType == DataViewType.PlaybackSteel)
             {
                 Value = results.SteelPercentage;
             }
-            else if (_dataViewType == DataViewType.Slag || _dataViewType == DataViewType.SlagPlayback)
+            else if (_dataViewType == DataViewType.LiveSlag || _dataViewType == DataViewType.PlaybackSlag)
             {
                 Value = results.SlagPercentage;
             }

@@ -89,7 +89,7 @@ namespace DalneTec.UI.Wpf.ViewModels.SlagDetection
                 var SavedSettingNames = from x in _settings.SlagUserDefinedConfiguration.SlagUserDefinedSettingsCollection
                                         select x.SettingName;
 
-                SlagSettingsOpenSaveWindowViewModel openSettingsVM = new SlagSettingsOpenSaveWindowViewModel(SlagSettingsWindowMode.Edit, SavedSettingNames);
+                SlagSettingsOpenSaveWindowViewModel openSettingsVM = new SlagSettingsOpenSaveWindowViewModel(SlagSettingsWindowMode.EditSetting, SavedSettingNames);
                 openSettingsVM.ExistingSettingName = SelectedSetting;
 
                 if (OpenSaveSettingsWindow.ShowNewDialog(openSettingsVM) == true)

@@ -56,15 +56,15 @@ namespace DalneTec.UI.Wpf.ViewModels.SlagDetection
             {
                 switch (_windowMode)
                 {
-                    case SlagSettingsWindowMode.Open:
+                    case SlagSettingsWindowMode.FileOpen:
                         {
                             return StringResources.SDSFileSettings_OpenHeader;
                         }
-                    case SlagSettingsWindowMode.Save:
+                    case SlagSettingsWindowMode.FileSave:
                         {
                             return StringResources.SDSFileSettings_SaveHeader;
                         }
-                    case SlagSettingsWindowMode.Edit:
+                    case SlagSettingsWindowMode.EditSetting:
                         {
                             return StringResources.SDSFileSettings_FileEdit;
                         }
@@ -77,9 +77,9 @@ namespace DalneTec.UI.Wpf.ViewModels.SlagDetection
             }
         }
 
-        public bool IsFileOpen => _windowMode == SlagSettingsWindowMode.Open; 
-        public bool IsFileSave => _windowMode == SlagSettingsWindowMode.Save;
-        public bool IsEditSetting => _windowMode == SlagSettingsWindowMode.Edit;
+        public bool IsFileOpen => _windowMode == SlagSettingsWindowMode.FileOpen; 
+        public bool IsFileSave => _windowMode == SlagSettingsWindowMode.FileSave;
+        public bool IsEditSetting => _windowMode == SlagSettingsWindowMode.EditSetting;
 
         public IEnumerable<string> ExistingSettings { get; private set; }
 

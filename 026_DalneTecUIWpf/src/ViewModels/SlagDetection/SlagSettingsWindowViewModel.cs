@@ -426,7 +426,7 @@ namespace DalneTec.UI.Wpf.ViewModels.SlagDetection
             try
             {
                 var userdefinedSettingsNames = ru.SlagUserDefinedConfiguration.SlagUserDefinedSettingsCollection.Select(x => x.SettingName);
-                var openSettingsVM = new SlagSettingsOpenSaveWindowViewModel(Common.Enumerations.SlagSettingsWindowMode.Open, userdefinedSettingsNames);
+                var openSettingsVM = new SlagSettingsOpenSaveWindowViewModel(Common.Enumerations.SlagSettingsWindowMode.FileOpen, userdefinedSettingsNames);
                 var res = OpenSaveSettingsWindow.ShowNewDialog(openSettingsVM);
                 if (res == true)
                 {
@@ -501,7 +501,7 @@ namespace DalneTec.UI.Wpf.ViewModels.SlagDetection
             try
             {
                 var userdefinedSettingsNames = ru.SlagUserDefinedConfiguration.SlagUserDefinedSettingsCollection.Select(x => x.SettingName);
-                var openSettingsVM = new SlagSettingsOpenSaveWindowViewModel(Common.Enumerations.SlagSettingsWindowMode.Save, userdefinedSettingsNames);
+                var openSettingsVM = new SlagSettingsOpenSaveWindowViewModel(Common.Enumerations.SlagSettingsWindowMode.FileSave, userdefinedSettingsNames);
                 var res = OpenSaveSettingsWindow.ShowNewDialog(openSettingsVM);
                 if (res == true)
                 {

@@ -341,7 +341,7 @@ namespace DalneTec.UI.Wpf.ViewModels.SpotPlus
         public bool IsSaveImageEnabled => !ru.ApplicationSettings.IsBasicMode;
 
         //Temperature values
-        private TemperatureUnits _spotTempUnits = TemperatureUnits.Celsius;
+        private TemperatureUnits _spotTempUnits = TemperatureUnits.C;
         private double _spotAmbientC;
         private double _spotTemperatureC;
         private bool _dualDetector;
@@ -425,10 +425,10 @@ namespace DalneTec.UI.Wpf.ViewModels.SpotPlus
             {
                 var temperatureUnits = _spotDevice.GetTemperatureUnits();
                 if (temperatureUnits.ToUpper() == "C")
-                    _spotTempUnits = TemperatureUnits.Celsius;
+                    _spotTempUnits = TemperatureUnits.C;
 
                 if (temperatureUnits.ToUpper() == "F")
-                    _spotTempUnits = TemperatureUnits.Fahrenheit;
+                    _spotTempUnits = TemperatureUnits.F;
             }
 
             _camStream = new SpotPlusCameraStream(_spotDevice);
@@ -559,7 +559,7 @@ namespace DalneTec.UI.Wpf.ViewModels.SpotPlus
             {
                 var ambientTemp = value.GetValue<TimedDouble>();
                 // Device values arrive in the device's current unit and are stored in Celsius.
-                SpotAmbientC = TemperatureConverter.ConvertValue(ambientTemp.Value, _spotTempUnits, TemperatureUnits.Celsius, false);
+                SpotAmbientC = TemperatureConverter.ConvertValue(ambientTemp.Value, _spotTempUnits, TemperatureUnits.C, false);
                 IsAmbientAlarm = ambientTemp.AlarmStatus != Common.Enumerations.AlarmStatus.Normal;
             }
             else if (value.Id == tagIds[SpotThermometerEnumerations.SpotRegisterParam.TempUnits])
@@ -567,12 +567,12 @@ namespace DalneTec.UI.Wpf.ViewModels.SpotPlus
                 var units = value.GetValue<string>();
                 // Any value other than "C" is treated as Fahrenheit.
                 _spotTempUnits =
-                    units == "C" ? TemperatureUnits.Celsius : TemperatureUnits.Fahrenheit;
+                    units == "C" ? TemperatureUnits.C : TemperatureUnits.F;
             }
             else if (value.Id == tagIds[SpotThermometerEnumerations.SpotRegisterParam.TempTarget])
             {
                 var target = value.GetValue<TimedDouble>();
-                SpotTemperatureC = TemperatureConverter.ConvertValue(target.Value, _spotTempUnits, TemperatureUnits.Celsius, false);
+                SpotTemperatureC = TemperatureConverter.ConvertValue(target.Value, _spotTempUnits, TemperatureUnits.C, false);
                 IsTargetAlarm = target.AlarmStatus != Common.Enumerations.AlarmStatus.Normal;
             }
             else if (value.Id == tagIds[SpotThermometerEnumerations.SpotRegisterParam.Mode])
