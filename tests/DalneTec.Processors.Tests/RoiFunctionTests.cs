@@ -1,0 +1,32 @@
+using DalneTec.Common.Enumerations;
+using DalneTec.Common.Settings.ROIFunction;
+using DalneTec.Processors.ROIFunctions;
+using Xunit;
+
+namespace DalneTec.Processors.Tests;
+
+/// <summary>
+/// The anchor and wedge processes a block runs hold WPF-typed ROIs (Point, Rect, Vector), and saving the
+/// function list serializes its known WedgeFunctionSetting (WPF Color): moving or measuring the ROI and
+/// AddFunction/RemoveFunction/ReplaceFunction are followed through the code; building the blocks from settings runs here.
+/// </summary>
+public class RoiFunctionTests
+{
+    private static ROIFunctionBlockSettings Function(ROIFunctionTypes type, FunctionSetting setting) =>
+        new() { Id = Guid.NewGuid(), Name = type.ToString(), DeviceName = "Cam1", FunctionType = type, FunctionSetting = setting };
+
+    [Fact]
+    public void ServiceCreatesTheBlocksOfItsSettingsThroughTheFactoryOfTheirType()
+    {
+        var settings = new TestSettings();
+        var anchor = Function(ROIFunctionTypes.AnchorBasedRegionTracking, new AnchorBasedRegionTrackingFunctionSetting());
+        var wedge = Function(ROIFunctionTypes.Wedge, null);
+        settings.ROIFunctionSettings.Functions.AddRange([anchor, wedge]);
+        using var service = new ROIFunctionService(settings, [new AnchorFunctionFactory()]);
+
+        var block = Assert.IsType<AnchorDetectionFunction>(Assert.Single(service.GetAllFunctions()));
+        Assert.Same(anchor, block.Settings);
+        Assert.Same(block, service.GetFunction(anchor.Id));
+        Assert.Null(service.GetFunction(wedge.Id));
+    }
+}
