@@ -1,6 +1,7 @@
 using DalneTec.Common;
 using DalneTec.Devices.Actuator.Api;
 using DalneTec.DALTATO.Common;
+using IDialogService = DalneTec.DALTATO.Common.IDialogService;
 using DalneTec.UI.Wpf.ViewModels;
 using DalneTec.UI.Wpf.Views;
 using Prism.Commands;

@@ -6,6 +6,7 @@ using DalneTec.Common;
 using DalneTec.Devices.Actuator.Api;
 using DalneTec.Devices.Actuator.UI.Resources;
 using DalneTec.DALTATO.Common;
+using IDialogService = DalneTec.DALTATO.Common.IDialogService;
 using DalneTec.UI.Wpf.ViewModels;
 using Prism.Commands;
 using Prism.Mvvm;
@@ -333,7 +334,7 @@ namespace DalneTec.Devices.Actuator.UI.ViewModels
         }
 
         /// <summary>
-        /// Green by default. For M160 and M100, above 300 is orange and above 800 is red; for R160
+        /// Green by default. For M/R160 and M/R100, above 300 is orange and above 800 is red; for R210
         /// only above 900 turns orange. Other types always stay green.
         /// </summary>
         private void UpdateSpeedBrush()
@@ -342,14 +343,14 @@ namespace DalneTec.Devices.Actuator.UI.ViewModels
 
             switch (_spotType)
             {
-                case SpotDeviceType.M160:
-                case SpotDeviceType.M100:
+                case SpotDeviceType.M_R160:
+                case SpotDeviceType.M_R100:
 
                     if (ScanSpeed > 800) speedBrush = System.Windows.Media.Brushes.Crimson;
 
                     else if (ScanSpeed > 300) speedBrush = System.Windows.Media.Brushes.DarkOrange;
                     break;
-                case SpotDeviceType.R160:
+                case SpotDeviceType.R210:
                     if (ScanSpeed > 900) speedBrush = System.Windows.Media.Brushes.DarkOrange;
                     break;
                 default: break;

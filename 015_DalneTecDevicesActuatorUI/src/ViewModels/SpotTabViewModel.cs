@@ -10,6 +10,7 @@ using DalneTec.Devices.Api;
 using DalneTec.Devices.Api.Level1;
 using DalneTec.Devices.Api.Level2;
 using DalneTec.DALTATO.Common;
+using IDialogService = DalneTec.DALTATO.Common.IDialogService;
 using DalneTec.UI.Wpf.ViewModels;
 using CommonServiceLocator;
 using Prism.Commands;
@@ -353,7 +354,7 @@ namespace DalneTec.Devices.Actuator.UI.ViewModels
             // otherwise the cached instance is reused.
             if (_spotDevice == null || _spotDevice.GetCurrentIPAddress() != SpotIP)
             {
-                var device = _deviceService.FindDeviceByIP(SpotIP);
+                var device = DeviceService.FindDeviceByIP(SpotIP);
 
                 // Anything found at the address that is not a System5 device counts as not found.
                 _spotDevice = device != null && device is System5.Api.System5 ? (System5.Api.System5)device : null;
@@ -369,11 +370,11 @@ namespace DalneTec.Devices.Actuator.UI.ViewModels
                 // ignoring case.
                 if (instrument.Equals("M160", StringComparison.InvariantCultureIgnoreCase) ||
                     instrument.Equals("R160", StringComparison.InvariantCultureIgnoreCase))
-                    MatchDeviceType = SpotDeviceType.Spot160.ToLocalisedString();
+                    MatchDeviceType = SpotDeviceType.M_R160.ToLocalisedString();
 
                 else if (instrument.Equals("M100", StringComparison.InvariantCultureIgnoreCase) ||
                     instrument.Equals("R100", StringComparison.InvariantCultureIgnoreCase))
-                    MatchDeviceType = SpotDeviceType.Spot100.ToLocalisedString();
+                    MatchDeviceType = SpotDeviceType.M_R100.ToLocalisedString();
 
                 else
                     MatchDeviceType = _spotDevice.GetInstrumentType();

@@ -268,8 +268,8 @@ namespace DalneTec.Devices.Camera.UI.ViewModels
             IsFilterBelow = false;
             // The device holds Celsius; the value is converted to the display unit and rounded to
             // a whole number, so 25.6 °C shown in Fahrenheit, 78.08, becomes 78.
-            FilterAbove = (int)Math.Round(TemperatureConverter.ConvertValue(frameIntegration.FilterAbove, TemperatureUnits.Celsius, unit, false));
-            FilterBelow = (int)Math.Round(TemperatureConverter.ConvertValue(frameIntegration.FilterBelow, TemperatureUnits.Celsius, unit, false));
+            FilterAbove = (int)Math.Round(TemperatureConverter.ConvertValue(frameIntegration.FilterAbove, TemperatureUnits.C, unit, false));
+            FilterBelow = (int)Math.Round(TemperatureConverter.ConvertValue(frameIntegration.FilterBelow, TemperatureUnits.C, unit, false));
             IsFilterAbove = frameIntegration.IsFilterAbove;
             IsFilterBelow = frameIntegration.IsFilterBelow;
 
@@ -286,8 +286,8 @@ namespace DalneTec.Devices.Camera.UI.ViewModels
 
             // Image integration
             var integrationSettings = new FrameIntegration(_isImageIntegrationEnabled,
-                _integrationFrames, _isFilterAbove, (int)Math.Round(TemperatureConverter.ConvertValue(_filterAbove, unit, TemperatureUnits.Celsius, false)), _isFilterBelow,
-                (int)Math.Round(TemperatureConverter.ConvertValue(_filterBelow, unit, TemperatureUnits.Celsius, false)));
+                _integrationFrames, _isFilterAbove, (int)Math.Round(TemperatureConverter.ConvertValue(_filterAbove, unit, TemperatureUnits.C, false)), _isFilterBelow,
+                (int)Math.Round(TemperatureConverter.ConvertValue(_filterBelow, unit, TemperatureUnits.C, false)));
             _device.SetFrameIntegrationSettings(integrationSettings);
 
             _device.SaveSettings();

@@ -398,18 +398,18 @@ namespace DalneTec.Devices.Camera.UI.ViewModels
             // with the alarm configs.
             _device.SaveSettings();
 
-            //Updating the DeviceConfiguration object upon writing to device with device's configuration new values.
-            _device.DeviceConfiguration.FrameAlarmConfiguration = alarmConfig;
-            // Only the frame and ambient configs are copied into DeviceConfiguration; the ROC
+            //Updating the camera settings object upon writing to device with device's configuration new values.
+            _device.CameraSettings.FrameAlarmConfiguration = alarmConfig;
+            // Only the frame and ambient configs are copied into the camera settings; the ROC
             // settings are not.
-            _device.DeviceConfiguration.AmbientAlarmConfiguration = rocAlarmConfig;
+            _device.CameraSettings.AmbientAlarmConfiguration = rocAlarmConfig;
 
             //Updating the camera's configuration in the settings file upon writing to device with device's configuration new values
             var settings = CommonServiceLocator.ServiceLocator.Current.GetInstance<SettingsBase>();
             // Assigning the property to itself runs its setter, so the updated device
             // configuration is persisted to the settings file.
             settings.DeviceSettings = settings.DeviceSettings;
-            _device.UpdateTag(CameraUISettings.AlarmConfigsTags);
+            _device.UpdateTag(CameraUISettings.AlarmsTab);
         }
 
         #endregion

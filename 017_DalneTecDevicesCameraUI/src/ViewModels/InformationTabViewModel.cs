@@ -251,14 +251,14 @@ namespace DalneTec.Devices.Camera.UI.ViewModels
             CalibrationLabel2 = _device.GetCalibrationLabel(2);
 
             var unit = _displaySettings.TemperatureUnits;
-            // Kelvin has no degree sign; Celsius, for example, is shown as "° Celsius".
-            TemperatureUnit = unit == TemperatureUnits.Kelvin ? unit.ToString() : "° " + unit.ToString();
+            // Kelvin has no degree sign; Celsius, for example, is shown as "° C".
+            TemperatureUnit = unit == TemperatureUnits.K ? unit.ToString() : "° " + unit.ToString();
 
             // The device reports range and temperature in Celsius; they are converted to the
             // current display unit. The range is read from the device twice, once per bound.
-            TemperatureRangeMin = TemperatureConverter.ConvertValue(_device.GetTemperatureRange()[0], TemperatureUnits.Celsius, unit, false);
-            TemperatureRangeMax = TemperatureConverter.ConvertValue(_device.GetTemperatureRange()[1], TemperatureUnits.Celsius, unit, false);
-            CameraTemperature = TemperatureConverter.ConvertValue(_device.GetCameraTemperature(), TemperatureUnits.Celsius, unit, false);
+            TemperatureRangeMin = TemperatureConverter.ConvertValue(_device.GetTemperatureRange()[0], TemperatureUnits.C, unit, false);
+            TemperatureRangeMax = TemperatureConverter.ConvertValue(_device.GetTemperatureRange()[1], TemperatureUnits.C, unit, false);
+            CameraTemperature = TemperatureConverter.ConvertValue(_device.GetCameraTemperature(), TemperatureUnits.C, unit, false);
             CapturedFrameRate = _device.GetCapturedFrameRate();
             // When no frame is available, this falls back to a zeroed statistics struct, so the
             // processing time shows as 0.

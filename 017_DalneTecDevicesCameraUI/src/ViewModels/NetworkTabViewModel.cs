@@ -165,7 +165,7 @@ namespace DalneTec.Devices.Camera.UI.ViewModels
                 _device.SetIPAddress(IsDHCP, ip, mask);
             }
                 
-            _device.UpdateTag(CameraUISettings.NetworkAndEmailTags);
+            _device.UpdateTag(CameraUISettings.NetworkTab);
         }
         #endregion
     }

@@ -308,7 +308,7 @@ namespace DalneTec.Devices.Camera.UI.ViewModels
             var tu = _displaySettings.TemperatureUnits;
             // In Auto mode the shown background value is the camera's own temperature, not the
             // stored background temperature.
-            if (mode == BackgroundMode.Auto)
+            if (mode == BackgroundMode.AutoWithAmbient)
             {
                 BackgroundTemperature = TemperatureConverter.ConvertValue(_device.GetCameraTemperature(),
                     TemperatureUnits.C, tu); // 1 - Celsius
@@ -340,7 +340,7 @@ namespace DalneTec.Devices.Camera.UI.ViewModels
 
             // Reset first so the profile list is hidden when the current camera lacks the feature.
             IsProfileSelectAvailable = false;
-            if (CameraFeaturesExt.HasFeature(f, CameraFeatureFlags.AppNucProfileSelect))
+            if (CameraFeaturesExt.HasFeature(f, CameraFeatureFlags.OnCameraProfiles))
             {
                 LWIRProfilesList = new List<string>(_device.GetOnCameraProfilesNames());
                 LWIRSelectedProfileIndex = _device.GetActiveOnCameraProfile();
@@ -418,7 +418,7 @@ namespace DalneTec.Devices.Camera.UI.ViewModels
                 tu, TemperatureUnits.C));
             _device.LensCorrectionEnabled = LensCorrectionMode == LensCorrection.On;
 
-            if (CameraFeaturesExt.HasFeature(_device.CameraFeatures, CameraFeatureFlags.AppNucProfileSelect))
+            if (CameraFeaturesExt.HasFeature(_device.CameraFeatures, CameraFeatureFlags.OnCameraProfiles))
             {
                 _device.SetActiveOnCameraProfile(LWIRSelectedProfileIndex);
             }
@@ -532,7 +532,7 @@ namespace DalneTec.Devices.Camera.UI.ViewModels
                 }
 
                 // in case we got disconnected on config change and CNF is enabled, we wait for CNF and reconnect
-                if (disconnected && CameraFeaturesExt.HasFeature(_device.CameraFeatures, CameraFeatureFlags.AppNucProfileSelect))
+                if (disconnected && CameraFeaturesExt.HasFeature(_device.CameraFeatures, CameraFeatureFlags.OnCameraProfiles))
                 {
                     System.Threading.Thread.Sleep(3500);
                     _device.Disconnect();

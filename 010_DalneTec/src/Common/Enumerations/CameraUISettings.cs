@@ -8,5 +8,6 @@ public enum CameraUISettings
     SettingsTab,
     NetworkTab,
     AlarmsTab,
-    AdvancedTab
+    AdvancedTab,
+    None
 }

@@ -140,6 +140,14 @@ namespace DalneTec.Common.Enumerations
 		LWIR = 90,
 		MIRPlus = 91,
 		MIRPlusBroadband = 92,
-		MWIRSFPA = 93
+		MWIRSFPA = 93,
+		Vendor,
+		L_300,
+		DALTATO_320,
+		DALTATO_160,
+		Dex_VGA,
+		Dex_VGA_X16,
+		Dex_II,
+		Dex_III
 	}
 }
