@@ -11,6 +11,14 @@ namespace Telerik.Windows.Data
 
         public void SuspendNotifications() => _suspended = true;
 
+        public void AddRange(IEnumerable<T> items)
+        {
+            foreach (T item in items)
+            {
+                Add(item);
+            }
+        }
+
         public void ResumeNotifications()
         {
             _suspended = false;

@@ -4,6 +4,7 @@ using System;
 using System.Globalization;
 using System.Windows.Data;
 using CommonServiceLocator;
+using DalneTec.Common;
 using DalneTec.Common.Enumerations;
 using DalneTec.Common.Resources;
 using DalneTec.Common.Settings;

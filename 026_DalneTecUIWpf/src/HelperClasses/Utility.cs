@@ -27,12 +27,12 @@ public static class Utility
     ];
 
     // Type checking methods
-    public static bool IsFloat(Type type) => _floatTypes.Contains(type);
+    public static bool IsFloat(this Type type) => _floatTypes.Contains(type);
     /// <summary>
     /// Only exact types match, so nullable numbers, enums and char count as neither. TimedDouble
     /// counts as a float.
     /// </summary>
-    public static bool IsInteger(Type type) => _integerTypes.Contains(type);
+    public static bool IsInteger(this Type type) => _integerTypes.Contains(type);
 
     /// <summary>
     /// Returns the zero-based position of the first match in enumeration order, or -1 when nothing

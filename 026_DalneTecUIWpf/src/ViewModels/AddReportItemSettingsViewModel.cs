@@ -80,7 +80,7 @@ namespace DalneTec.UI.Wpf.ViewModels
         {
             _orientations = new List<string>();
             // The list order sets the default, so LandScape is chosen for a new item.
-            _orientations.Add(Orientation.LandScape.ToString());
+            _orientations.Add(Orientation.Landscape.ToString());
             _orientations.Add(Orientation.Portrait.ToString());
         }
 
@@ -242,9 +242,9 @@ namespace DalneTec.UI.Wpf.ViewModels
             _reportItemSettings.ViewId = _selectedView.ViewId;
             _reportItemSettings.Note = Note;
             // Any text other than the LandScape name, including null, is stored as Portrait.
-            if (SelectedOrientation == ((Orientation)Orientation.LandScape).ToString())
+            if (SelectedOrientation == ((Orientation)Orientation.Landscape).ToString())
             {
-                _reportItemSettings.Orientation = Orientation.LandScape;
+                _reportItemSettings.Orientation = Orientation.Landscape;
             }
             else
             {

@@ -254,10 +254,10 @@ namespace DalneTec.UI.Wpf.ViewModels
                 // Falls back to Celsius when no display settings exist. Kelvin is shown without
                 // the degree sign, so a Celsius setting gives "°Celsius" and Kelvin gives
                 // "Kelvin".
-                var units = ru.DisplaySettings?.TemperatureUnits ?? TemperatureUnits.Celsius;
+                var units = ru.DisplaySettings?.TemperatureUnits ?? TemperatureUnits.C;
                 switch (units)
                 {
-                    case TemperatureUnits.Kelvin:
+                    case TemperatureUnits.K:
                         return $"{units}";
                     default:
                         return $"°{units}";
@@ -537,10 +537,10 @@ namespace DalneTec.UI.Wpf.ViewModels
         {
             // Edits keep the row in place; its values refresh from the next frame's ROI metadata,
             // so only additions and deletions change the rows.
-            if (e.RoiChangeType == RoiChangeType.Edited)
+            if (e.RoiChangeType == RoiChangeType.Change)
                 return;
 
-            if (e.RoiChangeType == RoiChangeType.Added)
+            if (e.RoiChangeType == RoiChangeType.Add)
             {
                 // Rows are changed under the same lock as the timer update and export, so neither
                 // iterates the collection while it is being modified.
@@ -549,7 +549,7 @@ namespace DalneTec.UI.Wpf.ViewModels
                     RoiVideoAnalysisItems.Add(new RoiVideoAnalysisItem(e.Roi));
                 }
             }
-            else if (e.RoiChangeType == RoiChangeType.Deleted)
+            else if (e.RoiChangeType == RoiChangeType.Remove)
             {
                 lock (_lockObjForAnalysis)
                 {

@@ -9,6 +9,7 @@ namespace DalneTec.UI.Wpf.ViewModels
     using DalneTec.UI.Wpf.Resources;
     using Microsoft.Win32;
     using Prism.Commands;
+    using DelegateCommand = Prism.Commands.DelegateCommand;
     using System;
     using System.Collections.Generic;
     using System.Collections.ObjectModel;
@@ -68,7 +69,7 @@ namespace DalneTec.UI.Wpf.ViewModels
             // Computed once per view model; license changes are re-read per add, but the allowed
             // device types are not.
             _availableDevices = this.GetAvailableDevices();
-            ProductCode = RunningEnvironmentSettings.ProductCode;
+            ProductCode = ru.ProductCode;
 
             // Must run before any edit so the snapshot reflects the configuration before this view
             // model touches it.
@@ -277,7 +278,7 @@ namespace DalneTec.UI.Wpf.ViewModels
             }
         }
 
-        public bool CheckUserRole() => RunningEnvironmentSettings.CurrentUser == UserRole.Administrator;
+        public bool CheckUserRole() => ru.CurrentUser == UserRole.Administrator;
 
         private void Device_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
@@ -358,7 +359,7 @@ namespace DalneTec.UI.Wpf.ViewModels
             {
                 this.IsBrowsing = true;
                 // While awaiting, IsBrowsing stays true; on failure it is never reset to false.
-                this.DiscoveredDevices = await _deviceService.DiscoverDevices([.. RunningEnvironmentSettings.SupportedDevices]);
+                this.DiscoveredDevices = await _deviceService.DiscoverDevices([.. ru.SupportedDevices]);
                 this.IsBrowsing = false;
             }
             catch (Exception ex)
@@ -373,7 +374,7 @@ namespace DalneTec.UI.Wpf.ViewModels
         /// <returns>The list of available devices.</returns>
         private List<SupportedDevice> GetAvailableDevices()
         {
-            var supportedDevices = RunningEnvironmentSettings.SupportedDevices;
+            var supportedDevices = ru.SupportedDevices;
 
             // The generic STD camera is excluded
             var allDevices = _deviceService.AvailableDevices.Where(x => x.DeviceIdentity != Cameras.STD.ToString());
@@ -423,14 +424,14 @@ namespace DalneTec.UI.Wpf.ViewModels
                 // Uses the machine key plus the license key; any InvalidLicenseException falls
                 // back to the configured device number, while other exceptions propagate to the
                 // caller.
-                var productInfo = unpacker.Unpack(RunningEnvironmentSettings.MachineSettings.MachineKey,
-                                                  RunningEnvironmentSettings.LicenseSettings.LicenseKey);
+                var productInfo = unpacker.Unpack(ru.MachineSettings.MachineKey,
+                                                  ru.LicenseSettings.LicenseKey);
                 _deviceCount = productInfo.DeviceCount;
             }
             catch (InvalidLicenseException)
             {
                 // If invalid in any way, fall back to the configured number of devices
-                _deviceCount = RunningEnvironmentSettings.NumberOfDevices;
+                _deviceCount = ru.NumberOfDevices;
             }
         }
 

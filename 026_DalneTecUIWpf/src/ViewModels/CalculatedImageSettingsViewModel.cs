@@ -2,6 +2,7 @@ using DalneTec.Common.Enumerations;
 using DalneTec.Devices.Api;
 using DalneTec.UI.Wpf.DisplaySettings;
 using Prism.Commands;
+using DelegateCommand = Prism.Commands.DelegateCommand;
 using Prism.Events;
 using Resources = DalneTec.UI.Wpf.Resources;
 
@@ -134,7 +135,7 @@ public class CalculatedImageSettingsViewModel : MessageViewModel
         if (dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
         {
             var selectedPath = dialog.FileName;
-            var settingPath = RunningEnvironmentSettings.DataManagementSettings.ReferenceImagePath;
+            var settingPath = ru.DataManagementSettings.ReferenceImagePath;
 
             // Choosing the configured default reference file is refused, and the previous path is
             // kept.
@@ -155,7 +156,7 @@ public class CalculatedImageSettingsViewModel : MessageViewModel
         // Unsupported operations keep the dialog open and show a message instead of closing.
         if (this.IsOperationSupported(_selectedImageOperationType))
         {
-            this.OnCloseRequest(result: true);
+            this.OnCloseRequest(dialogResult: true);
         }
     }
 
@@ -173,7 +174,7 @@ public class CalculatedImageSettingsViewModel : MessageViewModel
 
     private void OnCancel()
     {
-        this.OnCloseRequest(result: false);
+        this.OnCloseRequest(dialogResult: false);
     }
 
     public CalculatedImageSettings ReadAsSettings()

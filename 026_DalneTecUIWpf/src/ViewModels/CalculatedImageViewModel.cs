@@ -322,7 +322,7 @@ namespace DalneTec.UI.Wpf.ViewModels
         {
             switch (e.RoiChangeType)
             {
-                case RoiChangeType.Update:
+                case RoiChangeType.Change:
                     RoiGraphSource.UpdateRoi(e.Roi);
                     break;
 
@@ -365,11 +365,11 @@ namespace DalneTec.UI.Wpf.ViewModels
 
             switch (e.DeviceChangeType)
             {
-                case DeviceChangeType.Update:
+                case DeviceChangeType.Change:
                     UpdateDevice(e.DeviceConfiguration.DeviceName);
                     break;
 
-                case DeviceChangeType.Delete:
+                case DeviceChangeType.Remove:
                     StopRecording();
                     break;
 
@@ -442,7 +442,7 @@ namespace DalneTec.UI.Wpf.ViewModels
         {
             // The flag picks the operand order of the operation: true gives live minus reference,
             // false reference minus live.
-            ImageOperandOrder imageOperandOrder = isLiveMinusReference ? ImageOperandOrder.LiveMinusReference : ImageOperandOrder.ReferenceMinusLive;
+            ImageOperandOrder imageOperandOrder = isLiveMinusReference ? ImageOperandOrder.LiveFrameMinusReference : ImageOperandOrder.ReferenceFrameMinusLive;
             _imageOperationManager.SetOperation(referenceImagePath, operationType, imageOperandOrder);
         }
 

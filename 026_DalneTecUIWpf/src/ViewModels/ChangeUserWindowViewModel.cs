@@ -74,7 +74,7 @@ namespace DalneTec.UI.Wpf.ViewModels
         /// </summary>
         public bool CheckforErrors()
         {
-            if (SelectedUser == UserRole.Operator)
+            if (SelectedUser == UserRole.Guest)
             {
                 ErrorMsg = string.Empty;
                 IsError = false;
@@ -86,7 +86,7 @@ namespace DalneTec.UI.Wpf.ViewModels
                 IsError = false;
                 return IsError;
             }
-            else if (SelectedUser == UserRole.ServiceTechnician && ru.CurrentUser == UserRole.ServiceTechnician)
+            else if (SelectedUser == UserRole.Administrator && ru.CurrentUser == UserRole.Administrator)
             {
                 ErrorMsg = string.Empty;
                 IsError = false;
@@ -117,9 +117,9 @@ namespace DalneTec.UI.Wpf.ViewModels
             // The list pairs each role with its localised name for display, in the order Operator,
             // Supervisor, ServiceTechnician.
             AvailableRoles = new List<System.Tuple<UserRole, string>>();
-            AvailableRoles.Add(new System.Tuple<UserRole, string>(UserRole.Operator, UserRole.Operator.ToLocalisedString()));
+            AvailableRoles.Add(new System.Tuple<UserRole, string>(UserRole.Guest, UserRole.Guest.ToLocalisedString()));
             AvailableRoles.Add(new System.Tuple<UserRole, string>(UserRole.Supervisor, UserRole.Supervisor.ToLocalisedString()));
-            AvailableRoles.Add(new System.Tuple<UserRole, string>(UserRole.ServiceTechnician, UserRole.ServiceTechnician.ToLocalisedString()));
+            AvailableRoles.Add(new System.Tuple<UserRole, string>(UserRole.Administrator, UserRole.Administrator.ToLocalisedString()));
         }
         #endregion
     }

@@ -454,7 +454,7 @@ namespace DalneTec.UI.Wpf.ViewModels
             string[] header, data;
 
             Dictionary<int, TagId> tagIdByIndex = new Dictionary<int, TagId>();
-            TagDataContext dataContext = TagDataContext.Celsius;
+            TagDataContext dataContext = TagDataContext.TemperatureC;
             DateTime start = DateTime.Now;
             DateTime end = DateTime.Now;
             try
@@ -511,15 +511,15 @@ namespace DalneTec.UI.Wpf.ViewModels
                         // Any unit value other than "C" or "F" is treated as Kelvin.
                         if (row[i] == "C")
                         {
-                            dataContext = TagDataContext.Celsius;
+                            dataContext = TagDataContext.TemperatureC;
                         }
                         else if (row[i] == "F")
                         {
-                            dataContext = TagDataContext.Fahrenheit;
+                            dataContext = TagDataContext.TemperatureF;
                         }
                         else
                         {
-                            dataContext = TagDataContext.Kelvin;
+                            dataContext = TagDataContext.TemperatureK;
                         }
                     }
                 }
@@ -558,9 +558,9 @@ namespace DalneTec.UI.Wpf.ViewModels
                             // A value that cannot be parsed is stored as 0, with no error.
                             double.TryParse(data[j], out value);
                             var timedValue = new TimedDouble(value, dateTime);
-                            TagsById[tagId].Enqueue(new Tag(tagId, "", typeof(TimedDouble), timedValue, new TimedDouble(0), new TimedDouble(2000), TagState.Enabled, TagAccess.ReadOnly, TagUserLevel.None, TagStatus.Ok, isRemote: false, isVisible: false, isValid: true, dataContext, isNetwork: false, isFromPlugin: false));
-                            LoggingTagsById[tagId].Enqueue(new Tag(tagId, "", typeof(TimedDouble), timedValue, new TimedDouble(0), new TimedDouble(2000), TagState.Enabled, TagAccess.ReadOnly, TagUserLevel.None, TagStatus.Ok, isRemote: false, isVisible: false, isValid: true, dataContext, isNetwork: false, isFromPlugin: false));
-                            LoggingTagsByDateTime[dateTime].Enqueue(new Tag(tagId, "", typeof(TimedDouble), timedValue, new TimedDouble(0), new TimedDouble(2000), TagState.Enabled, TagAccess.ReadOnly, TagUserLevel.None, TagStatus.Ok, isRemote: false, isVisible: false, isValid: true, dataContext, isNetwork: false, isFromPlugin: false));
+                            TagsById[tagId].Enqueue(new Tag(tagId, "", typeof(TimedDouble), timedValue, new TimedDouble(0), new TimedDouble(2000), TagState.Good, TagAccess.Read, TagUserLevel.None, TagStatus.Good, isRemote: false, isVisible: false, isValid: true, dataContext, isNetwork: false, isFromPlugin: false));
+                            LoggingTagsById[tagId].Enqueue(new Tag(tagId, "", typeof(TimedDouble), timedValue, new TimedDouble(0), new TimedDouble(2000), TagState.Good, TagAccess.Read, TagUserLevel.None, TagStatus.Good, isRemote: false, isVisible: false, isValid: true, dataContext, isNetwork: false, isFromPlugin: false));
+                            LoggingTagsByDateTime[dateTime].Enqueue(new Tag(tagId, "", typeof(TimedDouble), timedValue, new TimedDouble(0), new TimedDouble(2000), TagState.Good, TagAccess.Read, TagUserLevel.None, TagStatus.Good, isRemote: false, isVisible: false, isValid: true, dataContext, isNetwork: false, isFromPlugin: false));
                         }
                     }
                 }

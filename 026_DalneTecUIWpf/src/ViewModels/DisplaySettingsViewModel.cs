@@ -66,9 +66,9 @@ namespace DalneTec.UI.Wpf.ViewModels
 
             List<Tuple<string, TemperatureUnits>> temperatureUnits = new List<Tuple<string, TemperatureUnits>>(3)
             {
-                new Tuple<string, TemperatureUnits>(TemperatureUnits.Celsius.ToLocalisedString(), TemperatureUnits.Celsius),
-                new Tuple<string, TemperatureUnits>(TemperatureUnits.Fahrenheit.ToLocalisedString(), TemperatureUnits.Fahrenheit),
-                new Tuple<string, TemperatureUnits>(TemperatureUnits.Kelvin.ToLocalisedString(), TemperatureUnits.Kelvin)
+                new Tuple<string, TemperatureUnits>(TemperatureUnits.C.ToLocalisedString(), TemperatureUnits.C),
+                new Tuple<string, TemperatureUnits>(TemperatureUnits.F.ToLocalisedString(), TemperatureUnits.F),
+                new Tuple<string, TemperatureUnits>(TemperatureUnits.K.ToLocalisedString(), TemperatureUnits.K)
             };
 
             SupportedTemperatureUnits = temperatureUnits;
@@ -76,7 +76,7 @@ namespace DalneTec.UI.Wpf.ViewModels
 
             List<Tuple<string, DistanceUnits>> distanceUnits = new List<Tuple<string, DistanceUnits>>(3)
             {
-                new Tuple<string, DistanceUnits>(DistanceUnits.Meters.ToLocalisedString(false), DistanceUnits.Meters),
+                new Tuple<string, DistanceUnits>(DistanceUnits.Metres.ToLocalisedString(false), DistanceUnits.Metres),
                 new Tuple<string, DistanceUnits>(DistanceUnits.Feet.ToLocalisedString(false), DistanceUnits.Feet),
                 new Tuple<string, DistanceUnits>(DistanceUnits.Kilometers.ToLocalisedString(false), DistanceUnits.Kilometers)
             };

@@ -91,10 +91,10 @@ public class ExportWizardLocationPageViewModel : MessageViewModel
         switch (param)
         {
             case "SingleFile":
-                _outputStructure = DataExportOutputStructure.SingleFile;
+                _outputStructure = DataExportOutputStructure.Single;
                 break;
             case "MultipleFiles":
-                _outputStructure = DataExportOutputStructure.MultipleFile;
+                _outputStructure = DataExportOutputStructure.Multiple;
                 break;
         }
     }

@@ -397,7 +397,7 @@ namespace DalneTec.UI.Wpf.ViewModels
         {
             try
             {
-                if (e.RoiChangeType == RoiChangeType.Rename)
+                if (e.RoiChangeType == RoiChangeType.Change)
                 {
                     var roiSelection = _histogramRois.FirstOrDefault(x => x.Id == e.Roi.Id);
                     if (roiSelection != null && roiSelection.DisplayName != e.Roi.DisplayName)
@@ -573,9 +573,9 @@ namespace DalneTec.UI.Wpf.ViewModels
 
                 // Initialize the user defined scale values from the user settings
                 scaleMinDispUnits = (int)TemperatureConverter.ConvertValue((double)_activeRoi.MetaData.MinTempC,
-                                                                TemperatureUnits.Celsius, tempUnits);
+                                                                TemperatureUnits.C, tempUnits);
                 scaleMaxDispUnits = (int)TemperatureConverter.ConvertValue((double)_activeRoi.MetaData.MaxTempC,
-                                                                TemperatureUnits.Celsius, tempUnits);
+                                                                TemperatureUnits.C, tempUnits);
                 // k is the first deciKelvin bucket shown on the chart. With AutoScaleX off, it and
                 // maxBucket come from the user's HistogramMin and HistogramMax in Celsius instead
                 // of the ROI metadata.
@@ -585,9 +585,9 @@ namespace DalneTec.UI.Wpf.ViewModels
                 if (!_histogramDisplaySettings.AutoScaleX)
                 {
                     scaleMinDispUnits = (int)TemperatureConverter.ConvertValue((double)_histogramDisplaySettings.HistogramMin,
-                                                                                TemperatureUnits.Celsius, tempUnits);
+                                                                                TemperatureUnits.C, tempUnits);
                     scaleMaxDispUnits = (int)TemperatureConverter.ConvertValue((double)_histogramDisplaySettings.HistogramMax,
-                                                                                TemperatureUnits.Celsius, tempUnits);
+                                                                                TemperatureUnits.C, tempUnits);
                     k = TemperatureConverter.ConvertCelsiusToDeciKelvin(_histogramDisplaySettings.HistogramMin);
                     maxBucket = TemperatureConverter.ConvertCelsiusToDeciKelvin(_histogramDisplaySettings.HistogramMax);
                 }
@@ -765,10 +765,10 @@ namespace DalneTec.UI.Wpf.ViewModels
         {
 
             int minValue = (int)TemperatureConverter.ConvertValue(_histogramDisplaySettings.HistogramMin,
-                                                                    TemperatureUnits.Celsius,
+                                                                    TemperatureUnits.C,
                                                                     ru.DisplaySettings.TemperatureUnits);
             int maxValue = (int)TemperatureConverter.ConvertValue(_histogramDisplaySettings.HistogramMax,
-                                                                    TemperatureUnits.Celsius,
+                                                                    TemperatureUnits.C,
                                                                     ru.DisplaySettings.TemperatureUnits);
 
             XAxisRange.SetMinMax(minValue, maxValue);

@@ -172,7 +172,7 @@ public class LayoutConfigurationWizardViewModel : MessageViewModel
         }
 
         // Only an admin's new admin password is checked against its confirmation.
-        if (User == UserRole.Admin && !string.IsNullOrWhiteSpace(_passwordManagementControlVM.NewAdminPassword) &&
+        if (User == UserRole.Administrator && !string.IsNullOrWhiteSpace(_passwordManagementControlVM.NewAdminPassword) &&
             _passwordManagementControlVM.NewAdminPassword != _passwordManagementControlVM.ConfirmAdminPassword)
         {
             _passwordManagementControlVM.UserPageErrorMsg = StringResources.Error_AdminMismatchPassword;
@@ -182,7 +182,7 @@ public class LayoutConfigurationWizardViewModel : MessageViewModel
 
         // Admin and super users both have their new super password checked against its
         // confirmation.
-        if ((User == UserRole.Admin || User == UserRole.Super) &&
+        if ((User == UserRole.Administrator || User == UserRole.Supervisor) &&
             !string.IsNullOrWhiteSpace(_passwordManagementControlVM.NewSuperPassword) &&
             _passwordManagementControlVM.NewSuperPassword != _passwordManagementControlVM.ConfirmSuperPassword)
         {
@@ -225,11 +225,11 @@ public class LayoutConfigurationWizardViewModel : MessageViewModel
         try
         {
             if (!string.IsNullOrWhiteSpace(_passwordManagementControlVM.NewSuperPassword))
-                ru.UserSettings.SetPassword(UserRole.Super, _passwordManagementControlVM.CurrentPassword,
+                ru.UserSettings.SetPassword(UserRole.Supervisor, _passwordManagementControlVM.CurrentPassword,
                     _passwordManagementControlVM.NewSuperPassword);
 
             if (!string.IsNullOrWhiteSpace(_passwordManagementControlVM.NewAdminPassword))
-                ru.UserSettings.SetPassword(UserRole.Admin, _passwordManagementControlVM.CurrentPassword,
+                ru.UserSettings.SetPassword(UserRole.Administrator, _passwordManagementControlVM.CurrentPassword,
                     _passwordManagementControlVM.NewAdminPassword);
 
             // Force update of any listeners

@@ -6,6 +6,8 @@ using System.Windows.Input;
 using Prism.Commands;
 
 using DalneTec.Common;
+using DalneTec.Common.Licensing;
+using Licensing = DalneTec.Common.Licensing;
 
 namespace DalneTec.UI.Wpf.ViewModels
 {
@@ -187,7 +189,7 @@ namespace DalneTec.UI.Wpf.ViewModels
         /// Builds a comma-separated extension list, e.g. special number 7 plus ITP features gives
         /// "ZT7," followed by the feature flag names.
         /// </summary>
-        private string ReadExtensions( Common.Licensing.LicenseInfo licenseInfo )
+        private string ReadExtensions( Licensing.LicenseInfo licenseInfo )
         {
             var extensionsBuilder = new StringBuilder();
 

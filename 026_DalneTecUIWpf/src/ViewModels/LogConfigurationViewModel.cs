@@ -26,8 +26,8 @@ namespace DalneTec.UI.Wpf.ViewModels
             _dataLogService = ServiceLocator.Current.GetInstance<DataLogService>();
 
             AddContinuousLoggingCommand = new DelegateCommand( () => AddLogGroup( LogType.Continuous ) );
-            AddTriggerLoggingCommand = new DelegateCommand( () => AddLogGroup( LogType.Trigger ) );
-            AddAlarmLoggingCommand = new DelegateCommand( () => AddLogGroup( LogType.Alarm ) );
+            AddTriggerLoggingCommand = new DelegateCommand( () => AddLogGroup( LogType.Triggered ) );
+            AddAlarmLoggingCommand = new DelegateCommand( () => AddLogGroup( LogType.Alarmed ) );
             PlayAllLogGroupsCommand = new DelegateCommand( PlayAllLogGroups );
             PauseAllLogGroupsCommand = new DelegateCommand( PauseAllLogGroups );
 
@@ -236,13 +236,13 @@ namespace DalneTec.UI.Wpf.ViewModels
 
                     break;
 
-                case LogType.Alarm:
+                case LogType.Alarmed:
                     stringBuilder.AppendLine( Resources.StringResources.VideoRecordingSettings_AlarmLogging );
                     var description = settings.IsAlarmLoggingOnly ? Resources.StringResources.VideoRecordingSettings_LoggingAlarms : Resources.StringResources.VideoRecordingSettings_LoggingAlarmsWarnings;
                     stringBuilder.AppendLine( string.Format( description, settings.TimeSpanFrequency.AsFriendlyString() ) );
                     break;
 
-                case LogType.Trigger:
+                case LogType.Triggered:
                     TriggerSettings? triggerSettings = null;
                     if( _logProcess is TriggerLogProcess triggerProcess )
                     {

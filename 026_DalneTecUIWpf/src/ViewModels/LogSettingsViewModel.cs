@@ -75,13 +75,13 @@ namespace DalneTec.UI.Wpf.ViewModels
             _logType = logType;
             switch (_logType)
             {
-                case LogType.TriggeredLog:
+                case LogType.Triggered:
                     _header = StringResources.TriggerLoggingConfiguration;
                     break;
-                case LogType.AlarmedLog:
+                case LogType.Alarmed:
                     _header = StringResources.AlarmLoggingConfiguration;
                     break;
-                case LogType.ContinuousLog:
+                case LogType.Continuous:
                 default:
                     _header = StringResources.ContinuousLoggingConfiguration;
                     break;
@@ -95,13 +95,13 @@ namespace DalneTec.UI.Wpf.ViewModels
             LoadFileFormats();
             if (ru.DataManagementSettings.UseDatabase)
             {
-                LogStorageSelected = LogStorageType.Database;
+                LogStorageSelected = LogStorageType.DatabaseStorage;
             }
             else
             {
-                LogStorageSelected = LogStorageType.File;
+                LogStorageSelected = LogStorageType.FileStorage;
             }
-            if (logType == LogType.TriggeredLog)
+            if (logType == LogType.Triggered)
             {
                 LoadTriggers();
             }
@@ -132,7 +132,7 @@ namespace DalneTec.UI.Wpf.ViewModels
 
             // Location and format are restored only for file storage. Database settings keep the
             // CSV default and a null location.
-            if (settings.LogStorageConfiguration.LogStorage == LogStorageType.File)
+            if (settings.LogStorageConfiguration.LogStorage == LogStorageType.FileStorage)
             {
                 SelectedFileFormat = settings.LogStorageConfiguration.FileType;
                 FileStorageLocation = settings.LogStorageConfiguration.FilePath;
@@ -357,7 +357,7 @@ namespace DalneTec.UI.Wpf.ViewModels
         {
             get
             {
-                return _logType == LogType.TriggeredLog;
+                return _logType == LogType.Triggered;
             }
         }
 
@@ -365,7 +365,7 @@ namespace DalneTec.UI.Wpf.ViewModels
         {
             get
             {
-                return _logType == LogType.ContinuousLog;
+                return _logType == LogType.Continuous;
             }
         }
 
@@ -373,7 +373,7 @@ namespace DalneTec.UI.Wpf.ViewModels
         {
             get
             {
-                return (_logType == LogType.ContinuousLog || _logType == LogType.TriggeredLog);
+                return (_logType == LogType.Continuous || _logType == LogType.Triggered);
             }
         }
 
@@ -381,7 +381,7 @@ namespace DalneTec.UI.Wpf.ViewModels
         {
             get
             {
-                return (_logType == LogType.ContinuousLog || _logType == LogType.TriggeredLog);
+                return (_logType == LogType.Continuous || _logType == LogType.Triggered);
             }
         }
 
@@ -389,7 +389,7 @@ namespace DalneTec.UI.Wpf.ViewModels
         {
             get
             {
-                return _logType == LogType.AlarmedLog;
+                return _logType == LogType.Alarmed;
             }
         }
 
@@ -490,12 +490,12 @@ namespace DalneTec.UI.Wpf.ViewModels
         /// </summary>
         private bool ValidateFields()
         {
-            if (_logType != LogType.AlarmedLog && TagsToLog.Count == 0)
+            if (_logType != LogType.Alarmed && TagsToLog.Count == 0)
             {
                 ErrorMessage = StringResources.TagSelection_Title;
                 return true;
             }
-            if ((_logType == LogType.TriggeredLog) && String.IsNullOrEmpty(TriggerName))
+            if ((_logType == LogType.Triggered) && String.IsNullOrEmpty(TriggerName))
             {
                 ErrorMessage = StringResources.VideoRecordingSettings_SelectATrigger;
                 return true;
@@ -505,7 +505,7 @@ namespace DalneTec.UI.Wpf.ViewModels
                 ErrorMessage = StringResources.EnterValidFrequency;
                 return true;
             }
-            if (LogStorageSelected == LogStorageType.File)
+            if (LogStorageSelected == LogStorageType.FileStorage)
             {
                 if (string.IsNullOrEmpty(FileStorageLocation))
                 {
@@ -545,17 +545,17 @@ namespace DalneTec.UI.Wpf.ViewModels
         {
             switch (_logType)
             {
-                case LogType.ContinuousLog:
+                case LogType.Continuous:
                     return LogSettings.CreateContinuousLogSettings(DeviceName, ContinuousStartTime,
                         ContinuousStopTime, TimeSpanFrequency, TagsToLog, LogStorageConfiguration, IsIncludeTagValueInFileName,
                         SelectedTagName);
 
-                case LogType.TriggeredLog:
+                case LogType.Triggered:
                     return LogSettings.CreateTriggeredLogSettings(DeviceName,
                         TriggerName, TimeSpanFrequency, TagsToLog, LogStorageConfiguration, IsIncludeTagValueInFileName,
                         SelectedTagName);
 
-                case LogType.AlarmedLog:
+                case LogType.Alarmed:
                     return LogSettings.CreateAlarmedLogSettings(TimeSpanFrequency,
                         IsAlarmLoggingOnly, LogStorageConfiguration, IsIncludeTagValueInFileName,
                         SelectedTagName);

@@ -44,28 +44,28 @@ namespace DalneTec.UI.Wpf.ViewModels.AssetMonitor
 					case AlarmTemperatureTypeId.Ambient:
 						return StringResources.AssetMonitor_AlarmTypeAmbient;
 
-					case AlarmTemperatureTypeId.Min:
+					case AlarmTemperatureTypeId.Minimum:
 						return StringResources.AssetMonitor_AlarmTypeMin;
 
 					case AlarmTemperatureTypeId.Mean:
 						return StringResources.AssetMonitor_AlarmTypeMean;
 
-					case AlarmTemperatureTypeId.Max:
+					case AlarmTemperatureTypeId.Maximum:
 						return StringResources.AssetMonitor_AlarmTypeMax;
 
-					case AlarmTemperatureTypeId.Roc:
+					case AlarmTemperatureTypeId.RateOfChange:
 						return StringResources.AssetMonitor_AlarmTypeRoc;
 
-					case AlarmTemperatureTypeId.SystemError:
+					case AlarmTemperatureTypeId.SystemErrorState:
 						return StringResources.AssetMonitor_AlarmTypeSystemError;
 
 					case AlarmTemperatureTypeId.SystemWarning:
 						return StringResources.AssetMonitor_AlarmTypeSystemWarning;
 
-					case AlarmTemperatureTypeId.CameraCount:
+					case AlarmTemperatureTypeId.NumberOfCamerasAlarm:
 						return StringResources.AssetMonitor_AlarmTypeCameraCount;
 
-					case AlarmTemperatureTypeId.GroupError:
+					case AlarmTemperatureTypeId.GroupErrorState:
 						return StringResources.AssetMonitor_AlarmTypeGroupError;
 
 					case AlarmTemperatureTypeId.GroupWarning:

@@ -6,6 +6,7 @@ using CommonServiceLocator;
 
 using Prism.Commands;
 using Prism.Events;
+using static DalneTec.UI.Wpf.ViewModels.AssetMonitor.Events;
 using Prism.Mvvm;
 
 using DalneTec.Database.AssetMonitor.Model;
@@ -57,28 +58,28 @@ namespace DalneTec.UI.Wpf.ViewModels.AssetMonitor
 					case AlarmTemperatureTypeId.Ambient:
 						return StringResources.AssetMonitor_AlarmTypeAmbient;
 
-					case AlarmTemperatureTypeId.Min:
+					case AlarmTemperatureTypeId.Minimum:
 						return StringResources.AssetMonitor_AlarmTypeMin;
 
 					case AlarmTemperatureTypeId.Mean:
 						return StringResources.AssetMonitor_AlarmTypeMean;
 
-					case AlarmTemperatureTypeId.Max:
+					case AlarmTemperatureTypeId.Maximum:
 						return StringResources.AssetMonitor_AlarmTypeMax;
 
-					case AlarmTemperatureTypeId.Roc:
+					case AlarmTemperatureTypeId.RateOfChange:
 						return StringResources.AssetMonitor_AlarmTypeRoc;
 
-					case AlarmTemperatureTypeId.SystemError:
+					case AlarmTemperatureTypeId.SystemErrorState:
 						return StringResources.AssetMonitor_AlarmTypeSystemError;
 
 					case AlarmTemperatureTypeId.SystemWarning:
 						return StringResources.AssetMonitor_AlarmTypeSystemWarning;
 
-					case AlarmTemperatureTypeId.CameraCount:
+					case AlarmTemperatureTypeId.NumberOfCamerasAlarm:
 						return StringResources.AssetMonitor_AlarmTypeCameraCount;
 
-					case AlarmTemperatureTypeId.GroupError:
+					case AlarmTemperatureTypeId.GroupErrorState:
 						return StringResources.AssetMonitor_AlarmTypeGroupError;
 
 					case AlarmTemperatureTypeId.GroupWarning:
@@ -100,10 +101,10 @@ namespace DalneTec.UI.Wpf.ViewModels.AssetMonitor
 						case AlarmLevelId.LowAlarm:
 							return StringResources.AssetMonitor_AlarmConfigLowAlarmTitle;
 
-						case AlarmLevelId.LowWarn:
+						case AlarmLevelId.LowWarning:
 							return StringResources.AssetMonitor_AlarmConfigLowWarnTitle;
 
-						case AlarmLevelId.HighWarn:
+						case AlarmLevelId.HighWarning:
 							return StringResources.AssetMonitor_AlarmConfigHighWarnTitle;
 
 						case AlarmLevelId.HighAlarm:
@@ -119,7 +120,7 @@ namespace DalneTec.UI.Wpf.ViewModels.AssetMonitor
 		/// Relies on enum order: every temperature type declared before SystemError carries a
 		/// threshold level, and system and group types do not.
 		/// </summary>
-		public bool HasLevel => _alarm.TemperatureType < AlarmTemperatureTypeId.SystemError;
+		public bool HasLevel => _alarm.TemperatureType < AlarmTemperatureTypeId.SystemErrorState;
 
 		public string ActiveText
 		{

@@ -38,7 +38,7 @@ namespace DalneTec.UI.Wpf.ViewModels.AssetMonitor
 
         public ConfigureAlarmsViewModel() : base(true)
         {
-            _assetManagerSettings = ApplicationSettings.AssetManagerSettings;
+            _assetManagerSettings = ru.AssetManagerSettings;
         }
 
         public IDialogService ExceptionWindowDialog { get; set; }
@@ -102,7 +102,7 @@ namespace DalneTec.UI.Wpf.ViewModels.AssetMonitor
         private void BuildSelection()
         {
             CameraSelection.Clear();
-            foreach (DeviceConfiguration camera in ApplicationSettings.DeviceSettings.Devices)
+            foreach (DeviceConfiguration camera in ru.DeviceSettings.Devices)
             {
                 CameraSelection.Add(camera.DeviceName, null);
             }
@@ -303,8 +303,8 @@ namespace DalneTec.UI.Wpf.ViewModels.AssetMonitor
                 // The sync flag is cleared so the saved limits are written to the database again.
                 _assetManagerSettings.IsDatabaseSynced = false;
 
-                ApplicationSettings.AssetManagerSettings = _assetManagerSettings;
-                ApplicationSettings.AssetManagerSettings.OnAlarmSettingsChange();
+                ru.AssetManagerSettings = _assetManagerSettings;
+                ru.AssetManagerSettings.OnAlarmSettingsChange();
 
                 OnCloseRequest(true);
             }

@@ -115,7 +115,7 @@ namespace DalneTec.UI.Wpf.ViewModels.AssetMonitor
             // have none.
             AvailableServers.Add(Environment.MachineName);
 
-            var currentSettings = ApplicationSettings.AssetManagerSettings.Database;
+            var currentSettings = ru.AssetManagerSettings.Database;
             ServerName = currentSettings.ServerName;
             IsWindowsAuthentication = currentSettings.IsWindowsAuthentication;
             UserName = currentSettings.UserName;
@@ -236,7 +236,7 @@ namespace DalneTec.UI.Wpf.ViewModels.AssetMonitor
         {
             try
             {
-                var currentSettings = ApplicationSettings.AssetManagerSettings;
+                var currentSettings = ru.AssetManagerSettings;
 
                 // A snapshot taken before editing, so that any change to the database fields can
                 // be detected by comparing serialized text.
@@ -256,7 +256,7 @@ namespace DalneTec.UI.Wpf.ViewModels.AssetMonitor
 
                 // Reassigning the settings is presumably what persists them; the edit above only
                 // changes the object in memory.
-                ApplicationSettings.AssetManagerSettings = currentSettings;
+                ru.AssetManagerSettings = currentSettings;
                 OnCloseRequest(true);
             }
             catch (Exception ex)

@@ -25,7 +25,7 @@ namespace DalneTec.UI.Wpf.ViewModels.AssetMonitor
         public ConfigureGroupsViewModel() : base(true)
         {
             _eventAggregator = ServiceLocator.Current.GetInstance<IEventAggregator>();
-            _assetSettings = oa.AssetManagerSettings;
+            _assetSettings = ru.AssetManagerSettings;
 
             AddCommand = new DelegateCommand(OnAdd);
             EditCommand = new DelegateCommand(OnEdit, CanEdit);
@@ -215,7 +215,7 @@ namespace DalneTec.UI.Wpf.ViewModels.AssetMonitor
             try
             {
                 // Assigns back the same instance read at construction.
-                oa.AssetManagerSettings = _assetSettings;
+                ru.AssetManagerSettings = _assetSettings;
                 OnCloseRequest(true);
             }
             catch (Exception exc)

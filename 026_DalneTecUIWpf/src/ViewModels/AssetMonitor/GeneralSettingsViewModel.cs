@@ -2,6 +2,7 @@ using CommonServiceLocator;
 using DalneTec.Common;
 using DalneTec.DALTATO.Common;
 using IDialogService = DalneTec.DALTATO.Common.IDialogService;
+using TemperatureUnits = DalneTec.Common.Enumerations.TemperatureUnits;
 using DalneTec.UI.Wpf.Resources;
 using Prism.Commands;
 using Prism.Events;
@@ -28,7 +29,7 @@ namespace DalneTec.UI.Wpf.ViewModels.AssetMonitor
         /// <summary>
         /// Fixed list of choices bound to the unit picker.
         /// </summary>
-        public TemperatureUnits[] AvailableTemperatureUnits { get; } = {TemperatureUnits.Celsius, TemperatureUnits.Fahrenheit, TemperatureUnits.Kelvin};
+        public TemperatureUnits[] AvailableTemperatureUnits { get; } = {TemperatureUnits.C, TemperatureUnits.F, TemperatureUnits.K};
 
         public GeneralSettingsViewModel() : base(true)
         {
@@ -36,10 +37,10 @@ namespace DalneTec.UI.Wpf.ViewModels.AssetMonitor
 
             // The values are copied into fields now, so Cancel leaves the stored settings
             // unchanged.
-            var generalSettings = oa.AssetManagerSettings.General;
+            var generalSettings = ru.AssetManagerSettings.General;
 
             // The temperature unit lives in the display settings, not in the asset settings.
-            TemperatureUnit = oa.DisplaySettings.TemperatureUnits;
+            TemperatureUnit = ru.DisplaySettings.TemperatureUnits;
             SlowArchivePeriod = generalSettings.ArchiveSlowPeriod;
             FastArchivePeriod = generalSettings.ArchiveFastPeriod;
             RocPeriod = generalSettings.RateOfChangedPeriod;
@@ -127,11 +128,11 @@ namespace DalneTec.UI.Wpf.ViewModels.AssetMonitor
             {
                 // The values are assigned onto the object read back here, and then that object is
                 // assigned to oa.AssetManagerSettings.
-                var assetSettings = oa.AssetManagerSettings;
+                var assetSettings = ru.AssetManagerSettings;
 
                 // The values are stored as entered, with no range checks on periods or camera
                 // counts.
-                oa.DisplaySettings.TemperatureUnits = TemperatureUnit;
+                ru.DisplaySettings.TemperatureUnits = TemperatureUnit;
                 assetSettings.General.ArchiveSlowPeriod = SlowArchivePeriod;
                 assetSettings.General.ArchiveFastPeriod = FastArchivePeriod;
                 assetSettings.General.RateOfChangedPeriod = RocPeriod;
@@ -140,7 +141,7 @@ namespace DalneTec.UI.Wpf.ViewModels.AssetMonitor
 
                 // Assigning the object back to oa.AssetManagerSettings is the step that stores the
                 // new values.
-                oa.AssetManagerSettings = assetSettings;
+                ru.AssetManagerSettings = assetSettings;
 
                 OnCloseRequest(true);
             }

@@ -17,6 +17,7 @@ using IDialogService = DalneTec.DALTATO.Common.IDialogService;
 using DalneTec.UI.Wpf.Resources;
 using CommonServiceLocator;
 using Prism.Commands;
+using DelegateCommand = Prism.Commands.DelegateCommand;
 using Prism.Events;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.Diagrams.Extensions;
@@ -70,7 +71,7 @@ namespace DalneTec.UI.Wpf.ViewModels.AssetMonitor
         {
             get
             {
-                return AppSettings.AssetManagerSettings.Overview.BackgroundImageLocation;
+                return ru.AssetManagerSettings.Overview.BackgroundImageLocation;
             }
         }
 
@@ -148,7 +149,7 @@ namespace DalneTec.UI.Wpf.ViewModels.AssetMonitor
 
         internal void Initialise()
         {
-            var settings = AppSettings.AssetManagerSettings;
+            var settings = ru.AssetManagerSettings;
 
             _alarmManager = ServiceLocator.Current.GetInstance<AlarmManager>();
             RaisePropertyChanged("Alarms");
@@ -161,8 +162,8 @@ namespace DalneTec.UI.Wpf.ViewModels.AssetMonitor
                 CurrentImage = new BitmapImage(new Uri(backFile));
             }
 
-            AppSettings.DeviceSettings.DeviceConfigurationChanged += UpdateCameraList;
-            foreach (var device in AppSettings.DeviceSettings.Devices)
+            ru.DeviceSettings.DeviceConfigurationChanged += UpdateCameraList;
+            foreach (var device in ru.DeviceSettings.Devices)
             {
                 Cameras.Add(device.DeviceName);
             }
@@ -333,7 +334,7 @@ Position = new Point(200,200),
                 {
                     // The path is stored even when the file check below fails, so the setting can
                     // point to a missing file.
-                    AppSettings.AssetManagerSettings.Overview.BackgroundImageLocation = fileDialog.FileName;
+                    ru.AssetManagerSettings.Overview.BackgroundImageLocation = fileDialog.FileName;
                     if (!String.IsNullOrEmpty(fileDialog.FileName) && File.Exists(fileDialog.FileName))
                     {
                         CurrentImage = new BitmapImage(new Uri(fileDialog.FileName));
@@ -357,7 +358,7 @@ Position = new Point(200,200),
         /// </summary>
         public void SaveOverviewLayout()
         {
-            var settings = AppSettings.AssetManagerSettings;
+            var settings = ru.AssetManagerSettings;
             settings.OverviewCameras.Clear();
 
             foreach (var camera in GraphSource.InternalItems)
@@ -376,7 +377,7 @@ Position = new Point(200,200),
             }
             // Assigns the settings object back to the property so its setter runs as well as the
             // in-place edits.
-            AppSettings.AssetManagerSettings = settings;
+            ru.AssetManagerSettings = settings;
         }
 
         /// <summary>
@@ -493,9 +494,9 @@ Position = new Point(200,200),
             {
                 _eventAggregator.GetEvent<CameraStatusEvent>().Unsubscribe(_token);
                 _eventAggregator.GetEvent<MaximumTemperatureEvent>().Unsubscribe(_token2);
-                if (AppSettings != null)
+                if (ru != null)
                 {
-                    AppSettings.DeviceSettings.DeviceConfigurationChanged -= UpdateCameraList;
+                    ru.DeviceSettings.DeviceConfigurationChanged -= UpdateCameraList;
                 }
             }
 

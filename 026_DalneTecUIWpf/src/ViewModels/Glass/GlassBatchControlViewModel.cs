@@ -426,7 +426,7 @@ namespace DalneTec.UI.Wpf.ViewModels.Glass
                 // The processor gives wall temperatures in degrees Celsius; they are converted to
                 // the current display units and the unit suffix is appended, which is why a unit
                 // change re-raises both wall values.
-                return TemperatureConverter.ConvertValue(_batchProcessor.MaxTemp_InDegreeC_LeftWall, TemperatureUnits.DegreesC, _displayUnits).ToString() + appendUnit;
+                return TemperatureConverter.ConvertValue(_batchProcessor.MaxTemp_InDegreeC_LeftWall, TemperatureUnits.C, _displayUnits).ToString() + appendUnit;
             }
         }
         public string MaxTempRightWall
@@ -434,7 +434,7 @@ namespace DalneTec.UI.Wpf.ViewModels.Glass
             get 
             {
                 var appendUnit = _appendUnitConverter.Convert(string.Empty, null, null, null);
-                return TemperatureConverter.ConvertValue(_batchProcessor.MaxTempRightWall, TemperatureUnits.DegreesC, _displayUnits).ToString() + appendUnit;
+                return TemperatureConverter.ConvertValue(_batchProcessor.MaxTempRightWall, TemperatureUnits.C, _displayUnits).ToString() + appendUnit;
             }
         }
 

@@ -217,7 +217,7 @@ public class GlassFurnaceConfigurationWindowViewModel : VideoControlViewModelBas
         {
             var modelTypesToCheck = new List<ModelType> { ModelType.Segmentation, ModelType.Obb };
             _modelDict.Clear();
-            _modelDict = ModelFileHandler.GetModelNames(BaseModelType.Segmentation, modelTypesToCheck);
+            _modelDict = ModelFileHandler.GetModelNames(BaseModelType.GlassBatchSegmentation, modelTypesToCheck);
 
             ModelNames.Clear();
             ModelNames.Add(StringResources.GlassConfiguration_SegmentationTraditionalModel);
@@ -674,13 +674,13 @@ public class GlassFurnaceConfigurationWindowViewModel : VideoControlViewModelBas
             get => _flameDetectionType;
             set {
                 _flameDetectionType = value;
-                if (_flameDetectionType == GlassFlameDetectionType.ModelFlameDetection) {
+                if (_flameDetectionType == GlassFlameDetectionType.Auto_AI) {
                     FlameDetectionType_AI = true;
                 }
                 else {
                     FlameDetectionType_AI = false;
                 }
-                if (_flameDetectionType == GlassFlameDetectionType.ModelFlameDetection || _flameDetectionType == GlassFlameDetectionType.IOPairs) {
+                if (_flameDetectionType == GlassFlameDetectionType.Auto_AI || _flameDetectionType == GlassFlameDetectionType.IO) {
                     FlameDetectionBoxes = false;
                 }
                 else {
@@ -1374,8 +1374,8 @@ public class GlassFurnaceConfigurationWindowViewModel : VideoControlViewModelBas
             IsFlameContinuous = _furnaceSettings.FlameMode == GlassFlameMode.Continuous;
             FlameDetectionType = _furnaceSettings.FlameDetectionType;
             FlowDirection = _furnaceSettings.FlowDirection;
-            IsFlameFrameFilter = _furnaceSettings.FlameFilterMode == GlassFlameFilterMode.Frames;
-            IsFlamePixelFilter = _furnaceSettings.FlameFilterMode == GlassFlameFilterMode.Pixels;
+            IsFlameFrameFilter = _furnaceSettings.FlameFilterMode == GlassFlameFilterMode.Frame;
+            IsFlamePixelFilter = _furnaceSettings.FlameFilterMode == GlassFlameFilterMode.Pixel;
             FlameFilterThreshold = _furnaceSettings.FlameFilterThreshold;
             LeftFlameArea = _furnaceSettings.LeftFlameArea;
             RightFlameArea = _furnaceSettings.RightFlameArea;
@@ -1434,10 +1434,10 @@ public class GlassFurnaceConfigurationWindowViewModel : VideoControlViewModelBas
                 _furnaceSettings.FlameMode = GlassFlameMode.Continuous;
             }
             if (IsFlameFrameFilter) {
-                _furnaceSettings.FlameFilterMode = GlassFlameFilterMode.Frames;
+                _furnaceSettings.FlameFilterMode = GlassFlameFilterMode.Frame;
             }
             else {
-                _furnaceSettings.FlameFilterMode = GlassFlameFilterMode.Pixels;
+                _furnaceSettings.FlameFilterMode = GlassFlameFilterMode.Pixel;
             }
             _furnaceSettings.FlameDetectionType = FlameDetectionType;
             _furnaceSettings.FlowDirection = FlowDirection;
@@ -1494,7 +1494,7 @@ public class GlassFurnaceConfigurationWindowViewModel : VideoControlViewModelBas
             ErrorStatus = string.Empty;
             // IO-pair detection requires both flame-active tags to be bound to IO pairs; otherwise
             // the settings are neither applied nor saved.
-            if (FlameDetectionType == GlassFlameDetectionType.IOPairs) {
+            if (FlameDetectionType == GlassFlameDetectionType.IO) {
                 var _legacyIO = CommonServiceLocator.ServiceLocator.Current.GetInstance<IOServer>();
                 bool isValidLeftIOPair = _legacyIO.CheckIfTagIsBindedToIOPair(_isLeftFlameActiveTagID);
                 bool isValidRightIOPair = _legacyIO.CheckIfTagIsBindedToIOPair(_isRightFlameActiveTagID);

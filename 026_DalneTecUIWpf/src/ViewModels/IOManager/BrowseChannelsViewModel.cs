@@ -87,7 +87,7 @@ namespace DalneTec.UI.Wpf.ViewModels.IOManager
 			// from _modules.
 			await BuildModules();
 
-			Filter = new ChannelSelectionFilter(DataType.Boolean, TagAccess.ReadWrite);
+			Filter = new ChannelSelectionFilter(DataType.Digital, TagAccess.ReadWrite);
 
 			// Loaded can fire more than once; the check keeps the tree event from being subscribed
 			// twice.
@@ -143,58 +143,58 @@ namespace DalneTec.UI.Wpf.ViewModels.IOManager
 					{
 						switch (filter.DataType)
 						{
-							case DataType.Boolean:
+							case DataType.Digital:
 								// ReadOnly or ReadWrite tags list output channels; WriteOnly or
 								// ReadWrite tags list inputs.
-								if (filter.Access == TagAccess.ReadOnly || filter.Access == TagAccess.ReadWrite)
+								if (filter.Access == TagAccess.Read || filter.Access == TagAccess.ReadWrite)
 								{
-									AddCategory(modulesRoot, DataType.Boolean, Direction.Output, (m) => m.DOCount);
+									AddCategory(modulesRoot, DataType.Digital, Direction.Output, (m) => m.DOCount);
 									var digitalOutputs = new CategoryNode(StringResources.Outputs);
-									foreach (var pair in _pairs.Where((p) => p.IsModbus && p.DataType == DataType.Boolean && p.Direction == Direction.Output))
+									foreach (var pair in _pairs.Where((p) => p.IsModbus && p.DataType == DataType.Digital && p.Direction == Direction.Output))
 									{
 										digitalOutputs.Nodes.Add(new RegisterNode(pair.ChannelId, pair.DataType, pair.Direction) { Pair = pair });
 									}
 									// The last entry in each Modbus category always carries the
 									// computed free register, whatever pairs it follows.
-									digitalOutputs.Nodes.Add(new RegisterNode(newRegister, DataType.Boolean, Direction.Output, StringResources.Use_new_register));
+									digitalOutputs.Nodes.Add(new RegisterNode(newRegister, DataType.Digital, Direction.Output, StringResources.Use_new_register));
 									modbusRoot.Nodes.Add(digitalOutputs);
 								}
 								// The Image Player device and expression tags are never offered
 								// input channels.
-								if (filter.DeviceName != ImagePlayer_Name && !filter.ExpressionTag && (filter.Access == TagAccess.WriteOnly || filter.Access == TagAccess.ReadWrite))
+								if (filter.DeviceName != ImagePlayer_Name && !filter.ExpressionTag && (filter.Access == TagAccess.Write || filter.Access == TagAccess.ReadWrite))
 								{
-									AddCategory(modulesRoot, DataType.Boolean, Direction.Input, (m) => m.DICount);
+									AddCategory(modulesRoot, DataType.Digital, Direction.Input, (m) => m.DICount);
 									var digitalInputs = new CategoryNode(StringResources.Inputs);
-									foreach (var pair in _pairs.Where((p) => p.IsModbus && p.DataType == DataType.Boolean && p.Direction == Direction.Input))
+									foreach (var pair in _pairs.Where((p) => p.IsModbus && p.DataType == DataType.Digital && p.Direction == Direction.Input))
 									{
 										digitalInputs.Nodes.Add(new RegisterNode(pair.ChannelId, pair.DataType, pair.Direction) { Pair = pair });
 									}
-									digitalInputs.Nodes.Add(new RegisterNode(newRegister, DataType.Boolean, Direction.Input, StringResources.Use_new_register));
+									digitalInputs.Nodes.Add(new RegisterNode(newRegister, DataType.Digital, Direction.Input, StringResources.Use_new_register));
 									modbusRoot.Nodes.Add(digitalInputs);
 								}
 								break;
 
-							case DataType.Integer:
-								if (filter.Access == TagAccess.ReadOnly || filter.Access == TagAccess.ReadWrite)
+							case DataType.Analogue:
+								if (filter.Access == TagAccess.Read || filter.Access == TagAccess.ReadWrite)
 								{
-									AddCategory(modulesRoot, DataType.Integer, Direction.Output, (m) => m.AOCount);
+									AddCategory(modulesRoot, DataType.Analogue, Direction.Output, (m) => m.AOCount);
 									var analogueOutputs = new CategoryNode(StringResources.Outputs);
-									foreach (var pair in _pairs.Where((p) => p.IsModbus && p.DataType == DataType.Integer && p.Direction == Direction.Output))
+									foreach (var pair in _pairs.Where((p) => p.IsModbus && p.DataType == DataType.Analogue && p.Direction == Direction.Output))
 									{
 										analogueOutputs.Nodes.Add(new RegisterNode(pair.ChannelId, pair.DataType, pair.Direction) { Pair = pair });
 									}
-									analogueOutputs.Nodes.Add(new RegisterNode(newRegister, DataType.Integer, Direction.Output, StringResources.Use_new_register));
+									analogueOutputs.Nodes.Add(new RegisterNode(newRegister, DataType.Analogue, Direction.Output, StringResources.Use_new_register));
 									modbusRoot.Nodes.Add(analogueOutputs);
 								}
-								if (filter.DeviceName != ImagePlayer_Name && !filter.ExpressionTag && (filter.Access == TagAccess.WriteOnly || filter.Access == TagAccess.ReadWrite))
+								if (filter.DeviceName != ImagePlayer_Name && !filter.ExpressionTag && (filter.Access == TagAccess.Write || filter.Access == TagAccess.ReadWrite))
 								{
-									AddCategory(modulesRoot, DataType.Integer, Direction.Input, (m) => m.AICount);
+									AddCategory(modulesRoot, DataType.Analogue, Direction.Input, (m) => m.AICount);
 									var analogueInputs = new CategoryNode(StringResources.Inputs);
-									foreach (var pair in _pairs.Where((p) => p.IsModbus && p.DataType == DataType.Integer && p.Direction == Direction.Input))
+									foreach (var pair in _pairs.Where((p) => p.IsModbus && p.DataType == DataType.Analogue && p.Direction == Direction.Input))
 									{
 										analogueInputs.Nodes.Add(new RegisterNode(pair.ChannelId, pair.DataType, pair.Direction) { Pair = pair });
 									}
-									analogueInputs.Nodes.Add(new RegisterNode(newRegister, DataType.Integer, Direction.Input, StringResources.Use_new_register));
+									analogueInputs.Nodes.Add(new RegisterNode(newRegister, DataType.Analogue, Direction.Input, StringResources.Use_new_register));
 									modbusRoot.Nodes.Add(analogueInputs);
 								}
 								break;
@@ -308,7 +308,7 @@ namespace DalneTec.UI.Wpf.ViewModels.IOManager
 				// modules is the same in every category.
 				var devices = _modules.GroupBy(Helper.GroupKey).ToList();
 
-				var label = (dataType == DataType.Boolean ? StringResources.Digital : StringResources.Analogue) + " " + (direction == Direction.Input ? StringResources.In : StringResources.Out);
+				var label = (dataType == DataType.Digital ? StringResources.Digital : StringResources.Analogue) + " " + (direction == Direction.Input ? StringResources.In : StringResources.Out);
 				var root = new CategoryNode(label);
 				foreach (var m in withChannels)
 				{
@@ -480,7 +480,7 @@ namespace DalneTec.UI.Wpf.ViewModels.IOManager
 
 		public int Index { get; }
 
-		public override string Caption => (DataType == DataType.Boolean ? StringResources.String509 : StringResources.String510) +
+		public override string Caption => (DataType == DataType.Digital ? StringResources.String509 : StringResources.String510) +
 												  (Direction == Direction.Input ? StringResources.String507 : StringResources.String508) + Index.ToString() + 
 												  (IsPaired ? " - " + Pair.TagId : string.Empty);
 

@@ -38,7 +38,7 @@ namespace DalneTec.UI.Wpf.ViewModels.IOManager
             // The display name joins type text, direction text and actualIndex; the labels come
             // from the resource table.
             Name = (type == DataType.Digital ? StringResources.String509 : StringResources.String510) +
-                (direction == Direction.In ? StringResources.String507 : StringResources.String508) +
+                (direction == Direction.Input ? StringResources.String507 : StringResources.String508) +
                 actualIndex.ToString();
             IsAvailable = isAvailable;
         }

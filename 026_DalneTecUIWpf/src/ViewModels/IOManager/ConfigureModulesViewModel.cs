@@ -530,7 +530,7 @@ namespace DalneTec.UI.Wpf.ViewModels.IOManager
         /// </summary>
         private void LoadModuleSettings()
         {
-            IOManagerSettings settings = Settings.Default.IOManagerSettings;
+            IOManagerSettings settings = ru.IOManagerSettings;
 
             Modules.Clear();
 
@@ -601,7 +601,7 @@ namespace DalneTec.UI.Wpf.ViewModels.IOManager
         /// </summary>
         private void SaveModuleSettings()
         {
-            IOManagerSettings settings = Settings.Default.IOManagerSettings;
+            IOManagerSettings settings = ru.IOManagerSettings;
 
             // The list is rebuilt from scratch with each parent followed by its sub-modules.
             // LoadModuleSettings depends on this order to reattach sub-modules.
@@ -617,7 +617,7 @@ namespace DalneTec.UI.Wpf.ViewModels.IOManager
                 }
             }
 
-            Settings.Default.IOManagerSettings = settings;
+            ru.IOManagerSettings = settings;
         }
 
         public IOManagerModuleSettings ToSettings(ModuleViewModel module)
@@ -731,7 +731,7 @@ namespace DalneTec.UI.Wpf.ViewModels.IOManager
                 
                 var iOServerSingleton = ioServer.GetModuleManager();
                 var pairs = new List<IOPair>();
-                foreach (var pair in Settings.Default.IOManagerSettings.Pairs)
+                foreach (var pair in ru.IOManagerSettings.Pairs)
                     {
                         var tagId = TagId.TagIdFromString(pair.TagId);
                         // A tag that is not in the store is looked up in _otherTags, which holds
@@ -786,7 +786,7 @@ namespace DalneTec.UI.Wpf.ViewModels.IOManager
                 // This is why it is included here.
                 
                 IModbusSynchronisation modbus = null;
-                var settings = Settings.Default.IOManagerSettings.Modbus;
+                var settings = ru.IOManagerSettings.Modbus;
                 // ModbusType 1 selects client mode and 2 selects server mode. Any other value
                 // leaves modbus null, and that null is passed on to SetModbus.
                 switch (settings.ModbusType)

@@ -587,12 +587,12 @@ namespace DalneTec.UI.Wpf.ViewModels.IOManager
                 var modbusSettings = ru.IOManagerSettings.Modbus;
                 switch (modbusSettings.ModbusType)
                 {
-                    case (int)ModbusType.Serial:
+                    case (int)ModbusType.Client:
                         var modbusClient = new ModbusClient();
                         modbusClient.Connect(IPAddress.Parse(modbusSettings.ServerAddress), 1500);
                         modbus = modbusClient;
                         break;
-                    case (int)ModbusType.Slave:
+                    case (int)ModbusType.Server:
                         var config = new Dictionary<ushort, RegisterEntry>();
                         // Each Modbus pair maps its channel id to one register, keyed by that id
                         // cast to ushort; two pairs on the same register make Add throw, which

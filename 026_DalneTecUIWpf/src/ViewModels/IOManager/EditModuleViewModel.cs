@@ -84,7 +84,7 @@ namespace DalneTec.UI.Wpf.ViewModels.IOManager
                     // Changing type throws away the current Module and starts a fresh one with
                     // default details, so any per-module values held in Module are lost. The edit
                     // fields such as address and password are kept.
-                    if (_type != ModuleType.BeckhoffCX900x)
+                    if (_type != ModuleType.CX9001)
                     {
                         MoxaModuleDetails details = new MoxaModuleDetails { Type = value };
                         module = new ModuleViewModel(details);
@@ -194,8 +194,8 @@ namespace DalneTec.UI.Wpf.ViewModels.IOManager
         /// Beckhoff CX900x counts as having both digital and analogue I/O even when its own channel
         /// counts are zero, because its channels come from sub-modules.
         /// </summary>
-        public bool HasDigital => Module.DICount > 0 || Module.Type == ModuleType.BeckhoffCX900x;
-        public bool HasAnalogue => Module.AICount > 0 || Module.AOCount > 0 || Module.Type == ModuleType.BeckhoffCX900x;
+        public bool HasDigital => Module.DICount > 0 || Module.Type == ModuleType.CX9001;
+        public bool HasAnalogue => Module.AICount > 0 || Module.AOCount > 0 || Module.Type == ModuleType.CX9001;
 
         public ModuleViewModel Module { get; private set; }
 
@@ -237,7 +237,7 @@ namespace DalneTec.UI.Wpf.ViewModels.IOManager
                     }
 
                     StringBuilder sb = new StringBuilder($"{type}");
-                    if (type != ModuleType.BeckhoffCX900x)
+                    if (type != ModuleType.CX9001)
                     {
                         sb.Append($" - ");
                         if (module.DICount > 0)
@@ -368,7 +368,7 @@ namespace DalneTec.UI.Wpf.ViewModels.IOManager
             if (IsCreating)
             {
                 IModuleDetails details;
-                if (_type == ModuleType.BeckhoffCX900x)
+                if (_type == ModuleType.CX9001)
                 {
                     details = new BeckhoffModuleDetails { Type = _type, IpAddress = _ipAddress, IsEmulated = _isEmulated };
                 }

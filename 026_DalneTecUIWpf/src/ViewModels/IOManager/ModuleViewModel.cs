@@ -193,8 +193,8 @@ namespace DalneTec.UI.Wpf.ViewModels.IOManager
         public bool IsConnected => Module.IsConnected;
 
         public string ConnectionStatus => Module.IsConnected
-            ? DeviceLevel1Enumerations.ConnectionStatus.Online.ToString()
-            : DeviceLevel1Enumerations.ConnectionStatus.Offline.ToString();
+            ? DeviceLevel1Enumerations.ConnectionStatus.Connected.ToString()
+            : DeviceLevel1Enumerations.ConnectionStatus.Disconnected.ToString();
 
         /// <summary>
         /// Changing emulation replaces Module with a freshly created instance, so it is

@@ -20,7 +20,7 @@ namespace DalneTec.UI.Wpf.ViewModels.IOManager
         private readonly IEventAggregator _eventAggregator;
         private readonly Dictionary<UnitType, string> _allUnitTypes = new()
         {
-            { UnitType.None, "" },
+            { UnitType.Unspecified, "" },
             { UnitType.Temperature, StringResources.System5_Temperature },
             { UnitType.Length, StringResources.Length },
             { UnitType.Speed, StringResources.Speed }
