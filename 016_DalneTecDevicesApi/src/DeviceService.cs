@@ -747,7 +747,7 @@ namespace DalneTec.Devices.Api
         }
 
         // Used for Unique to device commands, uses the TagId to identify the device to send the command to
-        public static void SendDeviceCommand(TagId tagId, object command)
+        public static void SendDeviceCommand(TagId tagId, object command = null)
         {
             // Looks up the device by the TagId's device name; an unknown name is ignored.
             var device = _connectedDeviceInfoList.FirstOrDefault(x => x.Name == tagId.DeviceName);

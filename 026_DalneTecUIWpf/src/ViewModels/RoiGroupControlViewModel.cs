@@ -3,6 +3,7 @@ using DalneTec.Common.Roi;
 using DalneTec.Common.Settings;
 using DalneTec.UI.Wpf.Views;
 using Prism.Commands;
+using DelegateCommand = Prism.Commands.DelegateCommand;
 using Prism.Mvvm;
 using System;
 using System.Windows;

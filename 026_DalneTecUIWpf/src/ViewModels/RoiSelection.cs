@@ -80,7 +80,7 @@ public class RoiSelection : MessageViewModel
         IsCorrectionLowThreshold = roi.IsCorrectionLowThreshold;
         CorrectionLowThreshold = roi.CorrectionLowThresholdC;
         IsLevelTemperatureEnabled = roi.IsLevelTemperatureEnabled;
-        LevelTemperature = roi.LevelTemperatureC;
+        LevelTemperature = (int)roi.LevelTemperatureC;
         LevelTemperatureType = roi.LevelTemperatureType;
         Parameter = roi.AlarmConfig.Parameter;
         // The four level thresholds bypass their setters. Each setter compares against the other
@@ -177,7 +177,7 @@ public class RoiSelection : MessageViewModel
 
     public bool IsRoiEmissivitySelected => RoiEmissivityMode == RoiEmissivityMode.Emissivity;
 
-    public bool IsRoiEmissivityReferenceSelected => RoiEmissivityMode == RoiEmissivityMode.Reference;
+    public bool IsRoiEmissivityReferenceSelected => RoiEmissivityMode == RoiEmissivityMode.ReferenceRoi;
 
     public bool IsRoiEmissivityTagSelected => RoiEmissivityMode == RoiEmissivityMode.Tag;
 
@@ -247,7 +247,7 @@ public class RoiSelection : MessageViewModel
 
     public bool IsRoiBackgroundTagSelected => RoiBackgroundMode == RoiBackgroundMode.Tag;
 
-    public bool IsRoiBackgroundReferenceSelected => RoiBackgroundMode == RoiBackgroundMode.Reference;
+    public bool IsRoiBackgroundReferenceSelected => RoiBackgroundMode == RoiBackgroundMode.ReferenceRoi;
 
     public float BackgroundTemperature
     {

@@ -276,7 +276,7 @@ namespace DalneTec.UI.Wpf.ViewModels
                 // fixed order, and the first failure sets ErrorStatus and stops validation.
                 if ((roiSelection.RoiEmissivityMode == RoiEmissivityMode.ExternalTemperature) ||
                     (roiSelection.RoiEmissivityMode == RoiEmissivityMode.ReferenceRoi) ||
-                    (roiSelection.RoiEmissivityMode == RoiEmissivityMode.TagTemperatureCorrected))
+                    (roiSelection.RoiEmissivityMode == RoiEmissivityMode.Tag))
                 {
                     if (IsTagBindedToIOPair(roiSelection.EmissivityTagId))
                     {
@@ -285,7 +285,7 @@ namespace DalneTec.UI.Wpf.ViewModels
                     }
                 }
 
-                if (roiSelection.RoiEmissivityMode == RoiEmissivityMode.ExternalTemperatureCorrected
+                if (roiSelection.RoiEmissivityMode == RoiEmissivityMode.IO
                     && !IsTagBindedToIOPair(roiSelection.EmissivityTagId))
                 {
                     ErrorStatus = roiSelection.Name + " " + StringResources.RoiSettings_IOPair_Validation_Emissivity_Warning1;
@@ -294,7 +294,7 @@ namespace DalneTec.UI.Wpf.ViewModels
 
                 // TagTemperatureCorrected is checked twice. Its emissivity tag must be unbound, as
                 // checked above, and its external temperature tag must be bound.
-                if (roiSelection.RoiEmissivityMode == RoiEmissivityMode.TagTemperatureCorrected
+                if (roiSelection.RoiEmissivityMode == RoiEmissivityMode.Tag
                     && !IsTagBindedToIOPair(roiSelection.ExternalTemperatureTagId))
                 {
                     ErrorStatus = roiSelection.Name + " " + StringResources.RoiSettings_IOPair_Validation_Emissivity_Warning2;
@@ -309,7 +309,7 @@ namespace DalneTec.UI.Wpf.ViewModels
                         return result;
                     }
                 }
-                if ((roiSelection.RoiBackgroundMode == RoiBackgroundMode.External)
+                if ((roiSelection.RoiBackgroundMode == RoiBackgroundMode.Tag)
                     || (roiSelection.RoiBackgroundMode == RoiBackgroundMode.ReferenceRoi))
                 {
                     if (IsTagBindedToIOPair(roiSelection.BackgroundTempTagId))
@@ -319,7 +319,7 @@ namespace DalneTec.UI.Wpf.ViewModels
                     }
                 }
 
-                if (roiSelection.RoiBackgroundMode == RoiBackgroundMode.ExternalCorrected
+                if (roiSelection.RoiBackgroundMode == RoiBackgroundMode.IO
                    && !IsTagBindedToIOPair(roiSelection.BackgroundTempTagId))
                 {
                     ErrorStatus = roiSelection.Name + " " + StringResources.RoiSettings_IOPair_Validation_Background_Warning1;

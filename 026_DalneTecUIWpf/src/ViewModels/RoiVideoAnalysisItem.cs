@@ -21,7 +21,7 @@ namespace DalneTec.UI.Wpf.ViewModels
         public RoiVideoAnalysisItem(RegionOfInterest roi )
         {
             _roi = roi;
-            _tagDataContext = TagDataContext.Screen;
+            _tagDataContext = TagDataContext.TemperatureC;
             // The region's MetaData must be set when the row is built if the temperatures are to
             // have values; a null MetaData leaves them null.
             UpdateAnalysisItem(_roi.MetaData);

@@ -16,6 +16,7 @@ using DalneTec.UI.Wpf.DisplaySettings;
 using DalneTec.UI.Wpf.Themes;
 using Prism.Commands;
 using DalneTec.UI.Wpf.Converters;
+using SlagDisplaySettings = DalneTec.UI.Wpf.DisplaySettings.SlagDisplaySettings;
 
 namespace DalneTec.UI.Wpf.ViewModels;
 
@@ -400,12 +401,12 @@ public class SimpleValueControlViewModel : MessageViewModel, ISlowObserver<Tag>,
             case null:
                 AlarmActiveMarkerBrush = null;
                 break;
-            case DalneTec.Common.Enumerations.AlarmStatus.HighInactive:
-            case DalneTec.Common.Enumerations.AlarmStatus.LowInactive:
+            case DalneTec.Common.Enumerations.AlarmStatus.HighAlarm:
+            case DalneTec.Common.Enumerations.AlarmStatus.LowAlarm:
                 AlarmActiveMarkerBrush = Brushes.Red;
                 break;
-            case DalneTec.Common.Enumerations.AlarmStatus.HighLowNotAcknowledged:
-            case DalneTec.Common.Enumerations.AlarmStatus.HighLowAcknowledged:
+            case DalneTec.Common.Enumerations.AlarmStatus.HighWarning:
+            case DalneTec.Common.Enumerations.AlarmStatus.LowWarning:
                 AlarmActiveMarkerBrush = Brushes.Yellow;
                 break;
             default:

@@ -145,7 +145,7 @@ public class SlagPlayBackVideoControlViewModel : VideoPlayBackControlViewModel, 
 
     internal override void DrawRoi(RegionOfInterest roi)
     {
-        if (roi.RoiApplicationType == RoiApplicationType.Slag)
+        if (roi.RoiApplicationType == RoiApplicationType.SDS)
         {
             RegionOfInterestShape roiNode = new RegionOfInterestShape(roi);
             // Adding to the graph source is sent to the UI thread because DrawRoi can be called
@@ -201,7 +201,7 @@ public class SlagPlayBackVideoControlViewModel : VideoPlayBackControlViewModel, 
         // position would overwrite it.
         IsRoiEnabled = !DisplaySettings.PlaybackSettings.LoadSteelSlagResults;
         base.RoiGraphSource.DetectorROIColor = new SolidColorBrush(_slagSettings.DisplaySettings.DetectionColor);
-        _tagCreator.UpdateTag(_slagDetectionTagIds[SlagDetectionTagId.TapTemperature], new TimedDouble(_slagSettings.DetectionSettings.TapTemperatureInput, DateTime.Now, isValid: true, TagDataContext.Engineering));
+        _tagCreator.UpdateTag(_slagDetectionTagIds[SlagDetectionTagId.TapTemperature], new TimedDouble(_slagSettings.DetectionSettings.TapTemperatureInput, DateTime.Now, isValid: true, TagDataContext.TemperatureC));
         _tagCreator.UpdateTag(_slagDetectionTagIds[SlagDetectionTagId.TapNumber], _slagSettings.RecordingSettings.DefaultTapNumber);
         _tagCreator.UpdateTag(_slagDetectionTagIds[SlagDetectionTagId.UserDataTag1], _slagSettings.UserDataTagSettings.UserDataTag1);
         _tagCreator.UpdateTag(_slagDetectionTagIds[SlagDetectionTagId.UserDataTag2], _slagSettings.UserDataTagSettings.UserDataTag2);
@@ -225,7 +225,7 @@ public class SlagPlayBackVideoControlViewModel : VideoPlayBackControlViewModel, 
             regionOfInterest.Width = 200.0;
             regionOfInterest.Height = 100.0;
             regionOfInterest.RotationAngle = 0.0;
-            regionOfInterest.RoiApplicationType = RoiApplicationType.Slag;
+            regionOfInterest.RoiApplicationType = RoiApplicationType.SDS;
             base.RoiConfiguration.AddRoi(regionOfInterest);
         }
     }
@@ -335,7 +335,7 @@ public class SlagPlayBackVideoControlViewModel : VideoPlayBackControlViewModel, 
         int readROIWidth = readDetectionRegion;
         // Moves only the first slag ROI shape to the stored position and width. If there is no
         // slag ROI, the stored region is not applied.
-        RegionOfInterestShape regionOfInterestShape = base.RoiGraphSource.InternalItems.Where((RegionOfInterestShape item) => item.RoiApplicationType == RoiApplicationType.Slag).FirstOrDefault();
+        RegionOfInterestShape regionOfInterestShape = base.RoiGraphSource.InternalItems.Where((RegionOfInterestShape item) => item.RoiApplicationType == RoiApplicationType.SDS).FirstOrDefault();
         if (regionOfInterestShape != null)
         {
             regionOfInterestShape.Width = readROIWidth;

@@ -77,7 +77,7 @@ public class System5ImageWindowViewModel : BindableBase
             }
             else if (_spotDevice != null)
             {
-                if (_spotDevice.GetSpotHardwareRevision() == SpotThermometerBase.SpotHardwareRevisions.System5Image)
+                if (_spotDevice.GetSpotHardwareRevision() == SpotThermometerBase.SpotHardwareRevisions.SpotPlus)
                 {
                     supports = true;
                 }

@@ -860,7 +860,7 @@ namespace DalneTec.UI.Wpf.ViewModels
             {
                 if ((DateTime.Now - tempTag.TimeStamp).TotalSeconds < 5)
                 {
-                    if (tempTag.DataContext == TagDataContext.Metric)
+                    if (tempTag.DataContext == TagDataContext.Unknown)
                         return tempTag.Value.ToString("f1", System.Globalization.CultureInfo.CurrentCulture); 
 
                     return MetricToDisplayUnitConverter.ConvertAndAppendUnit(tempTag.Value, tempTag.DataContext, "F1"); 

@@ -122,10 +122,10 @@ namespace DalneTec.UI.Wpf.ViewModels
 					case Common.Enumerations.TriggerCondition.ValueChanged:
 						sb.Append(String.Format(StringResources.VideoRecordingSettings_TriggerValueChanged, source));
 						break;
-					case Common.Enumerations.TriggerCondition.Equal:
+					case Common.Enumerations.TriggerCondition.EqualsTo:
 						sb.Append(String.Format(StringResources.VideoRecordingSettings_TriggerEqual, source, trigger.BoolValue ? StringResources.True : StringResources.False));
 						break;
-					case Common.Enumerations.TriggerCondition.NotEqual:
+					case Common.Enumerations.TriggerCondition.NotEqualTo:
 						sb.Append(String.Format(StringResources.VideoRecordingSettings_TriggerNotEqual, source, trigger.BoolValue ? StringResources.True : StringResources.False));
 						break;
 				}

@@ -377,7 +377,7 @@ namespace DalneTec.UI.Wpf.ViewModels
 			// Uses the property rather than the field so the ROI list is built and _selectedRoiId,
 			// set just above, picks the saved ROI. This returns null when no device name matches.
 			SelectedDevice = _devices.FirstOrDefault(x => x.DeviceName == trigger.SelectedHost);
-			_percentage = trigger.Percentage;
+			_percentage = (int)trigger.Percentage;
 
 			_selectedCondition = trigger.Condition;
 

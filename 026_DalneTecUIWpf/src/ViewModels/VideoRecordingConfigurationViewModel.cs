@@ -55,7 +55,7 @@ namespace DalneTec.UI.Wpf.ViewModels
     {
       AddContinuousRecordingCommand = new DelegateCommand(() => AddRecording(BackgroundRecordingMode.Continuous));
       TimedAcquisitionRecordingCommand = new DelegateCommand(() => AddRecording(BackgroundRecordingMode.TimedAcquisition));
-      AddTriggerRecordingCommand = new DelegateCommand(() => AddRecording(BackgroundRecordingMode.Trigger));
+      AddTriggerRecordingCommand = new DelegateCommand(() => AddRecording(BackgroundRecordingMode.Triggered));
       PlayAllRecordingsCommand = new DelegateCommand(PlayAllRecordings);
       PauseAllRecordingsCommand = new DelegateCommand(PauseAllRecordings);
     }

@@ -34,9 +34,9 @@ namespace DalneTec.Common.Roi
         public string Id { get; }
         public int Number { get; }
         public string DeviceName { get; }
-        public string Name { get; }
+        public string Name { get; private set; }
         public string DisplayName { get; set; }
-        public RoiType RoiType { get; }
+        public RoiType RoiType { get; set; }
         public RoiApplicationType RoiApplicationType { get; set; }
         public bool IsDynamicRoi { get; set; }
         /// <summary>
@@ -47,6 +47,14 @@ namespace DalneTec.Common.Roi
         public bool ShowRoi { get; set; } = true;
         public bool ShowRoiMinMax { get; set; }
         public RoiLabel RoiLabel { get; set; }
+        /// <summary>
+        /// Where the label stands, kept in the label.
+        /// </summary>
+        public Point LabelPoint { get => RoiLabel.Position; set => RoiLabel.Position = value; }
+        /// <summary>
+        /// The region's place in the lists it is shown in, apart from its number.
+        /// </summary>
+        public int Index { get; set; }
         public RoiLabelType RoiLabelType { get; set; }
         public bool IsRoiTemperatureSelected { get; set; }
         public AlarmParameter RoiTemperatureParameter { get; set; }
@@ -128,6 +136,57 @@ namespace DalneTec.Common.Roi
         /// Set when the shape or the image size changed, so the next GeneratePixelList rebuilds Pixels.
         /// </summary>
         public bool IsRoiPixelsCalculationNeeded { get; set; } = true;
+
+        /// <summary>
+        /// The emissivity reference tag as its "Device_Tag" text; empty text clears it.
+        /// </summary>
+        public string RoiEmissivityReferenceTag
+        {
+            get => RoiEmissivityReferenceTagId?.ToString();
+            set => RoiEmissivityReferenceTagId = string.IsNullOrEmpty(value) ? null : TagId.TagIdFromString(value);
+        }
+
+        public string RoiBackgroundReferenceTag
+        {
+            get => RoiBackgroundReferenceTagId?.ToString();
+            set => RoiBackgroundReferenceTagId = string.IsNullOrEmpty(value) ? null : TagId.TagIdFromString(value);
+        }
+
+        /// <summary>
+        /// Writes the corrections, display and label settings edited for the region in one step.
+        /// </summary>
+        public void UpdateEmissivityandBackgroundValues(RoiEmissivityMode emissivityMode, double emissivity, string emissivityReferenceId,
+            RoiBackgroundMode backgroundMode, float backgroundTemperature, string backgroundReferenceId, bool showRoi, bool showRoiMinMax,
+            bool isRoiTemperatureSelected, AlarmParameter roiTemperatureParameter, Color displayColor, string displayName, RoiLabelType roiLabelType,
+            bool isCorrectionHighThreshold, int correctionHighThresholdC, bool isCorrectionLowThreshold, int correctionLowThresholdC,
+            bool isLevelTemperatureEnabled, double levelTemperatureC, ROILevelTemperatureType levelTemperatureType)
+        {
+            RoiEmissivityMode = emissivityMode;
+            Emissivity = emissivity;
+            RoiEmissivityReferenceId = emissivityReferenceId;
+            RoiBackgroundMode = backgroundMode;
+            BackgroundTemperature = backgroundTemperature;
+            RoiBackgroundReferenceId = backgroundReferenceId;
+            ShowRoi = showRoi;
+            ShowRoiMinMax = showRoiMinMax;
+            IsRoiTemperatureSelected = isRoiTemperatureSelected;
+            RoiTemperatureParameter = roiTemperatureParameter;
+            DisplayColor = displayColor;
+            DisplayName = displayName;
+            RoiLabelType = roiLabelType;
+            IsCorrectionHighThreshold = isCorrectionHighThreshold;
+            CorrectionHighThresholdC = correctionHighThresholdC;
+            IsCorrectionLowThreshold = isCorrectionLowThreshold;
+            CorrectionLowThresholdC = correctionLowThresholdC;
+            IsLevelTemperatureEnabled = isLevelTemperatureEnabled;
+            LevelTemperatureC = levelTemperatureC;
+            LevelTemperatureType = levelTemperatureType;
+        }
+
+        /// <summary>
+        /// Names the region, and so its tags, by the given name instead of its number.
+        /// </summary>
+        public void SetCustomRoiIdName(string name) => Name = name;
 
         public void SetEmissivity(double value) => Emissivity = value;
 

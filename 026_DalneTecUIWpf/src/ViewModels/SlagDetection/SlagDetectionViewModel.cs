@@ -365,10 +365,10 @@ namespace DalneTec.UI.Wpf.ViewModels.SlagDetection
                 TapTemperatureInput = detectionSettings.TapTemperatureInput;
                 IsCustomEmissivity = detectionSettings.IsCustomEmissivity;
                 SteelEmissivity = detectionSettings.SteelEmissivity;
-                SlagEmissivity = detectionSettings.SlagEmissvity;
+                SlagEmissivity = detectionSettings.SlagEmissivity;
                 IsMeltMasterCalculation = detectionSettings.IsMeltMasterCalculation;
                 IsPeakPickerForSteelSmoothing = detectionSettings.IsPeakPickerForSteelSmoothing;
-                IsValleyPickerForSlagSmoothing = detectionSettings.IsPeakPickerForSlagSmoothing;
+                IsValleyPickerForSlagSmoothing = detectionSettings.IsValleyPickerForSlagSmoothing;
                 CalculateApparentThresholds();
                 ShowTapConditions();
                 // Assigned after the recalculation, which never touches the range end, so the

@@ -72,7 +72,7 @@ namespace DalneTec.UI.Wpf.ViewModels.SlagDetection
             DeviceName = deviceName;
             IsLive = isLive;
             _deviceService = ServiceLocator.Current.GetInstance<DeviceService>();
-            _deviceSettings = _deviceService.GetDeviceSettings(deviceName);
+            _deviceSettings = _deviceService.GetDeviceConfiguration(deviceName);
             _tagStore = ServiceLocator.Current.GetInstance<TagStore>();
             _slagColor = Colors.Red;
             _steelColor = Colors.Gray;
@@ -90,7 +90,7 @@ namespace DalneTec.UI.Wpf.ViewModels.SlagDetection
             DeviceName = deviceName;
             // This lookup still uses the DeviceService held from the constructor. The instance
             // fetched on the next line is used only by later calls.
-            _deviceSettings = _deviceService.GetDeviceSettings(deviceName);
+            _deviceSettings = _deviceService.GetDeviceConfiguration(deviceName);
             _deviceService = ServiceLocator.Current.GetInstance<DeviceService>();
             _tagStore.UpdateTag(TagId.TagIdFromString(_deviceName, "TapNumber"), _tapNumber);
         }
@@ -538,7 +538,7 @@ namespace DalneTec.UI.Wpf.ViewModels.SlagDetection
         {
             get
             {
-                return ApplicationSettings.DisplaySettings.TemperatureUnits.ToString();
+                return ru.DisplaySettings.TemperatureUnits.ToString();
             }
         }
 

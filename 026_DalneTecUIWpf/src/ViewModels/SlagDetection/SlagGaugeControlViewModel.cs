@@ -150,13 +150,13 @@ namespace DalneTec.UI.Wpf.ViewModels.SlagDetection
             {
                 case DataViewType.LiveSteel:
                 case DataViewType.LiveSlag:
-                case DataViewType.Gauge:
+                case DataViewType.LiveDefault:
                     _settingsName = SlagSettings.SettingsName;
                     break;
 
                 case DataViewType.PlaybackSteel:
                 case DataViewType.PlaybackSlag:
-                case DataViewType.GaugePlayback:
+                case DataViewType.PlaybackDefault:
                     _settingsName = SlagSettings.PlaybackSettingsName;
                     break;
             }

@@ -45,16 +45,16 @@ namespace DalneTec.UI.Wpf.ViewModels.SlagDetection
         {
             switch (_dataViewType)
             {
-                case DataViewType.LiveView:
-                case DataViewType.TrendView:
-                case DataViewType.AlarmsView:
+                case DataViewType.LiveDefault:
+                case DataViewType.LiveSteel:
+                case DataViewType.LiveSlag:
                     {
                         _settingName = SlagSettings.SettingsName;
                         break;
                     }
-                case DataViewType.PlaybackView:
-                case DataViewType.PlaybackViewWithReportsView:
-                case DataViewType.TimeBasedReportsView:
+                case DataViewType.PlaybackDefault:
+                case DataViewType.PlaybackSteel:
+                case DataViewType.PlaybackSlag:
                     {
                         _settingName = SlagSettings.PlaybackSettingsName;
                         break;

@@ -698,7 +698,7 @@ namespace DalneTec.UI.Wpf.ViewModels.SlagDetection
             // An external tap signal is needed unless tap detection is off, or auto tap is on with
             // an end condition other than SameAsStart. In that case the TapStatus tag must be
             // bound to an IO pair.
-            if (!(_slagDetectionVM.IsTapDetectionOff || _slagDetectionVM.IsAutoTap && _slagDetectionVM.TapEndCondition != TapEndConditions.SameAsStart))
+            if (!(_slagDetectionVM.IsTapDetectionOff || _slagDetectionVM.IsAutoTap && _slagDetectionVM.TapEndCondition != TapEndConditions.External))
             {
                 if (!_ioServer.CheckIfTagIsBindedToIOPair(_isTapDetectionActiveFromExternalTag))
                 {
@@ -715,7 +715,7 @@ namespace DalneTec.UI.Wpf.ViewModels.SlagDetection
                 // Reaching this point means auto tap is off, so the end condition must be
                 // SameAsStart. The checks inside this block only let an external start with an
                 // external end through.
-                if (_slagDetectionVM.TapEndCondition != TapEndConditions.SameAsStart)
+                if (_slagDetectionVM.TapEndCondition != TapEndConditions.External)
                 {
                     ErrorMessage = StringResources.SlagSettings_TapEndsFromExternal_Error_Message;
                     return false;
@@ -724,7 +724,7 @@ namespace DalneTec.UI.Wpf.ViewModels.SlagDetection
 
             // A trigger end condition needs a non-empty trigger name that matches a configured
             // trigger by exact name.
-            if (_slagDetectionVM.TapEndCondition == TapEndConditions.UsingTrigger && (String.IsNullOrEmpty(_slagDetectionVM.TriggerName) || !IsTriggerExist()))
+            if (_slagDetectionVM.TapEndCondition == TapEndConditions.Trigger && (String.IsNullOrEmpty(_slagDetectionVM.TriggerName) || !IsTriggerExist()))
             {
                 ErrorMessage = StringResources.SlagSettings_Trigger_Error_Message;
                 return false;

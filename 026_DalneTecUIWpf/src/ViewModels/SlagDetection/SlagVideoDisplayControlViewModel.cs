@@ -124,7 +124,7 @@ public class SlagVideoDisplayControlViewModel : VideoDisplayControlViewModel
     /// </summary>
     private void RoiConfiguration_PreviewRoiAdded(object sender, RoiConfigurationChangedEventArgs e)
     {
-        if (e.Roi.RoiApplicationType == RoiApplicationType.AreaOfInterestIsothermRectangle)
+        if (e.Roi.RoiApplicationType == RoiApplicationType.SDS)
         {
             e.Roi.SetCustomRoiIdName("SDSROI");
             e.Roi.DisplayName = "SDSROI";
@@ -328,7 +328,7 @@ public class SlagVideoDisplayControlViewModel : VideoDisplayControlViewModel
                 StartOrStopTap(tapStatus, isRecording);
             }
         }
-        else if (tag.Id == _slagTags[SlagDetectionTagId.TapTemperatureInput])
+        else if (tag.Id == _slagTags[SlagDetectionTagId.TapTemperature])
         {
             // The temperature correction needs a connected camera, so temperature input is ignored
             // until then.
@@ -363,7 +363,7 @@ public class SlagVideoDisplayControlViewModel : VideoDisplayControlViewModel
                 settingsChanged = true;
             }
         }
-        else if (tag.Id == _slagTags[SlagDetectionTagId.DefaultTapNumber])
+        else if (tag.Id == _slagTags[SlagDetectionTagId.TapNumber])
         {
             var newValue = tag.GetValue<int>();
 
@@ -442,7 +442,7 @@ public class SlagVideoDisplayControlViewModel : VideoDisplayControlViewModel
 
     protected override void DrawRoi(RegionOfInterest roi)
     {
-        if (roi.RoiApplicationType == RoiApplicationType.AreaOfInterestIsothermRectangle)
+        if (roi.RoiApplicationType == RoiApplicationType.SDS)
         {
             var roiNode = new RegionOfInterestShape(roi);
 
@@ -469,7 +469,7 @@ public class SlagVideoDisplayControlViewModel : VideoDisplayControlViewModel
     {
         base.RemoveRoi(roi);
 
-        if (roi.RoiApplicationType == RoiApplicationType.AreaOfInterestIsothermRectangle)
+        if (roi.RoiApplicationType == RoiApplicationType.SDS)
         {
             // Removing the box keeps its last geometry but marks the detection area as not
             // selected.
@@ -687,7 +687,7 @@ public class SlagVideoDisplayControlViewModel : VideoDisplayControlViewModel
         string oldFileName = Path.GetFileName(_currentOpenFilePath);
         string directory = Path.GetDirectoryName(_currentOpenFilePath);
         var tapNumber = ServiceLocator.Current.GetInstance<TagStore>()
-            .ReadTagValue<int>(_slagTags.SlagDetectionTagIds[SlagDetectionTagId.DefaultTapNumber]);
+            .ReadTagValue<int>(_slagTags.SlagDetectionTagIds[SlagDetectionTagId.TapNumber]);
         
         oldFileName = $"Tap{tapNumber}_{oldFileName}";
         newFileName = Path.Combine(directory, oldFileName);
@@ -925,7 +925,7 @@ public class SlagVideoDisplayControlViewModel : VideoDisplayControlViewModel
             roi.Width = 200;
             roi.Height = 100;
             roi.RotationAngle = 0;
-            roi.RoiApplicationType = RoiApplicationType.AreaOfInterestIsothermRectangle;
+            roi.RoiApplicationType = RoiApplicationType.SDS;
 
             RoiConfiguration.AddRoi(roi);
         }
