@@ -52,7 +52,7 @@ namespace DalneTec.UI.Wpf
 
             switch (frequency)
             {
-                case ReportFrequency.DAILY:
+                case ReportFrequency.Daily:
                     // Compares whole seconds since midnight, e.g. 08:30:00 gives 30600. A tick
                     // that is delayed past that second, or two ticks in the same second, makes the
                     // export run zero or two times.
@@ -62,7 +62,7 @@ namespace DalneTec.UI.Wpf
                     }
                     break;
 
-                case ReportFrequency.WEEKLY:
+                case ReportFrequency.Weekly:
                     // Matches the English enum name, such as "Monday", so SelectedDayOfWeek must
                     // hold that exact spelling.
                     if (DateTime.Now.DayOfWeek.ToString() == _reportConfiguration.SelectedDayOfWeek)
@@ -74,7 +74,7 @@ namespace DalneTec.UI.Wpf
                     }
                     break;
 
-                case ReportFrequency.MONTHLY:
+                case ReportFrequency.Monthly:
                     // A configured day that a month lacks, such as 31 in April, produces no report
                     // for that month.
                     if (DateTime.Now.Day == _reportConfiguration.Day)

@@ -17,6 +17,7 @@ using DalneTec.UI.Wpf.Views.IOManager;
 using DalneTec.UI.Wpf.Views.SlagDetection;
 using DalneTec.UI.Wpf.Views.WCA;
 using DalneTec.UI.Wpf.VideoDisplay;
+using VideoDisplayControl = DalneTec.UI.Wpf.VideoDisplay.VideoDisplayControl;
 using DalneTec.UI.Wpf.Views.SpotPlus;
 using DalneTec.UI.Wpf.Services;
 using DalneTec.Devices.Api;
@@ -40,10 +41,10 @@ namespace DalneTec.UI.Wpf
 		// Views permitted when IsBasicMode is true in non-licensed mode
 		private static readonly HashSet<Enumerations.DisplayView> _basicModeAllowedViews = new HashSet<Enumerations.DisplayView>
 		{
-			Enumerations.DisplayView.VideoDisplayView,
-			Enumerations.DisplayView.AnalysisGridView,
+			Enumerations.DisplayView.ImagerLive,
+			Enumerations.DisplayView.ROIAnalysisView,
 			Enumerations.DisplayView.SpotPlusImageView,
-			Enumerations.DisplayView.System5OverviewView
+			Enumerations.DisplayView.SpotOverview
 		};
 
 		// Notify layout manager
@@ -108,7 +109,7 @@ namespace DalneTec.UI.Wpf
 
 		private void DeviceSettings_DeviceConfigurationChanged(object sender, DeviceConfigurationChangedEventArgs e)
 		{
-			if (e.DeviceChangeType == DeviceChangeType.Removed)
+			if (e.DeviceChangeType == DeviceChangeType.Remove)
 			{
 				lock (_activeViews)
 				{
@@ -180,7 +181,7 @@ namespace DalneTec.UI.Wpf
 		{
 			lock (_activeViews)
 			{
-				var viewConfig = _activeViews.Keys.FirstOrDefault(x => x.DeviceName == deviceName && x.IsSystemView && x.ViewType == Enumerations.DisplayView.VideoDisplayView);
+				var viewConfig = _activeViews.Keys.FirstOrDefault(x => x.DeviceName == deviceName && x.IsSystemView && x.ViewType == Enumerations.DisplayView.ImagerLive);
 				return viewConfig != null ? _activeViews[viewConfig] : null;
 			}
 		}
@@ -352,7 +353,7 @@ namespace DalneTec.UI.Wpf
 				OnRemoveViewFromPane(viewControl);
 
 				// Cleanup nested view settings
-				if (viewControl.ViewType == Enumerations.DisplayView.SDSView)
+				if (viewControl.ViewType == Enumerations.DisplayView.SlagOverView)
 					RemoveSDSControlSetting(viewControl.ViewId);
 			}
 
@@ -389,48 +390,48 @@ namespace DalneTec.UI.Wpf
 		{
 			// The views for each product come first, followed by the common views every product
 			// offers.
-			if (_settings.ProductCode == ProductCodes.ImageSystem) // Image System Series
+			if (_settings.ProductCode == ProductCode.ImagePro_1) // Image System Series
 			{
-				yield return Enumerations.DisplayView.System5OverviewView;
-				yield return Enumerations.DisplayView.ActuatorPitchMirrorView;
+				yield return Enumerations.DisplayView.SpotOverview;
+				yield return Enumerations.DisplayView.ScanGraph;
 			}
-			else if (_settings.ProductCode == ProductCodes.SpotPro || _settings.ProductCode == ProductCodes.SpotPlus)
+			else if (_settings.ProductCode == ProductCode.SpotPro_1 || _settings.ProductCode == ProductCode.ImagePro_2)
 			{
-				yield return Enumerations.DisplayView.VideoDisplayView;
-				yield return Enumerations.DisplayView.CalculatedImageView;
-				yield return Enumerations.DisplayView.AnalysisGridView;
-				yield return Enumerations.DisplayView.PlaybackView;
+				yield return Enumerations.DisplayView.ImagerLive;
+				yield return Enumerations.DisplayView.CalculatedImage;
+				yield return Enumerations.DisplayView.ROIAnalysisView;
+				yield return Enumerations.DisplayView.ImagerPlayer;
 				yield return Enumerations.DisplayView.SpotPlusImageView;
-				yield return Enumerations.DisplayView.HistogramView;
-				yield return Enumerations.DisplayView.RedLineProfileView;
-				yield return Enumerations.DisplayView.GaugeView;
+				yield return Enumerations.DisplayView.Histogram;
+				yield return Enumerations.DisplayView.ProfileLine;
+				yield return Enumerations.DisplayView.Gauge;
 
 				// The licensed views are listed only when IsLicensed is true, which also requires
 				// SpotPlus and no basic mode.
-				if (IsLicensed(ImageProFeatures.GlassWallMountingAnalysis))
+				if (IsLicensed(ImageProFeatures.Glass))
 				{
-					yield return Enumerations.DisplayView.GlassTileView;
+					yield return Enumerations.DisplayView.Glass;
 					yield return Enumerations.DisplayView.GlassHistoryView;
-					yield return Enumerations.DisplayView.WallMeasurementChartView;
-					yield return Enumerations.DisplayView.BatchTableView;
+					yield return Enumerations.DisplayView.WallTemperatureGraph;
+					yield return Enumerations.DisplayView.BatchTableControl;
 				}
 
-				if (IsLicensed(ImageProFeatures.SlagDetection))
+				if (IsLicensed(ImageProFeatures.SDS))
 				{
-					yield return Enumerations.DisplayView.SDSView;
+					yield return Enumerations.DisplayView.SlagOverView;
 				}
 			}
-			else if (_settings.ProductCode == ProductCodes.WCA) // WCA Series
+			else if (_settings.ProductCode == ProductCode.WCA_5) // WCA Series
 			{
-				yield return Enumerations.DisplayView.WCAMapView;
+				yield return Enumerations.DisplayView.MapDisplay;
 			}
 
-			yield return Enumerations.DisplayView.TrendView;
-			yield return Enumerations.DisplayView.LiveGridView;
-			yield return Enumerations.DisplayView.SimpleValueView;
-			yield return Enumerations.DisplayView.DataEntryView;
-			yield return Enumerations.DisplayView.DigitalIOView;
-			yield return Enumerations.DisplayView.HistoricalTrendView;
+			yield return Enumerations.DisplayView.TrendGraph;
+			yield return Enumerations.DisplayView.LiveGrid;
+			yield return Enumerations.DisplayView.SimpleValue;
+			yield return Enumerations.DisplayView.SimpleValueInput;
+			yield return Enumerations.DisplayView.IOModules;
+			yield return Enumerations.DisplayView.HistoricalTrendGraph;
 		}
 
 		/// <summary>
@@ -530,7 +531,7 @@ namespace DalneTec.UI.Wpf
 			// Used player numbers from configured playback views (supports gaps 1,5 etc.).
 			var usedNumbers = new HashSet<int>(
 				_settings.ViewSettings.Views
-					.Where(v => v.ViewType == Enumerations.DisplayView.PlaybackView)
+					.Where(v => v.ViewType == Enumerations.DisplayView.ImagerPlayer)
 					.Select(v => TryGetPlayerNumber(v.DeviceName))
 					.Where(n => n.HasValue && n.Value >= 1 && n.Value <= 5)
 					.Select(n => n.Value));
@@ -538,7 +539,7 @@ namespace DalneTec.UI.Wpf
 			// Already-created runtime playback views may not be in configured view settings yet.
 			lock (_activeViews)
 			{
-				foreach (var active in _activeViews.Keys.Where(v => v.ViewType == Enumerations.DisplayView.PlaybackView))
+				foreach (var active in _activeViews.Keys.Where(v => v.ViewType == Enumerations.DisplayView.ImagerPlayer))
 				{
 					var n = TryGetPlayerNumber(active.DeviceName);
 					if (n.HasValue && n.Value >= 1 && n.Value <= 5)
@@ -565,25 +566,25 @@ namespace DalneTec.UI.Wpf
 		{
 			switch (viewInfo.ViewType)
 			{
-				case Enumerations.DisplayView.System5OverviewView:
+				case Enumerations.DisplayView.SpotOverview:
 					return new System5OverviewControl(viewInfo);
-				case Enumerations.DisplayView.ActuatorPitchMirrorView:
+				case Enumerations.DisplayView.ScanGraph:
 					return new ActuatorControl(viewInfo);
-				case Enumerations.DisplayView.VideoDisplayView:
+				case Enumerations.DisplayView.ImagerLive:
 					return new VideoDisplayControl(viewInfo);
-				case Enumerations.DisplayView.HistogramView:
+				case Enumerations.DisplayView.Histogram:
 					return new HistogramControl(viewInfo);
-				case Enumerations.DisplayView.RedLineProfileView:
+				case Enumerations.DisplayView.ProfileLine:
 					return new ProfileLineControl(viewInfo);
-				case Enumerations.DisplayView.TrendView:
+				case Enumerations.DisplayView.TrendGraph:
 					return new TrendControl(new DataDisplayManager(true), viewInfo);
-				case Enumerations.DisplayView.HistoricalTrendView:
+				case Enumerations.DisplayView.HistoricalTrendGraph:
 					return new HistoricalTrendControl(new DataDisplayManager(true), viewInfo);
-				case Enumerations.DisplayView.GaugeView:
+				case Enumerations.DisplayView.Gauge:
 					return new GaugeControl(viewInfo);
-				case Enumerations.DisplayView.SimpleValueView:
+				case Enumerations.DisplayView.SimpleValue:
 					return new SimpleValueControl(viewInfo);
-				case Enumerations.DisplayView.PlaybackView:
+				case Enumerations.DisplayView.ImagerPlayer:
 					{
 						if (!EnsurePlaybackDeviceRegistered(viewInfo))
 						{
@@ -592,49 +593,49 @@ namespace DalneTec.UI.Wpf
 
 						return new VideoDisplayControl(viewInfo);
 					}
-				case Enumerations.DisplayView.LiveGridView:
+				case Enumerations.DisplayView.LiveGrid:
 					return new LiveGridViewControl(viewInfo);
-				case Enumerations.DisplayView.DigitalIOView:
+				case Enumerations.DisplayView.IOModules:
 					return new ModulesViewControl(viewInfo);
-				case Enumerations.DisplayView.DataEntryView:
+				case Enumerations.DisplayView.SimpleValueInput:
 					return new SimpleValueInputControl(viewInfo);
 				case Enumerations.DisplayView.SpotPlusImageView:
 					return new SpotPlusImageControl(viewInfo);
-				case Enumerations.DisplayView.GlassTileView:
+				case Enumerations.DisplayView.Glass:
 					{
-						if (!IsLicensed(ImageProFeatures.GlassWallMountingAnalysis))
+						if (!IsLicensed(ImageProFeatures.Glass))
 							return null;
 						return new GlassTileControl(viewInfo);
 					}
-				case Enumerations.DisplayView.WallMeasurementChartView:
+				case Enumerations.DisplayView.WallTemperatureGraph:
 					{
-						if (!IsLicensed(ImageProFeatures.GlassWallMountingAnalysis))
+						if (!IsLicensed(ImageProFeatures.Glass))
 							return null;
 						return new WallMeasurementChartControl(viewInfo);
 					}
-				case Enumerations.DisplayView.BatchTableView:
+				case Enumerations.DisplayView.BatchTableControl:
 					{
-						if (!IsLicensed(ImageProFeatures.GlassWallMountingAnalysis))
+						if (!IsLicensed(ImageProFeatures.Glass))
 							return null;
 						return new BatchTableControl(viewInfo);
 					}
-				case Enumerations.DisplayView.WCAMapView:
+				case Enumerations.DisplayView.MapDisplay:
 					return new MapDisplayControl(viewInfo);
-				case Enumerations.DisplayView.SDSView:
+				case Enumerations.DisplayView.SlagOverView:
 					{
-						if (!IsLicensed(ImageProFeatures.SlagDetection))
+						if (!IsLicensed(ImageProFeatures.SDS))
 							return null;
 						// The second argument is true only when the device name is exactly
 						// "SDSPlayer", compared with case.
 						return new SlagOverviewControl(viewInfo, viewInfo.DeviceName == "SDSPlayer");
 					}
-				case Enumerations.DisplayView.CalculatedImageView:
+				case Enumerations.DisplayView.CalculatedImage:
 					return new CalculatedImageDisplayControl(viewInfo);
-				case Enumerations.DisplayView.AnalysisGridView:
+				case Enumerations.DisplayView.ROIAnalysisView:
 					return new AnalysisGridControlView(viewInfo);
 				case Enumerations.DisplayView.GlassHistoryView:
 					{
-						if (!IsLicensed(ImageProFeatures.GlassWallMountingAnalysis))
+						if (!IsLicensed(ImageProFeatures.Glass))
 							return null;
 						return new GlassHistoryViewer(viewInfo);
 					}
@@ -665,7 +666,7 @@ namespace DalneTec.UI.Wpf
 				return false;
 
 			// Only SpotPlus checks a licence; SpotPro and all other products always get false.
-			if (_settings.ProductCode == ProductCodes.SpotPlus)
+			if (_settings.ProductCode == ProductCode.ImagePro_2)
 			{
 				try
 				{

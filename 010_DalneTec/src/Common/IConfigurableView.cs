@@ -14,5 +14,12 @@ namespace DalneTec.Common
         /// Applies the current ViewConfiguration to the view's controls.
         /// </summary>
         void UpdateControlSetting();
+
+        /// <summary>
+        /// Called when the view's pane is closed, before the view is disposed.
+        /// </summary>
+        void OnClosed()
+        {
+        }
     }
 }

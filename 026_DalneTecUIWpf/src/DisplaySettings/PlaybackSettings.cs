@@ -39,7 +39,7 @@ public class PlaybackSettings
     public double FrameRate { get; set; } = 30;
     public double Emissivity { get; set; } = 1;
     public float BackgroundTemp { get; set; } = 35;
-    public DisplayTime DisplayTime { get; set; } = DisplayTime.LocalTime;
+    public DisplayTime DisplayTime { get; set; } = DisplayTime.Real;
 
     public bool LoadSteelSlagResults { get; set; } = true;
 
@@ -73,7 +73,7 @@ public class PlaybackSettings
             isFilterBelow = (bool?)imageFiltering.Element("IsFilterBelow") ?? false;
             filterBelow = (int?)imageFiltering.Element("FilterBelow") ?? 0;
         }
-        var displayTime = DisplayTime.LocalTime;
+        var displayTime = DisplayTime.Real;
         var displayTimeElement = recordingRoot.Element("DisplayTime");
         if (displayTimeElement != null)
             Enum.TryParse(displayTimeElement.Value, out displayTime);

@@ -15,7 +15,7 @@ namespace DalneTec.UI.Wpf.DisplaySettings
         /// </summary>
         public SlagPlaybackDisplaySettings() :
             this(false, false, true, Colors.Red, false, Colors.SlateGray, Colors.SteelBlue, Colors.Blue,
-                Colors.Goldenrod, Colors.Red, false, ImageRotation.CW000)
+                Colors.Goldenrod, Colors.Red, false, Common.Enumerations.ImageRotation.Rotate0)
         {
 
         }

@@ -21,10 +21,10 @@ internal static class DescriptionUpdateHelper
         string minTempLabel;
         // Imager triggers are always shown in temperature units. Other sources use the units of
         // the tag named by Source.
-        if (trigger.SelectedType == TriggerType.FirstImagerType)
+        if (trigger.SelectedType == TriggerType.Percentage)
         {
-            minTempLabel = MetricToDisplayUnitConverter.ConvertAndAppendUnit(trigger.LowThreshold, TagDataContext.Temperature, "F1");
-            maxTempLabel = MetricToDisplayUnitConverter.ConvertAndAppendUnit(trigger.HighThreshold, TagDataContext.Temperature, "F1");
+            minTempLabel = MetricToDisplayUnitConverter.ConvertAndAppendUnit(trigger.LowThreshold, TagDataContext.TemperatureC, "F1");
+            maxTempLabel = MetricToDisplayUnitConverter.ConvertAndAppendUnit(trigger.HighThreshold, TagDataContext.TemperatureC, "F1");
         }
         else
         {
@@ -47,22 +47,22 @@ internal static class DescriptionUpdateHelper
         // after the prefix.
         switch (trigger.Condition)
         {
-            case TriggerCondition.GreaterThan:
+            case TriggerCondition.HighThreshold:
                 sb.AppendLine($"{trigger.Source} > {maxTempLabel}");
                 break;
-            case TriggerCondition.LessThan:
+            case TriggerCondition.LowThreshold:
                 sb.AppendLine($"{trigger.Source} < {minTempLabel}");
                 break;
-            case TriggerCondition.Between:
+            case TriggerCondition.InsideRange:
                 sb.AppendLine(string.Format(Resources.StringResources.VideoRecordingSettings_TriggerInsideRange, trigger.Source, minTempLabel, maxTempLabel));
                 break;
-            case TriggerCondition.NotBetween:
+            case TriggerCondition.OutsideRange:
                 sb.AppendLine(string.Format(Resources.StringResources.VideoRecordingSettings_TriggerOutsideRange, trigger.Source, minTempLabel, maxTempLabel));
                 break;
-            case TriggerCondition.Equal:
+            case TriggerCondition.EqualsTo:
                 sb.AppendLine(string.Format(Resources.StringResources.VideoRecordingSettings_TriggerEqual, trigger.Source, trigger.BoolValue));
                 break;
-            case TriggerCondition.NotEqual:
+            case TriggerCondition.NotEqualTo:
                 sb.AppendLine(string.Format(Resources.StringResources.VideoRecordingSettings_TriggerNotEqual, trigger.Source, trigger.BoolValue));
                 break;
         }

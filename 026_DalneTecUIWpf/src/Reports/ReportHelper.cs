@@ -387,7 +387,7 @@ namespace DalneTec.UI.Wpf.Reports
         /// </summary>
         private static Table GetAnalysisTable(ImageFrame imageFrame, RoiConfiguration roiConfig)
         {
-            var tagDataContext = TagDataContext.SnapshotAnalysis;
+            var tagDataContext = TagDataContext.TemperatureC;
             // This requires SettingsBase to be registered with the service locator, or GetInstance
             // throws. The unit is read only to label the table.
             var displayUnits = ServiceLocator.Current.GetInstance<SettingsBase>().DisplaySettings.TemperatureUnits;
@@ -569,13 +569,13 @@ namespace DalneTec.UI.Wpf.Reports
                 roiEmissivityBlock.HorizontalAlignment = Telerik.Windows.Documents.Fixed.Model.Editing.Flow.HorizontalAlignment.Center;
                 // A dash is shown when the region's emissivity mode is Disabled, otherwise the
                 // region's own value is printed. Background temperature below works the same way.
-                roiEmissivityBlock.InsertText($"{(roi.RoiEmissivityMode != RoiEmissivityMode.Disabled ? roi.MetaData.Emissivity.ToString() : "-")}");
+                roiEmissivityBlock.InsertText($"{(roi.RoiEmissivityMode != RoiEmissivityMode.Off ? roi.MetaData.Emissivity.ToString() : "-")}");
 
                 var roiBgTempCell = roiRow.Cells.AddTableCell();
                 roiBgTempCell.Background = bgFill;
                 var roiBgTempBlock = roiBgTempCell.Blocks.AddBlock();
                 roiBgTempBlock.HorizontalAlignment = Telerik.Windows.Documents.Fixed.Model.Editing.Flow.HorizontalAlignment.Center;
-                roiBgTempBlock.InsertText($"{(roi.RoiBackgroundMode != RoiBackgroundMode.Disabled ? roi.MetaData.BgTempC.ToString() : "-")}");
+                roiBgTempBlock.InsertText($"{(roi.RoiBackgroundMode != RoiBackgroundMode.Off ? roi.MetaData.BgTempC.ToString() : "-")}");
             }
             return table;
         }

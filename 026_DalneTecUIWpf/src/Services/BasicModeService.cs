@@ -233,8 +233,8 @@ namespace DalneTec.UI.Wpf.Services
                 {
                     foreach (var roi in device.RoiConfiguration.Rois)
                     {
-                        roi.RoiEmissivityMode = RoiEmissivityMode.EmissivityCorrection;
-                        roi.RoiBackgroundMode = RoiBackgroundMode.None;
+                        roi.RoiEmissivityMode = RoiEmissivityMode.Emissivity;
+                        roi.RoiBackgroundMode = RoiBackgroundMode.Off;
                         roi.AlarmConfig = new DalneTec.Common.AoiAlarms.AlarmConfiguration();
                         roi.CorrectionHighThresholdC = 0;
                         roi.CorrectionLowThresholdC = 0;

@@ -16,7 +16,7 @@ public class DisplaySettings
     private int _calibrationReminderPeriod;
 
     public event EventHandler DisplayUnitsChanged;
-    public event EventHandler CalibrationReminderNotificationChanged;
+    public event Action<bool, int> CalibrationReminderNotificationChanged;
 
     public TemperatureUnits TemperatureUnits
     {
@@ -44,7 +44,7 @@ public class DisplaySettings
         set
         {
             _isCalibrationReminderEnabled = value;
-            CalibrationReminderNotificationChanged?.Invoke(this, EventArgs.Empty);
+            CalibrationReminderNotificationChanged?.Invoke(_isCalibrationReminderEnabled, _calibrationReminderPeriod);
         }
     }
 
@@ -54,7 +54,7 @@ public class DisplaySettings
         set
         {
             _calibrationReminderPeriod = value;
-            CalibrationReminderNotificationChanged?.Invoke(this, EventArgs.Empty);
+            CalibrationReminderNotificationChanged?.Invoke(_isCalibrationReminderEnabled, _calibrationReminderPeriod);
         }
     }
 

@@ -15,6 +15,7 @@ public class ViewConfiguration
     public DisplayView ViewType { get; set; }
     public string DeviceName { get; set; }
     public bool IsEnabled { get; set; }
+    public bool IsSystemView { get; set; }
 
     public static string GetSystemViewID(DisplayView displayView, string deviceName = null)
     {
@@ -28,7 +29,8 @@ public class ViewConfiguration
             ViewId = GetSystemViewID(displayView, deviceName),
             ViewName = deviceName ?? displayView.ToString(),
             ViewType = displayView,
-            DeviceName = deviceName
+            DeviceName = deviceName,
+            IsSystemView = true
         };
     }
 

@@ -119,7 +119,7 @@ namespace DalneTec.UI.Wpf.Services.Export
             {
                 // deviceConfiguration may be null. It is passed on unchanged to the image
                 // exporter.
-                ExportThermalImage.SaveThermalImage(fileName, format, frame, paletteSettings, deviceConfiguration);
+                ExportThermalImage.SaveThermalImage(fileName, format, frame, paletteSettings, deviceConfiguration, 0, 1);
             }
             catch (IOException ex)
             {

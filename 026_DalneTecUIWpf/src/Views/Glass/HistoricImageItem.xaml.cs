@@ -81,7 +81,7 @@ namespace DalneTec.UI.Wpf.Views.Glass
             bool isOpen = LoadHistoricImageInImagePlayer(fileLocation, service);
             if (!isOpen)
             {
-                var displayView = DisplayView.ImagePlayback;
+                var displayView = DisplayView.ImagerPlayer;
                 var proMenuControlViewModel = ServiceLocator.Current.GetInstance<ProMenuControlViewModel>();
                 DisplayViewMenuItem menuItem = new DisplayViewMenuItem(displayView.ToLocalisedString(), ViewConfiguration.GetSystemViewID(displayView), displayView, proMenuControlViewModel.ViewsMenuCommand);
                 ViewConfiguration config = ViewConfiguration.CreateSystemFromViewId(menuItem.ViewId.ToString());
@@ -96,7 +96,7 @@ namespace DalneTec.UI.Wpf.Views.Glass
         private bool LoadHistoricImageInImagePlayer(string fileLocation, ViewService service)
         {
             var vewModel = service.ActiveViews;
-            var imagePlaybackView = service.GetActiveViewsByType(DisplayView.ImagePlayback).FirstOrDefault();
+            var imagePlaybackView = service.GetActiveViewsByType(DisplayView.ImagerPlayer).FirstOrDefault();
             if (imagePlaybackView == null)
                 return false;
             // Assumes the active playback view is a VideoPlayBackControl whose DataContext is
