@@ -252,6 +252,11 @@ namespace Telerik.Windows.Diagrams.Core
         }
     }
 
+    public static class EnumerableExtensions
+    {
+        public static void RemoveLast<T>(this IList<T> list) => list.RemoveAt(list.Count - 1);
+    }
+
     /// <summary>Holds the services of one diagram by their interface type.</summary>
     public class DiagramServiceLocator
     {

@@ -29,9 +29,16 @@ namespace Telerik.Windows.Controls
 
         public bool CanClose { get; set; } = true;
 
+        public bool IsTopmost { get; set; }
+
         public void Show() => Host().Show();
 
-        public void ShowDialog() => Host().ShowDialog();
+        /// <summary>Shows the window modally and gives the DialogResult it closed with.</summary>
+        public bool? ShowDialog()
+        {
+            Host().ShowDialog();
+            return DialogResult;
+        }
 
         public void Close() => _host?.Close();
 
@@ -51,6 +58,7 @@ namespace Telerik.Windows.Controls
                 Owner = Owner == null ? null : Window.GetWindow(Owner),
                 WindowStartupLocation = WindowStartupLocation,
                 ResizeMode = ResizeMode,
+                Topmost = IsTopmost,
                 SizeToContent = SizeToContent.WidthAndHeight
             };
             _host.Closing += (s, e) => e.Cancel = !OnClosing();

@@ -127,7 +127,7 @@ public class CustomShapeTool : ToolBase, IMouseListener
                 Point startPoint = new(InitialPoint.Value.X, InitialPoint.Value.Y);
 
                 RegionOfInterest newRoi = new(Guid.NewGuid().ToString(),
-                    roiGraphSource.NextRoiNumber, roiGraphSource.DeviceName, RoiType.CustomShape);
+                    roiGraphSource.NextRoiNumber, roiGraphSource.DeviceName, RoiType.FreeForm);
                 
                 _connection = new RegionOfInterestConnection(newRoi)
                 {
@@ -138,7 +138,7 @@ public class CustomShapeTool : ToolBase, IMouseListener
                 // Shares the main region's number and device so both connections describe the same
                 // region.
                 RegionOfInterest endRoi = new(Guid.NewGuid().ToString(), 
-                    newRoi.Number, newRoi.DeviceName, RoiType.CustomShape);
+                    newRoi.Number, newRoi.DeviceName, RoiType.FreeForm);
                 
                 _endConnection = new RegionOfInterestConnection(endRoi)
                 {

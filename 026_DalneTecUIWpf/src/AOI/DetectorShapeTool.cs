@@ -41,7 +41,7 @@ internal class DetectorShapeTool : RectangleShapeTool
                     Width = 5.0, Height = 5.0,
                     Position = new Point(InitialPoint.Value.X - 0.5, InitialPoint.Value.Y - 0.5),
                     Geometry = ShapeFactory.GetShapeGeometry((CommonShapeType)4),
-                    RoiApplicationType = RoiApplicationType.CustomSensor
+                    RoiApplicationType = RoiApplicationType.SDS
                 };
             
                 return roiGraphSource.AddRoi(_currentShape);

@@ -19,6 +19,7 @@ namespace DalneTec.UI.Wpf.AOI
         private Brush _borderColor;
         private string _roiTemperature;
         private AlarmStatus _AlarmStatus;
+        private ObservableCollection<Point> _connectionPoints;
 
         public RegionOfInterestConnection(RegionOfInterest roi)
         {
@@ -269,12 +270,23 @@ namespace DalneTec.UI.Wpf.AOI
         }
         public System.Collections.ObjectModel.ObservableCollection<Point> ConnectionPoints
         {
-            get => _roi.ConnectionPoints;
+            get => _connectionPoints ??= CreateConnectionPoints();
             set
             {
                 _roi.ConnectionPoints.Clear();
                 _roi.ConnectionPoints.AddRange(value);
+                _connectionPoints = null;
             }
+        }
+
+        /// <summary>
+        /// The region's points as a collection the tools edit; each edit is written back to the region.
+        /// </summary>
+        private ObservableCollection<Point> CreateConnectionPoints()
+        {
+            var points = new ObservableCollection<Point>(_roi.ConnectionPoints);
+            points.CollectionChanged += (s, e) => _roi.ConnectionPoints = points.ToList();
+            return points;
         }
 
         public RoiLabelType RoiLabelType

@@ -102,7 +102,7 @@ namespace DalneTec.UI.Wpf.AOI
                 {
                     case RoiType.Rectangle:
                         return CachedRectangleGeometry;
-                    case RoiType.Elliptical:
+                    case RoiType.Ellipse:
                     case RoiType.Circular:
                         return CachedEllipseGeometry;
                     default:

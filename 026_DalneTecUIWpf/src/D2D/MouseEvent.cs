@@ -19,6 +19,18 @@ namespace DalneTec.UI.Wpf.D2D
         }
 
         /// <summary>
+        /// Bits of ButtonMask, one per pressed button.
+        /// </summary>
+        internal const int ButtonMaskLeft = 1;
+        internal const int ButtonMaskRight = 2;
+        internal const int ButtonMaskMiddle = 4;
+
+        internal static class MouseEventButtons
+        {
+            internal const int LeftButton = ButtonMaskLeft;
+        }
+
+        /// <summary>
         /// Location is in render coordinates; layers map it to image pixels themselves.
         /// </summary>
         internal MouseEventType EventType { get; set; }

@@ -22,6 +22,8 @@ internal sealed class RoiViewEditLayer : D2DLayer
         Selected, // ROI selected, allow resize / reposition etc
         LabelSelected, // Moving / aligning the label
         MultiSelected, // multiple ROIs selected, allow group move and resize
+        Move,
+        Resize,
     }
 
     public delegate void EditModeChangedDelegate(RoiEditModes newMode);
@@ -183,9 +185,9 @@ internal sealed class RoiViewEditLayer : D2DLayer
         // && binds tighter than ||. The ROI matches when either its manual background reference or
         // its manual emissivity reference equals id.
         return _layerState.RoisList.Any(x =>
-            x.LinkedRoi.RoiBackgroundMode == RoiBackgroundMode.Manual &&
+            x.LinkedRoi.RoiBackgroundMode == RoiBackgroundMode.ReferenceRoi &&
             x.LinkedRoi.RoiBackgroundReferenceId == id ||
-            x.LinkedRoi.RoiEmissivityMode == RoiEmissivityMode.Manual &&
+            x.LinkedRoi.RoiEmissivityMode == RoiEmissivityMode.ReferenceRoi &&
             x.LinkedRoi.RoiEmissivityReferenceId == id);
     }
 
@@ -466,7 +468,7 @@ internal sealed class RoiViewEditLayer : D2DLayer
         // Any other parameter value leaves the previous label temperature unchanged.
         switch (linkedRoi.RoiTemperatureParameter)
         {
-            case AlarmParameter.Average:
+            case AlarmParameter.Mean:
                 label.LabelTemperatureValueC = linkedRoi.MetaData.MeanTempC;
                 break;
             case AlarmParameter.Max:
@@ -540,8 +542,8 @@ internal sealed class RoiViewEditLayer : D2DLayer
     {
         brushMap.Clear();
         brushMap.Add(AlarmStatus.Normal, new SolidColorBrush(dc, InterfaceConstants.IconColourNormal));
-        brushMap.Add(AlarmStatus.Low, new SolidColorBrush(dc, InterfaceConstants.IconColourLowWarn));
-        brushMap.Add(AlarmStatus.High, new SolidColorBrush(dc, InterfaceConstants.IconColourHighWarn));
+        brushMap.Add(AlarmStatus.LowWarning, new SolidColorBrush(dc, InterfaceConstants.IconColourLowWarn));
+        brushMap.Add(AlarmStatus.HighWarning, new SolidColorBrush(dc, InterfaceConstants.IconColourHighWarn));
         brushMap.Add(AlarmStatus.HighAlarm, new SolidColorBrush(dc, InterfaceConstants.IconColourHighAlarm));
         brushMap.Add(AlarmStatus.LowAlarm, new SolidColorBrush(dc, InterfaceConstants.IconColourLowAlarm));
     }
@@ -550,8 +552,8 @@ internal sealed class RoiViewEditLayer : D2DLayer
     {
         brushMap.Clear();
         brushMap.Add(AlarmStatus.Normal, new SolidColorBrush(dc, Color.White));
-        brushMap.Add(AlarmStatus.Low, new SolidColorBrush(dc, InterfaceConstants.RoiLineColourLowWarn));
-        brushMap.Add(AlarmStatus.High, new SolidColorBrush(dc, InterfaceConstants.RoiLineColourHighWarn));
+        brushMap.Add(AlarmStatus.LowWarning, new SolidColorBrush(dc, InterfaceConstants.RoiLineColourLowWarn));
+        brushMap.Add(AlarmStatus.HighWarning, new SolidColorBrush(dc, InterfaceConstants.RoiLineColourHighWarn));
         brushMap.Add(AlarmStatus.HighAlarm, new SolidColorBrush(dc, InterfaceConstants.RoiLineColourHighAlarm));
         brushMap.Add(AlarmStatus.LowAlarm, new SolidColorBrush(dc, InterfaceConstants.RoiLineColourLowAlarm));
     }

@@ -8,6 +8,7 @@ using SharpDX.Mathematics.Interop;
 using Color = SharpDX.Color;
 using Factory = SharpDX.DirectWrite.Factory;
 using FontStyle = SharpDX.DirectWrite.FontStyle;
+using FontFamily = System.Drawing.FontFamily;
 
 namespace DalneTec.UI.Wpf.D2D;
 /// <summary>

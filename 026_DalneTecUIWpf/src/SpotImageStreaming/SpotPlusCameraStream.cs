@@ -229,7 +229,7 @@ namespace DalneTec.UI.Wpf.SpotImageStreaming
 
             // Only the SPOT+ Ethernet revision serves JPEG frames, so other devices end the thread
             // at once.
-            if (_device?.GetSpotHardwareRevision() != SpotThermometerBase.SpotHardwareRevisions.SpotPlusEthernet)
+            if (_device?.GetSpotHardwareRevision() != SpotThermometerBase.SpotHardwareRevisions.SpotPlus)
             {
                 return;
             }

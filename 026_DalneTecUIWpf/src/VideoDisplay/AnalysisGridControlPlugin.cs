@@ -58,7 +58,7 @@ namespace DalneTec.UI.Wpf.VideoDisplay
 		{
 			if (string.IsNullOrEmpty(_roiAnalysisViewID))
 			{
-				_roiAnalysisViewID = ViewConfiguration.GetSystemViewID(DisplayView.GridAnalysis, _deviceName);
+				_roiAnalysisViewID = ViewConfiguration.GetSystemViewID(DisplayView.ROIAnalysisView, _deviceName);
 			}
 			// Reuses an existing pane when the view service can show it; only when that fails is a
 			// new view configuration created and added.
@@ -83,14 +83,14 @@ namespace DalneTec.UI.Wpf.VideoDisplay
 		{
 			// Only grid analysis views for this plugin's device change the icon state; other
 			// devices' grids are ignored.
-			if (viewConfiguration.ViewType != DisplayView.GridAnalysis || viewConfiguration.DeviceName != _deviceName)
+			if (viewConfiguration.ViewType != DisplayView.ROIAnalysisView || viewConfiguration.DeviceName != _deviceName)
 				return;
 			IsIconChecked = true;
 		}
 
 		private void ViewService_RemoveViewFromPane(ViewConfiguration viewConfiguration)
 		{
-			if (viewConfiguration.ViewType != DisplayView.GridAnalysis || viewConfiguration.DeviceName != _deviceName)
+			if (viewConfiguration.ViewType != DisplayView.ROIAnalysisView || viewConfiguration.DeviceName != _deviceName)
 				return;
 			IsIconChecked = false;
 		}
@@ -125,7 +125,7 @@ namespace DalneTec.UI.Wpf.VideoDisplay
 		private bool CheckForOpenAnalysisView()
 		{
 			SubscribeToViewServices();
-			var activeRoiAnalysisViews = _viewService?.GetActiveViewsByType(DisplayView.GridAnalysis);
+			var activeRoiAnalysisViews = _viewService?.GetActiveViewsByType(DisplayView.ROIAnalysisView);
 			if (activeRoiAnalysisViews == null) return false;
 			foreach (var configurableView in activeRoiAnalysisViews)
 			{

@@ -72,7 +72,7 @@ namespace DalneTec.UI.Wpf.VideoDisplay
 			ViewId = viewId;
 
 			// Column visibility is loaded per view ID and saved back under the same ID in Dispose.
-			_analysisSettings = AnalysisSettings.FromString(GlobalSettings.DisplaySettings.GetControlSetting(ViewId).Value);
+			_analysisSettings = AnalysisSettings.FromString(ru.DisplaySettings.GetControlSetting(ViewId).Value);
 
 			var deviceService = ServiceLocator.Current.GetInstance<DeviceService>();
 			_deviceConfiguration = deviceService.GetDeviceConfiguration(DeviceName);
@@ -316,7 +316,7 @@ namespace DalneTec.UI.Wpf.VideoDisplay
             // The date is written with its format in brackets, so 03/07/2024 reads as March 7.
             csvContent.Append($"{StringResources.Date}{csvSep}{DateTime.Now.ToString("MM/dd/yyyy")}(MM/dd/yyyy){csvSep}")
                 .Append($"{StringResources.Time}{csvSep}{DateTime.Now.ToString("HH:mm:ss")}{csvSep}")
-                .Append($"{StringResources.Analysis_Unit_Label} {GlobalSettings.DisplaySettings.TemperatureUnits}\n")
+                .Append($"{StringResources.Analysis_Unit_Label} {ru.DisplaySettings.TemperatureUnits}\n")
                 .Append($"{StringResources.Data}{csvSep}");
             if (ShowAnalysisMax)
             {
@@ -354,7 +354,7 @@ namespace DalneTec.UI.Wpf.VideoDisplay
         private void SetAnalysis()
 		{
 			_frameAnalysisItem =
-				new FrameVideoAnalysisItem(StringResources.Frame, _imageFrame, BackgroundMode != BackgroundMode.Disable);
+				new FrameVideoAnalysisItem(StringResources.Frame, _imageFrame, BackgroundMode != BackgroundMode.Disabled);
 			RoiVideoAnalysisItems = new ObservableItemCollection<IVideoAnalysisItem> { _frameAnalysisItem };
 
 			// ROI items follow the frame item, so ROI i sits at index i + 1. UpdateRoiAnalysis
@@ -379,7 +379,7 @@ namespace DalneTec.UI.Wpf.VideoDisplay
 		private void SubscribeToEvents()
 		{
 			_videoService.VideoServerChanged += VideoService_VideoServerChanged;
-			GlobalSettings.DisplaySettings.DisplayUnitsChanged += DisplaySettings_DisplayUnitsChanged;
+			ru.DisplaySettings.DisplayUnitsChanged += DisplaySettings_DisplayUnitsChanged;
 			_roiConfiguration.RoiConfigurationChanged += RoiConfiguration_RoiConfigurationChanged;
 			// Bind to the global timer
 			_globalTimerEntry?.Dispose();
@@ -438,7 +438,7 @@ namespace DalneTec.UI.Wpf.VideoDisplay
 
 		private void UpdateFrameAnalysis(ImageFrame imageFrame)
 		{
-			_frameAnalysisItem?.UpdateAnalysisItem(imageFrame, BackgroundMode != BackgroundMode.Disable);
+			_frameAnalysisItem?.UpdateAnalysisItem(imageFrame, BackgroundMode != BackgroundMode.Disabled);
         }
 
         private void UpdateRoiAnalysis(ImageFrame imageFrame)
@@ -499,10 +499,10 @@ namespace DalneTec.UI.Wpf.VideoDisplay
 		{
 			switch (e.RoiChangeType)
 			{
-				case RoiChangeType.Added:
+				case RoiChangeType.Add:
 			        RoiVideoAnalysisItems.Add(new RoiVideoAnalysisItem(e.Roi));
 			        break;
-				case RoiChangeType.Removed:
+				case RoiChangeType.Remove:
 				{
 					IVideoAnalysisItem itemToRemove =
 						RoiVideoAnalysisItems.FirstOrDefault(x => x.Name == e.Roi.Name);
@@ -546,10 +546,10 @@ namespace DalneTec.UI.Wpf.VideoDisplay
 		{
 			if (_disposed) return;
             // The column choices are saved under this view ID so the grid reopens with them.
-            GlobalSettings.DisplaySettings.UpdateControlSetting(new SimpleConfiguration(ViewId, _analysisSettings.AsString()));
+            ru.DisplaySettings.UpdateControlSetting(new SimpleConfiguration(ViewId, _analysisSettings.AsString()));
             // Assigning the settings to itself appears to trigger the setter, likely to persist
             // them; the effect depends on code not shown here.
-            GlobalSettings.DisplaySettings = GlobalSettings.DisplaySettings;
+            ru.DisplaySettings = ru.DisplaySettings;
 			_disposed = true;
             _videoReceiver?.Dispose();
             // Releases the buffer lock still held on the last frame.
@@ -561,7 +561,7 @@ namespace DalneTec.UI.Wpf.VideoDisplay
 		private void UnsubscribeEvents()
 		{
 			_roiConfiguration.RoiConfigurationChanged -= RoiConfiguration_RoiConfigurationChanged;
-			GlobalSettings.DisplaySettings.DisplayUnitsChanged -= DisplaySettings_DisplayUnitsChanged;
+			ru.DisplaySettings.DisplayUnitsChanged -= DisplaySettings_DisplayUnitsChanged;
 			_videoService.VideoServerChanged -= VideoService_VideoServerChanged;
 			_globalTimerEntry?.Dispose();
 			_eventAggregator.GetEvent<AnalysisControlPluginIconClickEvent>().Unsubscribe(RecordingControlPlayingIcon_Click);

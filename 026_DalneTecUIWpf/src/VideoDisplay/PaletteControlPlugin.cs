@@ -187,10 +187,10 @@ public class PaletteControlPlugin : MessageViewModel, IVideoDisplayPlugin
 
     public bool IsContinuousAuto
     {
-        get { return PaletteState == PaletteState.Continuous; }
+        get { return PaletteState == PaletteState.ContinousAuto; }
         set
         {
-            PaletteState = value ? PaletteState.Continuous : PaletteState.Static;
+            PaletteState = value ? PaletteState.ContinousAuto : PaletteState.Manual;
             RaisePropertyChanged(nameof(IsContinuousAuto));
             RaisePropertyChanged(nameof(TemperatureTopLevel));
             RaisePropertyChanged(nameof(TemperatureMidLevel));
@@ -336,7 +336,7 @@ public class PaletteControlPlugin : MessageViewModel, IVideoDisplayPlugin
             {
                 _paletteSettings.PaletteRangeMinC = value;
 
-                if (PaletteState != PaletteState.Continuous)
+                if (PaletteState != PaletteState.ContinousAuto)
                 {
                     UpdateImagePalette();
                     OnPaletteChanged();
@@ -363,7 +363,7 @@ public class PaletteControlPlugin : MessageViewModel, IVideoDisplayPlugin
             {
                 _paletteSettings.PaletteRangeMaxC = value;
 
-                if (PaletteState != PaletteState.Continuous)
+                if (PaletteState != PaletteState.ContinousAuto)
                 {
                     UpdateImagePalette();
                     OnPaletteChanged();
@@ -595,7 +595,7 @@ public class PaletteControlPlugin : MessageViewModel, IVideoDisplayPlugin
     /// </summary>
     public void OnNewFrame(ImageFrame frame)
     {
-        if (this.PaletteState == PaletteState.Continuous)
+        if (this.PaletteState == PaletteState.ContinousAuto)
         {
             AutoTemperatureMaxC = (int)frame.MetaData.AutoPaletteMaxC;
             AutoTemperatureMinC = (int)frame.MetaData.AutoPaletteMinC;
@@ -653,8 +653,8 @@ public class PaletteControlPlugin : MessageViewModel, IVideoDisplayPlugin
     /// </summary>
     private void UpdateScaleValues()
     {
-        _paletteScalePoints[0] = (int)TemperatureConverter.ConvertValue(PaletteRangeMax, TemperatureUnits.Celsius, _displayTemperature, false);
-        _paletteScalePoints[4] = (int)TemperatureConverter.ConvertValue(PaletteRangeMin, TemperatureUnits.Celsius, _displayTemperature, false);
+        _paletteScalePoints[0] = (int)TemperatureConverter.ConvertValue(PaletteRangeMax, TemperatureUnits.C, _displayTemperature, false);
+        _paletteScalePoints[4] = (int)TemperatureConverter.ConvertValue(PaletteRangeMin, TemperatureUnits.C, _displayTemperature, false);
 
         float totalDiff = (_paletteScalePoints[0] - _paletteScalePoints[4]) / 4f;
         for (int i = 1; i < 4; i++)
@@ -1083,7 +1083,7 @@ public class PaletteControlPlugin : MessageViewModel, IVideoDisplayPlugin
 
     internal void RefreshPalette()
     {
-        if (PaletteState != PaletteState.Continuous)
+        if (PaletteState != PaletteState.ContinousAuto)
         {
             UpdateImagePalette();
             OnPaletteChanged();

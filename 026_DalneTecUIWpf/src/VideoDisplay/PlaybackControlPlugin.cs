@@ -933,7 +933,7 @@ namespace DalneTec.UI.Wpf.VideoDisplay
 
             // Clock mode shows the wall time as the recording start plus the offset. It uses the
             // 24-hour "H:mm:ss" format without a leading zero on the hour, for example "9:05:03".
-            if (_displaySettings.PlaybackSettings.DisplayTime == DisplayTime.Clock)
+            if (_displaySettings.PlaybackSettings.DisplayTime == DisplayTime.Real)
             {
                 DateTime recordingStart = _playbackDevice.GetRecordingStartTime();
                 DateTime current = recordingStart.Add(offset);
@@ -1049,7 +1049,7 @@ namespace DalneTec.UI.Wpf.VideoDisplay
                     using var cancellationTokenSource = new CancellationTokenSource();
 
                     var progressReporter = new ProgressReporter();
-                    var progressVm = new ProgressReportingWindowViewModel(progressReporter, cancellationTokenSource, canClose: false, cancelButtonVisible: true)
+                    var progressVm = new ProgressReportingWindowViewModel(progressReporter, cancellationTokenSource, showLog: false, closeOnComplete: true)
                     {
                         WindowTitle = StringResources.VideoPlayback_ExportVideo
                     };
@@ -1119,11 +1119,11 @@ namespace DalneTec.UI.Wpf.VideoDisplay
                         frameRate: sourceFile.Header.FrameRate,
                         calLabel1: sourceFile.Header.CalLabel1,
                         calLabel2: sourceFile.Header.CalLabel2,
-                        recordingStartTimeTicks: DateTime.Now.Ticks,
-                        onCameraEmissivity: sourceFile.Header.OnCameraEmissivity,
+                        dateTimeTicks: DateTime.Now.Ticks,
+                        onCameraEmiss: sourceFile.Header.OnCameraEmissivity,
                         onCameraBgMode: sourceFile.Header.OnCameraBgMode,
                         onCameraBgTempC: sourceFile.Header.OnCameraBgTempC,
-                        timezoneOffSet: TimeZoneInfo.Local.BaseUtcOffset.ToTimeZoneOffSet()
+                        timeZoneOffSet: TimeZoneInfo.Local.BaseUtcOffset.ToTimeZoneOffSet()
                     );
 
                     progressVm.Progress = 20;

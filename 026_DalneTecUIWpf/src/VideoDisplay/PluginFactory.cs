@@ -37,14 +37,14 @@ namespace DalneTec.UI.Wpf.VideoDisplay
         {
             // This overload always builds a Main view with no view id, so it never adds the
             // playback control.
-            return CreatePlugins(displaySettings, deviceConfiguration, viewId: null, DisplayView.Main);
+            return CreatePlugins(displaySettings, deviceConfiguration, viewId: null, DisplayView.ImagerLive);
         }
 
         public IEnumerable<IVideoDisplayPlugin> CreatePlugins(VideoDisplayControlSettingsBase displaySettings, DeviceConfiguration deviceConfiguration,string viewId,DisplayView viewType)
         {
             // Missing application settings are treated as full (non-basic) mode.
             var isBasicMode = _settingsBase.ApplicationSettings?.IsBasicMode ?? false;
-            var isPlayback = viewType == DisplayView.Playback;
+            var isPlayback = viewType == DisplayView.ImagerPlayer;
             var plugins = new List<IVideoDisplayPlugin>
             {
                 new PaletteControlPlugin(displaySettings, true),

@@ -330,7 +330,7 @@ namespace DalneTec.UI.Wpf.VideoDisplay
                 // otherwise the last base path — both are reasonable starting points.
                 string initialDir = Directory.Exists(_recordingFolder)
                     ? _recordingFolder
-                    : DataManagementSettings.RecordingPath;
+                    : ru.DataManagementSettings.RecordingPath;
 
                 var dialog = new OpenFileDialog
                 {
@@ -414,7 +414,7 @@ namespace DalneTec.UI.Wpf.VideoDisplay
             // dialog's initial folder.
             if (!string.IsNullOrWhiteSpace(_recordingFolder))
                 return _recordingFolder;
-            return DataManagementSettings.RecordingPath;
+            return ru.DataManagementSettings.RecordingPath;
         }
 
         // ---------------- RELOAD TIMER ----------------

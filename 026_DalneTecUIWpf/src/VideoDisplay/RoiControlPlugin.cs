@@ -424,7 +424,7 @@ internal sealed class RoiControlPlugin : VideoDisplayPluginWithContent
         _ = Application.Current.Dispatcher.BeginInvoke(
             new Action(
                 () =>
-                    _ = CreateRadMessageBox().DisplayDialog(
+                    CreateRadMessageBox().DisplayDialog(
                         string.Format(
                             StringResources.RoiGraphSource_RoiLimit,
                                 // Max allowed roi for graph feature
@@ -445,7 +445,7 @@ internal sealed class RoiControlPlugin : VideoDisplayPluginWithContent
     {
         switch (e.RoiChangeType)
         {
-            case RoiChangeType.Updated:
+            case RoiChangeType.Change:
                 // May be null when no renderable is linked to this region. The selection check
                 // then fails and the null check below skips the update.
                 var renderable = GetRenderableRoiForRegion(e.Roi);
@@ -465,13 +465,13 @@ internal sealed class RoiControlPlugin : VideoDisplayPluginWithContent
                     _roiViewEditLayer.RedrawNow();
                 }
                 break;
-            case RoiChangeType.Added:
+            case RoiChangeType.Add:
                 // The renderable is added without LinkedRoi being set here.
                 // LoadRoisFromDisplaysettings, by contrast, links each one explicitly.
                 var  newRenderableRoi = RenderableRoi.GetRenderableFromRoi(e.Roi);
                 _roiViewEditLayer.AddRoi(newRenderableRoi);
                 break;
-            case RoiChangeType.Removed:
+            case RoiChangeType.Remove:
                 var removedRoi = GetRenderableRoiForRegion(e.Roi);
                 if (removedRoi != null)
                 {
@@ -483,7 +483,7 @@ internal sealed class RoiControlPlugin : VideoDisplayPluginWithContent
                 // clears them on the next frame.
                 if (!IsVideoPlaying)
                 {
-                    if (e.Roi.RoiType == RoiType.Line || e.Roi.RoiType == RoiType.PolyLine)
+                    if (e.Roi.RoiType == RoiType.Line || e.Roi.RoiType == RoiType.Polyline)
                     {
                         _profilelineMarkerLayer.ProfilePoints.Clear();
                         _profilelineMarkerLayer.RedrawNow();
@@ -767,7 +767,7 @@ internal sealed class RoiControlPlugin : VideoDisplayPluginWithContent
 
     private static void ShowMessage(string roiName, string message)
     {
-        _ = CreateRadMessageBox().DisplayDialog(string.Format(message, roiName));
+        CreateRadMessageBox().DisplayDialog(string.Format(message, roiName));
     }
 
     private void Settings_SettingChanged(object sender, SettingChangedEventArgs e)

@@ -85,7 +85,7 @@ namespace DalneTec.UI.Wpf.VideoDisplay
       SetSelectedReferences();
       // Only the first SDS-type ROI is used; if there is none, SDSRoi stays null and HasSDSRois is
       // false.
-      SDSRoi = _roiConfiguration.Rois.Where(a => a.RoiApplicationType == RoiApplicationType.SDSRoi).Select(x => new RoiSelection(x, _roiBackgroundTempIds, _roiEmissivityTempIds)).FirstOrDefault();
+      SDSRoi = _roiConfiguration.Rois.Where(a => a.RoiApplicationType == RoiApplicationType.SDS).Select(x => new RoiSelection(x, _roiBackgroundTempIds, _roiEmissivityTempIds)).FirstOrDefault();
 
       AlarmParameter rocParameter;
       RocTimePeriod = _roiConfiguration.GetRocTimePeriod(out rocParameter);
@@ -184,7 +184,7 @@ namespace DalneTec.UI.Wpf.VideoDisplay
 
     public bool ShowSDSRoiTab { get; set; }
 
-    public bool IsAdvancedRoiSettingsEnabled => !ApplicationSettings.IsBasicMode;
+    public bool IsAdvancedRoiSettingsEnabled => !ru.ApplicationSettings.IsBasicMode;
 
     public double TemperatureRangeMin { get; set; }
 
@@ -336,7 +336,7 @@ namespace DalneTec.UI.Wpf.VideoDisplay
       {
         // In these modes the emissivity tag is computed, so it must not also be driven by an I/O
         // pair.
-        if (pcRoi.RoiEmissivityMode == RoiEmissivityMode.LandROI || pcRoi.RoiEmissivityMode == RoiEmissivityMode.BoloSuite || pcRoi.RoiEmissivityMode == RoiEmissivityMode.TempLinearEmissivity)
+        if (pcRoi.RoiEmissivityMode == RoiEmissivityMode.Emissivity || pcRoi.RoiEmissivityMode == RoiEmissivityMode.ReferenceRoi || pcRoi.RoiEmissivityMode == RoiEmissivityMode.ExternalTemperature)
         {
           bool isBinded = _ioServer.CheckIfTagIsBindedToIOPair(pcRoi.EmissivityTagId);
 
@@ -347,7 +347,7 @@ namespace DalneTec.UI.Wpf.VideoDisplay
           }
         }
         // In software-value mode the emissivity must come from a bound I/O pair.
-        if (pcRoi.RoiEmissivityMode == RoiEmissivityMode.SoftwareValue)
+        if (pcRoi.RoiEmissivityMode == RoiEmissivityMode.IO)
         {
           bool isBinded = _ioServer.CheckIfTagIsBindedToIOPair(pcRoi.EmissivityTagId);
           if (!isBinded)
@@ -358,7 +358,7 @@ namespace DalneTec.UI.Wpf.VideoDisplay
         }
         // TempLinearEmissivity has already passed the "not bound" check above. Here its external
         // temperature tag must be bound.
-        if (pcRoi.RoiEmissivityMode == RoiEmissivityMode.TempLinearEmissivity)
+        if (pcRoi.RoiEmissivityMode == RoiEmissivityMode.ExternalTemperature)
         {
           bool isBinded = _ioServer.CheckIfTagIsBindedToIOPair(pcRoi.ExternalTemperatureTagId);
           if (!isBinded)
@@ -367,7 +367,7 @@ namespace DalneTec.UI.Wpf.VideoDisplay
             return isBinded;
           }
         }
-        if (pcRoi.RoiEmissivityMode == RoiEmissivityMode.BoloSuite)
+        if (pcRoi.RoiEmissivityMode == RoiEmissivityMode.ReferenceRoi)
         {
           bool isValid = ValidateRoiEmissivityCorrection(pcRoi);
           if (!isValid)
@@ -377,7 +377,7 @@ namespace DalneTec.UI.Wpf.VideoDisplay
         }
         // The background tag follows the same rule as emissivity: computed modes need it unbound,
         // and software-value mode needs it bound.
-        if (pcRoi.RoiBackgroundMode == RoiBackgroundMode.LandROI || pcRoi.RoiBackgroundMode == RoiBackgroundMode.BoloSuite)
+        if (pcRoi.RoiBackgroundMode == RoiBackgroundMode.Background || pcRoi.RoiBackgroundMode == RoiBackgroundMode.ReferenceRoi)
         {
           bool isBinded = _ioServer.CheckIfTagIsBindedToIOPair(pcRoi.BackgroundTempTagId);
 
@@ -387,7 +387,7 @@ namespace DalneTec.UI.Wpf.VideoDisplay
             return !isBinded;
           }
         }
-        if (pcRoi.RoiBackgroundMode == RoiBackgroundMode.SoftwareValue)
+        if (pcRoi.RoiBackgroundMode == RoiBackgroundMode.IO)
         {
           bool isBinded = _ioServer.CheckIfTagIsBindedToIOPair(pcRoi.BackgroundTempTagId);
           if (!isBinded)
@@ -396,7 +396,7 @@ namespace DalneTec.UI.Wpf.VideoDisplay
             return isBinded;
           }
         }
-        if (pcRoi.RoiBackgroundMode == RoiBackgroundMode.BoloSuite)
+        if (pcRoi.RoiBackgroundMode == RoiBackgroundMode.ReferenceRoi)
         {
           bool isValid = ValidateRoiBackgroundCorrection(pcRoi);
           if (!isValid)
@@ -671,7 +671,7 @@ namespace DalneTec.UI.Wpf.VideoDisplay
 
       // The SDS ROI and dynamic ROIs are left out. The SDS ROI is held separately, and dynamic
       // ROIs are not edited in this dialog.
-      var pcRois = rois.Where(a => a.RoiApplicationType != RoiApplicationType.SDSRoi && !a.IsDynamicRoi).Select(x => new RoiSelection(x, _roiBackgroundTempIds, _roiEmissivityTempIds));
+      var pcRois = rois.Where(a => a.RoiApplicationType != RoiApplicationType.SDS && !a.IsDynamicRoi).Select(x => new RoiSelection(x, _roiBackgroundTempIds, _roiEmissivityTempIds));
 
       PCRois.AddRange(pcRois);
     }

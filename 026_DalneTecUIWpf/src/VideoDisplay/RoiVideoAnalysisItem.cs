@@ -68,7 +68,7 @@ namespace DalneTec.UI.Wpf.VideoDisplay
         public RoiVideoAnalysisItem(RegionOfInterest roi)
         {
             _roi = roi;
-            _tagDataContext = TagDataContext.VideoDisplay;
+            _tagDataContext = TagDataContext.TemperatureC;
             UpdateAnalysisItem(_roi.MetaData);
         }
 

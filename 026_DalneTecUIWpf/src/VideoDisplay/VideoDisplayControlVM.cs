@@ -401,7 +401,7 @@ namespace DalneTec.UI.Wpf.VideoDisplay
         /// <summary>
         /// Determines whether the recording control is in player view
         /// </summary>
-        public bool IsPlayerView => ViewType == DisplayView.Player;
+        public bool IsPlayerView => ViewType == DisplayView.ImagerPlayer;
 
         /// <summary>
         /// Determines whether the setting button should be visible or not
@@ -902,7 +902,7 @@ namespace DalneTec.UI.Wpf.VideoDisplay
 
         public void OnVideoUpdate(string serverName, ImageFrame imageFrame)
         {
-            if (ViewType == DisplayView.Player || (_recordingControlPlugin?.IsPlaying ?? false))
+            if (ViewType == DisplayView.ImagerPlayer || (_recordingControlPlugin?.IsPlaying ?? false))
             {
                 UpdateVideoFrame(imageFrame);
             }
@@ -1096,7 +1096,7 @@ namespace DalneTec.UI.Wpf.VideoDisplay
                 }
                 if (_playbackControlPlugin != null)
                 {
-                    if (ViewType == DisplayView.Player &&
+                    if (ViewType == DisplayView.ImagerPlayer &&
                         !_playbackControlPlugin.IsFileLoaded)
                     {
                         _playbackControlPlugin.IsIconChecked = true;
@@ -1250,8 +1250,8 @@ namespace DalneTec.UI.Wpf.VideoDisplay
         protected override void SettingChanged(object sender, SettingChangedEventArgs e)
         {
             base.SettingChanged(sender, e);
-            if (e.SettingName == nameof(IRu.CurrentUser) &&
-                User == UserRole.None)
+            if (e.SettingName == nameof(SettingsBase.CurrentUser) &&
+                User == UserRole.Guest)
             {
                 if (_paletteControlPlugin != null)
                 {
@@ -1307,7 +1307,7 @@ namespace DalneTec.UI.Wpf.VideoDisplay
 
         private void SetPlayerDefaultState()
         {
-            if (ViewType == DisplayView.Player)
+            if (ViewType == DisplayView.ImagerPlayer)
             {
                 _displaySettings.ShowRoiPanel = false;
                 _displaySettings.ShowNucPanel = false;
@@ -1323,7 +1323,7 @@ namespace DalneTec.UI.Wpf.VideoDisplay
         /// </summary>
         private void UnRegisterPlaybackDevice()
         {
-            if (ViewType == DisplayView.Player &&
+            if (ViewType == DisplayView.ImagerPlayer &&
                 !string.IsNullOrEmpty(DeviceName))
             {
                 try

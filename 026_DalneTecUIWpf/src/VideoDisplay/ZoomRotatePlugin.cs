@@ -87,7 +87,7 @@ namespace DalneTec.UI.Wpf.VideoDisplay
             {
                 // Read before any layer is touched, so the saved values are captured before events
                 // from the new layer can overwrite them.
-                RectangleF zoomedLocation = new RectangleF(_displaySettings.ZoomX, _displaySettings.ZoomY, _displaySettings.ZoomWidth, _displaySettings.ZoomHeight);
+                RectangleF zoomedLocation = new RectangleF(_displaySettings.ZoomX, _displaySettings.ZoomY, (float)_displaySettings.ZoomWidth, (float)_displaySettings.ZoomHeight);
                 if (_thermalLayer != null)
                 {
                     _thermalLayer.ZoomLevelChanged -= ThermalLayer_ZoomLevelChanged;

@@ -36,5 +36,10 @@ public enum AlarmStatus
     White = HighAlarm,
     Red = HighWarning,
     Blue = LowWarning,
-    Black = LowAlarm
+    Black = LowAlarm,
+    /// <summary>
+    /// Label states of the ROI display that no alarm check sets.
+    /// </summary>
+    Saturation = 7,
+    Invalid = 8
 }

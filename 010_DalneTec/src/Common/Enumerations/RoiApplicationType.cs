@@ -6,5 +6,6 @@ namespace DalneTec.Common.Enumerations;
 public enum RoiApplicationType
 {
     ImagePro,
-    SDS
+    SDS,
+    Spot
 }

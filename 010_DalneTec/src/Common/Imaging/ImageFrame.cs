@@ -107,6 +107,11 @@ namespace DalneTec.Common.Imaging
         public double GetSecondsSinceLastLock() => (DateTime.UtcNow - _lastLockTime).TotalSeconds;
 
         /// <summary>
+        /// The pixel's temperature in tenths of a kelvin.
+        /// </summary>
+        public ushort GetDeciKAtLocation(int x, int y) => FrameData.DeciKValues[y * MetaData.FrameWidth + x];
+
+        /// <summary>
         /// Drops the pixel buffers.
         /// </summary>
         public void Dispose()

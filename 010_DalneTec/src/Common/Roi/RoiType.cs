@@ -10,5 +10,6 @@ public enum RoiType
     Rectangle,
     Ellipse,
     Polyline,
-    FreeForm
+    FreeForm,
+    Circular
 }

@@ -39,6 +39,14 @@ public class RoiConfiguration : IRoiConfiguration
         }
     }
 
+    /// <summary>
+    /// Places the region's label at the region's position.
+    /// </summary>
+    public static void AssignRoiLabelPosition(RegionOfInterest roi)
+    {
+        roi.RoiLabel.Position = roi.Position;
+    }
+
     public void ClearRois()
     {
         foreach (var roi in _rois.ToList())

@@ -11,6 +11,7 @@ namespace DalneTec.DALTATO.Common
         Exit,
         Get,
         Set,
-        ShowWindow
+        ShowWindow,
+        ReadAssignedTag
     }
 }

@@ -10,6 +10,7 @@ namespace DalneTec.DALTATO.Common
         LeftMouseClickUp,
         MouseOnPlugin,
         MouseOffPlugin,
-        KeyEnter
+        KeyEnter,
+        UpdateTag
     }
 }

@@ -19,7 +19,7 @@ internal sealed class MultiLineRoi : RenderableRoi
     #region Public mutators
 
     internal override bool AllowGuidelinesOnDrag => false;
-    internal override RoiType CompatibleRoiType => RoiType.MultiLine;
+    internal override RoiType CompatibleRoiType => RoiType.Polyline;
 
     internal override bool ShapeClosed => false;
 

@@ -12,7 +12,7 @@ namespace DalneTec.UI.Wpf.D2D.Roi
     internal sealed class PolygonRoi : RenderableRoi
     {
         internal override bool AllowGuidelinesOnDrag => false;
-        internal override RoiType CompatibleRoiType => RoiType.Polygon;
+        internal override RoiType CompatibleRoiType => RoiType.FreeForm;
         internal override bool AllowRotation => false;
         internal override bool ShapeClosed => true;
         internal override bool ShowStartMarker { get; set; }

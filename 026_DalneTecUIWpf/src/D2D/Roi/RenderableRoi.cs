@@ -188,10 +188,10 @@ namespace DalneTec.UI.Wpf.D2D.Roi
                     if (roi.IsDynamicRoi)
                         renderable.ShowStartMarker = true;
                     break;
-                case RoiType.MultiLine:
+                case RoiType.Polyline:
                     renderable = new MultiLineRoi();
                     break;
-                case RoiType.Polygon:
+                case RoiType.FreeForm:
                     renderable = new PolygonRoi();
                     break;
                 case RoiType.Point:

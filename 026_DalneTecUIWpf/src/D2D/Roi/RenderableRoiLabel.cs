@@ -9,6 +9,7 @@ using SharpDX.DirectWrite;
 using Bitmap1 = SharpDX.Direct2D1.Bitmap1;
 using Factory = SharpDX.DirectWrite.Factory;
 using RectangleF = SharpDX.RectangleF;
+using TextAntialiasMode = SharpDX.Direct2D1.TextAntialiasMode;
 
 namespace DalneTec.UI.Wpf.D2D.Roi
 {
@@ -343,7 +344,7 @@ namespace DalneTec.UI.Wpf.D2D.Roi
             // The rotation value is used as degrees here.
             float angle = MathF.PI * (int)_rotation / 180f;
             // When rotated by 90 degrees the label is offset by the cache height.
-            float rotationOffset = _rotation == LabelRotation.Degrees90 ? _cacheValidArea.Height : 0; 
+            float rotationOffset = _rotation == LabelRotation.Rotate90 ? _cacheValidArea.Height : 0; 
             dc.Transform = Matrix3x2.Transformation(1f, 1f, angle, labelBounds.X + rotationOffset, labelBounds.Y);
             // Only _cacheValidArea is drawn; the rest of the larger master bitmap is unused. Scale
             // is 1, so nearest-neighbour keeps pixels exact.
@@ -512,7 +513,7 @@ namespace DalneTec.UI.Wpf.D2D.Roi
                 BitmapOptions = BitmapOptions.Target
             };
             // The setter disposes the bitmap made for the previous device context.
-            BitmapCache = new Bitmap1(dc, new(width, height), bitmapProperties); 
+            BitmapCache = new Bitmap1(dc, new Size2(width, height), bitmapProperties); 
 
             RedrawRequired = true;
         }
@@ -593,7 +594,7 @@ namespace DalneTec.UI.Wpf.D2D.Roi
                     Vector2 right;
                     // Only these two states get the upward arrow; every other non-Invalid state
                     // points down.
-                    if (AlarmState == AlarmStatus.AboveHigh || AlarmState == AlarmStatus.Saturation)
+                    if (AlarmState == AlarmStatus.HighAlarm || AlarmState == AlarmStatus.Saturation)
                     {
                         top = new Vector2(0, -iconWidth);
                         left = new Vector2(-iconWidth, iconWidth);

@@ -148,7 +148,7 @@ namespace DalneTec.DALTATO.PresentationLayer.UIControlPlugins
 
                 if (rs != null)
                 {
-                    var roi = new RegionOfInterest(Guid.NewGuid().ToString(), rs.NextRoiNumber, rs.DeviceName, RoiType.RectangleShape);
+                    var roi = new RegionOfInterest(Guid.NewGuid().ToString(), rs.NextRoiNumber, rs.DeviceName, RoiType.Rectangle);
                     // Starts as a 5 by 5 shape at the click point so it is visible before the
                     // first move.
                     _currentShape = new RegionOfInterestShape(roi)

@@ -19,13 +19,13 @@ namespace DalneTec.DALTATO.PresentationLayer.UIControlPlugins
 		/// </summary>
 		public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
 		{
-			if(((AlarmStatus)value == AlarmStatus.AboveAlarm) ||
-			   ((AlarmStatus)value == AlarmStatus.BelowAlarm))
+			if(((AlarmStatus)value == AlarmStatus.HighAlarm) ||
+			   ((AlarmStatus)value == AlarmStatus.LowAlarm))
 			{
 				return Brushes.Red;
 			}
-			else if(((AlarmStatus)value == AlarmStatus.UpperWarning) ||
-					((AlarmStatus)value == AlarmStatus.LowerWarning))
+			else if(((AlarmStatus)value == AlarmStatus.HighWarning) ||
+					((AlarmStatus)value == AlarmStatus.LowWarning))
 			{
 				return Brushes.Yellow;
 			}
@@ -141,13 +141,13 @@ namespace DalneTec.DALTATO.PresentationLayer.UIControlPlugins
 				// before casting. In that case the result is null and nothing is drawn.
 				if ((values[0] != null) && (values[1] != null) && (values[0] != DependencyProperty.UnsetValue) && (values[1] != DependencyProperty.UnsetValue))
 				{
-					if (((AlarmStatus)values[0] == AlarmStatus.AboveAlarm) ||
-					   ((AlarmStatus)values[0] == AlarmStatus.BelowAlarm))
+					if (((AlarmStatus)values[0] == AlarmStatus.HighAlarm) ||
+					   ((AlarmStatus)values[0] == AlarmStatus.LowAlarm))
 					{
 						convertedValue = Brushes.Red;
 					}
-					else if (((AlarmStatus)values[0] == AlarmStatus.UpperWarning) ||
-							((AlarmStatus)values[0] == AlarmStatus.LowerWarning))
+					else if (((AlarmStatus)values[0] == AlarmStatus.HighWarning) ||
+							((AlarmStatus)values[0] == AlarmStatus.LowWarning))
 					{
 						convertedValue = Brushes.Yellow;
 					}
