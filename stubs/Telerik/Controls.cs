@@ -17,6 +17,19 @@ namespace Telerik.Windows.Controls.FileDialogs
     public class DialogOpeningEventArgs : System.ComponentModel.CancelEventArgs
     {
     }
+
+    public class ExplorerControl : Control
+    {
+        public System.Collections.Generic.IEnumerable<string> CustomPlacesPaths { get; set; }
+
+        public string CurrentDirectoryPath { get; set; }
+
+        public string SelectedFileName { get; set; }
+
+        public string Filter { get; set; }
+
+        public int FilterIndex { get; set; }
+    }
 }
 
 namespace Telerik.Windows.Controls.MaskedInput.Tokens

@@ -6,5 +6,6 @@ namespace DalneTec.Common
     public static class Formats
     {
         public const string DisplayTimeMillisecond = "HH:mm:ss.fff";
+        public const string DisplayDateTimeLong = "yyyy-MM-dd HH:mm:ss.fff";
     }
 }

@@ -80,6 +80,18 @@ namespace DalneTec.Common
         public static string GetDriveName(string path) => Path.GetPathRoot(path);
 
         /// <summary>
+        /// Renders the visual, at the size of its content, into a bitmap.
+        /// </summary>
+        public static System.Windows.Media.Imaging.BitmapSource CreateBitmapFromVisual(System.Windows.Media.Visual visual)
+        {
+            var bounds = System.Windows.Media.VisualTreeHelper.GetDescendantBounds(visual);
+            var bitmap = new System.Windows.Media.Imaging.RenderTargetBitmap(Math.Max(1, (int)Math.Ceiling(bounds.Width)),
+                Math.Max(1, (int)Math.Ceiling(bounds.Height)), 96, 96, System.Windows.Media.PixelFormats.Pbgra32);
+            bitmap.Render(visual);
+            return bitmap;
+        }
+
+        /// <summary>
         /// Checks that a recording can go to the folder: it exists, it can be written to, and its
         /// drive is used below the reserve level (a percentage). A network drive is never full here.
         /// </summary>

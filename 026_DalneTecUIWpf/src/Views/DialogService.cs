@@ -11,7 +11,7 @@ namespace DalneTec.UI.Wpf.Views
     /// Opens windows of type T owned by the given control. The ShowDialog and Show overloads reuse
     /// one cached window, while ShowNewDialog creates and disposes a window per call.
     /// </summary>
-    public class DialogService<T> : IDialogService, IDisposable where T : RadWindow, new()
+    public class DialogService<T> : IDialogService, DalneTec.Common.IDialogService, IDisposable where T : RadWindow, new()
     {
         private T _window;
         private ContentControl _owner;

@@ -54,7 +54,7 @@ namespace DalneTec.UI.Wpf.Views
 
             // The chart theme is chosen once, here in the constructor. Theme1 gets BrightSpark and
             // every other theme gets SciChartv4Dark, for both the chart and its overview.
-            if (ThemeController.CurrentTheme == ThemeStyle.Theme1)
+            if (ThemeController.CurrentTheme == ThemeStyle.Light)
             {
                 ThemeManager.SetTheme(this.TrendChart, "BrightSpark");
                 ThemeManager.SetTheme(this.TrendChartOverview, "BrightSpark");

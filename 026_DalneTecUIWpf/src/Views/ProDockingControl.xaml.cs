@@ -232,7 +232,7 @@ namespace DalneTec.UI.Wpf.Views
         /// </summary>
         private void SubscribeToPlaybackHeaderUpdates(ViewConfiguration viewConfiguration, ContentControl control)
         {
-            if (viewConfiguration.ViewType != DisplayView.PlaybackLogCellPane
+            if (viewConfiguration.ViewType != DisplayView.ImagerPlayer
                 || control.DataContext is not VideoDisplayControlVM vm)
                 return;
 
@@ -269,7 +269,7 @@ namespace DalneTec.UI.Wpf.Views
         {
             var paneTitle = viewConfiguration.ViewName;
 
-            if (viewConfiguration.ViewType == DisplayView.Video)
+            if (viewConfiguration.ViewType == DisplayView.ImagerLive)
             {
                 var deviceConfig = _settings.DeviceSettings.Devices.FirstOrDefault(c => c.DeviceName ==
                 viewConfiguration.DeviceName);
@@ -283,7 +283,7 @@ namespace DalneTec.UI.Wpf.Views
                     paneTitle = $"{viewConfiguration.DeviceName} ({deviceConfig.DeviceSubType}) {deviceConfig.IPAddress} {otherViewName}";
                 }
             }
-            else if (viewConfiguration.ViewType == DisplayView.PlaybackLogCellPane)
+            else if (viewConfiguration.ViewType == DisplayView.ImagerPlayer)
             {
                 paneTitle = BuildPaneHeader(viewConfiguration, control);
             }
@@ -297,7 +297,7 @@ namespace DalneTec.UI.Wpf.Views
         /// </summary>
         private static string BuildPaneHeader(ViewConfiguration viewConfiguration, ContentControl? control)
         {
-            if (viewConfiguration.ViewType != DisplayView.PlaybackLogCellPane)
+            if (viewConfiguration.ViewType != DisplayView.ImagerPlayer)
                 return viewConfiguration.ViewName;
 
             // Start with the device/display name, then append the separate header string
@@ -406,7 +406,7 @@ namespace DalneTec.UI.Wpf.Views
         private void Docking_PreviewShowCompass(object sender, PreviewShowCompassEventArgs e)
         {
             // Basic users get no docking compass and so cannot re-dock panes by dragging.
-            if (_settings.CurrentUser == UserRole.Basic)
+            if (_settings.CurrentUser == UserRole.Guest)
             {
                 e.Compass.Visibility = Visibility.Collapsed;
             }

@@ -268,12 +268,12 @@ namespace DalneTec.UI.Wpf.Views
                         _videoDisplayControlVM.VideoCrossCursorControlVM.UpdateCrossCursorProfileLineDataSeries(
                             _videoDisplayControlVM.CurrentFrame, _videoDisplayControlVM.VideoZoomControlVM,
                             _videoDisplayControlVM.PaletteControlVM, _videoDisplayControlVM.Height,
-                            _videoDisplayControlVM.Width, 0, CursorLine.HCursor, this._source);
+                            _videoDisplayControlVM.Width, 0, CursorLine.Horizontal, this._source);
 
                         _videoDisplayControlVM.VideoCrossCursorControlVM.UpdateCrossCursorProfileLineDataSeries(
                             _videoDisplayControlVM.CurrentFrame, _videoDisplayControlVM.VideoZoomControlVM,
                             _videoDisplayControlVM.PaletteControlVM, _videoDisplayControlVM.Height,
-                            _videoDisplayControlVM.Width, _csrYCoordinate, CursorLine.VCursor, this._source);
+                            _videoDisplayControlVM.Width, _csrYCoordinate, CursorLine.Vertical, this._source);
 
                     }
                     else
@@ -281,12 +281,12 @@ namespace DalneTec.UI.Wpf.Views
                         _videoDisplayControlVM.VideoCrossCursorControlVM.UpdateCrossCursorProfileLineDataSeries(
                             _videoDisplayControlVM.CurrentFrame, _videoDisplayControlVM.VideoZoomControlVM,
                             _videoDisplayControlVM.PaletteControlVM, _videoDisplayControlVM.Height,
-                            _videoDisplayControlVM.Width, _csrYCoordinate, CursorLine.VCursor, this._source);
+                            _videoDisplayControlVM.Width, _csrYCoordinate, CursorLine.Vertical, this._source);
 
                         _videoDisplayControlVM.VideoCrossCursorControlVM.UpdateCrossCursorProfileLineDataSeries(
                             _videoDisplayControlVM.CurrentFrame, _videoDisplayControlVM.VideoZoomControlVM,
                             _videoDisplayControlVM.PaletteControlVM, _videoDisplayControlVM.Height,
-                            _videoDisplayControlVM.Width, 0, CursorLine.HCursor, this._source);
+                            _videoDisplayControlVM.Width, 0, CursorLine.Horizontal, this._source);
                     }
                 }
             });

@@ -732,7 +732,7 @@ namespace DalneTec.UI.Wpf.Views
             var lineRoi = e.Connection.Content as RegionOfInterestConnection;
             if (lineRoi != null)
             {
-                if (lineRoi.RoiType == RoiType.Snap)
+                if (lineRoi.RoiType == RoiType.Line)
                 {
                     if (e.ManipulationPoint.Type == ManipulationPointType.First)
                     {

@@ -2,6 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using Telerik.Windows.Controls;
+using Label = System.Windows.Controls.Label;
 using DalneTec.UI.Wpf.ViewModels.WedgeDetection;
 
 namespace DalneTec.UI.Wpf.Views.WedgeDetection;
