@@ -86,7 +86,7 @@ namespace DalneTec.UI.Wpf.ViewModels
         public bool IsVisible
         {
             get { 
-                return _process.VideoRecordingSettings.RecordingMode == BackgroundRecordingMode.SignalRecording; 
+                return _process.VideoRecordingSettings.RecordingMode == BackgroundRecordingMode.Signal; 
             }
 
         }
@@ -114,7 +114,7 @@ namespace DalneTec.UI.Wpf.ViewModels
             }
             else
             {
-                if (backgroundRecordSetting.RecordingMode == BackgroundRecordingMode.TriggedRecording)
+                if (backgroundRecordSetting.RecordingMode == BackgroundRecordingMode.Triggered)
                 {
                     // Trigger details come only from a TriggerVideoRecordingProcess; any other
                     // process in triggered mode gets the heading line without a condition.
@@ -133,7 +133,7 @@ namespace DalneTec.UI.Wpf.ViewModels
                         string lowValue;
                         // Internal signals carry no tag, so their thresholds are converted with no
                         // data context; other sources use the context of their tag.
-                        if (seletedTrigger.SelectedType == TriggerType.InternalSignal)
+                        if (seletedTrigger.SelectedType == TriggerType.Percentage)
                         {
                             highValue = MetricToDisplayUnitConverter.ConvertAndAppendUnit(seletedTrigger.HighThreshold, TagDataContext.None, "F1");
                             lowValue = MetricToDisplayUnitConverter.ConvertAndAppendUnit(seletedTrigger.LowThreshold, TagDataContext.None, "F1");
@@ -157,22 +157,22 @@ namespace DalneTec.UI.Wpf.ViewModels
                         // the bool value instead of a threshold.
                         switch (seletedTrigger.Condition)
                         {
-                            case TriggerCondition.DoesCrossAbove:
+                            case TriggerCondition.HighThreshold:
                                 buffer.AppendLine(string.Format("{0} > {1}", seletedTrigger.Source, highValue));
                                 break;
-                            case TriggerCondition.DoesCrossBelow:
+                            case TriggerCondition.LowThreshold:
                                 buffer.AppendLine(string.Format("{0} < {1}", seletedTrigger.Source, lowValue));
                                 break;
-                            case TriggerCondition.Inside:
+                            case TriggerCondition.InsideRange:
                                 buffer.AppendLine(string.Format(StringResources.VideoRecordingSettings_TriggerInsideRange, seletedTrigger.Source, lowValue, highValue));
                                 break;
-                            case TriggerCondition.Outside:
+                            case TriggerCondition.OutsideRange:
                                 buffer.AppendLine(string.Format(StringResources.VideoRecordingSettings_TriggerOutsideRange, seletedTrigger.Source, lowValue, highValue));
                                 break;
-                            case TriggerCondition.Equal:
+                            case TriggerCondition.EqualsTo:
                                 buffer.AppendLine(string.Format(StringResources.VideoRecordingSettings_TriggerEqual, seletedTrigger.Source, seletedTrigger.BoolValue));
                                 break;
-                            case TriggerCondition.NotEqual:
+                            case TriggerCondition.NotEqualTo:
                                 buffer.AppendLine(string.Format(StringResources.VideoRecordingSettings_TriggerNotEqual, seletedTrigger.Source, seletedTrigger.BoolValue));
                                 break;
                         }
@@ -180,7 +180,7 @@ namespace DalneTec.UI.Wpf.ViewModels
                 }
                 else
                 {
-                    if (backgroundRecordSetting.RecordingMode == BackgroundRecordingMode.SignalRecording)
+                    if (backgroundRecordSetting.RecordingMode == BackgroundRecordingMode.Signal)
                     {
                         buffer.AppendLine(string.Format(StringResources.VideoRecordingSettings_SignalRecordingFrom, backgroundRecordSetting.DeviceName, "IsRecording"));
                     }
@@ -191,8 +191,8 @@ namespace DalneTec.UI.Wpf.ViewModels
             // single-frame note.
             if (backgroundRecordSetting.RecordingFormat == RecordingFormat.Jpeg ||
                 backgroundRecordSetting.RecordingFormat == RecordingFormat.Png ||
-                backgroundRecordSetting.RecordingFormat == RecordingFormat.Jpeg2000 ||
-                backgroundRecordSetting.RecordingFormat == Common.Enumerations.RecordingFormat.Tiff)
+                backgroundRecordSetting.RecordingFormat == RecordingFormat.Bmp ||
+                backgroundRecordSetting.RecordingFormat == Common.Enumerations.RecordingFormat.Imgx)
             {
                 buffer.Append(StringResources.VideoRecordingSettings_RecordingSingleFrame);
             }
@@ -236,12 +236,12 @@ namespace DalneTec.UI.Wpf.ViewModels
         {
             if (_process.IsPaused)
             {
-                string path = AppSettings.DataManagementSettings.RecordingPath;
-                if (_process.VideoRecordingSettings.RecordingMode == BackgroundRecordingMode.TriggedRecording)
+                string path = ru.DataManagementSettings.RecordingPath;
+                if (_process.VideoRecordingSettings.RecordingMode == BackgroundRecordingMode.Triggered)
                 {
                     path = _process.VideoRecordingSettings.FileSaveLocation;
                 }
-                if (Helper.ValidateRecording(path, AppSettings.DataManagementSettings.ReserveLevel, out _isDirectoryExist, out _hasWriteAccess, out _isSpaceAvailable, out _driveName))
+                if (Helper.ValidateRecording(path, ru.DataManagementSettings.ReserveLevel, out _isDirectoryExist, out _hasWriteAccess, out _isSpaceAvailable, out _driveName))
                 {
                     _process.PlayRecording();
                 }

@@ -10,7 +10,7 @@ using System.Windows.Input;
 namespace DalneTec.UI.Wpf.ViewModels
 {
     /// <summary>
-    /// View model for the user data tag list; it keeps App.UserDataConfiguration, the tag store and
+    /// View model for the user data tag list; it keeps ru.UserDataConfiguration, the tag store and
     /// the visible rows in step on add, edit and delete.
     /// </summary>
     public class UserDataConfigurationViewModel : MessageViewModel
@@ -55,7 +55,7 @@ namespace DalneTec.UI.Wpf.ViewModels
 
             //Re-construct user data items
             UserDataConfigurationItems = new ObservableCollection<UserDataConfigurationItem>();
-            foreach (var item in App.UserDataConfiguration.UserDataItems)
+            foreach (var item in ru.UserDataConfiguration.UserDataItems)
             {
                 // Value and Boolean tags show their current store value in place of an expression;
                 // this overwrites QueryExpressionString on the shared configuration item itself.
@@ -98,7 +98,7 @@ namespace DalneTec.UI.Wpf.ViewModels
 
         private void AddUserData(UserDataItem userDataItem)
         {
-            App.UserDataConfiguration.AddUserDataItem(userDataItem);
+            ru.UserDataConfiguration.AddUserDataItem(userDataItem);
             // The configuration entry is added before the tag store entry, and the row is added
             // last, so a throw from the store leaves a configuration entry with no row.
             _customTagService.AddTagToTagStore(userDataItem, true);
@@ -144,7 +144,7 @@ namespace DalneTec.UI.Wpf.ViewModels
             }
 
             UserDataConfigurationItems.Remove(userDataConfigurationItem);
-            // Only the row and the store tag are removed here; App.UserDataConfiguration is not
+            // Only the row and the store tag are removed here; ru.UserDataConfiguration is not
             // touched.
             _customTagService.RemoveTagFromTagStore(userDataConfigurationItem.UserDataItem);
         }

@@ -340,7 +340,7 @@ namespace DalneTec.UI.Wpf.ViewModels
         {
             base.SettingChanged(sender, e);
 
-            if (e.SettingName == "CurrentUser" && User == UserRole.User)
+            if (e.SettingName == "CurrentUser" && User == UserRole.Guest)
             {
                 ShowPalettePanel = false;
                 ShowZoomPanel = false;
@@ -384,7 +384,7 @@ namespace DalneTec.UI.Wpf.ViewModels
         private void RoiConfiguration_RoiConfigurationChanged(object sender, RoiConfigurationChangedEventArgs e)
         {
 
-            if (e.RoiChangeType == RoiChangeType.Update)
+            if (e.RoiChangeType == RoiChangeType.Change)
             {
                 RoiGraphSource.UpdateRoi(e.Roi);
                 return;
@@ -414,7 +414,7 @@ namespace DalneTec.UI.Wpf.ViewModels
                 {
                     StopRecording();
                 }
-                else if (e.DeviceChangeType == DeviceChangeType.Updated)
+                else if (e.DeviceChangeType == DeviceChangeType.Change)
                 {
                     ReinitializeVideoPane(CameraType);
                 }
@@ -512,7 +512,7 @@ namespace DalneTec.UI.Wpf.ViewModels
         {
             try
             {
-                var calculatedImageViewConfiguration = ru.ViewSettings.Views.FirstOrDefault(item => item.ViewId == ViewConfiguration.GetSystemViewID(DisplayView.CalculatedImageView, DeviceName));
+                var calculatedImageViewConfiguration = ru.ViewSettings.Views.FirstOrDefault(item => item.ViewId == ViewConfiguration.GetSystemViewID(DisplayView.CalculatedImage, DeviceName));
                 if (calculatedImageViewConfiguration != null)
                 {
                     var id = calculatedImageViewConfiguration.ViewId;
@@ -674,7 +674,7 @@ namespace DalneTec.UI.Wpf.ViewModels
         private void CheckFileSelectedInPlayback()
         {
             // PlaybackFile check when deleting
-            var playbackControls = ServiceLocator.Current.GetInstance<ViewService>().GetActiveViewsByType(DisplayView.VideoPlaybackView);
+            var playbackControls = ServiceLocator.Current.GetInstance<ViewService>().GetActiveViewsByType(DisplayView.ImagerPlayer);
             foreach (var videoPlaybackControl in playbackControls)
             {
                 if (videoPlaybackControl is VideoPlayBackControl vidPbc)
@@ -766,65 +766,65 @@ namespace DalneTec.UI.Wpf.ViewModels
 
             switch (tag.Id.TagName)
             {
-                case nameof(Tag.IsConnected):
+                case nameof(CameraDeviceTagId.IsConnected):
                     IsConnected = tag.GetValue<bool>();
                     break;
-                case nameof(Tag.IsDeviceEnabled):
+                case nameof(CameraDeviceTagId.IsDeviceEnabled):
                     IsDeviceEnabled = tag.GetValue<bool>();
                     break;
-                case nameof(Tag.ConnectionStatus):
+                case nameof(CameraDeviceTagId.ConnectionStatus):
                     ConnectionStatus = tag.GetValue<string>();
                     break;
-                case nameof(Tag.TemperatureRangeMin):
+                case nameof(CameraDeviceTagId.TemperatureRangeMin):
                     TemperatureRangeMin = tag.GetValue<double>();
                     break;
-                case nameof(Tag.TemperatureRangeMax):
+                case nameof(CameraDeviceTagId.TemperatureRangeMax):
                     TemperatureRangeMax = tag.GetValue<double>();
                     break;
                
-                case nameof(Tag.CalibrationLabel1):
+                case nameof(CameraDeviceTagId.CalibrationLabel1):
                     CalibrationLabel1 = tag.GetValue<string>();
                     break;
-                case nameof(Tag.CalibrationLabel2):
+                case nameof(CameraDeviceTagId.CalibrationLabel2):
                     CalibrationLabel2 = tag.GetValue<string>();
                     break;
-                case nameof(Tag.WindowTransmission):
+                case nameof(CameraDeviceTagId.WindowTransmission):
                     WindowTransmission = tag.GetValue<double>();
                     break;
-                case nameof(Tag.BackgroundTemperature):
+                case nameof(CameraDeviceTagId.BackgroundTemperature):
                     BackgroundTemperature = tag.GetValue<double>();
                     break;
-                case nameof(Tag.BackgroundTemperatureMode):
+                case nameof(CameraDeviceTagId.BackgroundTemperatureMode):
                     BackgroundTemperatureMode = (BackgroundMode)Enum.Parse(typeof(BackgroundMode), tag.GetValue<string>());
                     if (AnalysisGridControlVM != null)
                     {
                         AnalysisGridControlVM.BackgroundMode = BackgroundTemperatureMode;
                     }
                     break;
-                case nameof(Tag.Emissivity):
+                case nameof(CameraDeviceTagId.Emissivity):
                     Emissivity = tag.GetValue<double>();
                     if (_videoStatusLiveControlVM != null)
                     {
                         _videoStatusLiveControlVM.Emissivity= tag.GetValue<double>();
                     }
                     break;
-                case nameof(Tag.FocusType):
+                case "FocusType":
                     if (VideoControlVM != null)
                     {
                         VideoControlVM.FocusType = tag.GetValue<int>();
                     };
                     break;
-                case nameof(Tag.FrameRate):
+                case nameof(CameraDeviceTagId.FrameRate):
                     FrameRate = tag.GetValue<int>();
                     break;
-                case nameof(Tag.IPAddress):
+                case nameof(CameraDeviceTagId.IPAddress):
                     IPAddress = tag.GetValue<string>();
                     if (_videoStatusLiveControlVM != null)
                     {
                         _videoStatusLiveControlVM.IPAddress = IPAddress;
                     }
                     break;
-                case nameof(Tag.CameraType):
+                case nameof(CameraDeviceTagId.CameraType):
                     var cameraType = Extensions.ReadCameraType(tag.GetValue<string>());
                     if (cameraType != CameraType)
                     {
@@ -835,22 +835,22 @@ namespace DalneTec.UI.Wpf.ViewModels
                         }
                     }
                     break;
-                case nameof(Tag.IsPlaying):
+                case "IsPlaying":
                     IsPlaying = tag.GetValue<bool>();
                     break;
-                case nameof(Tag.DetectorAlarm):
+                case "DetectorAlarm":
                     if (_videoStatusLiveControlVM != null)
                     {
                         _videoStatusLiveControlVM.DetectorAlarmStatus = (AlarmStatus)tag.GetValue<int>();
                     }
                     break;
-                case nameof(Tag.RetractByFault):
+                case "RetractByFault":
                     if (_videoStatusLiveControlVM != null)
                     {
                         _videoStatusLiveControlVM.RetractStatusVisible = tag.GetValue<bool>();
                     }
                     break;
-                case nameof(Tag.IsVideoRecording):
+                case "IsVideoRecording":
                     {
                         if (tag.GetValue<bool>())
                         {
@@ -866,12 +866,12 @@ namespace DalneTec.UI.Wpf.ViewModels
                         }
                         break;
                     }
-                case nameof(Tag.IsSaveImage):
+                case "IsSaveImage":
                     string saveFolderPath = ru.DataManagementSettings.RecordingPath;
                     var imageSaveFilePath = System.IO.Path.Combine(saveFolderPath, DateTime.Now.ToString("yyyy-MM-dd-HH-mm-ss"));
                     CaptureImage(imageSaveFilePath, FrameImageFormat.PNG, false);
                     break;
-                case nameof(Tag.SaveImgx):
+                case "SaveImgx":
                     var imgxSaveFolderPath = ru.DataManagementSettings.RecordingPath;
                     var imgxSaveFilePath = System.IO.Path.Combine(imgxSaveFolderPath, tag.GetValue<string>());
                     if (IsPathInsideFolder(imgxSaveFolderPath, imgxSaveFilePath))
@@ -879,14 +879,14 @@ namespace DalneTec.UI.Wpf.ViewModels
                         CaptureImage(imgxSaveFilePath, FrameImageFormat.IMGX, false);
                     }
                     break;
-                case nameof(Tag.LoadROIConfiguration):
+                case nameof(CameraDeviceTagId.LoadROIConfiguration):
                     {
                         var filePath = tag.GetValue<string>();
                         Application.Current.Dispatcher.Invoke(() => RoiControlVM.ImportROIConfiguration(filePath));
                         tag.SetValue(string.Empty);
                         break;
                     }
-                case nameof(Tag.SaveROIConfiguration):
+                case nameof(CameraDeviceTagId.SaveROIConfiguration):
                     string exportFilePath = tag.GetValue<string>();
                     if (!string.IsNullOrWhiteSpace(exportFilePath))
                     {
@@ -894,18 +894,18 @@ namespace DalneTec.UI.Wpf.ViewModels
                         tag.SetValue(string.Empty);
                     }
                     break;
-                case nameof(Tag.ContinuousPaletteAutoRange):
+                case nameof(CameraDeviceTagId.ContinuousPaletteAutoRange):
                     bool isContinuousAuto = tag.GetValue<bool>();
                     PaletteControlVM.IsContinuousAuto = isContinuousAuto;
                     break;
-                case nameof(Tag.NUCInhibit):
+                case nameof(CameraDeviceTagId.NUCInhibit):
                     bool isNUCInhibit = tag.GetValue<bool>();
                     VideoControlVM.UpdateNUCInhibitFromTag(isNUCInhibit);
                     break;
                 default:
-                    if (tag.Id.TagName.StartsWith(nameof(Tag.UserDefinedConfiguration)))
+                    if (tag.Id.TagName.StartsWith("UserDefinedConfiguration"))
                     {
-                        string userRoiText = tag.Id.TagName.Replace(nameof(Tag.UserDefinedConfiguration), "");
+                        string userRoiText = tag.Id.TagName.Replace("UserDefinedConfiguration", "");
                         var configNumber = -1;
                         if (int.TryParse(userRoiText, out configNumber))
                         {
@@ -1107,16 +1107,16 @@ namespace DalneTec.UI.Wpf.ViewModels
             }
 
             var tagIds = new TagId[] {
-                new TagId(_deviceName, nameof(Tag.IsConnected)),
-                new TagId(_deviceName, nameof(Tag.IsDeviceEnabled)),
-                new TagId(_deviceName, nameof(Tag.ConnectionStatus)),
-                new TagId(_deviceName, nameof(Tag.CameraType)),
-                new TagId(_deviceName, nameof(Tag.TemperatureRangeMin)),
-                new TagId(_deviceName, nameof(Tag.TemperatureRangeMax)),
-                new TagId(_deviceName, nameof(Tag.Emissivity)),
-                new TagId(_deviceName, nameof(Tag.WindowTransmission)),
-                new TagId(_deviceName, nameof(Tag.BackgroundTemperature)),
-                new TagId(_deviceName, nameof(Tag.BackgroundTemperatureMode))
+                new TagId(_deviceName, nameof(CameraDeviceTagId.IsConnected)),
+                new TagId(_deviceName, nameof(CameraDeviceTagId.IsDeviceEnabled)),
+                new TagId(_deviceName, nameof(CameraDeviceTagId.ConnectionStatus)),
+                new TagId(_deviceName, nameof(CameraDeviceTagId.CameraType)),
+                new TagId(_deviceName, nameof(CameraDeviceTagId.TemperatureRangeMin)),
+                new TagId(_deviceName, nameof(CameraDeviceTagId.TemperatureRangeMax)),
+                new TagId(_deviceName, nameof(CameraDeviceTagId.Emissivity)),
+                new TagId(_deviceName, nameof(CameraDeviceTagId.WindowTransmission)),
+                new TagId(_deviceName, nameof(CameraDeviceTagId.BackgroundTemperature)),
+                new TagId(_deviceName, nameof(CameraDeviceTagId.BackgroundTemperatureMode))
             };
 
             foreach (var tagId in tagIds)
@@ -1246,7 +1246,7 @@ namespace DalneTec.UI.Wpf.ViewModels
         protected virtual void DrawRoi(RegionOfInterest roi)
         {
             //Draw only Analysis ROIs
-            if (roi.RoiApplicationType != RoiApplicationType.Analysis) return;
+            if (roi.RoiApplicationType != RoiApplicationType.ImagePro) return;
 
             IRegionOfInterestNode roiNode;
             if (Extensions.IsConnectonType(roi.RoiType))

@@ -123,7 +123,7 @@ namespace DalneTec.UI.Wpf.ViewModels
 
             this.CreateCommandInstance();
 
-            this.FileSaveLocation = App.DataManagementSettings.RecordingPath;
+            this.FileSaveLocation = ru.DataManagementSettings.RecordingPath;
 
             _tagStore = ServiceLocator.Current.GetInstance<TagStore>();
             _tagList = new List<string>();
@@ -132,7 +132,7 @@ namespace DalneTec.UI.Wpf.ViewModels
             // Timed acquisition starts with single-frame Imgx. The settings constructor can then
             // replace it with the saved format.
             if (recordingMode == BackgroundRecordingMode.TimedAcquisition)
-                RecordingFormat = RecordingFormat.ImgxSingleFrame;
+                RecordingFormat = RecordingFormat.Imgx;
 
             // The names of timed-acquisition recordings that already exist are captured once,
             // here. ValidateTimedAcquisitionMode checks new names against this snapshot.
@@ -303,7 +303,7 @@ namespace DalneTec.UI.Wpf.ViewModels
 
         public bool IsMultiFrame
         {
-            get { return _recordingFormat == RecordingFormat.ImgxMultiFrame; }
+            get { return _recordingFormat == RecordingFormat.Erfx; }
             set
             {
                 // For a spot device, picking any format other than PNG switches to PNG instead, so
@@ -315,14 +315,14 @@ namespace DalneTec.UI.Wpf.ViewModels
                 else
                 {
                     if (value)
-                        RecordingFormat = RecordingFormat.ImgxMultiFrame;
+                        RecordingFormat = RecordingFormat.Erfx;
                 }
             }
         }
 
         public bool IsSingleFrameImgx
         {
-            get { return _recordingFormat == RecordingFormat.ImgxSingleFrame; }
+            get { return _recordingFormat == RecordingFormat.Imgx; }
             set
             {
                 if (IsDeviceSpot)
@@ -332,14 +332,14 @@ namespace DalneTec.UI.Wpf.ViewModels
                 else
                 {
                     if (value)
-                        RecordingFormat = RecordingFormat.ImgxSingleFrame;
+                        RecordingFormat = RecordingFormat.Imgx;
                 }
             }
         }
 
         public bool IsSingleFrameCsv
         {
-            get { return _recordingFormat == RecordingFormat.CsvSingleFrame; }
+            get { return _recordingFormat == RecordingFormat.Csv; }
             set
             {
                 if (IsDeviceSpot)
@@ -349,26 +349,26 @@ namespace DalneTec.UI.Wpf.ViewModels
                 else
                 {
                     if (value)
-                        RecordingFormat = RecordingFormat.CsvSingleFrame;
+                        RecordingFormat = RecordingFormat.Csv;
                 }
             }
         }
 
         public bool IsSingleFramePng
         {
-            get { return _recordingFormat == RecordingFormat.PngSingleFrame; }
+            get { return _recordingFormat == RecordingFormat.Png; }
             set
             {
                 // Setting false does nothing. A radio button that is unchecked leaves the format
                 // to whichever button was checked.
                 if (value)
-                    RecordingFormat = RecordingFormat.PngSingleFrame;
+                    RecordingFormat = RecordingFormat.Png;
             }
         }
 
         public bool IsSingleFrameJpeg
         {
-            get { return _recordingFormat == RecordingFormat.JpegSingleFrame; }
+            get { return _recordingFormat == RecordingFormat.Jpeg; }
             set
             {
                 if (IsDeviceSpot)
@@ -378,13 +378,13 @@ namespace DalneTec.UI.Wpf.ViewModels
                 else
                 {
                     if (value)
-                        RecordingFormat = RecordingFormat.JpegSingleFrame;
+                        RecordingFormat = RecordingFormat.Jpeg;
                 }
             }
         }
         public bool IsSingleFrameBmp
         {
-            get { return _recordingFormat == RecordingFormat.BmpSingleFrame; }
+            get { return _recordingFormat == RecordingFormat.Bmp; }
             set
             {
                 if(IsDeviceSpot)
@@ -395,7 +395,7 @@ namespace DalneTec.UI.Wpf.ViewModels
                 {
                     if(value)
                     {
-                        RecordingFormat = RecordingFormat.BmpSingleFrame;
+                        RecordingFormat = RecordingFormat.Bmp;
                     }
                 }
             }
@@ -403,7 +403,7 @@ namespace DalneTec.UI.Wpf.ViewModels
 
         public bool IsCaptureScreenEnabled
         {
-            get { return _recordingFormat == RecordingFormat.Screen; }
+            get { return _recordingFormat == RecordingFormat.CaptureFullScreen; }
             set
             {
                 // A zero trigger delay is raised to one second whenever this is set, even to false
@@ -413,7 +413,7 @@ namespace DalneTec.UI.Wpf.ViewModels
                     this.TriggerRecordingDelayTime = TimeSpan.FromSeconds(1);
                 }
                 if (value)
-                    RecordingFormat = RecordingFormat.Screen;
+                    RecordingFormat = RecordingFormat.CaptureFullScreen;
             }
         }
 
@@ -1022,7 +1022,7 @@ namespace DalneTec.UI.Wpf.ViewModels
                 return false;
             }
 
-            if (RecordingFormat == RecordingFormat.ImgxMultiFrame)
+            if (RecordingFormat == RecordingFormat.Erfx)
             {
                 // Each multi-frame capture must end before the next interval starts. The defaults
                 // of 59 seconds and 1 minute pass, but 60 seconds against 1 minute fails.

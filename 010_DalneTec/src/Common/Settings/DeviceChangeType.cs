@@ -7,5 +7,6 @@ public enum DeviceChangeType
 {
     Add,
     Remove,
-    Change
+    Change,
+    Renamed
 }
