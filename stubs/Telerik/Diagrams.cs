@@ -325,6 +325,8 @@ namespace Telerik.Windows.Controls.Diagrams.Extensions.ViewModels
     public class ItemViewModelBase : ViewModelBase
     {
         public Point Position { get; set; }
+
+        public bool IsSelected { get; set; }
     }
 
     public class NodeViewModelBase : ItemViewModelBase

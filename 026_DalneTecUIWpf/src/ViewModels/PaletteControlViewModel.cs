@@ -721,7 +721,7 @@ namespace DalneTec.UI.Wpf.ViewModels
                 ErrorLogService.Error(GetType(), "Error while importing Palette settings", ex, nameof(OnImport));
 
                 var radMessageBox = new RadMessageBox() { CancelButtonVisibility = Visibility.Collapsed, WindowStartupLocation = WindowStartupLocation.CenterOwner, CanClose = false };
-                _ = radMessageBox.DisplayDialog(StringResources.Palette_ImportPaletteError);
+                radMessageBox.DisplayDialog(StringResources.Palette_ImportPaletteError);
             }
         }
 

@@ -225,7 +225,7 @@ namespace DalneTec.UI.Wpf.ViewModels
         /// which exist only in the view model.
         /// </summary>
         public PlaybackSettings ReadAsSettings() => new PlaybackSettings(
-            isImgIntegrated: IsImageIntegrated,
+            isImageIntegrated: IsImageIntegrated,
             integrationFrames: IntegrationFrames,
             isFilterAbove: IsFilterAbove,
             filterAbove: FilterAbove,

@@ -155,7 +155,7 @@ namespace DalneTec.UI.Wpf.ViewModels
         {
             // Only user-defined rectangles are selected. The match is made by name because the
             // diagram item is a different instance from the one in this list.
-            if (_hostDiagram.SelectedItem is RegionOfInterestShape roi && roi.RoiApplicationType == RoiApplicationType.UserDefined && roi.RoiType == RoiType.Rectangle)
+            if (_hostDiagram.SelectedItem is RegionOfInterestShape roi && roi.RoiApplicationType == RoiApplicationType.ImagePro && roi.RoiType == RoiType.Rectangle)
             {
                 SelectedRectangleRoi = RectangleRoiConfiguration.Where(x => x.RegionOfInterest.Name == roi.RegionOfInterest.Name).FirstOrDefault();
             }
@@ -164,7 +164,7 @@ namespace DalneTec.UI.Wpf.ViewModels
         {
             try
             {
-                if (e.Roi.RoiApplicationType == RoiApplicationType.UserDefined && e.Roi.RoiType == RoiType.Rectangle)
+                if (e.Roi.RoiApplicationType == RoiApplicationType.ImagePro && e.Roi.RoiType == RoiType.Rectangle)
                 {
                     if (e.RoiChangeType == RoiChangeType.Change)
                     {

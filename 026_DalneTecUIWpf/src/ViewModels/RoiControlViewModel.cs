@@ -929,7 +929,7 @@ namespace DalneTec.UI.Wpf.ViewModels
             {
                 // While a tap is running, any selected tap region blocks deletion. The cast throws
                 // if a selected item is not a region node, and that shows the exception window.
-                return !_hostDiagram.SelectedItems.Cast<IRegionOfInterestNode>().Any(item => item.RoiApplicationType == RoiApplicationType.Tap);
+                return !_hostDiagram.SelectedItems.Cast<IRegionOfInterestNode>().Any(item => item.RoiApplicationType == RoiApplicationType.SDS);
             }
 
             return true;
@@ -1011,7 +1011,7 @@ namespace DalneTec.UI.Wpf.ViewModels
             {
                 // The editor is offered only when the configuration holds an area-of-interest
                 // region of the temperature graph type.
-                EditableRoiIsEnabled = _roiConfiguration.Rois.Where(x => x.RoiApplicationType == RoiApplicationType.AreaOfInterest && x.RoiType == RoiType.TemperatureGraph).Any();
+                EditableRoiIsEnabled = _roiConfiguration.Rois.Where(x => x.RoiApplicationType == RoiApplicationType.ImagePro && x.RoiType == RoiType.Line).Any();
             }
         }
 

@@ -198,14 +198,14 @@ namespace DalneTec.UI.Wpf.ViewModels
                 AvailableRoiList = new List<AvailableRois>();
                 foreach (var item in _roiConfiguration.Rois)
                 {
-                    if (item.RoiApplicationType != RoiApplicationType.Excluded)
+                    if (item.RoiApplicationType != RoiApplicationType.SDS)
                         AddRoiToAvailableRoiList(item);
                 }
                 // Disabled ROIs are listed after enabled ones. A disabled ROI with the same name
                 // as an enabled one is dropped by the name check in AddRoiToAvailableRoiList.
                 foreach (var item in _disabledRoiConfiguration.Rois)
                 {
-                    if (item.RoiApplicationType != RoiApplicationType.Excluded)
+                    if (item.RoiApplicationType != RoiApplicationType.SDS)
                         AddRoiToAvailableRoiList(item, true);
                 }
                 AssignRoiDictionary();
@@ -247,17 +247,17 @@ namespace DalneTec.UI.Wpf.ViewModels
 
         private void RoiConfiguration_RoiConfigurationChanged(object sender, RoiConfigurationChangedEventArgs e)
         {
-            if (e.RoiChangeType == RoiChangeType.ChangeRoiManager)
+            if (e.RoiChangeType == RoiChangeType.Add)
             {
                 // Adds the ROI when it is missing from either configuration. The duplicate-name
                 // guard in AddRoiToAvailableRoiList keeps a repeat event from adding it twice.
                 if (_roiConfiguration.Rois.FirstOrDefault(x => x.Name == e.Roi.Name) == null || _disabledRoiConfiguration.Rois.FirstOrDefault(x => x.Name == e.Roi.Name) == null)
                 {
-                    if (e.Roi.RoiApplicationType != RoiApplicationType.Excluded)
+                    if (e.Roi.RoiApplicationType != RoiApplicationType.SDS)
                         AddRoiToAvailableRoiList(e.Roi);
                 }
             }
-            else if (e.RoiChangeType == RoiChangeType.DeleteRoiFromManager)
+            else if (e.RoiChangeType == RoiChangeType.Remove)
             {
                 if (_disabledRoiConfiguration.Rois.FirstOrDefault(x => x.Name == e.Roi.Name) == null)
                 {

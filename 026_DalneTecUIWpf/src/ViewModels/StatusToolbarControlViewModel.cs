@@ -269,7 +269,7 @@ public class StatusToolbarControlViewModel : MessageViewModel
     {
         get
         {
-            return _viewService.IsLicensed(ImageProFeatures.OpcUa);
+            return _viewService.IsLicensed(ImageProFeatures.OPC);
         }
     }
 

@@ -43,7 +43,7 @@ namespace DalneTec.UI.Wpf.ViewModels
             IImageFileReader imageFileReader = ImageFileFactory.OpenRead(currentOpenFilePath);
             TemperatureCorrection temperatureCorrect = TemperatureCorrectionFactory.GetTemperatureCorrectionInstance(imageFileReader.Header.CameraType,
                 imageFileReader.Header.CalLabel1, imageFileReader.Header.CalLabel2, (int)imageFileReader.Header.ImageWidth, (int)imageFileReader.Header.ImageHeight);
-            temperatureCorrect.SetRawInputModifiers(1, imageFileReader.Header.WindowTransmission);
+            temperatureCorrect.SetRawInputModifiers(1, imageFileReader.Header.WindowTransmission / 1000.0, false, 0);
 
             int height = imageFileReader.Header.ImageHeight;
             int width = imageFileReader.Header.ImageWidth;

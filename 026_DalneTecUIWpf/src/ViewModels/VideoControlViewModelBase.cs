@@ -338,7 +338,7 @@ public abstract class VideoControlViewModelBase : MessageViewModel
         }
     }
 
-    private DalneTec.Common.Enumerations.Cameras _cameraType = Cameras.UNDEFINED;
+    private DalneTec.Common.Enumerations.Cameras _cameraType = Cameras.Unknown;
 
     public DalneTec.Common.Enumerations.Cameras CameraType
     {
@@ -776,8 +776,8 @@ public abstract class VideoControlViewModelBase : MessageViewModel
 
     private void UpdateSelectedROI(AOI.RegionOfInterestShape roi, bool isSelected)
     {
-        if (roi != null && RoiControlVM.ShowRoiEditor && roi.RoiApplicationType == RoiApplicationType.Analysis &&
-           (roi.RoiType == RoiType.RctangleRoi))
+        if (roi != null && RoiControlVM.ShowRoiEditor && roi.RoiApplicationType == RoiApplicationType.ImagePro &&
+           (roi.RoiType == RoiType.Rectangle))
         {
             var rightSpace = VideoWidth - roi.Position.X;
             var bottomSpace = VideoHeight - roi.Position.Y;
@@ -1147,7 +1147,7 @@ public abstract class VideoControlViewModelBase : MessageViewModel
 
             foreach (AOI.IRegionOfInterestNode roi in Rois)
             {
-                if (roi.RoiType == RoiType.RctangleRoi)
+                if (roi.RoiType == RoiType.Rectangle)
                 {
                     if (roi.RoiLabelType == RoiLabelType.TopLeft)
                     {
@@ -1380,7 +1380,7 @@ public abstract class VideoControlViewModelBase : MessageViewModel
             var paletteMin = tr.PaletteRangeMin;
             var paletteMax = tr.PaletteRangeMax;
             tr.UpdateIsotherm();
-            PaletteControlVM.OffSet = frame.Offset;
+            PaletteControlVM.OffSet = (ushort)frame.Offset;
             tr.AutoTemperatureMinC = (int)frame.MetaData.AutoPaletteMinC;
             tr.AutoTemperatureMaxC = (int)frame.MetaData.AutoPaletteMaxC;
 

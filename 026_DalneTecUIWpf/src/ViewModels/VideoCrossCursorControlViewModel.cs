@@ -546,7 +546,7 @@ namespace DalneTec.UI.Wpf.ViewModels
 
             // Each call makes a new Guid, so every rebuild creates regions with new ids and new
             // min/max entries.
-            var roi = new RegionOfInterest(Guid.NewGuid().ToString(), 1, deviceName, RoiType.LineProfile, null);
+            var roi = new RegionOfInterest(Guid.NewGuid().ToString(), 1, deviceName, RoiType.Line, null);
             var roiConnection = new RegionOfInterestConnection(roi)
             {
                 StartPoint = start,

@@ -8,4 +8,5 @@ public enum ReportFrequency
     Daily,
     Weekly,
     Monthly,
+    Manual,
 }

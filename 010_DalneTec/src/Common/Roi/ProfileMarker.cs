@@ -5,6 +5,8 @@ namespace DalneTec.Common.Roi
     /// </summary>
     public class ProfileMarker
     {
+        public string Name { get; set; }
+
         public int Value { get; set; } = -1;
     }
 }

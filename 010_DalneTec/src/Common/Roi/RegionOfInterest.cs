@@ -60,9 +60,10 @@ namespace DalneTec.Common.Roi
         public AlarmParameter RoiTemperatureParameter { get; set; }
 
         /// <summary>
-        /// The leading, centre and trailing points that a wedge profile marks on the region's pixels.
+        /// The markers ProfileMarker1 to 5 of the profile view; a wedge profile marks its leading,
+        /// centre and trailing points on the region's pixels in the first three.
         /// </summary>
-        public ProfileMarker[] ProfileMarkers { get; set; } = { new ProfileMarker(), new ProfileMarker(), new ProfileMarker() };
+        public ProfileMarker[] ProfileMarkers { get; set; } = Enumerable.Range(1, 5).Select(i => new ProfileMarker { Name = "ProfileMarker" + i }).ToArray();
 
         private Point _position;
         private double _width;

@@ -12,5 +12,6 @@ public enum ProcessFunctionTypes
     Compare,
     Gate,
     MeltMaster,
-    Connect
+    Connect,
+    NoFunction
 }

@@ -205,9 +205,9 @@ namespace DalneTec.UI.Wpf.ViewModels.ProcessControl
         public object InnerConfigContent =>
             ProcessFunction switch
             {
-                ProcessFunctionTypes.Averager => new AveragerSettings().Content,
-                ProcessFunctionTypes.PeakPickDwell => new PeakPickDwellSettings().Content,
-                ProcessFunctionTypes.PeakSample => new PeakSampleSettings().Content,
+                ProcessFunctionTypes.Averaging => new AveragerSettings().Content,
+                ProcessFunctionTypes.PeakDwell => new PeakPickDwellSettings().Content,
+                ProcessFunctionTypes.PeakSampling => new PeakSampleSettings().Content,
                 ProcessFunctionTypes.Compare => new CompareSettings().Content,
                 ProcessFunctionTypes.Gate => new GateSettings().Content,
                 ProcessFunctionTypes.Connect => new ConnectSettings().Content,
@@ -332,17 +332,17 @@ namespace DalneTec.UI.Wpf.ViewModels.ProcessControl
         {
             switch (function)
             {
-                case ProcessFunctionTypes.Averager:
+                case ProcessFunctionTypes.Averaging:
                     return StringResources.ProcessControlFunction_Averaging;
-                case ProcessFunctionTypes.PeakSample:
+                case ProcessFunctionTypes.PeakSampling:
                     return StringResources.ProcessControlFunction_PeakPickSample;
-                case ProcessFunctionTypes.PeakPickDwell:
+                case ProcessFunctionTypes.PeakDwell:
                     return StringResources.ProcessControlFunction_PeakPickDwell;
                 case ProcessFunctionTypes.Compare:
                     return StringResources.ProcessControl_Compare;
                 case ProcessFunctionTypes.Gate:
                     return StringResources.ProcessControlFunction_Gate;
-                case ProcessFunctionTypes.Meltmaster:
+                case ProcessFunctionTypes.MeltMaster:
                     return StringResources.ProcessControlFunction_Meltmaster;
                 case ProcessFunctionTypes.Connect:
                     return StringResources.ProcessControlFunction_Connect;

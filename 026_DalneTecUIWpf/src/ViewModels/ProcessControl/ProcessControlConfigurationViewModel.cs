@@ -145,16 +145,16 @@ namespace DalneTec.UI.Wpf.ViewModels.ProcessControl
             }
             switch (tagDataContext)
             {
-                case TagDataContext.PT1000:
+                case TagDataContext.TemperatureC:
                     fromUnits = TemperatureUnits.C;
                     break;
-                case TagDataContext.PT100:
+                case TagDataContext.TemperatureF:
                     fromUnits = TemperatureUnits.F;
                     break;
-                case TagDataContext.Voltage_Percent:
+                case TagDataContext.TemperatureK:
                     fromUnits = TemperatureUnits.K;
                     break;
-                case TagDataContext.Wireless_DataFiltered:
+                case TagDataContext.RocTemperatureCSec:
                     isWireless = true;
                     fromUnits = TemperatureUnits.C;
                     break;
@@ -190,16 +190,16 @@ namespace DalneTec.UI.Wpf.ViewModels.ProcessControl
                 fromUnits = displaySettings.TemperatureUnits;
                 switch (tagDataContext)
                 {
-                    case TagDataContext.PT1000:
+                    case TagDataContext.TemperatureC:
                         toUnits = TemperatureUnits.C;
                         break;
-                    case TagDataContext.PT100:
+                    case TagDataContext.TemperatureF:
                         toUnits = TemperatureUnits.F;
                         break;
-                    case TagDataContext.Voltage_Percent:
+                    case TagDataContext.TemperatureK:
                         toUnits = TemperatureUnits.K;
                         break;
-                    case TagDataContext.Wireless_DataFiltered:
+                    case TagDataContext.RocTemperatureCSec:
                         // isWireless keeps any true value from the opening conversion, so it stays
                         // set even if the new tag is not wireless.
                         isWireless = true;

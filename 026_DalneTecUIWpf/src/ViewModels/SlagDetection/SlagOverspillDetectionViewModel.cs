@@ -210,8 +210,8 @@ namespace DalneTec.UI.Wpf.ViewModels.SlagDetection
             {
                 // Eligible ROIs are shown, circular, not rotated (within 0.01) and not SSC
                 // regions; they are matched by display name.
-                if (roi.ShowRoi && roi.RoiType == RoiType.Circular &&
-                    Math.Abs(roi.RotationAngle) < 0.01 && roi.RoiApplicationType != RoiApplicationType.SSC)
+                if (roi.ShowRoi && roi.RoiType == RoiType.Ellipse &&
+                    Math.Abs(roi.RotationAngle) < 0.01 && roi.RoiApplicationType != RoiApplicationType.SDS)
                 {
                     _eligibleRois.Add(roi.DisplayName);
                 }

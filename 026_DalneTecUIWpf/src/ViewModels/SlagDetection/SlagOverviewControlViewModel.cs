@@ -65,7 +65,7 @@ namespace DalneTec.UI.Wpf.ViewModels.SlagDetection
             _viewId = viewConfiguration.ViewId;
 
             // Load application settings.
-            _slagSettings = SlagSettings.FromString(SettingsStore.ApplicationSettings.GetSetting(SlagSettings.SettingsName).Value);
+            _slagSettings = SlagSettings.FromString(ru.ApplicationSettings.GetSetting(SlagSettings.SettingsName).Value);
 
             _deviceName = ViewConfiguration.DeviceName;
             // Any device name other than this player name counts as live. This flag decides
@@ -77,7 +77,7 @@ namespace DalneTec.UI.Wpf.ViewModels.SlagDetection
 
             // Layout strings and panel settings for this view are stored under the view id. The
             // same id is used when saving in UpdateControlSetting and Dispose.
-            _slagOverviewSettings = DisplaySettings.SlagOverviewControlSettings.FromString(SettingsStore.DisplaySettings.GetControlSetting(_viewId).Value);
+            _slagOverviewSettings = DisplaySettings.SlagOverviewControlSettings.FromString(ru.DisplaySettings.GetControlSetting(_viewId).Value);
 
 
             // The subscription lives as long as this view model. It is removed in Dispose, so the
@@ -382,12 +382,12 @@ namespace DalneTec.UI.Wpf.ViewModels.SlagDetection
 
         #region Methods
         /// <summary>
-        /// Same update as SaveDisplaySettings, but skipped when there is no SettingsStore, and
+        /// Same update as SaveDisplaySettings, but skipped when there are no settings, and
         /// without reassigning DisplaySettings.
         /// </summary>
         internal void UpdateControlSetting()
         {
-            SettingsStore?.DisplaySettings.UpdateControlSetting(new SimpleConfiguration(_viewId, _slagOverviewSettings.AsString()));
+            ru?.DisplaySettings.UpdateControlSetting(new SimpleConfiguration(_viewId, _slagOverviewSettings.AsString()));
         }
 
         /// <summary>
@@ -395,10 +395,10 @@ namespace DalneTec.UI.Wpf.ViewModels.SlagDetection
         /// </summary>
         private void SaveDisplaySettings()
         {
-            SettingsStore.DisplaySettings.UpdateControlSetting(new SimpleConfiguration(_viewId, _slagOverviewSettings.AsString()));
+            ru.DisplaySettings.UpdateControlSetting(new SimpleConfiguration(_viewId, _slagOverviewSettings.AsString()));
             // Reassigning the same DisplaySettings instance runs the property's setter again. The
             // value itself is unchanged.
-            SettingsStore.DisplaySettings = SettingsStore.DisplaySettings;
+            ru.DisplaySettings = ru.DisplaySettings;
         }
 
         /// <summary>
@@ -443,8 +443,8 @@ namespace DalneTec.UI.Wpf.ViewModels.SlagDetection
         {
             return new List<TagId>
             {
-                _slagTagIds[SlagDetectionTagId.Slag],
-                _slagTagIds[SlagDetectionTagId.Steel]
+                _slagTagIds[SlagDetectionTagId.SlagPercentage],
+                _slagTagIds[SlagDetectionTagId.SteelPercentage]
             };
         }
 
@@ -480,7 +480,7 @@ namespace DalneTec.UI.Wpf.ViewModels.SlagDetection
             // Default tags are applied only when no saved settings exist for this control's view
             // id. A saved layout always wins over these defaults. The same rule is used by every
             // Initialize method below.
-            if (!SettingsStore.DisplaySettings.ContainsControl(viewConfig.ViewConfiguration.ViewId))
+            if (!ru.DisplaySettings.ContainsControl(viewConfig.ViewConfiguration.ViewId))
             {
                 var tagIds = CreateTrendControlTags(_deviceName);
                 SlagTrendControlViewModel.SetTags(tagIds);
@@ -490,7 +490,7 @@ namespace DalneTec.UI.Wpf.ViewModels.SlagDetection
         public void InitializeLiveHistogramControl(HistogramControl viewConfig)
         {
             HistogramControlViewModelSteelSlag = viewConfig.DataContext as SlagHistogramViewModel;
-            if (!SettingsStore.DisplaySettings.ContainsControl(viewConfig.ViewConfiguration.ViewId))
+            if (!ru.DisplaySettings.ContainsControl(viewConfig.ViewConfiguration.ViewId))
             {
                 // The video server is looked up by the overview's device name, not by the
                 // histogram's own configuration.
@@ -501,7 +501,7 @@ namespace DalneTec.UI.Wpf.ViewModels.SlagDetection
         public void InitializeLiveSimpleSteelControl(SimpleValueControl viewConfig)
         {
             SimpleValueViewModelTotalSteelPercent = viewConfig.DataContext as SimpleValueControlViewModel;
-            if (!SettingsStore.DisplaySettings.ContainsControl(viewConfig.ViewConfiguration.ViewId))
+            if (!ru.DisplaySettings.ContainsControl(viewConfig.ViewConfiguration.ViewId))
             {
                 InitializeSimpleSteelControl(SimpleValueViewModelTotalSteelPercent);
             }
@@ -510,7 +510,7 @@ namespace DalneTec.UI.Wpf.ViewModels.SlagDetection
         public void InitializeTapTemperatureControl(SimpleValueControl viewConfig)
         {
             SimpleValueViewModelTapTemperature = viewConfig.DataContext as SimpleValueControlViewModel;
-            if (!SettingsStore.DisplaySettings.ContainsControl(viewConfig.ViewConfiguration.ViewId))
+            if (!ru.DisplaySettings.ContainsControl(viewConfig.ViewConfiguration.ViewId))
             {
                 InitializeTapTemperatureControl(SimpleValueViewModelTapTemperature);
             }
@@ -519,7 +519,7 @@ namespace DalneTec.UI.Wpf.ViewModels.SlagDetection
         public void InitializeSteelTemperatureControl(SimpleValueControl viewConfig)
         {
             SimpleValueViewModelSteelTemperature = viewConfig.DataContext as SimpleValueControlViewModel;
-            if (!SettingsStore.DisplaySettings.ContainsControl(viewConfig.ViewConfiguration.ViewId))
+            if (!ru.DisplaySettings.ContainsControl(viewConfig.ViewConfiguration.ViewId))
             {
                 InitializeSteelTemperatureControl(SimpleValueViewModelSteelTemperature);
             }
@@ -529,7 +529,7 @@ namespace DalneTec.UI.Wpf.ViewModels.SlagDetection
         {
             UserDataGridViewModel = viewConfig.DataContext as SlagLiveGridViewControlViewModel;
 
-            if (!SettingsStore.DisplaySettings.ContainsControl(viewConfig.ViewConfiguration.ViewId))
+            if (!ru.DisplaySettings.ContainsControl(viewConfig.ViewConfiguration.ViewId))
             {
                 InitializeUserDataGridControl(UserDataGridViewModel);
             }
@@ -555,7 +555,7 @@ namespace DalneTec.UI.Wpf.ViewModels.SlagDetection
         public void InitializeTapNumberControl(SimpleValueControl viewConfig)
         {
             SimpleValueViewModelTapNumber = viewConfig.DataContext as SimpleValueControlViewModel;
-            if (!SettingsStore.DisplaySettings.ContainsControl(viewConfig.ViewConfiguration.ViewId))
+            if (!ru.DisplaySettings.ContainsControl(viewConfig.ViewConfiguration.ViewId))
             {
                 InitializeTapNumberControl(SimpleValueViewModelTapNumber);
             }
@@ -564,7 +564,7 @@ namespace DalneTec.UI.Wpf.ViewModels.SlagDetection
         public void InitializeLiveSimpleSlagControl(SimpleValueControl viewConfig)
         {
             SimpleValueViewModelTotalSlagPercent = viewConfig.DataContext as SimpleValueControlViewModel;
-            if (!SettingsStore.DisplaySettings.ContainsControl(viewConfig.ViewConfiguration.ViewId))
+            if (!ru.DisplaySettings.ContainsControl(viewConfig.ViewConfiguration.ViewId))
             {
                 InitializeSimpleSlagControl(SimpleValueViewModelTotalSlagPercent);
             }
@@ -573,7 +573,7 @@ namespace DalneTec.UI.Wpf.ViewModels.SlagDetection
         public void InitializeLiveSteelGaugeControl(GaugeControl viewConfig)
         {
             GaugeControlViewModelSteelPercent = viewConfig.DataContext as SlagGaugeControlViewModel;
-            if (!SettingsStore.DisplaySettings.ContainsControl(viewConfig.ViewConfiguration.ViewId))
+            if (!ru.DisplaySettings.ContainsControl(viewConfig.ViewConfiguration.ViewId))
             {
                 InitializeSteelGauge(GaugeControlViewModelSteelPercent);
             }
@@ -582,7 +582,7 @@ namespace DalneTec.UI.Wpf.ViewModels.SlagDetection
         public void InitializeLiveSlagGaugeControl(GaugeControl viewConfig)
         {
             GaugeControlViewModelSlagPercent = viewConfig.DataContext as SlagGaugeControlViewModel;
-            if (!SettingsStore.DisplaySettings.ContainsControl(viewConfig.ViewConfiguration.ViewId))
+            if (!ru.DisplaySettings.ContainsControl(viewConfig.ViewConfiguration.ViewId))
             {
                 InitializeSlagGauge(GaugeControlViewModelSlagPercent);
             }
@@ -591,7 +591,7 @@ namespace DalneTec.UI.Wpf.ViewModels.SlagDetection
         public void InitializePlaybackSlagGaugeControl(GaugeControl viewConfig)
         {
             GaugeControlViewModelSlagPercentPlayback = viewConfig.DataContext as SlagGaugeControlViewModel;
-            if (!SettingsStore.DisplaySettings.ContainsControl(viewConfig.ViewConfiguration.ViewId))
+            if (!ru.DisplaySettings.ContainsControl(viewConfig.ViewConfiguration.ViewId))
             {
                 InitializeSlagGauge(GaugeControlViewModelSlagPercentPlayback);
             }
@@ -607,10 +607,10 @@ namespace DalneTec.UI.Wpf.ViewModels.SlagDetection
             DisplaySettings.GaugeControlSettings gaugeControlSettings = new()
             {
                 MaxRange = 100,
-                TagId = _slagTagIds[SlagDetectionTagId.Steel],
+                TagId = _slagTagIds[SlagDetectionTagId.SteelPercentage],
                 Title = StringResources.SlagDisplay_SteelPercentage,
-                MaxUpperThreshold = (float)(100.0),
-                NormalUpperThreshold = (float)(100.0),
+                MaxUpperThreshold = (int)(100.0),
+                NormalUpperThreshold = (int)(100.0),
                 MinMinUpperThreshold = _slagSettings.DetectionSettings.AlarmThresholdForSteel,
                 AlarmColor = new SolidColorBrush(_slagSettings.DisplaySettings.ThresholdIndicatorColor),
                 ShowSetPoint = false,
@@ -640,12 +640,12 @@ namespace DalneTec.UI.Wpf.ViewModels.SlagDetection
             {
                 MaxRange = 100,
 
-                TagId = _slagTagIds[SlagDetectionTagId.Slag],
+                TagId = _slagTagIds[SlagDetectionTagId.SlagPercentage],
                 Title = StringResources.SlagDisplay_SlagPercentage,
-                MaxUpperThreshold = (float)(_slagSettings.DetectionSettings.AlarmThresholdForSlag),
+                MaxUpperThreshold = (int)(_slagSettings.DetectionSettings.AlarmThresholdForSlag),
 
-                MinUpperThreshold = (float)(0.0),
-                MinMinUpperThreshold = (float)(0.0),
+                MinUpperThreshold = (int)(0.0),
+                MinMinUpperThreshold = (int)(0.0),
                 AlarmColor = new SolidColorBrush(_slagSettings.DisplaySettings.ThresholdIndicatorColor),
                 ShowSetPoint = false,
                 ShowHighestRecordedMarker = false,
@@ -762,7 +762,7 @@ namespace DalneTec.UI.Wpf.ViewModels.SlagDetection
         {
             DisplaySettings.SimpleValueControlSettings simpleValueControlSettings = new()
             {
-                SelectedTagId = _slagTagIds[SlagDetectionTagId.TapCount],
+                SelectedTagId = _slagTagIds[SlagDetectionTagId.TapNumber],
                 DisplayTitle = StringResources.SDS_TapNumberSimpleValue,
                 ShowDisplayTitle = true,
                 TextColor = (Brush)Application.Current.Resources["MarkerBrush"],
