@@ -426,7 +426,7 @@ namespace DalneTec.UI.Wpf.ViewModels.Glass
                 // The processor gives wall temperatures in degrees Celsius; they are converted to
                 // the current display units and the unit suffix is appended, which is why a unit
                 // change re-raises both wall values.
-                return TemperatureConverter.ConvertValue(_batchProcessor.MaxTemp_InDegreeC_LeftWall, TemperatureUnits.C, _displayUnits).ToString() + appendUnit;
+                return TemperatureConverter.ConvertValue(_batchProcessor.MaxTempLeftWall, TemperatureUnits.C, _displayUnits).ToString() + appendUnit;
             }
         }
         public string MaxTempRightWall
@@ -540,8 +540,8 @@ namespace DalneTec.UI.Wpf.ViewModels.Glass
                 BatchResultsItem colItem = _batchProcessor.GetColumnStats(c);
             }
 
-            float[] leftWallTemps = _batchProcessor.LeftWallTemps;
-            float[] rightWallTemps = _batchProcessor.RightWallTemps;
+            int[] leftWallTemps = _batchProcessor.LeftWallTemps;
+            int[] rightWallTemps = _batchProcessor.RightWallTemps;
         }
 
         /// <summary>
