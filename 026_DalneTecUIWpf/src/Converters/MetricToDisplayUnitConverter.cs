@@ -18,14 +18,14 @@ public static class MetricToDisplayUnitConverter
 
     public static double Convert(double value, TagDataContext dataContext)
     {
-        return Convert(value, ToDisplayDataType(dataContext), true);
+        return Convert(value, ToDisplayDataType(dataContext), true, dataContext.ConvertToTemperatureUnit());
     }
 
     public static string ConvertAndAppendUnit(double value, TagDataContext dataContext, string format)
     {
         var displayDataType = ToDisplayDataType(dataContext);
         var unit = dataContext == TagDataContext.Percent ? "%" : Unit(displayDataType);
-        return Convert(value, displayDataType, true).ToString(format, CultureInfo.CurrentCulture) + unit;
+        return Convert(value, displayDataType, true, dataContext.ConvertToTemperatureUnit()).ToString(format, CultureInfo.CurrentCulture) + unit;
     }
 
     /// <summary>
@@ -59,10 +59,13 @@ public static class MetricToDisplayUnitConverter
             value = maximum.Value;
         }
 
-        return prefix + Convert(value, displayDataType, inverse).ToString(format, CultureInfo.CurrentCulture) + (appendUnit ? Unit(displayDataType) : string.Empty);
+        return prefix + Convert(value, displayDataType, inverse, TemperatureUnits.C).ToString(format, CultureInfo.CurrentCulture) + (appendUnit ? Unit(displayDataType) : string.Empty);
     }
 
-    private static double Convert(double value, DisplayDataType displayDataType, bool toDisplay)
+    /// <summary>
+    /// Temperatures come in the unit of their tag (Celsius when metric), distances and speeds in metres.
+    /// </summary>
+    private static double Convert(double value, DisplayDataType displayDataType, bool toDisplay, TemperatureUnits temperatureUnit)
     {
         var temperatureUnits = Display.TemperatureUnits;
         var distanceUnits = Display.DistanceUnits;
@@ -72,8 +75,8 @@ public static class MetricToDisplayUnitConverter
             case DisplayDataType.RocTemp:
                 var isOffset = displayDataType == DisplayDataType.RocTemp;
                 return toDisplay
-                    ? TemperatureConverter.ConvertValue(value, TemperatureUnits.C, temperatureUnits, isOffset)
-                    : TemperatureConverter.ConvertValue(value, temperatureUnits, TemperatureUnits.C, isOffset);
+                    ? TemperatureConverter.ConvertValue(value, temperatureUnit, temperatureUnits, isOffset)
+                    : TemperatureConverter.ConvertValue(value, temperatureUnits, temperatureUnit, isOffset);
             case DisplayDataType.Distance:
             case DisplayDataType.Speed:
                 return toDisplay
