@@ -2,7 +2,6 @@ using DalneTec.Common.Enumerations;
 using DalneTec.Devices.Api;
 using DalneTec.UI.Wpf.DisplaySettings;
 using Prism.Commands;
-using DelegateCommand = Prism.Commands.DelegateCommand;
 using Prism.Events;
 using Resources = DalneTec.UI.Wpf.Resources;
 
@@ -12,6 +11,7 @@ using DalneTec.Common;
 using System.Collections.Generic;
 using System.Windows.Input;
 using Telerik.Windows.Controls;
+using DelegateCommand = Prism.Commands.DelegateCommand;
 
 /// <summary>
 /// Dialog state for a calculated comparison image: operation type, reference image path and

@@ -137,7 +137,7 @@ namespace DalneTec.UI.Wpf.ViewModels
                 {
                     // The player view limit is checked only after the dialog closes, because the
                     // operator may change the view type inside the dialog.
-                    if (viewModel.ViewType == DisplayView.PlayerView && HasReachedMaxPlayerViews(viewModel.ViewType))
+                    if (viewModel.ViewType == DisplayView.ImagerPlayer && HasReachedMaxPlayerViews(viewModel.ViewType))
                     {
                         // The error status stays visible and nothing is added to the list.
                         ErrorStatus = string.Format(StringResources.AddView_Maxmum_Player_Views_Validation, MaximumPlayerViewsToAdd);
@@ -220,7 +220,7 @@ namespace DalneTec.UI.Wpf.ViewModels
         {
             // Save is refused only when the player view count is over the limit; exactly four
             // passes.
-            if (ConfiguredViews.Count(item => item.ViewType == DisplayView.PlayerView) > MaximumPlayerViewsToAdd)
+            if (ConfiguredViews.Count(item => item.ViewType == DisplayView.ImagerPlayer) > MaximumPlayerViewsToAdd)
             {
                 ErrorStatus = string.Format(StringResources.AddView_Maxmum_Player_Views_Validation, MaximumPlayerViewsToAdd);
                 return false;
@@ -231,11 +231,11 @@ namespace DalneTec.UI.Wpf.ViewModels
 
         private bool HasReachedMaxPlayerViews(DisplayView viewType)
         {
-            if (viewType == DisplayView.PlayerView)
+            if (viewType == DisplayView.ImagerPlayer)
             {
                 // Returns true at four player views, so adding a fifth is blocked; other view
                 // types are never limited.
-                return ConfiguredViews.Count(item => item.ViewType == DisplayView.PlayerView) >= MaximumPlayerViewsToAdd;
+                return ConfiguredViews.Count(item => item.ViewType == DisplayView.ImagerPlayer) >= MaximumPlayerViewsToAdd;
             }
             return false;
         }

@@ -30,5 +30,28 @@ public enum DisplayView
     ROIAnalysisView,
     GlassHistoryView,
     WallTemperatureGraph,
-    BatchTableControl
+    BatchTableControl,
+
+    // Views of the instrument and device products sharing this list: a device's own view
+    // (thermal image, scanner, actuator, smart trigger, SDS, packages), the instrument views
+    // that can be added (data log, density, pressure level, overview, trend, meter, vibration)
+    // and the module views.
+    ThermalImage,
+    VALVOBEX_Package,
+    Garsatec_Package,
+    Scanner,
+    Actuator,
+    SmartTrigger,
+    SDS,
+    Datalog,
+    Density,
+    PressureLevel,
+    Overview,
+    Trend,
+    Meter,
+    IpMeter,
+    Vibration,
+    IpVibration,
+    MultiModuleInstrument,
+    PulseInhalationModuleView
 }

@@ -275,7 +275,7 @@ namespace DalneTec.UI.Wpf.ViewModels.Glass
             for (int i = 0; i < temps.Length; i++)
             {
                 temp[i] = (int)TemperatureConverter.ConvertValue(temps[i],
-                    Common.Enumerations.TemperatureUnits.Celsius, _displayUnits, false);
+                    Common.Enumerations.TemperatureUnits.C, _displayUnits, false);
             }
 
             return temp;
