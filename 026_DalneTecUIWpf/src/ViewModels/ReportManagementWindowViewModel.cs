@@ -21,7 +21,7 @@ using DalneTec.Devices.Api.Level1;
 namespace DalneTec.UI.Wpf.ViewModels
 {
     /// <summary>
-    /// Edits UserSettings.ReportConfiguration in place and mirrors it in SectionListItems for
+    /// Edits ru.ReportConfiguration in place and mirrors it in SectionListItems for
     /// display; preview and export render views through ViewService.
     /// </summary>
     public class ReportManagementWindowViewModel : MessageViewModel
@@ -40,8 +40,8 @@ namespace DalneTec.UI.Wpf.ViewModels
         {
             // Kept as a reference, so edits made through dialogs change the settings object
             // immediately, before SaveReportConfigurationSettings runs.
-            _reportConfiguration = UserSettings.ReportConfiguration;
-            _viewSettings = UserSettings.ViewSettings;
+            _reportConfiguration = ru.ReportConfiguration;
+            _viewSettings = ru.ViewSettings;
             _viewService = ServiceLocator.Current.GetInstance<ViewService>();
 
             AddSectionSettingsCommand = new DelegateCommand(AddSectionSettings);
@@ -141,7 +141,7 @@ namespace DalneTec.UI.Wpf.ViewModels
 
         private void AddSectionSettings()
         {
-            var addSectionSettingsViewModel = new AddSectionSettingsViewModel(UserSettings);
+            var addSectionSettingsViewModel = new AddSectionSettingsViewModel(ru);
 
             if (SectionSettingsWindowDialog.ShowNewDialog(addSectionSettingsViewModel) == true)
             {
@@ -158,7 +158,7 @@ namespace DalneTec.UI.Wpf.ViewModels
 
         private void AddReportItemSettings()
         {
-            var addReportItemSettingsViewModel = new AddReportItemSettingsViewModel(UserSettings);
+            var addReportItemSettingsViewModel = new AddReportItemSettingsViewModel(ru);
             if (ReportItemSettingsWindowDialog.ShowNewDialog(addReportItemSettingsViewModel) == true)
             {
                 var reportItem = addReportItemSettingsViewModel.ReadAsSettings();
@@ -180,7 +180,7 @@ namespace DalneTec.UI.Wpf.ViewModels
 
         private void EditSection(SectionListItem sectionListItem)
         {
-            var addSectionSettingsViewModel = new AddSectionSettingsViewModel(sectionListItem.SectionSettings, UserSettings);
+            var addSectionSettingsViewModel = new AddSectionSettingsViewModel(sectionListItem.SectionSettings, ru);
 
             if (SectionSettingsWindowDialog.ShowNewDialog(addSectionSettingsViewModel) == true)
             {
@@ -200,7 +200,7 @@ namespace DalneTec.UI.Wpf.ViewModels
 
         private void EditReportItem(ReportListItem reportListItem)
         {
-            var addReportItemSettingsViewModel = new AddReportItemSettingsViewModel(UserSettings, reportListItem.ReportItem, reportListItem.SectionName);
+            var addReportItemSettingsViewModel = new AddReportItemSettingsViewModel(ru, reportListItem.ReportItem, reportListItem.SectionName);
 
             if (ReportItemSettingsWindowDialog.ShowNewDialog(addReportItemSettingsViewModel) == true)
             {
@@ -413,7 +413,7 @@ namespace DalneTec.UI.Wpf.ViewModels
         #region public methods
         /// <summary>
         /// Ensures the folder exists before writing the PDF, then commits the configuration back to
-        /// UserSettings.
+        /// the settings.
         /// </summary>
         public void SaveReportConfigurationSettings()
         {
@@ -423,7 +423,7 @@ namespace DalneTec.UI.Wpf.ViewModels
             ExportReportItemToSinglePdfFile();
 
             // Cascade the modified reportConfiguration back to the user setting.
-            UserSettings.ReportConfiguration = _reportConfiguration;
+            ru.ReportConfiguration = _reportConfiguration;
         }
 
         /// <summary>

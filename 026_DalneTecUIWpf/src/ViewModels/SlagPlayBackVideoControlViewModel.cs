@@ -326,7 +326,7 @@ public class SlagPlayBackVideoControlViewModel : VideoPlayBackControlViewModel, 
     {
         // Each frame uses a fixed-size block, so frame n starts at StreamDataBlockSize * n bytes.
         // For example, frame 3 starts at 3 × StreamDataBlockSize.
-        SlagStreamReadHelper.Read(position: SlagStreamReadHelper.StreamDataBlockSize * currentFrameIndex, byteArrayData: _sdsInformationForAllFrames, slagResults: _slagResults, readPositionX: out var readPositionX, readPositionY: out var readPositionY, readDetectionRegion: out var readDetectionRegion, isLoadPlayBack: isLoadPlayBack);
+        SlagStreamReadHelper.Read(offset: SlagStreamReadHelper.StreamDataBlockSize * currentFrameIndex, sdsInformation: _sdsInformationForAllFrames, slagResults: _slagResults, detectionAreaX: out var readPositionX, detectionAreaY: out var readPositionY, detectionAreaWidth: out var readDetectionRegion, isLoad: isLoadPlayBack);
         Point readROIPosition = new Point
         {
             X = readPositionX,
@@ -394,7 +394,7 @@ public class SlagPlayBackVideoControlViewModel : VideoPlayBackControlViewModel, 
             // The editor always opens with the saved playback setting, which replaces the file
             // settings applied just above.
             _slagSettings = SlagSettings.FromString(ru.ApplicationSettings.GetSetting(SlagSettings.PlaybackSettingsName).Value);
-            SlagSettingsWindowViewModel slagSettingsWindowViewModel = new SlagSettingsWindowViewModel(_slagSettings, isSlagApplicationInLiveMode: false, DisplaySettings.PlaybackSettings.LoadSteelSlagResults, GetTemperatureCorrection());
+            SlagSettingsWindowViewModel slagSettingsWindowViewModel = new SlagSettingsWindowViewModel(_slagSettings, isLiveMode: false, DisplaySettings.PlaybackSettings.LoadSteelSlagResults, GetTemperatureCorrection());
             if (_slagSettingsDialog.ShowNewDialog(slagSettingsWindowViewModel) == true)
             {
                 _slagSettings = slagSettingsWindowViewModel.AsSettings();

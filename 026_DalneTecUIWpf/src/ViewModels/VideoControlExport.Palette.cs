@@ -23,7 +23,7 @@ namespace DalneTec.UI.Wpf.ViewModels
 
             var palette = paletteControl.GetFramePalette(TemperatureConverter.ConvertCelsiusToDeciKelvin(paletteMin, frame.IsRelativeValues),
                                                          TemperatureConverter.ConvertCelsiusToDeciKelvin(paletteMax, frame.IsRelativeValues));
-            var pixels = MemoryMarshal.Cast<byte, int>(frameData);
+            var pixels = MemoryMarshal.Cast<byte, int>(frameData.AsSpan());
             var values = frame.FrameData.DeciKValues;
             for (var i = 0; i < pixels.Length && i < values.Length; i++)
             {

@@ -93,7 +93,7 @@ namespace DalneTec.UI.Wpf.ViewModels
             VideoZoomControlVM = new VideoZoomControlViewModel(DisplaySettings) { ZoomedValue = 1 };
             _roiConfiguration = new RoiConfiguration();
             _roiConfiguration.RoiConfigurationChanged += RoiConfiguration_RoiConfigurationChanged;
-            RoiControlVM = new RoiControlViewModel(_displaySettings.RoiSettings, _roiConfiguration, _isPlaybackMode: true) { IsVisible = false, DeviceName = Name, IsRoiGroupEnabled = false, IsDetectorRoiEnabled = false };
+            RoiControlVM = new RoiControlViewModel(_displaySettings.RoiSettings, _roiConfiguration) { IsVisible = false, DeviceName = Name, IsRoiGroupEnabled = false, IsDetectorRoiEnabled = false };
             RoiControlVM.ShapeComplete += RoiControlVM_ShapeComplete;
             RoiControlVM.ZoomDiagramChanged += RoiControlVM_ZoomDiagramChanged;
             RoiControlVM.RoiSettingsChanged += RoiControlVM_RoiSettingsChanged;
@@ -434,7 +434,7 @@ namespace DalneTec.UI.Wpf.ViewModels
             base.SettingChanged(sender, eventArgs);
 
             // Basic users lose the palette, zoom and ROI panels when the current user changes.
-            if (eventArgs.SettingName == "CurrentUser" && User == UserRole.Basic)
+            if (eventArgs.SettingName == "CurrentUser" && User == UserRole.Guest)
             {
                 ShowPalettePanel = false;
                 ShowZoomPanel = false;
@@ -711,7 +711,7 @@ namespace DalneTec.UI.Wpf.ViewModels
 
                     CancellationTokenSource cancellationTokenSource = new CancellationTokenSource();
                     ProgressReporter progressReporter = new ProgressReporter();
-                    ProgressReportingWindowViewModel progressVm = new ProgressReportingWindowViewModel(progressReporter, cancellationTokenSource, isIndeterminate: false, canCancel: true)
+                    ProgressReportingWindowViewModel progressVm = new ProgressReportingWindowViewModel(progressReporter, cancellationTokenSource, showLog: false, closeOnComplete: true)
                     {
                         WindowTitle = StringResources.VideoPlayback_ExportVideo
                     };
@@ -723,7 +723,7 @@ namespace DalneTec.UI.Wpf.ViewModels
                         progressVm.ProgressTitle = StringResources.VideoPlayback_ExportMp4;
                         // Exports run on the thread pool while the progress dialog below blocks
                         // the UI; the dialog's token is passed so the export can be cancelled.
-                        _ = Task.Run(() => VideoControlExport.ExportToVideoFormat(partialErfxDialog.FileName, progressReporter, VideoFormat.MP4, _displaySettings.PaletteSettings, _cameraSettings, _deviceConfiguration, _currentOpenFilePath, cancellationTokenSource.Token, _erfxMinRange, _erfxMaxRange));
+                        _ = Task.Run(() => VideoControlExport.ExportToVideoFormat(partialErfxDialog.FileName, progressReporter, VideoFormat.Mp4, _displaySettings.PaletteSettings, _cameraSettings, _deviceConfiguration, _currentOpenFilePath, cancellationTokenSource.Token, _erfxMinRange, _erfxMaxRange));
                     }
                     else if (partialErfxDialog.FilterIndex == 3)
                     {
@@ -978,7 +978,7 @@ namespace DalneTec.UI.Wpf.ViewModels
 
                     // The LUT is built from the first frame's metadata and reused, with its cache
                     // invalidated per frame in UpdateFrameValues.
-                    _frameLUT = new TemperatureLUT(_temperatureCorrection, _currentFrame.MetaData.Emissivity, _currentFrame.MetaData.BgTempC, BackgroundMode.MetaData, _currentFrame.AmbientC);
+                    _frameLUT = new TemperatureLUT(_temperatureCorrection, _currentFrame.MetaData.Emissivity, _currentFrame.MetaData.BgTempC, BackgroundMode.Manual, _currentFrame.AmbientC);
                     _frameLUT.CopyLut(ref _framelutBuffer);
 
                     PaletteSettings newPaletteSetting = DisplaySettings.PlaybackSettings.LoadFilePaletteSettings ? _rfReader.MetaData.PaletteSettings : DisplaySettings.PaletteSettings;
@@ -1029,7 +1029,7 @@ namespace DalneTec.UI.Wpf.ViewModels
             int hours, minutes;
             // Relative time counts from zero with hours wrapping at 24; absolute time adds the
             // seconds to the file's creation time. Example: 3725 relative seconds shows 1:02:05.
-            if (_displayTime == DisplayTime.Relative)
+            if (_displayTime == DisplayTime.File)
             {
                 TimeSpan t = TimeSpan.FromSeconds(seconds);
                 hours = t.Hours;
@@ -1150,7 +1150,7 @@ namespace DalneTec.UI.Wpf.ViewModels
             _dictMeanRoiBackgroundTemperature.Clear();
             foreach (RegionOfInterest roi in _roiConfiguration.Rois.ToList())
             {
-                if (roi.RoiBackgroundMode == RoiBackgroundMode.RoiAsBackground)
+                if (roi.RoiBackgroundMode == RoiBackgroundMode.ReferenceRoi)
                 {
                     RegionOfInterest meanRoi = _roiConfiguration.GetRoiBackgroundReferenceId(roi.RoiBackgroundReferenceId);
                     if (meanRoi != null)
@@ -1168,12 +1168,12 @@ namespace DalneTec.UI.Wpf.ViewModels
             roi.MetaData.FrameDataType = frame.MetaData.FrameDataType;
             // A ROI or playback override of emissivity or background needs its own LUT; otherwise
             // the frame's shared LUT is reused.
-            bool isCustomEmissivity = roi.RoiEmissivityMode != RoiEmissivityMode.Frame || playbackSettings.AdjustEmissivity;
-            roi.MetaData.Emissivity = roi.RoiEmissivityMode == RoiEmissivityMode.Roi ? roi.Emissivity : playbackSettings.AdjustEmissivity ? playbackSettings.Emissivity : frame.MetaData.Emissivity;
+            bool isCustomEmissivity = roi.RoiEmissivityMode != RoiEmissivityMode.Off || playbackSettings.AdjustEmissivity;
+            roi.MetaData.Emissivity = roi.RoiEmissivityMode == RoiEmissivityMode.Emissivity ? roi.Emissivity : playbackSettings.AdjustEmissivity ? playbackSettings.Emissivity : frame.MetaData.Emissivity;
 
-            bool isCustomBackgroundTemperature = roi.RoiBackgroundMode != RoiBackgroundMode.Frame || playbackSettings.AdjustBgTemp;
-            roi.MetaData.BgTempC = roi.RoiBackgroundMode == RoiBackgroundMode.Roi ? roi.BackgroundTemperature : playbackSettings.AdjustBgTemp ? playbackSettings.BackgroundTemp : frame.MetaData.BgTempC;
-            BackgroundMode backgroundMode = isCustomBackgroundTemperature ? BackgroundMode.Custom : BackgroundMode.MetaData;
+            bool isCustomBackgroundTemperature = roi.RoiBackgroundMode != RoiBackgroundMode.Off || playbackSettings.AdjustBgTemp;
+            roi.MetaData.BgTempC = roi.RoiBackgroundMode == RoiBackgroundMode.Background ? roi.BackgroundTemperature : playbackSettings.AdjustBgTemp ? playbackSettings.BackgroundTemp : frame.MetaData.BgTempC;
+            BackgroundMode backgroundMode = isCustomBackgroundTemperature ? BackgroundMode.Manual : BackgroundMode.Manual;
 
             if (roi.MetaData.FrameLUT == null)
             {

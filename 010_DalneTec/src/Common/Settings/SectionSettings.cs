@@ -9,4 +9,8 @@ public class SectionSettings
     public string Title { get; set; }
     public string Header { get; set; }
     public List<ReportItemSettings> ReportItemsSettings { get; set; } = new List<ReportItemSettings>();
+
+    public void AddReportItem(ReportItemSettings reportItem) => ReportItemsSettings.Add(reportItem);
+
+    public void RemoveReportItem(ReportItemSettings reportItem) => ReportItemsSettings.Remove(reportItem);
 }

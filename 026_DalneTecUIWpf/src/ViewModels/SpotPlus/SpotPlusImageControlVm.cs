@@ -555,21 +555,21 @@ namespace DalneTec.UI.Wpf.ViewModels.SpotPlus
             if (tagIds == null)
                 return;
 
-            if (value.Id == tagIds[SpotThermometerEnumerations.SpotRegisterParam.Mon_Amb])
+            if (value.Id == tagIds[SpotThermometerEnumerations.SpotRegisterParam.AmbientTemperature])
             {
                 var ambientTemp = value.GetValue<TimedDouble>();
                 // Device values arrive in the device's current unit and are stored in Celsius.
                 SpotAmbientC = TemperatureConverter.ConvertValue(ambientTemp.Value, _spotTempUnits, TemperatureUnits.C, false);
                 IsAmbientAlarm = ambientTemp.AlarmStatus != Common.Enumerations.AlarmStatus.Normal;
             }
-            else if (value.Id == tagIds[SpotThermometerEnumerations.SpotRegisterParam.TempUnits])
+            else if (value.Id == tagIds[SpotThermometerEnumerations.SpotRegisterParam.CorF])
             {
                 var units = value.GetValue<string>();
                 // Any value other than "C" is treated as Fahrenheit.
                 _spotTempUnits =
                     units == "C" ? TemperatureUnits.C : TemperatureUnits.F;
             }
-            else if (value.Id == tagIds[SpotThermometerEnumerations.SpotRegisterParam.TempTarget])
+            else if (value.Id == tagIds[SpotThermometerEnumerations.SpotRegisterParam.Temperature])
             {
                 var target = value.GetValue<TimedDouble>();
                 SpotTemperatureC = TemperatureConverter.ConvertValue(target.Value, _spotTempUnits, TemperatureUnits.C, false);
@@ -589,17 +589,17 @@ namespace DalneTec.UI.Wpf.ViewModels.SpotPlus
                 else if (val == 1)
                     IsMode1Activated = false;
             }
-            else if (value.Id == tagIds[SpotThermometerEnumerations.SpotRegisterParam.CurEm_1])
+            else if (value.Id == tagIds[SpotThermometerEnumerations.SpotRegisterParam.Emissivity1])
             {
-                // In emissivity output the CurRtEm tags supply the displayed values. Otherwise the
-                // CurEm tags do.
+                // In emissivity output the Emissivity1Out/2Out tags supply the displayed values. Otherwise the
+                // Emissivity1/2 tags do.
                 if (IsEmissOutput)
                     return;
 
                 var em = value.GetValue<double>();
                 Emiss1DisplayValue = em;
             }
-            else if (value.Id == tagIds[SpotThermometerEnumerations.SpotRegisterParam.CurRtEm_1])
+            else if (value.Id == tagIds[SpotThermometerEnumerations.SpotRegisterParam.Emissivity1Out])
             {
                 if (!IsEmissOutput)
                     return;
@@ -607,7 +607,7 @@ namespace DalneTec.UI.Wpf.ViewModels.SpotPlus
                 var em = value.GetValue<double>();
                 Emiss1DisplayValue = em;
             }
-            else if (value.Id == tagIds[SpotThermometerEnumerations.SpotRegisterParam.ToggleLED])
+            else if (value.Id == tagIds[SpotThermometerEnumerations.SpotRegisterParam.LEDState])
             {
                 var state = value.GetValue<bool>();
                 LedState = state;
@@ -635,12 +635,12 @@ namespace DalneTec.UI.Wpf.ViewModels.SpotPlus
             if (!IsDualDetector)
                 return;
 
-            if (value.Id == tagIds[SpotThermometerEnumerations.SpotRegisterParam.RatioPC])
+            if (value.Id == tagIds[SpotThermometerEnumerations.SpotRegisterParam.SignalPercentage])
             {
                 var pc = value.GetValue<short>();
                 SignalPc = pc;
             }
-            else if (value.Id == tagIds[SpotThermometerEnumerations.SpotRegisterParam.CurEm_2])
+            else if (value.Id == tagIds[SpotThermometerEnumerations.SpotRegisterParam.Emissivity2])
             {
                 if (IsEmissOutput)
                     return;
@@ -648,7 +648,7 @@ namespace DalneTec.UI.Wpf.ViewModels.SpotPlus
                 var em = value.GetValue<double>();
                 Emiss2DisplayValue = em;
             }
-            else if (value.Id == tagIds[SpotThermometerEnumerations.SpotRegisterParam.CurRtEm_2])
+            else if (value.Id == tagIds[SpotThermometerEnumerations.SpotRegisterParam.Emissivity2Out])
             {
                 if (!IsEmissOutput)
                     return;
@@ -656,7 +656,7 @@ namespace DalneTec.UI.Wpf.ViewModels.SpotPlus
                 var em = value.GetValue<double>();
                 Emiss2DisplayValue = em;
             }
-            else if (value.Id == tagIds[SpotThermometerEnumerations.SpotRegisterParam.RatioAlarm])
+            else if (value.Id == tagIds[SpotThermometerEnumerations.SpotRegisterParam.LowSignal])
             {
                 var pcAlarm = value.GetValue<bool>();
                 IsSignalAlarm = pcAlarm;
