@@ -242,7 +242,7 @@ public class SimpleValueControlViewModel : MessageViewModel, ISlowObserver<Tag>,
                 // Check if the value is valid
                 if (timedDouble.IsValid && (DateTime.Now - timedDouble.TimeStamp).TotalSeconds < 5)
                 {
-                    SetTagValueFromStream(timedDouble.Value.ConvertAndAppendUnit(timedDouble.DataContext, "F1"),
+                    SetTagValueFromStream(MetricToDisplayUnitConverter.ConvertAndAppendUnit(timedDouble.Value, timedDouble.DataContext, "F1"),
                         timedDouble.Value);
                     UpdateAlarmDisplay(timedDouble.AlarmStatus);
 
@@ -275,7 +275,7 @@ public class SimpleValueControlViewModel : MessageViewModel, ISlowObserver<Tag>,
                     {
                         var outValue = (double)data;
                         SetTagValueFromStream(
-                            outValue.ConvertAndAppendUnit(tag.DataContext,
+                            MetricToDisplayUnitConverter.ConvertAndAppendUnit(outValue, tag.DataContext,
                                 _stringDpFormats[RoundDigits]), outValue);
                     }
                 }
@@ -286,7 +286,7 @@ public class SimpleValueControlViewModel : MessageViewModel, ISlowObserver<Tag>,
                     // their value as an int.
                     var outValue = (int)data;
                     SetTagValueFromStream(
-                        outValue.ConvertAndAppendUnit(tag.DataContext,
+                        MetricToDisplayUnitConverter.ConvertAndAppendUnit(outValue, tag.DataContext,
                             _stringDpFormats[RoundDigits]), outValue);
                 }
                 else if (tag.DataType == typeof(bool))
