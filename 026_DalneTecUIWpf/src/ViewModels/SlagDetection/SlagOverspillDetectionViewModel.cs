@@ -210,7 +210,7 @@ namespace DalneTec.UI.Wpf.ViewModels.SlagDetection
             {
                 // Eligible ROIs are shown, circular, not rotated (within 0.01) and not SSC
                 // regions; they are matched by display name.
-                if (roi.ShowRoi && roi.RoiType == RoiType.Ellipse &&
+                if (roi.ShowRoi && roi.RoiType == RoiType.Circular &&
                     Math.Abs(roi.RotationAngle) < 0.01 && roi.RoiApplicationType != RoiApplicationType.SDS)
                 {
                     _eligibleRois.Add(roi.DisplayName);
