@@ -148,6 +148,17 @@ namespace DalneTec.Common.Enumerations
 		Dex_VGA,
 		Dex_VGA_X16,
 		Dex_II,
-		Dex_III
+		Dex_III,
+		// Cores of other makers that the view models check for; no plug-in here reports them.
+		FLIR,
+		FLIROnNECTherma,
+		FLIRNat,
+		SVIROnNECTherma,
+		SVIR365,
+		VirtualThermal,
+		USLIStream,
+		Lepton,
+		Tau,
+		PowerVisionOmegaHDSI
 	}
 }
