@@ -542,11 +542,11 @@ namespace DalneTec.UI.Wpf.ViewModels.SlagDetection
         {
             List<TagId> tagIds = new List<TagId>
             {
-                _slagTagIds[SlagDetectionTagId.CycleNumber],
-                _slagTagIds[SlagDetectionTagId.Date],
-                _slagTagIds[SlagDetectionTagId.Time],
-                _slagTagIds[SlagDetectionTagId.PatchTimestamp],
-                _slagTagIds[SlagDetectionTagId.TimestampFromProcess]
+                _slagTagIds[SlagDetectionTagId.UserDataTag1],
+                _slagTagIds[SlagDetectionTagId.UserDataTag2],
+                _slagTagIds[SlagDetectionTagId.UserDataTag3],
+                _slagTagIds[SlagDetectionTagId.UserDataTag4],
+                _slagTagIds[SlagDetectionTagId.UserDataTag5]
             };
 
             return tagIds;
