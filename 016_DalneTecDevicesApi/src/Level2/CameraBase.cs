@@ -255,6 +255,7 @@ namespace DalneTec.Devices.Api.Level2
         public bool UsesLockedBuffers => true;
         public bool PubliclyVisible => true;
         public RoiConfiguration RoiConfiguration => DeviceConfiguration.RoiConfiguration;
+        public bool IsRoiVisible => RoiConfiguration.ShowRois;
 
         /// <summary>
         /// The returned frame stays valid only while its lock is held. Callers lock it with

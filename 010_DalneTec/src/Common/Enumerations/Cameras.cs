@@ -159,6 +159,8 @@ namespace DalneTec.Common.Enumerations
 		USLIStream,
 		Lepton,
 		Tau,
-		PowerVisionOmegaHDSI
+		PowerVisionOmegaHDSI,
+		// A safety camera sub type; the online service never lists it.
+		SafetyCam
 	}
 }
