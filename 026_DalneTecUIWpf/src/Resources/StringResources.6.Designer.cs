@@ -33,6 +33,7 @@ namespace DalneTec.UI.Wpf.Resources {
         public static string EditModule_Title_Add => ResourceManager.GetString("EditModule_Title_Add", resourceCulture);
         public static string Edit_Module => ResourceManager.GetString("Edit_Module", resourceCulture);
         public static string Emissivity => ResourceManager.GetString("Emissivity", resourceCulture);
+        public static string EmissivityValidationInCamera => ResourceManager.GetString("EmissivityValidationInCamera", resourceCulture);
         public static string EnterStorageType => ResourceManager.GetString("EnterStorageType", resourceCulture);
         public static string EnterTriggerName => ResourceManager.GetString("EnterTriggerName", resourceCulture);
         public static string EnterTriggerSource => ResourceManager.GetString("EnterTriggerSource", resourceCulture);
@@ -69,6 +70,7 @@ namespace DalneTec.UI.Wpf.Resources {
         public static string FileIsInUseError => ResourceManager.GetString("FileIsInUseError", resourceCulture);
         public static string FileNotFoundError => ResourceManager.GetString("FileNotFoundError", resourceCulture);
         public static string Frame => ResourceManager.GetString("Frame", resourceCulture);
+        public static string FrameRateSupportInCamera => ResourceManager.GetString("FrameRateSupportInCamera", resourceCulture);
         public static string GaugeControl_Settings_DataSource => ResourceManager.GetString("GaugeControl_Settings_DataSource", resourceCulture);
         public static string GlassBatch_ShortHours => ResourceManager.GetString("GlassBatch_ShortHours", resourceCulture);
         public static string GlassBatch_ShortMinutes => ResourceManager.GetString("GlassBatch_ShortMinutes", resourceCulture);
