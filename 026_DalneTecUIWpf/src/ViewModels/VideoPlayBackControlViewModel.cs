@@ -1362,8 +1362,8 @@ namespace DalneTec.UI.Wpf.ViewModels
         protected virtual void LoadDataFromPlaybackFile()
         {
             _deviceConfiguration = _rfReader.MetaData.DeviceConfiguration;
-            _frameAlarmConfiguration = _deviceConfiguration.FrameAlarmConfiguration;
-            _ambientAlarmConfiguration = _deviceConfiguration.AmbientAlarmConfiguration;
+            _frameAlarmConfiguration = _cameraSettings.FrameAlarmConfiguration;
+            _ambientAlarmConfiguration = _cameraSettings.AmbientAlarmConfiguration;
             TotalPlaybackFrames = _rfReader.FrameCount;
             IsErfxSlicingEnabled = false;
             CameraType = _rfReader.Header.CameraType;
