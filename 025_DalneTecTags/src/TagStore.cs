@@ -290,7 +290,7 @@ namespace DalneTec.Tags
         /// <param name="maxValue">Maximum value for tag.</param>
         /// <param name="access">Read, write or read/write.</param>
         /// <param name="statusType">Data or configuration.</param>
-        public void AddTag(TagId id, string description, object value, object minValue, object maxValue, TagAccess access, TagStatus statusType)
+        public void AddTag(TagId id, string description, object value, object minValue, object maxValue, TagAccess access = TagAccess.Read, TagStatus statusType = TagStatus.DataTag)
         {
             var newTag = new Tag(
                 id,

@@ -535,9 +535,9 @@ namespace DalneTec.UI.Wpf.ViewModels
             SelectedBaudRate = Devices.Api.Level1.SerialCommsSettings.SerialBaudRate.Baud57600;
 
             DataBits = new List<Tuple<DalneTec.Devices.Api.Level1.SerialCommsSettings.SerialDataBit, string>>();
-            DataBits.Add(new Tuple<Devices.Api.Level1.SerialCommsSettings.SerialDataBit, string>(Devices.Api.Level1.SerialCommsSettings.SerialDataBit.Data7, "7"));
-            DataBits.Add(new Tuple<Devices.Api.Level1.SerialCommsSettings.SerialDataBit, string>(Devices.Api.Level1.SerialCommsSettings.SerialDataBit.Data8, "8"));
-            SelectedDataBit = Devices.Api.Level1.SerialCommsSettings.SerialDataBit.Data8;
+            DataBits.Add(new Tuple<Devices.Api.Level1.SerialCommsSettings.SerialDataBit, string>(Devices.Api.Level1.SerialCommsSettings.SerialDataBit.Seven, "7"));
+            DataBits.Add(new Tuple<Devices.Api.Level1.SerialCommsSettings.SerialDataBit, string>(Devices.Api.Level1.SerialCommsSettings.SerialDataBit.Eight, "8"));
+            SelectedDataBit = Devices.Api.Level1.SerialCommsSettings.SerialDataBit.Eight;
 
             Parities = new List<Tuple<Parity, string>>();
             Parities.Add(new Tuple<Parity, string>(Parity.None, StringResources.AddDevice_None));

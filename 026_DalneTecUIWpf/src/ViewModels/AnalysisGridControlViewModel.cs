@@ -277,7 +277,7 @@ namespace DalneTec.UI.Wpf.ViewModels
                 RoiVideoAnalysisItems = new ObservableItemCollection<IVideoAnalysisItem>();
                 // The frame row is always first, ahead of the ROI rows; UpdateAnalysisItems
                 // depends on this order.
-                RoiVideoAnalysisItems.Add(new FrameVideoAnalysisItem(StringResources.Frame, _analysisThreadFrame, BackgroundMode != BackgroundMode.None));
+                RoiVideoAnalysisItems.Add(new FrameVideoAnalysisItem(StringResources.Frame, _analysisThreadFrame, BackgroundMode != BackgroundMode.Off));
 
                 // Iterates a copy so a change to Rois during setup cannot break the enumeration.
                 // Subscribing to changes before building the rows means later additions and
@@ -477,7 +477,7 @@ namespace DalneTec.UI.Wpf.ViewModels
                         // if the collection is empty, which the catch below logs.
                         if (RoiVideoAnalysisItems[0] is FrameVideoAnalysisItem FVAI)
                         {
-                            FVAI.UpdateAnalysisItem(tmp, BackgroundMode != BackgroundMode.None);
+                            FVAI.UpdateAnalysisItem(tmp, BackgroundMode != BackgroundMode.Off);
                         }
 
                         var objectIndex = 1;

@@ -122,7 +122,7 @@ public class CalculatedImageSettingsViewModel : MessageViewModel
     /// Compare is the only operation offered; IsOperationSupported must stay in step with this
     /// list.
     /// </summary>
-    private static List<ImageOperationType> GetImageOperationTypes() => new() { ImageOperationType.Compare};
+    private static List<ImageOperationType> GetImageOperationTypes() => new() { ImageOperationType.Subtract};
 
     private void BrowseReferenceImage()
     {
@@ -162,7 +162,7 @@ public class CalculatedImageSettingsViewModel : MessageViewModel
 
     private bool IsOperationSupported(ImageOperationType imageOperationType)
     {
-        if (imageOperationType == ImageOperationType.Compare)
+        if (imageOperationType == ImageOperationType.Subtract)
         {
             return true;
         }

@@ -30,7 +30,7 @@ namespace DalneTec.UI.Wpf.ViewModels
         #region Constructor
         public ConfigureViewsViewModel()
         {
-            var viewSettings = LaunchSettings.ViewSettings;
+            var viewSettings = ru.ViewSettings;
             _viewService = CommonServiceLocator.ServiceLocator.Current.GetInstance<ViewService>();
             // System views are filtered out here, so the dialog can never edit or remove them.
             _configuredViews = new ObservableCollection<ViewConfiguration>(viewSettings.Views.Where(x => !x.IsSystemView));

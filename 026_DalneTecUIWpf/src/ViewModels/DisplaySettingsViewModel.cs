@@ -78,7 +78,7 @@ namespace DalneTec.UI.Wpf.ViewModels
             {
                 new Tuple<string, DistanceUnits>(DistanceUnits.Metres.ToLocalisedString(false), DistanceUnits.Metres),
                 new Tuple<string, DistanceUnits>(DistanceUnits.Feet.ToLocalisedString(false), DistanceUnits.Feet),
-                new Tuple<string, DistanceUnits>(DistanceUnits.Kilometers.ToLocalisedString(false), DistanceUnits.Kilometers)
+                new Tuple<string, DistanceUnits>(DistanceUnits.Inches.ToLocalisedString(false), DistanceUnits.Inches)
             };
 
             SupportedDistanceUnits = distanceUnits;
@@ -167,7 +167,7 @@ namespace DalneTec.UI.Wpf.ViewModels
                 _alarmBeepStatus = value;
                 // Leaving Custom clears the audio path and hides the missing-file warning, so a
                 // non-custom mode never keeps a stale path.
-                if (_alarmBeepStatus == AlarmBeepStatus.Custom)
+                if (_alarmBeepStatus == AlarmBeepStatus.PlayAudioFile)
                 {
                     IsEnabled = true;
                 }
@@ -273,7 +273,7 @@ namespace DalneTec.UI.Wpf.ViewModels
             {
                 // Custom mode without an audio file keeps the dialog open and shows the warning
                 // instead of closing.
-                if (AlarmBeepStatus == AlarmBeepStatus.Custom)
+                if (AlarmBeepStatus == AlarmBeepStatus.PlayAudioFile)
                 {
                     if (AudioFilePath != null)
                     {

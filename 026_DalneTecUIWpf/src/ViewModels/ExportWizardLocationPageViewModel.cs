@@ -31,7 +31,7 @@ public class ExportWizardLocationPageViewModel : MessageViewModel
         DataOutputCommand = new DelegateCommand<string>(OnDataOutput);
 
         // Defaults to a product-named folder under My Documents; the folder is not created here.
-        SelectedFolderPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), Apps.App.ProductCode.ToShortFriendlyString());
+        SelectedFolderPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), ru.ProductCode.ToFriendlyString());
     }
 
     public string SelectedFolderPath

@@ -217,7 +217,7 @@ namespace DalneTec.UI.Wpf.ViewModels
                         _rfReader.ReadFrame(_currentFrameIndex, ref _currentFrame);
                         // One LUT is built from the first frame's metadata and reused for every
                         // later frame in the file.
-                        _frameLUT = new DalneTec.Common.Imaging.TemperatureLUT(temperatureCorrection, _currentFrame.MetaData.Emissivity, _currentFrame.MetaData.BgTempC, Common.Enumerations.BackgroundMode.BgTemperature, _currentFrame.AmbientC);
+                        _frameLUT = new DalneTec.Common.Imaging.TemperatureLUT(temperatureCorrection, _currentFrame.MetaData.Emissivity, _currentFrame.MetaData.BgTempC, Common.Enumerations.BackgroundMode.Manual, _currentFrame.AmbientC);
                         _frameLUT.CopyLut(ref _framelutBuffer);
                         _currentFrame.MetaData.FrameLUT = _frameLUT;
                         _frameProcessPipeline.FrameLUT = _frameLUT;

@@ -21,7 +21,7 @@ namespace DalneTec.UI.Wpf.ViewModels
         {
             Name = name;
             DisplayName = name;
-            _tagDataContext = TagDataContext.Screen;
+            _tagDataContext = TagDataContext.TemperatureC;
             UpdateAnalysisItem(frame, showBgTemp);
         }
 

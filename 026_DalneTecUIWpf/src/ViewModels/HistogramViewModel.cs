@@ -88,10 +88,10 @@ namespace DalneTec.UI.Wpf.ViewModels
             _videoService.VideoServerChanged += VideoService_VideoServerChanged;
 
             _tagStore.AddTag(_cursorId, "Percentage of histogram within first range", 0d, 0d, 100d);
-            _tagStore.GetTag(_cursorId).DataContext = TagDataContext.EIntData;
+            _tagStore.GetTag(_cursorId).DataContext = TagDataContext.Percent;
 
             _tagStore.AddTag(_secondCursorId, "Percentage of histogram within second range", 0d, 0d, 100d);
-            _tagStore.GetTag(_secondCursorId).DataContext = TagDataContext.EIntData;
+            _tagStore.GetTag(_secondCursorId).DataContext = TagDataContext.Percent;
 
             DisplaySettingsCommand = new DelegateCommand(OnDisplaySettings);
             InitializeAxisValues();

@@ -21,7 +21,7 @@ namespace DalneTec.UI.Wpf.ViewModels
         public LicenseWindowViewModel()
         {
             ActivateLicenseCommand = new DelegateCommand(OnActivateLicense);
-            Name = ru.ProductCode.ToShortFriendlyString();
+            Name = ru.ProductCode.ToFriendlyString();
 
             // GetEntryAssembly can return null when hosted without a managed entry point; the
             // null-conditional keeps Version at "Unknown" instead of throwing.

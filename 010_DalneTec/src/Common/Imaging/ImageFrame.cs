@@ -70,6 +70,11 @@ namespace DalneTec.Common.Imaging
 
         public int BufferSize => FrameData?.Length ?? 0;
 
+        /// <summary>
+        /// Dispose releases the frame's data, so a frame without data has been disposed.
+        /// </summary>
+        public bool IsDisposed => FrameData == null;
+
         public bool IsAvailable
         {
             get { lock (_locks) return _locks.Count == 0; }

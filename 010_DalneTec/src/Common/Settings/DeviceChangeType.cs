@@ -8,5 +8,6 @@ public enum DeviceChangeType
     Add,
     Remove,
     Change,
-    Renamed
+    Renamed,
+    Reset
 }

@@ -22,6 +22,43 @@ public class LogSettings
         LogStorageConfiguration = logStorageConfiguration;
     }
 
+    /// <summary>
+    /// Logs the tags at the frequency every day between the start and stop times.
+    /// </summary>
+    public static LogSettings CreateContinuousLogSettings(string deviceName, TimeSpan startTime, TimeSpan stopTime, TimeSpan frequency,
+        List<TagId> tagIds, LogStorageConfiguration storage, bool isIncludeTagValueInFileName, string tagNameForFileName) =>
+        new LogSettings(LogType.Continuous, deviceName, frequency, tagIds, storage)
+        {
+            ContinuousStartTime = startTime,
+            ContinuousStopTime = stopTime,
+            IsIncludeTagValueInFileName = isIncludeTagValueInFileName,
+            TagNameForFileName = tagNameForFileName
+        };
+
+    /// <summary>
+    /// Logs the tags at the frequency while the named trigger is active.
+    /// </summary>
+    public static LogSettings CreateTriggeredLogSettings(string deviceName, string triggerName, TimeSpan frequency,
+        List<TagId> tagIds, LogStorageConfiguration storage, bool isIncludeTagValueInFileName, string tagNameForFileName) =>
+        new LogSettings(LogType.Triggered, deviceName, frequency, tagIds, storage)
+        {
+            TriggerName = triggerName,
+            IsIncludeTagValueInFileName = isIncludeTagValueInFileName,
+            TagNameForFileName = tagNameForFileName
+        };
+
+    /// <summary>
+    /// Logs the alarms at the frequency; alarm logging only is kept as given.
+    /// </summary>
+    public static LogSettings CreateAlarmedLogSettings(TimeSpan frequency, bool isAlarmLoggingOnly, LogStorageConfiguration storage,
+        bool isIncludeTagValueInFileName, string tagNameForFileName) =>
+        new LogSettings(LogType.Alarmed, null, frequency, new List<TagId>(), storage)
+        {
+            IsAlarmLoggingOnly = isAlarmLoggingOnly,
+            IsIncludeTagValueInFileName = isIncludeTagValueInFileName,
+            TagNameForFileName = tagNameForFileName
+        };
+
     public LogType LogMode { get; set; }
     public string DeviceName { get; set; }
     public TimeSpan TimeSpanFrequency { get; set; }

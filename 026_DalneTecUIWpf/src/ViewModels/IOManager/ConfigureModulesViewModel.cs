@@ -729,7 +729,7 @@ namespace DalneTec.UI.Wpf.ViewModels.IOManager
                     moduleManager.AddModule(m);
                 }
                 
-                var iOServerSingleton = ioServer.GetModuleManager();
+                ioServer.GetModuleManager();
                 var pairs = new List<IOPair>();
                 foreach (var pair in ru.IOManagerSettings.Pairs)
                     {
