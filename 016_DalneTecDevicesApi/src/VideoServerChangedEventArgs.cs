@@ -3,7 +3,7 @@ namespace DalneTec.Devices.Api
 	/// <summary>
 	/// the event that will raise whenever the mjpeg server has changed.
 	/// </summary>
-	public class VideoServerChangedEventArgs
+	public class VideoServerChangedEventArgs : EventArgs
 	{
 		public VideoServerChangedEventArgs(string name)
 		{

@@ -46,6 +46,7 @@ namespace SciChart.Charting.Model.ChartSeries
         public string YAxisId { get; set; }
         public BasePointMarker PointMarker { get; set; }
         public BasePointMarker SelectedPointMarker { get; set; }
+        public bool IncludeRolloverModifier { get; set; }
     }
 
     public class LineRenderableSeriesViewModel : BaseRenderableSeriesViewModel

@@ -558,9 +558,9 @@ namespace DalneTec.UI.Wpf.ViewModels
                             // A value that cannot be parsed is stored as 0, with no error.
                             double.TryParse(data[j], out value);
                             var timedValue = new TimedDouble(value, dateTime);
-                            TagsById[tagId].Enqueue(new Tag(tagId, "", typeof(TimedDouble), timedValue, new TimedDouble(0), new TimedDouble(2000), TagState.Good, TagAccess.Read, TagUserLevel.None, TagStatus.Good, isRemote: false, isVisible: false, isValid: true, dataContext, isNetwork: false, isFromPlugin: false));
-                            LoggingTagsById[tagId].Enqueue(new Tag(tagId, "", typeof(TimedDouble), timedValue, new TimedDouble(0), new TimedDouble(2000), TagState.Good, TagAccess.Read, TagUserLevel.None, TagStatus.Good, isRemote: false, isVisible: false, isValid: true, dataContext, isNetwork: false, isFromPlugin: false));
-                            LoggingTagsByDateTime[dateTime].Enqueue(new Tag(tagId, "", typeof(TimedDouble), timedValue, new TimedDouble(0), new TimedDouble(2000), TagState.Good, TagAccess.Read, TagUserLevel.None, TagStatus.Good, isRemote: false, isVisible: false, isValid: true, dataContext, isNetwork: false, isFromPlugin: false));
+                            TagsById[tagId].Enqueue(new Tag(tagId, "", typeof(TimedDouble), timedValue, new TimedDouble(0), new TimedDouble(2000), TagState.Good, TagAccess.Read, TagUserLevel.Customer, TagStatus.Good, tagDataContext: dataContext));
+                            LoggingTagsById[tagId].Enqueue(new Tag(tagId, "", typeof(TimedDouble), timedValue, new TimedDouble(0), new TimedDouble(2000), TagState.Good, TagAccess.Read, TagUserLevel.Customer, TagStatus.Good, tagDataContext: dataContext));
+                            LoggingTagsByDateTime[dateTime].Enqueue(new Tag(tagId, "", typeof(TimedDouble), timedValue, new TimedDouble(0), new TimedDouble(2000), TagState.Good, TagAccess.Read, TagUserLevel.Customer, TagStatus.Good, tagDataContext: dataContext));
                         }
                     }
                 }

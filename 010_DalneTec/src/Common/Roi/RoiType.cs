@@ -11,5 +11,10 @@ public enum RoiType
     Ellipse,
     Polyline,
     FreeForm,
-    Circular
+    Circular,
+
+    /// <summary>
+    /// A region the histogram never offers for selection.
+    /// </summary>
+    NoFreeze
 }

@@ -209,7 +209,7 @@ namespace DalneTec.UI.Wpf.ViewModels.Glass
             {
                 for (int i = 0; i < _rowCount; i++)
                 {
-                    if (_glassFlowDirection == Common.Enumerations.GlassFlowDirection.LeftToRight)
+                    if (_glassFlowDirection == Common.Enumerations.GlassFlowDirection.Away)
                     {
                         yield return $"R{i + 1}";
                     }
@@ -294,10 +294,10 @@ namespace DalneTec.UI.Wpf.ViewModels.Glass
 
             // In left-to-right flow the processor's right wall is shown on the left, and the
             // reverse holds for other directions.
-            _leftWallTempValues = _glassFlowDirection == Common.Enumerations.GlassFlowDirection.LeftToRight ?
+            _leftWallTempValues = _glassFlowDirection == Common.Enumerations.GlassFlowDirection.Away ?
                 rightWallTempValues : leftWallTempValues;
 
-            _rightWallTempValues = _glassFlowDirection == Common.Enumerations.GlassFlowDirection.LeftToRight ?
+            _rightWallTempValues = _glassFlowDirection == Common.Enumerations.GlassFlowDirection.Away ?
                 leftWallTempValues : rightWallTempValues;
 
             RaisePropertyChanged(nameof(LeftWallTempValues));
@@ -324,7 +324,7 @@ namespace DalneTec.UI.Wpf.ViewModels.Glass
                     if (resultsItem != null)
                     {
                         // In left-to-right flow, cells fill in processor order.
-                        if (_furnaceSettings.FlowDirection == DalneTec.Common.Enumerations.GlassFlowDirection.LeftToRight)
+                        if (_furnaceSettings.FlowDirection == DalneTec.Common.Enumerations.GlassFlowDirection.Away)
                         {
                             BatchCells[cellIdx].UpdateCell(resultsItem);
                             ++cellIdx;
@@ -349,7 +349,7 @@ namespace DalneTec.UI.Wpf.ViewModels.Glass
 
                 //Update row totals
                 int totalRowIdx;
-                if (_furnaceSettings.FlowDirection == DalneTec.Common.Enumerations.GlassFlowDirection.LeftToRight)
+                if (_furnaceSettings.FlowDirection == DalneTec.Common.Enumerations.GlassFlowDirection.Away)
                 {
                     totalRowIdx = rowIdx;
                 }

@@ -59,7 +59,7 @@ namespace DalneTec.UI.Wpf.ViewModels.Glass
             ru.DisplaySettings.DisplayUnitsChanged += DisplaySettings_DisplayUnitsChanged;
             _displayUnits = ru.DisplaySettings.TemperatureUnits;
             PaletteControlVM = new PaletteControlViewModel(DisplaySettings.PaletteSettings, null);
-            PaletteControlVM.SelectedPalette = CalculatedImagePaletteType.Gray;
+            PaletteControlVM.SelectedPalette = 0; // grey scale, black to white
             PaletteControlVM.IsCalculatedImagePalette = true;
             PaletteControlVM.HideIsothermPanel = true;
             PaletteControlVM.PaletteChanged += PaletteViewModel_PaletteChanged;
@@ -386,7 +386,7 @@ namespace DalneTec.UI.Wpf.ViewModels.Glass
         /// -1 flips the batch view vertically when the staging area is behind, matching the
         /// reversed row order used for the cell grid.
         /// </summary>
-        public int BatchTransformY => _furnaceSettings.FlowDirection == GlassFlowDirection.StagingAreaBehind ? -1 : 1;
+        public int BatchTransformY => _furnaceSettings.FlowDirection == GlassFlowDirection.Away ? -1 : 1;
         public bool IsContinuousMode => _furnaceSettings.FlameMode == GlassFlameMode.Continuous;
         /// <summary>
         /// Any mode other than Continuous counts as alternating, so exactly one of the two mode
@@ -519,7 +519,7 @@ namespace DalneTec.UI.Wpf.ViewModels.Glass
                         // with 3 rows, 4 columns (12 cells): r=0 gives (8*1)%12 = 8, r=1 gives
                         // 16%12 = 4, r=2 gives 24%12 = 0, then c is added. Otherwise the running
                         // index i maps row-major one to one.
-                        var itemPosition = _furnaceSettings.FlowDirection == GlassFlowDirection.StagingAreaBehind
+                        var itemPosition = _furnaceSettings.FlowDirection == GlassFlowDirection.Away
                             ? (totalCells - cols) * (r + 1) % totalCells + c
                             : i;
 
@@ -529,7 +529,7 @@ namespace DalneTec.UI.Wpf.ViewModels.Glass
                 }
                 // Row stats are read in the same reversed order as the cells so a row summary
                 // would line up with its display row.
-                var rowNo = _furnaceSettings.FlowDirection == GlassFlowDirection.StagingAreaBehind
+                var rowNo = _furnaceSettings.FlowDirection == GlassFlowDirection.Away
                             ? rows - 1 - r
                             : r;
                 BatchResultsItem rowItem = _batchProcessor.GetRowStats(rowNo);

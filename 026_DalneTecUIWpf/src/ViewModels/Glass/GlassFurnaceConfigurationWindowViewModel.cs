@@ -215,7 +215,7 @@ public class GlassFurnaceConfigurationWindowViewModel : VideoControlViewModelBas
         /// </summary>
         private void LoadModelsFromFile()
         {
-            var modelTypesToCheck = new List<ModelType> { ModelType.Segmentation, ModelType.Obb };
+            var modelTypesToCheck = new List<ModelType> { ModelType.Unet, ModelType.YOLOv8 };
             _modelDict.Clear();
             _modelDict = ModelFileHandler.GetModelNames(BaseModelType.GlassBatchSegmentation, modelTypesToCheck);
 
@@ -282,7 +282,7 @@ public class GlassFurnaceConfigurationWindowViewModel : VideoControlViewModelBas
         // General properties
         public string TemperatureUnit
         {
-            get => App.DisplaySettings.TemperatureUnits.ToString();
+            get => ru.DisplaySettings.TemperatureUnits.ToString();
         }
 
         /// <summary>
@@ -1481,10 +1481,10 @@ public class GlassFurnaceConfigurationWindowViewModel : VideoControlViewModelBas
             _furnaceSettings.SelectedDeviceChanged = SelectedDeviceChanged;
 
             var setting = new SimpleConfiguration("GlassFurnaceSettings", _furnaceSettings.AsString());
-            App.ApplicationSettings.UpdateSetting(setting);
+            ru.ApplicationSettings.UpdateSetting(setting);
             // The settings object is assigned to itself on purpose, to run the property's setter
             // again.
-            App.ApplicationSettings = App.ApplicationSettings; // ReKey
+            ru.ApplicationSettings = ru.ApplicationSettings; // ReKey
         }
 
         /// <summary>Validates the settings Configuration</summary>

@@ -32,7 +32,7 @@ namespace DalneTec.UI.Wpf.ViewModels.Glass
         { HistoryViews.Batch.ToString(), HistoryViews.Camera.ToString(), HistoryViews.Both.ToString() };
 
         private static ObservableCollection<string> _flameDirection = new()
-        { GlassFlameDirection.Static.ToString(), GlassFlameDirection.Right.ToString(), GlassFlameDirection.Left.ToString() };
+        { GlassFlameDirection.None.ToString(), GlassFlameDirection.Right.ToString(), GlassFlameDirection.Left.ToString() };
 
         private static ObservableCollection<string> _iconSize = new()
         { IconSizes.Small.ToString(), IconSizes.Medium.ToString(), IconSizes.Large.ToString() };
@@ -68,9 +68,9 @@ namespace DalneTec.UI.Wpf.ViewModels.Glass
         {
             _settings = CommonServiceLocator.ServiceLocator.Current.GetInstance<SettingsBase>();
 
-            _settings.DataManagementSettings.DatabaseConnectionStatusChanged += DataManagementSettings_DatabaseConnectionStatusChanged;
+            ru.DataManagementSettings.DatabaseConnectionStatusChanged += DataManagementSettings_DatabaseConnectionStatusChanged;
 
-            var folderLocation = _settings.DataManagementSettings.RecordingPath;
+            var folderLocation = ru.DataManagementSettings.RecordingPath;
             Helper.CreateDirectoryIfNotExist(folderLocation);
 
             var newBaseFileLocation = Path.Combine(folderLocation, "Glass");
@@ -88,7 +88,7 @@ namespace DalneTec.UI.Wpf.ViewModels.Glass
 
         private void DataManagementSettings_DatabaseConnectionStatusChanged()
         {
-            var newBaseFileLocation = Path.Combine(_settings.DataManagementSettings.RecordingPath, "Glass");
+            var newBaseFileLocation = Path.Combine(ru.DataManagementSettings.RecordingPath, "Glass");
             Helper.CreateDirectoryIfNotExist(newBaseFileLocation);
 
             // Ordinal case-insensitive comparison, so a change only in letter case does not
@@ -552,7 +552,7 @@ namespace DalneTec.UI.Wpf.ViewModels.Glass
 
         public void Dispose()
         {
-            _settings.DataManagementSettings.DatabaseConnectionStatusChanged -= DataManagementSettings_DatabaseConnectionStatusChanged;
+            ru.DataManagementSettings.DatabaseConnectionStatusChanged -= DataManagementSettings_DatabaseConnectionStatusChanged;
             DisposeDirectoryEventHandlers();
         }
 

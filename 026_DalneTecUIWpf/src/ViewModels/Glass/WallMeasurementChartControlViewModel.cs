@@ -515,8 +515,8 @@ public class WallMeasurementChartControlViewModel : MessageViewModel
             var config = ServiceLocator.Current.GetInstance<GlassFurnaceSettings>();
             // For L2R flow the processor's right-wall graph is plotted as the left series and its
             // left-wall graph as the right series. Otherwise each graph keeps its own side.
-            var pLeftWallTempGraph = config.FlowDirection == GlassFlowDirection.L2R ? _batchProcessor.RightWallTempGraph : _batchProcessor.LeftWallTempGraph;
-            var pRightWallTempGraph = config.FlowDirection == GlassFlowDirection.L2R ? _batchProcessor.LeftWallTempGraph : _batchProcessor.RightWallTempGraph;
+            var pLeftWallTempGraph = config.FlowDirection == GlassFlowDirection.Away ? _batchProcessor.RightWallTempGraph : _batchProcessor.LeftWallTempGraph;
+            var pRightWallTempGraph = config.FlowDirection == GlassFlowDirection.Away ? _batchProcessor.LeftWallTempGraph : _batchProcessor.RightWallTempGraph;
 
             // Zero Y values are treated as no reading: they are left out of the axis minimum and
             // never plotted. If a graph holds only zeros, Min throws, and the catch below leaves

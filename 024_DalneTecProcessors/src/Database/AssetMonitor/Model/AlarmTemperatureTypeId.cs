@@ -27,6 +27,7 @@ namespace DalneTec.Database.AssetMonitor.Model
         SystemErrorState,
         SystemWarningState,
         NumberOfCamerasAlarm,
-        NumberOfCamerasInGroups
+        NumberOfCamerasInGroups,
+        None
     }
 }
