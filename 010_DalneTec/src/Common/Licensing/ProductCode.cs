@@ -24,4 +24,9 @@ public enum ProductCode
     CyclopsPro_1 = 500,
     ImageProSDS_1 = 600,
     Studio_1 = 900,
+
+    // Products the screens tell apart: FSD logs to no database, ITP licences carry ImagePro
+    // feature flags.
+    FSD = 700,
+    ITP = 800,
 }
