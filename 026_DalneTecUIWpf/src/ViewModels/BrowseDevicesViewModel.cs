@@ -280,6 +280,18 @@ namespace DalneTec.UI.Wpf.ViewModels
 
         public bool CheckUserRole() => ru.CurrentUser == UserRole.Administrator;
 
+        public string SelectedRibbonDevice { get; set; }
+
+        /// <summary>
+        /// Adds the discovered device chosen by its text in the ribbon, as the list's add command
+        /// does.
+        /// </summary>
+        public void ConnectDiscoveredRibbonDevice()
+        {
+            this.SelectedDevice = this.DiscoveredDevices?.FirstOrDefault(d => d.ToString() == this.SelectedRibbonDevice) ?? this.SelectedDevice;
+            this.AddDiscoveredDevice();
+        }
+
         private void Device_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             // Only these properties trigger a save; any other property change on a device is
