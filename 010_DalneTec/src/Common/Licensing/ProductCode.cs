@@ -26,7 +26,8 @@ public enum ProductCode
     Studio_1 = 900,
 
     // Products the screens tell apart: FSD logs to no database, ITP licences carry ImagePro
-    // feature flags.
+    // feature flags, IVisionProbe logs no ROI tags.
     FSD = 700,
     ITP = 800,
+    IVisionProbe = 1000,
 }
