@@ -1,7 +1,11 @@
 using System;
 using System.IO;
 using System.Reflection;
+using System.Windows.Input;
+using CommonServiceLocator;
 using DalneTec.Common;
+using DalneTec.Common.Settings;
+using Prism.Commands;
 
 namespace DalneTec.UI.Wpf.ViewModels;
 
@@ -11,6 +15,11 @@ namespace DalneTec.UI.Wpf.ViewModels;
 /// </summary>
 public class ProMenuControlViewModel : MessageViewModel
 {
+    public ProMenuControlViewModel()
+    {
+        ViewsMenuCommand = new DelegateCommand<DisplayViewMenuItem>(OnViewsMenu);
+    }
+
     public event EventHandler HelpOpened;
 
     /// <summary>
@@ -22,6 +31,11 @@ public class ProMenuControlViewModel : MessageViewModel
     /// The product's help folder, under Help next to the entry assembly.
     /// </summary>
     public string HelpPath => Path.Combine(Path.GetDirectoryName(Assembly.GetEntryAssembly().Location), "Help", ru.ProductCode.ToFriendlyString());
+
+    /// <summary>
+    /// Opens the system view of the chosen views menu item.
+    /// </summary>
+    public ICommand ViewsMenuCommand { get; }
 
     public IDialogService BrowseDevicesWindowDialog { get; set; }
     public IDialogService ConfigureModulesWindowDialog { get; set; }
@@ -50,6 +64,15 @@ public class ProMenuControlViewModel : MessageViewModel
     public IDialogService TCPSettingsWindowDialog { get; set; }
     public IDialogService OpcUASettingsWindowDialog { get; set; }
     public IDialogService ImportOldImageProSettingsDialog { get; set; }
+
+    private void OnViewsMenu(DisplayViewMenuItem menuItem)
+    {
+        var config = ViewConfiguration.CreateSystemFromViewId(menuItem.ViewId);
+        if (config != default)
+        {
+            ServiceLocator.Current.GetInstance<ViewService>().AddView(config);
+        }
+    }
 
     /// <summary>
     /// Runs the layout configuration wizard; a finished wizard changes the configuration.
