@@ -1,8 +1,8 @@
 using DalneTec.Common;
+using DalneTec.UI.Wpf.Events;
 using DalneTec.UI.Wpf.Views.AssetMonitor;
 using CommonServiceLocator;
 using Prism.Events;
-using static DalneTec.UI.Wpf.ViewModels.AssetMonitor.Events;
 using Prism.Mvvm;
 using System;
 using System.Collections.Generic;

@@ -53,7 +53,7 @@ namespace DalneTec.UI.Wpf.ViewModels.AssetMonitor
                     {
                         // When a device has no stored view configuration, a camera one is created
                         // and added to the settings, so Rebuild changes the settings it is given.
-                        config = ViewConfiguration.CreateCustom(deviceName, Common.Enumerations.DisplayView.ImagerLive, deviceName);
+                        config = ViewConfiguration.CreateCustom(deviceName, DisplayView.Camera, deviceName);
                         settings.ViewSettings.AddView(config);
                     }
 

@@ -25,7 +25,7 @@ namespace DalneTec.UI.Wpf.ViewModels.AssetMonitor
             base(deviceName, viewId)
         {
             _displaySettings.ShowHighLowMarks = true;
-            PaletteControlVM.HideIsothermPanel = true;
+            PaletteViewModel.HideIsothermPanel = true;
 
             // The monitor comes from the service locator, so a registered AcquisitionMonitor must
             // exist before this view model is built.

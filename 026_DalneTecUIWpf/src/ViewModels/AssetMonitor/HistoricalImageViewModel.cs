@@ -2,6 +2,7 @@ using System;
 
 using DalneTec.Common.Settings;
 using DalneTec.Database.AssetMonitor.Model;
+using DalneTec.Database.AssetMonitor.Services;
 using DalneTec.UI.Wpf.Converters;
 using DalneTec.UI.Wpf.DisplaySettings;
 
@@ -27,12 +28,10 @@ public class HistoricalImageViewModel : VideoControlViewModelBase, IDisposable
             IsVisible = false
         };
 
-        CameraType = DalneTec.Common.Enumerations.Cameras.Ir;
+        CameraType = DalneTec.DALTATO.Common.Cameras.Ir;
     }
 
-    public override RoiConfiguration? RoiConfiguration => _roiConfiguration;
-
-    public AOI.RoiGraphSource RoiDiagramShapeCollection { get; set; }
+    internal override RoiConfiguration? RoiConfiguration => _roiConfiguration;
 
     public new VideoDisplayLiveControlSettings? DisplaySettings
     {
@@ -108,7 +107,7 @@ public class HistoricalImageViewModel : VideoControlViewModelBase, IDisposable
 
     #region: Private Methods
 
-    protected override void ReinitializeVideoPane(DalneTec.Common.Enumerations.Cameras cameraType)
+    protected override void ReinitializeVideoPane(DalneTec.DALTATO.Common.Cameras cameraType)
     {
         // The pane falls back to 384x288 only when no frame has been set yet.
         int frameWidth = _currentFrame?.MetaData.FrameWidth ?? 384;

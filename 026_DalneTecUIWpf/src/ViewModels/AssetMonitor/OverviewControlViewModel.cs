@@ -13,16 +13,15 @@ using DalneTec.Common.Settings.AssetMonitor;
 using DalneTec.Processors.Applications.AssetMonitor;
 using DalneTec.Processors.Applications.AssetMonitor.Alarms;
 using DalneTec.DALTATO.Common;
-using IDialogService = DalneTec.DALTATO.Common.IDialogService;
 using DalneTec.UI.Wpf.Resources;
 using CommonServiceLocator;
 using Prism.Commands;
-using DelegateCommand = Prism.Commands.DelegateCommand;
 using Prism.Events;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.Diagrams.Extensions;
 using Telerik.Windows.Controls.Diagrams.Extensions.ViewModels;
 using Telerik.Windows.Controls.GridView;
+using Telerik.Windows.Controls.Map;
 using Telerik.Windows.Diagrams.Core;
 
 namespace DalneTec.UI.Wpf.ViewModels.AssetMonitor
@@ -71,7 +70,7 @@ namespace DalneTec.UI.Wpf.ViewModels.AssetMonitor
         {
             get
             {
-                return ru.AssetManagerSettings.Overview.BackgroundImageLocation;
+                return AppSettings.AssetManagerSettings.Overview.BackgroundImageLocation;
             }
         }
 
@@ -149,7 +148,7 @@ namespace DalneTec.UI.Wpf.ViewModels.AssetMonitor
 
         internal void Initialise()
         {
-            var settings = ru.AssetManagerSettings;
+            var settings = AppSettings.AssetManagerSettings;
 
             _alarmManager = ServiceLocator.Current.GetInstance<AlarmManager>();
             RaisePropertyChanged("Alarms");
@@ -162,8 +161,8 @@ namespace DalneTec.UI.Wpf.ViewModels.AssetMonitor
                 CurrentImage = new BitmapImage(new Uri(backFile));
             }
 
-            ru.DeviceSettings.DeviceConfigurationChanged += UpdateCameraList;
-            foreach (var device in ru.DeviceSettings.Devices)
+            AppSettings.DeviceSettings.DeviceConfigurationChanged += UpdateCameraList;
+            foreach (var device in AppSettings.DeviceSettings.Devices)
             {
                 Cameras.Add(device.DeviceName);
             }
@@ -334,7 +333,7 @@ Position = new Point(200,200),
                 {
                     // The path is stored even when the file check below fails, so the setting can
                     // point to a missing file.
-                    ru.AssetManagerSettings.Overview.BackgroundImageLocation = fileDialog.FileName;
+                    AppSettings.AssetManagerSettings.Overview.BackgroundImageLocation = fileDialog.FileName;
                     if (!String.IsNullOrEmpty(fileDialog.FileName) && File.Exists(fileDialog.FileName))
                     {
                         CurrentImage = new BitmapImage(new Uri(fileDialog.FileName));
@@ -358,7 +357,7 @@ Position = new Point(200,200),
         /// </summary>
         public void SaveOverviewLayout()
         {
-            var settings = ru.AssetManagerSettings;
+            var settings = AppSettings.AssetManagerSettings;
             settings.OverviewCameras.Clear();
 
             foreach (var camera in GraphSource.InternalItems)
@@ -377,7 +376,7 @@ Position = new Point(200,200),
             }
             // Assigns the settings object back to the property so its setter runs as well as the
             // in-place edits.
-            ru.AssetManagerSettings = settings;
+            AppSettings.AssetManagerSettings = settings;
         }
 
         /// <summary>
@@ -494,9 +493,9 @@ Position = new Point(200,200),
             {
                 _eventAggregator.GetEvent<CameraStatusEvent>().Unsubscribe(_token);
                 _eventAggregator.GetEvent<MaximumTemperatureEvent>().Unsubscribe(_token2);
-                if (ru != null)
+                if (AppSettings != null)
                 {
-                    ru.DeviceSettings.DeviceConfigurationChanged -= UpdateCameraList;
+                    AppSettings.DeviceSettings.DeviceConfigurationChanged -= UpdateCameraList;
                 }
             }
 

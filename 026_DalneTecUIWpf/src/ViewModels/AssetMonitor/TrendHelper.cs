@@ -38,9 +38,9 @@ namespace DalneTec.UI.Wpf.ViewModels.AssetMonitor
                     return "Mean";
                 case AlarmTemperatureTypeId.Maximum:
                     return "Maximum";
-                case AlarmTemperatureTypeId.RateOfChange:
+                case AlarmTemperatureTypeId.MaximumRateOfChange:
                     return "Maximum Rate of Change";
-                case AlarmTemperatureTypeId.Ambient:
+                case AlarmTemperatureTypeId.CameraAmbient:
                     return "Camera Ambient";
                 default:
                     return "Unknown";
@@ -75,7 +75,7 @@ namespace DalneTec.UI.Wpf.ViewModels.AssetMonitor
 				switch (temperatureType.Value)
 				{
 					case TrendViewModel.TemperatureType.Ambient:
-						return AlarmTemperatureTypeId.Ambient;
+						return AlarmTemperatureTypeId.CameraAmbient;
 					case TrendViewModel.TemperatureType.ImageMin:
 					case TrendViewModel.TemperatureType.Roi1Min:
 					case TrendViewModel.TemperatureType.Roi2Min:
@@ -99,7 +99,7 @@ namespace DalneTec.UI.Wpf.ViewModels.AssetMonitor
 					case TrendViewModel.TemperatureType.Roi2Roc:
 					case TrendViewModel.TemperatureType.Roi3Roc:
 					case TrendViewModel.TemperatureType.Roi4Roc:
-						return AlarmTemperatureTypeId.RateOfChange;
+						return AlarmTemperatureTypeId.MaximumRateOfChange;
 					// Null and any unlisted series fall back to Connection, the same as a missing
 					// selection.
 					default:

@@ -257,10 +257,10 @@ namespace DalneTec.UI.Wpf.ViewModels.Glass
 
         private void SetRecordingFolder()
         {
-            if (_flameDirection == GlassFlameDirection.None)
-                _recordingFolder = Helper.GetBatchAnalysisFolder(ru.DataManagementSettings.RecordingPath, GlassFlameMode.Continuous, GlassFlameDirection.None);
+            if (_flameDirection == GlassFlameDirection.Static)
+                _recordingFolder = Helper.GetBatchAnalysisFolder(_settings.DataManagementSettings.RecordingPath, GlassFlameMode.Single, GlassFlameDirection.Static);
             else
-                _recordingFolder = Helper.GetBatchAnalysisFolder(ru.DataManagementSettings.RecordingPath, GlassFlameMode.Alternating, _flameDirection);
+                _recordingFolder = Helper.GetBatchAnalysisFolder(_settings.DataManagementSettings.RecordingPath, GlassFlameMode.Dynamic, _flameDirection);
 
             if (_recordingWatcher == null)
             {
