@@ -118,11 +118,6 @@ namespace DalneTec.Common.Enumerations
 		Glass = 70,
 
 		/// <summary>
-		/// An infrared camera of the asset monitor's archived images.
-		/// </summary>
-		Ir = 71,
-
-		/// <summary>
 		/// The standard device, left out of the device browser.
 		/// </summary>
 		STD = 72,
