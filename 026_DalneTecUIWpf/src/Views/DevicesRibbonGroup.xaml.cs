@@ -1,4 +1,5 @@
 using System.Windows.Controls;
+using DalneTec.Common.DeviceInformation;
 using DalneTec.DALTATO.Common;
 using DalneTec.UI.Wpf.ViewModels;
 using RadComboBox = Telerik.Windows.Controls.RadComboBox;
