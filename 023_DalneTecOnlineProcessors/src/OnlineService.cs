@@ -18,6 +18,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using TurboJpegWrapper;
+using Enumerations = DalneTec.Common.Enumerations;
 
 namespace DalneTec.Online.Processors;
 
@@ -327,7 +328,7 @@ public partial class OnlineService : GrpcOnlineService.GrpcOnlineServiceBase, IV
                     RotationAngle = roi.RotationAngle,
                     IsRoiTemperatureSelected = roi.IsRoiTemperatureSelected,
                     RoiTempParameter = roi.RoiTemperatureParameter.ToString(),
-                    RoiTempAlarm = roi.MetaData.Alarm.Status,
+                    RoiTempAlarm = (AlarmStatus)roi.MetaData.Alarm.Status,
                     ConnectionStartPoint = new Communication.Grpc.Point
                     {
                         X = roi.ConnectionStartPoint.X,
@@ -377,7 +378,7 @@ public partial class OnlineService : GrpcOnlineService.GrpcOnlineServiceBase, IV
             var userRole = Helper.ConverterToEnumFromObject<Enumerations.UserRole>(request.UserName);
             // Only the GUEST role can succeed; any other name or any exception leaves the result
             // false.
-            if (userRole == Enumerations.UserRole.GUEST)
+            if (userRole == Enumerations.UserRole.Guest)
             {
                 userSettings.ValidatePassword(userRole, request.Password, false);
                 // Reached only when ValidatePassword returns without throwing.
@@ -447,15 +448,15 @@ public partial class OnlineService : GrpcOnlineService.GrpcOnlineServiceBase, IV
             replyMessage.CameraMaxTemp = frame.MetaData.CameraMaxTempC;
 
             replyMessage.Ambient = frame.AmbientC;
-            replyMessage.AmbientAlarm = frame.AmbientAlarm.Status;
+            replyMessage.AmbientAlarm = (AlarmStatus)frame.AmbientAlarm.Status;
             replyMessage.Max = frame.MetaData.MaxTempC;
             replyMessage.Mean = frame.MetaData.MeanTempC;
             replyMessage.Min = frame.MetaData.MinTempC;
             replyMessage.Emissivity = frame.MetaData.Emissivity;
             replyMessage.BgTemp = frame.MetaData.BgTempC;
-            replyMessage.TempAlarm = frame.MetaData.Alarm.Status;
+            replyMessage.TempAlarm = (AlarmStatus)frame.MetaData.Alarm.Status;
             replyMessage.ShowRois = cameraBase.IsRoiVisible;
-            replyMessage.ShowBgTemp = cameraBase.GetBackgroundTemperatureMode() != Enumerations.BackgroundTemperatureMode.Off;
+            replyMessage.ShowBgTemp = cameraBase.GetBackgroundTemperatureMode() != Enumerations.BackgroundMode.Off;
 
             // ToList snapshot so the region list is fixed while the reply is built.
             var streamingRois = cameraBase.RoiConfiguration.Rois.ToList();
@@ -471,13 +472,13 @@ public partial class OnlineService : GrpcOnlineService.GrpcOnlineServiceBase, IV
                     Min = roi.MetaData.MinTempC,
                     Emissivity = roi.MetaData.Emissivity,
                     BgTemp = roi.MetaData.BgTempC,
-                    TempAlarm = roi.MetaData.Alarm.Status,
-                    IsBackgroundCorrected = roi.RoiBackgroundMode == Enumerations.RoiBackgroundMode.Standard,
-                    IsRoiCorrectionApplied = roi.RoiBackgroundMode == Enumerations.RoiBackgroundMode.Advanced,
-                    IsEmissivitySet = roi.RoiEmissivityMode == Enumerations.RoiEmissivityMode.Standard,
+                    TempAlarm = (AlarmStatus)roi.MetaData.Alarm.Status,
+                    IsBackgroundCorrected = roi.RoiBackgroundMode == Enumerations.RoiBackgroundMode.Background,
+                    IsRoiCorrectionApplied = roi.RoiBackgroundMode == Enumerations.RoiBackgroundMode.ReferenceRoi,
+                    IsEmissivitySet = roi.RoiEmissivityMode == Enumerations.RoiEmissivityMode.Emissivity,
                     IsLevelTemperatureEnabled = roi.IsLevelTemperatureEnabled,
-                    RoiLevelTemperaturePercentage = roi.LevelTemperatureType == Enumerations.ROILevelTemperatureType.Upper ? roi.MetaData.ROILevelTemperatureAbove : roi.MetaData.ROILevelTemperatureBelow,
-                    IsRoiEmissivityCorrectionApplied = roi.RoiEmissivityMode == Enumerations.RoiEmissivityMode.Advanced
+                    RoiLevelTemperaturePercentage = roi.LevelTemperatureType == Enumerations.ROILevelTemperatureType.Above ? roi.MetaData.ROILevelTemperatureAbove : roi.MetaData.ROILevelTemperatureBelow,
+                    IsRoiEmissivityCorrectionApplied = roi.RoiEmissivityMode == Enumerations.RoiEmissivityMode.ReferenceRoi
                 };
                 replyMessage.ListRoiInfoResponse.Add(roiInformationResponse);
             }

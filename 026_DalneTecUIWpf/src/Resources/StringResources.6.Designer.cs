@@ -81,6 +81,7 @@ namespace DalneTec.UI.Wpf.Resources {
         public static string GlassConfiguration_SegmentationTraditionalModel => ResourceManager.GetString("GlassConfiguration_SegmentationTraditionalModel", resourceCulture);
         public static string GlassConfiguration_Validation_Error_IO => ResourceManager.GetString("GlassConfiguration_Validation_Error_IO", resourceCulture);
         public static string GlassTileControl_LiveTile => ResourceManager.GetString("GlassTileControl_LiveTile", resourceCulture);
+        public static string Grpc_Initialization_Error => ResourceManager.GetString("Grpc_Initialization_Error", resourceCulture);
         public static string Histogram_Apparent_Temperature => ResourceManager.GetString("Histogram_Apparent_Temperature", resourceCulture);
         public static string Histogram_FirstRange => ResourceManager.GetString("Histogram_FirstRange", resourceCulture);
         public static string Histogram_SecondRange => ResourceManager.GetString("Histogram_SecondRange", resourceCulture);
