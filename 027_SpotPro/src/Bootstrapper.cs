@@ -8,6 +8,10 @@ using Prism.Unity;
 using SpotPro.Views;
 using DalneTec.Tags;
 using DalneTec.Processors;
+using DalneTec.Processors.CustomTag;
+using DalneTec.Processors.ProcessControl;
+using DalneTec.Processors.Recording;
+using DalneTec.UI.Wpf.Services;
 using DalneTec.Processors.Triggers;
 using DalneTec.Processors.Logging;
 using System;
@@ -61,6 +65,10 @@ namespace SpotPro
                 var tagCreator = new TagCreator(tagStore);
                 Container.RegisterInstance(tagCreator);
 
+                //Create and register the video service that cameras, triggers and displays share
+                var videoService = new VideoService();
+                Container.RegisterInstance(videoService);
+
                 //Create and register the internal database service
                 var databaseService = new DataBaseService();
                 Container.RegisterInstance(databaseService);
@@ -70,7 +78,7 @@ namespace SpotPro
                 Container.RegisterInstance(deviceService);
 
                 //Create and register the trigger service
-                var triggerService = new TriggerService(settings, tagStore, Container.Resolve<VideoService>());
+                var triggerService = new TriggerService(settings, tagStore, videoService);
                 Container.RegisterInstance(triggerService);
 
                 //Create and register the log service
@@ -78,6 +86,12 @@ namespace SpotPro
 
                 //Create and register the cleanup service
                 Container.RegisterInstance(new DataArchiveDeleteService(settings, databaseService));
+
+                //Create and register the recording, custom tag, process control and event services the views resolve
+                Container.RegisterInstance(new VideoRecordingService(settings));
+                Container.RegisterInstance(new CustomTagService());
+                Container.RegisterInstance(new ProcessControlService());
+                Container.RegisterInstance(new EventViewerService());
 
                 //Run the soft IOServer
                 var ioServer = DalneTec.Devices.Api.IO.IORunner.Run(false, tagStore, settings);
@@ -89,6 +103,9 @@ namespace SpotPro
                 //Create and register the view service
                 ViewService viewService = new ViewService(settings);
                 Container.RegisterInstance(viewService);
+                Container.RegisterInstance<IViewService>(viewService);
+                Container.RegisterType<IBasicModeService, BasicModeService>();
+                Container.RegisterType<INoLicenseWindowFactory, NoLicenseWindowFactory>();
             }
             catch (Exception e)
             {

@@ -6,6 +6,7 @@ namespace SpotPro
 {
     public class MainWindowViewModel : MessageViewModel
     {
+        private SettingsBase _settings;
         private UserSettings _userSettings;
         private bool _CloseWindow;
         

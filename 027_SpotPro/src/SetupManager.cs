@@ -51,7 +51,7 @@ namespace SpotPro
                     return new List<ViewConfiguration>();
                 }
 
-                var devices = await deviceService.ChangeDevices(devicelist);
+                var devices = deviceService.ChangeDevices(devicelist);
 
                 // System5 and LMG devices get the spot view; actuators get the system view; other
                 // types get no view.
@@ -62,12 +62,12 @@ namespace SpotPro
                 
                 foreach (var spot in spots)
                 {
-                    viewList.Add(ViewConfiguration.CreateSystem(DisplayView.Spot, spot.Name));
+                    viewList.Add(ViewConfiguration.CreateSystem(DalneTec.Common.Enumerations.DisplayView.SpotOverview, spot.Name));
                 }
                 
                 foreach (var actuator in actuators)
                 {
-                    viewList.Add(ViewConfiguration.CreateSystem(DisplayView.System, actuator.Name));
+                    viewList.Add(ViewConfiguration.CreateSystem(DalneTec.Common.Enumerations.DisplayView.ScanGraph, actuator.Name));
                 }             
 
                 return viewList;

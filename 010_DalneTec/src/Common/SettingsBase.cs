@@ -318,6 +318,31 @@ public abstract class SettingsBase
     /// Returns the stored value of the calling property, or the default when nothing is stored or
     /// the stored text does not parse.
     /// </summary>
+    /// <summary>
+    /// Puts the display settings back to their defaults.
+    /// </summary>
+    public void ResetDisplaySettings()
+    {
+        DisplaySettings = new DisplaySettings();
+    }
+
+    /// <summary>
+    /// Saves every setting read so far, as its property's setter does, so changes made inside a
+    /// setting object are kept too.
+    /// </summary>
+    public void SaveNewSettingsConfiguration()
+    {
+        string[] names;
+        lock (_values)
+        {
+            names = _values.Keys.ToArray();
+        }
+        foreach (var property in GetType().GetProperties().Where(p => p.CanWrite && names.Contains(p.Name)))
+        {
+            property.SetValue(this, property.GetValue(this));
+        }
+    }
+
     protected T Get<T>(Func<T> defaultValue, Func<XElement, T> fromXml = null, [CallerMemberName] string name = null)
     {
         lock (_values)

@@ -16,6 +16,7 @@ using Prism.Regions;
 using Telerik.Windows.Controls;
 using System.Windows.Controls;
 using System.Windows.Interop;
+using UserRole = DalneTec.Common.Enumerations.UserRole;
 
 namespace SpotPro.Views
 {
@@ -135,7 +136,7 @@ namespace SpotPro.Views
 
             SaveSystemConfigurationLayout();
 
-            ViewService.CloseAllAlerts();
+            _container.Resolve<ViewService>().CloseAllAlerts();
         }
 
 
