@@ -106,6 +106,13 @@ namespace SpotPro
                 Container.RegisterInstance<IViewService>(viewService);
                 Container.RegisterType<IBasicModeService, BasicModeService>();
                 Container.RegisterType<INoLicenseWindowFactory, NoLicenseWindowFactory>();
+
+                //Start the OPC UA server, and the online service when its settings enable it
+                Container.RegisterInstance<DalneTec.Common.OPC.IOpcUAServer>(new DalneTec.Communication.Opc.OpcUAServer(tagStore, settings));
+                if (settings.CommunicationSettings.IsOnlineEnabled)
+                {
+                    Container.RegisterInstance(new DalneTec.Online.Processors.GrpcService(videoService, deviceService, settings, viewService));
+                }
             }
             catch (Exception e)
             {
