@@ -155,52 +155,8 @@ namespace Telerik.Windows.Controls.ChartView
 
 namespace Telerik.Windows.Controls.Gauge
 {
-    public enum ScaleObjectLocation
-    {
-        OverCenter
-    }
-
-    public struct GaugeMeasure
-    {
-        public GaugeMeasure(double value, GridUnitType unitType)
-        {
-            Value = value;
-            GridUnitType = unitType;
-        }
-
-        public double Value { get; }
-
-        public GridUnitType GridUnitType { get; }
-    }
-
-    public static class ScaleObject
-    {
-        public static readonly DependencyProperty RelativeHeightProperty =
-            DependencyProperty.RegisterAttached("RelativeHeight", typeof(GaugeMeasure), typeof(ScaleObject));
-
-        public static readonly DependencyProperty RelativeWidthProperty =
-            DependencyProperty.RegisterAttached("RelativeWidth", typeof(GaugeMeasure), typeof(ScaleObject));
-
-        public static readonly DependencyProperty LocationProperty =
-            DependencyProperty.RegisterAttached("Location", typeof(ScaleObjectLocation), typeof(ScaleObject));
-
-        public static void SetRelativeHeight(DependencyObject element, GaugeMeasure value) => element.SetValue(RelativeHeightProperty, value);
-
-        public static void SetRelativeWidth(DependencyObject element, GaugeMeasure value) => element.SetValue(RelativeWidthProperty, value);
-
-        public static void SetLocation(DependencyObject element, ScaleObjectLocation value) => element.SetValue(LocationProperty, value);
-    }
-
     public class GraphicIndicator : Control
     {
-        public static readonly DependencyProperty ValueProperty =
-            DependencyProperty.Register(nameof(Value), typeof(double), typeof(GraphicIndicator));
-
-        public double Value
-        {
-            get => (double)GetValue(ValueProperty);
-            set => SetValue(ValueProperty, value);
-        }
     }
 
     public class Marker : GraphicIndicator
@@ -213,12 +169,7 @@ namespace Telerik.Windows.Controls.Gauge
 
     public class LinearScale : Control
     {
-        public static readonly DependencyProperty RotateForVerticalProperty =
-            DependencyProperty.RegisterAttached("RotateForVertical", typeof(bool), typeof(LinearScale));
-
         public List<GraphicIndicator> Indicators { get; } = new List<GraphicIndicator>();
-
-        public static void SetRotateForVertical(DependencyObject element, bool value) => element.SetValue(RotateForVerticalProperty, value);
     }
 
     public class HorizontalLinearScale : LinearScale

@@ -149,9 +149,6 @@ namespace Telerik.Windows.Controls
 
     public class RadRangeBaseValueChangedEventArgs : RadRoutedEventArgs
     {
-        public double? OldValue { get; set; }
-
-        public double? NewValue { get; set; }
     }
 
     public class RadRangeBase : Control
@@ -172,7 +169,7 @@ namespace Telerik.Windows.Controls
         public double Maximum { get; set; } = 100;
 
         private static void OnValueChanged(DependencyObject d, DependencyPropertyChangedEventArgs e) =>
-            ((RadRangeBase)d).ValueChanged?.Invoke(d, new RadRangeBaseValueChangedEventArgs { OldValue = (double?)e.OldValue, NewValue = (double?)e.NewValue });
+            ((RadRangeBase)d).ValueChanged?.Invoke(d, new RadRangeBaseValueChangedEventArgs());
     }
 
     public class RadNumericUpDown : RadRangeBase
@@ -205,38 +202,6 @@ namespace Telerik.Windows.Controls
         }
 
         protected override void OnClick() => DialogOpening?.Invoke(this, new FileDialogs.DialogOpeningEventArgs());
-    }
-
-    /// <summary>Asks for a file through the system open file dialog.</summary>
-    public class RadOpenFileDialog
-    {
-        public string Filter { get; set; }
-
-        public bool Multiselect { get; set; }
-
-        public string FileName { get; private set; }
-
-        public bool? ShowDialog()
-        {
-            var dialog = new Microsoft.Win32.OpenFileDialog { Filter = Filter, Multiselect = Multiselect };
-            bool? result = dialog.ShowDialog();
-            FileName = dialog.FileName;
-            return result;
-        }
-    }
-
-    public class RadColorPicker : Control
-    {
-        public static readonly DependencyProperty SelectedColorProperty =
-            DependencyProperty.Register(nameof(SelectedColor), typeof(System.Windows.Media.Color), typeof(RadColorPicker), new FrameworkPropertyMetadata(default(System.Windows.Media.Color), FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, (d, e) => ((RadColorPicker)d).SelectedColorChanged?.Invoke(d, EventArgs.Empty)));
-
-        public event EventHandler SelectedColorChanged;
-
-        public System.Windows.Media.Color SelectedColor
-        {
-            get => (System.Windows.Media.Color)GetValue(SelectedColorProperty);
-            set => SetValue(SelectedColorProperty, value);
-        }
     }
 
     public class RadContextMenu : ContextMenu

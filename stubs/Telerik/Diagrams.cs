@@ -14,12 +14,6 @@ namespace Telerik.Windows.Diagrams.Core
     public interface IDiagramItem
     {
         object Content { get; set; }
-
-        Point Position { get; set; }
-    }
-
-    public interface IShape : IDiagramItem
-    {
     }
 
     public interface IConnection : IDiagramItem
@@ -193,8 +187,6 @@ namespace Telerik.Windows.Diagrams.Core
         StartPoint,
         EndPoint,
         Connection,
-        ControlPoint,
-        Custom,
         First,
         Last,
         Intermediate
@@ -203,8 +195,6 @@ namespace Telerik.Windows.Diagrams.Core
     public interface IManipulationPoint
     {
         ManipulationPointType Type { get; }
-
-        Point Position { get; }
     }
 
     public class ManipulationEventArgs : EventArgs
@@ -272,16 +262,6 @@ namespace Telerik.Windows.Controls.Diagrams
 {
     public class RadDiagramItem : ContentControl, IDiagramItem
     {
-        public static readonly DependencyProperty PositionProperty =
-            DependencyProperty.Register(nameof(Position), typeof(Point), typeof(RadDiagramItem));
-
-        public Point Position
-        {
-            get => (Point)GetValue(PositionProperty);
-            set => SetValue(PositionProperty, value);
-        }
-
-        public bool IsSelected { get; set; }
     }
 
     public class DiagramItemsEventArgs : RoutedEventArgs
@@ -299,11 +279,6 @@ namespace Telerik.Windows.Controls.Diagrams
 
     public class DragRoutedEventArgs : DiagramItemsEventArgs
     {
-    }
-
-    public class AdditionalContentActivatedEventArgs : RoutedEventArgs
-    {
-        public IEnumerable<object> ContextItems { get; set; }
     }
 
     public enum CommonShapeType
@@ -408,8 +383,6 @@ namespace Telerik.Windows.Controls
 
         public event SelectionChangedEventHandler SelectionChanged;
 
-        public event EventHandler<AdditionalContentActivatedEventArgs> PreviewAdditionalContentActivated;
-
         public event EventHandler<ResizeRoutedEventArgs> Resize;
 
         public event EventHandler<RotateRoutedEventArgs> Rotate;
@@ -440,14 +413,6 @@ namespace Telerik.Windows.Controls
             }
         }
 
-        protected virtual bool IsItemItsOwnShapeContainerOverride(object item) => item is IShape;
-
-        protected virtual IShape GetShapeContainerForItemOverride(object item) => new RadDiagramShape();
-    }
-
-    public class RadDiagramShape : RadDiagramItem, IShape
-    {
-        public double RotationAngle { get; set; }
     }
 
     public class RadDiagramConnection : RadDiagramItem, IConnection

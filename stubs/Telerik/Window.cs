@@ -84,8 +84,6 @@ namespace Telerik.Windows.Controls
         public object OkButtonContent { get; set; }
 
         public ContentControl Owner { get; set; }
-
-        public WindowStartupLocation DialogStartupLocation { get; set; }
     }
 
     public enum AlertScreenPosition
