@@ -4,12 +4,11 @@ using System;
 
 namespace SharpDX.Direct3D9
 {
-    public enum DeviceType { Hardware = 1, Reference = 2, Software = 3, NullReference = 4 }
+    public enum DeviceType { Hardware = 1 }
 
     [Flags]
     public enum CreateFlags
     {
-        None = 0,
         FpuPreserve = 0x2,
         Multithreaded = 0x4,
         SoftwareVertexProcessing = 0x20,
@@ -19,16 +18,16 @@ namespace SharpDX.Direct3D9
     [Flags]
     public enum DeviceCaps { None = 0, HWTransformAndLight = 0x10000 }
 
-    public enum SwapEffect { Discard = 1, Flip = 2, Copy = 3 }
+    public enum SwapEffect { Discard = 1 }
 
-    public enum PresentInterval { Default = 0, One = 1, Immediate = unchecked((int)0x80000000) }
+    public enum PresentInterval { Default = 0 }
 
     [Flags]
-    public enum Usage { None = 0, RenderTarget = 1 }
+    public enum Usage { RenderTarget = 1 }
 
-    public enum Format { Unknown = 0, A8R8G8B8 = 21 }
+    public enum Format { A8R8G8B8 = 21 }
 
-    public enum Pool { Default = 0, Managed = 1, SystemMemory = 2 }
+    public enum Pool { Default = 0 }
 
     public struct Capabilities
     {
