@@ -28,9 +28,12 @@ public class LmgTests
             try { b = lmg.ReadByte(); } catch { continue; }
             request.Add((byte)b);
             if (b != 3 || !_answering) continue;
-            var command = Encoding.ASCII.GetString(request.ToArray(), request.Count - 4, 3);
-            var reply = command switch { "TMP" => "1234.5C", "VER" => "1.0.0", _ => "x000" };
-            lmg.Write([2, request[^7], request[^5], .. Encoding.ASCII.GetBytes(reply), 3], 0, reply.Length + 4);
+            if (request.Count >= 7)
+            {
+                var command = Encoding.ASCII.GetString(request.ToArray(), request.Count - 4, 3);
+                var reply = command switch { "TMP" => "1234.5C", "VER" => "1.0.0", _ => "x000" };
+                lmg.Write([2, request[^7], request[^5], .. Encoding.ASCII.GetBytes(reply), 3], 0, reply.Length + 4);
+            }
             request.Clear();
         }
     }
@@ -43,9 +46,9 @@ public class LmgTests
         using var socat = Process.Start("socat", $"pty,raw,echo=0,link={dir}/COM{number} pty,raw,echo=0,link={dir}/LMG{number}");
         for (var i = 0; i < 50 && !(File.Exists($"{dir}/LMG{number}") && File.Exists($"{dir}/COM{number}")); i++)
             Thread.Sleep(100);
-        using var card = new SerialPort($"{dir}/LMG{number}", 9600) { ReadTimeout = 200 };
+        using var card = new SerialPort($"{dir}/LMG{number}", 9600) { ReadTimeout = 50 };
         card.Open();
-        Task.Run(() => RunLmg(card));
+        new Thread(() => RunLmg(card)) { IsBackground = true }.Start();
 
         var host = new DevicePluginsHost();
         host.Run();

@@ -114,8 +114,8 @@ namespace DalneTec.Devices.Lmg.Api
                 _ioThread = new Thread(SerialThread);
                 _ioThread.IsBackground = true;
                 _ioThread.Name = @"LMG IO Thread for " + _serialPort.PortName;
-                _ioThread.Start();
                 _portOpen = _serialPort.IsOpen;
+                _ioThread.Start();
             }
         }
 
