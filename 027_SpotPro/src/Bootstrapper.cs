@@ -14,6 +14,8 @@ using DalneTec.Processors.Recording;
 using DalneTec.UI.Wpf.Services;
 using DalneTec.Processors.Triggers;
 using DalneTec.Processors.Logging;
+using DalneTec.Processors.Applications.AssetMonitor.Alarms;
+using DalneTec.Database.AssetMonitor;
 using System;
 
 namespace SpotPro
@@ -86,6 +88,11 @@ namespace SpotPro
 
                 //Create and register the cleanup service
                 Container.RegisterInstance(new DataArchiveDeleteService(settings, databaseService));
+
+                //Register the asset monitor's archive on the database its settings name, and the one alarm manager that its
+                //alarm views and monitor share
+                Container.RegisterInstance<IDatabaseManager>(new DatabaseManager(settings.AssetManagerSettings.Database));
+                Container.RegisterSingleton<AlarmManager>();
 
                 //Create and register the recording, custom tag, process control and event services the views resolve
                 Container.RegisterInstance(new VideoRecordingService(settings));
