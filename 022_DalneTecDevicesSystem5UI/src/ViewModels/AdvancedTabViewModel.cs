@@ -14,7 +14,7 @@ namespace DalneTec.Devices.System5.UI.ViewModels;
 /// </summary>
 public class AdvancedTabViewModel : BindableBase
 {
-    private System5 _device;
+    private Api.System5 _device;
     private short _language;
     private bool _isUpdateDisplay;
     private bool _isTestOutput;
@@ -37,7 +37,7 @@ public class AdvancedTabViewModel : BindableBase
 
 	public IDialogService ExceptionWindowDialog { get; set; }
 
-	internal System5 Device
+	internal Api.System5 Device
 	{
 		get => _device;
 		set

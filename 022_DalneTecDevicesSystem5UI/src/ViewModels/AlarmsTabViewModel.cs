@@ -16,7 +16,7 @@ namespace DalneTec.Devices.System5.UI.ViewModels;
 /// </summary>
 public class AlarmsTabViewModel : BindableBase
 {
-    private System5 _device;
+    private Api.System5 _device;
 	private short _highTargetThreshold;
 	private short _lowTargetThreshold;
 	private short _highAmbientThreshold;
@@ -43,7 +43,7 @@ public class AlarmsTabViewModel : BindableBase
 
     public IDialogService ExceptionWindowDialog { get; set; }
 
-    internal System5 Device
+    internal Api.System5 Device
     {
         get => _device;
         set
@@ -280,7 +280,7 @@ public class AlarmsTabViewModel : BindableBase
 		IsLowAmbientAlarmMode  = alarms.IsLowAmbientEnabled;
 		IsLowSignalAlarmMode   = alarms.IsLowSignalEnabled;
 
-		DeviceData.AlarmFlags flags = _device.GetAlarmFlags();
+		Api.DeviceData.AlarmFlags flags = _device.GetAlarmFlags();
 		IsHighTargetAlarmActive  = flags.IsHighTarget;
         IsLowTargetAlarmActive   = flags.IsLowTarget;
         IsHighAmbientAlarmActive = flags.IsHighAmbient;

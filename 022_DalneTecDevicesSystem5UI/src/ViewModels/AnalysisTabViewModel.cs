@@ -15,7 +15,7 @@ namespace DalneTec.Devices.System5.UI.ViewModels;
 /// </summary>
 public class AnalysisTabViewModel : BindableBase, IDisposable
 {
-    private System5 _device;
+    private Api.System5 _device;
 	private Thread _temperatureThread;
 	private bool _disposed;
     private bool _runTempThread = true;
@@ -35,7 +35,7 @@ public class AnalysisTabViewModel : BindableBase, IDisposable
 		_temperatureThread = new Thread(new ParameterizedThreadStart(ReadTemperatures));
 	}
 
-    internal System5 Device
+    internal Api.System5 Device
     {
         get => _device;
         set

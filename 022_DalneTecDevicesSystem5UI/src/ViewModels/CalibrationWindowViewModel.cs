@@ -450,7 +450,7 @@ namespace DalneTec.Devices.System5.UI.ViewModels
             {
                 try
                 {
-                    DeviceData.LiveReadings livereadings = _device.GetLiveReadings();
+                    Api.DeviceData.LiveReadings livereadings = _device.GetLiveReadings();
                     // A null reading skips the detector values but still refreshes the correction
                     // factors below.
                     if (livereadings != null)

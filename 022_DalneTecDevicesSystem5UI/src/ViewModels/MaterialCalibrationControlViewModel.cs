@@ -30,7 +30,7 @@ namespace DalneTec.Devices.System5.UI.ViewModels
     {
         public event EventHandler<EventArgs> MaterialAdded;
 
-        System5 _device = null;
+        Api.System5 _device = null;
         DeviceConfiguration _deviceConfiguration;
         MaterialCalibrationSettings _calibrationSettings;
         /// <summary>
@@ -44,7 +44,7 @@ namespace DalneTec.Devices.System5.UI.ViewModels
 
         bool _runTempThread = true;
 
-        public MaterialCalibrationControlViewModel(System5 device)
+        public MaterialCalibrationControlViewModel(Api.System5 device)
         {
             _device = device;
             Units = _device.GetTemperatureUnits();

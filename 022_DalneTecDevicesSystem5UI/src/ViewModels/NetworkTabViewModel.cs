@@ -16,10 +16,10 @@ namespace DalneTec.Devices.System5.UI.ViewModels
     /// </summary>
     public class NetworkTabViewModel : BindableBase
     {
-        System5 _device;
+        Api.System5 _device;
 
         public IDialogService ExceptionWindowDialog { get; set; }
-        internal System5 Device
+        internal Api.System5 Device
         {
             get { return _device; }
             // Assigning the device reads from it right away. Device errors here are not caught,

@@ -658,7 +658,7 @@ namespace DalneTec.Devices.System5.UI.ViewModels
 
             OffsetAppTemperature = _device.GetOffsetAppTemperature();
 
-            EmissivitySettings emissivitySettings = _device.GetEmissivitySettings();
+            Api.Settings.EmissivitySettings emissivitySettings = _device.GetEmissivitySettings();
             IsEmissivityLowLimit = emissivitySettings.IsLowLimit;
             EmissivityLowLimit = emissivitySettings.LowLimit;
             IsEmissivityHighLimit = emissivitySettings.IsHighLimit;
@@ -704,7 +704,7 @@ namespace DalneTec.Devices.System5.UI.ViewModels
             {
                 _device.SetOffsetAppTemperature(OffsetAppTemperature);
             }
-            EmissivitySettings emissivitySettings = new EmissivitySettings(IsEmissivityLowLimit, IsEmissivityHighLimit, EmissivityLowLimit, EmissivityHighLimit);
+            Api.Settings.EmissivitySettings emissivitySettings = new Api.Settings.EmissivitySettings(IsEmissivityLowLimit, IsEmissivityHighLimit, EmissivityLowLimit, EmissivityHighLimit);
             _device.SetEmissivitySettings(emissivitySettings);
             _device.SetBackgroundTemp(BackgroundTemperature);
 
