@@ -11,5 +11,14 @@ public enum System5CalibrationActions
     CalculateCorrectionFactor,
     GoBack,
     ApplyCorrection,
-    MaterialCalibrationStarted
+    MaterialCalibrationStarted,
+    // The settings and calibration screens name the steps they write to the device this way; each
+    // is the number of the step above it stands for.
+    CancelCalibration = Exit,
+    FieldCalibration = FieldCalibrationStarted,
+    LabCalibration = LabCalibrationStarted,
+    LaboratoryCalibration = LabCalibrationStarted,
+    Next = CalculateCorrectionFactor,
+    Back = GoBack,
+    End = ApplyCorrection
 }
