@@ -16,4 +16,9 @@ public enum EmissivityEntriesSortEnum
     LowToHighε,
     [LocalizableDescription(nameof(Resources.CommonStrings.EmissivityEntriesSortEnum_HighToLowε), typeof(Resources.CommonStrings))]
     HighToLowε,
+    // The emissivity manager's names for the same four orders.
+    MaterialAscending = AToZ,
+    MaterialDescending = ZToA,
+    EmissivityAscending = LowToHighε,
+    EmissivityDescending = HighToLowε,
 }
