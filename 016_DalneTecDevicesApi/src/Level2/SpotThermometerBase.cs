@@ -19,7 +19,8 @@ public abstract class SpotThermometerBase : Device
         None,
         V1,
         V2,
-        SpotPlus
+        SpotPlus,
+        Ratio
     }
 
     /// <summary>
