@@ -13,5 +13,11 @@ namespace DalneTec.UI.Wpf.Enums
 
         [LocalizableDescriptionAttribute("CalibrationEnum_LaboratoryCalibration", typeof(StringResources))]
         LaboratoryCalibration = 1,
+
+        // The System5 settings screen spells laboratory calibration this way, and its calibration
+        // window names it Bb (a blackbody calibration): the one whose calibration temperatures the
+        // reference temperature is checked against.
+        LaboraroryCalibration = LaboratoryCalibration,
+        Bb = LaboratoryCalibration,
     }
 }
