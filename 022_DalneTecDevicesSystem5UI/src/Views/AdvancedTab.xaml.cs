@@ -15,7 +15,7 @@ public partial class AdvancedTab
     {
         DataContext = new AdvancedTabViewModel
                       {
-                          ExceptionWindowDialog = new DialogService<ExceptionWindow>()
+                          ExceptionWindowDialog = new DalneTec.UI.Wpf.DialogService<ExceptionWindow>()
                       };
 
         InitializeComponent();

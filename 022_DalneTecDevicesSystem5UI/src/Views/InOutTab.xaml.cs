@@ -18,7 +18,7 @@ public partial class InOutTab
     {
         DataContext = new InOutTabViewModel
                       {
-                          ExceptionWindowDialog = new DialogService<ExceptionWindow>()
+                          ExceptionWindowDialog = new DalneTec.UI.Wpf.DialogService<ExceptionWindow>()
                       };
 
         InitializeComponent();

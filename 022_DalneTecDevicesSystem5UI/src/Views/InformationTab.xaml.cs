@@ -19,7 +19,7 @@ public partial class InformationTab
     {
         DataContext = new InformationTabViewModel
                       {
-                          ExceptionWindowDialog = new DialogService<ExceptionWindow>()
+                          ExceptionWindowDialog = new DalneTec.UI.Wpf.DialogService<ExceptionWindow>()
                       };
 
         InitializeComponent();

@@ -22,8 +22,8 @@ public partial class MaterialCalibrationControl : IDisposable
     public MaterialCalibrationControl(Api.System5 device)
     {
         _viewModel = new MaterialCalibrationControlViewModel(device);
-        _viewModel.ExceptionWindowDialog = new DialogService<ExceptionWindow>(this);
-        _viewModel.ProgressWindowDialog = new DialogService<ProgressReportingWindow>(this);
+        _viewModel.ExceptionWindowDialog = new DalneTec.UI.Wpf.DialogService<ExceptionWindow>(this);
+        _viewModel.ProgressWindowDialog = new DalneTec.UI.Wpf.DialogService<ProgressReportingWindow>(this);
         _viewModel.MaterialAdded += _viewModel_MaterialAdded;
         DataContext = _viewModel;
 

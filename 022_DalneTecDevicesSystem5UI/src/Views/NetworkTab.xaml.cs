@@ -18,7 +18,7 @@ public partial class NetworkTab
     {
         DataContext = new NetworkTabViewModel
                       {
-                          ExceptionWindowDialog = new DialogService<ExceptionWindow>()
+                          ExceptionWindowDialog = new DalneTec.UI.Wpf.DialogService<ExceptionWindow>()
                       };
 
         InitializeComponent();

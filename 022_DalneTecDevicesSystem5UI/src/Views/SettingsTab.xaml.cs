@@ -25,7 +25,7 @@ namespace DalneTec.Devices.System5.UI.Views
     {
       this.DataContext = new SettingsTabViewModel
                            {
-                             ExceptionWindowDialog = new DialogService<ExceptionWindow>()
+                             ExceptionWindowDialog = new DalneTec.UI.Wpf.DialogService<ExceptionWindow>()
                            };
 
       InitializeComponent();

@@ -22,7 +22,7 @@ namespace DalneTec.Devices.System5.UI.Views
       // service.
       this.DataContext = new TimeFunctionsTabViewModel
                            {
-                             ExceptionWindowDialog = new DialogService<ExceptionWindow>()
+                             ExceptionWindowDialog = new DalneTec.UI.Wpf.DialogService<ExceptionWindow>()
                            };
       InitializeComponent();
       // Lets number bindings on this tab use the user's culture rather than the WPF en-US default.
