@@ -120,6 +120,18 @@ namespace SpotPro
                 {
                     Container.RegisterInstance(new DalneTec.Online.Processors.GrpcService(videoService, deviceService, settings, viewService));
                 }
+
+                //Create the media stream processor, which streams while its settings enable it, and start the RTSP server
+                //on the default or chosen port when enabled; the settings window asks for a restart when these change
+                Container.RegisterInstance(new MediaStreamProcessor(settings, deviceService, videoService, viewService));
+                var streamSettings = settings.MediaStreamSettings;
+                if (streamSettings.IsRtspEnabled)
+                {
+                    var rtspServer = new DalneTec.Streaming.Processors.Rtsp.RtspServer(deviceService, videoService,
+                        streamSettings.RtspDefaultPort ? 554 : streamSettings.RtspUserDefinedPort, streamSettings.IsHardwareAccelerationDisabled);
+                    rtspServer.StartRtspServer();
+                    Container.RegisterInstance(rtspServer);
+                }
             }
             catch (Exception e)
             {
