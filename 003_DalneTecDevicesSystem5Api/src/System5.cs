@@ -22,11 +22,10 @@ namespace DalneTec.Devices.System5.Api
 {
     /// <summary>
     /// The System5 spot thermometer, reached over Modbus/TCP. Every setting and reading is a 16-bit
-    /// holding register; the register numbers are this project's own layout, as no register map of
-    /// the instrument is published. Temperatures are held in tenths of a degree, emissivities and
-    /// correction factors in thousandths, non-greyness in ten-thousandths; an IPv4 address takes two
-    /// registers and text two ASCII characters per register. A read that fails gives the getter's
-    /// default, as the Actuator's getters do.
+    /// holding register; the register numbers are this project's own layout. Temperatures are held
+    /// in tenths of a degree, emissivities and correction factors in thousandths, non-greyness in
+    /// ten-thousandths; an IPv4 address takes two registers and text two ASCII characters per
+    /// register. A read that fails gives the getter's default, as the Actuator's getters do.
     /// </summary>
     [Export(typeof(Device))]
     [DeviceMetaData(DeviceType = "System5")]
