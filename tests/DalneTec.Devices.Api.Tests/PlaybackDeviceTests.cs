@@ -77,6 +77,20 @@ public class PlaybackDeviceTests : IDisposable
     }
 
     [Fact]
+    public void ASettingMadeWhilePausedHandsTheFrameShownAgain()
+    {
+        var device = LoadRecording(1);
+        var frame = new ImageFrame(8);
+        Assert.True(HandOn(device, frame));
+
+        // A playback view applies its playback settings after the load has shown the first frame.
+        device.SetBackgroundTemperatureMode(BackgroundMode.Disabled);
+
+        Assert.True(HandOn(device, frame));
+        Assert.False(HandOn(device, frame));
+    }
+
+    [Fact]
     public void PlayMovesThroughTheFramesAndStopsAtTheLast()
     {
         var device = LoadRecording(4);

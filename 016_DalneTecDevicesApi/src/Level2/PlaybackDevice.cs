@@ -317,7 +317,7 @@ public class PlaybackDevice : CameraBase, IPlaybackDevice
 
     /// <summary>
     /// Hands the frame at the current position to the live stream once after each change of
-    /// position, as a camera hands a new frame.
+    /// position or of emissivity or background, as a camera hands a new frame.
     /// </summary>
     protected override bool ReadFrame(ImageFrame frame)
     {
@@ -418,11 +418,13 @@ public class PlaybackDevice : CameraBase, IPlaybackDevice
 
     /// <summary>
     /// The emissivity, background and background mode go into the temperature table from the
-    /// next frame the stream processes.
+    /// next frame the stream processes. The frame at the current position is handed on again, so
+    /// a paused player shows it with the new values.
     /// </summary>
     public override void SetEmissivity(double emissivity)
     {
         _emissivity = emissivity;
+        _lastFrame = -1;
     }
 
     public override double GetBackgroundTemperature() => _backgroundTemperatureC;
@@ -430,6 +432,7 @@ public class PlaybackDevice : CameraBase, IPlaybackDevice
     public override void SetBackgroundTemperature(double temperature)
     {
         _backgroundTemperatureC = temperature;
+        _lastFrame = -1;
     }
 
     public override BackgroundMode GetBackgroundTemperatureMode() => _backgroundMode;
@@ -437,6 +440,7 @@ public class PlaybackDevice : CameraBase, IPlaybackDevice
     public override void SetBackgroundTemperatureMode(BackgroundMode temperatureMode)
     {
         _backgroundMode = temperatureMode;
+        _lastFrame = -1;
     }
 
     public override int[] GetCameraResolution() => new[] { ImageWidth, ImageHeight };
