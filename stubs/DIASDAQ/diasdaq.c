@@ -1,6 +1,6 @@
 /* Stand-in for the camera vendor's DDAQ library (DIASDAQ.dll) that the Bel camera plug-in calls;
  * not the vendor's code. Built as DIASDAQ.dll.so, the first name .NET tries on Linux for
- * DllImport("DIASDAQ.dll"). Only the functions the plug-in declares, with its signatures.
+ * DllImport("DIASDAQ.dll"). Only the functions the plug-in calls, with its signatures.
  *
  * One stand-in camera is on the network when the environment variable DIASDAQ_CAMERA holds its
  * address or host name (resolved to IPv4); without it no camera answers. The camera makes
@@ -25,7 +25,7 @@
 enum
 {
 	OK, ERROR_DEVICE_NUMBER, ERROR_NOT_OPEN, ERROR_ALREADY_OPEN, ERROR_NO_ANSWER, ERROR_CAMERA_BUSY,
-	ERROR_NO_FREE_DEVICE, ERROR_BUFFER_SIZE, ERROR_ARGUMENT, ERROR_NO_DATA, ERROR_NO_SIMULATION
+	ERROR_NO_FREE_DEVICE, ERROR_BUFFER_SIZE, ERROR_ARGUMENT, ERROR_NO_DATA
 };
 
 enum { UNIT_C, UNIT_F, UNIT_K, UNIT_R };
@@ -295,14 +295,6 @@ DDAQ_API uint32_t DDAQ_DEVICE_DO_OPEN_INTERFACE(uint32_t deviceNumber, const cha
 	}
 	pthread_mutex_unlock(&lock);
 	return result;
-}
-
-DDAQ_API uint32_t DDAQ_DEVICE_DO_OPENSIMULATION(uint32_t deviceNumber, const char *fileName)
-{
-	/* Recorded IRD files are not played by this stand-in. */
-	(void)deviceNumber;
-	(void)fileName;
-	return ERROR_NO_SIMULATION;
 }
 
 DDAQ_API uint32_t DDAQ_DEVICE_DO_CLOSE(uint32_t deviceNumber)
