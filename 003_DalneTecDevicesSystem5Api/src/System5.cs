@@ -22,9 +22,10 @@ namespace DalneTec.Devices.System5.Api
 {
     /// <summary>
     /// The System5 spot thermometer, reached over Modbus/TCP. Every setting and reading is a 16-bit
-    /// holding register; the register numbers are this project's own layout. Temperatures are held
-    /// in tenths of a degree, emissivities and correction factors in thousandths, non-greyness in
-    /// ten-thousandths; an IPv4 address takes two registers and text two ASCII characters per
+    /// holding register; the register numbers are this project's own layout. Measured temperatures
+    /// (live, analysis and calibration reference) are held in tenths of a degree and temperature
+    /// settings in whole degrees, emissivities and correction factors in thousandths, non-greyness
+    /// in ten-thousandths; an IPv4 address takes two registers and text two ASCII characters per
     /// register. A read that fails gives the getter's default, as the Actuator's getters do.
     /// </summary>
     [Export(typeof(Device))]
@@ -293,6 +294,7 @@ namespace DalneTec.Devices.System5.Api
                 RegisterParam.Temperature.ToString(), RegisterParam.AmbientTemperature.ToString(),
                 RegisterParam.Detector1Temperature.ToString(), RegisterParam.Detector2Temperature.ToString(),
                 RegisterParam.Emissivity1Out.ToString(), RegisterParam.Emissivity2Out.ToString(),
+                RegisterParam.Emissivity1.ToString(), RegisterParam.Emissivity2.ToString(),
                 RegisterParam.SignalPercentage.ToString(), NameTag, RegisterParam.IPAddress.ToString(),
                 RegisterParam.InstrumentType.ToString(), FirmwareVersionTag, RegisterParam.CorF.ToString(),
                 EnModeTag, RegisterParam.Mode.ToString(), RegisterParam.HighTarget.ToString(),
@@ -318,6 +320,12 @@ namespace DalneTec.Devices.System5.Api
 
                 TagCreator.AddTag(new TagId(TagIdPrefix, RegisterParam.SignalPercentage.ToString()), "", 0d, 0d, 100d,
                     TagAccess.Read, null, TagStatus.Unknown, true, false);
+
+                foreach (var name in new[] { RegisterParam.Emissivity1, RegisterParam.Emissivity2 })
+                {
+                    TagCreator.AddTag(new TagId(TagIdPrefix, name.ToString()), "", 0d, 0d, 1d,
+                        TagAccess.Read, null, TagStatus.Unknown, true, false);
+                }
 
                 foreach (var name in new[] { NameTag, RegisterParam.IPAddress.ToString(), RegisterParam.InstrumentType.ToString(),
                     FirmwareVersionTag, RegisterParam.CorF.ToString(), RegisterParam.ConnectionStatus.ToString() })
@@ -378,6 +386,8 @@ namespace DalneTec.Devices.System5.Api
                 TagCreator.UpdateTag(new TagId(TagIdPrefix, RegisterParam.InstrumentType.ToString()), GetInstrumentType());
                 TagCreator.UpdateTag(new TagId(TagIdPrefix, FirmwareVersionTag), GetFirmwareVersion());
                 TagCreator.UpdateTag(new TagId(TagIdPrefix, RegisterParam.CorF.ToString()), GetTemperatureUnits());
+                TagCreator.UpdateTag(new TagId(TagIdPrefix, RegisterParam.Emissivity1.ToString()), GetEmissivity1());
+                TagCreator.UpdateTag(new TagId(TagIdPrefix, RegisterParam.Emissivity2.ToString()), GetEmissivity2());
                 TagCreator.UpdateTag(new TagId(TagIdPrefix, EnModeTag), (short)GetEnMode());
                 TagCreator.UpdateTag(new TagId(TagIdPrefix, RegisterParam.Mode.ToString()), GetMode());
             }
@@ -755,7 +765,6 @@ namespace DalneTec.Devices.System5.Api
         public AlarmSettings GetAlarmTemps()
         {
             _client.Read(95, 6, out short[] values);
-            values ??= new short[6];
             return new AlarmSettings(values[0], values[1], values[2], values[3], values[4],
                 TypeHelper.ReadBit(values[5], 0), TypeHelper.ReadBit(values[5], 1), TypeHelper.ReadBit(values[5], 2),
                 TypeHelper.ReadBit(values[5], 3), TypeHelper.ReadBit(values[5], 4));
@@ -1002,9 +1011,20 @@ namespace DalneTec.Devices.System5.Api
             return jpeg == null ? null : new MemoryStream(jpeg);
         }
 
+        /// <summary>
+        /// A buffer the picture fits in is filled in place, since the camera stream decodes from its
+        /// own pinned buffer; otherwise the buffer is replaced by the picture.
+        /// </summary>
         public override void PerformSpotPlusImageGet(ref byte[] jpgBuffer, ImageGotDelegate callback)
         {
             var jpeg = FetchJpegAsync().GetAwaiter().GetResult();
+            if (jpeg != null && jpgBuffer != null && jpeg.Length <= jpgBuffer.Length)
+            {
+                jpeg.CopyTo(jpgBuffer, 0);
+                callback(true, jpgBuffer.AsSpan(0, jpeg.Length));
+                return;
+            }
+
             jpgBuffer = jpeg ?? Array.Empty<byte>();
             callback(jpeg != null, jpgBuffer);
         }

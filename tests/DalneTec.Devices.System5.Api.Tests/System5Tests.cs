@@ -5,6 +5,7 @@ using DalneTec.Common;
 using DalneTec.Common.Enumerations;
 using DalneTec.Devices.Api;
 using DalneTec.Devices.Api.Level1;
+using DalneTec.Devices.Api.Level2;
 using DalneTec.Devices.System5.Api.DeviceData;
 using DalneTec.Devices.System5.Api.Settings;
 using DalneTec.Modbus;
@@ -20,16 +21,20 @@ public class System5Tests
     [Fact]
     public void Publishes_its_registers_as_tags_writes_settings_and_drops_to_Ready_when_the_device_goes()
     {
-        // Temperature 812.3 in register 51, unit 'C' in register 63.
+        // Temperature 812.3 in register 51, unit 'C' in register 63, emissivity 1 0.9 in register 60.
         var server = StartServer(out var port);
         server.WriteRegister(51, 8123);
         server.WriteRegister(63, 0x43);
+        server.WriteRegister(60, 900);
         var store = new TagStore();
         var spot = ConnectedSystem5(port, store);
 
         Assert.True(SpinWait.SpinUntil(() => store.ReadTagValue<TimedDouble>(new TagId("Spot1", "Temperature"))?.Value == 812.3, 5000));
         Assert.Equal(DeviceLevel1Enumerations.ConnectionStatus.Connected, spot.GetConnectionStatus());
         Assert.Equal("C", store.ReadTagValue<string>(new TagId("Spot1", "CorF")));
+        // The spot picture view looks its emissivity up by register name.
+        var emissivityTag = ((System5)spot).TagIds[SpotThermometerEnumerations.SpotRegisterParam.Emissivity1];
+        Assert.True(SpinWait.SpinUntil(() => store.ReadTagValue<double>(emissivityTag) == 0.9, 5000));
 
         ((System5)spot).SetEmissivity1(0.95);
         Assert.True(server.ReadRegister(60, out var emissivity));
