@@ -63,6 +63,23 @@ public class SettingsTests
     }
 
     [Fact]
+    public void ExpressionTagIsSavedAndLoadedBack()
+    {
+        var folder = Directory.CreateTempSubdirectory().FullName;
+        var settings = new FolderSettings(folder);
+        var item = new UserDataItem { Name = "Sum", TagType = TypeOfTag.Expression, QueryExpressionString = "Plant_A + Plant_B", TemperatureTag = true };
+        item.QueryExpressions.Add(new QueryExpression(0) { SelectedTag = "Plant_A", BraceOperator = "(", ConditionalOperator = "+" });
+        item.QueryExpressions.Add(new QueryExpression(1) { SelectedTag = "Plant_B", BraceOperator = ")" });
+        settings.UserDataConfiguration.AddUserDataItem(item);
+        settings.UserDataConfiguration = settings.UserDataConfiguration;
+
+        var loaded = new FolderSettings(folder).UserDataConfiguration.UserDataItems.Single();
+        Assert.Equal(("Sum", TypeOfTag.Expression, "Plant_A + Plant_B", true), (loaded.Name, loaded.TagType, loaded.QueryExpressionString, loaded.TemperatureTag));
+        Assert.Equal([(0, "Plant_A", "(", "+"), (1, "Plant_B", ")", null)],
+            loaded.QueryExpressions.Select(q => (q.Index, q.SelectedTag, q.BraceOperator, q.ConditionalOperator)));
+    }
+
+    [Fact]
     public void UnreadableStoredSettingGivesTheDefault()
     {
         var folder = Directory.CreateTempSubdirectory().FullName;

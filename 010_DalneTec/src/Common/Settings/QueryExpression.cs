@@ -14,6 +14,10 @@ namespace DalneTec.Common.Settings
         private string _braceOperator;
         private string _conditionalOperator;
 
+        public QueryExpression()
+        {
+        }
+
         public QueryExpression(int index)
         {
             _index = index;
