@@ -52,7 +52,7 @@ public class LmgTests
 
         var host = new DevicePluginsHost();
         host.Run();
-        var lmg = host.GetDeviceInstance("Lmg");
+        var lmg = host.GetDeviceInstance("LMG");
         var store = new TagStore();
         lmg.TagCreator = new TagCreator(store);
         lmg.SetCommsSettings(new LmgSerialCommsSettings(5, LmgCardChannel.A, number, SerialBaudRate.Baud9600,

@@ -19,7 +19,7 @@ namespace DalneTec.Devices.Lmg.Api
     /// Object definition for a LMG device.
     /// </summary>
     [Export(typeof(Device))]
-    [DeviceMetaData(DeviceType = "Lmg")]
+    [DeviceMetaData(DeviceType = "LMG")]
     public class Lmg : Device
     {
         #region Private
@@ -73,7 +73,7 @@ namespace DalneTec.Devices.Lmg.Api
             {
                 var devices = new List<SupportedDevice>
                 {
-                    new SupportedDevice(DeviceLevel1Enumerations.DeviceCategory.Temperature, "Lmg", "LMG", "LMG MkII")
+                    new SupportedDevice(DeviceLevel1Enumerations.DeviceCategory.Temperature, "LMG", "LMG", "LMG MkII")
                 };
                 return devices;
             }
@@ -158,7 +158,7 @@ namespace DalneTec.Devices.Lmg.Api
         /// <returns>The Lmg type name.</returns>
         public override string GetDeviceType()
         {
-            return "Lmg";
+            return "LMG";
         }
 
         /// <summary>
