@@ -524,8 +524,8 @@ namespace DalneTec.UI.Wpf.ViewModels
                     }
                 }
 
-                // Each row's columns 0 and 1 hold the date and the time, e.g. "2020-01-02" and
-                // "03:04:05:678" with a colon before the milliseconds.
+                // Each row's columns 0 and 1 hold the date and the time as the data loggers write
+                // them, e.g. "2020-01-02" and "03:04:05.678".
                 for (int i = 0; i < linesToRead; i++)
                 {
                     data = lines[i + 1].Split(',');
@@ -535,7 +535,7 @@ namespace DalneTec.UI.Wpf.ViewModels
                     {
                         return;
                     }
-                    DateTime dateTime = DateTime.ParseExact(data[0] + " " + data[1], "yyyy-MM-dd HH:mm:ss:fff", CultureInfo.InvariantCulture);
+                    DateTime dateTime = DateTime.ParseExact(data[0] + " " + data[1], "yyyy-MM-dd " + Formats.DisplayTimeMillisecond, CultureInfo.CurrentCulture);
 
                     // start begins at the time of loading, so it only moves back for past
                     // timestamps; end takes the last row, assuming rows are in time order.
