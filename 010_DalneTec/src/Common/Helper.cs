@@ -12,11 +12,12 @@ namespace DalneTec.Common
     public static class Helper
     {
         /// <summary>
-        /// True for a UNC path or a path on a mapped network drive.
+        /// True for a UNC path or a path on a mapped network drive, and for an unset path: none of
+        /// them is a local drive whose free space is watched.
         /// </summary>
         public static bool IsNetworkDrive(string path)
         {
-            if (path.StartsWith(@"\\"))
+            if (string.IsNullOrEmpty(path) || path.StartsWith(@"\\"))
                 return true;
             var root = Path.GetPathRoot(path);
             return !string.IsNullOrEmpty(root) && new DriveInfo(root).DriveType == DriveType.Network;

@@ -16,6 +16,9 @@ public class DataManagementSettings
         UseDatabase = useDatabase;
         SQLitePath = sqlitePath;
         RecordingPath = recordingPath;
+        // Until an archive folder is chosen, videos are archived where they are recorded: the
+        // archive has no drive of its own.
+        ArchiveVideoDataPath = recordingPath;
         ServerName = serverName;
         UserName = userName;
         IsSQLAuthentication = isSQLAuthentication;
