@@ -86,6 +86,9 @@ namespace SpotPro
                 //Create and register the log service
                 Container.RegisterInstance(new DataLogService(settings, databaseService));
 
+                //Create and register the recording service before the cleanup service, which resolves it
+                Container.RegisterInstance(new VideoRecordingService(settings));
+
                 //Create and register the cleanup service
                 Container.RegisterInstance(new DataArchiveDeleteService(settings, databaseService));
 
@@ -94,8 +97,7 @@ namespace SpotPro
                 Container.RegisterInstance<IDatabaseManager>(new DatabaseManager(settings.AssetManagerSettings.Database));
                 Container.RegisterSingleton<AlarmManager>();
 
-                //Create and register the recording, custom tag, process control and event services the views resolve
-                Container.RegisterInstance(new VideoRecordingService(settings));
+                //Create and register the custom tag, process control and event services the views resolve
                 Container.RegisterInstance(new CustomTagService());
                 Container.RegisterInstance(new ProcessControlService());
                 Container.RegisterInstance(new EventViewerService());

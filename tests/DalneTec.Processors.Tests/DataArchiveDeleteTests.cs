@@ -1,4 +1,11 @@
+using System.Reflection;
+using CommonServiceLocator;
+using DalneTec.Common;
+using DalneTec.Common.Settings;
+using DalneTec.DALTATO.Common;
 using DalneTec.Processors.Recording;
+using DalneTec.UI.Wpf;
+using Unity;
 using Xunit;
 
 namespace DalneTec.Processors.Tests;
@@ -32,5 +39,26 @@ public class DataArchiveDeleteTests
         Assert.True(TestLocator.WaitFor(() => !File.Exists(oldRecording)));
         Assert.True(File.Exists(newRecording));
         Assert.True(File.Exists(oldOther));
+    }
+
+    [Fact]
+    public void OnSpotProsDefaultsTheStartGivesTheCleanupServiceTheRegisteredRecordingService()
+    {
+        var settings = new TestSettings();
+        settings.DataManagementSettings = new DataManagementSettings(DBType.SQLLite.ToString(), true, "SpotPro", "C:\\Land\\SpotPro\\Data", "", "", false, false);
+        var container = new UnityContainer();
+        ServiceLocator.SetLocatorProvider(() => new UnityServiceLocatorAdapter(container));
+        container.RegisterInstance<SettingsBase>(settings);
+
+        using var recordingService = new VideoRecordingService(settings);
+        container.RegisterInstance(recordingService);
+        using var service = new DataArchiveDeleteService(settings, new DataBaseService());
+
+        object Field(string name) => typeof(DataArchiveDeleteService).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(service);
+        Assert.Same(recordingService, Field("_videoRecordingService"));
+        // The first cleanup cycle, archive included, has run once the thread waits for the next one.
+        var thread = (Thread)Field("_archiveThread");
+        Assert.True(TestLocator.WaitFor(() => thread.ThreadState.HasFlag(ThreadState.WaitSleepJoin)));
+        Assert.Single(recordingService.RecordingDriveInfoList.Select(x => x.DriveName).Distinct());
     }
 }
