@@ -17,6 +17,9 @@ using DalneTec.Processors.Logging;
 using DalneTec.Processors.Applications.AssetMonitor.Alarms;
 using DalneTec.Database.AssetMonitor;
 using System;
+using System.Xml.Linq;
+using DalneTec.Common.Settings.Glass;
+using DalneTec.Processors.Applications.Glass;
 
 namespace SpotPro
 {
@@ -96,6 +99,13 @@ namespace SpotPro
                 //alarm views and monitor share
                 Container.RegisterInstance<IDatabaseManager>(new DatabaseManager(settings.AssetManagerSettings.Database));
                 Container.RegisterSingleton<AlarmManager>();
+
+                //Hand out the glass furnace settings as last saved, read again on each call so that who asks again after a
+                //change gets the new ones, and the one batch and one flame processor that the glass views share
+                Container.RegisterFactory<GlassFurnaceSettings>(_ => settings.ApplicationSettings.GetSetting(nameof(GlassFurnaceSettings)).Value
+                    is string furnaceSettings ? GlassFurnaceSettings.FromXml(XElement.Parse(furnaceSettings)) : new GlassFurnaceSettings());
+                Container.RegisterSingleton<GlassBatchProcessor>();
+                Container.RegisterSingleton<GlassFlameProcessor>();
 
                 //Create and register the custom tag, process control and event services the views resolve
                 Container.RegisterInstance(new CustomTagService());
