@@ -126,6 +126,9 @@ namespace SpotPro
                 Container.RegisterType<IBasicModeService, BasicModeService>();
                 Container.RegisterType<INoLicenseWindowFactory, NoLicenseWindowFactory>();
 
+                //Create and register the scheduled report service, which renders the views it reports on
+                Container.RegisterInstance(new ReportService(settings, viewService));
+
                 //Start the OPC UA server, and the online service when its settings enable it
                 Container.RegisterInstance<DalneTec.Common.OPC.IOpcUAServer>(new DalneTec.Communication.Opc.OpcUAServer(tagStore, settings));
                 if (settings.CommunicationSettings.IsOnlineEnabled)
