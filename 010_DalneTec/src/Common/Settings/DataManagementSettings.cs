@@ -42,9 +42,9 @@ public class DataManagementSettings
     public string ReferenceImagePath { get; set; }
 
     /// <summary>
-    /// The percentage of disk use above which no recording is started.
+    /// The percentage of disk use above which no recording is started; 90 until another is set.
     /// </summary>
-    public int ReserveLevel { get; set; }
+    public int ReserveLevel { get; set; } = 90;
 
     public bool IsVideoStorageSupported { get; set; }
     public bool IsVideoArchiveSupported { get; set; }
