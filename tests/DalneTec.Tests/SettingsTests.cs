@@ -51,8 +51,9 @@ public class SettingsTests
             TriggerWait = TimeSpan.FromSeconds(3)
         });
         settings.TriggerConfiguration = triggers;
+        settings.CurrentUser = UserRole.Supervisor;
 
-        Assert.Equal(["TriggerConfiguration"], changed);
+        Assert.Equal(["TriggerConfiguration", "CurrentUser"], changed);
         var loaded = new FolderSettings(folder).TriggerConfiguration.Triggers.Single();
         Assert.Equal("Hot", loaded.Name);
         Assert.Equal(TriggerType.Conditional, loaded.SelectedType);

@@ -194,9 +194,20 @@ public abstract class SettingsBase
     }
 
     /// <summary>
-    /// The role of the user signed in now; not saved.
+    /// The role of the user signed in now; not saved, but a change raises SettingChanged, which the
+    /// main window and the views follow.
     /// </summary>
-    public UserRole CurrentUser { get; set; }
+    public UserRole CurrentUser
+    {
+        get => _currentUser;
+        set
+        {
+            _currentUser = value;
+            SettingChanged?.Invoke(this, new SettingChangedEventArgs(nameof(CurrentUser)));
+        }
+    }
+
+    private UserRole _currentUser;
 
     public List<BrokerConfiguration> GetBrokerConfigurations()
     {
