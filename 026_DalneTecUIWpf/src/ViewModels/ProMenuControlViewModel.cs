@@ -29,8 +29,9 @@ public class ProMenuControlViewModel : MessageViewModel
         ConfigureViewsCommand = new DelegateCommand(OpenConfigureViewsWindow);
         ChangeUserCommand = new DelegateCommand(OpenChangeUserWindow);
 
-        // Windows that build their own view model are shown without one.
-        BrowseDevicesCommand = Command(() => BrowseDevicesWindowDialog.ShowNewDialog(), () => ConfigurationChanged?.Invoke());
+        // Windows that build their own view model are shown without one. Browse devices applies its changes while it is
+        // open and closes without a result, so the configuration has changed once it closes.
+        BrowseDevicesCommand = Command(() => { BrowseDevicesWindowDialog.ShowNewDialog(); return true; }, () => ConfigurationChanged?.Invoke());
         ConfigureModulesCommand = Command(() => ConfigureModulesWindowDialog.ShowNewDialog());
         ConfigureModbusCommand = Command(() => ConfigureModbusWindowDialog.ShowNewDialog());
         ConfigurePairsCommand = Command(() => ConfigurePairsWindowDialog.ShowNewDialog());
