@@ -57,7 +57,10 @@ public class IoServerTests
             var outputs = new bool[6];
             Assert.True(SpinWait.SpinUntil(() => moxa.GetDigitalOutputStates(ref outputs) == 0 && outputs[2], 5000));
 
-            Assert.True(SpinWait.SpinUntil(() => modbus.State == ServerState.WaitingForConnection, 5000));
+            // The state reads WaitingForConnection just before the listener starts: wait for the listener itself.
+            var active = typeof(TcpListener).GetProperty("Active", Private)!;
+            Assert.True(SpinWait.SpinUntil(() => typeof(ModbusServer).GetField("_listener", Private)!.GetValue(modbus) is TcpListener listener
+                && (bool)active.GetValue(listener)!, 5000));
             using var client = new ModbusClient();
             typeof(ModbusClient).GetField("_modbusTcpPort", Private)!.SetValue(client, port);
             Assert.True(client.Connect(IPAddress.Loopback).Succeeded);

@@ -18,7 +18,10 @@ public class ModbusTests
         probe.Stop();
         var server = new ModbusServer(new Dictionary<ushort, RegisterEntry> { [10] = new(10, 7), [11] = new(11, -3), [12] = new(12) });
         typeof(ModbusServer).GetField("_endPoint", Private)!.SetValue(server, new IPEndPoint(IPAddress.Loopback, port));
-        Assert.True(SpinWait.SpinUntil(() => server.State == ServerState.WaitingForConnection, 5000));
+        // The state reads WaitingForConnection just before the listener starts: wait for the listener itself.
+        var active = typeof(TcpListener).GetProperty("Active", Private)!;
+        Assert.True(SpinWait.SpinUntil(() => typeof(ModbusServer).GetField("_listener", Private)!.GetValue(server) is TcpListener listener
+            && (bool)active.GetValue(listener)!, 5000));
         return server;
     }
 
