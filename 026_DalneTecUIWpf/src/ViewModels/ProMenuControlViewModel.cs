@@ -199,16 +199,6 @@ public class ProMenuControlViewModel : MessageViewModel
     /// </summary>
     public void OpenLayoutWizardWindow()
     {
-        try
-        {
-            if (LayoutConfigurationWizardDialog.ShowDialog(new LayoutConfigurationWizardViewModel()) == true)
-            {
-                ConfigurationChanged?.Invoke();
-            }
-        }
-        catch (Exception ex)
-        {
-            ExceptionWindowDialog.ShowDialog(new ExceptionWindowViewModel(ex));
-        }
+        Show(() => LayoutConfigurationWizardDialog.ShowDialog(new LayoutConfigurationWizardViewModel()), () => ConfigurationChanged?.Invoke());
     }
 }
