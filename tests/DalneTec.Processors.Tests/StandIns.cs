@@ -20,6 +20,7 @@ internal class TestSettings : SettingsBase
     protected override IEnumerable<string> DefaultSupportedDevices() => [];
     protected override int DefaultNumberOfDevicesOnTrialMode() => 1;
     protected override DataManagementSettings DefaultDataManagementSettings() => new DataManagementSettings();
+    public string Saved(string name) => _store.GetValueOrDefault(name);
 }
 
 /// <summary>The program's service locator, holding the given instances.</summary>

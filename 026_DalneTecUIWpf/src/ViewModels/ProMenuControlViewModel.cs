@@ -37,7 +37,6 @@ public class ProMenuControlViewModel : MessageViewModel
         ConfigurePairsCommand = Command(() => ConfigurePairsWindowDialog.ShowNewDialog());
         PasswordsCommand = Command(() => PasswordConfigurationWindowDialog.ShowNewDialog());
         DataLoggingCommand = Command(() => DataloggingWindowDialog.ShowNewDialog());
-        TriggersCommand = Command(() => TriggerWindowDialog.ShowNewDialog());
         LicenseManagerCommand = Command(() => LicenseManagerWindowDialog.ShowNewDialog());
         AboutCommand = Command(() => AboutWindowDialog.ShowNewDialog());
         BackgroundRecordingCommand = Command(() => BackgroundRecordingDialog.ShowNewDialog());
@@ -45,6 +44,7 @@ public class ProMenuControlViewModel : MessageViewModel
 
         // The others take the view model their window reads from its DataContext.
         DisplaySettingsCommand = Command(() => DisplaySettingsWindowDialog.ShowNewDialog(new DisplaySettingsViewModel()));
+        TriggersCommand = Command(() => TriggerWindowDialog.ShowNewDialog(new TriggerConfigurationViewModel()));
         DataExportCommand = Command(() => DataExportWizardDialog.ShowNewDialog(new DataExportWizardViewModel()));
         DataManagementCommand = Command(() => DatabaseManagementWindowDialog.ShowNewDialog(new DataManagementWindowViewModel()));
         MediaStreamCommand = Command(() => MediaStreamSettingsDialog.ShowNewDialog(new MediaStreamSettingsViewModel { ExceptionWindowDialog = ExceptionWindowDialog }));
