@@ -284,66 +284,55 @@ namespace DalneTec.Devices.System5.Api
 
         #region Tags
 
-        /// <summary>
-        /// Names of the tags a System5 publishes.
-        /// </summary>
-        private static IEnumerable<string> TagNames()
-        {
-            return new[]
-            {
-                RegisterParam.Temperature.ToString(), RegisterParam.AmbientTemperature.ToString(),
-                RegisterParam.Detector1Temperature.ToString(), RegisterParam.Detector2Temperature.ToString(),
-                RegisterParam.Emissivity1Out.ToString(), RegisterParam.Emissivity2Out.ToString(),
-                RegisterParam.Emissivity1.ToString(), RegisterParam.Emissivity2.ToString(),
-                RegisterParam.SignalPercentage.ToString(), NameTag, RegisterParam.IPAddress.ToString(),
-                RegisterParam.InstrumentType.ToString(), FirmwareVersionTag, RegisterParam.CorF.ToString(),
-                EnModeTag, RegisterParam.Mode.ToString(), RegisterParam.HighTarget.ToString(),
-                RegisterParam.LowTarget.ToString(), RegisterParam.HighAmbient.ToString(),
-                RegisterParam.LowAmbient.ToString(), RegisterParam.LowSignal.ToString(), Alarm1Tag, Alarm2Tag,
-                IsAlarm1HighTag, IsAlarm2HighTag, RegisterParam.LEDState.ToString(),
-                RegisterParam.IsConnected.ToString(), RegisterParam.IsDeviceEnabled.ToString(),
-                RegisterParam.ConnectionStatus.ToString()
-            };
-        }
+        // The tags a System5 publishes, by the kind of value RegisterAllTags gives them.
+        private static readonly string[] MeasuredTags = { RegisterParam.Temperature.ToString(), RegisterParam.AmbientTemperature.ToString(),
+            RegisterParam.Detector1Temperature.ToString(), RegisterParam.Detector2Temperature.ToString(),
+            RegisterParam.Emissivity1Out.ToString(), RegisterParam.Emissivity2Out.ToString() };
+        private static readonly string[] EmissivityTags = { RegisterParam.Emissivity1.ToString(), RegisterParam.Emissivity2.ToString() };
+        private static readonly string[] TextTags = { NameTag, RegisterParam.IPAddress.ToString(), RegisterParam.InstrumentType.ToString(),
+            FirmwareVersionTag, RegisterParam.CorF.ToString(), RegisterParam.ConnectionStatus.ToString() };
+        private static readonly string[] ModeTags = { EnModeTag, RegisterParam.Mode.ToString() };
+        private static readonly string[] FlagTags = { RegisterParam.HighTarget.ToString(), RegisterParam.LowTarget.ToString(),
+            RegisterParam.HighAmbient.ToString(), RegisterParam.LowAmbient.ToString(), RegisterParam.LowSignal.ToString(),
+            Alarm1Tag, Alarm2Tag, IsAlarm1HighTag, IsAlarm2HighTag, RegisterParam.LEDState.ToString(),
+            RegisterParam.IsConnected.ToString(), RegisterParam.IsDeviceEnabled.ToString() };
+
+        private static IEnumerable<string> TagNames() => MeasuredTags.Append(RegisterParam.SignalPercentage.ToString())
+            .Concat(EmissivityTags).Concat(TextTags).Concat(ModeTags).Concat(FlagTags);
 
         /// <inheritdoc />
         public override void RegisterAllTags()
         {
             if (TagCreator != null && !string.IsNullOrWhiteSpace(TagIdPrefix))
             {
-                foreach (var name in new[] { RegisterParam.Temperature, RegisterParam.AmbientTemperature, RegisterParam.Detector1Temperature,
-                    RegisterParam.Detector2Temperature, RegisterParam.Emissivity1Out, RegisterParam.Emissivity2Out })
+                foreach (var name in MeasuredTags)
                 {
-                    TagCreator.AddTag(new TagId(TagIdPrefix, name.ToString()), "", new TimedDouble(0, DateTime.Now, false, TagDataContext.Unknown),
+                    TagCreator.AddTag(new TagId(TagIdPrefix, name), "", new TimedDouble(0, DateTime.Now, false, TagDataContext.Unknown),
                         new TimedDouble(0), new TimedDouble(5000), TagAccess.Read, TagStatus.Unknown, true, TagDataContext.Unknown);
                 }
 
                 TagCreator.AddTag(new TagId(TagIdPrefix, RegisterParam.SignalPercentage.ToString()), "", 0d, 0d, 100d,
                     TagAccess.Read, null, TagStatus.Unknown, true, false);
 
-                foreach (var name in new[] { RegisterParam.Emissivity1, RegisterParam.Emissivity2 })
+                foreach (var name in EmissivityTags)
                 {
-                    TagCreator.AddTag(new TagId(TagIdPrefix, name.ToString()), "", 0d, 0d, 1d,
+                    TagCreator.AddTag(new TagId(TagIdPrefix, name), "", 0d, 0d, 1d,
                         TagAccess.Read, null, TagStatus.Unknown, true, false);
                 }
 
-                foreach (var name in new[] { NameTag, RegisterParam.IPAddress.ToString(), RegisterParam.InstrumentType.ToString(),
-                    FirmwareVersionTag, RegisterParam.CorF.ToString(), RegisterParam.ConnectionStatus.ToString() })
+                foreach (var name in TextTags)
                 {
                     TagCreator.AddTag(new TagId(TagIdPrefix, name), "", System.String.Empty, System.String.Empty, System.String.Empty,
                         TagAccess.Read, null, TagStatus.Unknown, false, false);
                 }
 
-                foreach (var name in new[] { EnModeTag, RegisterParam.Mode.ToString() })
+                foreach (var name in ModeTags)
                 {
                     TagCreator.AddTag(new TagId(TagIdPrefix, name), "", (short)0, (short)0, short.MaxValue,
                         TagAccess.Read, null, TagStatus.Unknown, false, false);
                 }
 
-                foreach (var name in new[] { RegisterParam.HighTarget.ToString(), RegisterParam.LowTarget.ToString(),
-                    RegisterParam.HighAmbient.ToString(), RegisterParam.LowAmbient.ToString(), RegisterParam.LowSignal.ToString(),
-                    Alarm1Tag, Alarm2Tag, IsAlarm1HighTag, IsAlarm2HighTag, RegisterParam.LEDState.ToString(),
-                    RegisterParam.IsConnected.ToString(), RegisterParam.IsDeviceEnabled.ToString() })
+                foreach (var name in FlagTags)
                 {
                     TagCreator.AddTag(new TagId(TagIdPrefix, name), "", false, false, true,
                         TagAccess.Read, null, TagStatus.Unknown, true, false);
