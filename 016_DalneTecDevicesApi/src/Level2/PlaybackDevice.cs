@@ -39,8 +39,6 @@ public class PlaybackDevice : CameraBase, IPlaybackDevice
     private int _positionCount;
     private int _lastFrame;
     private int _currentFrameIndex;
-    private double _playbackSpeed = 1.0;
-    private bool _isLooping;
     private bool _isPaused = true;
     private Thread _playbackThread;
 
@@ -67,17 +65,9 @@ public class PlaybackDevice : CameraBase, IPlaybackDevice
 
     public double FileFrameRate => _reader?.Header.FrameRate ?? 0;
 
-    public double PlaybackSpeed
-    {
-        get => _playbackSpeed;
-        set => _playbackSpeed = value;
-    }
+    public double PlaybackSpeed { get; set; } = 1.0;
 
-    public bool IsLooping
-    {
-        get => _isLooping;
-        set => _isLooping = value;
-    }
+    public bool IsLooping { get; set; }
 
     public bool IsPaused => _isPaused;
 
@@ -266,7 +256,7 @@ public class PlaybackDevice : CameraBase, IPlaybackDevice
         {
             while (true)
             {
-                dueMs += 1000 / (GetFrameRate() * _playbackSpeed);
+                dueMs += 1000 / (GetFrameRate() * PlaybackSpeed);
                 double waitMs = Math.Max(0, dueMs - stopwatch.Elapsed.TotalMilliseconds);
                 if (_stopPlayback.Wait(TimeSpan.FromMilliseconds(waitMs)))
                     return;
@@ -274,7 +264,7 @@ public class PlaybackDevice : CameraBase, IPlaybackDevice
                 int nextFrame = _currentFrameIndex + 1;
                 if (nextFrame >= TotalFrameCount)
                 {
-                    if (!_isLooping)
+                    if (!IsLooping)
                     {
                         // Playback stops at the last frame.
                         EndPlayback();
@@ -342,7 +332,7 @@ public class PlaybackDevice : CameraBase, IPlaybackDevice
     /// <summary>
     /// The stream reads at least as often as playback moves.
     /// </summary>
-    protected override int GetStreamingFrameRate() => (int)Math.Ceiling(GetFrameRate() * _playbackSpeed);
+    protected override int GetStreamingFrameRate() => (int)Math.Ceiling(GetFrameRate() * PlaybackSpeed);
 
     /// <summary>
     /// A file player has no link to lose: it is connected as soon as it is asked to be.
