@@ -326,10 +326,6 @@ public abstract class SettingsBase
     }
 
     /// <summary>
-    /// Returns the stored value of the calling property, or the default when nothing is stored or
-    /// the stored text does not parse.
-    /// </summary>
-    /// <summary>
     /// Puts the display settings back to their defaults.
     /// </summary>
     public void ResetDisplaySettings()
@@ -354,6 +350,10 @@ public abstract class SettingsBase
         }
     }
 
+    /// <summary>
+    /// Returns the stored value of the calling property, or the default when nothing is stored or
+    /// the stored text does not parse.
+    /// </summary>
     protected T Get<T>(Func<T> defaultValue, Func<XElement, T> fromXml = null, [CallerMemberName] string name = null)
     {
         lock (_values)
