@@ -113,13 +113,6 @@ namespace DalneTec.Common
         }
 
         /// <summary>
-        /// The folder of the glass batch analysis frames under the recording path, by flame mode
-        /// and flame direction.
-        /// </summary>
-        public static string GetBatchAnalysisFolder(string recordingPath, GlassFlameMode flameMode, GlassFlameDirection flameDirection) =>
-            Path.Combine(recordingPath, "BatchAnalysis", flameMode.ToString(), flameDirection.ToString());
-
-        /// <summary>
         /// A file in the folder named from the parts given, the ones not empty joined by '_', then
         /// the local time to the millisecond.
         /// </summary>
