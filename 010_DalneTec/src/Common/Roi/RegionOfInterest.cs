@@ -267,7 +267,7 @@ namespace DalneTec.Common.Roi
                 var py = y + 0.5;
                 if (RoiType == RoiType.FreeForm)
                 {
-                    if (IsInsidePolygon(px, py))
+                    if (IsInsidePolygon(ConnectionPoints, px, py))
                         add(x, y);
                     continue;
                 }
@@ -283,12 +283,15 @@ namespace DalneTec.Common.Roi
             }
         }
 
-        private bool IsInsidePolygon(double x, double y)
+        /// <summary>
+        /// Even-odd test of the point against the polygon.
+        /// </summary>
+        public static bool IsInsidePolygon(IReadOnlyList<Point> polygon, double x, double y)
         {
             var inside = false;
-            for (int i = 0, j = ConnectionPoints.Count - 1; i < ConnectionPoints.Count; j = i++)
+            for (int i = 0, j = polygon.Count - 1; i < polygon.Count; j = i++)
             {
-                Point a = ConnectionPoints[i], b = ConnectionPoints[j];
+                Point a = polygon[i], b = polygon[j];
                 if ((a.Y > y) != (b.Y > y) && x < (b.X - a.X) * (y - a.Y) / (b.Y - a.Y) + a.X)
                     inside = !inside;
             }

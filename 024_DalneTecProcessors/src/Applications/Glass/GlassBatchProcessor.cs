@@ -1,6 +1,7 @@
 using CommonServiceLocator;
 using DalneTec.Common.Enumerations;
 using DalneTec.Common.Imaging;
+using DalneTec.Common.Roi;
 using DalneTec.Common.Settings.Glass;
 using DalneTec.Common.TemperatureProcessing;
 using DalneTec.Devices.Api;
@@ -130,7 +131,7 @@ namespace DalneTec.Processors.Applications.Glass
                 for (int x = left; x <= right; x++)
                 {
                     float t = float.NaN;
-                    if (IsInside(area, x, y))
+                    if (RegionOfInterest.IsInsidePolygon(area, x, y))
                     {
                         t = TemperatureConverter.ConvertDeciKelvinToCelsius(deciK[y * width + x], frame.IsOffset);
                         sum += t;
@@ -283,24 +284,6 @@ namespace DalneTec.Processors.Applications.Glass
             }
 
             return total.ToItem(row, column);
-        }
-
-        /// <summary>
-        /// Even-odd test of the pixel centre against the area's polygon.
-        /// </summary>
-        private static bool IsInside(List<Point> polygon, double x, double y)
-        {
-            bool inside = false;
-            for (int i = 0, j = polygon.Count - 1; i < polygon.Count; j = i++)
-            {
-                Point a = polygon[i], b = polygon[j];
-                if ((a.Y > y) != (b.Y > y) && x < (b.X - a.X) * (y - a.Y) / (b.Y - a.Y) + a.X)
-                {
-                    inside = !inside;
-                }
-            }
-
-            return inside;
         }
 
         public void Dispose()
