@@ -106,7 +106,7 @@ public static class MetricToDisplayUnitConverter
         }
     }
 
-    private static string Unit(DisplayDataType displayDataType)
+    internal static string Unit(DisplayDataType displayDataType)
     {
         switch (displayDataType)
         {
