@@ -49,8 +49,8 @@ namespace DalneTec.UI.Wpf.ViewModels
         public ICommand AddConditionalTriggerCommand { get; }
         public ICommand AddPercentageTriggerCommand { get; }
 
-        public IDialogService ConditionalSettingsWindowDialog { get; set; }
-        public IDialogService PercentageSettingsWindowDialog { get; set; }
+        public IDialogService ConditionalSettingsWindowDialog { get; }
+        public IDialogService PercentageSettingsWindowDialog { get; }
 
         /// <summary>
         /// Shows a trigger settings window; on OK, the settings its view model reads, else null.
