@@ -26,6 +26,7 @@ namespace DalneTec.Streaming.Processors.Rtsp
         private void HandleSessionEnded(ClientSession session)
         {
             // Remove from manager
+            _clientSessions.TryRemove(new KeyValuePair<string, ClientSession>(session.SessionId, session));
             CleanupSession(session);
         }
 
