@@ -122,10 +122,11 @@ namespace DalneTec.Streaming.Processors.Rtsp
                 {
                     var timeSinceActivity = DateTime.UtcNow - _lastActivity;
                     // Two minutes with neither a request nor a frame timestamp update removes the
-                    // client from its processor but leaves the TCP connection open.
+                    // client from its processor and ends the session.
                     if (timeSinceActivity.TotalSeconds > 120)
                     {
                         _streamProcessor?.RemoveClient(this);
+                        _cancellationTokenSource.Cancel();
                         break;
                     }
 
