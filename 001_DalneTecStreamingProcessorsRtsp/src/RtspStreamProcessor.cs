@@ -47,7 +47,7 @@ namespace DalneTec.Streaming.Processors.Rtsp
         #region broadcasting
 
         private readonly ConcurrentDictionary<string, ClientSession> _clients = new ConcurrentDictionary<string, ClientSession>();
-        private readonly BlockingCollection<byte[]> _packetQueue = new BlockingCollection<byte[]>();
+        private BlockingCollection<byte[]> _packetQueue = new BlockingCollection<byte[]>();
 
         private bool _isStreaming;
         // Cancellation token for stop streaming so it stops all running tasks
@@ -75,6 +75,7 @@ namespace DalneTec.Streaming.Processors.Rtsp
         private readonly bool _isHardwareAccelerationDisbaled;
         private double _streamFramerate;
         private readonly double _defaultStreamFrameRate = 15;
+        private bool _hasCustomStreamFramerate;
         private readonly object _backbufferLock = new object();
         private bool _needNewCompressor = true;
 
@@ -174,6 +175,7 @@ namespace DalneTec.Streaming.Processors.Rtsp
 
             _broadcastCts?.Cancel();
             _broadcastCts = new CancellationTokenSource();
+            _packetQueue = new BlockingCollection<byte[]>();
             _isStreaming = true;
 
             _streamServerTask = Task.Factory.StartNew(
@@ -198,6 +200,7 @@ namespace DalneTec.Streaming.Processors.Rtsp
                 }
 
                 _streamFramerate = value;
+                _hasCustomStreamFramerate = true;
                 _ffmpegCompressor?.Dispose();
             }
         }
@@ -483,8 +486,8 @@ namespace DalneTec.Streaming.Processors.Rtsp
                 }
 
                 _ffmpegCompressor?.Dispose();
-                // The packet queue and watchdog signal are readonly and disposed here, so
-                // streaming cannot be started again on this instance.
+                // The packet queue is disposed here and recreated when streaming starts again;
+                // the watchdog signal is disposed here.
                 _packetQueue?.Dispose();
                 _watchdogSignal?.Dispose();
 
@@ -572,7 +575,7 @@ namespace DalneTec.Streaming.Processors.Rtsp
 
             // The base palette is rebuilt only when palette choice, inversion or split levels
             // change; a pure range change reuses it and only regenerates the 65536-entry LUT.
-            if (recalculationNeeded)
+            if (recalculationNeeded || _streamBasePal == null)
             {
                 _streamBasePal = ColorTable.CreatePalette(
                     _paletteSettings.SelectedPalette,
@@ -594,7 +597,7 @@ namespace DalneTec.Streaming.Processors.Rtsp
             {
                 // A zero pointer means no back buffer has been created yet, so the frame is
                 // dropped.
-                if (_streamBackBufferPtr == IntPtr.Zero)
+                if (_streamBackBufferPtr == IntPtr.Zero || imageSize * 4 > _streamBackbufferSize)
                 {
                     return;
                 }
@@ -726,9 +729,9 @@ namespace DalneTec.Streaming.Processors.Rtsp
 
             ReinitiazeCamera(uri);
 
-            // An offline camera streams at 15 fps and 640x480 so the encoder can still run and
-            // show the disconnected picture.
-            _streamFramerate = _camera.IsConnected ? _camera.GetFrameRate() : _defaultStreamFrameRate;
+            // Unless a stream frame rate was set, an offline camera streams at 15 fps; it streams
+            // at 640x480 so the encoder can still run and show the disconnected picture.
+            _streamFramerate = _hasCustomStreamFramerate ? _streamFramerate : _camera.IsConnected ? _camera.GetFrameRate() : _defaultStreamFrameRate;
             _frameDims = _camera.GetCameraResolution();
 
             if (!_camera.IsConnected)
