@@ -98,7 +98,9 @@ namespace DalneTec.Streaming.Processors.Rtsp.Utilities
             clientSession.StreamUri = streamUri;
             // The SDP advertises the local address this TCP connection arrived on, so clients see
             // the interface they actually reached.
-            string serverIp = ((IPEndPoint)tcpClient.Client.LocalEndPoint!).Address.ToString();
+            var localEndPoint = (IPEndPoint)tcpClient.Client.LocalEndPoint!;
+            string serverIp = localEndPoint.Address.ToString();
+            string baseHost = localEndPoint.AddressFamily == AddressFamily.InterNetworkV6 ? $"[{serverIp}]" : serverIp;
             var sdp =  SdpBuilder.BuildSdp(serverIp, streamUri,clientSession.SessionId);
             return new RtspResponse
             {
@@ -107,7 +109,7 @@ namespace DalneTec.Streaming.Processors.Rtsp.Utilities
                 Headers =
                 {
                     ["CSeq"] = cseq,
-                    ["Content-Base"] = streamUri + "/",
+                    ["Content-Base"] = $"rtsp://{baseHost}:{localEndPoint.Port}/{streamUri}/",
                     ["Content-Type"] = "application/sdp",
                     ["Content-Length"] = sdp.Length.ToString()
                 },
