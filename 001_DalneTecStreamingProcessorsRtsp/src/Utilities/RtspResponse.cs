@@ -18,14 +18,14 @@ namespace DalneTec.Streaming.Processors.Rtsp.Utilities
         {
             StringBuilder sb = new();
             // Status line
-            sb.AppendLine($"RTSP/1.0 {(int)StatusCode} {GetReasonPhrase(StatusCode)}");
+            sb.Append($"RTSP/1.0 {(int)StatusCode} {GetReasonPhrase(StatusCode)}\r\n");
 
             // Headers come out in dictionary enumeration order, not in a fixed protocol order.
             foreach (var h in Headers)
             {
-                sb.AppendLine($"{h.Key}: {h.Value}");
+                sb.Append($"{h.Key}: {h.Value}\r\n");
             }
-            sb.AppendLine(); // Empty line separates headers from body
+            sb.Append("\r\n"); // Empty line separates headers from body
             if (!string.IsNullOrEmpty(Body))
             {
                 sb.Append(Body);
