@@ -240,6 +240,7 @@ namespace DalneTec.Devices.CameraSimulator.Api
                     _simClient.Disconnect();
                     _simClient.ConnectionStateChanged -= new CameraSimulatorClient.ConnectionChangedDelegate(SimClient_ConnectionStateChanged);
                     this._simClient.Dispose();
+                    _simClient = null;
                 }                   
             }
             catch (Exception ex)
