@@ -154,6 +154,7 @@ namespace DalneTec.Devices.CameraSimulator.Api
             if (_serverEndpoint == null)
             {
                 // catch case where client disconnects before loop starts
+                clientUdp.Close();
                 _serverEndpoint = null;
                 _clientThread = null;
                 _runComms = false;
@@ -299,6 +300,7 @@ namespace DalneTec.Devices.CameraSimulator.Api
                 clientUdp.Send(txStopCommsCode, txStopCommsCode.Length, _serverEndpoint);
             }
             catch { }
+            clientUdp.Close();
             _serverEndpoint = null;
             _clientThread = null;
             _runComms = false;
