@@ -22,6 +22,7 @@ namespace DalneTec.Online.Api
 
         private CommunicationSettings _communicationSettings = OnlineSettings.CommunicationSettings;
         private ConcurrentDictionary<string, FrameInformation> _dictImageData;
+        private ConcurrentDictionary<string, bool> _endedStreams;
         private Grpc.Core.ChannelBase _channel;
         private const string JPEGFormat = "data:image/jpeg;base64,";
         private const string LOCALHOST = "localhost";
@@ -48,6 +49,7 @@ namespace DalneTec.Online.Api
         private void Initialize()
         {
             _dictImageData = new ConcurrentDictionary<string, FrameInformation>();
+            _endedStreams = new ConcurrentDictionary<string, bool>();
             _listDeviceInformation = new List<DeviceInformation>();
             // One plaintext channel to the local service on the configured port, shared by the
             // dynamic client and the streaming clients.
@@ -163,7 +165,10 @@ namespace DalneTec.Online.Api
                             // in the background. Because _client is dynamic the call is bound at
                             // run time, so the returned Task is dropped without a compile warning
                             // and any fault inside it surfaces only through its own catch blocks.
-                            if (deviceInfo.ConnectionStatus == "Connected" && !_dictImageData?.ContainsKey(deviceInfoResponse.Name))
+                            // A camera whose stream has ended keeps its last frame until the new
+                            // stream replaces it.
+                            var streamEnded = _endedStreams.TryRemove(deviceInfo.Name, out _);
+                            if (deviceInfo.ConnectionStatus == "Connected" && (streamEnded || !_dictImageData?.ContainsKey(deviceInfoResponse.Name)))
                             {
                                 StartStreaming(deviceInfoResponse.Name);
                                 // Pauses the whole poll for two seconds after each start so the
@@ -294,8 +299,8 @@ namespace DalneTec.Online.Api
                     var cts = new CancellationTokenSource();
 
                     // Runs as long as the server keeps sending frames; an error ends the loop
-                    // through the catch blocks below, and the camera's cached frame is left as it
-                    // was.
+                    // through the catch blocks below, and the camera is then marked so the poll
+                    // starts a new stream.
                     while (await streamingCall.ResponseStream.MoveNext(cts.Token))
                     {
                         var frameInformation = new FrameInformation();
@@ -358,8 +363,8 @@ namespace DalneTec.Online.Api
                         }
                     }
 
-                    // Reached only when the server ends the stream normally; the entry for this
-                    // camera stays until the poll loop removes it.
+                    // Reached only when the server ends the stream normally; the camera is marked
+                    // below so the poll starts a new stream.
                     cts?.Cancel();
                     await Task.Delay(200);
                 }
@@ -373,6 +378,10 @@ namespace DalneTec.Online.Api
             {
                 Console.WriteLine(ex);
                 ErrorLogService.Error(GetType(), "StartStreaming : " + cameraName, ex.Message);
+            }
+            finally
+            {
+                _endedStreams[cameraName] = true;
             }
         }
 
@@ -508,7 +517,8 @@ namespace DalneTec.Online.Api
         /// </summary>
         public UserViewModel ValidateUserSettings(LoginUser loginUser)
         {
-            var grpcClient = new GrpcOnlineServiceClient(new Grpc.Core.Channel(LOCALHOST, _communicationSettings.GrpcPortNumber, Grpc.Core.ChannelCredentials.Insecure));
+            var channel = new Grpc.Core.Channel(LOCALHOST, _communicationSettings.GrpcPortNumber, Grpc.Core.ChannelCredentials.Insecure);
+            var grpcClient = new GrpcOnlineServiceClient(channel);
 
             var request = new UserSettingsRequest
             {
@@ -541,6 +551,10 @@ namespace DalneTec.Online.Api
             {
                 ErrorLogService.Error(GetType(), "ValidateUserSettings", ex.Message);
                 userViewModel.Response = "Unavailable";
+            }
+            finally
+            {
+                channel.ShutdownAsync().Wait();
             }
 
             return userViewModel;
