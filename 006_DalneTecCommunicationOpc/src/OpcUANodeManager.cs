@@ -207,7 +207,7 @@ public class OpcUANodeManager : OpcNodeManager
     }
 
     /// <summary>
-    /// The node is looked up by DisplayName, but pairs are dropped by a substring match on Name.
+    /// The node is looked up by DisplayName, but pairs are dropped by the TagIds built from Name.
     /// </summary>
     internal void RemoveRoiNode(RegionOfInterest roi)
     {
@@ -514,9 +514,10 @@ public class OpcUANodeManager : OpcNodeManager
 
     private void RemoveOpcUAPairs(RegionOfInterest roi)
     {
-        // Uses a substring match, so removing ROI "R1" also drops the pairs of "R10" or "R11".
+        // Matches the TagIds of this ROI's own variables, so the pairs of "R10" or "R11" stay.
+        var roiTagIds = new[] { roi.MaxTagId, roi.MeanTagId, roi.MinTagId, roi.HighAlarmTagId, roi.HighWarningTagId, roi.LowWarningTagId, roi.LowAlarmTagId };
         foreach (var item in _opcUAPairConfiguration.OpcUAPairs
-                     .Where(x => (x.IOpcNode.Tag as Common.TagId).TagName.Contains(roi.Name)).ToList())
+                     .Where(x => roiTagIds.Contains(x.IOpcNode.Tag as Common.TagId)).ToList())
         {
             _opcUAPairConfiguration.RemoveOpcUAPair(item);
         }
@@ -525,7 +526,7 @@ public class OpcUANodeManager : OpcNodeManager
     private void RemoveOpcUAPairs(UserDataItem userDataItem)
     {
         foreach (var item in _opcUAPairConfiguration.OpcUAPairs
-                     .Where(x => (x.IOpcNode.Tag as Common.TagId).TagName.Contains(userDataItem.Name)).ToList())
+                     .Where(x => userDataItem.TagId.Equals(x.IOpcNode.Tag as Common.TagId)).ToList())
         {
             _opcUAPairConfiguration.RemoveOpcUAPair(item);
         }
