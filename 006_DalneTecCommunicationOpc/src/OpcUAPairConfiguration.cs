@@ -18,10 +18,9 @@ public class OpcUAPairConfiguration
         {
             lock (_syncObj)
             {
-                // The lock only covers creating the wrapper. The returned collection is a live
-                // view of the list, so enumerating it while another thread adds or removes can
-                // throw.
-                var list = new ReadOnlyCollection<OpcUAPair>(_opcUAPairs);
+                // Wraps a copy taken under the lock, so the returned collection is a snapshot
+                // that callers can enumerate while another thread adds or removes.
+                var list = new ReadOnlyCollection<OpcUAPair>(new List<OpcUAPair>(_opcUAPairs));
                 return list;
             }
         }
