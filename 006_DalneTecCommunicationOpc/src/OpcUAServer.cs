@@ -207,9 +207,9 @@ namespace DalneTec.Communication.Opc
             try
             {
                 IsRunning = false;
-                _opcServer?.Stop();
-                _opcServer?.Dispose();
-                _opcServer = null;
+                var opcServer = Interlocked.Exchange(ref _opcServer, null);
+                opcServer?.Stop();
+                opcServer?.Dispose();
             }
             catch { }
         }
@@ -242,9 +242,10 @@ namespace DalneTec.Communication.Opc
         private List<OpcUAClientInformation> GetOpcUAClientInformation()
         {
             List<OpcUAClientInformation> clientInformations = new List<OpcUAClientInformation>();
-            if (_opcServer != null)
+            var opcServer = _opcServer;
+            if (opcServer != null)
             {
-                var sessions = _opcServer.GetSessions().ToList();
+                var sessions = opcServer.GetSessions().ToList();
                 foreach (var session in sessions)
                 {
                     OpcUAClientInformation clientInformation = new OpcUAClientInformation();
@@ -351,14 +352,14 @@ namespace DalneTec.Communication.Opc
             // stop here then acts on whatever server is still referenced.
             _cancellationTokenSource?.Cancel();
             IsRunning = false;
-            if (_opcServer != null)
+            var opcServer = Interlocked.Exchange(ref _opcServer, null);
+            if (opcServer != null)
             {
                 // The state handler is detached first, so stopping raises no status event.
-                _opcServer.StateChanged -= OpcServer_StateChanged;
+                opcServer.StateChanged -= OpcServer_StateChanged;
             }
-            _opcServer?.Stop();
-            _opcServer?.Dispose();
-            _opcServer = null;
+            opcServer?.Stop();
+            opcServer?.Dispose();
         }
 
         public void OnNext(Tag value)
