@@ -43,7 +43,7 @@ public class ModuleFinder : IDisposable
         {
             lock (_syncObj)
             {
-                return new ReadOnlyCollection<DeviceInfo>(_devices);
+                return new ReadOnlyCollection<DeviceInfo>(new List<DeviceInfo>(_devices));
             }
         }
     }
@@ -69,12 +69,18 @@ public class ModuleFinder : IDisposable
 
         IsRunning = true;
         Task.Factory.StartNew(() => ModuleDiscovery(cancellationToken), cancellationToken)
-            .ContinueWith(AfterDiscovery, null, cancellationToken);
+            .ContinueWith(AfterDiscovery, null, CancellationToken.None);
     }
 
     public void Stop()
     {
-        _cancellationSource.Cancel();
+        try
+        {
+            _cancellationSource?.Cancel();
+        }
+        catch (ObjectDisposedException)
+        {
+        }
         _sendClient?.Close();
         _receiveClient?.Close();
     }
