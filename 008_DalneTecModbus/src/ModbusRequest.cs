@@ -28,6 +28,8 @@ internal class ModbusRequest
                 "The number of registers cannot be zero.");
         }
 
+        FunctionCode = functionCode;
+
         if (IsRead && registerCount > MaximumReadRegisters)
         {
             throw new DeviceException(new DeviceEventArgs(StatusCode.InvalidParameters, functionCode, startAddress,
@@ -52,7 +54,6 @@ internal class ModbusRequest
             }
         }
 
-        FunctionCode = functionCode;
         StartAddress = startAddress;
         RegisterCount = registerCount;
         _data = data;
@@ -150,6 +151,7 @@ internal class ModbusRequest
         switch (FunctionCode)
         {
             case FunctionCode.ReadHoldingRegisters:
+            case FunctionCode.ReadInputRegisters:
                 bytes = BitConverter.GetBytes(RegisterCount);
                 pdu[3] = bytes[1];
                 pdu[4] = bytes[0];
