@@ -46,6 +46,7 @@ namespace DalneTec.Modbus
 
 			State = ServerState.Starting;
             _isConnected = false;
+            _tokenSource = new CancellationTokenSource();
 
 			// Spawn a timer to initialise the listener, this is done so the State stays Starting whilst anything is initialising
 			_initialisationTimer = new Timer(Initialise, null, TimeSpan.FromMilliseconds(200), TimeSpan.Zero);
@@ -65,8 +66,8 @@ namespace DalneTec.Modbus
 		/// <param name="state"></param>
 		private void Initialise(object state)
 		{
-            _tokenSource?.Dispose();
-            _tokenSource = new CancellationTokenSource();
+            if (_tokenSource == null)
+                _tokenSource = new CancellationTokenSource();
 			var token = _tokenSource.Token;
 
             _initialisationTimer.Dispose();
@@ -119,10 +120,13 @@ namespace DalneTec.Modbus
 				State = ServerState.Connected;
                 _isConnected = true;
 
-                Task.Run(() => ProcessConnection(cancellationToken, client));
-
-				State = ServerState.WaitingForConnection;
-                _isConnected = false;
+                Task.Run(() => ProcessConnection(cancellationToken, client))
+					.ContinueWith(t =>
+					{
+						if (cancellationToken.IsCancellationRequested) return;
+						State = ServerState.WaitingForConnection;
+						_isConnected = false;
+					});
             }
 		}
 
@@ -179,7 +183,10 @@ namespace DalneTec.Modbus
 							if (cancellationToken.IsCancellationRequested) 
 								break;
 
-							i += stream.Read(globalBuffer, i, MbapHeaderSize - i);
+							var read = stream.Read(globalBuffer, i, MbapHeaderSize - i);
+							if (read == 0)
+								break;
+							i += read;
 						}
 					}
 
@@ -193,15 +200,21 @@ namespace DalneTec.Modbus
 						return; // Frame length does not fit a request pdu, the stream cannot be resynchronised
 					lock (syncObj)
 					{
-						for (i = MbapHeaderSize; i < requestPduLength; i += stream.Read(globalBuffer, i, requestPduLength - i))
+						for (i = MbapHeaderSize; i < requestPduLength; )
 						{
 							if (cancellationToken.IsCancellationRequested) 
 								break;
+							var read = stream.Read(globalBuffer, i, requestPduLength - i);
+							if (read == 0)
+								break;
+							i += read;
 						}
 					}
 
 					if (cancellationToken.IsCancellationRequested) 
 						return;
+					if (i < requestPduLength)
+						return; // Client closed the connection before the full request arrived
 					var requestPdu = new byte[requestPduLength - MbapHeaderSize];
 					Array.Copy(globalBuffer, MbapHeaderSize, requestPdu, 0, requestPdu.Length);
 
@@ -362,6 +375,7 @@ namespace DalneTec.Modbus
             if (isDisposing)
             {
                 _initialisationTimer?.Dispose();
+                _tokenSource?.Cancel();
                 _tokenSource?.Dispose();
             }
             _alreadyDisposed = true;
