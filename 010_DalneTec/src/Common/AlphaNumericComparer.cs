@@ -60,10 +60,12 @@ namespace DalneTec.Common
         
                 if (char.IsDigit(space1[0]) && char.IsDigit(space2[0]))
                 {
-                    // Digit runs are parsed as int, so a run that overflows int throws.
-                    int thisNumericChunk = int.Parse(str1);
-                    int thatNumericChunk = int.Parse(str2);
-                    result = thisNumericChunk.CompareTo(thatNumericChunk);
+                    // Digit runs are compared by length without leading zeros, then digit by digit, so any length works.
+                    string thisNumericChunk = new string(space1, 0, loc1).TrimStart('0');
+                    string thatNumericChunk = new string(space2, 0, loc2).TrimStart('0');
+                    result = thisNumericChunk.Length != thatNumericChunk.Length
+                        ? thisNumericChunk.Length.CompareTo(thatNumericChunk.Length)
+                        : string.CompareOrdinal(thisNumericChunk, thatNumericChunk);
                 }
                 else
                 {
