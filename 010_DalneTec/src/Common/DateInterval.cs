@@ -35,7 +35,7 @@ namespace DalneTec.Common
             DateTime now = DateTime.Now;
             // Converts months to days by counting back from the current date, so one month counts
             // as 28 to 31 days depending on today's date.
-            TimeSpan ts = now.Subtract(DateTime.Now.AddMonths(-Month));
+            TimeSpan ts = now.Subtract(now.AddMonths(-Month));
 
             return new TimeSpan((int)ts.TotalDays + Days, Hours, Minutes, 0);
         }
