@@ -471,7 +471,7 @@ namespace DalneTec.Common.Logging
             return fields.Length < 3 ? null : fields.Select(x => x.Substring(1, x.Length - 2)).ToList();
         }
         /// <summary>
-        /// Empties the queue into rows. A new row starts when the calendar day changes. The part
+        /// Empties the queue into rows. A new row starts when the timestamp changes. The part
         /// buffer is never cleared, so a tag with no new value repeats its last one.
         /// </summary>
         protected virtual void WriteDelimited(Queue<DataTag> tags, string delimiter)
@@ -486,7 +486,7 @@ namespace DalneTec.Common.Logging
                 if (tag == null) continue;
                 if (time == null)
                     time = tag.DateTime;
-                if (tag.DateTime.ToLongDateString() != ((DateTime)time).ToLongDateString())
+                if (tag.DateTime != (DateTime)time)
                 {
                     lines.Add(BuildDelimitedLine((DateTime)time, delimiter, part));
                     time = tag.DateTime;
@@ -547,8 +547,8 @@ namespace DalneTec.Common.Logging
         }
 
         /// <summary>
-        /// Writes the device name only when it changes from the previous column, which matches the
-        /// Device columns from BuildHeaders when tags are grouped by device.
+        /// Groups the values per device in order of first appearance, which matches the Device
+        /// columns from BuildHeaders.
         /// </summary>
         private string BuildDelimitedLine(DateTime time, string delimiter, string[] line)
         {
@@ -556,21 +556,18 @@ namespace DalneTec.Common.Logging
             templineBuilder.Append(time.ToString("yyyy-MM-dd"));
             templineBuilder.Append(delimiter);
             templineBuilder.Append(time.ToString(Formats.DisplayTimeMillisecond));
-            var currentDevice = "";
-            for (var i = 0; i < _tagHeaders.Count; i++)
+            foreach (var group in Enumerable.Range(0, _tagHeaders.Count).GroupBy(i => _tagHeaders[i].DeviceName))
             {
-                var tagHeader = _tagHeaders[i];
-                if (currentDevice != tagHeader.DeviceName)
-                {
-                    currentDevice = tagHeader.DeviceName;
-                    templineBuilder.Append(delimiter);
-                    templineBuilder.Append(currentDevice);
-                }
                 templineBuilder.Append(delimiter);
-                if (string.IsNullOrWhiteSpace(line[i]))
-                    templineBuilder.Append('-');
-                else
-                    templineBuilder.Append(line[i]);
+                templineBuilder.Append(group.Key);
+                foreach (var i in group)
+                {
+                    templineBuilder.Append(delimiter);
+                    if (string.IsNullOrWhiteSpace(line[i]))
+                        templineBuilder.Append('-');
+                    else
+                        templineBuilder.Append(line[i]);
+                }
             }
             templineBuilder.Append(delimiter);
             templineBuilder.Append(TemperatureUnit);
