@@ -132,9 +132,11 @@ namespace DalneTec.Common.Recording
                 if ((header.FileVersion < 8) && (header.CameraType == Cameras.ARCBorescope))
                 {
                     // This runs after ReadFrameMetadata has copied header.OnCameraEmissivity into
-                    // this frame, so the value taken here reaches only frames read later.
+                    // this frame, so the updated values are copied into this frame again here.
                     header.OnCameraEmissivity = (double)frame.MetaData.Emissivity;
                     header.OnCameraBgMode = BackgroundMode.Off;
+                    frame.MetaData.OnCameraEmissivity = header.OnCameraEmissivity;
+                    frame.MetaData.OnCameraBgMode = header.OnCameraBgMode;
                 }
 
                 frame.FrameData = new FrameData(_frameData, _tempDKData);
