@@ -1183,6 +1183,10 @@ namespace DalneTec.Devices.Actuator.Api
                 // Pad out so we fit with any exisiting entry.
                 name = name.PadRight(8);
             }
+            else if (nameRemainder < 0)
+            {
+                name = name.Substring(0, 8);
+            }
 
             // The name is turned into hex text and back into bytes, giving one byte per character.
             // Each pair of bytes is then packed into one register, with the first character in the
