@@ -129,6 +129,9 @@ public class FrameProcessPipeline
             return false;
 
         var bufferIndex = frame.LockBuffers();
+        var hnd = new GCHandle();
+        try
+        {
 
         _statsSw.Restart();
 
@@ -153,7 +156,7 @@ public class FrameProcessPipeline
         // This handle pins the buffer that PerformFrameCalculation and ROI processing read as the
         // pixel source. It must stay allocated until all of those finish, and it is freed near the
         // end of this method.
-        var hnd = GCHandle.Alloc(frame.FrameData.IntegratedRawValues, GCHandleType.Pinned);
+        hnd = GCHandle.Alloc(frame.FrameData.IntegratedRawValues, GCHandleType.Pinned);
         PerformImageIntegration(frame, hnd, usesIntegration);
 
         var integrationTime = _statsSw.ElapsedTicks;
@@ -196,10 +199,14 @@ public class FrameProcessPipeline
         frame.FrameData.ProcessingStats.RoiCalculateTime = _frameStatsRolling.RoiCalculateTime;
         frame.FrameData.ProcessingStats.RocTime = _frameStatsRolling.RocTime;
 
-        hnd.Free();
-        frame.ReleaseLock(bufferIndex);
-
         return true;
+        }
+        finally
+        {
+            if (hnd.IsAllocated)
+                hnd.Free();
+            frame.ReleaseLock(bufferIndex);
+        }
     }
 
     [MethodImpl(MethodImplOptions.AggressiveOptimization)]
@@ -370,6 +377,13 @@ public class FrameProcessPipeline
         var width = frame.MetaData.FrameWidth;
         var height = frame.MetaData.FrameHeight;
 
+        // The loop below handles 8 pixels per iteration and has no tail loop, so the pixel count
+        // must be a multiple of 8. Otherwise trailing pixels would be neither converted nor
+        // counted while the mean still divides by width*height. It is checked before the LUT and
+        // output buffers are pinned.
+        if ((frame.BufferSize & 0b0000_0111) != 0)
+            throw new Exception("Frame pixel size error");
+
         var lutHnd = GCHandle.Alloc(this.FrameLUT.LUT, GCHandleType.Pinned);
         var lutBase = (ushort*)lutHnd.AddrOfPinnedObject();
 
@@ -380,12 +394,6 @@ public class FrameProcessPipeline
 
         var minVec = Vector128.Create(int.MaxValue);
         var maxVec = Vector128.Create(int.MinValue);
-
-        // The loop below handles 8 pixels per iteration and has no tail loop, so the pixel count
-        // must be a multiple of 8. Otherwise trailing pixels would be neither converted nor
-        // counted while the mean still divides by width*height.
-        if ((frame.BufferSize & 0b0000_0111) != 0)
-            throw new Exception("Frame pixel size error");
 
         long sum = 0;
 
