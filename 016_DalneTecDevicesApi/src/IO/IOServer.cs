@@ -50,6 +50,7 @@ namespace DalneTec.Devices.Api.IO
 
         private Timer _watchdogTimer;
         private CancellationTokenSource _cancellationSource;
+        private Task _synchronisationTask;
 
         public event EventHandler SynchronisationComplete;
 
@@ -98,7 +99,12 @@ namespace DalneTec.Devices.Api.IO
 
         public void Start()
         {
-            // Lets a stopped server be started again with a fresh token.
+            // Lets a stopped server be started again with a fresh token, once the previous loop
+            // has finished.
+            if (_synchronisationTask != null && _cancellationSource != null && _cancellationSource.IsCancellationRequested)
+            {
+                Task.WaitAny(_synchronisationTask);
+            }
             _cancellationSource?.Dispose();
             _cancellationSource = new CancellationTokenSource();
             var cancellationToken = _cancellationSource.Token;
@@ -110,7 +116,7 @@ namespace DalneTec.Devices.Api.IO
                 _watchdogTimer = new Timer(OnWatchdogTimer, null, WatchdogInterval, WatchdogInterval);
             }
 
-            Task.Factory.StartNew(()=>RunSynchronisation(cancellationToken), cancellationToken);
+            _synchronisationTask = Task.Factory.StartNew(()=>RunSynchronisation(cancellationToken), cancellationToken);
         }  
 
         public void Stop()
@@ -382,19 +388,20 @@ namespace DalneTec.Devices.Api.IO
             try
             {
                 // Cleared before the Modbus teardown, so SetModbus and SetPairs are accepted again
-                // from this point.
+                // from this point; the teardown keeps to the interface this loop used.
+                var modbus = _modbus;
                 IsRunning = false;
-                if (_modbus != null)
+                if (modbus != null)
                 {
-                    switch (_modbus.ModbusType)
+                    switch (modbus.ModbusType)
                     {
                         case ModbusType.Client:
-                            var client = _modbus as ModbusClient;
+                            var client = modbus as ModbusClient;
                             client?.Disconnect();
                             client?.Dispose();
                             break;
                         case ModbusType.Server:
-                            var server = _modbus as ModbusServer;
+                            var server = modbus as ModbusServer;
                             if (server != null)
                             {
                                 server.ShutDown();
@@ -473,7 +480,10 @@ namespace DalneTec.Devices.Api.IO
                             // again from the module settings whose IPAddress matches the module
                             // address.
                             var settings = ServiceLocator.Current.GetInstance<SettingsBase>().IOManagerSettings.Modules.FirstOrDefault(p => p.IPAddress == module.Address);
-                            module.SetAnalogueOutputRange(IORunner.CreateRange(settings.AnalogueIoRange));
+                            if (settings != null)
+                            {
+                                module.SetAnalogueOutputRange(IORunner.CreateRange(settings.AnalogueIoRange));
+                            }
                         }
                     }
                 }
