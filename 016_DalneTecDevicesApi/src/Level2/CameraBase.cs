@@ -1642,6 +1642,12 @@ namespace DalneTec.Devices.Api.Level2
                     }
                     catch (Exception ex)
                     {
+                        // A frame that was locked but not published is returned to the pool.
+                        if (imageframe != null && bufferId != -1)
+                            imageframe.ReleaseLock(bufferId);
+                        imageframe = null;
+                        bufferId = -1;
+
                         // The counter starts at 100, so the first exception is always logged.
                         // After that, only one in every 100 is logged.
                         logExceptionCount++;
