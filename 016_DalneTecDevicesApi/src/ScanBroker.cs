@@ -37,6 +37,7 @@ namespace DalneTec.Devices.Api
                 this.ServerName = string.Format("HMIWCASERVER_{0}", x);
 
                 servers[x] = new Thread(this.HMIDataServerThread);
+                servers[x].IsBackground = true;
                 servers[x].Start();
                 // Pauses 250 ms after starting each thread, so construction blocks for numStations
                 // times that long.
