@@ -1,4 +1,5 @@
 using System;
+using System.Text;
 
 namespace DalneTec.Devices.Api.WCA.Header
 {
@@ -93,17 +94,17 @@ namespace DalneTec.Devices.Api.WCA.Header
             mN2Header.MillStationNumber = BitConverter.ToInt32(nDataBuffer, c += sizeof(Int32));
             mN2Header.ProductType = BitConverter.ToInt32(nDataBuffer, c += sizeof(Int32));
             mN2Header.PassNumber = BitConverter.ToInt32(nDataBuffer, c += sizeof(Int32));
-            // Each text field is turned into a hex dump by BitConverter.ToString, not into
-            // characters. For example, the 100-byte process name becomes 299 characters.
-            mN2Header.ProcessName = BitConverter.ToString(nDataBuffer, (c += sizeof(Int32)), LEN_PROCESS_NAME*LEN_CHAR);
+            // Each text field is decoded from 2-byte characters, with trailing null padding removed.
+            // For example, the 100-byte process name holds up to 50 characters.
+            mN2Header.ProcessName = Encoding.Unicode.GetString(nDataBuffer, (c += sizeof(Int32)), LEN_PROCESS_NAME*LEN_CHAR).TrimEnd('\0');
             mN2Header.Emissivity = BitConverter.ToSingle(nDataBuffer, c += LEN_PROCESS_NAME*LEN_CHAR);
             // Emissivity is a 4-byte float, so sizeof(Int32) is the right step past it.
-            mN2Header.NameMill = BitConverter.ToString(nDataBuffer, (c += sizeof(Int32)), LEN_NAME_MILL*LEN_CHAR);
+            mN2Header.NameMill = Encoding.Unicode.GetString(nDataBuffer, (c += sizeof(Int32)), LEN_NAME_MILL*LEN_CHAR).TrimEnd('\0');
             // The process notes and user notes are 100 characters each, which is 200 bytes per
             // field.
-            mN2Header.ProcessNotes = BitConverter.ToString(nDataBuffer, c += LEN_NAME_MILL*LEN_CHAR, LEN_PROCESS_NOTES*LEN_CHAR);
-            mN2Header.StationUserNotes = BitConverter.ToString(nDataBuffer, c += LEN_PROCESS_NOTES*LEN_CHAR, LEN_ST_USER_NOTES*LEN_CHAR);
-            mN2Header.ProductName = BitConverter.ToString(nDataBuffer, c += LEN_ST_USER_NOTES*LEN_CHAR, LEN_PRODUCT_NAME*LEN_CHAR);
+            mN2Header.ProcessNotes = Encoding.Unicode.GetString(nDataBuffer, c += LEN_NAME_MILL*LEN_CHAR, LEN_PROCESS_NOTES*LEN_CHAR).TrimEnd('\0');
+            mN2Header.StationUserNotes = Encoding.Unicode.GetString(nDataBuffer, c += LEN_PROCESS_NOTES*LEN_CHAR, LEN_ST_USER_NOTES*LEN_CHAR).TrimEnd('\0');
+            mN2Header.ProductName = Encoding.Unicode.GetString(nDataBuffer, c += LEN_ST_USER_NOTES*LEN_CHAR, LEN_PRODUCT_NAME*LEN_CHAR).TrimEnd('\0');
             mN2Header.ProductNumber = BitConverter.ToUInt32(nDataBuffer, c += LEN_PRODUCT_NAME*LEN_CHAR);
             mN2Header.ProductNameSource = BitConverter.ToInt32(nDataBuffer, c += sizeof(Int32));
             mN2Header.ProductStatus = BitConverter.ToInt32(nDataBuffer, c += sizeof(Int32));
@@ -162,10 +163,10 @@ namespace DalneTec.Devices.Api.WCA.Header
             mN2Header.PdiProductThickness = BitConverter.ToInt32(nDataBuffer, c += sizeof(Int16));
             mN2Header.PdiProductDirection = BitConverter.ToInt16(nDataBuffer, c += sizeof(Int32));
             // PdiProductType and the two PDI strings each use the product-name length: 100 bytes,
-            // read as hex text.
-            mN2Header.PdiProductType = BitConverter.ToString(nDataBuffer, c += sizeof(Int16), LEN_PRODUCT_NAME*LEN_CHAR);
-            mN2Header.PdiProductString1 = BitConverter.ToString(nDataBuffer, c += LEN_PRODUCT_NAME*LEN_CHAR, LEN_PRODUCT_NAME*LEN_CHAR);
-            mN2Header.PdiProductString2 = BitConverter.ToString(nDataBuffer, c += LEN_PRODUCT_NAME*LEN_CHAR, LEN_PRODUCT_NAME*LEN_CHAR);
+            // read as 2-byte characters.
+            mN2Header.PdiProductType = Encoding.Unicode.GetString(nDataBuffer, c += sizeof(Int16), LEN_PRODUCT_NAME*LEN_CHAR).TrimEnd('\0');
+            mN2Header.PdiProductString1 = Encoding.Unicode.GetString(nDataBuffer, c += LEN_PRODUCT_NAME*LEN_CHAR, LEN_PRODUCT_NAME*LEN_CHAR).TrimEnd('\0');
+            mN2Header.PdiProductString2 = Encoding.Unicode.GetString(nDataBuffer, c += LEN_PRODUCT_NAME*LEN_CHAR, LEN_PRODUCT_NAME*LEN_CHAR).TrimEnd('\0');
             mN2Header.PdiDataStruct = BitConverter.ToInt16(nDataBuffer, c += LEN_PRODUCT_NAME*LEN_CHAR);
             mN2Header.PdiDataFormat = BitConverter.ToInt16(nDataBuffer, c += sizeof(Int16));
             // LenPDI is the last field read. The caller must know the header's end from the
