@@ -10,7 +10,7 @@ namespace DalneTec.Devices.Api.WCA.Header
     /// or resize shifts every later offset. ByValArray sizes are fixed element counts, so PDI
     /// always holds 500 Int16 values (1,000 bytes) whatever LenPDI says.
     /// </summary>
-    [StructLayout(LayoutKind.Sequential,CharSet = CharSet.Ansi, Pack = 2)]
+    [StructLayout(LayoutKind.Sequential,CharSet = CharSet.Unicode, Pack = 2)]
     public struct N2HeaderStruct
     {
         /// <summary>
@@ -23,17 +23,17 @@ namespace DalneTec.Devices.Api.WCA.Header
         public int ProductType;			/* Product cooling channel (water, air or down-coiler)
                                                     or PDI type (cut length or round bar) */
         public int PassNumber;			/* The number of the pass (1–16) this header is sent for */
-        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 30)]
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 50)]
         public string ProcessName;		/* Name of the mill pass */
         public float Emissivity;			/* The emissivity of the product */
-        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 30)]
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 50)]
         public string NameMill;			/* User-selectable pass name combined from Process Name
                                                      and Station User Notes */
-        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 20)]
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 100)]
         public string ProcessNotes;		/* Arbitrary comments or instructions for the users */
-        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 50)]
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 100)]
         public string StationUserNotes;	/* Arbitrary comments or instructions for the users */
-        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 30)]
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 50)]
         public string ProductName;		/* The product's name */
         public uint ProductNumber;			/* The product's identifying number */
         public int ProductNameSource;		/* From which Pr-Ty engines the product information
@@ -103,11 +103,11 @@ namespace DalneTec.Devices.Api.WCA.Header
         public short PdiProductMinDisplayTemp;/* Product minimum display temperature in dC (+1 000) */
         public int PdiProductThickness;	/* Product thickness in mm */
         public short PdiProductDirection; /* Product direction: 0=Head to tail; 1=Tail to head; 3=Stand */
-        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 16)]
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 50)]
         public string PdiProductType;		/* Product type (metal type customer specific string) */
-        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 32)]
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 50)]
         public string PdiProductString1;	/* Product string */
-        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 32)]
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 50)]
         public string PdiProductString2;	/* Product string */
         public short PdiDataStruct;		/* PDI data structure: 1=Cut length; 2=Round bar */
         /// <summary>
