@@ -78,9 +78,9 @@ namespace DalneTec.Devices.Api.WCA.Line
             mN2Data.dataAvailableBitMap = BitConverter.ToInt32(nDataBuffer, c += sizeof(Int32));
             mN2Data.errCodePosBitMap = BitConverter.ToInt32(nDataBuffer, c += sizeof(Int32));
             mN2Data.millStationNumber = BitConverter.ToInt32(nDataBuffer, c += sizeof(Int32));
-            // BitConverter.ToString returns hyphen-separated hex pairs, not decoded text. The 100
-            // bytes (50 characters of 2 bytes each) give a 299-character string.
-            mN2Data.productName = BitConverter.ToString(nDataBuffer, c += sizeof(Int32), LEN_PRODUCT_NAME*LEN_CHAR);
+            // The 100 bytes (50 characters of 2 bytes each) are decoded as UTF-16 text, with
+            // trailing null padding removed.
+            mN2Data.productName = System.Text.Encoding.Unicode.GetString(nDataBuffer, c += sizeof(Int32), LEN_PRODUCT_NAME*LEN_CHAR).TrimEnd('\0');
             mN2Data.productNumber = BitConverter.ToUInt32(nDataBuffer, c += LEN_PRODUCT_NAME*LEN_CHAR);
             mN2Data.productNameSource = BitConverter.ToInt32(nDataBuffer, c += sizeof(Int32));
             mN2Data.productStatus = BitConverter.ToInt32(nDataBuffer, c += sizeof(Int32));
