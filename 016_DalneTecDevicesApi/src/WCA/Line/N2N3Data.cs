@@ -69,7 +69,7 @@ namespace DalneTec.Devices.Api.WCA.Line
                                                                     "local-to-zone" data and demarcation flag.*/
     }
 
-    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Ansi, Pack = 2)]
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode, Pack = 2)]
     public struct N2DataStruct
     {
         //Data (Pyro/CVC) fields
@@ -78,7 +78,7 @@ namespace DalneTec.Devices.Api.WCA.Line
         public int dataAvailableBitMap;    /* indicates what is available in this and other structures */
         public int errCodePosBitMap;       /* bit position of non-zero error codes: bits 0 to 15 in first word, 15 to 25 in words 9&10 */
         public int millStationNumber;      /* The number of the mill pass */
-        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 30)]
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 50)]
         public string productName;             /* The product's name */
         public uint productNumber;             /* The Product Number */
         public int productNameSource;               /* From which Pr-Ty engines the mill pass information is taken */
