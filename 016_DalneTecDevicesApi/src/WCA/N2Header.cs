@@ -1,4 +1,5 @@
 using System;
+using System.Text;
 
 namespace DalneTec.Devices.Api.WCA
 {
@@ -132,14 +133,14 @@ namespace DalneTec.Devices.Api.WCA
             mN2Header.PassNumber = BitConverter.ToInt32(nDataBuffer, c += 4);
             // Each wide character is LEN_CHAR (2) bytes, so this field spans 100 bytes, from
             // offset+20 to offset+119.
-            mN2Header.ProcessName = BitConverter.ToString(nDataBuffer, c += 4, 50 * LEN_CHAR); // 50 Widechar
+            mN2Header.ProcessName = Encoding.Unicode.GetString(nDataBuffer, c += 4, 50 * LEN_CHAR).TrimEnd('\0'); // 50 Widechar
             // The step here is the 100-byte width of ProcessName, not 4, so Emissivity lands at
             // offset+120.
             mN2Header.Emissivity = BitConverter.ToSingle(nDataBuffer, c += 50 * LEN_CHAR);;
-            mN2Header.NameMill = BitConverter.ToString(nDataBuffer, c += 4, 50 * LEN_CHAR);// 50 Widechar
-            mN2Header.ProcessNotes = BitConverter.ToString(nDataBuffer, c += 50 * LEN_CHAR, 100 * LEN_CHAR);// 100 Widechar
-            mN2Header.StationUserNotes = BitConverter.ToString(nDataBuffer, c += 100 * LEN_CHAR, 100 * LEN_CHAR);// 100 Widechar
-            mN2Header.ProductName = BitConverter.ToString(nDataBuffer, c += 100 * LEN_CHAR, 50 * LEN_CHAR); // 50 WideChar
+            mN2Header.NameMill = Encoding.Unicode.GetString(nDataBuffer, c += 4, 50 * LEN_CHAR).TrimEnd('\0');// 50 Widechar
+            mN2Header.ProcessNotes = Encoding.Unicode.GetString(nDataBuffer, c += 50 * LEN_CHAR, 100 * LEN_CHAR).TrimEnd('\0');// 100 Widechar
+            mN2Header.StationUserNotes = Encoding.Unicode.GetString(nDataBuffer, c += 100 * LEN_CHAR, 100 * LEN_CHAR).TrimEnd('\0');// 100 Widechar
+            mN2Header.ProductName = Encoding.Unicode.GetString(nDataBuffer, c += 100 * LEN_CHAR, 50 * LEN_CHAR).TrimEnd('\0'); // 50 WideChar
             // After ProductName, which starts at offset+624 and is 100 bytes long, ProductNumber
             // sits at offset+724.
             mN2Header.ProductNumber = BitConverter.ToUInt32(nDataBuffer, c += 50 * LEN_CHAR);
@@ -197,9 +198,9 @@ namespace DalneTec.Devices.Api.WCA
             mN2Header.PdiProductDirection = BitConverter.ToInt16(nDataBuffer, c += 4);
             // The three Pdi strings are 100 bytes each, measured in bytes rather than in LEN_CHAR
             // units. They sit at offset+862, +962 and +1062.
-            mN2Header.PdiProductType = BitConverter.ToString(nDataBuffer, c += LEN_CHAR, 100);
-            mN2Header.PdiProductString1 = BitConverter.ToString(nDataBuffer, c += 100, 100);
-            mN2Header.PdiProductString2 = BitConverter.ToString(nDataBuffer, c += 100, 100);
+            mN2Header.PdiProductType = Encoding.Unicode.GetString(nDataBuffer, c += LEN_CHAR, 100).TrimEnd('\0');
+            mN2Header.PdiProductString1 = Encoding.Unicode.GetString(nDataBuffer, c += 100, 100).TrimEnd('\0');
+            mN2Header.PdiProductString2 = Encoding.Unicode.GetString(nDataBuffer, c += 100, 100).TrimEnd('\0');
             mN2Header.PdiDataStruct = BitConverter.ToInt16(nDataBuffer, c += 100);
             mN2Header.PdiDataFormat = BitConverter.ToInt16(nDataBuffer, c += LEN_CHAR);;
             // LenPDI is the last field read, at offset+1166. The header therefore ends at
