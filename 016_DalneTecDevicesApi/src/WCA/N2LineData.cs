@@ -96,9 +96,9 @@ namespace DalneTec.Devices.Api.WCA
             mN2Data.dataAvailableBitMap = BitConverter.ToInt32(nDataBuffer, baseOffset += 4);// dataAvailableBitMap
             mN2Data.errCodePosBitMap = BitConverter.ToInt32(nDataBuffer, baseOffset += 4);// errCodePosBitMap;
             mN2Data.millStationNumber = BitConverter.ToInt32(nDataBuffer, baseOffset += 4);// millStationNumber;
-            // The name field takes LEN_CHAR * LEN_PRODUCT_NAME = 100 bytes. BitConverter.ToString
-            // turns them into hyphen-separated hex pairs, not readable text.
-            mN2Data.productName = BitConverter.ToString(nDataBuffer, baseOffset += 4, (LEN_CHAR * LEN_PRODUCT_NAME));// productName;
+            // The name field takes LEN_CHAR * LEN_PRODUCT_NAME = 100 bytes of two-byte characters,
+            // decoded as UTF-16 text with trailing null padding removed.
+            mN2Data.productName = System.Text.Encoding.Unicode.GetString(nDataBuffer, baseOffset += 4, (LEN_CHAR * LEN_PRODUCT_NAME)).TrimEnd('\0');// productName;
             mN2Data.productNumber = BitConverter.ToUInt32(nDataBuffer, baseOffset += (LEN_CHAR * LEN_PRODUCT_NAME));// productNumber;
             mN2Data.productNameSource = BitConverter.ToInt32(nDataBuffer, baseOffset += 4);// productNameSource;
             mN2Data.productStatus = BitConverter.ToInt32(nDataBuffer, baseOffset += 4);// productStatus;
