@@ -1,4 +1,5 @@
 using System;
+using System.Text;
 
 namespace DalneTec.Devices.Api.WCA
 {
@@ -101,7 +102,7 @@ namespace DalneTec.Devices.Api.WCA
             mN2Trailer.n2TrailerStruct = BitConverter.ToInt32(nDataBuffer, baseOffset);// n2TrailerStruct;
             mN2Trailer.ErrorCode = BitConverter.ToInt32(nDataBuffer, baseOffset += 4); // ErrorCode;                        
             mN2Trailer.MillStationNumber = BitConverter.ToInt32(nDataBuffer, baseOffset += 4); // MillStationNumber;
-            mN2Trailer.ProductName = BitConverter.ToString(nDataBuffer, baseOffset += 4, (LEN_CHAR * LEN_PRODUCT_NAME)); // ProductName;
+            mN2Trailer.ProductName = Encoding.Unicode.GetString(nDataBuffer, baseOffset += 4, (LEN_CHAR * LEN_PRODUCT_NAME)).TrimEnd('\0'); // ProductName;
             mN2Trailer.ProductNumber = BitConverter.ToUInt32(nDataBuffer, baseOffset += (LEN_CHAR * LEN_PRODUCT_NAME)); // ProductNumber;
             mN2Trailer.EmissCorrVal = BitConverter.ToInt32(nDataBuffer, baseOffset += 4); // EmissCorrVal;
             mN2Trailer.ProductStatus = BitConverter.ToInt32(nDataBuffer, baseOffset += 4); // ProductStatus;
@@ -112,12 +113,11 @@ namespace DalneTec.Devices.Api.WCA
             mN2Trailer.TimeSampled = Convert.ToUInt64(BitConverter.ToUInt32(nDataBuffer, baseOffset += 4)); // TimeSampled;
             mN2Trailer.LinesSent = BitConverter.ToInt32(nDataBuffer, baseOffset += 4); // LinesSent;
             mN2Trailer.StorageOn = BitConverter.ToInt32(nDataBuffer, baseOffset += 4); // StorageOn;
-            // NoOfTrigValues is read at a 4-byte step but NoOfNotTriggered only 2 bytes after it,
-            // so the two overlap by 2 bytes. AlarmInData then starts 6 bytes after
-            // NoOfNotTriggered.
+            // NoOfNotTriggered follows the 4-byte NoOfTrigValues. AlarmInData then starts 4 bytes
+            // after NoOfNotTriggered (2 bytes value, 2 bytes spare).
             mN2Trailer.NoOfTrigValues = BitConverter.ToUInt32(nDataBuffer, baseOffset += 4); // NoOfTrigValues;
-            mN2Trailer.NoOfNotTriggered = BitConverter.ToUInt16(nDataBuffer, baseOffset += 2); // NoOfNotTriggered;
-            mN2Trailer.AlarmInData = BitConverter.ToUInt32(nDataBuffer, baseOffset += (2 + 4)); // AlarmInData;
+            mN2Trailer.NoOfNotTriggered = BitConverter.ToUInt16(nDataBuffer, baseOffset += 4); // NoOfNotTriggered;
+            mN2Trailer.AlarmInData = BitConverter.ToUInt32(nDataBuffer, baseOffset += (2 + 2)); // AlarmInData;
             Buffer.BlockCopy(nDataBuffer, baseOffset += 4, mN2Trailer.LocalZoneProfStart, 0, NUM_LOCAL_ZONES * 4);
             Buffer.BlockCopy(nDataBuffer, baseOffset += (NUM_LOCAL_ZONES * 4), mN2Trailer.LocalZoneProfEnd, 0, NUM_LOCAL_ZONES * 4);
             Buffer.BlockCopy(nDataBuffer, baseOffset += (NUM_LOCAL_ZONES * 4), mN2Trailer.LocalZoneProfRef, 0, NUM_LOCAL_ZONES * 4);
@@ -154,9 +154,9 @@ namespace DalneTec.Devices.Api.WCA
             mN2Trailer.m_HSNumTotalSize = BitConverter.ToDouble(nDataBuffer, baseOffset += 8); // m_HSNumTotalSize;
             mN2Trailer.m_HSNumBadSize = BitConverter.ToDouble(nDataBuffer, baseOffset += 8); // m_HSNumBadSize;
             mN2Trailer.m_HSPrcntBadSize = BitConverter.ToDouble(nDataBuffer, baseOffset += 8); // m_HSPrcntBadSize;
-            // The last hot-spot double is read at a step of 8, but m_HSNumHotSpots sits 4 bytes
+            // The last hot-spot double is read at a step of 8, and m_HSNumHotSpots sits 8 bytes
             // after it.
-            mN2Trailer.m_HSNumHotSpots = BitConverter.ToUInt32(nDataBuffer, baseOffset += 4); // m_HSNumHotSpots;
+            mN2Trailer.m_HSNumHotSpots = BitConverter.ToUInt32(nDataBuffer, baseOffset += 8); // m_HSNumHotSpots;
             mN2Trailer.AvgTempInProd = BitConverter.ToSingle(nDataBuffer, baseOffset += 4); // AvgTempInProd;
             mN2Trailer.AvgTempInProdCt = BitConverter.ToUInt32(nDataBuffer, baseOffset += 4); // AvgTempInProdCt;
 
