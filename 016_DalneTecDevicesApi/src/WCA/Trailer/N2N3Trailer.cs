@@ -10,7 +10,7 @@ namespace DalneTec.Devices.Api.WCA.Trailer
     /// layout. Every ByValArray has a fixed element count: each Local Zone and lateral array holds
     /// exactly eight entries, one per zone.
     /// </summary>
-    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Ansi, Pack = 2)]
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode, Pack = 2)]
     public struct N2TrailerStruct
     {
         //Data (Pyro/CVC) fields
@@ -19,7 +19,7 @@ namespace DalneTec.Devices.Api.WCA.Trailer
 
         //Mill Pass fields
         public int MillStationNumber;      /* The number of the mill pass */
-        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 30)]
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 50)]
         public string ProductName;             /* The product's name */
         public uint ProductNumber;           /* The Product Number */
         public int EmissCorrVal;            /* The emissivity value of the material being monitored */
