@@ -1,4 +1,5 @@
 using System;
+using System.Text;
 
 namespace DalneTec.Devices.Api.WCA.Trailer
 {
@@ -84,9 +85,8 @@ namespace DalneTec.Devices.Api.WCA.Trailer
             mN2Trailer.n2TrailerStruct = BitConverter.ToInt32(nDataBuffer, i);
             mN2Trailer.ErrorCode = BitConverter.ToInt32(nDataBuffer, i += 4);
             mN2Trailer.MillStationNumber = BitConverter.ToInt32(nDataBuffer, i += 4);
-            // BitConverter.ToString gives hyphen-separated hex of the 100 name bytes, not decoded
-            // text.
-            mN2Trailer.ProductName = BitConverter.ToString(nDataBuffer, i += 4, LEN_PRODUCT_NAME * LEN_CHAR);
+            // The 100 name bytes are decoded as UTF-16 text, with trailing null padding removed.
+            mN2Trailer.ProductName = Encoding.Unicode.GetString(nDataBuffer, i += 4, LEN_PRODUCT_NAME * LEN_CHAR).TrimEnd('\0');
             mN2Trailer.ProductNumber = BitConverter.ToUInt32(nDataBuffer, i += ((LEN_PRODUCT_NAME * LEN_CHAR)));
             mN2Trailer.EmissCorrVal = BitConverter.ToInt32(nDataBuffer, i += 4);
             mN2Trailer.ProductStatus = BitConverter.ToInt32(nDataBuffer, i += 4);
@@ -96,11 +96,10 @@ namespace DalneTec.Devices.Api.WCA.Trailer
             mN2Trailer.LinesSent = BitConverter.ToInt32(nDataBuffer, i += 4);
             mN2Trailer.StorageOn = BitConverter.ToInt32(nDataBuffer, i += 4);
             mN2Trailer.NoOfTrigValues = BitConverter.ToUInt32(nDataBuffer, i += 4);
-            // Only 2 bytes are skipped after the 4-byte NoOfTrigValues, so this value overlaps its
-            // upper half.
-            mN2Trailer.NoOfNotTriggered = BitConverter.ToUInt16(nDataBuffer, i += 2);
-            // Skips the 2-byte NoOfNotTriggered plus 4 more bytes before AlarmInData.
-            mN2Trailer.AlarmInData = BitConverter.ToUInt32(nDataBuffer, i += 2 + 4);
+            // NoOfNotTriggered follows the 4-byte NoOfTrigValues.
+            mN2Trailer.NoOfNotTriggered = BitConverter.ToUInt16(nDataBuffer, i += 4);
+            // Skips the 2-byte NoOfNotTriggered plus 2 padding bytes before AlarmInData.
+            mN2Trailer.AlarmInData = BitConverter.ToUInt32(nDataBuffer, i += 2 + 2);
             Buffer.BlockCopy(nDataBuffer, i += 4, mN2Trailer.LocalZoneProfStart, 0, (NUM_LOCAL_ZONES * sizeof(Int32)));
             Buffer.BlockCopy(nDataBuffer, i += (NUM_LOCAL_ZONES * sizeof(Int32)), mN2Trailer.LocalZoneProfEnd, 0, NUM_LOCAL_ZONES * sizeof(Int32));
             Buffer.BlockCopy(nDataBuffer, i += (NUM_LOCAL_ZONES * sizeof(Int32)), mN2Trailer.LocalZoneProfRef, 0, NUM_LOCAL_ZONES * sizeof(Int32));
@@ -129,9 +128,8 @@ namespace DalneTec.Devices.Api.WCA.Trailer
             mN2Trailer.m_HSNumTotalSize = BitConverter.ToDouble(nDataBuffer, i += 8);
             mN2Trailer.m_HSNumBadSize = BitConverter.ToDouble(nDataBuffer, i += 8);
             mN2Trailer.m_HSPrcntBadSize = BitConverter.ToDouble(nDataBuffer, i += 8);
-            // Advances only 4 after the last 8-byte double, so this read starts inside that
-            // double.
-            mN2Trailer.m_HSNumHotSpots = BitConverter.ToUInt32(nDataBuffer, i += 4);
+            // Advances 8 past the last 8-byte double.
+            mN2Trailer.m_HSNumHotSpots = BitConverter.ToUInt32(nDataBuffer, i += 8);
             mN2Trailer.AvgTempInProd = BitConverter.ToSingle(nDataBuffer, i += 4);
             mN2Trailer.AvgTempInProdCt = BitConverter.ToUInt32(nDataBuffer, i += 4);
 
