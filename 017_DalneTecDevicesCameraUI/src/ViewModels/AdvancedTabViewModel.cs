@@ -241,7 +241,7 @@ namespace DalneTec.Devices.Camera.UI.ViewModels
         {
             // Blank or whitespace-only commands are not sent. The password is passed as entered,
             // including null.
-            if (!string.IsNullOrWhiteSpace(_tunnelCommandText))
+            if (_device != null && !string.IsNullOrWhiteSpace(_tunnelCommandText))
                 TunnelResponseText = _device.Tunnel(_tunnelPasswordText, _tunnelCommandText);
         }
 
