@@ -87,13 +87,16 @@ namespace DalneTec.Devices.Camera.UI.ViewModels
                     {
                         FrameAlarmParameter = _frameAlarmConfig.Parameter;
                         // Each threshold setter checks against the current values of the others,
-                        // so a loaded value that does not fit the old ordering is dropped. For
-                        // example, old thresholds 100/90/10/0 and a loaded high alarm of 50 fail
-                        // the check against the high warning of 90, so 50 is not taken.
-                        HighAlarmThreshold = _frameAlarmConfig.HighAlarmThreshold;
-                        HighWarningThreshold = _frameAlarmConfig.HighWarningThreshold;
-                        LowWarningThreshold = _frameAlarmConfig.LowWarningThreshold;
-                        LowAlarmThreshold = _frameAlarmConfig.LowAlarmThreshold;
+                        // so loaded values are written to the fields directly and then raised,
+                        // keeping the whole loaded set regardless of the old ordering.
+                        _highAlarmThreshold = _frameAlarmConfig.HighAlarmThreshold;
+                        _highWarningThreshold = _frameAlarmConfig.HighWarningThreshold;
+                        _lowWarningThreshold = _frameAlarmConfig.LowWarningThreshold;
+                        _lowAlarmThreshold = _frameAlarmConfig.LowAlarmThreshold;
+                        RaisePropertyChanged(nameof(HighAlarmThreshold));
+                        RaisePropertyChanged(nameof(HighWarningThreshold));
+                        RaisePropertyChanged(nameof(LowWarningThreshold));
+                        RaisePropertyChanged(nameof(LowAlarmThreshold));
                     }
                 }
             }
@@ -185,10 +188,14 @@ namespace DalneTec.Devices.Camera.UI.ViewModels
                     if (_ambientAlarmConfig != null)
                     {
                         AmbientAlarmParameter = _ambientAlarmConfig.Parameter;
-                        AmbientHighAlarmThreshold = _ambientAlarmConfig.HighAlarmThreshold;
-                        AmbientHighWarningThreshold = _ambientAlarmConfig.HighWarningThreshold;
-                        AmbientLowWarningThreshold = _ambientAlarmConfig.LowWarningThreshold;
-                        AmbientLowAlarmThreshold = _ambientAlarmConfig.LowAlarmThreshold;
+                        _ambienthighAlarmThreshold = _ambientAlarmConfig.HighAlarmThreshold;
+                        _ambienthighWarningThreshold = _ambientAlarmConfig.HighWarningThreshold;
+                        _ambientlowWarningThreshold = _ambientAlarmConfig.LowWarningThreshold;
+                        _ambientlowAlarmThreshold = _ambientAlarmConfig.LowAlarmThreshold;
+                        RaisePropertyChanged(nameof(AmbientHighAlarmThreshold));
+                        RaisePropertyChanged(nameof(AmbientHighWarningThreshold));
+                        RaisePropertyChanged(nameof(AmbientLowWarningThreshold));
+                        RaisePropertyChanged(nameof(AmbientLowAlarmThreshold));
                     }
                 }
             }
@@ -278,11 +285,12 @@ namespace DalneTec.Devices.Camera.UI.ViewModels
                     _rocAlarmConfig = RocAlarmConfiguration.GetAlarmConfigurationFromString(_rocAlarmConfigurationInfo);
                     if (_rocAlarmConfig != null)
                     {
-                        // Rising is loaded first and must exceed the current falling threshold,
-                        // then falling must be below the new rising one. A pair that crosses the
-                        // current values can lose one side.
-                        RocRisingAlarmThreshold = _rocAlarmConfig.RisingAlarmThreshold;
-                        RocFallingAlarmThreshold = _rocAlarmConfig.FallingAlarmThreshold;
+                        // The loaded pair is written to the fields directly and then raised, so
+                        // a pair that crosses the current values keeps both sides.
+                        _rocRisingAlarmThreshold = _rocAlarmConfig.RisingAlarmThreshold;
+                        _rocFallingAlarmThreshold = _rocAlarmConfig.FallingAlarmThreshold;
+                        RaisePropertyChanged(nameof(RocRisingAlarmThreshold));
+                        RaisePropertyChanged(nameof(RocFallingAlarmThreshold));
                     }
                 }
             }
