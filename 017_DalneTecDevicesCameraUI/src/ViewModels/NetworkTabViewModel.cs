@@ -119,8 +119,8 @@ namespace DalneTec.Devices.Camera.UI.ViewModels
 
         /// <summary>
         /// IsSaving is set for the length of the save so the view can show progress. The finally
-        /// block clears it even when the write or the read-back throws, and the exception then
-        /// reaches the async void method.
+        /// block clears it even when the write or the read-back throws, and the exception is then
+        /// caught and logged in the async void method.
         /// </summary>
         private async void OnSave()
         {
@@ -136,6 +136,10 @@ namespace DalneTec.Devices.Camera.UI.ViewModels
                     // Read back the settings
                     ReadDeviceSettings();
                 });
+            }
+            catch (Exception ex)
+            {
+                ErrorLogService.Error(GetType(), "Unable write device settings", ex, "OnSave");
             }
             finally
             {
