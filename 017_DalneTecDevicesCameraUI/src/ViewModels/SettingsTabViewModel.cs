@@ -492,7 +492,13 @@ namespace DalneTec.Devices.Camera.UI.ViewModels
         /// </summary>
         private async void OnSave()
         {
+            if (_device == null)
+            {
+                return;
+            }
             IsSaving = true;
+            try
+            {
             await Task.Run(() =>
             {                
                 // Captured before writing because the write can make the camera drop its
@@ -555,7 +561,15 @@ namespace DalneTec.Devices.Camera.UI.ViewModels
                 // reconnect in time.
                 ReadDeviceSettings();
             });
-            IsSaving = false;
+            }
+            catch (Exception ex)
+            {
+                ShowMessage(ex.Message);
+            }
+            finally
+            {
+                IsSaving = false;
+            }
         }
     }
 }
