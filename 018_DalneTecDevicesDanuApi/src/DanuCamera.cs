@@ -732,7 +732,7 @@ namespace DalneTec.Devices.Danu.Api
             else
             {
                 if (!_isStreaming && SendCommand("RTT", out var response))      //Return Target Temperatures
-                    return Math.Round(Convert.ToDouble(response, CultureInfo.InvariantCulture), 2);
+                    return Math.Round(Convert.ToDouble(response.Split(',')[0], CultureInfo.InvariantCulture), 2);
             }
             return Math.Round(_thermocoupleTemperatureC, 2);
         }
