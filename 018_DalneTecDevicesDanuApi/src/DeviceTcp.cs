@@ -375,10 +375,10 @@ namespace DalneTec.Devices.Danu.Api
                     int bytes = 0;
                     while (bytes < headerLength)
                     {
-                        // A Read that returns 0 while bytes is still 0 means the stream closed, so
-                        // the frame is abandoned.
-                        bytes = bytes + stream.Read(_bandRxBuffer, bytes, headerLength - bytes);
-                        if (bytes == 0)
+                        // A Read that returns 0 means the stream closed, so the frame is abandoned.
+                        int headerRead = stream.Read(_bandRxBuffer, bytes, headerLength - bytes);
+                        bytes = bytes + headerRead;
+                        if (headerRead == 0)
                             return false;
 
                         // Byte 4 holds the status character, for example "GDI,0" means the command
@@ -414,8 +414,9 @@ namespace DalneTec.Devices.Danu.Api
                     bytes = 0;
                     while (bytes < toRead)
                     {
-                        bytes = bytes + stream.Read(_bandRxBuffer, bytes, toRead - bytes);
-                        if (bytes == 0)
+                        int bandRead = stream.Read(_bandRxBuffer, bytes, toRead - bytes);
+                        bytes = bytes + bandRead;
+                        if (bandRead == 0)
                             return false;
                     }
 
@@ -436,11 +437,12 @@ namespace DalneTec.Devices.Danu.Api
                         int count = 0, emptyReads = 0;
                         while (count < dataLength)
                         {
-                            // Stopping only when count is still 0 means emptyReads cannot cut off
-                            // a band that is partly read. A stall partway through ends through the
-                            // 500 ms read timeout instead.
-                            count = count + stream.Read(_bandRxBuffer, count, dataLength - count);
-                            if (count == 0) // No data ready
+                            // Every zero-byte read counts toward emptyReads, so a band that stops
+                            // partway through also ends. A stall without bytes ends through the
+                            // 500 ms read timeout.
+                            int lineRead = stream.Read(_bandRxBuffer, count, dataLength - count);
+                            count = count + lineRead;
+                            if (lineRead == 0) // No data ready
                             {
                                 emptyReads++;
                                 if (emptyReads > 50)
