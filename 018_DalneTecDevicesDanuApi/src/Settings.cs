@@ -77,7 +77,7 @@ namespace DalneTec.Devices.Danu.Api
         public static Settings FromXml(XElement xSettings, Settings defaults)
         {
             // Check XML version
-            if ((int)xSettings.Element("Version") != SettingsVersion)
+            if ((int?)xSettings.Element("Version") != SettingsVersion)
                 return defaults;
 
             // Background temperature mode
