@@ -155,7 +155,7 @@ namespace DalneTec.Devices.Eber.Api
 
         /// <summary>
         /// Pixels below 30 counts are only scaled, without the per-pixel FacLUT factor. The result
-        /// is cast to ushort without clamping.
+        /// is clamped to 0..65535 before the cast to ushort.
         /// </summary>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         protected ushort AdjustBrightness(ushort cameraPixel, int pixelIndex)
@@ -163,9 +163,9 @@ namespace DalneTec.Devices.Eber.Api
             if (cameraPixel > _maxFrameSignal)
                 _maxFrameSignal = cameraPixel;
             if (cameraPixel < 30)
-                return (ushort)(cameraPixel * _scalingFactor);
+                return (ushort)Math.Min(cameraPixel * _scalingFactor, ushort.MaxValue);
             else
-                return (ushort)(cameraPixel * _scalingFactor * _facLUT[pixelIndex]);
+                return (ushort)Math.Min(cameraPixel * _scalingFactor * _facLUT[pixelIndex], ushort.MaxValue);
         }
 
         public override int GetThermocoupleStatusDALTATO() => (int)GetThermocoupleStatus();
@@ -430,7 +430,7 @@ namespace DalneTec.Devices.Eber.Api
         /// <returns></returns>
         private bool ValidateCalDateFromInstrument(DateTime calDate)
         {
-            if (_cameraType != Cameras.AlsaVio && _cameraType != Cameras.Eber_klsvn)
+            if (_settings.CameraType != Cameras.AlsaVio && _settings.CameraType != Cameras.Eber_klsvn)
             {
                 return true;
             }
@@ -789,7 +789,7 @@ namespace DalneTec.Devices.Eber.Api
             var isRabFault = isEmergencyBit & !isDeployedBit;
             var isEmergencyS = isEmergencyBit & isDeployedBit;
             var isDeployedS = isDeployedBit & !isEmergencyBit;
-            return (isRabFault, isEmergencyS, isDeployedS);
+            return (isDeployedS, isEmergencyS, isRabFault);
         }
 
         private void InitTemperatureCorrection()
@@ -1027,7 +1027,7 @@ namespace DalneTec.Devices.Eber.Api
                     var step = 0;
                     var retry = 0;
 
-                    while (offset <= fileSize)
+                    while (offset < fileSize)
                     {
                         _camera.Parameters[PLCamera.FileAccessOffset].SetValue(offset);
 
