@@ -91,9 +91,11 @@ namespace DalneTec.Devices.Eber.Api
             {
                 try
                 {
-                    // Starting an enumeration throws once the camera info is no longer usable,
-                    // which removes the cached entry below.
-                    _ = info.GetEnumerator();  //check if the device is still available
+                    // A camera that does not answer a ping counts as no longer usable, which
+                    // removes the cached entry below.
+                    using Ping ping = new();
+                    if (ping.Send(ipAddress).Status != IPStatus.Success)  //check if the device is still available
+                        throw new PingException("Device did not respond");
                     return info;
                 }
                 catch
@@ -103,9 +105,10 @@ namespace DalneTec.Devices.Eber.Api
             }
             // Announcing the address can reach a camera outside the local subnet that plain
             // enumeration misses.
+            ICameraInfo newInfo = null;
             try //not discovered, but maybe on a different subnet, sending an announcement can find this
             {
-                ICameraInfo newInfo = IpConfigurator.AnnounceRemoteDevice(ipAddress);
+                newInfo = IpConfigurator.AnnounceRemoteDevice(ipAddress);
                 if (newInfo != null)
                     return newInfo;
 
@@ -118,9 +121,10 @@ namespace DalneTec.Devices.Eber.Api
             { }
             finally
             {
-                // The announcement is always withdrawn, including after a successful lookup or an
-                // exception.
-                IpConfigurator.RenounceRemoteDevice(ipAddress);
+                // The announcement is withdrawn unless it found the camera, so an announced camera
+                // stays reachable for the caller.
+                if (newInfo == null)
+                    IpConfigurator.RenounceRemoteDevice(ipAddress);
             }
             // Null means the camera could not be found by cache, announcement or rediscovery.
             return null;
