@@ -190,8 +190,7 @@ internal class Settings
     /// <param name="macAddress">MAC address of the camera the cal belongs to (and is stored with)</param>
     public void SaveCalibration(string userLabel, byte[] calData, string settingsPath, string macAddress)
     {
-        // The label is stored even if the write below fails.
-        _nir2kHash = userLabel;
+        // The label is stored only once the write below succeeds.
         string filePath = Path.Combine(settingsPath, $"Eber_{macAddress}.cal");
         try
         {
@@ -202,11 +201,13 @@ internal class Settings
                 // again.
                 Thread.Sleep(100);
             }
-            // Write errors are swallowed, so a failed save leaves no file and raises nothing.
+            // A write error is logged and leaves the label unchanged.
             File.WriteAllBytes(filePath, calData);
+            _nir2kHash = userLabel;
         }
-        catch (Exception)
+        catch (Exception ex)
         {
+            DalneTec.Common.ErrorLogService.Error(GetType(), "Error saving calibration", ex, nameof(SaveCalibration));
         }
     }
 
@@ -226,8 +227,16 @@ internal class Settings
         if (!File.Exists(filePath))
             return defaults;
 
-        // A malformed XML file throws here instead of falling back to the defaults.
-        XElement xmlToLoad = XElement.Load(filePath);
+        // A malformed XML file falls back to the defaults.
+        XElement xmlToLoad;
+        try
+        {
+            xmlToLoad = XElement.Load(filePath);
+        }
+        catch (System.Xml.XmlException)
+        {
+            return defaults;
+        }
         return FromXml(xmlToLoad, defaults);
     }
 
@@ -237,9 +246,8 @@ internal class Settings
     /// <returns>Settings loaded from an object, or defaults if they do not exist</returns>
     public static Settings FromXml(XElement xSettings, Settings defaults)
     {
-        // A missing Version element throws when cast, so only a file that has one can fall back to
-        // the defaults.
-        if ((int)xSettings.Element("Version")! != SettingsVersion)
+        // A missing or different Version falls back to the defaults.
+        if ((int?)xSettings.Element("Version") != SettingsVersion)
             return defaults;
 
         // Enum values that fail to parse become the default value of their enum, not the values in
