@@ -514,16 +514,16 @@ namespace DalneTec.Devices.Lmg.Api
             // path signal whichever instance is current.
             _replyWaitEvent = new ManualResetEvent(false);
             _connectionStatus = DeviceLevel1Enumerations.ConnectionStatus.Connecting;
+            _replyWaitEvent.Reset();
             _serialIO.SendCommand(GeneratePacketFromString("TMP", false), ConnectionTestCallback);
 
-            _replyWaitEvent.Reset();
             _replyWaitEvent.WaitOne();
         }
         private void CheckLmgVersion()
         {
+            _replyWaitEvent.Reset();
             _serialIO.SendCommand(GenerateSystemPacketFromString("VER", false), VerCheckCallback);
 
-            _replyWaitEvent.Reset();
             _replyWaitEvent.WaitOne();
         }
         private void VerCheckCallback(byte[] tx, byte[] rx, bool timeout)
@@ -886,7 +886,7 @@ namespace DalneTec.Devices.Lmg.Api
                 Stopwatch sessionTimer = new Stopwatch();
                 Stopwatch intervalTimer = new Stopwatch();
                 intervalTimer.Start();
-                while (_runBgThread)
+                while (_runBgThread && _pollingUpdateThread == Thread.CurrentThread)
                 {
                     UpdateConfigurationTags();
                     int retuningIn = 1000;
