@@ -497,13 +497,23 @@ namespace DalneTec.Devices.System5.UI.ViewModels
 
         /// <summary>
         /// The running flag brackets the device call so the view can show progress. If the call
-        /// throws, the flag stays true and the exception is not caught on this pool thread.
+        /// throws, the error is logged on this pool thread and the flag is cleared.
         /// </summary>
         private void DoFieldCalibration(object state)
         {
             IsFieldCalibrationRunning = true;
-            Device.CalbrationAction((short)System5CalibrationActions.FieldCalibration);
-            IsFieldCalibrationRunning = false;
+            try
+            {
+                Device.CalbrationAction((short)System5CalibrationActions.FieldCalibration);
+            }
+            catch (Exception ex)
+            {
+                ErrorLogService.Error(GetType(), "Unable to run field calibration", ex, nameof(DoFieldCalibration));
+            }
+            finally
+            {
+                IsFieldCalibrationRunning = false;
+            }
         }
 
         /// <summary>
@@ -513,16 +523,26 @@ namespace DalneTec.Devices.System5.UI.ViewModels
         private void ReadMValues(object state)
         {
             IsLabCalibrationRunning = true;
-            Device.CalbrationAction((short)System5CalibrationActions.LabCalibration);
-            String str = Device.GetLabCalibrationTemperatures();
-            // On an empty or whitespace result, the previous list and the unavailable flag are
-            // left unchanged.
-            if (!String.IsNullOrWhiteSpace(str))
+            try
             {
-                CalibrationMValuesCollection = new ObservableCollection<String>(str.Split(',').ToList());
-                IsMValuesUnavailable = false;
+                Device.CalbrationAction((short)System5CalibrationActions.LabCalibration);
+                String str = Device.GetLabCalibrationTemperatures();
+                // On an empty or whitespace result, the previous list and the unavailable flag are
+                // left unchanged.
+                if (!String.IsNullOrWhiteSpace(str))
+                {
+                    CalibrationMValuesCollection = new ObservableCollection<String>(str.Split(',').ToList());
+                    IsMValuesUnavailable = false;
+                }
             }
-            IsLabCalibrationRunning = false;
+            catch (Exception ex)
+            {
+                ErrorLogService.Error(GetType(), "Unable to run lab calibration", ex, nameof(ReadMValues));
+            }
+            finally
+            {
+                IsLabCalibrationRunning = false;
+            }
         }
 
     }
