@@ -316,13 +316,13 @@ namespace DalneTec.Devices.System5.UI.ViewModels
         }
 
         /// <summary>
-        /// The highest id in ordinal string order is taken, its first run of digits is parsed, and
-        /// the result is incremented with a C prefix. For example, C7 gives C8. Because string
-        /// order puts C10 before C9, the ids C9 and C10 yield C10 again, a duplicate.
+        /// The id with the highest number in its first run of digits is taken, that number is
+        /// parsed, and the result is incremented with a C prefix. For example, C7 gives C8, and
+        /// the ids C9 and C10 give C11.
         /// </summary>
         private string GetNextMaterialId(IEnumerable<Material> materials)
         {
-            var lastMat = materials.OrderBy(x => x.Id).LastOrDefault();
+            var lastMat = materials.OrderBy(x => { int n; return int.TryParse(Regex.Match(x.Id, @"\d+").Value, NumberStyles.Integer, NumberFormatInfo.InvariantInfo, out n) ? n : -1; }).LastOrDefault();
 
             int id;
             if (lastMat != null && int.TryParse(Regex.Match(lastMat.Id, @"\d+").Value, NumberStyles.Integer, NumberFormatInfo.InvariantInfo, out id))
@@ -346,10 +346,15 @@ namespace DalneTec.Devices.System5.UI.ViewModels
             foreach (var mat in importSettings.Materials)
             {
                 var newMat = new Material(mat.Id, mat.DisplayName);
-                // An imported material whose name already exists is skipped, yet its entries keep
-                // the imported id. They link to the existing material only if the ids happen to
-                // match.
-                if (!Materials.Any(x => x.DisplayName == mat.DisplayName))
+                // An imported material whose name already exists is not added; its entries are
+                // mapped to the existing material with that name.
+                var existingMat = Materials.FirstOrDefault(x => x.DisplayName == mat.DisplayName);
+                if (existingMat != null)
+                {
+                    if (existingMat.Id != mat.Id)
+                        materialMap[mat.Id] = existingMat;
+                }
+                else
                 {
                     if (Materials.Any(x => x.Id == mat.Id))
                     {
