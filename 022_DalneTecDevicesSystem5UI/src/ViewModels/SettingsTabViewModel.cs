@@ -512,7 +512,7 @@ namespace DalneTec.Devices.System5.UI.ViewModels
             {
                 short mode = 0;
 
-                this.ModeOptions.Clear();
+                this._modeOptions = new Dictionary<short, string>();
 
                 if ((enMode & 1) == 1)
                 {
@@ -576,6 +576,8 @@ namespace DalneTec.Devices.System5.UI.ViewModels
                         }
                     }
                 }
+
+                RaisePropertyChanged("ModeOptions");
             }
         }
 
