@@ -45,14 +45,22 @@ public partial class OnlineService : GrpcOnlineService.GrpcOnlineServiceBase, IV
     {
         private ImageFrame? _currentFrame;
 
+        private TaskCompletionSource<bool> _nextFrame = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+
+        // Completed when the next frame arrives; every waiting stream sees the same signal.
+        public Task NextFrame => Volatile.Read(ref _nextFrame).Task;
+
+        public void SignalFrame()
+        {
+            Interlocked.Exchange(ref _nextFrame, new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously)).TrySetResult(true);
+        }
+
         public VideoProcessingCache(IDisposable receiver, CameraBase cameraBase)
         {
             Receiver = receiver;
             CameraBase = cameraBase;
             Encoder = new TJCompressor();
-            // Released once per incoming frame and awaited by GetFrame between sends. The count
-            // has no upper limit, so releases made while no stream waits are kept and later waits
-            // return at once.
+            // Not signalled per frame; streams wait on NextFrame between sends.
             FrameSynchroniser = new SemaphoreSlim(1);
             BmpData = Array.Empty<byte>();
         }
@@ -161,8 +169,11 @@ public partial class OnlineService : GrpcOnlineService.GrpcOnlineServiceBase, IV
         // Frames from servers not in the cache are dropped.
         if (_cameraCache.TryGetValue(serverName, out var vProcessingCache))
         {
-            vProcessingCache.CurrentFrame = imageFrame;
-            vProcessingCache.FrameSynchroniser.Release();
+            lock (vProcessingCache)
+            {
+                vProcessingCache.CurrentFrame = imageFrame;
+            }
+            vProcessingCache.SignalFrame();
         }
     }
 
@@ -225,6 +236,7 @@ public partial class OnlineService : GrpcOnlineService.GrpcOnlineServiceBase, IV
         {
             if (_cameraCache.TryGetValue(request.Name, out var vProcessingCache) && vProcessingCache.CurrentFrame != null)
             {
+                var nextFrame = vProcessingCache.NextFrame;
                 var replyMessage = BuildFrameResponse(request.Name, vProcessingCache);
 
                 if (replyMessage != null)
@@ -232,7 +244,7 @@ public partial class OnlineService : GrpcOnlineService.GrpcOnlineServiceBase, IV
 
                 // Waits for the next OnVideoUpdate so each frame is sent once rather than in a
                 // tight loop.
-                await vProcessingCache.FrameSynchroniser.WaitAsync();
+                await nextFrame;
             }
         }
     }
@@ -427,13 +439,21 @@ public partial class OnlineService : GrpcOnlineService.GrpcOnlineServiceBase, IV
 
         var paletteSettings = GetPaletteSettings(deviceName);
 
-        // The palette has to be applied into BmpData before compression, since the encoder reads
-        // that buffer.
-        ApplyColorPalette(videoProcessingCache, paletteSettings);
+        ByteString imageAsByteString;
+        lock (videoProcessingCache)
+        {
+            frame = videoProcessingCache.CurrentFrame;
+            frameWidth = frame.MetaData.FrameWidth;
+            frameHeight = frame.MetaData.FrameHeight;
 
-        // Stride is width * 4 bytes for 32-bit ARGB; JPEG quality 60 with 4:2:2 chroma
-        // subsampling.
-        var imageAsByteString = ByteString.CopyFrom(videoProcessingCache.Encoder.Compress(videoProcessingCache.BmpData, frameWidth * 4, frameWidth, frameHeight, PixelFormat.Format32bppArgb, TJSubsamplingOption.Chrominance422, 60, TJFlags.None));
+            // The palette has to be applied into BmpData before compression, since the encoder reads
+            // that buffer.
+            ApplyColorPalette(videoProcessingCache, paletteSettings);
+
+            // Stride is width * 4 bytes for 32-bit ARGB; JPEG quality 60 with 4:2:2 chroma
+            // subsampling.
+            imageAsByteString = ByteString.CopyFrom(videoProcessingCache.Encoder.Compress(videoProcessingCache.BmpData, frameWidth * 4, frameWidth, frameHeight, PixelFormat.Format32bppArgb, TJSubsamplingOption.Chrominance422, 60, TJFlags.None));
+        }
 
         var replyMessage = new FrameInformationReply();
         
