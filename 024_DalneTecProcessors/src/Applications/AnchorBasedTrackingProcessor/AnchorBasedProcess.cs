@@ -120,6 +120,7 @@ namespace DalneTec.Processors.Applications.AnchorBasedTrackingProcessor
                 {
                     _targetRoi = null;
                     _isRoiParametersInitialized = false;
+                    _referenceFrameResetted = false;
                 }
                 else if ((e.RoiChangeType == RoiChangeType.Change) && ((Math.Round(e.Roi.Position.X, 0) != _xPosReferenceFrame) || (Math.Round(e.Roi.Position.Y, 0) != _yPosReferenceFrame) || (Math.Round(e.Roi.Width, 0) != _roiWidthReferenceFrame) || (Math.Round(e.Roi.Height, 0) != _roiHeightReferenceFrame)))
                 {
@@ -425,9 +426,9 @@ namespace DalneTec.Processors.Applications.AnchorBasedTrackingProcessor
                 return;
             }
 
-            // Only positive components are compared with the limit; a jump is skipped entirely
+            // The size of each component is compared with the limit; a jump is skipped entirely
             // rather than trimmed.
-            if (shiftVal.X > _maximumMovements || shiftVal.Y > _maximumMovements)
+            if (Math.Abs(shiftVal.X) > _maximumMovements || Math.Abs(shiftVal.Y) > _maximumMovements)
             {
                 return;
             }
@@ -548,6 +549,9 @@ namespace DalneTec.Processors.Applications.AnchorBasedTrackingProcessor
                 }
                 _videoReceiver?.Dispose();
                 _videoReceiver = null;
+                _updateFrameTimer.Stop();
+                _updateFrameTimer.Elapsed -= _updateFrameTimer_Elapsed;
+                _updateFrameTimer.Dispose();
             }
             finally
             {
