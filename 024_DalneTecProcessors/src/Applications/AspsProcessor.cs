@@ -161,17 +161,20 @@ namespace DalneTec.Processors.Applications
 
     private void OnSettingChanged(object sender, SettingChangedEventArgs e)
     {
-      // Taken from the old settings before they are replaced, so AddTags can add or remove only
-      // the zones that changed.
-      int zoneCount = _aspsSettings.Alarm.Zones.Count;
+      lock (_videoUpdateLock)
+      {
+        // Taken from the old settings before they are replaced, so AddTags can add or remove only
+        // the zones that changed.
+        int zoneCount = _aspsSettings.Alarm.Zones.Count;
 
-      _aspsSettings = AspsSettings.FromString(_settings.ApplicationSettings.GetSetting(AspsSettings.SettingsName).Value) ?? new AspsSettings();
+        _aspsSettings = AspsSettings.FromString(_settings.ApplicationSettings.GetSetting(AspsSettings.SettingsName).Value) ?? new AspsSettings();
 
-      // Rebuilds detection and zones, and also picks a new product file name stamped with the
-      // current time.
-      Initialise();
+        // Rebuilds detection and zones, and also picks a new product file name stamped with the
+        // current time.
+        Initialise();
 
-      AddTags(zoneCount);
+        AddTags(zoneCount);
+      }
     }
 
     #endregion
@@ -247,6 +250,7 @@ namespace DalneTec.Processors.Applications
       }
 
       _settings.ApplicationSettings.SettingChanged -= OnSettingChanged;
+      _videoService.VideoServerChanged -= OnVideoServerChanged;
 
       _alreadyDisposed = true;
     }
