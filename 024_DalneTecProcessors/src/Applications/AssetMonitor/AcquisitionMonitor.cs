@@ -90,7 +90,7 @@ namespace DalneTec.Processors.Applications.AssetMonitor
 
                 _settings = ServiceLocator.Current.GetInstance<SettingsBase>();
                 _assetManagerSettings = _settings.AssetManagerSettings;
-                _settings.SettingChanged += (sender, args) => OnSettingChanged(null, null);
+                _settings.SettingChanged += OnSettingsBaseChanged;
                 _settings.AssetManagerSettings.AlarmSettingsChanged += OnAlarmSettingsChanged;
                 _settings.DeviceSettings.DeviceConfigurationChanged += OnSettingChanged;
                 // This builds the tags and per-camera images before Start, so the first frames and
@@ -104,8 +104,12 @@ namespace DalneTec.Processors.Applications.AssetMonitor
 
         public void Start()
         {
-            // Disposing the previous source lets Start be called again after Stop.
-            _cancellationSource?.Dispose();
+            // Disposing the previous source lets Start be called again after Stop. A source still
+            // used by a running loop is left to that loop.
+            if (!IsRunning)
+            {
+                _cancellationSource?.Dispose();
+            }
 
             _cancellationSource = new CancellationTokenSource();
             _cancellationToken = _cancellationSource.Token;
@@ -148,12 +152,16 @@ namespace DalneTec.Processors.Applications.AssetMonitor
         {
             IsRunning = true;
 
+            // The loop keeps its own token and subscription, so a later Start does not affect it.
+            var token = _cancellationToken;
+            var subscription = _subscription;
+
             var slowArchivePeriod = TimeSpan.FromMinutes(_assetManagerSettings?.General.ArchiveSlowPeriod ?? 5);
             var fastArchivePeriod = TimeSpan.FromSeconds(_assetManagerSettings?.General.ArchiveFastPeriod ?? 30);
 
             try
             {
-                while (!_cancellationToken.IsCancellationRequested)
+                while (!token.IsCancellationRequested)
                 {
                     var archivePeriod = _alarmManager.InAlarm ? fastArchivePeriod : slowArchivePeriod;
 
@@ -185,7 +193,7 @@ namespace DalneTec.Processors.Applications.AssetMonitor
                                     _database.AddImage(image);
                                     // This pauses between database writes and returns early when
                                     // Stop is called.
-                                    _cancellationToken.WaitHandle.WaitOne(TimeSpan.FromMilliseconds(50));
+                                    token.WaitHandle.WaitOne(TimeSpan.FromMilliseconds(50));
                                 }
                             }
                         }
@@ -235,7 +243,7 @@ namespace DalneTec.Processors.Applications.AssetMonitor
 
                     // The wait returns early when cancellation is requested, so Stop takes effect
                     // without waiting the full 100 ms.
-                    _cancellationToken.WaitHandle.WaitOne(TimeSpan.FromMilliseconds(100));
+                    token.WaitHandle.WaitOne(TimeSpan.FromMilliseconds(100));
                 }
             }
             catch (Exception error)
@@ -245,10 +253,13 @@ namespace DalneTec.Processors.Applications.AssetMonitor
             finally
             {
                 // Tag updates stop when the loop ends, whether it was cancelled or failed.
-                _subscription?.Dispose();
-                _subscription = null;
+                subscription?.Dispose();
+                if (token == _cancellationToken)
+                {
+                    _subscription = null;
 
-                IsRunning = false;
+                    IsRunning = false;
+                }
             }
         }
 
@@ -708,6 +719,8 @@ namespace DalneTec.Processors.Applications.AssetMonitor
             OnSettingChanged(null, null);
         }
 
+        private void OnSettingsBaseChanged(object sender, SettingChangedEventArgs e) => OnSettingChanged(null, null);
+
         private void OnSettingChanged(object sender, DeviceConfigurationChangedEventArgs e)
         {
             // Clear out old tag names
@@ -993,6 +1006,10 @@ namespace DalneTec.Processors.Applications.AssetMonitor
                     receiver.Dispose();
                 }
                 _videoReceivers?.Clear();
+                if (_videoService != null)
+                {
+                    _videoService.VideoServerChanged -= OnVideoServerChanged;
+                }
 
                 _cancellationSource?.Dispose();
                 _cancellationSource = null;
@@ -1009,6 +1026,7 @@ namespace DalneTec.Processors.Applications.AssetMonitor
             {
                 _settings.AssetManagerSettings.AlarmSettingsChanged -= OnAlarmSettingsChanged;
                 _settings.DeviceSettings.DeviceConfigurationChanged -= OnSettingChanged;
+                _settings.SettingChanged -= OnSettingsBaseChanged;
             }
 
             _alreadyDisposed = true;
