@@ -100,10 +100,10 @@ namespace DalneTec.Processors.Applications.Glass
       _ = 1000f * timeTaken / Stopwatch.Frequency;
 
       ErrorLogService.Info(GetType(), $"Predicted class : {prediction} before  ", "FlameDetection");
-      // Any out-of-range class, including the -1 failure value, is forced to 0 so the cast always
-      // yields a defined direction, though the result is still reported as successful.
+      // A negative failure value is reported as unsuccessful; a class above 2 is forced to 0 so the
+      // cast always yields a defined direction.
       if (prediction < 0)
-        prediction = 0;
+        return (false, GlassFlameDirection.None);
       if (prediction > 2)
         prediction = 0;
       ErrorLogService.Info(GetType(), $"Predicted class : {prediction} after  ", "FlameDetection");
