@@ -25,7 +25,7 @@ namespace DalneTec.Processors.Applications.Glass
 
         private readonly object _settingsUpdateLock = new object();
         private readonly object _frameLock = new object();
-        private readonly CircularHistoryBuffer<GlassFlameDirection> _flameDirStatus;
+        private CircularHistoryBuffer<GlassFlameDirection> _flameDirStatus;
 
         private AIFlameDetection _flameDetectionAI;
         private GlassFurnaceSettings _furnaceSettings;
@@ -501,6 +501,7 @@ namespace DalneTec.Processors.Applications.Glass
 
                 _flameStatus = FlameStatus.None;
                 _furnaceSettings = ServiceLocator.Current.GetInstance<GlassFurnaceSettings>();
+                _flameDirStatus = new CircularHistoryBuffer<GlassFlameDirection>(_furnaceSettings.FlameDirectionFilterLimit);
                 _flameDelay = new Stopwatch();
                 InitializeCamera();
                 ApplyFlameAreaRotation();
