@@ -40,7 +40,7 @@ namespace DalneTec.Processors.Applications.Glass
 
             byte[] overlayData = null;
             // A missing or blank Overlay element leaves overlayData null rather than an empty
-            // array; AsXml passes it straight to Convert.ToBase64String.
+            // array; AsXml writes a null array as an empty Overlay element.
             var xOverlayData = (string)xMetaData.Element("Overlay");
             if (!string.IsNullOrWhiteSpace(xOverlayData))
             {
@@ -57,7 +57,7 @@ namespace DalneTec.Processors.Applications.Glass
             // The root is named GlassBatchMetaData, and FromXml ignores the root name, reading
             // only the Overlay, BatchResults and GlassFurnaceSettings children.
             XElement xMetaData = new XElement("GlassBatchMetaData");
-            xMetaData.Add(new XElement("Overlay", Convert.ToBase64String(_overlayData)));
+            xMetaData.Add(new XElement("Overlay", Convert.ToBase64String(_overlayData ?? new byte[0])));
             xMetaData.Add(_batchResults.AsXml());
             xMetaData.Add(_glassFurnaceSettings.AsXml());
             return xMetaData;
