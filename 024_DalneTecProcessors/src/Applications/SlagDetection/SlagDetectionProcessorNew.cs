@@ -174,6 +174,7 @@ namespace DalneTec.Processors.Applications.SlagDetection
                             IsPreviousFileUnloaded = false;
                             EndTapAndReset(stateVariables);
                         }
+                        IsPreviousFileUnloaded = false;
                     }
                     // A live device that has been disabled ends any open tap even while no frames
                     // are arriving.
@@ -218,8 +219,7 @@ namespace DalneTec.Processors.Applications.SlagDetection
                     if (_settingsChanged)
                     {
                         _settingsChanged = false;
-                        _slagSettings = _pendingSettings;
-                        _pendingSettings = null;
+                        _slagSettings = Interlocked.Exchange(ref _pendingSettings, null) ?? _slagSettings;
 
                         settings = _slagSettings;
 
