@@ -108,6 +108,7 @@ namespace DalneTec.Processors.Applications
                 // With no rotation, the incoming frame is used directly. When rotating, a copy is
                 // made so the caller's frame data is left as it is.
                 _imageFrame = imageFrame;
+                _imageWidth = imageFrame.MetaData.FrameWidth;
                 try
                 {
                     // Rotation must run first, because tracking and pixel counting both index with
@@ -260,10 +261,18 @@ namespace DalneTec.Processors.Applications
                 _detLinePosArr[i, 2] = -1;
             }
 
+            if(_videoService != null)
+            {
+                _videoService.VideoServerChanged -= _videoService_VideoServerChanged;
+            }
             _videoService = ServiceLocator.Current.GetInstance<VideoService>();
             SetVideoReceiver();
             _videoService.VideoServerChanged += _videoService_VideoServerChanged;
 
+            if(_settings != null)
+            {
+                _settings.ApplicationSettings.SettingChanged -= ApplicationSettings_SettingChanged;
+            }
             _settings = ServiceLocator.Current.GetInstance<SettingsBase>();
             _settings.ApplicationSettings.SettingChanged += ApplicationSettings_SettingChanged;
             _slagSettings = SlagSettings.FromString(_settings.ApplicationSettings.GetSetting(SlagSettings.SettingsName).Value);
@@ -495,9 +504,10 @@ namespace DalneTec.Processors.Applications
 
             _alarmStatus = false;
             _tagCreator.UpdateTag(TagId.TagIdFromString(_deviceName, "AlarmStatus"), _alarmStatus);
-            // The warning flag is cleared here without publishing the WarningStatus tag, unlike
-            // the alarm.
+            // The warning flag is cleared and the WarningStatus tag published here, like the
+            // alarm.
             _warningStatus = false;
+            _tagCreator.UpdateTag(TagId.TagIdFromString(_deviceName, "WarningStatus"), _warningStatus);
 
             // Settings changes are ignored while a tap runs. They are reloaded here so that
             // anything changed during the tap takes effect for the next tap.
@@ -601,15 +611,18 @@ namespace DalneTec.Processors.Applications
                 // The percentages use only this frame's pixel counts. They stay 0 when a class has
                 // no pixels, so a frame with no hot pixels reports 0 for both.
                 _slagPercent = (float)_slagPixels / (_slagPixels + _steelPixels) * 100;
-                // The running total is recomputed only on frames with slag. It uses the steel
-                // total from earlier frames, because this frame's steel is added below.
-                _totalSlagPercent = (_totalSlagPixels / (_totalSlagPixels + _totalSteelPixels)) * 100;
             }
 
             if(_steelPixels > 0)
             {
                 _totalSteelPixels += _steelPixels;
                 _steelPercent = (float)_steelPixels / (_slagPixels + _steelPixels) * 100;
+            }
+
+            // The running total is recomputed once both totals include this frame's pixels.
+            if(_totalSlagPixels + _totalSteelPixels > 0)
+            {
+                _totalSlagPercent = (_totalSlagPixels / (_totalSlagPixels + _totalSteelPixels)) * 100;
             }
 
             // Check the slag or steel percentage against the alarm threshold
@@ -907,11 +920,11 @@ namespace DalneTec.Processors.Applications
             for(int l = 0; l < _numDetLines; ++l)//left
             {
                 int curPos = _slagSettings.DetectionArea.Y;
-                // The detection area's height is split into _numDetLines - 1 equal steps, so the
-                // first and last lines sit on its top and bottom edges. For example, Y=100,
-                // Height=140 and 15 lines give a step of 10, so the rows run 100, 110 and so on up
+                // The span from the area's top row to its last row is split into _numDetLines - 1
+                // equal steps, so the first and last lines sit on those rows. For example, Y=100,
+                // Height=141 and 15 lines give a step of 10, so the rows run 100, 110 and so on up
                 // to 240.
-                float stepY = (float)(_slagSettings.DetectionArea.Y + _slagSettings.DetectionArea.Height - curPos) / (_numDetLines - 1);
+                float stepY = (float)(_slagSettings.DetectionArea.Y + _slagSettings.DetectionArea.Height - 1 - curPos) / (_numDetLines - 1);
                 for(int i = 0; i < _numDetLines; ++i)
                 {
                     _detLinePosArr[i, 0] = curPos + (int)(i * stepY);
