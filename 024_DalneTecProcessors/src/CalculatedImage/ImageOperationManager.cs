@@ -50,6 +50,7 @@ namespace DalneTec.Processors.CalculatedImage
             // Set before the read, so a failed load is not retried on later frames and the cached
             // image may stay null.
             _isReferenceImageLoaded = true;
+            _cachedReferenceImage = null;
             try
             {
                 _cachedReferenceImage = ReadReferenceImageFrame.GetReferenceImageDeciKValues(_referenceImagePath);
