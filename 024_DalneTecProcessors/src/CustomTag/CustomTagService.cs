@@ -96,6 +96,11 @@ namespace DalneTec.Processors.CustomTag
                     {
                         // Dictionary.Add throws if a process with this name already exists, so an
                         // edited expression needs its old process removed first.
+                        if (_evaluationProcesses.TryGetValue(userDataItem.Name, out var oldProcess))
+                        {
+                            oldProcess.Dispose();
+                            _evaluationProcesses.Remove(userDataItem.Name);
+                        }
                         _evaluationProcesses.Add(userDataItem.Name, new CustomExpressionEvaluationProcess(userDataItem));
                     }
                     break;
@@ -181,7 +186,7 @@ namespace DalneTec.Processors.CustomTag
                 if (item.TagType != TypeOfTag.Expression)
                 {
                     var value = _tagStore.ReadTagValue<object>(item.TagId);
-                    item.QueryExpressionString = value.ToString();
+                    item.QueryExpressionString = Convert.ToString(value, CultureInfo.InvariantCulture);
                 }
             }
             _settings.UserDataConfiguration = _userDataConfiguration;
