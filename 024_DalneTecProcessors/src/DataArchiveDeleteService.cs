@@ -269,7 +269,10 @@ namespace DalneTec.Processors
                 {
                     if (_archiveThread == null) break;
                 }
-                _cancellationSource?.Dispose();
+                if (_archiveThread == null)
+                {
+                    _cancellationSource?.Dispose();
+                }
                 _cancellationSource = null;
             }
             _isDisposed = true;
