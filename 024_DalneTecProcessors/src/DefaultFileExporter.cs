@@ -167,7 +167,7 @@ namespace DalneTec.Processors
                                 // the old file before that file closes. Without this, the last row
                                 // of each day would spill into the next day's file with its old
                                 // timestamp.
-                                _streamWriter.WriteLine(BuildDelimitedLine(_currentTime.Value, _config.Delimeter, _currentLine));
+                                _streamWriter.WriteLine(BuildDelimitedLine(_currentTime.Value, _config.FileFormat == DataExportFileFormat.TXT ? _config.Delimeter : ',', _currentLine));
                                 Array.Clear(_currentLine, 0, _currentLine.Length);
                                 _currentTime = null;
                                 _streamWriter.Close();
@@ -177,15 +177,15 @@ namespace DalneTec.Processors
                             _streamWriter = new StreamWriter(csv);
                         }
                         // Each new delimited file starts with its own header row.
-                        WriteHeaders(_config.Delimeter);
+                        WriteHeaders(_config.FileFormat == DataExportFileFormat.TXT ? _config.Delimeter : ',');
                     }
                 }
             }
             catch (Exception ex)
             {
                 ErrorLogService.Error(GetType(), "Data Export initialize file Error", ex, "RollExportFile");
-                // Rethrown after logging; the Write methods catch it, so the export stops at the
-                // failing file.
+                // Rethrown after logging; the Write methods log and rethrow it, so the export stops
+                // at the failing file.
                 throw;
             }
         }
@@ -269,7 +269,7 @@ namespace DalneTec.Processors
                             new XAttribute("Time", logData.DateTime.ToUniversalTime().ToString("o", CultureInfo.InvariantCulture)),
                             new XAttribute("Device", logData.DeviceName),
                             new XAttribute("TagID", logData.TagName),
-                            new XAttribute("Value", ReadValue(logData))
+                            new XAttribute("Value", ReadValue(logData, CultureInfo.CurrentCulture))
                         );
                         _streamWriter.WriteLine(xml.ToString(SaveOptions.DisableFormatting));
                     }
@@ -279,6 +279,7 @@ namespace DalneTec.Processors
             catch (Exception ex)
             {
                 ErrorLogService.Error(GetType(), "Error in write to file", ex, "WriteXml");
+                throw;
             }
         }
 
@@ -312,7 +313,7 @@ namespace DalneTec.Processors
                     var idx = _tagHeaders.FindIndex(x => x.DeviceName == logData.DeviceName && x.TagName == logData.TagName);
                     if (idx >= 0)
                     {
-                        _currentLine[idx] = ReadValue(logData);
+                        _currentLine[idx] = ReadValue(logData, delimiter == ',' ? CultureInfo.InvariantCulture : CultureInfo.CurrentCulture);
                     }
                 }
 
@@ -328,6 +329,7 @@ namespace DalneTec.Processors
             catch (Exception ex)
             {
                 ErrorLogService.Error(GetType(), "Error in write to file", ex, "WriteDelimited");
+                throw;
             }
         }
 
@@ -368,7 +370,7 @@ namespace DalneTec.Processors
             return sb.ToString();
         }
 
-        private string ReadValue(DataTag dataTag)
+        private string ReadValue(DataTag dataTag, IFormatProvider formatProvider)
         {
             if (!dataTag.Value.HasValue)
             {
@@ -379,12 +381,12 @@ namespace DalneTec.Processors
             // written unconverted.
             if (dataTag.DataContext == null || dataTag.DataContext == 0)
             {
-                return dataTag.Value.ToString();
+                return dataTag.Value.Value.ToString(formatProvider);
             }
 
             var tagUnit = Helper.ConvertToTemperatureUnit((TagDataContext)dataTag.DataContext);
 
-            return TemperatureConverter.ConvertValue(dataTag.Value.Value, tagUnit, _exportUnits, false).ToString();
+            return TemperatureConverter.ConvertValue(dataTag.Value.Value, tagUnit, _exportUnits, false).ToString(formatProvider);
         }
 
         private static string AppendTemperatureUnitConverter(TemperatureUnits unit)
