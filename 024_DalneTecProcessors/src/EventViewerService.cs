@@ -104,7 +104,7 @@ namespace DalneTec.Processors
                 {
                     lock (_lock)
                     {
-                        for (int i = 0; i < TempLogEntries.Count; i++)
+                        for (int i = TempLogEntries.Count - 1; i >= 0; i--)
                         {
                             LogEntries.AddToFirst(TempLogEntries[i]);
                         }
