@@ -92,12 +92,17 @@ public class DataLogService : IDisposable
             return await Task.Run(() =>
             {
                 ErrorLogService.Debug(GetType(), "Starting querying the data log", "QueryLog");
-                var result = _dataLogger.Query(fromTime, toTime);
-                ErrorLogService.Debug(GetType(), "Finished querying the data log", "QueryLog");
-                // The flag is reset only on success. If Query throws, later guarded queries keep
-                // returning empty until something else clears the flag.
-                _queryInProgress = false;
-                return result;
+                try
+                {
+                    var result = _dataLogger.Query(fromTime, toTime);
+                    ErrorLogService.Debug(GetType(), "Finished querying the data log", "QueryLog");
+                    return result;
+                }
+                finally
+                {
+                    // The flag is reset whether or not Query succeeds.
+                    _queryInProgress = false;
+                }
 
             });
         }
@@ -112,10 +117,16 @@ public class DataLogService : IDisposable
             return await Task.Run(() =>
             {
                 ErrorLogService.Debug(GetType(), "Starting querying the data log", "QueryFilter");
-                var result = _dataLogger.QueryWithFilter(fromTime, toTime, tagIds);
-                ErrorLogService.Debug(GetType(), "Finished querying the data log", "QueryFilter");
-                _queryInProgress = false;
-                return result;
+                try
+                {
+                    var result = _dataLogger.QueryWithFilter(fromTime, toTime, tagIds);
+                    ErrorLogService.Debug(GetType(), "Finished querying the data log", "QueryFilter");
+                    return result;
+                }
+                finally
+                {
+                    _queryInProgress = false;
+                }
             });
         }
 
