@@ -161,9 +161,9 @@ namespace DalneTec.Processors.Logging
         /// </summary>
         protected void StartLogging()
         {
-            // After the final database error notice, starting is refused until a successful log
-            // clears the flag.
-            if (IsValid && _logSettings.HasFileWriteAccess && !_databaseErrorNotified )
+            // A new start retries the database; the final database error notice is not repeated
+            // until a successful log clears its flag.
+            if (IsValid && _logSettings.HasFileWriteAccess)
             {
                 if (!IsLogging)
                 {
@@ -379,10 +379,9 @@ namespace DalneTec.Processors.Logging
             }
             else
             {
-                // GetTag returning null for an unknown id would throw here; the outer catch in
-                // TimerTick logs it.
+                // GetTag returns null for an unknown id; the default data context is used then.
                 var tag = _tagStore.GetTag(key);
-                AddLoggedDataToQueue(key, value, DateTime.Now, tag.DataContext);
+                AddLoggedDataToQueue(key, value, DateTime.Now, tag?.DataContext ?? TagDataContext.Unknown);
             }
         }
 
@@ -572,12 +571,11 @@ namespace DalneTec.Processors.Logging
                 {
                     try
                     {
-                        // The error counter and the notified flag have to be reset together, or
-                        // StartLogging stays blocked.
+                        // The error counter and the notified flag are reset together.
                         _dataLogger.Log(queue);
                         
                         // Reset database error count on successful log
-                        if (_databaseErrorCount > 0)
+                        if (_databaseErrorCount > 0 || _databaseErrorNotified)
                         {
                             _databaseErrorCount = 0;
                             _databaseErrorNotified = false;
@@ -594,8 +592,8 @@ namespace DalneTec.Processors.Logging
                         
                         ErrorLogService.Error(GetType(), detailedMessage, dbEx, nameof(TimerTick));
                         
-                        // At 10 consecutive failures the batch is dropped, and logging stays
-                        // blocked until the flag is cleared.
+                        // At 10 consecutive failures the batch is dropped, and logging stops
+                        // until it is started again.
                         if (_databaseErrorCount >= MaxDatabaseRetries)
                         {
                             // Final error notification after max retries
