@@ -67,15 +67,19 @@ namespace DalneTec.Processors.Logging
                 _queryInProgress = true;
                 return await Task.Run(() =>
                 {
-                    ErrorLogService.Debug(GetType(), "Starting querying the data log", nameof(QueryLog));
-                    IEnumerable<DataTag> retVal = _dataLogger.Query(fromTime, toTime);
-                    ErrorLogService.Debug(GetType(), "Finished querying the data log", nameof(QueryLog));
+                    try
+                    {
+                        ErrorLogService.Debug(GetType(), "Starting querying the data log", nameof(QueryLog));
+                        IEnumerable<DataTag> retVal = _dataLogger.Query(fromTime, toTime);
+                        ErrorLogService.Debug(GetType(), "Finished querying the data log", nameof(QueryLog));
 
-                    // Not reset when Query throws, so after a failed query every later query
-                    // returns empty.
-                    _queryInProgress = false;
-
-                    return retVal;
+                        return retVal;
+                    }
+                    finally
+                    {
+                        // Cleared whether or not Query throws, so later queries can still run.
+                        _queryInProgress = false;
+                    }
                 });
             }
 
