@@ -212,9 +212,9 @@ namespace DalneTec.Processors.Logging
             }
             else if (_slagSettings.LogSettings.SelectedLogInterval == LogIntervalType.Monthly)
             {
-                // Monthly names use the previous month at 01:01:01; in March the name is
-                // "…-02-01-01-01-01".
-                dateTime = dateTimeSelected.AddMonths(-1);
+                // Monthly names use the current month at 01:01:01; in March the name is
+                // "…-03-01-01-01-01".
+                dateTime = dateTimeSelected;
                 int month = dateTime.Month;
                 dateTime = new DateTime(dateTime.Year, month, 1, 1, 1, 1);
                 start = dateTime.ToString("yyyy-MM-dd-HH-mm-ss");
