@@ -266,26 +266,29 @@ namespace DalneTec.Processors
             }
             // Pixel count; the buffer holds one 32-bit colour per pixel, so 640 x 480 gives 307200
             // ints and 1228800 bytes.
-            _streamBackbufferIntSize = _frameDims[0] * _frameDims[1];
-            _streamBackbufferSize = _streamBackbufferIntSize * 4;
+            int newIntSize = _frameDims[0] * _frameDims[1];
+            int newSize = newIntSize * 4;
             // Buffers are reallocated only when the resolution changes, so reconnecting at the
             // same size keeps the last image.
-            if (_streamBackBuffer == null || _streamBackBuffer.Length != _streamBackbufferSize)
+            if (_streamBackBuffer == null || _streamBackBuffer.Length != newSize)
             {
-                _streamBackBuffer = new byte[_streamBackbufferSize];
-                _streamBuffer = new byte[_streamBackbufferSize];
-                fixed (void* p = &_streamBackBuffer[0])
+                var backBuffer = new byte[newSize];
+                _streamBuffer = new byte[newSize];
+                fixed (void* p = &backBuffer[0])
                 {
                     int* ip = (int*)p;
                     // A new buffer starts filled with the first base palette colour, or zero
                     // before any palette has been built.
                     int basePalValue = _streamBasePal == null ? 0 : _streamBasePal[0];
-                    for (int i = 0; i < _streamBackbufferIntSize; i++)
+                    for (int i = 0; i < newIntSize; i++)
                     {
                         ip[i] = basePalValue;
                     }
                 }
+                _streamBackBuffer = backBuffer;
             }
+            _streamBackbufferIntSize = newIntSize;
+            _streamBackbufferSize = newSize;
             return true;
         }
 
@@ -304,7 +307,7 @@ namespace DalneTec.Processors
             ushort minTk = TemperatureConverter.ConvertCelsiusToDeciKelvin(_paletteSettings.PaletteRangeMinC);
             ushort maxTk = TemperatureConverter.ConvertCelsiusToDeciKelvin(_paletteSettings.PaletteRangeMaxC);
 
-            var paletteChanged = false;
+            var paletteChanged = _streamBasePal == null;
             if (_paletteSettings.IsPaletteInverted != paletteSettings.IsPaletteInverted)
             {
                 _paletteSettings.IsPaletteInverted = paletteSettings.IsPaletteInverted;
