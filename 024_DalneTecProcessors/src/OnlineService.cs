@@ -105,14 +105,14 @@ namespace DalneTec.Processors
 
         /// <summary>
         /// Frames for servers with no cache entry are dropped. Setting CurrentFrame resizes BmpData
-        /// before Release wakes any GetFrame stream waiting on this camera.
+        /// before SignalFrame wakes every GetFrame stream waiting on this camera.
         /// </summary>
         public void OnVideoUpdate(string serverName, ImageFrame imageFrame)
         {
             if (_cameraCache.TryGetValue(serverName, out var cache))
             {
                 cache.CurrentFrame = imageFrame;
-                cache.FrameSynchroniser.Release();
+                cache.SignalFrame();
             }
         }
 
@@ -148,8 +148,8 @@ namespace DalneTec.Processors
         }
 
         /// <summary>
-        /// Each pass sends the current frame, then waits for OnVideoUpdate to release the
-        /// semaphore. The stream ends only when the client cancels.
+        /// Each pass sends the current frame, then waits for OnVideoUpdate to signal the next
+        /// one. The stream ends only when the client cancels.
         /// </summary>
         public override async Task GetFrame(CameraNameRequest request, IServerStreamWriter<FrameInformation> responseStream, ServerCallContext context)
         {
@@ -157,9 +157,18 @@ namespace DalneTec.Processors
             {
                 if (_cameraCache.TryGetValue(request.Name, out var responder))
                 {
-                    var ret = BuildFrameResponse(request.Name, responder);
+                    FrameInformation ret;
+                    var nextFrame = responder.NextFrame;
+                    lock (responder) ret = BuildFrameResponse(request.Name, responder);
                     if (ret != null) await responseStream.WriteAsync(ret).ConfigureAwait(false);
-                    await responder.FrameSynchroniser.WaitAsync();
+                    try
+                    {
+                        await nextFrame.WaitAsync(context.CancellationToken);
+                    }
+                    catch (OperationCanceledException)
+                    {
+                        break;
+                    }
                 }
             }
         }
@@ -265,12 +274,16 @@ namespace DalneTec.Processors
             double x = 0;
             double y = 0;
             ImageFrame image = cache.CurrentFrame;
+            if (image == null) return null;
             var w = image.MetaData.FrameWidth;
             var h = image.MetaData.FrameHeight;
 
-            // BmpData was sized to w * h * 4 when CurrentFrame was set.
-            ApplyColorPalette(cache.BmpData, image, _onlineConfig.GetCameraSettings(deviceName).PaletteSettings);
-            Bitmap img = GetBitmapFromBytes(cache.BmpData, w, h);
+            // BmpData is normally sized to w * h * 4 when CurrentFrame is set; if it no longer
+            // matches this frame, a buffer of the right size is used instead.
+            var bmpData = cache.BmpData;
+            if (bmpData.Length != w * h * 4) bmpData = new byte[w * h * 4];
+            ApplyColorPalette(bmpData, image, _onlineConfig.GetCameraSettings(deviceName).PaletteSettings);
+            Bitmap img = GetBitmapFromBytes(bmpData, w, h);
             
             Graphics grap = Graphics.FromImage(img);
             grap.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.NearestNeighbor;
@@ -470,14 +483,13 @@ namespace DalneTec.Processors
         class VideoProcessingCache
         {
             private ImageFrame _currentFrame;
+            private TaskCompletionSource<bool> _nextFrame = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
 
             public VideoProcessingCache(IDisposable receiver, OnlineServiceCameraSettings cameraSettings)
             {
                 Receiver = receiver;
                 CameraSettings = cameraSettings;
                 Encoder = new TJCompressor();
-                // An initial count of 1 lets the first WaitAsync return without blocking.
-                FrameSynchroniser = new SemaphoreSlim(1);
                 BmpData = new byte[0];
             }
 
@@ -503,7 +515,14 @@ namespace DalneTec.Processors
 
             public byte[] BmpData { get; private set; }
             public TJCompressor Encoder { get; }
-            public SemaphoreSlim FrameSynchroniser { get; }
+
+            // Completed when the next frame arrives; every waiting stream sees the same signal.
+            public Task NextFrame => Volatile.Read(ref _nextFrame).Task;
+
+            public void SignalFrame()
+            {
+                Interlocked.Exchange(ref _nextFrame, new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously)).TrySetResult(true);
+            }
         }
     }
 }
