@@ -171,7 +171,8 @@ namespace DalneTec.Processors.Onnx
                 ioBinding.BindInput(_inputLayerName, _ortValInputs);
                 ioBinding.BindOutput(_outputLayerName, _ortValOutputs);
                 // Running with bindings writes the results straight into the output buffer.
-                _inferenceSession.RunWithBinding(new RunOptions() { LogVerbosityLevel = 4 }, ioBinding);
+                using RunOptions runOptions = new RunOptions() { LogVerbosityLevel = 4 };
+                _inferenceSession.RunWithBinding(runOptions, ioBinding);
 
                 ErrorLogService.Info(this.GetType(), "Information : Flame model inference completed.",
                     nameof(RunInference));
@@ -180,11 +181,13 @@ namespace DalneTec.Processors.Onnx
             {
                 ErrorLogService.Error(this.GetType(), "Image processor model binding failed", ave,
                     nameof(RunInference));
+                return -1;
             }
             catch (Exception ex)
             {
                 ErrorLogService.Error(this.GetType(), "Image processor model binding failed", ex,
                     nameof(RunInference));
+                return -1;
             }
 
             // Show the result
