@@ -14,10 +14,10 @@ internal class YoloModelInformation
     public bool IsDynamic { get; }
 
     /// <summary>
-    /// Assumes an NCHW input: index 2 is read as width, 3 as height, 1 as channels.
+    /// Assumes an NCHW input: index 3 is read as width, 2 as height, 1 as channels.
     /// </summary>
     public (int width, int height, int channels) InputDimensions =>
-        (InputDimensionsArray[2], InputDimensionsArray[3], InputDimensionsArray[1]);
+        (InputDimensionsArray[3], InputDimensionsArray[2], InputDimensionsArray[1]);
 
     public YoloModelInformation(InferenceSession session)
     {
