@@ -59,7 +59,7 @@ internal class YoloOnnxEngine : IDisposable
     private readonly byte[] _byteModel;
     /// <summary>
     /// Starts true so that Dispose before a successful initialisation does nothing. It becomes
-    /// false only after a full initialisation.
+    /// false once a session has been created.
     /// </summary>
     private bool _resourcesDisposed = true;
     /// <summary>
@@ -123,9 +123,11 @@ internal class YoloOnnxEngine : IDisposable
             {
                 ErrorLogService.Error(GetType(), $"In YoloOnnxEngine, InitializeSessionOptions method," +
                     $"  inferenceSession is null =  {_yoloSession == null}", nameof(InitializeSessionOptions));
+                _modelInferenceFailed = true;
                 return;
             }
 
+            _resourcesDisposed = false;
             ModelInformation = new YoloModelInformation(_yoloSession);
 
             // Create input array
@@ -159,6 +161,7 @@ internal class YoloOnnxEngine : IDisposable
             _output1TensorMap = new float[output1Shape.Aggregate((a, b) => a * b)];
 
             _resourcesDisposed = false;
+            _modelInferenceFailed = false;
         }
         catch (Exception)
         {
@@ -174,6 +177,15 @@ internal class YoloOnnxEngine : IDisposable
     /// </summary>
     protected void ProcessFrame(DalneTec.Common.Imaging.ImageFrame inputFrame, int normaliseRangeMin, int normalizeRangeMax, float iou, float confidence, float segmentModelConfidence, int[] categoryFilter = null)
     {
+        // A failed initialisation is retried before the input is sized from the model
+        // information; while it still fails, the frame is skipped.
+        if (_modelInferenceFailed)
+        {
+            InitializeSessionOptions();
+            if (_modelInferenceFailed)
+                return;
+        }
+
         var performanceMetrics = new PerformanceMetrics();
         var stopWatch = Stopwatch.StartNew();
 
@@ -305,14 +317,14 @@ internal class YoloOnnxEngine : IDisposable
 
                 // These wrap the managed arrays without copying, so the arrays must keep their
                 // size while the run is in progress.
-                var inputOrt = OrtValue.CreateTensorValueFromMemory(
+                using var inputOrt = OrtValue.CreateTensorValueFromMemory(
                     OrtMemoryInfo.DefaultInstance,
                     mem, ModelInformation.InputDimensionsArray.ToLongArray());
 
-                var output0Ort = OrtValue.CreateTensorValueFromMemory(
+                using var output0Ort = OrtValue.CreateTensorValueFromMemory(
                     OrtMemoryInfo.DefaultInstance,
                     _output0TensorMap.AsMemory(), outputShape.ToLongArray());
-                var output1Ort = OrtValue.CreateTensorValueFromMemory(
+                using var output1Ort = OrtValue.CreateTensorValueFromMemory(
                     OrtMemoryInfo.DefaultInstance,
                     _output1TensorMap.AsMemory(), output1Shape.ToLongArray());
 
@@ -321,7 +333,7 @@ internal class YoloOnnxEngine : IDisposable
                 bindingSession.BindOutput(_yoloSession.OutputNames[1], output1Ort);
 
 
-                var runOptions = new RunOptions();
+                using var runOptions = new RunOptions();
                 _yoloSession.RunWithBinding(runOptions, bindingSession);
             }
         }
@@ -430,8 +442,8 @@ internal class YoloOnnxEngine : IDisposable
         var output1Shape = inferenceSession.OutputMetadata[_yoloSession.OutputNames[1]].Dimensions;
 
         var numMaskChannels = output1Shape[1];
-        var mapHeight = output1Shape[3];
-        var mapWidth = output1Shape[2];
+        var mapHeight = output1Shape[2];
+        var mapWidth = output1Shape[3];
 
         var outputBoundingBoxes = BoundingBoxes;
         var inputWidth = ModelInformation.InputDimensions.Item1;
