@@ -57,6 +57,7 @@ internal sealed class ProcessBlockAverage : ProcessBlock
             UpdateOutput(double.NaN);
             _newValueAcc = 0;
             _newValueCount = 0;
+            _workingValue = double.NaN;
             return;
         }
 
