@@ -148,8 +148,8 @@ namespace DalneTec.Processors.ProcessControl
 
                 _outputFilterAcc -= _outputFilterBuffer[_outputFilterWriteIndex];
                 // A peak with 10 or fewer hits is too weak, so the previous filtered output is
-                // repeated instead.
-                if (peakValue <= FilterThreshold)
+                // repeated instead once one exists.
+                if (peakValue <= FilterThreshold && _outputFilterCount > 0)
                 {
                     result = _lastOuputValue;
                 }
