@@ -92,8 +92,8 @@ public class LiveVideoRecordingProcess : TriggerVideoRecordingProcess
     }
 
     /// <summary>
-    /// The field keeps the disposed timer, which is harmless because every use is null-conditional
-    /// or replaced.
+    /// The field is cleared once the timer is disposed, so every null-conditional use skips it until
+    /// it is replaced.
     /// </summary>
     private void DestroyTimer()
     {
@@ -102,6 +102,7 @@ public class LiveVideoRecordingProcess : TriggerVideoRecordingProcess
             _recordingTimer.Stop();
             _recordingTimer.Elapsed -= RecordingTimer_Elapsed;
             _recordingTimer.Dispose();
+            _recordingTimer = null;
         }
     }
 }
