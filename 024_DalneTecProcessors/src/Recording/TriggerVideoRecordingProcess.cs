@@ -355,8 +355,7 @@ public class TriggerVideoRecordingProcess : VideoRecordingProcessBase, IObserver
             }
 
             StartRecording();
-            // The flag is cleared only after StartRecording returns. If StartRecording throws, the
-            // flag stays set and OnNext keeps ignoring tag updates.
+            // The flag is cleared once StartRecording returns, or in the catch below if it throws.
             _isDelayedRecording = false;
 
             // if the trigger IS NOT active, start the post-recording timer (make sure we're not waiting for a periodic stop)
@@ -367,6 +366,7 @@ public class TriggerVideoRecordingProcess : VideoRecordingProcessBase, IObserver
         }
         catch (Exception ex)
         {
+            _isDelayedRecording = false;
             ErrorLogService.Error(GetType(),
                 "Error in RecordingDelayTimer",
                 ex,
@@ -400,13 +400,13 @@ public class TriggerVideoRecordingProcess : VideoRecordingProcessBase, IObserver
 
     private void AddCacheFrames()
     {
-        // The buffer is assumed to be full here. If it was only partly filled, slot 0 or later
-        // slots may be null.
-        if (_preTriggerFrameBuffer.Length > 0)
+        // Only filled slots are used, since a partly filled buffer has null slots.
+        ImageFrame[] cachedFrames = _preTriggerFrameBuffer.Where(f => f != null).ToArray();
+        if (cachedFrames.Length > 0)
         {
             // buffer the min/max temperature values for the recording file header 
-            _fileRecordingData.SetFrameData(_preTriggerFrameBuffer[0].MetaData.MinTempC, _preTriggerFrameBuffer[0].MetaData.MaxTempC);
-            _recordingFrames.PushRange(_preTriggerFrameBuffer);
+            _fileRecordingData.SetFrameData(cachedFrames[0].MetaData.MinTempC, cachedFrames[0].MetaData.MaxTempC);
+            _recordingFrames.PushRange(cachedFrames);
         }
     }
 
