@@ -51,6 +51,7 @@ namespace DalneTec.Processors.Recording
         private double _frameRate;
         private bool _disposed;
         private bool _isFirstFrame;
+        private volatile bool _startPending;
         private int _videoSize;
         /// <summary>
         /// Frames arriving in OnVideoUpdate are kept only when their server name equals this value.
@@ -117,10 +118,11 @@ namespace DalneTec.Processors.Recording
                 return;
             }
 
-            // IsRecording is set inside DoRecording, so two quick calls can both pass this check;
-            // the second then waits on _recordingLock until the first recording ends.
-            if (!IsRecording)
+            // A request still waiting for its worker counts as started, so a second quick call
+            // does not queue another recording.
+            if (!IsRecording && !_startPending)
             {
+                _startPending = true;
                 Task.Run(DoRecording);
             }
         }
@@ -132,6 +134,7 @@ namespace DalneTec.Processors.Recording
         /// </summary>
         public void StopRecording()
         {
+            _startPending = false;
             _recordingCts?.Cancel();
             IsRecording = false;
             _recordStopWatch.Stop();
@@ -223,8 +226,8 @@ namespace DalneTec.Processors.Recording
                 IsRecording = true;
                 SaveIMGXFrame();
                 IsRecording = false;
-                // _isFirstFrame is not changed on this path, so the file is kept or deleted
-                // according to how the last video recording left that flag.
+                // The single-frame file is kept whatever the last video recording left in the flag.
+                _isFirstFrame = false;
                 CloseRecordingFile();
                 FireStatusChanged();
 
@@ -349,9 +352,16 @@ namespace DalneTec.Processors.Recording
         {
             lock (_recordingLock)
             {
+                // A request already served or stopped while waiting for the lock does not start.
+                if (!_startPending)
+                {
+                    return;
+                }
+
                 try
                 {
                     IsRecording = true;
+                    _startPending = false;
                     // A new stopwatch per recording restarts the elapsed time from zero.
                     _recordStopWatch = new Stopwatch();
                     _recordStopWatch.Start();
@@ -365,8 +375,8 @@ namespace DalneTec.Processors.Recording
                     if (_camera == null)
                     {
                         ErrorLogService.Error(GetType(), @"Camera not found, unable to start recording", nameof(DoRecording));
-                        // Early returns leave IsRecording true with no loop running, so later
-                        // StartRecording calls do nothing until StopRecording is called.
+                        // Early returns clear IsRecording, so a later StartRecording can try again.
+                        IsRecording = false;
                         return;
                     }
 
@@ -375,6 +385,7 @@ namespace DalneTec.Processors.Recording
                     // record it means that frames will not be available
                     if (_camera.GetConnectionStatus() != DeviceLevel1Enumerations.ConnectionStatus.Connected)
                     {
+                        IsRecording = false;
                         return;
                     }
 
