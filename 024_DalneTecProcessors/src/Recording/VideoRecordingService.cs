@@ -60,7 +60,7 @@ public class VideoRecordingService : IDisposable
         }
 
         var archivePath = _settings.DataManagementSettings.ArchiveVideoDataPath;
-        if (!Helper.IsNetworkDrive(archivePath))
+        if (!string.IsNullOrWhiteSpace(archivePath) && !Helper.IsNetworkDrive(archivePath))
         {
             RecordingDriveInfoList.Add(RecordingDriveInfo(archivePath, Archive));
         }
@@ -370,6 +370,7 @@ public class VideoRecordingService : IDisposable
                         StopAndPauseRecordingProcess(driveInfo.DriveName);
                         ShowDriveNotFoundAlert?.Invoke(driveInfo.DriveName);
                         UpdateDrive(driveInfo.DriveName, d => d.IsDriveNotFoundMessageDisplayed = true);
+                        UpdateDrive(driveInfo.DriveName, d => d.IsBlocked = true);
                     }
                 }
             }
