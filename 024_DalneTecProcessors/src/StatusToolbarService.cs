@@ -932,9 +932,10 @@ public class StatusToolbarService : ISlowObserver<Tag>, IDisposable
             && value!.Id!.TagName == "IsConnected")
         {
             _refreshLimiter.Restart();
-            // Only the Devices property is replaced here. ConnectionConfigurationChanged is not
-            // raised on this path, unlike GetDevices.
+            // The Devices property is replaced and ConnectionConfigurationChanged is raised, as in
+            // GetDevices.
             Devices = DeviceService.RefreshConnectedDevices();
+            OnConnectionConfigurationChanged(Devices);
         }
     }
     #endregion
