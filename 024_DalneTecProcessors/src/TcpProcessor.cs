@@ -53,6 +53,12 @@ namespace DalneTec.Processors
             if (_startListeningTask != null)
             {
                 _tokenSource.Cancel();
+                foreach (Socket listener in _listenerList)
+                {
+                    listener.Close();
+                }
+
+                _allDoneEvent.Set();
             }
 
             if (_isEnabled)
@@ -174,10 +180,15 @@ namespace DalneTec.Processors
                             new AsyncCallback(ReadCallback),
                             state);
                     }
+                    else
+                    {
+                        handler.Close();
+                    }
                 }
             }
             catch (Exception ex)
             {
+                (ar.AsyncState as StateObject)?.workSocket?.Close();
                 ErrorLogService.Error(GetType(), "Read Callback Exception ", ex, nameof(ReadCallback));
             }
         }
@@ -251,13 +262,14 @@ namespace DalneTec.Processors
                 {
                     foreach (Socket listener in _listenerList)
                     {
-                        // Only sockets reporting Connected are shut down and closed here.
+                        // Only sockets reporting Connected are shut down; every socket is closed here.
                         if (listener.Connected)
                         {
                             listener.Shutdown(SocketShutdown.Both);
-                            listener.Close();
-                            listener.Dispose();
                         }
+
+                        listener.Close();
+                        listener.Dispose();
                     }
 
                     _listenerList = null;
