@@ -116,7 +116,7 @@ namespace DalneTec.Processors.Triggers
                 // Entries are null for unsupported types.
                 foreach (TriggerProcessBase process in _triggerProcesses)
                 {
-                    process.Dispose();
+                    process?.Dispose();
                 }
                 _triggerProcesses.Clear();
             }
