@@ -98,7 +98,7 @@ namespace DalneTec.Tags.DataLogging
             {
                 // A tag from a different source, or a strategy that is not conditional, is logged
                 // without a check. Only the trigger source tag goes through CheckCondition.
-                if (IsConditionalLogging && _conditionId != null && _condition.Source == tag.Id)
+                if (IsConditionalLogging && _conditionId != null && _condition != null && _condition.Source == tag.Id)
                 {
                     if (CheckCondition(tag.GetUnconvertedValue()))
                     {
@@ -179,7 +179,7 @@ namespace DalneTec.Tags.DataLogging
             if (_settings.TriggerConfiguration != null)
             {
                 // An unknown ID leaves _condition unchanged. _conditionId was already set by
-                // InitConfig, so OnNext would dereference a null _condition.
+                // InitConfig, so OnNext also checks _condition for null.
                 var condition = _settings.TriggerConfiguration.Triggers.FirstOrDefault(i => i.Id == conditionId);
                 if (condition != null)
                 {
@@ -338,9 +338,8 @@ namespace DalneTec.Tags.DataLogging
                     }
                     else
                     {
-                        // Contains matches substrings, so a device named "Pump1" is grouped with
-                        // an existing "Pump10".
-                        DeviceLogConfiguration deviceLogConfiguration = deviceList.Where(x => x.DeviceName.Contains(item.DeviceName)).FirstOrDefault();
+                        // Tags are grouped by exact device name.
+                        DeviceLogConfiguration deviceLogConfiguration = deviceList.Where(x => x.DeviceName == item.DeviceName).FirstOrDefault();
                         if (deviceLogConfiguration != null)
                         {
                             deviceLogConfiguration.AddTag(TagLogConfiguration);
