@@ -204,9 +204,8 @@ namespace DalneTec.Tags.DataLogging
                     }
                     else
                     {
-                        // The match uses Contains, so a device name that is part of another name
-                        // joins that device's group.
-                        DeviceLogConfiguration deviceLogConfiguration = deviceLogConfigurations.Where(x => x.DeviceName.Contains(item.DeviceName)).FirstOrDefault();
+                        // The match uses the exact device name, so each tag joins its own device's group.
+                        DeviceLogConfiguration deviceLogConfiguration = deviceLogConfigurations.Where(x => x.DeviceName == item.DeviceName).FirstOrDefault();
                         if(deviceLogConfiguration != null)
                         {
                             deviceLogConfiguration.AddTag(tagLogConfiguration);
