@@ -202,11 +202,11 @@ namespace DalneTec.Tags
                 // writing to plc for modbus tags
                 if (TagWriteDelegateDouble != null && DataType == typeof(TimedDouble))
                 {
-                    // Both casts assume value and stored value are TimedDouble; a null on either
-                    // side fails when Value is read.
+                    // Either cast may give null; a null new value is not forwarded, and a null
+                    // stored value counts as a change.
                     TimedDouble newValue = value as TimedDouble;
                     var lastValue = _value as TimedDouble;
-                    if (newValue.Value != lastValue.Value)
+                    if (newValue != null && (lastValue == null || newValue.Value != lastValue.Value))
                     {
                         TagWriteDelegateDouble(Convert.ToDouble(newValue.Value));
                     }
@@ -291,12 +291,13 @@ namespace DalneTec.Tags
             var targetType = typeof(T);
 
             // The checks are only a rough guide: string and object targets are always accepted,
-            // and the IConvertible test on the target Type object is never true, so CanConvert
-            // returning true does not promise GetConverted will succeed.
+            // and a number is accepted for any number type, so CanConvert returning true does not
+            // promise GetConverted will succeed.
             if (valueType == targetType ||
                targetType == typeof(string) ||
                targetType == typeof(object) ||
-               (_value is IConvertible && targetType is IConvertible) ||
+               (Type.GetTypeCode(valueType) is >= TypeCode.SByte and <= TypeCode.Decimal &&
+                Type.GetTypeCode(targetType) is >= TypeCode.SByte and <= TypeCode.Decimal) ||
                (valueType == typeof(TimedDouble) && targetType == typeof(TimedDouble)) ||
                (valueType == typeof(TimedDouble) && targetType == typeof(double)) ||
                (valueType == typeof(TimedDoubleCollection) && targetType == typeof(TimedDoubleCollection)) ||
@@ -326,7 +327,7 @@ namespace DalneTec.Tags
 
             // Any convertible value can be read as a TimedDouble by passing through double first;
             // for example an int 5 becomes a new TimedDouble of 5.0.
-            if (targetType == typeof(TimedDouble))
+            if (targetType == typeof(TimedDouble) && valueType != typeof(TimedDoubleCollection))
                 return (T)(object) new TimedDouble((double)Convert.ChangeType(value, typeof(double), CultureInfo.InvariantCulture));
 
             // A collection reads as its first entry; an empty collection reads as 0, converted to
@@ -334,6 +335,7 @@ namespace DalneTec.Tags
             if (valueType == typeof(TimedDoubleCollection))
                 {
                     var first = ((TimedDoubleCollection)value).Values.FirstOrDefault();
+                    if (targetType == typeof(TimedDouble)) return (T)(object)(first ?? new TimedDouble(0d));
                     if (first == null) return (T)Convert.ChangeType(0d, typeof(T), CultureInfo.InvariantCulture);
                     return (T)Convert.ChangeType(first.Value, targetType, CultureInfo.InvariantCulture);
                 }
