@@ -157,14 +157,13 @@ namespace DalneTec.Tags
         }
 
         /// <summary>
-        /// The OPC flag is passed in the logging position and true in the OPC position, so these
-        /// tags are always OPC visible and logging follows opcVisible; this overload sets no write
-        /// delegate.
+        /// Collection tags are always logging visible and OPC visibility follows opcVisible; this
+        /// overload sets no write delegate.
         /// </summary>
         public Tag AddTag(TagId id, string description, TimedDoubleCollection value, TimedDoubleCollection minValue, TimedDoubleCollection maxValue, TagAccess access, TagStatus statusType, bool opcVisible)
         {
             // A collection tag has no write delegate, so SetValue never forwards it to a device.
-            var newTag = new Tag(id, description, typeof(TimedDoubleCollection), value, minValue, maxValue, TagState.Good, access, TagUserLevel.Customer, statusType, true, opcVisible);
+            var newTag = new Tag(id, description, typeof(TimedDoubleCollection), value, minValue, maxValue, TagState.Good, access, TagUserLevel.Customer, statusType, opcVisible, true);
             _tagStore.AddTag(newTag);
             return newTag;
         }
