@@ -221,7 +221,16 @@ namespace DalneTec.Tags
                         if (_updatedTags.TryRemove(kvp))
                         {
                             foreach (var o in obs)
-                                o.OnNext(tag);
+                            {
+                                try
+                                {
+                                    o.OnNext(tag);
+                                }
+                                catch (Exception ex)
+                                {
+                                    Common.ErrorLogService.Error(GetType(), $@"Error in delivering the tag with the Id : {tag.Id}", ex, @"TagRunnerLoop");
+                                }
+                            }
                         }
                         else
                         {
@@ -244,7 +253,14 @@ namespace DalneTec.Tags
                             {
                                 foreach (var slowObserver in slowObs)
                                 {
-                                    slowObserver.OnNext(kvp.Value);
+                                    try
+                                    {
+                                        slowObserver.OnNext(kvp.Value);
+                                    }
+                                    catch (Exception ex)
+                                    {
+                                        Common.ErrorLogService.Error(GetType(), $@"Error in delivering the tag with the Id : {kvp.Key}", ex, @"TagRunnerLoop");
+                                    }
                                 }
                             }
                             else
