@@ -33,7 +33,7 @@ public class VideoWidthToROIMarginConverter : IValueConverter
       {
          newScaleValue = 2.5 * defaultValue;
       }
-      else if (videoWidth > 984 && videoWidth <= 1968)
+      else if (videoWidth > 984)
       {
          newScaleValue = 4 * defaultValue;
       }
