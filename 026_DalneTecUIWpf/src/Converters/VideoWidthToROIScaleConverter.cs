@@ -66,7 +66,7 @@ public class VideoWidthToROIScaleConverter : IValueConverter
          // For example, "fontSize" at a width of 800 gives 2.5 * 10 = 25.
          newScaleValue = 2.5 * defaultValue;
       }
-      else if (videoWidth > 984 && videoWidth <= 1968)
+      else if (videoWidth > 984)
       {
          newScaleValue = 4 * defaultValue;
       }
