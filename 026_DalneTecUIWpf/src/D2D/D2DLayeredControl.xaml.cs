@@ -291,7 +291,6 @@ namespace DalneTec.UI.Wpf.D2D
 
             // This runs once per WPF composition pass and wakes the render thread, so rendering is
             // paced by the WPF frame rate rather than by a timer.
-            _wpfUpdateRequired = false;
             _renderTriggerResetEvent.Set();
             
             _frameRateWpfRenderPassesCounter++;
@@ -407,6 +406,7 @@ namespace DalneTec.UI.Wpf.D2D
             img.SetBackBuffer(D3DResourceType.IDirect3DSurface9, dx9Surface.NativePointer, true);
             img.AddDirtyRect(_wpfImageRectangle);
             img.Unlock();
+            _wpfUpdateRequired = false;
 
             _frameRateWpfImageUpdateCounter++;
         }
@@ -439,7 +439,7 @@ namespace DalneTec.UI.Wpf.D2D
 
                 if (_lockFailCount > 5)
                 {
-                    _wpfD3DImage = null;
+                    _wpfSoftImage = null;
                     (DataContext as ViewModel).D3DOutputImage = null;
                     _lockFailCount = 0;
                 }
@@ -451,6 +451,7 @@ namespace DalneTec.UI.Wpf.D2D
 
             bmp.AddDirtyRect(_wpfImageRectangle);
             bmp.Unlock();
+            _wpfUpdateRequired = false;
             _frameRateWpfImageUpdateCounter++;
 
             // Binding after the first dirty rectangle means the Image shows the bitmap only once
@@ -921,11 +922,12 @@ namespace DalneTec.UI.Wpf.D2D
 
             _disposed = true;
 
-            _settingsBase.SettingChanged -= Settings_SettingChanged;
+            if (_settingsBase != null)
+                _settingsBase.SettingChanged -= Settings_SettingChanged;
 
             // Cancel first so the render loop exits at its next check, then dispose the device
             // under the render lock so it is not disposed in the middle of a frame.
-            _renderThreadCancellationTokenSource.Cancel();
+            _renderThreadCancellationTokenSource?.Cancel();
 
             lock (_renderLock)
             {
@@ -940,7 +942,17 @@ namespace DalneTec.UI.Wpf.D2D
             this.WpfImageControl.MouseWheel -= WpfImageControl_MouseWheel;
 
             this._deviceResource.DeviceResourcesLost -= _deviceResource_DeviceResourcesLost;
-            _renderThreadCancellationTokenSource.Dispose();
+
+            // Only unhooked when hooked: the finalizer thread has no dispatcher of its own.
+            if (_renderEventHooked)
+            {
+                CompositionTarget.Rendering -= CompositionTarget_Rendering;
+                _renderEventHooked = false;
+            }
+            SystemEvents.DisplaySettingsChanging -= SystemEvents_DisplaySettingsChanging;
+            SystemEvents.DisplaySettingsChanged -= SystemEvents_DisplaySettingsChanged;
+
+            _renderThreadCancellationTokenSource?.Dispose();
         }
 
         private void ReleaseChildResources()
@@ -1130,7 +1142,7 @@ namespace DalneTec.UI.Wpf.D2D
             if (control == null)
                 return baseValue;
 
-            return control.Layers;
+            return baseValue;
         }
 
         private sealed class ViewModel : INotifyPropertyChanged
