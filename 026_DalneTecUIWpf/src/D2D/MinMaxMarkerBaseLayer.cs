@@ -192,8 +192,8 @@ namespace DalneTec.UI.Wpf.D2D
             // screen would be shifted.
             deviceContext.Transform = DMatrix3x2.Identity;
             // SharpDX RectangleF takes a width here, not a right edge, so this spans x from size
-            // to 3*size and reaches past the cache width.
-            _minMarkerSource = new DRectangleF(_markerSize, 0f, _markerSize * 2, _markerSize);
+            // to 2*size, the right cell of the cache.
+            _minMarkerSource = new DRectangleF(_markerSize, 0f, _markerSize, _markerSize);
             deviceContext.Target = oldTarget;
 
             // dispose
