@@ -168,12 +168,13 @@ namespace DalneTec.UI.Wpf.D2D.Roi
                     oppositeNode = NodeTopRight;
                     widthNode = NodeTopLeft;
                     heightNode = NodeBottomRight;
+                    negX = true;
                     break;
                 case NodeBottomRight:
                     oppositeNode = NodeTopLeft;
                     widthNode = NodeTopRight;
                     heightNode = NodeBottomLeft;
-                    negX = true;
+                    negX = false;
                     break;
             }
 
