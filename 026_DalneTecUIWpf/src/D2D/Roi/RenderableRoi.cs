@@ -338,14 +338,14 @@ namespace DalneTec.UI.Wpf.D2D.Roi
                     return (val > 0) ? 1 : 2; // Clockwise or counterclockwise
                 }
 
-                // Only valid for collinear points. It tests whether r projects between p and q,
-                // with dot(pq,pr) in 0..|pq|^2.
+                // Only valid for collinear points. It tests whether q projects between p and r,
+                // with dot(pq,pr) in 0..|pr|^2.
                 bool onSegment(Vector2 p, Vector2 q, Vector2 r)
                 {
                     Vector2 pq = q - p;
                     Vector2 pr = r - p;
                     float temp = Vector2.Dot(pq, pr);
-                    return temp >= 0 && temp <= pq.LengthSquared();
+                    return temp >= 0 && temp <= pr.LengthSquared();
                 }
 
                 Vector2 p1 = l1Start, q1 = l1End, p2 = l2Start, q2 = l2End;
