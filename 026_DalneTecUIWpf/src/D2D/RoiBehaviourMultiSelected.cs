@@ -74,9 +74,9 @@ internal sealed class RoiBehaviourMultiSelected : IRoiBehaviour
         var displayed = state.ThermalImageLayer.DrawingLocation;
         var fillBrush = state.MultiSelectFadeBrush;
         deviceContext.FillRectangle(new SharpDX.RectangleF(displayed.Left, displayed.Top, displayed.Width, multiSelectRect.Top - displayed.Top), fillBrush);
-        deviceContext.FillRectangle(new SharpDX.RectangleF(displayed.Left, multiSelectRect.Bottom, displayed.Width, displayed.Height - multiSelectRect.Bottom), fillBrush);
+        deviceContext.FillRectangle(new SharpDX.RectangleF(displayed.Left, multiSelectRect.Bottom, displayed.Width, displayed.Bottom - multiSelectRect.Bottom), fillBrush);
         deviceContext.FillRectangle(new SharpDX.RectangleF(displayed.Left, multiSelectRect.Top, multiSelectRect.Left - displayed.Left, multiSelectRect.Height), fillBrush);
-        deviceContext.FillRectangle(new SharpDX.RectangleF(multiSelectRect.Right, multiSelectRect.Top, displayed.Width - multiSelectRect.Right, multiSelectRect.Height), fillBrush);
+        deviceContext.FillRectangle(new SharpDX.RectangleF(multiSelectRect.Right, multiSelectRect.Top, displayed.Right - multiSelectRect.Right, multiSelectRect.Height), fillBrush);
         deviceContext.DrawRectangle(multiSelectRect, state.MultiSelectLineBrush, 3);
         
         foreach (var roi in state.SelectedRois)
@@ -190,6 +190,7 @@ internal sealed class RoiBehaviourMultiSelected : IRoiBehaviour
                         // deleting last selection
                         state.HighlightedRoi = state.SelectedRois.Last();
                         state.SelectedRois.Remove(state.HighlightedRoi);
+                        Activate(state, null);
                     }
                     mouseEvent.Handled  = true;
                     return;
