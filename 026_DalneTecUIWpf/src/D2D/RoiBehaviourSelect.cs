@@ -61,9 +61,9 @@ internal sealed class RoiBehaviourSelect : IRoiBehaviour
             var displayed = state.ThermalImageLayer.DrawingLocation;
             var fillBrush = state.MultiSelectFadeBrush;
             deviceContext.FillRectangle(new SharpDX.RectangleF(displayed.Left, displayed.Top, displayed.Width, multiSelectRect.Top - displayed.Top), fillBrush);
-            deviceContext.FillRectangle(new SharpDX.RectangleF(displayed.Left, multiSelectRect.Bottom, displayed.Width, displayed.Height - multiSelectRect.Bottom), fillBrush);
+            deviceContext.FillRectangle(new SharpDX.RectangleF(displayed.Left, multiSelectRect.Bottom, displayed.Width, displayed.Bottom - multiSelectRect.Bottom), fillBrush);
             deviceContext.FillRectangle(new SharpDX.RectangleF(displayed.Left, multiSelectRect.Top, multiSelectRect.Left - displayed.Left, multiSelectRect.Height), fillBrush);
-            deviceContext.FillRectangle(new SharpDX.RectangleF(multiSelectRect.Right, multiSelectRect.Top, displayed.Width - multiSelectRect.Right, multiSelectRect.Height), fillBrush);
+            deviceContext.FillRectangle(new SharpDX.RectangleF(multiSelectRect.Right, multiSelectRect.Top, displayed.Right - multiSelectRect.Right, multiSelectRect.Height), fillBrush);
             // Rubber band rendering: the four bands dim the area outside the box, and the regions
             // caught so far are drawn in the highlight brush.
             deviceContext.DrawRectangle(multiSelectRect, state.MultiSelectLineBrush);
