@@ -63,6 +63,7 @@ internal sealed class RoiBehaviourSelected(): IRoiBehaviour
 
 		_highlightRoiLabel = false;
 		_isDragStarted = false;
+		_dragNodeIndex = -1;
 	}
 
 	public void Dispose()
