@@ -211,11 +211,12 @@ internal sealed class RoiViewEditLayer : D2DLayer
     {
         lock (_layerState.RoiListLock)
         {
-            // A lone selected ROI is deleted through the selection path, so the selection is also
-            // cleared and the mode returns to Select.
+            // A lone selected ROI is deleted and the selection is also cleared, so the mode
+            // returns to Select.
             if (roi == _layerState.SelectedRoi && _layerState.SelectedRois.Count == 1)
             {
-                DeleteSelectedRois();
+                DeleteRoiByReference(roi);
+                SelectRoi(null);
             }
             else
             {
