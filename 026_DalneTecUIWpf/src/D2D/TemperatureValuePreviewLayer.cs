@@ -121,6 +121,7 @@ internal sealed class TemperatureValuePreviewLayer : D2DLayer
             {
                 _showText = true;
                 GenerateText(true);
+                _renderRequired = true;
             }
 
             return;
@@ -285,6 +286,7 @@ internal sealed class TemperatureValuePreviewLayer : D2DLayer
         //get device access
         _dwFactory = new Factory();
         _textFormat = new TextFormat(_dwFactory, FontFamily, FontWeight.SemiBold, FontStyle.Normal, FontSize);
+        GenerateText(true);
     }
 
     private void _roiLayer_EditModeChanged(RoiViewEditLayer.RoiEditModes newMode)
