@@ -421,6 +421,8 @@ public sealed class ThermalImageLayer : D2DLayer
         // echoes back to the synchronising host. It also skips that setter's clamping.
         _zoomLevel = zoomLevel;
         _zoomedLocation = zoomedLocation;
+        _layoutChanged = true;
+        _renderRequired = true;
         // The double is turned into text and parsed as an enum name or number. Only 0, 90, 180 or
         // 270 parse to a defined rotation.
         ImageRotation = (ImageRotations)Enum.Parse(typeof(ImageRotations), imageRotation.ToString());
@@ -783,10 +785,14 @@ public sealed class ThermalImageLayer : D2DLayer
             case MouseEvent.MouseEventType.Move:
                 if (_mouseDrag)
                 {
-                    _pendingImageMove.X -= (rotatedImageLocation.X - _dragStart.X);
-                    _pendingImageMove.Y -= (rotatedImageLocation.Y - _dragStart.Y);
-                    _layoutChanged = true;
-                    _renderRequired = true;
+                    lock (_imageLock)
+                    {
+                        var dragLocation = GetRotatedImageXYFromRenderXY(mouseEvent.Location);
+                        _pendingImageMove.X = -(dragLocation.X - _dragStart.X);
+                        _pendingImageMove.Y = -(dragLocation.Y - _dragStart.Y);
+                        _layoutChanged = true;
+                        _renderRequired = true;
+                    }
                 }
                 _cursorLocation = mouseEvent.Location;
                 break;
