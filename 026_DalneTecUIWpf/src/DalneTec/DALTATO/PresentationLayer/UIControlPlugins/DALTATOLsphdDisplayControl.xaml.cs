@@ -492,13 +492,16 @@ namespace DalneTec.DALTATO.PresentationLayer.UIControlPlugins
                     Buffer.BlockCopy(lpuReplyDataArray, line * 2500, lpuReplyDataFromBuffer, 0, 2500);
                     N1Lpu2DataLine = N1Lpu2Data.ParseForControl(lpuReplyDataFromBuffer);
                     lineData = N1Lpu2DataLine.lineData;
+                    bool wasProduct = _isProduct;
                     _isProduct = (_isProduct || N1Lpu2DataLine.n1IsAProduct == 1) ? true : false;
                     if (_isProduct)
                     {
-                        // This shift runs once for every product line, not once per batch, so a
-                        // batch with several product lines scrolls the map by more than numLines
-                        // rows in total.
-                        Buffer.BlockCopy(_bitmapData, 0, _bitmapData, _mapWidth * 4 * numLines, (_bitmapData.Length - _mapWidth * numLines) * 4);
+                        // This shift runs once per batch, at the first product line, so the map
+                        // scrolls by numLines rows in total.
+                        if (!wasProduct)
+                        {
+                            Buffer.BlockCopy(_bitmapData, 0, _bitmapData, _mapWidth * 4 * numLines, (_bitmapData.Length - _mapWidth * numLines) * 4);
+                        }
                         for (int point = _mapWidthMin; point <= _mapWidthMax; point++)
                         {
                             if (lineData[point] / 10 > _viewModel.PaletteThreshold2)
