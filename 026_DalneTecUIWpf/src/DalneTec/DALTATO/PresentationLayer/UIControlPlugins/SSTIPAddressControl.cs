@@ -170,9 +170,9 @@ namespace DalneTec.DALTATO.PresentationLayer.UIControlPlugins
             if (arr.Length == 12)
             {
                 string firstIPsegement = string.Empty;
-                // A leading '0' in an octet is dropped so IPAddress.TryParse does not see
-                // three-digit groups with a leading zero. Only the first digit is dropped, so
-                // "007" becomes "07".
+                // A leading '0' in an octet is dropped, and a numeric octet is then rewritten
+                // from its value, so "007" becomes "7" and IPAddress.TryParse never reads a
+                // leading zero as octal.
                 if (arr[0] != '0')
                 {
                     firstIPsegement = firstIPsegement + arr[0].ToString();
@@ -181,7 +181,10 @@ namespace DalneTec.DALTATO.PresentationLayer.UIControlPlugins
                 firstIPsegement = firstIPsegement + arr[2];
                 
                 int firstsegmentIntVal = 0;
-                int.TryParse(firstIPsegement, out firstsegmentIntVal);
+                if (int.TryParse(firstIPsegement, out firstsegmentIntVal))
+                {
+                    firstIPsegement = firstsegmentIntVal.ToString();
+                }
 
                 // An octet over 255 makes the whole address empty rather than clamped. For
                 // example, "300" gives "".
@@ -201,7 +204,10 @@ namespace DalneTec.DALTATO.PresentationLayer.UIControlPlugins
                 secondIPsegement = secondIPsegement + arr[5];
 
                 int secondsegmentIntVal = 0;
-                int.TryParse(secondIPsegement, out secondsegmentIntVal);
+                if (int.TryParse(secondIPsegement, out secondsegmentIntVal))
+                {
+                    secondIPsegement = secondsegmentIntVal.ToString();
+                }
                 if (secondsegmentIntVal > 255)
                 {
                     return string.Empty;
@@ -218,7 +224,10 @@ namespace DalneTec.DALTATO.PresentationLayer.UIControlPlugins
                 thirdIPsegement = thirdIPsegement + arr[8];
 
                 int thirdsegmentIntVal = 0;
-                int.TryParse(thirdIPsegement, out thirdsegmentIntVal);
+                if (int.TryParse(thirdIPsegement, out thirdsegmentIntVal))
+                {
+                    thirdIPsegement = thirdsegmentIntVal.ToString();
+                }
                 if (thirdsegmentIntVal > 255)
                 {
                     return string.Empty;
@@ -235,7 +244,10 @@ namespace DalneTec.DALTATO.PresentationLayer.UIControlPlugins
                 fourthIPsegement = fourthIPsegement + arr[11];
 
                 int fourthsegmentIntVal = 0;
-                int.TryParse(fourthIPsegement, out fourthsegmentIntVal);
+                if (int.TryParse(fourthIPsegement, out fourthsegmentIntVal))
+                {
+                    fourthIPsegement = fourthsegmentIntVal.ToString();
+                }
                 if (fourthsegmentIntVal > 255)
                 {
                     return string.Empty;
