@@ -76,35 +76,35 @@ namespace DalneTec.DALTATO.PresentationLayer.UIControlPlugins
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
             // The cast throws when the value is not a LanguageEnum. A member outside 0 to 12
-            // returns null. The result is a boxed int, not a short like the one Convert accepts.
+            // returns null. The result is a boxed short, like the one Convert accepts.
             switch ((LanguageEnum)value)
             {
                 case LanguageEnum.Unspecified:
-                    return 0;
+                    return (short)0;
                 case LanguageEnum.EnglishUK:
-                    return 1;
+                    return (short)1;
                 case LanguageEnum.EnglishUS:
-                    return 2;
+                    return (short)2;
                 case LanguageEnum.German:
-                    return 3;
+                    return (short)3;
                 case LanguageEnum.French:
-                    return 4;
+                    return (short)4;
                 case LanguageEnum.Italian:
-                    return 5;
+                    return (short)5;
                 case LanguageEnum.Spanish:
-                    return 6;
+                    return (short)6;
                 case LanguageEnum.BrazilianPortuguese:
-                    return 7;
+                    return (short)7;
                 case LanguageEnum.Japanese:
-                    return 8;
+                    return (short)8;
                 case LanguageEnum.MandarinChinese:
-                    return 9;
+                    return (short)9;
                 case LanguageEnum.SKorean:
-                    return 10;
+                    return (short)10;
                 case LanguageEnum.Russian:
-                    return 11;
+                    return (short)11;
                 case LanguageEnum.Polish:
-                    return 12;
+                    return (short)12;
             
             }
 
@@ -143,7 +143,7 @@ namespace DalneTec.DALTATO.PresentationLayer.UIControlPlugins
         }
 
         /// <summary>
-        /// Returns a boxed int, not a short, so the source property must accept an int.
+        /// Returns a boxed short, like the one Convert accepts.
         /// </summary>
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
@@ -152,14 +152,14 @@ namespace DalneTec.DALTATO.PresentationLayer.UIControlPlugins
             // null.
             if (value != null)
             {
-                if (value as string == DALTATOSystem5ControlStrings.CommandInEnum_NotUsed) return 0;
-                if (value as string == DALTATOSystem5ControlStrings.CommandInEnum_SampleAndHold) return 1;
-                if (value as string == DALTATOSystem5ControlStrings.CommandInEnum_ResetPeakPicker) return 2;
-                if (value as string == DALTATOSystem5ControlStrings.CommandInEnum_LED) return 3;
-                if (value as string == DALTATOSystem5ControlStrings.CommandInEnum_MaEmissivity) return 4;
-                if (value as string == DALTATOSystem5ControlStrings.CommandInEnum_MaNonGrayness) return 5;
-                if (value as string == DALTATOSystem5ControlStrings.CommandInEnum_MaBackground) return 6;
-                if (value as string == DALTATOSystem5ControlStrings.CommandInEnum_Scan) return 7;
+                if (value as string == DALTATOSystem5ControlStrings.CommandInEnum_NotUsed) return (short)0;
+                if (value as string == DALTATOSystem5ControlStrings.CommandInEnum_SampleAndHold) return (short)1;
+                if (value as string == DALTATOSystem5ControlStrings.CommandInEnum_ResetPeakPicker) return (short)2;
+                if (value as string == DALTATOSystem5ControlStrings.CommandInEnum_LED) return (short)3;
+                if (value as string == DALTATOSystem5ControlStrings.CommandInEnum_MaEmissivity) return (short)4;
+                if (value as string == DALTATOSystem5ControlStrings.CommandInEnum_MaNonGrayness) return (short)5;
+                if (value as string == DALTATOSystem5ControlStrings.CommandInEnum_MaBackground) return (short)6;
+                if (value as string == DALTATOSystem5ControlStrings.CommandInEnum_Scan) return (short)7;
             }
 
             return null;
@@ -199,8 +199,7 @@ namespace DalneTec.DALTATO.PresentationLayer.UIControlPlugins
         }
 
         /// <summary>
-        /// Returns a boxed int, not a short. The target property must accept an int, or the binding
-        /// update fails.
+        /// Returns a boxed short, like the one Convert accepts.
         /// </summary>
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
@@ -209,15 +208,15 @@ namespace DalneTec.DALTATO.PresentationLayer.UIControlPlugins
             // Any other value returns null.
             if (value != null)
             {
-                if (value as string == DALTATOSystem5ControlStrings.CommandOutEnum_Alarms) return 0;
-                if (value as string == DALTATOSystem5ControlStrings.CommandOutEnum_Watchdog) return 1;
-                if (value as string == DALTATOSystem5ControlStrings.CommandOutEnum_MaSignalPercentage) return 2;
-                if (value as string == DALTATOSystem5ControlStrings.CommandOutEnum_MaEmissivity1) return 3;
-                if (value as string == DALTATOSystem5ControlStrings.CommandOutEnum_MaEmissivity2) return 4;
-                if (value as string == DALTATOSystem5ControlStrings.CommandOutEnum_MaT1) return 5;
-                if (value as string == DALTATOSystem5ControlStrings.CommandOutEnum_MaT2) return 6;
-                if (value as string == DALTATOSystem5ControlStrings.CommandOutEnum_MaTInstrument) return 7;
-                if (value as string == DALTATOSystem5ControlStrings.CommandOutEnum_Scan) return 8;
+                if (value as string == DALTATOSystem5ControlStrings.CommandOutEnum_Alarms) return (short)0;
+                if (value as string == DALTATOSystem5ControlStrings.CommandOutEnum_Watchdog) return (short)1;
+                if (value as string == DALTATOSystem5ControlStrings.CommandOutEnum_MaSignalPercentage) return (short)2;
+                if (value as string == DALTATOSystem5ControlStrings.CommandOutEnum_MaEmissivity1) return (short)3;
+                if (value as string == DALTATOSystem5ControlStrings.CommandOutEnum_MaEmissivity2) return (short)4;
+                if (value as string == DALTATOSystem5ControlStrings.CommandOutEnum_MaT1) return (short)5;
+                if (value as string == DALTATOSystem5ControlStrings.CommandOutEnum_MaT2) return (short)6;
+                if (value as string == DALTATOSystem5ControlStrings.CommandOutEnum_MaTInstrument) return (short)7;
+                if (value as string == DALTATOSystem5ControlStrings.CommandOutEnum_Scan) return (short)8;
             }
 
             return null;
