@@ -94,10 +94,10 @@ public class PlaybackSettings
         // keeps only the low 16 bits: 65537 becomes 1.
         var integrationFrames = (ushort)((int?)recordingRoot.Element("IntegrationFrames") ?? 0);
 
-        // Emissivity uses a non-nullable cast, so a file without an Emissivity element throws
-        // here. FrameRate and BackgroundTemp default to 0, not 30 and 35.
+        // A file without an Emissivity element gets 1, the property default, as 0 is no valid
+        // emissivity. FrameRate and BackgroundTemp default to 0, not 30 and 35.
         return new PlaybackSettings(isImageIntegrated, integrationFrames, isFilterAbove, filterAbove, isFilterBelow, filterBelow, loadFileRoiSettings, loadFilePaletteSettings,
-           (bool?)recordingRoot.Element("AdjustFrameRate") ?? false, (double?)recordingRoot.Element("FrameRate") ?? 0d, (bool?)recordingRoot.Element("AdjustEmissivity") ?? false, (double)recordingRoot.Element("Emissivity"), (bool?)recordingRoot.Element("AdjustBgTemp") ?? false, (float?)recordingRoot.Element("BackgroundTemp") ?? 0.0f, displayTime, loadSteelSlagResults);
+           (bool?)recordingRoot.Element("AdjustFrameRate") ?? false, (double?)recordingRoot.Element("FrameRate") ?? 0d, (bool?)recordingRoot.Element("AdjustEmissivity") ?? false, (double?)recordingRoot.Element("Emissivity") ?? 1d, (bool?)recordingRoot.Element("AdjustBgTemp") ?? false, (float?)recordingRoot.Element("BackgroundTemp") ?? 0.0f, displayTime, loadSteelSlagResults);
     }
 
     /// <summary>
