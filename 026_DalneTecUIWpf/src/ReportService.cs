@@ -22,6 +22,7 @@ namespace DalneTec.UI.Wpf
         private ReportConfiguration _reportConfiguration;
         private DispatcherTimer _updateTimer;
         private ViewService _viewService;
+        private DateTime _lastTickTime;
 
         public ReportService(SettingsBase settings, ViewService viewService)
         {
@@ -43,20 +44,29 @@ namespace DalneTec.UI.Wpf
             _updateTimer = new DispatcherTimer();
             _updateTimer.Tick += UpdateTimer_Tick;
             _updateTimer.Interval = new TimeSpan(0, 0, 1);
+            _lastTickTime = DateTime.Now;
             _updateTimer.Start();
+        }
+
+        private bool IsScheduledTimeReached(DateTime previous, DateTime now)
+        {
+            DateTime scheduled = now.Date.AddSeconds((int)_reportConfiguration.Time.TotalSeconds);
+            return scheduled > previous && scheduled <= now;
         }
 
         private void UpdateTimer_Tick(object sender, EventArgs e)
         {
             ReportFrequency frequency = _reportConfiguration.ReportFrequency;
+            DateTime now = DateTime.Now;
+            DateTime previous = _lastTickTime;
+            _lastTickTime = now;
 
             switch (frequency)
             {
                 case ReportFrequency.Daily:
-                    // Compares whole seconds since midnight, e.g. 08:30:00 gives 30600. A tick
-                    // that is delayed past that second, or two ticks in the same second, makes the
-                    // export run zero or two times.
-                    if ((int)DateTime.Now.TimeOfDay.TotalSeconds == (int)_reportConfiguration.Time.TotalSeconds)
+                    // Uses whole seconds since midnight, e.g. 08:30:00 gives 30600. The export runs
+                    // on the first tick at or after that time, once per scheduled day.
+                    if (IsScheduledTimeReached(previous, now))
                     {
                         ExportReportItemToSinglePdfFile();
                     }
@@ -67,7 +77,7 @@ namespace DalneTec.UI.Wpf
                     // hold that exact spelling.
                     if (DateTime.Now.DayOfWeek.ToString() == _reportConfiguration.SelectedDayOfWeek)
                     {
-                        if ((int)DateTime.Now.TimeOfDay.TotalSeconds == (int)_reportConfiguration.Time.TotalSeconds)
+                        if (IsScheduledTimeReached(previous, now))
                         {
                             ExportReportItemToSinglePdfFile();
                         }
@@ -79,7 +89,7 @@ namespace DalneTec.UI.Wpf
                     // for that month.
                     if (DateTime.Now.Day == _reportConfiguration.Day)
                     {
-                        if ((int)DateTime.Now.TimeOfDay.TotalSeconds == (int)_reportConfiguration.Time.TotalSeconds)
+                        if (IsScheduledTimeReached(previous, now))
                         {
                             ExportReportItemToSinglePdfFile();
                         }
