@@ -788,6 +788,10 @@ public class PaletteControlPlugin : MessageViewModel, IVideoDisplayPlugin
         AutoTemperatureMaxC = _paletteSettings.PaletteRangeMaxC;
         UpdateBasePalette();
         UpdateIsothermSettings();
+        IsSplitPaletteEnabled = _paletteSettings.SelectedPalette == 5;
+        ForegroundTopSplit = _paletteSettings.IsPaletteInverted ? System.Windows.Media.Brushes.White : System.Windows.Media.Brushes.Black;
+        ForegroundMidSplit = _paletteSettings.IsPaletteInverted ? System.Windows.Media.Brushes.Black : System.Windows.Media.Brushes.White;
+        UpdateScaleValues();
         UpdateUI();
     }
 
@@ -1238,6 +1242,7 @@ public class PaletteControlPlugin : MessageViewModel, IVideoDisplayPlugin
         RaisePropertyChanged(nameof(PaletteRangeMin));
         RaisePropertyChanged(nameof(PaletteRangeMax));
         _displayTemperature = ru.DisplaySettings.TemperatureUnits;
+        UpdateScaleValues();
     }
 
     /// <summary>
