@@ -1183,13 +1183,30 @@ namespace DalneTec.UI.Wpf.VideoDisplay
                     ErrorLogService.Error(GetType(), "Failed to delete cancelled ERFX file", deleteEx, nameof(SliceAndSavePartialErfx));
                 }
             }
-            catch (IOException)
+            catch (IOException ex)
             {
-                // After an IO failure the slice range is reset to the whole file. This runs on the
-                // pool thread, and a minimum of 0 is accepted only while the maximum is at least
-                // 0.
-                ErfxMinRange = 0;
-                ErfxMaxRange = _totalFrames - 1;
+                ErrorLogService.Error(GetType(), "IO error while slicing and saving partial ERFX", ex, nameof(SliceAndSavePartialErfx));
+                try
+                {
+                    if (File.Exists(erfxSaveFilePath))
+                    {
+                        File.Delete(erfxSaveFilePath);
+                    }
+                }
+                catch (Exception deleteEx)
+                {
+                    ErrorLogService.Error(GetType(), "Failed to delete incomplete ERFX file", deleteEx, nameof(SliceAndSavePartialErfx));
+                }
+                // After an IO failure the slice range is reset to the whole file. This is
+                // marshalled to the UI thread without seeking, and a minimum of 0 is accepted
+                // only while the maximum is at least 0.
+                Application.Current?.Dispatcher?.BeginInvoke(new Action(() =>
+                {
+                    _isInitializingSliceRange = true;
+                    ErfxMinRange = 0;
+                    ErfxMaxRange = _totalFrames - 1;
+                    _isInitializingSliceRange = false;
+                }));
             }
             catch (Exception ex)
             {
