@@ -681,11 +681,18 @@ namespace DalneTec.UI.Wpf.VideoDisplay
                             // modal and closes or cancels through the shared token.
                             Task.Run(() =>
                             {
-                                VideoControlExport.ExportToVideoFormat(saveFileDialog.FileName, progressReporter,
-                                    videoFormat,
-                                    this._displaySettings.PaletteSettings, this._cameraSettings,
-                                    this._deviceConfiguration, this._currentOpenFilePath,
-                                    cancellationTokenSource.Token, 0, 0);
+                                try
+                                {
+                                    VideoControlExport.ExportToVideoFormat(saveFileDialog.FileName, progressReporter,
+                                        videoFormat,
+                                        this._displaySettings.PaletteSettings, this._cameraSettings,
+                                        this._deviceConfiguration, this._currentOpenFilePath,
+                                        cancellationTokenSource.Token, 0, 0);
+                                }
+                                catch (Exception ex) when (ex is not OperationCanceledException)
+                                {
+                                    ReportExportError(ex);
+                                }
                             });
                             break;
                         case 3:
@@ -696,7 +703,14 @@ namespace DalneTec.UI.Wpf.VideoDisplay
                             progressVm.CanCancel = true;
                             Task.Run(() =>
                             {
-                                VideoControlExport.ExportErfx(progressVm, saveFileDialog.FileName, this._currentOpenFilePath, cancellationTokenSource.Token);
+                                try
+                                {
+                                    VideoControlExport.ExportErfx(progressVm, saveFileDialog.FileName, this._currentOpenFilePath, cancellationTokenSource.Token);
+                                }
+                                catch (Exception ex) when (ex is not OperationCanceledException)
+                                {
+                                    ReportExportError(ex);
+                                }
                             });
                             break;
                     }
@@ -712,6 +726,16 @@ namespace DalneTec.UI.Wpf.VideoDisplay
                 this.ExceptionWindowDialog.ShowDialog(vm);
             }
 
+        }
+
+        private void ReportExportError(Exception ex)
+        {
+            ErrorLogService.Error(GetType(), "Error while exporting video", ex, "VideoExport");
+            Application.Current.Dispatcher.Invoke(() =>
+            {
+                var vm = new ExceptionWindowViewModel(ex);
+                this.ExceptionWindowDialog.ShowDialog(vm);
+            });
         }
 
         private void SaveReferenceImage()
@@ -768,6 +792,10 @@ namespace DalneTec.UI.Wpf.VideoDisplay
 
         internal void CaptureImage(string imageSaveFilePath, FrameImageFormat imageFormat)
         {
+            // Before the first frame there is nothing to save.
+            if (_currentFrame is null)
+                return;
+
             if (imageFormat == FrameImageFormat.CSV)
             {
                 // A CSV or IMGX name without an extension gets one added, so the file matches its
@@ -809,7 +837,7 @@ namespace DalneTec.UI.Wpf.VideoDisplay
 
         private void SaveIMGXFrame(string imageSaveFilePath)
         {
-            if (_cameraBase is null)
+            if (_cameraBase is null || _currentFrame is null)
                 return;
 
             ValidateCameraResolution();
