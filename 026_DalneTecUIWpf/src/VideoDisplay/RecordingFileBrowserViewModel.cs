@@ -34,6 +34,7 @@ namespace DalneTec.UI.Wpf.VideoDisplay
         private DispatcherTimer? _reloadTimer;
         private CancellationTokenSource? _thumbnailCts;
         private FileSystemWatcher? _watcher;
+        private int _reloadVersion;
 
         /// <summary>
         /// Path to auto-select after a reload. Used by the
@@ -264,6 +265,7 @@ namespace DalneTec.UI.Wpf.VideoDisplay
             {
                 // preserve selection
                 string? selectedPath = _pendingSelectionPath ?? SelectedItem?.FullPath;
+                int version = ++_reloadVersion;
 
                 // Stops thumbnail work for the old list before its items are dropped.
                 _thumbnailCts?.Cancel();
@@ -290,6 +292,10 @@ namespace DalneTec.UI.Wpf.VideoDisplay
                         .Select(file => new RecordingFileItem(file))
                         .ToList()
                 );
+
+                // A newer reload has started meanwhile; it fills the list instead.
+                if (version != _reloadVersion)
+                    return;
 
                 foreach (var item in items)
                     Items.Add(item);
