@@ -466,9 +466,11 @@ internal sealed class RoiControlPlugin : VideoDisplayPluginWithContent
                 }
                 break;
             case RoiChangeType.Add:
-                // The renderable is added without LinkedRoi being set here.
-                // LoadRoisFromDisplaysettings, by contrast, links each one explicitly.
+                // The renderable is linked to its region here, as LoadRoisFromDisplaysettings
+                // also links each one explicitly.
                 var  newRenderableRoi = RenderableRoi.GetRenderableFromRoi(e.Roi);
+                if (newRenderableRoi != null)
+                    newRenderableRoi.LinkedRoi = e.Roi;
                 _roiViewEditLayer.AddRoi(newRenderableRoi);
                 break;
             case RoiChangeType.Remove:
@@ -496,6 +498,8 @@ internal sealed class RoiControlPlugin : VideoDisplayPluginWithContent
     internal void OnNotifyRoiLabelPositionChanged(RegionOfInterest roi, Vector offset, ThermalImageLayer thermalLayer)
     {
         var renderble = GetRenderableRoiForRegion(roi);
+        if (renderble?.RoiRenderableLabel == null)
+            return;
         var offsetVector = new SharpDX.Vector2((float)offset.X,(float)offset.Y);
         renderble.RoiRenderableLabel?.MoveLabelBy(offsetVector, thermalLayer);
         renderble.LinkedRoi.RoiLabel.Position = renderble.RoiRenderableLabel.LabelLocation.ToWPFPoint();
