@@ -642,9 +642,9 @@ namespace DalneTec.UI.Wpf.VideoDisplay
         ImportRoiFunctionCalled?.Invoke(this, EventArgs.Empty);
         DisabledRoiConfiguration?.ClearRois();
 
-        // The labels come from the current configuration, not the imported one, so reference
-        // choices list the numbers of the ROIs that were there before import.
-        _roiBackgroundTempIds = _roiConfiguration.Rois.Select(x => "ROI" + " " + x.Number).ToList();
+        // The labels come from the imported configuration, so reference choices list the numbers
+        // of the imported ROIs.
+        _roiBackgroundTempIds = ImportedRois.Rois.Select(x => "ROI" + " " + x.Number).ToList();
         _roiEmissivityTempIds = _roiBackgroundTempIds;
         InitializePCRois(ImportedRois.Rois);
         ReferenceTagList = GetReferenceTagList();
