@@ -125,6 +125,11 @@ namespace DalneTec.UI.Wpf.VideoDisplay
                     _zoomPreviewLayer = new ZoomPreviewLayer() { Visible = true };
                     _pluginHost.DisplayLayers.Add(_zoomPreviewLayer);
                 }
+
+                if (_displaySettings.ShowZoomPanel)
+                {
+                    ContentActivated();
+                }
             }
         }
 
