@@ -119,11 +119,24 @@ namespace DalneTec.UI.Wpf.ViewModels
         Task.Run (() =>
         {
           // This runs on a worker thread, so the progress view model is updated off the UI thread.
-          ErrorLogService.CreateZipFile (fileDialog.FileName, null);
+          Exception error = null;
+          try
+          {
+            ErrorLogService.CreateZipFile (fileDialog.FileName, null);
+          }
+          catch (Exception ex)
+          {
+            error = ex;
+          }
           progressVm.IsIndeterminate = false;
           // Setting progress to 100 after the zip file is written is the only completion signal
           // given to the dialog.
           progressVm.Progress = 100;
+          if (error != null)
+          {
+            System.Windows.MessageBox.Show (error.Message, StringResources.AboutWindow_LogFileTitle,
+                System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
+          }
         });
 
         // The dialog is shown after the task has started, so a fast save may already be finished
