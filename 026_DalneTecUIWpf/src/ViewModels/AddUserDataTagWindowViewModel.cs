@@ -39,6 +39,7 @@ namespace DalneTec.UI.Wpf.ViewModels
         private TypeOfTag _selectedTagType;
         private CustomTagService _customTagService;
         private readonly bool _isEditUserDataTag;
+        private readonly string? _originalName;
         /// <summary>
         /// Starts empty rather than null, so ValidateBrackets can read its Length before anything
         /// has been entered.
@@ -210,6 +211,7 @@ namespace DalneTec.UI.Wpf.ViewModels
                 _tags.Remove(tag);
             }
             Name = userDataItem.Name;
+            _originalName = userDataItem.Name;
             SelectedTagType = userDataItem.TagType;
             // The rows are copied, so cancelling the dialog leaves the stored item unchanged. The
             // copies get no PropertyChanged handler, so edits to them are picked up only by the
@@ -363,7 +365,7 @@ namespace DalneTec.UI.Wpf.ViewModels
         #endregion
         /// <summary>
         /// Checks stop at the first failure, and its message is left in ErrorStatus. The name must
-        /// be non-empty and letters or digits only, and for a new tag it must not be taken already.
+        /// be non-empty and letters or digits only, and unless it is the edited tag's own name it must not be taken already.
         /// </summary>
         private bool ValidateAddUserDataItem()
         {
@@ -419,7 +421,7 @@ namespace DalneTec.UI.Wpf.ViewModels
                     }
                 }
             }
-            if (!_isEditUserDataTag && _customTagService.CheckForDuplicateName(Name))
+            if ((!_isEditUserDataTag || Name != _originalName) && _customTagService.CheckForDuplicateName(Name))
             {
                 ErrorStatus = StringResources.UserData_Value_Duplicate;
                 return isValid;
