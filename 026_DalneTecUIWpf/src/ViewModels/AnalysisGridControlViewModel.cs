@@ -592,13 +592,17 @@ namespace DalneTec.UI.Wpf.ViewModels
         }
 
         /// <summary>
-        /// Only the reference is replaced; the change-event subscription made in SetAnalysis stays
-        /// on the previous configuration, and Dispose unsubscribes from whichever configuration is
+        /// Replaces the reference and moves the change-event subscription from the previous
+        /// configuration to the new one, and Dispose unsubscribes from whichever configuration is
         /// current.
         /// </summary>
         internal void UpdateRoiConfiguration(RoiConfiguration roiConfiguration)
         {
+            if (_roiConfiguration != null)
+                _roiConfiguration.RoiConfigurationChanged -= RoiConfiguration_RoiConfigurationChanged;
             _roiConfiguration = roiConfiguration;
+            if (_roiConfiguration != null && RoiVideoAnalysisItems != null)
+                _roiConfiguration.RoiConfigurationChanged += RoiConfiguration_RoiConfigurationChanged;
         }
 
         /// <summary>
