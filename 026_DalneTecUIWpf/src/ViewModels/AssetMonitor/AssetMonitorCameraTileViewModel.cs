@@ -143,6 +143,13 @@ namespace DalneTec.UI.Wpf.ViewModels.AssetMonitor
             // Views returns a copy, so AllViews becomes a new list instance on every rebuild.
             AllViews = _viewManager.Views;
             RaisePropertyChanged(nameof(FilteredViews));
+
+            if (_maximizedView != null)
+            {
+                // The maximised view is replaced by the rebuilt view for the same camera, or cleared.
+                var cameraName = _maximizedView.CameraName;
+                MaximizedView = AllViews.FirstOrDefault(v => v.CameraName == cameraName);
+            }
         }
 
         private void RefreshFilters()
