@@ -99,6 +99,26 @@ namespace DalneTec.UI.Wpf.ViewModels.AssetMonitor
         public void AddComponents(List<RegionAlarmViewModel> alarms)
         {
             Components.AddRange(alarms);
+            foreach (var alarm in alarms)
+            {
+                // A component raises IsVisible when its selection changes.
+                alarm.PropertyChanged += (s, e) =>
+                {
+                    if (e.PropertyName == "IsVisible")
+                    {
+                        RaiseCombinedChanged();
+                    }
+                };
+            }
+            RaiseCombinedChanged();
+        }
+
+        private void RaiseCombinedChanged()
+        {
+            RaisePropertyChanged("IsCombined");
+            RaisePropertyChanged("IsVisible");
+            RaisePropertyChanged("Name");
+            RaisePropertyChanged("ToolTip");
         }
 
         public void AddSettings(AssetManagerRegionAlarmsSettings settings)
