@@ -316,6 +316,12 @@ namespace DalneTec.UI.Wpf.ViewModels
             // Cleared first so a device corrected after an error loses its error flag; ErrorStatus
             // itself is not cleared.
             deviceInfo.IsError = false;
+            if (deviceInfo.IpAddress == "FileBasedDevice" ||
+                (deviceInfo.IpAddress?.StartsWith("COM", StringComparison.OrdinalIgnoreCase) ?? false))
+            {
+                return true;
+            }
+
             if (string.IsNullOrWhiteSpace(deviceInfo.IpAddress) || !IpAddressRegex.IsMatch(deviceInfo.IpAddress))
             {
                 deviceInfo.IsError = true;
@@ -694,8 +700,8 @@ namespace DalneTec.UI.Wpf.ViewModels
                             deviceConfig.Parity = (int)viewModel.SelectedParity;
                             deviceConfig.StopBits = (int)viewModel.SelectedStopBits;
                             // Serial devices reuse IpAddress for the COM channel name and Port for
-                            // the LMG address, so the IP check in Device_PropertyChanged also
-                            // applies to them.
+                            // the LMG address, so the IP check in ValidateIPAddress lets COM
+                            // channel names through.
                             deviceConfig.IpAddress = viewModel.SelectedComChannel;
                             deviceConfig.Port = viewModel.SelectedLmgAddress.ToString();
                         }
