@@ -29,8 +29,10 @@ namespace DalneTec.UI.Wpf.ViewModels
         #region Fields and Events
 
         private readonly Dictionary<string, DBRecordingItemViewModel> _loadedRecordings;
+        private readonly object _loadedRecordingsLock = new object();
         private readonly DBNoRecordingItemViewModel _noRecordingItem;
         private bool _isLoadingRecordings;
+        private int _loadGeneration;
         private List<FileSystemInfo> _diskFiles;
         private RadObservableCollection<IDBRecordingItemViewModel> _recordingItems;
         private DBRecordingItemViewModel _selectedRecording;
@@ -259,7 +261,10 @@ namespace DalneTec.UI.Wpf.ViewModels
 
                 // The key must be a path already loaded into the dictionary, otherwise the indexer
                 // throws.
-                SelectedRecording = _loadedRecordings[pathKey];
+                lock (_loadedRecordingsLock)
+                {
+                    SelectedRecording = _loadedRecordings[pathKey];
+                }
                 _selectedRecording.IsSelected = true;
             }
         }
@@ -283,7 +288,10 @@ namespace DalneTec.UI.Wpf.ViewModels
 
                 // Only IOException is handled here; any other exception propagates to
                 // DeleteRecording.
-                _loadedRecordings.Remove(pathKey);
+                lock (_loadedRecordingsLock)
+                {
+                    _loadedRecordings.Remove(pathKey);
+                }
                 RecordingItems.Remove(_selectedRecording);
             }
             catch (IOException ioException)
@@ -300,6 +308,14 @@ namespace DalneTec.UI.Wpf.ViewModels
         /// </summary>
         public override void Dispose() { base.Dispose(); }
 
+        private bool IsRecordingLoaded(string path)
+        {
+            lock (_loadedRecordingsLock)
+            {
+                return _loadedRecordings.ContainsKey(path);
+            }
+        }
+
         /// <summary>
         /// Asynchronously loads recording items from disk in background thread.
         /// Uses Task.Run for I/O, then dispatches UI updates via Dispatcher.Invoke.
@@ -308,7 +324,7 @@ namespace DalneTec.UI.Wpf.ViewModels
         internal void LoadRecordings()
         {
             // Guards against overlapping batches; the flag is cleared in the finally block of the
-            // background task, not on the calling thread.
+            // background task or by a reload, not on the calling thread.
             if (_isLoadingRecordings)
             {
                 return;
@@ -320,6 +336,7 @@ namespace DalneTec.UI.Wpf.ViewModels
             // A count of zero means this is the first batch after a reload, so the list is reset
             // to show only the loading placeholder.
             int loadedOffset = _loadedRecordings.Count;
+            int generation = _loadGeneration;
             if (loadedOffset == 0)
             {
                 RecordingItems.Clear();
@@ -370,7 +387,7 @@ namespace DalneTec.UI.Wpf.ViewModels
                                     {
                                         // Files the factory cannot read, or paths already loaded,
                                         // are skipped without counting toward the batch.
-                                        if (reader != null && !_loadedRecordings.ContainsKey(filePath))
+                                        if (reader != null && !IsRecordingLoaded(filePath))
                                         {
                                             DateTime creationTime = file.CreationTime;
                                             // Extension includes the leading dot, which is
@@ -411,7 +428,13 @@ namespace DalneTec.UI.Wpf.ViewModels
                                                 (long)duration,
                                                 extension);
 
-                                            _loadedRecordings.Add(newItem.Path, newItem);
+                                            lock (_loadedRecordingsLock)
+                                            {
+                                                if (generation == _loadGeneration)
+                                                {
+                                                    _loadedRecordings.Add(newItem.Path, newItem);
+                                                }
+                                            }
                                             newRecordingItems.Add(newItem);
                                             loadedCount++;
                                         }
@@ -429,10 +452,11 @@ namespace DalneTec.UI.Wpf.ViewModels
                         }
                     }
 
-                    // A batch shorter than 20 items is taken to mean the end of the files, so the
-                    // placeholder stops loading and shows either the empty or the end-of-list
-                    // message.
-                    if (!newRecordingItems.Any() || loadedCount < 20)
+                    // A batch that adds nothing or reaches the last file is taken to mean the end
+                    // of the files, so the placeholder stops loading and shows either the empty or
+                    // the end-of-list message.
+                    if (generation == _loadGeneration &&
+                        (!newRecordingItems.Any() || endIndex >= _diskFiles.Count - 1))
                     {
                         _noRecordingItem.IsLoading = false;
                         _noRecordingItem.DisplayMessage = (loadedOffset + loadedCount) == 0
@@ -446,6 +470,11 @@ namespace DalneTec.UI.Wpf.ViewModels
                         DispatcherPriority.Normal,
                         new Action(() =>
                         {
+                            if (generation != _loadGeneration)
+                            {
+                                return;
+                            }
+
                             RecordingItems.Remove(_noRecordingItem);
                             _recordingItems.AddRange(newRecordingItems);
                             RecordingItems.Add(_noRecordingItem);
@@ -457,7 +486,13 @@ namespace DalneTec.UI.Wpf.ViewModels
                 }
                 finally
                 {
-                    _isLoadingRecordings = false;
+                    lock (_loadedRecordingsLock)
+                    {
+                        if (generation == _loadGeneration)
+                        {
+                            _isLoadingRecordings = false;
+                        }
+                    }
                 }
             });
         }
@@ -474,7 +509,12 @@ namespace DalneTec.UI.Wpf.ViewModels
             try
             {
                 SelectedRecording = null;
-                _loadedRecordings.Clear();
+                lock (_loadedRecordingsLock)
+                {
+                    _loadGeneration++;
+                    _isLoadingRecordings = false;
+                    _loadedRecordings.Clear();
+                }
                 RecordingItems.Clear();
 
                 if (!Directory.Exists(_recordingFolder))
