@@ -469,10 +469,13 @@ namespace DalneTec.UI.Wpf.ViewModels
                 header = lines[0].Split(',');
                 linesToRead = (lines.Length - 1);
                 colsToRead = (header.Length);
-                // The tag lists are replaced, but the existing dictionaries are kept, so queues
-                // from earlier loads stay in place.
+                // The tag lists are replaced and the existing dictionaries are emptied, so queues
+                // from earlier loads are dropped.
                 TagList = new List<TagId>();
                 LoggingTagList = new List<TagId>();
+                TagsById.Clear();
+                LoggingTagsById.Clear();
+                LoggingTagsByDateTime.Clear();
                 // Device names and temperature units are read from the first data row only.
                 string[] row = lines[1].Split(',');
                 for (int i = 0; i < header.Length; i++)
@@ -556,7 +559,7 @@ namespace DalneTec.UI.Wpf.ViewModels
                             var tagId = tagIdByIndex[j];
                             double value;
                             // A value that cannot be parsed is stored as 0, with no error.
-                            double.TryParse(data[j], out value);
+                            double.TryParse(data[j], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out value);
                             var timedValue = new TimedDouble(value, dateTime);
                             TagsById[tagId].Enqueue(new Tag(tagId, "", typeof(TimedDouble), timedValue, new TimedDouble(0), new TimedDouble(2000), TagState.Good, TagAccess.Read, TagUserLevel.Customer, TagStatus.Good, tagDataContext: dataContext));
                             LoggingTagsById[tagId].Enqueue(new Tag(tagId, "", typeof(TimedDouble), timedValue, new TimedDouble(0), new TimedDouble(2000), TagState.Good, TagAccess.Read, TagUserLevel.Customer, TagStatus.Good, tagDataContext: dataContext));
