@@ -632,7 +632,7 @@ namespace DalneTec.UI.Wpf.ViewModels
         /// <returns>A value indicating if the recording paths were valid or not</returns>
         private bool ValidateRecordingPath()
         {
-            return IsValidPathSelected(RecordingPath, StringResources.DriveSpaceIsFullForRecording);
+            return !IsVideoStorageSupported || IsValidPathSelected(RecordingPath, StringResources.DriveSpaceIsFullForRecording);
         }
 
         /// <summary>
