@@ -307,6 +307,7 @@ namespace DalneTec.UI.Wpf.ViewModels
                 _currentFrameIndex = 0;
                 _rfReader.Dispose();
                 _rfReader = null;
+                PlaybackFileInfo.TotalFrames = 0;
                 IsFileLoaded = false;
                 RaisePropertyChanged("CurrentFrameIndex");
             }
