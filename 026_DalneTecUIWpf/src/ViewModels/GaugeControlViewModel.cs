@@ -8,6 +8,7 @@ using DalneTec.UI.Wpf.DisplaySettings;
 using Prism.Commands;
 using System;
 using System.Collections.Generic;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using System.Windows.Media;
@@ -59,6 +60,8 @@ namespace DalneTec.UI.Wpf.ViewModels
         private bool _showHighestRecordedValueMarker;
         private List<double> _recordedValues = new List<double>();
         private object _lock = new object();
+        private long _updateSequence;
+        private long _appliedSequence;
         private int _roundDigits;
         public bool AllowDataSourceChange { get; set; } = true;
         public bool ShowWarningIndicator { get; set; } = true;
@@ -377,14 +380,25 @@ namespace DalneTec.UI.Wpf.ViewModels
             }
         }
         /// <summary>
-        /// Tags other than the configured one are ignored. Evaluation runs on a thread-pool task,
-        /// so updates can overlap and finish in any order.
+        /// Tags other than the configured one are ignored. Evaluation runs on a thread-pool task;
+        /// tasks are applied one at a time, and a reading older than one already applied is dropped.
         /// </summary>
         public virtual void OnNext(Tag tag)
         {
             if (tag.Id == _displaySettings.TagId)
             {
-                Task.Run(() => { OnNextInternal(tag); });
+                long sequence = Interlocked.Increment(ref _updateSequence);
+                Task.Run(() =>
+                {
+                    lock (_lock)
+                    {
+                        if (sequence > _appliedSequence)
+                        {
+                            _appliedSequence = sequence;
+                            OnNextInternal(tag);
+                        }
+                    }
+                });
             }
         }
         public void OnError(Exception error) { }
