@@ -382,12 +382,15 @@ public class GaugeSettingsViewModel : BindableBase
     }
 
     /// <summary>
-    /// Order matters. MaxRange must come before MinRange because both start at 0. Example: with Min
+    /// Order matters. MaxRange must come before MinRange because both start at 0, unless the stored
+    /// MaxRange is at or below 0, in which case MinRange is lowered first. Example: with Min
     /// 0 and Max 100, setting Min first is rejected (0 &lt; 0 is false). The range must also be in
     /// place before the set point and thresholds, or those are clipped or rejected.
     /// </summary>
     private void UpdateFromSettings(GaugeControlSettings settings)
     {
+        if (settings.MaxRange <= this.MinRange)
+            this.MinRange = settings.MinRange;
         this.MaxRange = settings.MaxRange;
         this.MinRange = settings.MinRange;
         this.TagSelectionVM.SetSelectedTag(settings.TagId);
