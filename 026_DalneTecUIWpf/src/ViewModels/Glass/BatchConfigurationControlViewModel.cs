@@ -44,10 +44,12 @@ namespace DalneTec.UI.Wpf.ViewModels.Glass {
         public int ColCount {
             get { return _colCount; }
             set {
+                ClearAllSelections();
                 _colCount = value;
                 RaisePropertyChanged();
 
                 UpdateBatchCells();
+                RaisePropertyChanged("HasSelection");
             }
         }
 
@@ -125,6 +127,7 @@ namespace DalneTec.UI.Wpf.ViewModels.Glass {
         /// already have that size. Otherwise the array read or the list index goes out of range.
         /// </summary>
         internal void SetBatchCells(BatchCell[,] batchCells) {
+            ClearAllSelections();
             for(int rwIdx = 0; rwIdx < _rowCount; rwIdx++) {
                 for(int colIdx = 0; colIdx < _colCount; colIdx++) {
                     _batchCells[(rwIdx * _colCount) + colIdx] = ConvertBatchCellToMatrixCell(batchCells[rwIdx, colIdx]);
@@ -134,6 +137,7 @@ namespace DalneTec.UI.Wpf.ViewModels.Glass {
             // The list size is unchanged here, so this only raises the layout and title
             // notifications.
             UpdateBatchCells();
+            RaisePropertyChanged("HasSelection");
         }
 
         internal void HighlightRow(int rowIdx, bool isHighlighted) {
