@@ -502,8 +502,9 @@ namespace DalneTec.UI.Wpf.ViewModels.Glass
             int i = 0;
             int rows = _furnaceSettings.RowCount;
             int cols = _furnaceSettings.ColCount;
-            // Assumes _batchMatrix was built from the same RowCount and ColCount; if settings
-            // change without UpdateBatchMatrix running first, indexes can run past the collection.
+            // _batchMatrix may still hold the previous grid when settings change; cells beyond
+            // the current collection are skipped until UpdateBatchMatrix rebuilds it.
+            var matrix = _batchMatrix;
             int totalCells = rows * cols;
 
             for (int r = 0; r < rows; r++)
@@ -523,7 +524,8 @@ namespace DalneTec.UI.Wpf.ViewModels.Glass
                             ? (totalCells - cols) * (r + 1) % totalCells + c
                             : i;
 
-                        _batchMatrix[itemPosition].UpdateCell(item);
+                        if (itemPosition < matrix.Count)
+                            matrix[itemPosition].UpdateCell(item);
                     }
                     i++;
                 }
