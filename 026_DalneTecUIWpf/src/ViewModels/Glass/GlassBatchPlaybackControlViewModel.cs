@@ -56,6 +56,7 @@ namespace DalneTec.UI.Wpf.ViewModels.Glass
         private bool _isMaximized;
         private string _currentFileDateTime;
         private bool _isShowingLatest = true;
+        private readonly object _openFileLock = new object();
         /// <summary>
         /// Has one slot for every 16-bit raw value, so the temperature LUT can be copied in whole.
         /// </summary>
@@ -276,12 +277,11 @@ namespace DalneTec.UI.Wpf.ViewModels.Glass
         }
 
         /// <summary>
-        /// Raised on a watcher thread; UpdateRecordedFiles and OpenFile may therefore run outside
-        /// the UI thread.
+        /// Raised on a watcher thread; the refresh is passed to the UI thread.
         /// </summary>
         private void _recordingWatcher_Changed(object sender, FileSystemEventArgs e)
         {
-            UpdateRecordedFiles();
+            Application.Current?.Dispatcher.BeginInvoke(new Action(UpdateRecordedFiles));
         }
 
         private void UpdateRecordedFiles()
@@ -312,7 +312,8 @@ namespace DalneTec.UI.Wpf.ViewModels.Glass
         }
 
         /// <summary>
-        /// Async void: exceptions inside the task are not seen by the callers' try blocks.
+        /// Async void: exceptions inside the task are logged here, as the callers' try blocks do
+        /// not see them.
         /// </summary>
         private async void OpenFile(int fileIndx)
         {
@@ -333,8 +334,12 @@ namespace DalneTec.UI.Wpf.ViewModels.Glass
                 return;
             }
 
+            try
+            {
             await Task.Run(() =>
             {
+                lock (_openFileLock)
+                {
                 //Wait for the file to be downloaded from OneDrive
                 int waitCount = 0;
                 // Waits up to about 2.1 s (21 checks, 100 ms apart) for an offline placeholder
@@ -368,6 +373,7 @@ namespace DalneTec.UI.Wpf.ViewModels.Glass
                         _glassFlowDirection = furnaceSettings.FlowDirection;
                         RaisePropertyChanged(nameof(BatchTransformY));
                         TableVM = new BatchTableControlViewModel(1, 1, DisplaySettings.GlassDisplaySettings, _glassFlowDirection);
+                        RaisePropertyChanged(nameof(TableVM));
 
                         ImageFrame newFrame = reader.ReadFrame(0);
                         var correction = TemperatureCorrectionFactory.GetTemperatureCorrectionInstance(reader.Header.CameraType,
@@ -426,7 +432,13 @@ namespace DalneTec.UI.Wpf.ViewModels.Glass
 
                 RaisePropertyChanged(nameof(CanShowNext));
                 RaisePropertyChanged(nameof(CanShowPrevious));
+                }
             });
+            }
+            catch (Exception ex)
+            {
+                ErrorLogService.Error(GetType(), "Error opening file", ex);
+            }
         }
 
         /// <summary>
