@@ -995,7 +995,8 @@ public class GlassFurnaceConfigurationWindowViewModel : VideoControlViewModelBas
         }
         /// <summary>
         /// Returns (int.MaxValue, int.MinValue) when there is no frame, when the frame size does
-        /// not match VideoWidth times VideoHeight, or when the area reaches outside the image.
+        /// not match VideoWidth times VideoHeight, or when the area reaches past the right or bottom
+        /// edge of the image.
         /// Callers treat those sentinel values as "no reading" and keep the previous temperatures.
         /// </summary>
         private unsafe (int, int) CalculateFlameMinMax(Rect flameArea) {
@@ -1011,8 +1012,8 @@ public class GlassFurnaceConfigurationWindowViewModel : VideoControlViewModelBas
                 if (framedatalength != width*height) {
                     return (minValue, maxValue);
                 }
-                // Only Bottom and Right are checked here. X and Y are cast to int and used as loop
-                // starts, so a negative left or top edge still starts the loops below zero.
+                // Only Bottom and Right are checked here. A negative left or top edge is clamped
+                // to zero at the loop starts, so the loops never read before the buffer.
                 if (flameArea.Bottom < 0 || flameArea.Right < 0) {
                     return (minValue, maxValue);
                 }
@@ -1024,9 +1025,9 @@ public class GlassFurnaceConfigurationWindowViewModel : VideoControlViewModelBas
                 // pixel (3, 2) is at index 1283.
                 fixed (ushort* dataPtr = _currentFrame.FrameData.DeciKValues)
                 {
-                    for (int y = (int)flameArea.Y; y < flameArea.Bottom; y++) {
+                    for (int y = Math.Max(0, (int)flameArea.Y); y < flameArea.Bottom; y++) {
                         var yMultipliedWithWidth = width * y;
-                        for (int x = (int)flameArea.X; x < flameArea.Right; x++) {
+                        for (int x = Math.Max(0, (int)flameArea.X); x < flameArea.Right; x++) {
                             var value = dataPtr[x + yMultipliedWithWidth];
                             if (value > maxValue) {
                                 maxValue = value;
