@@ -382,13 +382,19 @@ namespace DalneTec.UI.Wpf.ViewModels.Glass
                 return;
             }
 
-            // The first folder is used as the earliest day because yyyy-MM-dd names sort in date
-            // order.
-            var minDirName = new DirectoryInfo(_directoryNames[0]).Name;
             var maxDirName = new DirectoryInfo(_directoryNames[_directoryNames.Length - 1]).Name;
 
-            // A first folder that does not parse leaves minDate as DateTime.MinValue.
-            DateTime.TryParseExact(minDirName, "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out var minDate);
+            // The earliest folder whose name parses as yyyy-MM-dd is used as the first day.
+            // Folders whose names do not parse are skipped. With none parsing, the earlier values
+            // are kept.
+            var minDate = DateTime.MaxValue;
+            foreach (var directoryName in _directoryNames)
+            {
+                if (DateTime.TryParseExact(new DirectoryInfo(directoryName).Name, "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out var parsedDate) && parsedDate < minDate)
+                    minDate = parsedDate;
+            }
+            if (minDate == DateTime.MaxValue)
+                return;
             DateTime.TryParseExact(maxDirName, "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out var maxDate);
 
             // Update StartDate and EndDate
@@ -425,6 +431,11 @@ namespace DalneTec.UI.Wpf.ViewModels.Glass
                 }
             }
 
+            lock (_filteredImageModels)
+            {
+                _loadedImages.Clear();
+            }
+
             _historicImages.Clear();
 
             foreach (var file in files)
@@ -447,10 +458,12 @@ namespace DalneTec.UI.Wpf.ViewModels.Glass
             var tempFilteredImages = new List<HistoricImageItemViewModel>();
             NumberImagesDisplayed = 0;
 
-            // Returning here leaves the previous _filteredImageModels untouched, so an empty day
-            // can still show the old images while the count reads zero.
+            // With no images the displayed list is emptied before returning.
             if (_historicImages.Count == 0 || _historicImages == null)
+            {
+                _filteredImageModels.Clear();
                 return;
+            }
 
             int length = _historicImages.Count;
 
