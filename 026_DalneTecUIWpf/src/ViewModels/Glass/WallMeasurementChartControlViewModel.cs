@@ -357,6 +357,8 @@ public class WallMeasurementChartControlViewModel : MessageViewModel
     {
         Application.Current.Dispatcher.BeginInvoke(() =>
         {
+            if (_batchProcessor == null)
+                return;
             MethodFlow();
         });
     }
@@ -365,6 +367,8 @@ public class WallMeasurementChartControlViewModel : MessageViewModel
     {
         Application.Current.Dispatcher.BeginInvoke(() =>
         {
+            if (_batchProcessor == null)
+                return;
             // The image height sets the x axis span, so it is reread whenever the markers update.
             _imageHeight = _batchProcessor!.ImageHeight;
             XAxisRange = new DoubleRange(0, _imageHeight);
