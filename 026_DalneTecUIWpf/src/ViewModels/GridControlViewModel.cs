@@ -83,7 +83,7 @@ public class GridControlViewModel : MessageViewModel, IDisposable
 
     /// <summary>
     /// Builds rows from the imported data in LoggingTagsByDateTime. Each row gets its values in
-    /// dequeue order, and invalid tags are skipped.
+    /// dequeue order, and invalid tags get an empty value.
     /// </summary>
     public void ShowCSVData()
     {
@@ -106,6 +106,10 @@ public class GridControlViewModel : MessageViewModel, IDisposable
                     {
                         string val = MetricToDisplayUnitConverter.Convert(tag.Value, tag.DataContext).ToString("F2");
                         gridControlData.TagValues.Add(val);
+                    }
+                    else
+                    {
+                        gridControlData.TagValues.Add("");
                     }
                 }
                 fetchedData.Enqueue(gridControlData);
@@ -173,6 +177,10 @@ public class GridControlViewModel : MessageViewModel, IDisposable
 
             GridData.Clear();
             GridData.AddRange(fetchedData);
+        }
+        else
+        {
+            GridData.Clear();
         }
     }
 
