@@ -432,7 +432,8 @@ namespace DalneTec.UI.Wpf.ViewModels
                 }
                 SetVideoReceiver();
             }
-            VideoServers = new ObservableCollection<VideoServer>(_videoService.VideoServers);
+            VideoServers = new ObservableCollection<VideoServer>(
+                    _videoService.VideoServers.Where(item => item.PubliclyVisible));
             // Restores the saved host once it becomes available, as long as no server has been
             // selected yet.
             if (_selectedServer == null && _histogramDisplaySettings.SelectedHost == e.Name)
@@ -519,7 +520,7 @@ namespace DalneTec.UI.Wpf.ViewModels
         private readonly Stopwatch _scaleDecaySw = Stopwatch.StartNew();
         private unsafe void UpdateHistogramTask(ImageFrame imageFrame, int lockId)
         {
-            if (_activeRoi == null) return;
+            if (_activeRoi == null) { imageFrame.ReleaseLock(lockId); return; }
             GCHandle histogramBucketHandle = default(GCHandle);
             GCHandle roiPixelHandle = default(GCHandle);
             try
@@ -916,11 +917,11 @@ namespace DalneTec.UI.Wpf.ViewModels
 
         private void SetDisplaySettings()
         {
-            // This uses the raw Celsius values without unit conversion. InitializeAxisValues later
-            // sets the converted range.
+            // This sets the range converted to the current display units, as InitializeAxisValues
+            // does.
             Application.Current.Dispatcher.BeginInvoke((Action)(() =>
             {
-                XAxisRange.SetMinMax(_histogramDisplaySettings.HistogramMin, _histogramDisplaySettings.HistogramMax);
+                InitializeAxisValues();
             }));
         }
 
