@@ -65,13 +65,20 @@ namespace DalneTec.UI.Wpf.ViewModels.IOManager
 
 		private void Initialise()
 		{
+			IsRefreshing = true;
 			Task.Run( () =>
 			{
 				// Waits one second before the first scan; if the module manager is not initialised
 				// then, the adaptor list stays empty.
 				Thread.Sleep(1000);
-				BuildListOfNetworkAdapters();
-				BuildListOfModules();
+				try
+				{
+					BuildListOfNetworkAdapters();
+				}
+				finally
+				{
+					BuildListOfModules();
+				}
 			});
 		}
 
@@ -155,7 +162,12 @@ namespace DalneTec.UI.Wpf.ViewModels.IOManager
 		{
 			// The adaptor list is rebuilt on the calling thread; only the module scan runs in the
 			// background.
+			if (_isRefreshing)
+			{
+				return;
+			}
 			BuildListOfNetworkAdapters();
+			IsRefreshing = true;
 			Task.Run(BuildListOfModules);
 		}
 
