@@ -435,6 +435,8 @@ namespace DalneTec.UI.Wpf.ViewModels.IOManager
             catch (Exception ex)
             {
                 ErrorLogService.Fatal(GetType(), "Error saving module configuration", ex, "OnSave");
+                // The window stays open, so the status polling stopped above starts again.
+                _timer?.Start();
                 var viewModel = new ExceptionWindowViewModel(ex);
                 ExceptionWindowDialog?.ShowDialog(viewModel);
             }
@@ -815,13 +817,26 @@ namespace DalneTec.UI.Wpf.ViewModels.IOManager
 
                 ioServer.SetModbus(modbus);
 
-                // The server is only restarted when every step above has succeeded. After an
-                // exception it stays stopped.
+                // After an exception the server is restarted below without a Modbus link.
                 ioServer.Start();
             }
             catch (Exception ex)
             {
                 ErrorLogService.Error(GetType(), "Error updating module manager", ex, "UpdateServer");
+                // Bring the I/O server back up without a Modbus link so it is not left stopped.
+                if (!ioServer.IsRunning)
+                {
+                    try
+                    {
+                        ioServer.SetModbus(null);
+                        ioServer.Start();
+                    }
+                    catch (Exception restartEx)
+                    {
+                        ErrorLogService.Error(GetType(), "Error restarting io server", restartEx, "UpdateServer");
+                    }
+                }
+                throw;
             }
         }
 
