@@ -227,13 +227,12 @@ namespace DalneTec.UI.Wpf.ViewModels.IOManager
                 if (type >= 0)
                 {
                     MoxaModuleDetails details = new MoxaModuleDetails { Type = type };
-                    // Every type is probed through Moxa details, including Beckhoff. Returning on
-                    // the first type that yields no module leaves the list truncated at that type,
-                    // with no later types added.
+                    // Every type is probed through Moxa details, including Beckhoff. A type that
+                    // yields no module is skipped, and later types are still added.
                     IIOModule module = ModuleManager.CreateModule(details);
                     if (module == null)
                     {
-                        return;
+                        continue;
                     }
 
                     StringBuilder sb = new StringBuilder($"{type}");
