@@ -202,10 +202,10 @@ namespace DalneTec.UI.Wpf.ViewModels.IOManager
         /// </summary>
         public bool IsEmulated
         {
-            get => _details.IsEmulated;
+            get => _details?.IsEmulated ?? false;
             set
             {
-                if (_details.IsEmulated != value)
+                if (_details != null && _details.IsEmulated != value)
                 {
                     if (Module.IsConnected)
                     {
