@@ -178,12 +178,13 @@ internal abstract class UNetSegmenter : IDisposable
         try
         {
             using (var iobind = _inferenceSession.CreateIoBinding())                 
+            using (var runOptions = new RunOptions())
             {
                 iobind.BindInput(_inputLayerName, _ortValInputs);
                 iobind.BindOutput(_outputLayerName, _ortValOutputs);
 
                 // Run the inference
-                _inferenceSession.RunWithBinding(new RunOptions(), iobind);
+                _inferenceSession.RunWithBinding(runOptions, iobind);
             }
         }
         catch (AccessViolationException ex)
