@@ -619,6 +619,19 @@ namespace DalneTec.UI.Wpf.ViewModels.IOManager
             catch (Exception ex)
             {
                 ErrorLogService.Error(GetType(), "Error updating io server", ex);
+                // Bring the I/O server back up without a Modbus link so it is not left stopped.
+                if (!server.IsRunning)
+                {
+                    try
+                    {
+                        server.SetModbus(null);
+                        server.Start();
+                    }
+                    catch (Exception restartEx)
+                    {
+                        ErrorLogService.Error(GetType(), "Error restarting io server", restartEx);
+                    }
+                }
             }
         }
 
