@@ -19,8 +19,13 @@ public class OnlineApiTests
         public override Task<ListCameraReply> ListCameras(ListCameraRequest request, ServerCallContext context) =>
             Task.FromResult(new ListCameraReply { ListDeviceInfoResponse = { new DeviceInformationResponse { Name = "Cam1", ConnectionStatus = "Connected" } } });
 
-        public override Task GetFrame(CameraNameRequest request, IServerStreamWriter<FrameInformationReply> responseStream, ServerCallContext context) =>
-            responseStream.WriteAsync(new FrameInformationReply { Image = ByteString.CopyFrom(Jpeg), Width = 4, Height = 3 });
+        public int FrameStreams;
+
+        public override Task GetFrame(CameraNameRequest request, IServerStreamWriter<FrameInformationReply> responseStream, ServerCallContext context)
+        {
+            Interlocked.Increment(ref FrameStreams);
+            return responseStream.WriteAsync(new FrameInformationReply { Image = ByteString.CopyFrom(Jpeg), Width = 4, Height = 3 });
+        }
 
         public override Task<TemperaturePositionReply> GetTemperatureAt(TemperaturePositionRequest request, ServerCallContext context) =>
             request.Name == "Cam1" ? Task.FromResult(new TemperaturePositionReply { Temp = request.X * 10 + request.Y + 0.456f })
@@ -45,7 +50,8 @@ public class OnlineApiTests
     [Fact]
     public void ApiStartsOnItsUrlsAndItsBrokerServesUsersCamerasFramesAndTemperatures()
     {
-        var grpc = new Server { Services = { GrpcOnlineService.BindService(new OnlineService()) }, Ports = { new ServerPort("127.0.0.1", 0, ServerCredentials.Insecure) } };
+        var service = new OnlineService();
+        var grpc = new Server { Services = { GrpcOnlineService.BindService(service) }, Ports = { new ServerPort("127.0.0.1", 0, ServerCredentials.Insecure) } };
         grpc.Start();
         var folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "DalneTec", "ImageProV2");
         Directory.CreateDirectory(folder);
@@ -66,6 +72,14 @@ public class OnlineApiTests
             Assert.Equal("Connected", Assert.Single(broker.GetListDeviceInformation()).ConnectionStatus);
             Assert.Equal(34.46, broker.GetTemperatureAt("Cam1", 3, 4));
             Assert.Equal(0.0, broker.GetTemperatureAt("NoCamera", 3, 4));
+
+            // The service ends each frame stream after one frame: the broker opens a new one and
+            // keeps the last frame meanwhile.
+            var streams = service.FrameStreams;
+            var reopened = DateTime.Now.AddSeconds(10);
+            while (service.FrameStreams == streams && DateTime.Now < reopened) Thread.Sleep(100);
+            Assert.True(service.FrameStreams > streams);
+            Assert.Equal("data:image/jpeg;base64,/9j/2Q==", broker.GetFrame("Cam1"));
 
             using var http = new HttpClient();
             HttpResponseMessage response = null;
