@@ -19,6 +19,16 @@ public class CommonRulesTests
     }
 
     [Fact]
+    public void LongNumbersInNamesSortByValueToo()
+    {
+        var names = new List<string> { "Frame20260513140000", "Frame9", "Frame020260513135959" };
+
+        names.Sort(new AlphaNumericComparer());
+
+        Assert.Equal(["Frame9", "Frame020260513135959", "Frame20260513140000"], names);
+    }
+
+    [Fact]
     public void TheHistoryBufferKeepsTheNewestValuesWhenItWraps()
     {
         var buffer = new CircularHistoryBuffer<int>(3);
