@@ -73,6 +73,23 @@ public class TagsTests
         Assert.Equal([42.5], written);
     }
 
+    [Fact]
+    public void AnObserverThatThrowsDoesNotStopDeliveryToTheOthers()
+    {
+        var store = new TagStore();
+        var creator = new TagCreator(store);
+        creator.AddTag(Temperature, "Spot", 0.0, 0.0, 100.0, TagAccess.Read, null, TagStatus.DataTag, false, true);
+        var received = new List<double>();
+        using var failing = store.Subscribe(new Observer(_ => throw new InvalidOperationException()));
+        using var subscription = store.Subscribe(new Observer(t => { lock (received) received.Add(t.GetValue<double>()); }));
+
+        creator.UpdateTag(Temperature, 21.5);
+        Assert.True(SpinWait.SpinUntil(() => { lock (received) return received.Contains(21.5); }, 5000));
+        creator.UpdateTag(Temperature, 22.5);
+
+        Assert.True(SpinWait.SpinUntil(() => { lock (received) return received.Contains(22.5); }, 5000));
+    }
+
     // Starts a strategy for one tag as the data logging service does, with file storage, and
     // returns the samples it has queued for storage (flushed every 5 s).
     private static ConcurrentQueue<DataTag> StartLogging(IDataLoggingStrategy strategy, TagStore store, SettingsBase settings,
