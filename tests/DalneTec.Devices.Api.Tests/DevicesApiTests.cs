@@ -1,5 +1,6 @@
 using System.Collections.Concurrent;
 using System.IO.Pipes;
+using System.Text;
 using CommonServiceLocator;
 using DalneTec.Common.Enumerations;
 using DalneTec.Common.Imaging;
@@ -47,6 +48,23 @@ public class DevicesApiTests
         Assert.True(lines.TryTake(out var line, 5000));
         Assert.Equal((7, (short)1234, true), line);
         Assert.Equal(1, scanner.ReadByte());
+    }
+
+    [Fact]
+    public void N2TrailerReadsTheProductNameAndCountsAtTheirOffsets()
+    {
+        var record = new byte[20000];
+        Encoding.Unicode.GetBytes("BAR 12").CopyTo(record, 12); // ProductName, 50 two-byte characters
+        BitConverter.TryWriteBytes(record.AsSpan(144), 70000u); // NoOfTrigValues
+        BitConverter.TryWriteBytes(record.AsSpan(148), (ushort)5); // NoOfNotTriggered
+        BitConverter.TryWriteBytes(record.AsSpan(14932), 2.5); // m_HSPrcntBadSize, the last hot-spot double
+        BitConverter.TryWriteBytes(record.AsSpan(14940), 3u); // m_HSNumHotSpots
+
+        var a = new WCA.Trailer.N2Trailer().GetDataFromBuffer(record, record.Length, 0);
+        var b = new WCA.N2Trailer().GetDataFromBuffer(record, record.Length, 0);
+
+        Assert.Equal(("BAR 12", 70000u, (ushort)5, 2.5, 3u), (a.ProductName, a.NoOfTrigValues, a.NoOfNotTriggered, a.m_HSPrcntBadSize, a.m_HSNumHotSpots));
+        Assert.Equal(("BAR 12", 70000u, (ushort)5, 2.5, 3u), (b.ProductName, b.NoOfTrigValues, b.NoOfNotTriggered, b.m_HSPrcntBadSize, b.m_HSNumHotSpots));
     }
 
     // CameraBase streams into a VideoServer registered with the VideoService; the camera itself
