@@ -17,8 +17,10 @@ public class ExporterTests
         public void Log(Queue<DataTag> logged) { }
         public IEnumerable<DataTag> Query(DateTime from, DateTime to) => tags;
         public IEnumerable<DataTag> Query(DateTime from) => tags;
+        public int Failures { get; set; }
         public IEnumerable<DataTag> QueryWithFilter(DateTime from, DateTime to, IEnumerable<TagId> ids) =>
-            tags.Where(t => ids.Any(i => i.DeviceName == t.DeviceName && i.TagName == t.TagName));
+            Failures-- > 0 ? throw new InvalidOperationException("Database offline")
+                : tags.Where(t => ids.Any(i => i.DeviceName == t.DeviceName && i.TagName == t.TagName));
         public IEnumerable<TagId> QueryTagsAvailable(DateTime from, DateTime to) => [];
         public void DeleteLoggedData(DateTime from, DateTime to) { }
         public void DeleteLoggedData(DateTime from) { }
@@ -52,5 +54,20 @@ public class ExporterTests
         Assert.Equal(3, lines.Length);
         Assert.Matches(@"^\[Date\],\[Time\],\[Device\],\[Inlet .*\],\[Outlet .*\]$", lines[0]);
         Assert.Equal([Row(first, "10.5,20.25"), Row(second, "11,-")], lines[1..]);
+    }
+
+    [Fact]
+    public async Task AFailedQueryDoesNotStopTheNextOne()
+    {
+        var time = new DateTime(2026, 5, 1, 14, 0, 0);
+        var settings = new TestSettings();
+        var service = new DataLogService(settings, new DataBaseService());
+        var database = new LoggedData(new DataTag { DateTime = time, DeviceName = "Plant", TagName = "Inlet", Value = 10.5 }) { Failures = 1 };
+        typeof(DataLogService).GetField("_dataLogger", BindingFlags.NonPublic | BindingFlags.Instance)!.SetValue(service, database);
+        List<TagId> ids = [new TagId("Plant", "Inlet")];
+
+        await Assert.ThrowsAsync<InvalidOperationException>(() => service.QueryFilter(time.AddHours(-1), time.AddHours(1), ids));
+        Assert.True(service.CanQuery());
+        Assert.Single(await service.QueryFilter(time.AddHours(-1), time.AddHours(1), ids));
     }
 }
