@@ -70,4 +70,31 @@ public class ExporterTests
         Assert.True(service.CanQuery());
         Assert.Single(await service.QueryFilter(time.AddHours(-1), time.AddHours(1), ids));
     }
+
+    [Fact]
+    public void ACsvExportUsesCommasInItsHeaderAndLastRowWhateverDelimiterIsSet()
+    {
+        var folder = Directory.CreateTempSubdirectory().FullName;
+        var day = new DateTime(2026, 5, 1, 23, 59, 59);
+        var settings = new TestSettings();
+        var service = new DataLogService(settings, new DataBaseService());
+        typeof(DataLogService).GetField("_dataLogger", BindingFlags.NonPublic | BindingFlags.Instance)!.SetValue(service, new LoggedData(
+            new DataTag { DateTime = day, DeviceName = "Plant", TagName = "Inlet", Value = 10 },
+            new DataTag { DateTime = day.AddSeconds(1), DeviceName = "Plant", TagName = "Inlet", Value = 11 }));
+        TestLocator.Set(settings, service);
+        var config = new DataExportConfiguration
+        {
+            StartDate = day.AddHours(-1), EndDate = day.AddHours(1), ExportPath = folder, FileFormat = DataExportFileFormat.CSV,
+            Delimeter = ';', OutputStructure = DataExportOutputStructure.Multiple, Tags = [new TagId("Plant", "Inlet")]
+        };
+
+        new DefaultFileExporter(config, new ProgressReporter(), TemperatureUnits.C).RunExport().Wait();
+
+        var files = Directory.GetFiles(folder, "*.csv").Order().ToArray();
+        Assert.Equal(2, files.Length);
+        foreach (var file in files)
+        {
+            Assert.All(File.ReadAllLines(file), line => Assert.DoesNotContain(";", line));
+        }
+    }
 }
