@@ -25,7 +25,9 @@ public class OpcUAServerTests
     {
         var store = new TagStore();
         var level = new UserDataItem { Name = "Level", TagType = TypeOfTag.Number };
+        var level2 = new UserDataItem { Name = "Level2", TagType = TypeOfTag.Number };
         new TagCreator(store).AddTag(level.TagId, "Level", 0.0, 0.0, 100.0, TagAccess.ReadWrite, null, TagStatus.DataTag, true, true);
+        new TagCreator(store).AddTag(level2.TagId, "Level2", 0.0, 0.0, 100.0, TagAccess.ReadWrite, null, TagStatus.DataTag, true, true);
         ServiceLocator.SetLocatorProvider(() => new Locator(store));
         var manager = new OpcUANodeManager(new OpcUAPairConfiguration());
         const string url = "opc.tcp://127.0.0.1:0/LandOpcUAServer";
@@ -46,26 +48,10 @@ public class OpcUAServerTests
         Assert.True(client.WriteNode(levelNode, 12.5).IsGood);
         Assert.Equal(12.5, store.ReadTagValue<double>(level.TagId));
         Assert.Equal(12.5, client.ReadNode(levelNode).Value);
-    }
 
-    [Fact]
-    public void RemovingAUserDataItemLeavesTheItemsWhoseNamesContainItsName()
-    {
-        var store = new TagStore();
-        var level = new UserDataItem { Name = "Level", TagType = TypeOfTag.Number };
-        var level2 = new UserDataItem { Name = "Level2", TagType = TypeOfTag.Number };
-        new TagCreator(store).AddTag(level2.TagId, "Level2", 0.0, 0.0, 100.0, TagAccess.ReadWrite, null, TagStatus.DataTag, true, true);
-        ServiceLocator.SetLocatorProvider(() => new Locator(store));
-        var manager = new OpcUANodeManager(new OpcUAPairConfiguration());
-        const string url = "opc.tcp://127.0.0.1:0/LandOpcUAServer";
-        using var server = new OpcServer(url, manager);
-        server.Start();
-        manager.AddUserDataTagsNode(level);
+        // Removing "Level" leaves "Level2", whose name contains it.
         manager.AddUserDataTagsNode(level2);
         manager.RemoveUserDataTagsNode(level);
-        using var client = new OpcClient(url);
-        client.Connect();
-
         Assert.True(client.WriteNode("ns=2;s=Devices/UserData/Level2/" + level2.TagId, 7.5).IsGood);
         Assert.Equal(7.5, store.ReadTagValue<double>(level2.TagId));
     }

@@ -26,6 +26,13 @@ public class ExporterTests
         public void DeleteLoggedData(DateTime from) { }
     }
 
+    private static DataLogService Service(TestSettings settings, LoggedData database)
+    {
+        var service = new DataLogService(settings, new DataBaseService());
+        typeof(DataLogService).GetField("_dataLogger", BindingFlags.NonPublic | BindingFlags.Instance)!.SetValue(service, database);
+        return service;
+    }
+
     [Fact]
     public void TheDefaultFileExporterWritesTheLoggedValuesOfItsTagsOneRowPerTime()
     {
@@ -33,8 +40,7 @@ public class ExporterTests
         var first = new DateTime(2026, 5, 1, 14, 0, 0);
         var second = first.AddSeconds(1);
         var settings = new TestSettings();
-        var service = new DataLogService(settings, new DataBaseService());
-        typeof(DataLogService).GetField("_dataLogger", BindingFlags.NonPublic | BindingFlags.Instance)!.SetValue(service, new LoggedData(
+        var service = Service(settings, new LoggedData(
             new DataTag { DateTime = first, DeviceName = "Plant", TagName = "Inlet", Value = 10.5 },
             new DataTag { DateTime = first, DeviceName = "Plant", TagName = "Outlet", Value = 20.25 },
             new DataTag { DateTime = first, DeviceName = "Plant", TagName = "Other", Value = 1 },
@@ -61,9 +67,7 @@ public class ExporterTests
     {
         var time = new DateTime(2026, 5, 1, 14, 0, 0);
         var settings = new TestSettings();
-        var service = new DataLogService(settings, new DataBaseService());
-        var database = new LoggedData(new DataTag { DateTime = time, DeviceName = "Plant", TagName = "Inlet", Value = 10.5 }) { Failures = 1 };
-        typeof(DataLogService).GetField("_dataLogger", BindingFlags.NonPublic | BindingFlags.Instance)!.SetValue(service, database);
+        var service = Service(settings, new LoggedData(new DataTag { DateTime = time, DeviceName = "Plant", TagName = "Inlet", Value = 10.5 }) { Failures = 1 });
         List<TagId> ids = [new TagId("Plant", "Inlet")];
 
         await Assert.ThrowsAsync<InvalidOperationException>(() => service.QueryFilter(time.AddHours(-1), time.AddHours(1), ids));
@@ -77,8 +81,7 @@ public class ExporterTests
         var folder = Directory.CreateTempSubdirectory().FullName;
         var day = new DateTime(2026, 5, 1, 23, 59, 59);
         var settings = new TestSettings();
-        var service = new DataLogService(settings, new DataBaseService());
-        typeof(DataLogService).GetField("_dataLogger", BindingFlags.NonPublic | BindingFlags.Instance)!.SetValue(service, new LoggedData(
+        var service = Service(settings, new LoggedData(
             new DataTag { DateTime = day, DeviceName = "Plant", TagName = "Inlet", Value = 10 },
             new DataTag { DateTime = day.AddSeconds(1), DeviceName = "Plant", TagName = "Inlet", Value = 11 }));
         TestLocator.Set(settings, service);

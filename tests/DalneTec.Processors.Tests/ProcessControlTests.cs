@@ -49,27 +49,8 @@ public class ProcessControlTests
         Interval(130.0, 50.0);
         Assert.False(tagStore.ReadTagValue<bool>(hot));
         Assert.Equal(90.0, tagStore.ReadTagValue<double>(mean));
-    }
 
-    [Fact]
-    public void TheAverageBlockStartsAgainFromTheNewMeanAfterAnInvalidInput()
-    {
-        var tagStore = new TagStore();
-        var temperature = new TagId("Plant", "Temperature");
-        tagStore.AddTag(temperature, "Temperature", 0.0, 0.0, 1000.0, TagAccess.ReadWrite, TagStatus.DataTag);
-        var meanSettings = new ProcessControlBlockSettings { ProcessFunctionType = ProcessFunctionTypes.Averaging, InputTagName = temperature.ToString(), OutputTagName = "Mean" };
-        meanSettings.TimeFucntionSettings.AveragerTimeConstant = 500;
-        var block = new ProcessBlockAverage(meanSettings);
-        block.SetTagStore(tagStore, new TagCreator(tagStore));
-        void Interval(double value)
-        {
-            tagStore.UpdateTag(temperature, value);
-            block.ProcessNewValue(tagStore.GetTag(temperature));
-            block.ProcessTimeInterval();
-        }
-        var mean = new TagId("Process", "Mean");
-
-        Interval(150.0);
+        // After an invalid input the average starts again from the next interval's mean.
         Interval(double.NaN);
         Interval(50.0);
         Assert.Equal(50.0, tagStore.ReadTagValue<double>(mean));

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace DalneTec.Processors.Tests;
 
-public class UiMendTestsE
+public class PlaybackSettingsTests
 {
     [Fact]
     public void PlaybackSettingsWrittenWithoutEmissivityStillLoad()
