@@ -325,10 +325,7 @@ namespace DalneTec.Devices.Camera.UI.ViewModels
 
             // Only these models report a window transmission factor; others keep the last value
             // read.
-            if (CameraType == Cameras.L_300 || CameraType == Cameras.DALTATO_320 || CameraType == Cameras.Vendor ||
-                CameraType == Cameras.Dex_VGA || CameraType == Cameras.Dex_II || CameraType == Cameras.Dex_III ||
-                CameraType == Cameras.Dex_VGA_X16
-                )
+            if (HasWindowTransmissionFactor)
             {
                 WindowTransmissionFactor = _device.GetWindowTransmissionFactor();
             }
@@ -404,6 +401,10 @@ namespace DalneTec.Devices.Camera.UI.ViewModels
 
             SetFrameRate();
             SetEmissivity();
+            if (HasWindowTransmissionFactor)
+            {
+                SetWindowTransmissionFactor();
+            }
             BackgroundMode bgMode;
             // An unparsable mode string leaves the camera's mode unchanged while the temperature
             // is still written.
@@ -460,6 +461,11 @@ namespace DalneTec.Devices.Camera.UI.ViewModels
                 ShowMessage(StringResources.EmissivityValidationInCamera);
             }
         }
+
+        private bool HasWindowTransmissionFactor =>
+            CameraType == Cameras.L_300 || CameraType == Cameras.DALTATO_320 || CameraType == Cameras.Vendor ||
+            CameraType == Cameras.Dex_VGA || CameraType == Cameras.Dex_II || CameraType == Cameras.Dex_III ||
+            CameraType == Cameras.Dex_VGA_X16;
 
         private void SetWindowTransmissionFactor()
         {
