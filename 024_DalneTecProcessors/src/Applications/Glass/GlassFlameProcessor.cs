@@ -91,8 +91,6 @@ namespace DalneTec.Processors.Applications.Glass
             foreach (var keyValue in ModelFileHandler.GetModelNames(BaseModelType.GlassBatchSegmentation, checkList)) { }
             InitializeProcessor(settings, videoService, tagCreator, tagStore);
             LoadSettings();
-            // Created after LoadSettings because its size comes from the loaded furnace settings.
-            _flameDirStatus = new CircularHistoryBuffer<GlassFlameDirection>(_furnaceSettings.FlameDirectionFilterLimit);
 
             _processorInitialised = true;
         }
@@ -495,10 +493,6 @@ namespace DalneTec.Processors.Applications.Glass
         {
             lock (_settingsUpdateLock)
             {
-                // Null on the first call, from the constructor, before the history buffer exists.
-                if(_flameDirStatus !=null)
-                    _flameDirStatus.Clear();             
-
                 _flameStatus = FlameStatus.None;
                 _furnaceSettings = ServiceLocator.Current.GetInstance<GlassFurnaceSettings>();
                 _flameDirStatus = new CircularHistoryBuffer<GlassFlameDirection>(_furnaceSettings.FlameDirectionFilterLimit);
