@@ -37,7 +37,6 @@ namespace DalneTec.Processors.Applications.SlagDetection
 
         private readonly int _thisId;
         private bool _disposed;
-        private bool _settingsChanged;
         private SlagSettings _pendingSettings;
         private static int _counter;
 
@@ -96,7 +95,6 @@ namespace DalneTec.Processors.Applications.SlagDetection
             if (settings.RecordingSettings == null) return;
 
             _pendingSettings = settings;
-            _settingsChanged = true;
         }
 
         public bool IsPreviousFileUnloaded {get;set;}
@@ -171,7 +169,6 @@ namespace DalneTec.Processors.Applications.SlagDetection
                             && stateVariables.CurrentState != SlagProcessingStates.WaitingForTap
                             && stateVariables.CurrentState != SlagProcessingStates.TapEnded)
                         {
-                            IsPreviousFileUnloaded = false;
                             EndTapAndReset(stateVariables);
                         }
                         IsPreviousFileUnloaded = false;
@@ -216,10 +213,10 @@ namespace DalneTec.Processors.Applications.SlagDetection
                     // them, so a frame is never processed with settings that change part way
                     // through.
                     SlagSettings settings = _slagSettings;
-                    if (_settingsChanged)
+                    var pending = Interlocked.Exchange(ref _pendingSettings, null);
+                    if (pending != null)
                     {
-                        _settingsChanged = false;
-                        _slagSettings = Interlocked.Exchange(ref _pendingSettings, null) ?? _slagSettings;
+                        _slagSettings = pending;
 
                         settings = _slagSettings;
 
@@ -252,7 +249,7 @@ namespace DalneTec.Processors.Applications.SlagDetection
                         _tagStore.NotifyTagChanged(tapNumberTag);
 
                         // With the Trigger end condition and no trigger name, the frame is
-                        // skipped. The flag has already been cleared, so the settings that follow
+                        // skipped. The slot has already been emptied, so the settings that follow
                         // are not applied until SetDetectionSettings is called again.
                         if (settings.DetectionSettings.TapEndCondition == TapEndConditions.Trigger)
                         {
