@@ -90,7 +90,7 @@ namespace DalneTec.Processors.Applications.AssetMonitor
 
                 _settings = ServiceLocator.Current.GetInstance<SettingsBase>();
                 _assetManagerSettings = _settings.AssetManagerSettings;
-                _settings.SettingChanged += OnSettingsBaseChanged;
+                _settings.SettingChanged += OnAlarmSettingsChanged;
                 _settings.AssetManagerSettings.AlarmSettingsChanged += OnAlarmSettingsChanged;
                 _settings.DeviceSettings.DeviceConfigurationChanged += OnSettingChanged;
                 // This builds the tags and per-camera images before Start, so the first frames and
@@ -105,7 +105,7 @@ namespace DalneTec.Processors.Applications.AssetMonitor
         public void Start()
         {
             // Disposing the previous source lets Start be called again after Stop. A source still
-            // used by a running loop is left to that loop.
+            // used by a running loop is not disposed, so that loop can keep waiting on its token.
             if (!IsRunning)
             {
                 _cancellationSource?.Dispose();
@@ -125,8 +125,11 @@ namespace DalneTec.Processors.Applications.AssetMonitor
             }
 
             // The token only prevents the task from starting once cancellation has been requested.
-            // After that, the loop checks it on each pass.
-            Task.Factory.StartNew(Monitor, _cancellationToken);
+            // After that, the loop checks it on each pass. The loop keeps its own token and
+            // subscription, so a later Start does not affect it.
+            var token = _cancellationToken;
+            var subscription = _subscription;
+            Task.Factory.StartNew(() => Monitor(token, subscription), token);
         }
 
         public void Stop()
@@ -148,13 +151,9 @@ namespace DalneTec.Processors.Applications.AssetMonitor
             }
         }
 
-        private void Monitor()
+        private void Monitor(CancellationToken token, IDisposable subscription)
         {
             IsRunning = true;
-
-            // The loop keeps its own token and subscription, so a later Start does not affect it.
-            var token = _cancellationToken;
-            var subscription = _subscription;
 
             var slowArchivePeriod = TimeSpan.FromMinutes(_assetManagerSettings?.General.ArchiveSlowPeriod ?? 5);
             var fastArchivePeriod = TimeSpan.FromSeconds(_assetManagerSettings?.General.ArchiveFastPeriod ?? 30);
@@ -719,8 +718,6 @@ namespace DalneTec.Processors.Applications.AssetMonitor
             OnSettingChanged(null, null);
         }
 
-        private void OnSettingsBaseChanged(object sender, SettingChangedEventArgs e) => OnSettingChanged(null, null);
-
         private void OnSettingChanged(object sender, DeviceConfigurationChangedEventArgs e)
         {
             // Clear out old tag names
@@ -1026,7 +1023,7 @@ namespace DalneTec.Processors.Applications.AssetMonitor
             {
                 _settings.AssetManagerSettings.AlarmSettingsChanged -= OnAlarmSettingsChanged;
                 _settings.DeviceSettings.DeviceConfigurationChanged -= OnSettingChanged;
-                _settings.SettingChanged -= OnSettingsBaseChanged;
+                _settings.SettingChanged -= OnAlarmSettingsChanged;
             }
 
             _alreadyDisposed = true;
