@@ -375,8 +375,6 @@ namespace DalneTec.Processors.Recording
                     if (_camera == null)
                     {
                         ErrorLogService.Error(GetType(), @"Camera not found, unable to start recording", nameof(DoRecording));
-                        // Early returns clear IsRecording, so a later StartRecording can try again.
-                        IsRecording = false;
                         return;
                     }
 
@@ -385,7 +383,6 @@ namespace DalneTec.Processors.Recording
                     // record it means that frames will not be available
                     if (_camera.GetConnectionStatus() != DeviceLevel1Enumerations.ConnectionStatus.Connected)
                     {
-                        IsRecording = false;
                         return;
                     }
 
@@ -435,6 +432,11 @@ namespace DalneTec.Processors.Recording
                 {
                     FireStatusChanged();
                     ErrorLogService.Error(GetType(), "Start recording failed", ex, nameof(DoRecording));
+                }
+                finally
+                {
+                    // Every way out clears IsRecording, so a later StartRecording can try again.
+                    IsRecording = false;
                 }
             }
         }
