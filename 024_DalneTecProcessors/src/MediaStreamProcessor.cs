@@ -266,29 +266,26 @@ namespace DalneTec.Processors
             }
             // Pixel count; the buffer holds one 32-bit colour per pixel, so 640 x 480 gives 307200
             // ints and 1228800 bytes.
-            int newIntSize = _frameDims[0] * _frameDims[1];
-            int newSize = newIntSize * 4;
+            _streamBackbufferIntSize = _frameDims[0] * _frameDims[1];
+            _streamBackbufferSize = _streamBackbufferIntSize * 4;
             // Buffers are reallocated only when the resolution changes, so reconnecting at the
             // same size keeps the last image.
-            if (_streamBackBuffer == null || _streamBackBuffer.Length != newSize)
+            if (_streamBackBuffer == null || _streamBackBuffer.Length != _streamBackbufferSize)
             {
-                var backBuffer = new byte[newSize];
-                _streamBuffer = new byte[newSize];
-                fixed (void* p = &backBuffer[0])
+                _streamBackBuffer = new byte[_streamBackbufferSize];
+                _streamBuffer = new byte[_streamBackbufferSize];
+                fixed (void* p = &_streamBackBuffer[0])
                 {
                     int* ip = (int*)p;
                     // A new buffer starts filled with the first base palette colour, or zero
                     // before any palette has been built.
                     int basePalValue = _streamBasePal == null ? 0 : _streamBasePal[0];
-                    for (int i = 0; i < newIntSize; i++)
+                    for (int i = 0; i < _streamBackbufferIntSize; i++)
                     {
                         ip[i] = basePalValue;
                     }
                 }
-                _streamBackBuffer = backBuffer;
             }
-            _streamBackbufferIntSize = newIntSize;
-            _streamBackbufferSize = newSize;
             return true;
         }
 
@@ -342,11 +339,17 @@ namespace DalneTec.Processors
                 _calcPalMax = maxTk;
             }
 
-            // The loop trusts that width times height does not exceed the back buffer or the
-            // deci-Kelvin array; OnVideoUpdate checks the frame length first.
+            // The loop trusts that width times height does not exceed the deci-Kelvin array;
+            // OnVideoUpdate checks the frame length first. The back buffer is checked here, since
+            // the stream thread can replace it after that check.
             int frameArea = imageFrame.MetaData.FrameHeight * imageFrame.MetaData.FrameWidth;
+            var dest = _streamBackBuffer;
+            if (dest == null || frameArea * 4 > dest.Length)
+            {
+                return;
+            }
 
-            fixed (void* destRGBPtr = _streamBackBuffer)
+            fixed (void* destRGBPtr = dest)
             fixed (ushort* deciKPtr = imageFrame.FrameData.DeciKValues)
             fixed (int* paletteColorOut = _fullPalette)
             {
