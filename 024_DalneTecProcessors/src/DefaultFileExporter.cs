@@ -36,6 +36,10 @@ namespace DalneTec.Processors
         private DateTime? _currentTime;
         private static object _lock = new object();
 
+        // Plain CSV always uses a comma, whatever delimiter is configured; only TXT uses the
+        // configured one.
+        private char Delimiter => _config.FileFormat == DataExportFileFormat.TXT ? _config.Delimeter : ',';
+
         public DefaultFileExporter(DataExportConfiguration config, ProgressReporter progressReporter, TemperatureUnits exportUnits)
         {
             _config = config;
@@ -167,7 +171,7 @@ namespace DalneTec.Processors
                                 // the old file before that file closes. Without this, the last row
                                 // of each day would spill into the next day's file with its old
                                 // timestamp.
-                                _streamWriter.WriteLine(BuildDelimitedLine(_currentTime.Value, _config.FileFormat == DataExportFileFormat.TXT ? _config.Delimeter : ',', _currentLine));
+                                _streamWriter.WriteLine(BuildDelimitedLine(_currentTime.Value, Delimiter, _currentLine));
                                 Array.Clear(_currentLine, 0, _currentLine.Length);
                                 _currentTime = null;
                                 _streamWriter.Close();
@@ -177,7 +181,7 @@ namespace DalneTec.Processors
                             _streamWriter = new StreamWriter(csv);
                         }
                         // Each new delimited file starts with its own header row.
-                        WriteHeaders(_config.FileFormat == DataExportFileFormat.TXT ? _config.Delimeter : ',');
+                        WriteHeaders(Delimiter);
                     }
                 }
             }
@@ -194,17 +198,13 @@ namespace DalneTec.Processors
         {
             switch (_config.FileFormat)
             {
-                case DataExportFileFormat.TXT:
-                    WriteDelimited(tags, _config.Delimeter);
-                    break;
                 case DataExportFileFormat.XML:
                     WriteXml(tags);
                     break;
+                case DataExportFileFormat.TXT:
                 case DataExportFileFormat.CSV:
                 default:
-                    // Plain CSV always uses a comma, whatever delimiter is configured; only TXT
-                    // uses the configured one.
-                    WriteDelimited(tags, ',');
+                    WriteDelimited(tags, Delimiter);
                     break;
             }
         }
