@@ -57,6 +57,7 @@ namespace DalneTec.Processors
                 {
                     listener.Close();
                 }
+                _listenerList.Clear();
 
                 _allDoneEvent.Set();
             }
@@ -185,6 +186,10 @@ namespace DalneTec.Processors
                         handler.Close();
                     }
                 }
+                else
+                {
+                    handler.Close();
+                }
             }
             catch (Exception ex)
             {
@@ -262,14 +267,7 @@ namespace DalneTec.Processors
                 {
                     foreach (Socket listener in _listenerList)
                     {
-                        // Only sockets reporting Connected are shut down; every socket is closed here.
-                        if (listener.Connected)
-                        {
-                            listener.Shutdown(SocketShutdown.Both);
-                        }
-
                         listener.Close();
-                        listener.Dispose();
                     }
 
                     _listenerList = null;
