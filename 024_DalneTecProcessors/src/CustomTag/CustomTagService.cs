@@ -96,10 +96,9 @@ namespace DalneTec.Processors.CustomTag
                     {
                         // Dictionary.Add throws if a process with this name already exists, so an
                         // edited expression needs its old process removed first.
-                        if (_evaluationProcesses.TryGetValue(userDataItem.Name, out var oldProcess))
+                        if (_evaluationProcesses.Remove(userDataItem.Name, out var oldProcess))
                         {
                             oldProcess.Dispose();
-                            _evaluationProcesses.Remove(userDataItem.Name);
                         }
                         _evaluationProcesses.Add(userDataItem.Name, new CustomExpressionEvaluationProcess(userDataItem));
                     }
@@ -131,10 +130,9 @@ namespace DalneTec.Processors.CustomTag
             {
                 _tagStore.RemoveTag(customTagId);
             }
-            if (_evaluationProcesses.ContainsKey(userDataItem.Name))
+            if (_evaluationProcesses.Remove(userDataItem.Name, out var oldProcess))
             {
-                _evaluationProcesses[userDataItem.Name].Dispose();
-                _evaluationProcesses.Remove(userDataItem.Name);
+                oldProcess.Dispose();
             }
             _settings.UserDataConfiguration.RemoveUserDataItem(userDataItem);
             _settings.UserDataConfiguration = _settings.UserDataConfiguration;
