@@ -104,8 +104,8 @@ namespace DalneTec.Processors
         }
 
         /// <summary>
-        /// Frames for servers with no cache entry are dropped. Setting CurrentFrame resizes BmpData
-        /// before SignalFrame wakes every GetFrame stream waiting on this camera.
+        /// Frames for servers with no cache entry are dropped. SignalFrame wakes every GetFrame
+        /// stream waiting on this camera.
         /// </summary>
         public void OnVideoUpdate(string serverName, ImageFrame imageFrame)
         {
@@ -278,12 +278,11 @@ namespace DalneTec.Processors
             var w = image.MetaData.FrameWidth;
             var h = image.MetaData.FrameHeight;
 
-            // BmpData is normally sized to w * h * 4 when CurrentFrame is set; if it no longer
-            // matches this frame, a buffer of the right size is used instead.
-            var bmpData = cache.BmpData;
-            if (bmpData.Length != w * h * 4) bmpData = new byte[w * h * 4];
-            ApplyColorPalette(bmpData, image, _onlineConfig.GetCameraSettings(deviceName).PaletteSettings);
-            Bitmap img = GetBitmapFromBytes(bmpData, w, h);
+            // 4 bytes per pixel; 320 x 240 gives 307200. The buffer is reallocated only when the
+            // frame size changes.
+            if (cache.BmpData.Length != w * h * 4) cache.BmpData = new byte[w * h * 4];
+            ApplyColorPalette(cache.BmpData, image, _onlineConfig.GetCameraSettings(deviceName).PaletteSettings);
+            Bitmap img = GetBitmapFromBytes(cache.BmpData, w, h);
             
             Graphics grap = Graphics.FromImage(img);
             grap.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.NearestNeighbor;
@@ -482,7 +481,6 @@ namespace DalneTec.Processors
         /// </summary>
         class VideoProcessingCache
         {
-            private ImageFrame _currentFrame;
             private TaskCompletionSource<bool> _nextFrame = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
 
             public VideoProcessingCache(IDisposable receiver, OnlineServiceCameraSettings cameraSettings)
@@ -496,24 +494,10 @@ namespace DalneTec.Processors
             public IDisposable Receiver { get; }
             public OnlineServiceCameraSettings CameraSettings { get; set; }
 
-            public ImageFrame CurrentFrame
-            {
-                get => _currentFrame;
-                set
-                {
-                    _currentFrame = value;
-                    // 4 bytes per pixel; 320 x 240 gives 307200. The buffer is reallocated only
-                    // when the frame size changes.
-                    var dataTotal = _currentFrame.MetaData.FrameWidth * _currentFrame.MetaData.FrameHeight * 4;
+            public ImageFrame CurrentFrame { get; set; }
 
-                    if (BmpData.Length != dataTotal)
-                    {
-                        BmpData = new byte[dataTotal];
-                    }
-                }
-            }
-
-            public byte[] BmpData { get; private set; }
+            // Resized by BuildFrameResponse, under the lock on this cache.
+            public byte[] BmpData { get; set; }
             public TJCompressor Encoder { get; }
 
             // Completed when the next frame arrives; every waiting stream sees the same signal.
