@@ -63,8 +63,8 @@ internal class YoloOnnxEngine : IDisposable
     /// </summary>
     private bool _resourcesDisposed = true;
     /// <summary>
-    /// Set by any failure in initialisation or inference. The next RunInference then rebuilds the
-    /// session before it tries again.
+    /// Set by any failure in initialisation or inference. The next ProcessFrame or RunInference
+    /// then rebuilds the session before it tries again.
     /// </summary>
     private bool _modelInferenceFailed = false;
 
@@ -160,7 +160,6 @@ internal class YoloOnnxEngine : IDisposable
             _output0TensorMap = new float[outputShape.Aggregate((a, b) => a * b)];
             _output1TensorMap = new float[output1Shape.Aggregate((a, b) => a * b)];
 
-            _resourcesDisposed = false;
             _modelInferenceFailed = false;
         }
         catch (Exception)
