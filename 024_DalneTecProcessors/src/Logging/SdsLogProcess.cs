@@ -214,9 +214,7 @@ namespace DalneTec.Processors.Logging
             {
                 // Monthly names use the current month at 01:01:01; in March the name is
                 // "…-03-01-01-01-01".
-                dateTime = dateTimeSelected;
-                int month = dateTime.Month;
-                dateTime = new DateTime(dateTime.Year, month, 1, 1, 1, 1);
+                dateTime = new DateTime(dateTimeSelected.Year, dateTimeSelected.Month, 1, 1, 1, 1);
                 start = dateTime.ToString("yyyy-MM-dd-HH-mm-ss");
             }
 
