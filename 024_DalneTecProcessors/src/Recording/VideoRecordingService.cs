@@ -369,8 +369,11 @@ public class VideoRecordingService : IDisposable
                     {
                         StopAndPauseRecordingProcess(driveInfo.DriveName);
                         ShowDriveNotFoundAlert?.Invoke(driveInfo.DriveName);
-                        UpdateDrive(driveInfo.DriveName, d => d.IsDriveNotFoundMessageDisplayed = true);
-                        UpdateDrive(driveInfo.DriveName, d => d.IsBlocked = true);
+                        UpdateDrive(driveInfo.DriveName, d =>
+                        {
+                            d.IsDriveNotFoundMessageDisplayed = true;
+                            d.IsBlocked = true;
+                        });
                     }
                 }
             }
