@@ -177,12 +177,6 @@ namespace DalneTec.Processors.Onnx
                 ErrorLogService.Info(this.GetType(), "Information : Flame model inference completed.",
                     nameof(RunInference));
             }
-            catch (AccessViolationException ave)
-            {
-                ErrorLogService.Error(this.GetType(), "Image processor model binding failed", ave,
-                    nameof(RunInference));
-                return -1;
-            }
             catch (Exception ex)
             {
                 ErrorLogService.Error(this.GetType(), "Image processor model binding failed", ex,
