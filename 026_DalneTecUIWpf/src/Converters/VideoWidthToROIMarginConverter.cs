@@ -14,7 +14,7 @@ public class VideoWidthToROIMarginConverter : IValueConverter
    /// <inheritdoc/>
    public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
    {
-      double newScaleValue = 1;
+      double newScaleValue;
       // "rotatemargin" starts from 10 and every other parameter starts from 22.
       double defaultValue = (parameter != null && parameter.ToString() == "rotatemargin") ? 10 : 22;
       int videoWidth = System.Convert.ToInt32(value);
@@ -33,7 +33,7 @@ public class VideoWidthToROIMarginConverter : IValueConverter
       {
          newScaleValue = 2.5 * defaultValue;
       }
-      else if (videoWidth > 984)
+      else
       {
          newScaleValue = 4 * defaultValue;
       }

@@ -13,7 +13,7 @@ public class VideoWidthToROIScaleConverter : IValueConverter
    /// <inheritdoc/>
    public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
    {
-      double newScaleValue = 1;
+      double newScaleValue;
       double defaultValue = 1;
 
       // An unrecognised or null parameter keeps a base size of 1.
@@ -66,7 +66,7 @@ public class VideoWidthToROIScaleConverter : IValueConverter
          // For example, "fontSize" at a width of 800 gives 2.5 * 10 = 25.
          newScaleValue = 2.5 * defaultValue;
       }
-      else if (videoWidth > 984)
+      else
       {
          newScaleValue = 4 * defaultValue;
       }
