@@ -1102,7 +1102,7 @@ namespace DalneTec.UI.Wpf.D2D
 
         #region ViewModel        
         public static readonly DependencyProperty LayersProperty =
-            DependencyProperty.Register(nameof(Layers), typeof(D2DLayerCollection), typeof(D2DLayeredControl), new FrameworkPropertyMetadata(null, OnLayersChanged, CoerceLayersValue));
+            DependencyProperty.Register(nameof(Layers), typeof(D2DLayerCollection), typeof(D2DLayeredControl), new FrameworkPropertyMetadata(null, OnLayersChanged));
         
         public D2DLayerCollection Layers
         {
@@ -1134,15 +1134,6 @@ namespace DalneTec.UI.Wpf.D2D
                 return;
 
             control.Layers = e.NewValue as D2DLayerCollection;
-        }
-
-        private static object CoerceLayersValue(DependencyObject d, object baseValue)
-        {
-            D2DLayeredControl control = d as D2DLayeredControl;
-            if (control == null)
-                return baseValue;
-
-            return baseValue;
         }
 
         private sealed class ViewModel : INotifyPropertyChanged
