@@ -174,7 +174,6 @@ namespace DalneTec.UI.Wpf.D2D.Roi
                     oppositeNode = NodeTopLeft;
                     widthNode = NodeTopRight;
                     heightNode = NodeBottomLeft;
-                    negX = false;
                     break;
             }
 
