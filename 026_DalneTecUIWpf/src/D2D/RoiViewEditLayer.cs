@@ -211,16 +211,12 @@ internal sealed class RoiViewEditLayer : D2DLayer
     {
         lock (_layerState.RoiListLock)
         {
-            // A lone selected ROI is deleted and the selection is also cleared, so the mode
-            // returns to Select.
+            DeleteRoiByReference(roi);
+
+            // A lone selected ROI also has the selection cleared, so the mode returns to Select.
             if (roi == _layerState.SelectedRoi && _layerState.SelectedRois.Count == 1)
             {
-                DeleteRoiByReference(roi);
                 SelectRoi(null);
-            }
-            else
-            {
-                DeleteRoiByReference(roi);
             }
         }
 
