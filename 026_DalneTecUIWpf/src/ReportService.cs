@@ -75,7 +75,7 @@ namespace DalneTec.UI.Wpf
                 case ReportFrequency.Weekly:
                     // Matches the English enum name, such as "Monday", so SelectedDayOfWeek must
                     // hold that exact spelling.
-                    if (DateTime.Now.DayOfWeek.ToString() == _reportConfiguration.SelectedDayOfWeek)
+                    if (now.DayOfWeek.ToString() == _reportConfiguration.SelectedDayOfWeek)
                     {
                         if (IsScheduledTimeReached(previous, now))
                         {
@@ -87,7 +87,7 @@ namespace DalneTec.UI.Wpf
                 case ReportFrequency.Monthly:
                     // A configured day that a month lacks, such as 31 in April, produces no report
                     // for that month.
-                    if (DateTime.Now.Day == _reportConfiguration.Day)
+                    if (now.Day == _reportConfiguration.Day)
                     {
                         if (IsScheduledTimeReached(previous, now))
                         {
