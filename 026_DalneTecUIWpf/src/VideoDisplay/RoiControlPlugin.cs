@@ -466,11 +466,8 @@ internal sealed class RoiControlPlugin : VideoDisplayPluginWithContent
                 }
                 break;
             case RoiChangeType.Add:
-                // The renderable is linked to its region here, as LoadRoisFromDisplaysettings
-                // also links each one explicitly.
+                // GetRenderableFromRoi links the renderable to its region.
                 var  newRenderableRoi = RenderableRoi.GetRenderableFromRoi(e.Roi);
-                if (newRenderableRoi != null)
-                    newRenderableRoi.LinkedRoi = e.Roi;
                 _roiViewEditLayer.AddRoi(newRenderableRoi);
                 break;
             case RoiChangeType.Remove:
@@ -501,7 +498,7 @@ internal sealed class RoiControlPlugin : VideoDisplayPluginWithContent
         if (renderble?.RoiRenderableLabel == null)
             return;
         var offsetVector = new SharpDX.Vector2((float)offset.X,(float)offset.Y);
-        renderble.RoiRenderableLabel?.MoveLabelBy(offsetVector, thermalLayer);
+        renderble.RoiRenderableLabel.MoveLabelBy(offsetVector, thermalLayer);
         renderble.LinkedRoi.RoiLabel.Position = renderble.RoiRenderableLabel.LabelLocation.ToWPFPoint();
     }
     #endregion
