@@ -177,21 +177,26 @@ namespace DalneTec.UI.Wpf.VideoDisplay
                 // for 100 frames. With 0 frames it becomes 0..0.
                 if (_isErfxSlicingEnabled)
                 {
-                    // The fields are written directly and the flag is set so that the reset does
-                    // not seek CurrentFrame through the range setters.
-                    _isInitializingSliceRange = true;
-
-                    _erfxMinRange = 0;
-                    _erfxMaxRange = Math.Max(0, _totalFrames - 1);
-
-                    RaisePropertyChanged(nameof(ErfxMinRange));
-                    RaisePropertyChanged(nameof(ErfxMaxRange));
-
-                    _isInitializingSliceRange = false;
+                    ResetSliceRange();
                 }
 
                 RaisePropertyChanged(nameof(IsErfxSlicingEnabled));
             }
+        }
+
+        private void ResetSliceRange()
+        {
+            // The fields are written directly and the flag is set so that the reset does not seek
+            // CurrentFrame through the range setters.
+            _isInitializingSliceRange = true;
+
+            _erfxMinRange = 0;
+            _erfxMaxRange = Math.Max(0, _totalFrames - 1);
+
+            RaisePropertyChanged(nameof(ErfxMinRange));
+            RaisePropertyChanged(nameof(ErfxMaxRange));
+
+            _isInitializingSliceRange = false;
         }
         public override PluginContentLocation ContentLocation => PluginContentLocation.Bottom;
 
@@ -1171,46 +1176,34 @@ namespace DalneTec.UI.Wpf.VideoDisplay
             {
                 // A cancelled export deletes the partial output file. A failure to delete is only
                 // logged.
-                try
-                {
-                    if (File.Exists(erfxSaveFilePath))
-                    {
-                        File.Delete(erfxSaveFilePath);
-                    }
-                }
-                catch (Exception deleteEx)
-                {
-                    ErrorLogService.Error(GetType(), "Failed to delete cancelled ERFX file", deleteEx, nameof(SliceAndSavePartialErfx));
-                }
+                DeletePartialErfxFile(erfxSaveFilePath, "Failed to delete cancelled ERFX file");
             }
             catch (IOException ex)
             {
                 ErrorLogService.Error(GetType(), "IO error while slicing and saving partial ERFX", ex, nameof(SliceAndSavePartialErfx));
-                try
-                {
-                    if (File.Exists(erfxSaveFilePath))
-                    {
-                        File.Delete(erfxSaveFilePath);
-                    }
-                }
-                catch (Exception deleteEx)
-                {
-                    ErrorLogService.Error(GetType(), "Failed to delete incomplete ERFX file", deleteEx, nameof(SliceAndSavePartialErfx));
-                }
+                DeletePartialErfxFile(erfxSaveFilePath, "Failed to delete incomplete ERFX file");
                 // After an IO failure the slice range is reset to the whole file. This is
-                // marshalled to the UI thread without seeking, and a minimum of 0 is accepted
-                // only while the maximum is at least 0.
-                Application.Current?.Dispatcher?.BeginInvoke(new Action(() =>
-                {
-                    _isInitializingSliceRange = true;
-                    ErfxMinRange = 0;
-                    ErfxMaxRange = _totalFrames - 1;
-                    _isInitializingSliceRange = false;
-                }));
+                // marshalled to the UI thread without seeking.
+                Application.Current?.Dispatcher?.BeginInvoke(new Action(ResetSliceRange));
             }
             catch (Exception ex)
             {
                 ErrorLogService.Error(GetType(), "Error while slicing and saving partial ERFX", ex, nameof(SliceAndSavePartialErfx));
+            }
+        }
+
+        private void DeletePartialErfxFile(string erfxSaveFilePath, string deleteFailedMessage)
+        {
+            try
+            {
+                if (File.Exists(erfxSaveFilePath))
+                {
+                    File.Delete(erfxSaveFilePath);
+                }
+            }
+            catch (Exception deleteEx)
+            {
+                ErrorLogService.Error(GetType(), deleteFailedMessage, deleteEx, nameof(SliceAndSavePartialErfx));
             }
         }
         private void PlaybackPause()
