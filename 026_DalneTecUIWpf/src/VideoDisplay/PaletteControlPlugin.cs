@@ -115,16 +115,7 @@ public class PaletteControlPlugin : MessageViewModel, IVideoDisplayPlugin
         // Palette 5 is the only one whose split levels are editable. The split label colours swap
         // with inversion to stay readable.
         IsSplitPaletteEnabled = _paletteSettings.SelectedPalette == 5;
-        if (_paletteSettings.IsPaletteInverted)
-        {
-            ForegroundTopSplit = System.Windows.Media.Brushes.White;
-            ForegroundMidSplit = System.Windows.Media.Brushes.Black;
-        }
-        else
-        {
-            ForegroundTopSplit = System.Windows.Media.Brushes.Black;
-            ForegroundMidSplit = System.Windows.Media.Brushes.White;
-        }
+        UpdateSplitLabelBrushes();
 
         this._isothermVM = new IsothermPaletteEditorViewModel();
         _isothermVM.IsothermChanged += IsothermVM_IsothermChanged;
@@ -243,6 +234,12 @@ public class PaletteControlPlugin : MessageViewModel, IVideoDisplayPlugin
         }
     }
 
+    private void UpdateSplitLabelBrushes()
+    {
+        ForegroundTopSplit = _paletteSettings.IsPaletteInverted ? System.Windows.Media.Brushes.White : System.Windows.Media.Brushes.Black;
+        ForegroundMidSplit = _paletteSettings.IsPaletteInverted ? System.Windows.Media.Brushes.Black : System.Windows.Media.Brushes.White;
+    }
+
     public System.Windows.Media.Brush ForegroundMidSplit
     {
         get { return _foregroundMidSplit; }
@@ -304,16 +301,7 @@ public class PaletteControlPlugin : MessageViewModel, IVideoDisplayPlugin
         {
             _paletteSettings.IsPaletteInverted = value;
 
-            if (value == true)
-            {
-                ForegroundTopSplit = System.Windows.Media.Brushes.White;
-                ForegroundMidSplit = System.Windows.Media.Brushes.Black;
-            }
-            else
-            {
-                ForegroundTopSplit = System.Windows.Media.Brushes.Black;
-                ForegroundMidSplit = System.Windows.Media.Brushes.White;
-            }
+            UpdateSplitLabelBrushes();
 
             UpdateBasePalette();
             RaisePropertyChanged(nameof(IsPaletteInverted));
@@ -789,8 +777,7 @@ public class PaletteControlPlugin : MessageViewModel, IVideoDisplayPlugin
         UpdateBasePalette();
         UpdateIsothermSettings();
         IsSplitPaletteEnabled = _paletteSettings.SelectedPalette == 5;
-        ForegroundTopSplit = _paletteSettings.IsPaletteInverted ? System.Windows.Media.Brushes.White : System.Windows.Media.Brushes.Black;
-        ForegroundMidSplit = _paletteSettings.IsPaletteInverted ? System.Windows.Media.Brushes.Black : System.Windows.Media.Brushes.White;
+        UpdateSplitLabelBrushes();
         UpdateScaleValues();
         UpdateUI();
     }
