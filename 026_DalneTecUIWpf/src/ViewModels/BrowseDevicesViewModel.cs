@@ -316,7 +316,7 @@ namespace DalneTec.UI.Wpf.ViewModels
             // Cleared first so a device corrected after an error loses its error flag; ErrorStatus
             // itself is not cleared.
             deviceInfo.IsError = false;
-            if (deviceInfo.IpAddress == "FileBasedDevice" ||
+            if (deviceInfo.IpAddress == Common.Constant.Constants.VirtualDeviceIdentity ||
                 (deviceInfo.IpAddress?.StartsWith("COM", StringComparison.OrdinalIgnoreCase) ?? false))
             {
                 return true;
