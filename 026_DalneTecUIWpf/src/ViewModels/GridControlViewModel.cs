@@ -149,6 +149,8 @@ public class GridControlViewModel : MessageViewModel, IDisposable
 
     private void ShowLoggedData(IEnumerable<DataTag> loggedDataTags, DateTime queryStart, DateTime queryEnd)
     {
+        GridData.Clear();
+
         if (loggedDataTags.Any())
         {
             ConcurrentQueue<GridControlData> fetchedData = new();
@@ -175,12 +177,7 @@ public class GridControlViewModel : MessageViewModel, IDisposable
                 }
             }
 
-            GridData.Clear();
             GridData.AddRange(fetchedData);
-        }
-        else
-        {
-            GridData.Clear();
         }
     }
 
