@@ -520,11 +520,11 @@ namespace DalneTec.UI.Wpf.ViewModels
         private readonly Stopwatch _scaleDecaySw = Stopwatch.StartNew();
         private unsafe void UpdateHistogramTask(ImageFrame imageFrame, int lockId)
         {
-            if (_activeRoi == null) { imageFrame.ReleaseLock(lockId); return; }
             GCHandle histogramBucketHandle = default(GCHandle);
             GCHandle roiPixelHandle = default(GCHandle);
             try
             {
+                if (_activeRoi == null) return;
                 TemperatureUnits tempUnits = ru.DisplaySettings.TemperatureUnits;
                 double scaleMinDispUnits;
                 double scaleMaxDispUnits;
