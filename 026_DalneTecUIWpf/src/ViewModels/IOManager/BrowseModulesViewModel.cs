@@ -97,9 +97,6 @@ namespace DalneTec.UI.Wpf.ViewModels.IOManager
 			try
 			{
 				var modules = new List<IModuleDetails>();
-				// Set before the null check, so the finally block always clears it even on early
-				// return.
-				IsRefreshing = true;
 
 				if (_networkAdaptors == null)
 				{
