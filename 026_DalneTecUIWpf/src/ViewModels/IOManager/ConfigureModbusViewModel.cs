@@ -183,20 +183,7 @@ namespace DalneTec.UI.Wpf.ViewModels.IOManager
             {
                 ErrorLogService.Error(GetType(), "Error updating io server", ex,
                     nameof(UpdateServer));
-                // Bring the I/O server back up without a Modbus link so it is not left stopped.
-                if (server.IsRunning == false)
-                {
-                    try
-                    {
-                        server.SetModbus(null);
-                        server.Start();
-                    }
-                    catch (Exception restartEx)
-                    {
-                        ErrorLogService.Error(GetType(), "Error restarting io server", restartEx,
-                            nameof(UpdateServer));
-                    }
-                }
+                Helper.RestartWithoutModbus(server, GetType());
                 // Rethrown so OnSave shows the error and keeps the dialog open.
                 throw;
             }

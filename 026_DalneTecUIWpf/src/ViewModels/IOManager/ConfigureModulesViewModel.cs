@@ -796,7 +796,7 @@ namespace DalneTec.UI.Wpf.ViewModels.IOManager
                     case 1: // Client
                         var client = new ModbusClient();
                         // IPAddress.Parse throws on a malformed address. The outer catch then logs
-                        // it, and Start below is never reached.
+                        // it, restarts the server without a Modbus link and rethrows.
                         client.Connect(IPAddress.Parse(settings.ServerAddress), 1500);
                         modbus = client;
                         break;
@@ -823,19 +823,7 @@ namespace DalneTec.UI.Wpf.ViewModels.IOManager
             catch (Exception ex)
             {
                 ErrorLogService.Error(GetType(), "Error updating module manager", ex, "UpdateServer");
-                // Bring the I/O server back up without a Modbus link so it is not left stopped.
-                if (!ioServer.IsRunning)
-                {
-                    try
-                    {
-                        ioServer.SetModbus(null);
-                        ioServer.Start();
-                    }
-                    catch (Exception restartEx)
-                    {
-                        ErrorLogService.Error(GetType(), "Error restarting io server", restartEx, "UpdateServer");
-                    }
-                }
+                Helper.RestartWithoutModbus(ioServer, GetType());
                 throw;
             }
         }

@@ -596,7 +596,7 @@ namespace DalneTec.UI.Wpf.ViewModels.IOManager
                         var config = new Dictionary<ushort, RegisterEntry>();
                         // Each Modbus pair maps its channel id to one register, keyed by that id
                         // cast to ushort; two pairs on the same register make Add throw, which
-                        // aborts the restart and is only logged.
+                        // is logged, and the server is restarted without a Modbus link.
                         foreach (var modbusPair in server.Pairs.Where(p => p.InterfaceId == IOPair.ModbusId))
                         {
                             config.Add((ushort)modbusPair.ChannelId, new RegisterEntry((ushort)modbusPair.ChannelId, 0, modbusPair.TagId.ToString()));
@@ -619,19 +619,7 @@ namespace DalneTec.UI.Wpf.ViewModels.IOManager
             catch (Exception ex)
             {
                 ErrorLogService.Error(GetType(), "Error updating io server", ex);
-                // Bring the I/O server back up without a Modbus link so it is not left stopped.
-                if (!server.IsRunning)
-                {
-                    try
-                    {
-                        server.SetModbus(null);
-                        server.Start();
-                    }
-                    catch (Exception restartEx)
-                    {
-                        ErrorLogService.Error(GetType(), "Error restarting io server", restartEx);
-                    }
-                }
+                Helper.RestartWithoutModbus(server, GetType());
             }
         }
 

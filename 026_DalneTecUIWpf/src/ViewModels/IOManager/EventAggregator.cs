@@ -1,6 +1,9 @@
+using DalneTec.Common;
+using DalneTec.Devices.Api.IO;
 using DalneTec.Devices.IOModules;
 using Prism.Events;
 using System;
+using System.Runtime.CompilerServices;
 
 namespace DalneTec.UI.Wpf.ViewModels.IOManager
 {
@@ -45,6 +48,28 @@ namespace DalneTec.UI.Wpf.ViewModels.IOManager
             // Sub-modules of the same name are kept apart per parent address. Top-level modules
             // group by name alone so that duplicates can be numbered.
             return IsSubModule(module) ? $"{module.Name}_{module.Address}" : module.Name;
+        }
+
+        /// <summary>
+        /// Brings a stopped I/O server back up without a Modbus link so it is not left stopped. A
+        /// failure to restart is only logged.
+        /// </summary>
+        public static void RestartWithoutModbus(IOServer server, Type source, [CallerMemberName] string methodName = default)
+        {
+            if (server.IsRunning)
+            {
+                return;
+            }
+
+            try
+            {
+                server.SetModbus(null);
+                server.Start();
+            }
+            catch (Exception restartEx)
+            {
+                ErrorLogService.Error(source, "Error restarting io server", restartEx, methodName);
+            }
         }
     }
 }
