@@ -47,7 +47,7 @@ namespace DalneTec.Streaming.Processors.Rtsp
         #region broadcasting
 
         private readonly ConcurrentDictionary<string, ClientSession> _clients = new ConcurrentDictionary<string, ClientSession>();
-        private BlockingCollection<byte[]> _packetQueue = new BlockingCollection<byte[]>();
+        private BlockingCollection<byte[]> _packetQueue;
 
         private bool _isStreaming;
         // Cancellation token for stop streaming so it stops all running tasks
@@ -731,7 +731,10 @@ namespace DalneTec.Streaming.Processors.Rtsp
 
             // Unless a stream frame rate was set, an offline camera streams at 15 fps; it streams
             // at 640x480 so the encoder can still run and show the disconnected picture.
-            _streamFramerate = _hasCustomStreamFramerate ? _streamFramerate : _camera.IsConnected ? _camera.GetFrameRate() : _defaultStreamFrameRate;
+            if (!_hasCustomStreamFramerate)
+            {
+                _streamFramerate = _camera.IsConnected ? _camera.GetFrameRate() : _defaultStreamFrameRate;
+            }
             _frameDims = _camera.GetCameraResolution();
 
             if (!_camera.IsConnected)

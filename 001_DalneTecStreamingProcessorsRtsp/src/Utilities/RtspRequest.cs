@@ -100,7 +100,6 @@ namespace DalneTec.Streaming.Processors.Rtsp.Utilities
             // the interface they actually reached.
             var localEndPoint = (IPEndPoint)tcpClient.Client.LocalEndPoint!;
             string serverIp = localEndPoint.Address.ToString();
-            string baseHost = localEndPoint.AddressFamily == AddressFamily.InterNetworkV6 ? $"[{serverIp}]" : serverIp;
             var sdp =  SdpBuilder.BuildSdp(serverIp, streamUri,clientSession.SessionId);
             return new RtspResponse
             {
@@ -109,7 +108,7 @@ namespace DalneTec.Streaming.Processors.Rtsp.Utilities
                 Headers =
                 {
                     ["CSeq"] = cseq,
-                    ["Content-Base"] = $"rtsp://{baseHost}:{localEndPoint.Port}/{streamUri}/",
+                    ["Content-Base"] = $"rtsp://{localEndPoint}/{streamUri}/",
                     ["Content-Type"] = "application/sdp",
                     ["Content-Length"] = sdp.Length.ToString()
                 },

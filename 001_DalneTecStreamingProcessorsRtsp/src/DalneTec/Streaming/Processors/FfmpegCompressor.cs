@@ -138,16 +138,17 @@ namespace DalneTec.Streaming.Processors
             var gop = (int)Math.Ceiling(streamFrameRate * 10.0);
 
             var encoderName = EncoderList[encoderId];
+            var rate = streamFrameRate.ToString(CultureInfo.InvariantCulture);
 
             // Input is raw rgb32 frames of the given size and rate read from stdin, so every write
             // must carry whole frames in that layout.
             var inputCommand = $"-f rawvideo -pix_fmt rgb32 -s " +
-                               $"{videoWidth}x{videoHeight} -r {streamFrameRate.ToString(CultureInfo.InvariantCulture)} -i -";
+                               $"{videoWidth}x{videoHeight} -r {rate} -i -";
 
             // B-frames are off for every encoder so no frame waits on later ones; output goes to
             // localhost only, as RTP payload type 96 in packets of up to 1400 bytes.
             var ffmpegCommandLine = $" -an {GetPxFormatString(encoderName)} -c:v {encoderName} {GetEncoderCommand(encoderName)}" +
-                                    $" -r {streamFrameRate.ToString(CultureInfo.InvariantCulture)} -maxrate {maxMbps}M -bufsize 4M -g {gop}" +
+                                    $" -r {rate} -maxrate {maxMbps}M -bufsize 4M -g {gop}" +
                                     $" -f rtp -payload_type 96 -pkt_size 1400 rtp://127.0.0.1:{port}";
 
             return inputCommand + " " + ffmpegCommandLine;
