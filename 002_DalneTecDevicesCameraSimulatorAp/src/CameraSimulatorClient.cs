@@ -142,7 +142,7 @@ namespace DalneTec.Devices.CameraSimulator.Api
         {
             ChangeConnectionstate(ConnectionStates.Connecting);
 
-            UdpClient clientUdp = new UdpClient(0);
+            using UdpClient clientUdp = new UdpClient(0);
 
             // Transmit code
             byte[] txStartCommsCode = Encoding.ASCII.GetBytes("hello");
@@ -154,7 +154,6 @@ namespace DalneTec.Devices.CameraSimulator.Api
             if (_serverEndpoint == null)
             {
                 // catch case where client disconnects before loop starts
-                clientUdp.Close();
                 _serverEndpoint = null;
                 _clientThread = null;
                 _runComms = false;
@@ -300,7 +299,6 @@ namespace DalneTec.Devices.CameraSimulator.Api
                 clientUdp.Send(txStopCommsCode, txStopCommsCode.Length, _serverEndpoint);
             }
             catch { }
-            clientUdp.Close();
             _serverEndpoint = null;
             _clientThread = null;
             _runComms = false;
