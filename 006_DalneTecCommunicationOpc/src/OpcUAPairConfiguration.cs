@@ -33,7 +33,7 @@ public class OpcUAPairConfiguration
             lock (_syncObj)
             {
                 // Copies under the lock, giving callers a snapshot they can enumerate safely.
-                var list = OpcUAPairs.ToList();
+                var list = new List<OpcUAPair>(_opcUAPairs);
                 return list;
             }
         }

@@ -357,9 +357,9 @@ namespace DalneTec.Communication.Opc
             {
                 // The state handler is detached first, so stopping raises no status event.
                 opcServer.StateChanged -= OpcServer_StateChanged;
+                opcServer.Stop();
+                opcServer.Dispose();
             }
-            opcServer?.Stop();
-            opcServer?.Dispose();
         }
 
         public void OnNext(Tag value)
