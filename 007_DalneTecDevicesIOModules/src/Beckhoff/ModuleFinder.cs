@@ -74,13 +74,7 @@ public class ModuleFinder : IDisposable
 
     public void Stop()
     {
-        try
-        {
-            _cancellationSource?.Cancel();
-        }
-        catch (ObjectDisposedException)
-        {
-        }
+        _cancellationSource?.Cancel();
         _sendClient?.Close();
         _receiveClient?.Close();
     }
@@ -166,7 +160,6 @@ public class ModuleFinder : IDisposable
     {
         _sendClient?.Dispose();
         _receiveClient?.Dispose();
-        _cancellationSource?.Dispose();
         IsRunning = false;
     }
 
