@@ -66,8 +66,6 @@ namespace DalneTec.Modbus
 		/// <param name="state"></param>
 		private void Initialise(object state)
 		{
-            if (_tokenSource == null)
-                _tokenSource = new CancellationTokenSource();
 			var token = _tokenSource.Token;
 
             _initialisationTimer.Dispose();
