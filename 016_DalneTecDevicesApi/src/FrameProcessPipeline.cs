@@ -154,8 +154,8 @@ public class FrameProcessPipeline
         frame.FrameData.UsesIntegratedBuffer = usesIntegration;
 
         // This handle pins the buffer that PerformFrameCalculation and ROI processing read as the
-        // pixel source. It must stay allocated until all of those finish, and it is freed near the
-        // end of this method.
+        // pixel source. It must stay allocated until all of those finish, and it is freed in the
+        // finally block.
         hnd = GCHandle.Alloc(frame.FrameData.IntegratedRawValues, GCHandleType.Pinned);
         PerformImageIntegration(frame, hnd, usesIntegration);
 

@@ -1643,9 +1643,7 @@ namespace DalneTec.Devices.Api.Level2
                     catch (Exception ex)
                     {
                         // A frame that was locked but not published is returned to the pool.
-                        if (imageframe != null && bufferId != -1)
-                            imageframe.ReleaseLock(bufferId);
-                        imageframe = null;
+                        imageframe?.ReleaseLock(bufferId);
                         bufferId = -1;
 
                         // The counter starts at 100, so the first exception is always logged.
