@@ -74,14 +74,13 @@ namespace DalneTec.Devices.Danu.Api
                 {
                     if (host.AddressList[i].AddressFamily == AddressFamily.InterNetwork)
                     {
-                        UdpClient udpClient = null;
                         try
                         {
                         var remote = new IPEndPoint(IPAddress.Parse("255.255.255.255"), 23);
                         // Binding to the local interface address makes the broadcast leave through
                         // that card. A failure here, such as the port already being bound, is
                         // logged and discovery moves on to the next interface.
-                        udpClient = new UdpClient(new IPEndPoint(host.AddressList[i], 23));
+                        using var udpClient = new UdpClient(new IPEndPoint(host.AddressList[i], 23));
                         udpClient.EnableBroadcast = true;
                         udpClient.Send(new byte[] { 255, 4, 2, 251 }, 4, remote);
 
@@ -148,11 +147,6 @@ namespace DalneTec.Devices.Danu.Api
                         catch (Exception ex)
                         {
                             ErrorLogService.Error(GetType(), "Error discovering NIR 3XR cameras", ex, "Discover3XRandMIRCameras");
-                        }
-                        finally
-                        {
-                            udpClient?.Close();
-                            udpClient?.Dispose();
                         }
                     }
                 }
