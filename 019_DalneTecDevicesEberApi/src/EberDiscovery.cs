@@ -94,14 +94,12 @@ namespace DalneTec.Devices.Eber.Api
                     // A camera that does not answer a ping counts as no longer usable, which
                     // removes the cached entry below.
                     using Ping ping = new();
-                    if (ping.Send(ipAddress).Status != IPStatus.Success)  //check if the device is still available
-                        throw new PingException("Device did not respond");
-                    return info;
+                    if (ping.Send(ipAddress).Status == IPStatus.Success)  //check if the device is still available
+                        return info;
                 }
                 catch
-                {
-                    _discoveredDevices.TryRemove(ipAddress, out _);
-                }
+                { }
+                _discoveredDevices.TryRemove(ipAddress, out _);
             }
             // Announcing the address can reach a camera outside the local subnet that plain
             // enumeration misses.
