@@ -514,7 +514,6 @@ namespace DalneTec.Devices.Lmg.Api
             // path signal whichever instance is current.
             _replyWaitEvent = new ManualResetEvent(false);
             _connectionStatus = DeviceLevel1Enumerations.ConnectionStatus.Connecting;
-            _replyWaitEvent.Reset();
             _serialIO.SendCommand(GeneratePacketFromString("TMP", false), ConnectionTestCallback);
 
             _replyWaitEvent.WaitOne();
