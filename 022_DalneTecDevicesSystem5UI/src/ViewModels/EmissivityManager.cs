@@ -316,22 +316,18 @@ namespace DalneTec.Devices.System5.UI.ViewModels
         }
 
         /// <summary>
-        /// The id with the highest number in its first run of digits is taken, that number is
-        /// parsed, and the result is incremented with a C prefix. For example, C7 gives C8, and
-        /// the ids C9 and C10 give C11.
+        /// The highest number in the first run of digits of the ids is incremented with a C
+        /// prefix. For example, C7 gives C8, and the ids C9 and C10 give C11.
         /// </summary>
         private string GetNextMaterialId(IEnumerable<Material> materials)
         {
-            var lastMat = materials.OrderBy(x => { int n; return int.TryParse(Regex.Match(x.Id, @"\d+").Value, NumberStyles.Integer, NumberFormatInfo.InvariantInfo, out n) ? n : -1; }).LastOrDefault();
+            return "C" + (materials.Select(IdNumber).DefaultIfEmpty(-1).Max() + 1);
+        }
 
-            int id;
-            if (lastMat != null && int.TryParse(Regex.Match(lastMat.Id, @"\d+").Value, NumberStyles.Integer, NumberFormatInfo.InvariantInfo, out id))
-            {
-                id++;
-                return "C" + id.ToString();
-            }
-            else
-                return "C0";
+        private static int IdNumber(Material material)
+        {
+            int n;
+            return int.TryParse(Regex.Match(material.Id, @"\d+").Value, NumberStyles.Integer, NumberFormatInfo.InvariantInfo, out n) ? n : -1;
         }
 
         /// <summary>
