@@ -512,53 +512,53 @@ namespace DalneTec.Devices.System5.UI.ViewModels
             {
                 short mode = 0;
 
-                this._modeOptions = new Dictionary<short, string>();
+                var modeOptions = new Dictionary<short, string>();
 
                 if ((enMode & 1) == 1)
                 {
-                    this.ModeOptions.Add(mode, System5Resources.ModeEnum_Mono1);
+                    modeOptions.Add(mode, System5Resources.ModeEnum_Mono1);
                 }
 
                 mode++;
 
                 if ((enMode & 2) == 2)
                 {
-                    this.ModeOptions.Add(mode, System5Resources.ModeEnum_Mono2);
+                    modeOptions.Add(mode, System5Resources.ModeEnum_Mono2);
                 }
 
                 mode++;
 
                 if ((enMode & 4) == 4)
                 {
-                    this.ModeOptions.Add(mode, System5Resources.ModeEnum_Duo);
+                    modeOptions.Add(mode, System5Resources.ModeEnum_Duo);
                 }
 
                 mode++;
 
                 if ((enMode & 8) == 8)
                 {
-                    this.ModeOptions.Add(mode, System5Resources.ModeEnum_Ratio);
+                    modeOptions.Add(mode, System5Resources.ModeEnum_Ratio);
                 }
 
                 mode++;
 
                 if ((enMode & 16) == 16)
                 {
-                    this.ModeOptions.Add(mode, System5Resources.ModeEnum_Multi);
+                    modeOptions.Add(mode, System5Resources.ModeEnum_Multi);
                 }
 
                 mode++;
 
                 if ((enMode & 32) == 32)
                 {
-                    this.ModeOptions.Add(mode, System5Resources.ModeEnum_WMaster);
+                    modeOptions.Add(mode, System5Resources.ModeEnum_WMaster);
                 }
 
                 mode++;
 
                 if ((enMode & 64) == 64)
                 {
-                    this.ModeOptions.Add(mode, System5Resources.ModeEnum_EMaster);
+                    modeOptions.Add(mode, System5Resources.ModeEnum_EMaster);
                 }
 
                 // With bit 128 set, each non-empty comma-separated application name gets the next
@@ -572,12 +572,12 @@ namespace DalneTec.Devices.System5.UI.ViewModels
                         if (!string.IsNullOrEmpty(name))
                         {
                             mode++;
-                            this.ModeOptions.Add(mode, name);
+                            modeOptions.Add(mode, name);
                         }
                     }
                 }
 
-                RaisePropertyChanged("ModeOptions");
+                ModeOptions = modeOptions;
             }
         }
 
