@@ -60,8 +60,6 @@ public partial class OnlineService : GrpcOnlineService.GrpcOnlineServiceBase, IV
             Receiver = receiver;
             CameraBase = cameraBase;
             Encoder = new TJCompressor();
-            // Not signalled per frame; streams wait on NextFrame between sends.
-            FrameSynchroniser = new SemaphoreSlim(1);
             BmpData = Array.Empty<byte>();
         }
 
@@ -99,8 +97,6 @@ public partial class OnlineService : GrpcOnlineService.GrpcOnlineServiceBase, IV
         public PaletteSettings PaletteSettings { get; private set; } = new PaletteSettings();
 
         public TJCompressor Encoder { get; }
-
-        public SemaphoreSlim FrameSynchroniser { get; }
     }
 
     public OnlineService(VideoService videoService, DeviceService deviceService, SettingsBase settings, ViewService viewService)
@@ -432,10 +428,8 @@ public partial class OnlineService : GrpcOnlineService.GrpcOnlineServiceBase, IV
 
     private FrameInformationReply? BuildFrameResponse(string deviceName, VideoProcessingCache videoProcessingCache)
     {
-        var frame = videoProcessingCache.CurrentFrame;
-
-        var frameWidth = frame.MetaData.FrameWidth;
-        var frameHeight = frame.MetaData.FrameHeight;
+        ImageFrame? frame;
+        int frameWidth, frameHeight;
 
         var paletteSettings = GetPaletteSettings(deviceName);
 
