@@ -78,19 +78,31 @@ namespace DalneTec.UI.Wpf.ViewModels.IOManager
 
         #endregion
 
+        #region -- Public Methods --
+        public override void Dispose()
+        {
+            if (_ioServer != null)
+            {
+                _ioServer.SynchronisationComplete -= OnIOServerSynchronisation;
+            }
+            base.Dispose();
+        }
+        #endregion
+
         #region - Private Methods --
         private void Initialise()
         {
             BuildModules();
             AllocatePairs();
 
-            // This handler is attached once in Initialise and never detached.
+            // This handler is attached once in Initialise and detached in Dispose.
             _ioServer.SynchronisationComplete += OnIOServerSynchronisation;
         }
 
         private void OnModulesConfigured()
         {
             BuildModules();
+            _allModules.ForEach(m => m.SimulateInputs = _simulateInputs);
             AllocatePairs();
         }
 
