@@ -53,9 +53,10 @@ public class IsothermColorGroup : BindableBase
         _color = color;
         _colorMin = min;
         _colorMax = max;
-        // Loading a group always marks it enabled for the isotherm palette, but no notification is
+        // Loading a group always marks it enabled for the isotherm palette, and a notification is
         // raised for that property here.
         _isIsothermPaletteEnabled = true;
+        RaisePropertyChanged("IsIsothermPaletteEnabled");
         RaisePropertyChanged("IsEnabled");
         RaisePropertyChanged("Color");
         RaisePropertyChanged("ColorMin");
