@@ -80,9 +80,13 @@ namespace DalneTec.UI.Wpf.ViewModels
         private void Save()
         {
             ErrorStatus = "";
-            // Only the online port is checked. A port already in use keeps the dialog open and
+            // Only the online port is checked. A port already in use, other than the one this
+            // app's running online server holds, keeps the dialog open and
             // shows, e.g., "8080: " followed by the localized error text.
-            if (Helper.IsPortInUse(_onlinePortNumber))
+            bool isOwnPort = ru != null && ru.CommunicationSettings != null
+                && ru.CommunicationSettings.IsOnlineEnabled
+                && ru.CommunicationSettings.OnlinePortNumber == _onlinePortNumber;
+            if (!isOwnPort && Helper.IsPortInUse(_onlinePortNumber))
             {
                 ErrorStatus = $"{_onlinePortNumber}: {StringResources.OnlineServer_ErrorStatus}";
                 return;
