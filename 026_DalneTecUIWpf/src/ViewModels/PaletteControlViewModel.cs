@@ -592,12 +592,20 @@ namespace DalneTec.UI.Wpf.ViewModels
         {
             // The maximum is applied before the minimum so that a new range lying wholly above the
             // old one is not rejected by the minimum's upper-bound check. A range lying wholly
-            // below the old one can still lose its minimum here, because the minimum is only set
-            // once the maximum has already dropped.
+            // below the old one applies the minimum first, so the maximum is not rejected by the
+            // maximum's lower-bound check.
             try
             {
-                PaletteRangeMax = _autoTemperatureMaxC;
-                PaletteRangeMin = _autoTemperatureMinC;
+                if (_autoTemperatureMaxC > PaletteRangeMin)
+                {
+                    PaletteRangeMax = _autoTemperatureMaxC;
+                    PaletteRangeMin = _autoTemperatureMinC;
+                }
+                else
+                {
+                    PaletteRangeMin = _autoTemperatureMinC;
+                    PaletteRangeMax = _autoTemperatureMaxC;
+                }
             }
             catch (Exception ex)
             {
@@ -772,6 +780,10 @@ namespace DalneTec.UI.Wpf.ViewModels
             AutoTemperatureMinC = _paletteSettings.PaletteRangeMinC;
             AutoTemperatureMaxC = _paletteSettings.PaletteRangeMaxC;
             
+            IsSplitPaletteEnabled = _paletteSettings.SelectedPalette == 5;
+            ForegroundTopSplit = _paletteSettings.IsPaletteInverted ? Brushes.White : Brushes.Black;
+            ForegroundMidSplit = _paletteSettings.IsPaletteInverted ? Brushes.Black : Brushes.White;
+
             // The base palette is rebuilt first, because the image lookup table and the display
             // palette both derive from it.
             UpdateBasePalette();
