@@ -178,6 +178,7 @@ namespace DalneTec.UI.Wpf.ViewModels.ProcessControl
             if (result == true)
             {
                 successfulCast = true;
+                isWireless = false;
                 // The input tag is looked up again because the user may have picked another one in
                 // the dialog, which decides the unit to convert back to.
                 tag = tagStore.GetTag(TagId.TagIdFromString(editItem.InputTagName));
@@ -200,8 +201,8 @@ namespace DalneTec.UI.Wpf.ViewModels.ProcessControl
                         toUnits = TemperatureUnits.K;
                         break;
                     case TagDataContext.RocTemperatureCSec:
-                        // isWireless keeps any true value from the opening conversion, so it stays
-                        // set even if the new tag is not wireless.
+                        // isWireless is reset before this lookup, so it is set only when the new
+                        // tag is wireless.
                         isWireless = true;
                         toUnits = TemperatureUnits.C;
                         break;
