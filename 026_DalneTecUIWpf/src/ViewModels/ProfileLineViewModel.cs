@@ -99,6 +99,7 @@ namespace DalneTec.UI.Wpf.ViewModels
 
             SetDisplaySettings();
             LoadVideoServers();
+            UpdateMarkers();
             StartMarkerTagUpdateTimer();
         }
 
@@ -591,8 +592,8 @@ namespace DalneTec.UI.Wpf.ViewModels
             if (!_activeServers.ContainsKey(server.Name))
             {
                 _activeServers.TryAdd(server.Name, server);
-                // If the server has no receiver, null is stored. DeRegisterVideoServer would then
-                // call Dispose on that null.
+                // If the server has no receiver, null is stored. DeRegisterVideoServer then skips
+                // disposing it.
                 var receiver = _videoService.GetVideoReceiver(server.Name)?.SubscribeObserver(this);
                 _videoReceivers.TryAdd(server.Name, receiver);
                 // Load the ROI configuration
@@ -615,7 +616,7 @@ namespace DalneTec.UI.Wpf.ViewModels
         {
             if (_videoReceivers.TryGetValue(serverName, out var receiver))
             {
-                receiver.Dispose();
+                receiver?.Dispose();
                 _videoReceivers.TryRemove(serverName, out _);
             }
             // remove the server after de registration
@@ -735,7 +736,10 @@ namespace DalneTec.UI.Wpf.ViewModels
                         // Unlike load and remove, this changes the bound collections in place,
                         // which is why it must run on the UI thread.
                         ObservableCollection<IRenderableSeriesViewModel> profileSeries = _profileDataSeries;
-                        profileSeries.Add(series);
+                        lock (_videoUpdateLock)
+                        {
+                            profileSeries.Add(series);
+                        }
                         ObservableCollection<ProfileSeriesConfiguration> profileSeriesConfigurations = _profileSeriesConfigurations;
 
                         profileSeriesConfigurations.FirstOrDefault(x => x.DeviceName == roi.DeviceName)?.AddProfileSeries(series);
@@ -760,7 +764,10 @@ namespace DalneTec.UI.Wpf.ViewModels
                 {
                     if (_profileDataSeries.FirstOrDefault(x => ((ProfileLineRenderableSeriesViewModel)x).Roi == roi) is ProfileLineRenderableSeriesViewModel series)
                     {
-                        _profileDataSeries.Remove(series);
+                        lock (_videoUpdateLock)
+                        {
+                            _profileDataSeries.Remove(series);
+                        }
                         _profileSeriesConfigurations.FirstOrDefault(x => x.DeviceName == roi.DeviceName)?.RemoveProfileSeries(series);
                     }
                 }
