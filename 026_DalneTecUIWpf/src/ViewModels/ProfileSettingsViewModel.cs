@@ -110,10 +110,18 @@ namespace DalneTec.UI.Wpf.ViewModels
             this.AutoScaleY = settings.AutoScaleY;
             // The maximum is set before the minimum so that a range moving upward is kept. For
             // example, going from 0–10 to 20–30, setting max 30 then min 20 both succeed. A range
-            // moving downward, such as 20–30 to 0–10, drops the new maximum, because 10 is not
-            // above the old minimum of 20.
-            this.MaxY = settings.MaxY;
-            this.MinY = settings.MinY;
+            // moving downward, such as 20–30 to 0–10, has its minimum set first instead, because
+            // 10 is not above the old minimum of 20.
+            if (settings.MaxY > _minY)
+            {
+                this.MaxY = settings.MaxY;
+                this.MinY = settings.MinY;
+            }
+            else
+            {
+                this.MinY = settings.MinY;
+                this.MaxY = settings.MaxY;
+            }
             this.MarkerCount = settings.MarkerCount;
             this.ShowAnnotation = settings.ShowAnnotation;
 
