@@ -78,11 +78,10 @@ public sealed class AnchorBasedRegionTrackingSettingViewModel : BindableBase, IF
         get => _anchorTrackingFunctionSetting.UpdateTimeInterval;
         set
         {
-            if (_anchorTrackingFunctionSetting.UpdateTimeInterval != value)
+            // The setting always holds an interval, so a cleared box (null) keeps the one stored.
+            if (value is { } interval && _anchorTrackingFunctionSetting.UpdateTimeInterval != interval)
             {
-                // Assigning null here throws on .Value, so the binding must always supply an
-                // interval.
-                _anchorTrackingFunctionSetting.UpdateTimeInterval = value.Value;
+                _anchorTrackingFunctionSetting.UpdateTimeInterval = interval;
                 RaisePropertyChanged();
             }
         }
