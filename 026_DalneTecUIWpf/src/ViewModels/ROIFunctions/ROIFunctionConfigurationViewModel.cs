@@ -266,7 +266,8 @@ namespace DalneTec.UI.Wpf.ViewModels.ROIFunctions
                 // never shows fewer functions than the service holds.
                 if (_roiFunctionService.RemoveFunction(item.ItemSettings.Id))
                 {
-                    ROIFunctionItems.Remove(item);
+                    ROIFunctionItems.Remove(
+                        ROIFunctionItems.FirstOrDefault(i => i.ItemSettings?.Id == item.ItemSettings.Id) ?? item);
                 }
                 else
                 {
