@@ -97,7 +97,7 @@ namespace DalneTec.UI.Wpf.ViewModels
 
                 // The value is written to the shape only when it differs, so an unchanged value
                 // does not push a redundant update into the shape.
-                if (_selectedRectangleRoi.Height != value)
+                if (_selectedRectangleRoi is not null && _selectedRectangleRoi.Height != value)
                 {
                     _selectedRectangleRoi.Height = value;
                 }
@@ -112,7 +112,7 @@ namespace DalneTec.UI.Wpf.ViewModels
                 _width = value;
                 this.RaisePropertyChanged(nameof(Width));
 
-                if (_selectedRectangleRoi.Width != value)
+                if (_selectedRectangleRoi is not null && _selectedRectangleRoi.Width != value)
                 {
                     _selectedRectangleRoi.Width = value;
                 }
@@ -131,7 +131,7 @@ namespace DalneTec.UI.Wpf.ViewModels
                 this.UpdateRoiWidthAndHeight();
                 this.RaisePropertyChanged(nameof(Position));
 
-                if (_selectedRectangleRoi.Position != value)
+                if (_selectedRectangleRoi is not null && _selectedRectangleRoi.Position != value)
                 {
                     _selectedRectangleRoi.Position = value;
                 }
@@ -263,13 +263,7 @@ namespace DalneTec.UI.Wpf.ViewModels
 
         public void UpdateRectangleRoiConfigurationList(RoiConfiguration roiConfiguration)
         {
-            // With no selection this returns early, so the list is not refreshed either.
-            if (SelectedRectangleRoi is null)
-            {
-                return;
-            }
-
-            var SelectedRectangleRoiName = SelectedRectangleRoi.RegionOfInterest.Name;
+            var SelectedRectangleRoiName = SelectedRectangleRoi?.RegionOfInterest.Name;
 
             var shapeRoi = roiConfiguration.Rois.Where(a => a.RoiApplicationType != RoiApplicationType.Spot && a.RoiType == RoiType.Rectangle)
                 .Select(x => new RegionOfInterestShape(x));
