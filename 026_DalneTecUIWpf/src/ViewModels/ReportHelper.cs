@@ -349,7 +349,7 @@ namespace DalneTec.UI.Wpf.ViewModels
             ImageSource imageSource = null;
             try
             {
-                using (var fs = System.IO.File.Open(inputLogoFile, FileMode.Open))
+                using (var fs = System.IO.File.Open(inputLogoFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                 {
                     // The image source is created while the stream is still open. This code does
                     // not show whether the image data has been fully read before the stream is
@@ -504,8 +504,8 @@ namespace DalneTec.UI.Wpf.ViewModels
             wholeImageRow4.Background = RgbColors.White;
             var wholeImageRow4Block = wholeImageRow4.Blocks.AddBlock();
             wholeImageRow4Block.HorizontalAlignment = HorizontalAlignment.Center;
-            // Only Max, Mean and Min pass through the unit converter. Emissivity and background
-            // temperature are printed exactly as stored.
+            // Max, Mean, Min and background temperature pass through the unit converter.
+            // Emissivity is printed exactly as stored.
             wholeImageRow4Block.InsertText($"{MetricToDisplayUnitConverter.Convert(imageFrame.MetaData.MaxTemp, tempDataContext)}");
 
             var wholeImageRow5 = wholeImageRow.Cells.AddTableCell();
@@ -536,7 +536,7 @@ namespace DalneTec.UI.Wpf.ViewModels
             wholeImageRow9.Background = RgbColors.White;
             var wholeImageRow9Block = wholeImageRow9.Blocks.AddBlock();
             wholeImageRow9Block.HorizontalAlignment = HorizontalAlignment.Center;
-            wholeImageRow9Block.InsertText($"{imageFrame.MetaData.BgTemp}");
+            wholeImageRow9Block.InsertText($"{MetricToDisplayUnitConverter.Convert(imageFrame.MetaData.BgTemp, tempDataContext)}");
 
             // The regions are copied once into a list so that index access and the count stay
             // fixed while rows are being added. If there are no regions, the table ends with the
@@ -592,9 +592,9 @@ namespace DalneTec.UI.Wpf.ViewModels
                 var roiRow9Block = roiRow9.Blocks.AddBlock();
                 roiRow9Block.HorizontalAlignment = HorizontalAlignment.Center;
                 // The background temperature is shown if either background correction or region
-                // correction is applied, and a dash is shown otherwise. Unlike the temperature
-                // columns, this value is not converted to display units.
-                roiRow9Block.InsertText($"{(region.IsBackgroundCorrected  || region.IsRoiCorrectionApplied ? region.MetaData.BgTemp.ToString() : "-")}");
+                // correction is applied, and a dash is shown otherwise. Like the temperature
+                // columns, this value is converted to display units.
+                roiRow9Block.InsertText($"{(region.IsBackgroundCorrected  || region.IsRoiCorrectionApplied ? MetricToDisplayUnitConverter.Convert(region.MetaData.BgTemp, tempDataContext).ToString() : "-")}");
             }
 
             return table;
