@@ -63,9 +63,9 @@ namespace DalneTec.UI.Wpf.ViewModels
 
                 foreach (var reportItem in sectionSettings.ReportItemsSettings)
                 {
-                    // Throws if a report item refers to a view id missing from ViewSettings,
-                    // because FirstOrDefault returns null before ViewName is read.
-                    var viewName = _viewSettings.Views.FirstOrDefault(x => x.ViewId == reportItem.ViewId).ViewName;
+                    // A report item that refers to a view id missing from ViewSettings gets a null
+                    // view name.
+                    var viewName = _viewSettings.Views.FirstOrDefault(x => x.ViewId == reportItem.ViewId)?.ViewName;
                     sectionListItem.AddReportItem(new ReportListItem(sectionSettings.Name, viewName, reportItem, EditReportItem, DeleteReportItem));
                 }
 
@@ -212,9 +212,9 @@ namespace DalneTec.UI.Wpf.ViewModels
         
         private void DeleteReportItem(ReportListItem reportListItem)
         {
-            // Looks up the section by name, so with duplicate section names the first match is
-            // used, and no match throws.
-            var sectionListItem = _sectionListItems.FirstOrDefault(x => x.SectionSettings.Name == reportListItem.SectionName);
+            // Looks up the section that displays this report item.
+            var sectionListItem = _sectionListItems.FirstOrDefault(x => x.ReportListItems.Contains(reportListItem));
+            if (sectionListItem == null) return;
             sectionListItem.ReportListItems.Remove(reportListItem);
             sectionListItem.SectionSettings.RemoveReportItem(reportListItem.ReportItem);
         }
@@ -286,8 +286,9 @@ namespace DalneTec.UI.Wpf.ViewModels
 
                                     if (radFixedPage != null)
                                     {
-                                        // The analysis page is added only to a document created
-                                        // from the bitmap; this runs before the null check below.
+                                        // The analysis page is added to the document created from
+                                        // the bitmap, or to a new one when there is no bitmap.
+                                        if (radFixedDocument == null) radFixedDocument = new RadFixedDocument();
                                         radFixedDocument.Pages.Add(radFixedPage);
                                     }
                                 }
