@@ -835,8 +835,8 @@ namespace DalneTec.UI.Wpf.ViewModels
             IsVisible = !settingsVm.HideRois;
             _roiSettings.DisplayColor = settingsVm.DisplayColor;
             _roiConfiguration.DisplayColor = settingsVm.DisplayColor;
-            // Here ShowRois takes HideRois without inversion, unlike the settings object above.
-            _roiConfiguration.ShowRois = settingsVm.HideRois;
+            // ShowRois takes the inverse of HideRois, as on the settings object above.
+            _roiConfiguration.ShowRois = !settingsVm.HideRois;
             _roiConfiguration.SetRocTimePeriod(settingsVm.RocTimePeriod, settingsVm.RocParameter);
 
             if (_userDefinedConfigurationList != null)
