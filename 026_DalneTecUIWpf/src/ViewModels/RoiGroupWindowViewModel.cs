@@ -266,7 +266,7 @@ namespace DalneTec.UI.Wpf.ViewModels
                     {
                         RemoveRoiFromAvailableRoiList(availableRoi);
 
-                        // Rebuilds the owning group from the current checkbox states. The ROI
+                        // Rebuilds the owning group from its edit-mode checkbox states. The ROI
                         // removed from the available list is not re-added, so the group loses it.
                         // Only the first group containing the ROI is handled.
                         foreach (var roiGroup in RoiGroupList)
@@ -277,6 +277,10 @@ namespace DalneTec.UI.Wpf.ViewModels
                                 // EditRoiGroup re-adds the group under GroupName, so GroupName is
                                 // set to the existing name first to keep the name unchanged.
                                 GroupName = SelectedRoiGroup.Name;
+                                var wasEdit = IsEdit;
+                                IsEdit = true;
+                                LoadAvailableRois();
+                                IsEdit = wasEdit;
                                 EditRoiGroup();
                                 return;
                             }
@@ -345,10 +349,10 @@ namespace DalneTec.UI.Wpf.ViewModels
             IsError = false;
             try
             {
-                // The duplicate-name check runs only when adding, since editing keeps the same
+                // The duplicate-name check ignores the group being edited, so it may keep its
                 // name. This check comes before the empty-name check, so an empty name that
                 // matches an existing group reports the duplicate message.
-                if (!IsEdit && RoiGroupList.Any(roiGrp => roiGrp.Name == GroupName))
+                if (RoiGroupList.Any(roiGrp => roiGrp.Name == GroupName && !(IsEdit && SelectedRoiGroup != null && roiGrp.Name == SelectedRoiGroup.Name)))
                 {
                     IsError = true;
                     ErrorMessage = StringResources.RoiGroup_GroupWithSameNameError;
