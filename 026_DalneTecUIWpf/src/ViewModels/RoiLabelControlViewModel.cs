@@ -60,6 +60,8 @@ namespace DalneTec.UI.Wpf.ViewModels
             {
                 _displayName = value;
                 RaisePropertyChanged("DisplayName");
+                RoiLabel.DisplayName = value;
+                _thermalLayer.ForceRedraw();
             }
         }
 
