@@ -90,11 +90,11 @@ public class RoiSelection : MessageViewModel
         _highWarning = roi.AlarmConfig.HighWarningThreshold;
         _lowWarning = roi.AlarmConfig.LowWarningThreshold;
         _lowAlarm = roi.AlarmConfig.LowAlarmThreshold;
-        // Rising is set first, while falling is still 0, so a rising threshold of 0 or below is
-        // dropped here. Falling is then accepted only if it is below the rising value held by
-        // then.
-        RocRisingAlarm = roi.RocAlarmConfig.RisingAlarmThreshold;
-        RocFallingAlarm = roi.RocAlarmConfig.FallingAlarmThreshold;
+        // The two rate thresholds also bypass their setters. Each setter compares against the
+        // other, which is still 0 at this point, so a rising threshold of 0 or below would be
+        // dropped.
+        _rocRisingAlarm = roi.RocAlarmConfig.RisingAlarmThreshold;
+        _rocFallingAlarm = roi.RocAlarmConfig.FallingAlarmThreshold;
         RoiLabelType = roi.RoiLabelType;
         Height = roi.Height;
         Width = roi.Width;
