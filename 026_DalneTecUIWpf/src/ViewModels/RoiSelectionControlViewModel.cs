@@ -38,10 +38,9 @@ public class RoiSelectionControlViewModel : MessageViewModel
 
 
     /// <summary>
-    /// Ignores any region other than the one given at construction. The thresholds go through the
-    /// ordered setters, so a stored value that is not strictly ordered against the ones currently
-    /// held is dropped. The size and position values bypass the clamping setters and are taken as
-    /// stored.
+    /// Ignores any region other than the one given at construction. The thresholds bypass the
+    /// ordered setters and are taken as stored. The size and position values bypass the clamping
+    /// setters and are taken as stored.
     /// </summary>
     public void UpdateFromRoi(RegionOfInterest roi)
     {
@@ -52,10 +51,14 @@ public class RoiSelectionControlViewModel : MessageViewModel
 
         Emissivity = roi.Emissivity;
         Parameter = roi.AlarmConfig.Parameter;
-        HighAlarm = roi.AlarmConfig.HighAlarmThreshold;
-        HighWarning = roi.AlarmConfig.HighWarningThreshold;
-        LowWarning = roi.AlarmConfig.LowWarningThreshold;
-        LowAlarm = roi.AlarmConfig.LowAlarmThreshold;
+        _highAlarm = roi.AlarmConfig.HighAlarmThreshold;
+        _highWarning = roi.AlarmConfig.HighWarningThreshold;
+        _lowWarning = roi.AlarmConfig.LowWarningThreshold;
+        _lowAlarm = roi.AlarmConfig.LowAlarmThreshold;
+        RaisePropertyChanged(nameof(HighAlarm));
+        RaisePropertyChanged(nameof(HighWarning));
+        RaisePropertyChanged(nameof(LowWarning));
+        RaisePropertyChanged(nameof(LowAlarm));
 
         _height = roi.Height;
         _width = roi.Width;
