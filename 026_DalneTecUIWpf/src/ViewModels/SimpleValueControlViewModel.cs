@@ -63,6 +63,7 @@ public class SimpleValueControlViewModel : MessageViewModel, ISlowObserver<Tag>,
         _customTagService = ServiceLocator.Current.GetInstance<CustomTagService>();
 
         _subscription = _tagStore.Subscribe(this);
+        ru.ApplicationSettings.SettingChanged += ApplicationSettings_SettingChanged;
 
         TagValue = InvalidValueMarker;
         LoadSettings();
@@ -368,6 +369,8 @@ public class SimpleValueControlViewModel : MessageViewModel, ISlowObserver<Tag>,
                 _subscription = null;
             }
 
+            ru.ApplicationSettings.SettingChanged -= ApplicationSettings_SettingChanged;
+
             SaveDisplaySettings();
 
             base.Dispose();
@@ -483,16 +486,17 @@ public class SimpleValueControlViewModel : MessageViewModel, ISlowObserver<Tag>,
 
     /// <summary>
     /// Text colour follows the slag or steel colour only for views whose id contains one of these
-    /// two names; other views keep their colour.
+    /// two names; other views keep their colour. The brushes are frozen, because the slag
+    /// processor saves its settings from its own thread.
     /// </summary>
     private void ApplicationSettings_SettingChanged(object sender, SettingChangedEventArgs e)
     {
         var tempSteelSlagDetection = SlagDisplaySettings.FromString(
             ru.ApplicationSettings.GetSetting(SlagDisplaySettings.SettingsName).Value);
         if (_viewId.Contains("Total Slag Percent"))
-            TextColor = new SolidColorBrush(tempSteelSlagDetection.SlagColor);
+            TextColor = (Brush)new SolidColorBrush(tempSteelSlagDetection.SlagColor).GetAsFrozen();
         else if (_viewId.Contains("Total Steel Percent"))
-            TextColor = new SolidColorBrush(tempSteelSlagDetection.SteelColor);
+            TextColor = (Brush)new SolidColorBrush(tempSteelSlagDetection.SteelColor).GetAsFrozen();
     }
 
     #endregion
