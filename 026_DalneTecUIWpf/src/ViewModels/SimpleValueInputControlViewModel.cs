@@ -51,8 +51,8 @@ namespace DalneTec.UI.Wpf.ViewModels
             string exp;
             // Numbers are parsed in the operator's culture and stored in invariant form, e.g.
             // "3,5" typed under a comma-decimal culture is stored as "3.5". Text that does not
-            // parse is stored as typed.
-            if (double.TryParse(TagValue, NumberStyles.Float, CultureInfo.CurrentCulture, out double res))
+            // parse, and any value for a string tag, is stored as typed.
+            if (SelectedTagType != TypeOfTag.String && double.TryParse(TagValue, NumberStyles.Float, CultureInfo.CurrentCulture, out double res))
             {
                 exp = res.ToString(CultureInfo.InvariantCulture);
             }
