@@ -384,7 +384,7 @@ namespace DalneTec.UI.Wpf.ViewModels.SlagDetection
         /// </summary>
         private void CalculateApparentThresholds()
         {
-            if (_correction != null)
+            if (_correction != null && _slagSettings.DetectionSettings != null)
             {
                 // Without custom emissivity, fixed defaults are used: 0.35 for steel and 0.85 for
                 // slag, whatever IsSlagAlarm is.
