@@ -511,6 +511,7 @@ namespace DalneTec.UI.Wpf.ViewModels.SlagDetection
                     {
                         var yourSaveSettings = AsSettings();
                         yourSaveSettings.TrackingSettings.DetectionArea = _slagSettings.TrackingSettings.DetectionArea;
+                        yourSaveSettings.TrackingSettings.IsDetectionAreaSelected = _slagSettings.TrackingSettings.IsDetectionAreaSelected;
 
                         try
                         {
@@ -535,6 +536,7 @@ namespace DalneTec.UI.Wpf.ViewModels.SlagDetection
                         {
                             var yourSaveSettings = AsSettings();
                             yourSaveSettings.TrackingSettings.DetectionArea = _slagSettings.TrackingSettings.DetectionArea;
+                            yourSaveSettings.TrackingSettings.IsDetectionAreaSelected = _slagSettings.TrackingSettings.IsDetectionAreaSelected;
                             // The name is reassigned to the same value it was matched by. Only the
                             // stored settings change.
                             updatednewSetting.SettingName = openSettingsVM.ExistingSettingName;
@@ -650,6 +652,7 @@ namespace DalneTec.UI.Wpf.ViewModels.SlagDetection
                     // file gets the root element of AsXml.
                     SlagSettings yourSlagSetting = AsSettings();
                     yourSlagSetting.TrackingSettings.DetectionArea = _slagSettings.TrackingSettings.DetectionArea;
+                    yourSlagSetting.TrackingSettings.IsDetectionAreaSelected = _slagSettings.TrackingSettings.IsDetectionAreaSelected;
 
                     var saveToFile = saveFileDialog.FileName;
                     XDocument newSettings = new XDocument(yourSlagSetting.AsXml());
