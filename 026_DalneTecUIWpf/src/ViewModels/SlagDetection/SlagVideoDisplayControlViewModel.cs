@@ -595,13 +595,18 @@ public class SlagVideoDisplayControlViewModel : VideoDisplayControlViewModel
 
                 _fileRecordingData.ResetFrameData();
                 var timeZone = TimeZoneInfo.Local.BaseUtcOffset.ToTimeZoneOffSet();
+                var frame = _currentFrame;
+                if (frame == null)
+                {
+                    return;
+                }
                 
                 // Window transmission is stored in thousandths, e.g. 0.9234 rounds to 0.923 and is
                 // written as 923.
-                var header = new ImageFileHeader(ProductCode, CameraType, _currentFrame.MetaData.FrameDataType, (ushort)_videoWidth, (ushort)_videoHeight,
+                var header = new ImageFileHeader(ProductCode, CameraType, frame.MetaData.FrameDataType, (ushort)_videoWidth, (ushort)_videoHeight,
                     (ushort)(Math.Round(WindowTransmission,3)*1000), _slagSettings.RecordingSettings.RecordingFPS,
-                    CalibrationLabel1, CalibrationLabel2, DateTime.Now.Ticks, _currentFrame.MetaData.OnCameraEmissivity,
-                    _currentFrame.MetaData.OnCameraBgMode, _currentFrame.MetaData.OnCameraBgTemperatureC,timeZone);
+                    CalibrationLabel1, CalibrationLabel2, DateTime.Now.Ticks, frame.MetaData.OnCameraEmissivity,
+                    frame.MetaData.OnCameraBgMode, frame.MetaData.OnCameraBgTemperatureC,timeZone);
 
                 _landRfWriter = ImageFileFactory.OpenWrite(_currentOpenFilePath, header);
 
@@ -698,18 +703,20 @@ public class SlagVideoDisplayControlViewModel : VideoDisplayControlViewModel
 
     private void StartOrStopTap(bool tapStatus, bool isRecording)
     {
+        var isTapErrorKept = false;
         if (isRecording)
         {
             // After a failed check no new check or message is made until a call without recording
             // clears the error, so the message appears once per tap.
             if (_isCurrentTapErrorOccurred)
             {
-                return;
+                isRecording = false;
+                isTapErrorKept = true;
             }
 
             var directory = GetRecordingPath();
 
-            bool isValid = Helper.ValidateRecording(directory, ru.DataManagementSettings.ReserveLevel,
+            bool isValid = isTapErrorKept || Helper.ValidateRecording(directory, ru.DataManagementSettings.ReserveLevel,
                 out _isDirectoryExist,
                 out _hasWriteAccess, out _isSpaceAvailable, out _driveName);
 
@@ -724,12 +731,13 @@ public class SlagVideoDisplayControlViewModel : VideoDisplayControlViewModel
                             ? string.Format(_driveName + " " + StringResources.DriveSpaceIsFullForRecording)
                             : string.Empty;
                 ShowMessageBox(message);
-                return;
+                isRecording = false;
+                isTapErrorKept = true;
             }
         }
 
-        // Any call that gets here, including one without recording, clears the tap error.
-        _isCurrentTapErrorOccurred = false;
+        // Any call without a kept tap error, including one without recording, clears the tap error.
+        _isCurrentTapErrorOccurred = isTapErrorKept;
 
         if (tapStatus == _currentTapStatus)
         {
