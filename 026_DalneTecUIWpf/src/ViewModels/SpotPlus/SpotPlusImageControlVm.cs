@@ -375,7 +375,7 @@ namespace DalneTec.UI.Wpf.ViewModels.SpotPlus
         /// </summary>
         public SpotPlusImageControlVm() : base(false)
         {
-            IsDeviceEnabled = true;
+            _isEnabled = true;
         }
 
         public SpotPlusImageControlVm(ViewConfiguration viewConfig)
