@@ -57,9 +57,10 @@ public class StatusToolbarControlViewModel : MessageViewModel
     private static readonly RadDesktopAlert _alert = new();
     /// <summary>
     /// Static but reassigned in every constructor, so the last constructed instance owns it, and
-    /// disposing any instance nulls it for all of them.
+    /// disposing that instance nulls it for all of them.
     /// </summary>
     private static RadDesktopAlertManager _alertManager;
+    private RadDesktopAlertManager _ownAlertManager;
     private string _driveName;
     private bool _isNetWorkDrive;
     private string _configuredDriveStatus;
@@ -494,7 +495,8 @@ public class StatusToolbarControlViewModel : MessageViewModel
         CloseIOModuleWindowPopupCommand = new DelegateCommand(() => ShowConfigureModuleWindowPopup = false);
         CloseEventViewerPopupCommand = new DelegateCommand(() => ShowEventViewerPopup = false);
         // A new manager replaces any earlier static one without closing that one's alerts.
-        _alertManager = new RadDesktopAlertManager(AlertScreenPosition.BottomRight);
+        _ownAlertManager = new RadDesktopAlertManager(AlertScreenPosition.BottomRight);
+        _alertManager = _ownAlertManager;
     }
     #endregion
 
@@ -752,10 +754,13 @@ public class StatusToolbarControlViewModel : MessageViewModel
         BackgroundRecordingMessageBox = null;
         StatusToolBarMessageBox = null;
 
-        // The static manager is shared, so this closes alerts and clears the manager for every
-        // toolbar instance.
-        _alertManager?.CloseAllAlerts(true);
-        _alertManager = null;
+        // The static manager is shared, so this closes only the alerts of the manager this
+        // instance created and clears the shared manager only if no later instance replaced it.
+        _ownAlertManager?.CloseAllAlerts(true);
+        if (_alertManager == _ownAlertManager)
+        {
+            _alertManager = null;
+        }
 
         base.Dispose();  
     }
