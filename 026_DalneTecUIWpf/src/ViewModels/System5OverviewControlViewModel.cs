@@ -683,10 +683,12 @@ namespace DalneTec.UI.Wpf.ViewModels
 
         public void OnError(Exception error) { }
 
+        private readonly object _tagQueueLock = new object();
+        private Task _tagQueue = Task.FromResult(true);
+
         /// <summary>
-        /// Tags for other devices are dropped. Matching tags are processed on a thread-pool task,
-        /// so property setters run off the observer's thread and can run in any order relative to
-        /// each other.
+        /// Tags for other devices are dropped. Matching tags are processed on thread-pool tasks,
+        /// so property setters run off the observer's thread, one tag at a time in arrival order.
         /// </summary>
         public void OnNext(Tag tag)
         {
@@ -694,7 +696,10 @@ namespace DalneTec.UI.Wpf.ViewModels
             {
                 return;
             }
-            Task.Run(() => OnNextInternal(tag));
+            lock (_tagQueueLock)
+            {
+                _tagQueue = _tagQueue.ContinueWith(_ => OnNextInternal(tag), TaskScheduler.Default);
+            }
         }
 
         /// <summary>
@@ -887,8 +892,7 @@ namespace DalneTec.UI.Wpf.ViewModels
         {
             TopLabel = _displaySettings.TopLabel;
             BottomLabel = _displaySettings.BottomLabel;
-            ShowInstrumentPane = _displaySettings.ShowInstrumentPane;
-            ShowAdvancedPane = _displaySettings.ShowAdvancedPane;
+            UpdateSpotControls();
         }
 
         void SaveDisplaySettings()
