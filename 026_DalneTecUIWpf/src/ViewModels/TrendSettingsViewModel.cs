@@ -76,10 +76,18 @@ namespace DalneTec.UI.Wpf.ViewModels
         {
             DisplayPeriod = settings.DisplayPeriod;
             AutoScaleY = settings.AutoScaleY;
-            // MaxY is set before MinY so a larger stored range is not refused by the old maximum;
-            // a range entirely below the current one can still lose MinY.
-            MaxY = settings.MaxY;
-            MinY = settings.MinY;
+            // The bound that the current range accepts is set first, so a stored range above or
+            // below the current one is not refused by the old bounds.
+            if (settings.MaxY > _minY)
+            {
+                MaxY = settings.MaxY;
+                MinY = settings.MinY;
+            }
+            else
+            {
+                MinY = settings.MinY;
+                MaxY = settings.MaxY;
+            }
             SelectDataTagVM.SetCheckedTags(settings.SelectedTagIds);
         }
 
