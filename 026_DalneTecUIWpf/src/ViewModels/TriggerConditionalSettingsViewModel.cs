@@ -279,8 +279,8 @@ namespace DalneTec.UI.Wpf.ViewModels
             var tagType = typeof(double);
             if (TagSelectionVM.SelectedTag != null)
             {
-                // Assumes the tag store knows the selected tag; a null lookup here throws.
-                tagType = _tagStore.GetTag(TagSelectionVM.SelectedTag).DataType;
+                // A tag the tag store does not know keeps the numeric default.
+                tagType = _tagStore.GetTag(TagSelectionVM.SelectedTag)?.DataType ?? typeof(double);
             }
             
             if (tagType == typeof(double) || tagType == typeof(int) || tagType == typeof(TimedDouble))
