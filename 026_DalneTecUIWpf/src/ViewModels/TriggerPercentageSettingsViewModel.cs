@@ -227,6 +227,10 @@ namespace DalneTec.UI.Wpf.ViewModels
 			{
 				SelectedRoi = Rois.FirstOrDefault(x => x.Id == selectedId);
 			}
+			else
+			{
+				SelectedRoi = null;
+			}
 
 			if (SelectedRoi == null)
 			{
