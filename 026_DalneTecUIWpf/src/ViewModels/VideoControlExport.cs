@@ -86,6 +86,7 @@ namespace DalneTec.UI.Wpf.ViewModels
                                 TemperatureLUT frameLut;
                                 for (int i = erfxMinRange; i < erfxMaxRange; i++)
                                 {
+                                    cancellationToken.ThrowIfCancellationRequested();
                                     imageFileReader.ReadFrame(i, ref frame);
                                     // The LUT is rebuilt for each frame because emissivity,
                                     // background and ambient temperature are read from that
@@ -123,6 +124,10 @@ namespace DalneTec.UI.Wpf.ViewModels
                                         System.Threading.Thread.Sleep(100);
                                     }
                                 }
+                            }
+                            catch (OperationCanceledException)
+                            {
+                                throw;
                             }
                             catch (Exception ex)
                             {
