@@ -879,7 +879,7 @@ public abstract class VideoControlViewModelBase : MessageViewModel
             }
             else if (VideoZoomControlVM.ImageRotation == 270)
             {
-                x = Convert.ToInt32(VideoZoomControlVM.VideoWidth - VideoZoomControlVM.ZoomHeight - VideoZoomControlVM.ZoomY + (xPos * (VideoZoomControlVM.ZoomWidth / actualHeight)));
+                x = Convert.ToInt32(VideoZoomControlVM.VideoWidth - VideoZoomControlVM.ZoomHeight - VideoZoomControlVM.ZoomY + (xPos * (VideoZoomControlVM.ZoomHeight / actualWidth)));
                 y = Convert.ToInt32(VideoZoomControlVM.ZoomX + (yPos * (VideoZoomControlVM.ZoomWidth / actualHeight)));
             }
         }
@@ -920,7 +920,7 @@ public abstract class VideoControlViewModelBase : MessageViewModel
 
         // This is a flat index into the row-major frame. Index 0, the top-left pixel, is excluded
         // by the > 0 test, and GetTemperatureAt range-checks the upper end.
-        int index = csrYCoordinate * VideoWidth + csrXCoordinate;
+        int index = csrYCoordinate * _videoWidth + csrXCoordinate;
 
         if (index > 0)
         {
