@@ -595,6 +595,14 @@ namespace DalneTec.UI.Wpf.ViewModels
                 }
             }
 
+            var activeIds = horizontalProfileLine.Concat(verticalProfileLine)
+                .OfType<CrosshairCursorRenderableSeriesViewModel>().Select(d => d.Roi.Id).ToList();
+            lock (_videoUpdateLock)
+            {
+                foreach (var key in _dictProfileMinMax.Keys.Except(activeIds).ToList())
+                    _dictProfileMinMax.Remove(key);
+            }
+
             // The collections are replaced, not edited, so the change notifications below make the
             // bindings pick up the new instances.
             _horizontalProfileLineDataSeries = horizontalProfileLine;
