@@ -791,17 +791,17 @@ namespace DalneTec.UI.Wpf.ViewModels
                     // dialog is applied after it.
                     LoadDataFromPlaybackFile();
                     // The display time, frame rate and integration values taken here come from the
-                    // settings captured before the dialog, not from the values just chosen.
-                    _displayTime = oldPlaybackSetting.DisplayTime;
+                    // settings just chosen in the dialog.
+                    _displayTime = DisplaySettings.PlaybackSettings.DisplayTime;
                     _playbackStartFrame = CurrentFrameIndex;
                     IsErfxSlicingEnabled = PlaybackSettingsVM.IsErfxSlicingEnabled;
 
                     LastPlaybackTimeInSeconds = RecordingTimeInSecondsToDisplayTime(_totalPlaybackTimeInSeconds);
                     if (_videoStatusPlayBackControlVM != null)
                     {
-                        _videoStatusPlayBackControlVM.FPS = oldPlaybackSetting.AdjustFrameRate ? oldPlaybackSetting.FrameRate : _rfReader.Header.FrameRate;
-                        _videoStatusPlayBackControlVM.IsImageIntegrationEnabled = oldPlaybackSetting.IsImageIntegrated;
-                        _videoStatusPlayBackControlVM.IntegratedFrames = oldPlaybackSetting.IntegrationFrames;
+                        _videoStatusPlayBackControlVM.FPS = DisplaySettings.PlaybackSettings.AdjustFrameRate ? DisplaySettings.PlaybackSettings.FrameRate : _rfReader.Header.FrameRate;
+                        _videoStatusPlayBackControlVM.IsImageIntegrationEnabled = DisplaySettings.PlaybackSettings.IsImageIntegrated;
+                        _videoStatusPlayBackControlVM.IntegratedFrames = DisplaySettings.PlaybackSettings.IntegrationFrames;
                     }
 
                     UpdatePipelineSettingsFromDisplaySettings();
@@ -903,9 +903,12 @@ namespace DalneTec.UI.Wpf.ViewModels
             }
             catch (IOException)
             {
-                RadMessageBox.Alert(StringResources.FileIsInUseError);
-                ErfxMinRange = 0;
-                ErfxMaxRange = _totalPlaybackFrames - 1;
+                Application.Current.Dispatcher.Invoke(() =>
+                {
+                    RadMessageBox.Alert(StringResources.FileIsInUseError);
+                    ErfxMinRange = 0;
+                    ErfxMaxRange = _totalPlaybackFrames - 1;
+                });
             }
             finally
             {
