@@ -19,9 +19,9 @@ namespace DalneTec.UI.Wpf.ViewModels
     private double _cameraTemperature = 0;
     private int _thermocoupleStatus = 3;
     /// <summary>
-    /// Shown until the first UpdateStatus call replaces it.
+    /// Empty until the first UpdateStatus call sets it.
     /// </summary>
-    private double? _thermocoupleTemperature = 45.7;
+    private double? _thermocoupleTemperature = null;
     private AlarmStatus _ambientAlarmStatus;
     private double _emissivity;
     private double _fps = 0;
