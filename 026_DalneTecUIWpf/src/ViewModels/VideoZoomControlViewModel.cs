@@ -385,9 +385,9 @@ namespace DalneTec.UI.Wpf.ViewModels
 
         private void FitZoom()
         {
-            // Resets when ZoomWidth - ZoomX reaches the video width, or the same holds for height.
-            // A 1920-wide region at X 0 on a 1920-wide video is one such case.
-            if (_videoWidth - (_displaySettings.ZoomWidth - _displaySettings.ZoomX) <= 0 || _videoHeight - (_displaySettings.ZoomHeight - _displaySettings.ZoomY) <= 0)
+            // Resets when ZoomWidth + ZoomX exceeds the video width, or the same holds for height.
+            // A 1920-wide region at X 1 on a 1920-wide video is one such case.
+            if (_videoWidth - (_displaySettings.ZoomWidth + _displaySettings.ZoomX) < 0 || _videoHeight - (_displaySettings.ZoomHeight + _displaySettings.ZoomY) < 0)
             {
                 ResetZoom();
             }
