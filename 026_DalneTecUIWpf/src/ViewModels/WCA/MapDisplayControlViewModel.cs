@@ -121,8 +121,11 @@ public class MapDisplayControlViewModel : MessageViewModel, IObserver<IScanStrea
         set
         {
             _length = value;
-            // Reallocating clears the buffer, and the data series still holds the old array.
+            // Reallocating clears the buffer, so a new data series over it is bound to the chart.
             TempData = new double[_width, _length];
+            _dataSeries = new(TempData, 0, 1, Convert.ToInt16(0), Convert.ToInt16(1));
+            foreach (var seriesViewModel in _activeSeries?.OfType<UniformHeatmapRenderableSeriesViewModel>() ?? [])
+                seriesViewModel.DataSeries = _dataSeries;
             RaisePropertyChanged(nameof(Length));
         }
     }
