@@ -95,6 +95,7 @@ namespace DalneTec.UI.Wpf.ViewModels.WedgeDetection
         /// </summary>
         void Finish()
         {
+            if (_enabled == null) LoadZoneFromSettings();
             var settings = ru.AspsSettings;
             var wedgeSettings = settings.Wedge;
             wedgeSettings.NumberOfDetectionLines = NumberOfDetectionLines;
