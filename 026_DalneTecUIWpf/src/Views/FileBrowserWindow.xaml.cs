@@ -156,7 +156,7 @@ namespace DalneTec.UI.Wpf.Views
 
             // One description and pattern list joined by a bar; the extensions are appended to the
             // localized description.
-            explorer.Filter = StringResources.FileBrowserWindow_ImageRecordingFilter + "|.erfx;.imgx;.erf;.img";
+            explorer.Filter = StringResources.FileBrowserWindow_ImageRecordingFilter + "|*.erfx;*.imgx;*.erf;*.img";
             explorer.FilterIndex = 1;
 
             AddCustomPaths();
