@@ -128,6 +128,10 @@ namespace DalneTec.UI.Wpf.Views.Glass
 
             Dispatcher.Invoke(new Action(() =>
             {
+                if (_glassBatchControlVM == null)
+                {
+                    return;
+                }
                 int offset = (_csrYCoordinate * _glassBatchControlVM.VideoWidth) + _csrXCoordinate;
                 if (offset > 0)
                 {
