@@ -132,7 +132,7 @@ namespace DalneTec.UI.Wpf.Views.Glass
         private SolidColorBrush _batchlineBrush = new SolidColorBrush(ConstantColors.BatchlineColor);
         private SolidColorBrush _markerlineBrush = new SolidColorBrush(ConstantColors.MarkerlineColor);
 
-        private static ObservableCollection<float> _markerLines = new ObservableCollection<float>();
+        private ObservableCollection<float> _markerLines = new ObservableCollection<float>();
 
         #endregion
 
@@ -201,10 +201,10 @@ namespace DalneTec.UI.Wpf.Views.Glass
         private static void OnCollectionChanged(object d, DependencyPropertyChangedEventArgs e)
         {
             var obj = d as MarkerLinesUserControl;
-            _markerLines = e.NewValue as ObservableCollection<float>;
+            obj._markerLines = e.NewValue as ObservableCollection<float>;
 
             // We got a new Collection from the View Model/Source
-            obj.HandleMarkerListUpdated(_markerLines);
+            obj.HandleMarkerListUpdated(obj._markerLines);
         }
 
         private static void OnBatchlinePosChanged(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs e)
@@ -316,7 +316,7 @@ namespace DalneTec.UI.Wpf.Views.Glass
             var obj = dependencyObject as MarkerLinesUserControl;
             if (obj != null)
             {
-                if (obj.ImageHeight != (int)e.NewValue && obj.ImageHeight != 0)
+                if ((int)e.NewValue != 0)
                     obj.InvokeAllMethods();
             }
         }
@@ -1068,7 +1068,7 @@ namespace DalneTec.UI.Wpf.Views.Glass
                 }
             }
 
-            var newMarkerListCount = newMarkerList.Count;
+            var newMarkerListCount = newMarkerList?.Count ?? 0;
             var relativeMarkerList = new List<float>(newMarkerListCount);
 
             for (int i = 0; i < newMarkerListCount; i++)
