@@ -20,19 +20,20 @@ namespace DalneTec.UI.Wpf.Views
 
         private void OkButton_Click(object sender, RoutedEventArgs e)
         {
-            // Set before validation, so a failed check leaves true in place while the window stays
-            // open.
-            DialogResult = true;
+            // Set only when the window closes, so a failed check leaves no result in place while the
+            // window stays open.
             if (DataContext is LogSettingsViewModel viewModel)
             {
                 // Invalid settings keep the window open for correction.
                 if (viewModel.ValidateSettings())
                 {
+                    DialogResult = true;
                     Close();
                 }
             }
             else
             {
+                DialogResult = true;
                 Close();
             }
         }
