@@ -73,6 +73,10 @@ namespace DalneTec.UI.Wpf.Views
             //Now when the user clicks the mouse we know exactly where the pointer is relative to the control
             _startYPos = GetCurrentMouseYPosition();
 
+            // Reload both levels so a release without a drag pushes back the current values.
+            _splitTopLevel = vm.PaletteSplitTop;
+            _splitMidLevel = vm.PaletteSplitMid;
+
             //Allow holding the mouse down on the text to drag
             //Sensitive regions are the iso markers
             if (e.Source == TextBlockTopLevelCursor)
