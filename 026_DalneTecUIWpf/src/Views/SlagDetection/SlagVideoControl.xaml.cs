@@ -322,20 +322,20 @@ namespace DalneTec.UI.Wpf.Views.SlagDetection
             RegionOfInterestConnection regionOfInterest = e.Connection.Content as RegionOfInterestConnection;
             if (regionOfInterest != null)
             {
-                // For a Line, moving one end first sets the opposite end to the same point on both
-                // the region and the connection. The block below then sets only the moved end on
-                // the region.
+                // For a Line, moving one end first copies the opposite end from the connection to
+                // the region and sets the moved end on the connection. The block below then sets
+                // only the moved end on the region.
                 if (regionOfInterest.RoiType == RoiType.Line)
                 {
                     if (e.ManipulationPoint.Type == ManipulationPointType.StartPoint)
                     {
-                        regionOfInterest.EndPoint = p;
-                        e.Connection.EndPoint = p;
+                        regionOfInterest.EndPoint = e.Connection.EndPoint;
+                        e.Connection.StartPoint = p;
                     }
                     else if (e.ManipulationPoint.Type == ManipulationPointType.EndPoint)
                     {
-                        regionOfInterest.StartPoint = p;
-                        e.Connection.StartPoint = p;
+                        regionOfInterest.StartPoint = e.Connection.StartPoint;
+                        e.Connection.EndPoint = p;
                     }
                 }
 
