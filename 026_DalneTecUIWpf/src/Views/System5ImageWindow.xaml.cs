@@ -170,6 +170,7 @@ namespace DalneTec.UI.Wpf.Views
             _camStream.StopStream();
 
             _camStream.Dispose();
+            _camStream = null;
 
             // This falls back to polling only when the loop broke out on failures and the window
             // is still open.
