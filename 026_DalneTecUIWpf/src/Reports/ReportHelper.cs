@@ -347,7 +347,7 @@ namespace DalneTec.UI.Wpf.Reports
             {
                 // FileMode.Open requires the file to exist already. The stream is closed once the
                 // ImageSource has been constructed from it.
-                using (FileStream fileStream = File.Open(inputLogoFile, FileMode.Open))
+                using (FileStream fileStream = File.Open(inputLogoFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                 {
                     retValue = new ImageSource(fileStream);
                 }
@@ -485,8 +485,8 @@ namespace DalneTec.UI.Wpf.Reports
             maxCell.Background = RgbColors.White;
             var maxBlock = maxCell.Blocks.AddBlock();
             maxBlock.HorizontalAlignment = Telerik.Windows.Documents.Fixed.Model.Editing.Flow.HorizontalAlignment.Center;
-            // Max, mean and min are converted from Celsius for display. The alarm, emissivity and
-            // background values are printed as stored.
+            // Max, mean, min and background are converted from Celsius for display. The alarm and
+            // emissivity values are printed as stored.
             maxBlock.InsertText($"{MetricToDisplayUnitConverter.Convert(imageFrame.MetaData.MaxTempC, tagDataContext)}");
 
 
@@ -518,7 +518,7 @@ namespace DalneTec.UI.Wpf.Reports
             bgTempCell.Background = RgbColors.White;
             var bgTempBlock = bgTempCell.Blocks.AddBlock();
             bgTempBlock.HorizontalAlignment = Telerik.Windows.Documents.Fixed.Model.Editing.Flow.HorizontalAlignment.Center;
-            bgTempBlock.InsertText($"{imageFrame.MetaData.BgTempC}");
+            bgTempBlock.InsertText($"{MetricToDisplayUnitConverter.Convert(imageFrame.MetaData.BgTempC, tagDataContext)}");
 
             // Stored values are copied to a list so each region has an index for striping. If
             // there are no regions, the table ends at the frame row.
@@ -575,7 +575,7 @@ namespace DalneTec.UI.Wpf.Reports
                 roiBgTempCell.Background = bgFill;
                 var roiBgTempBlock = roiBgTempCell.Blocks.AddBlock();
                 roiBgTempBlock.HorizontalAlignment = Telerik.Windows.Documents.Fixed.Model.Editing.Flow.HorizontalAlignment.Center;
-                roiBgTempBlock.InsertText($"{(roi.RoiBackgroundMode != RoiBackgroundMode.Off ? roi.MetaData.BgTempC.ToString() : "-")}");
+                roiBgTempBlock.InsertText($"{(roi.RoiBackgroundMode != RoiBackgroundMode.Off ? MetricToDisplayUnitConverter.Convert(roi.MetaData.BgTempC, tagDataContext).ToString() : "-")}");
             }
             return table;
         }
