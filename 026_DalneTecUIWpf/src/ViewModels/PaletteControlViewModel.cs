@@ -898,6 +898,10 @@ namespace DalneTec.UI.Wpf.ViewModels
                 // Events are held back while both bounds change, so listeners see one consistent
                 // range instead of a half-updated one. The table is rebuilt once afterwards.
                 _inhibitEvent = true;
+                if (AutoTemperatureMaxC <= PaletteRangeMin)
+                {
+                    PaletteRangeMin = AutoTemperatureMinC;
+                }
                 PaletteRangeMax = AutoTemperatureMaxC;
                 PaletteRangeMin = AutoTemperatureMinC;
                 _inhibitEvent = false;
