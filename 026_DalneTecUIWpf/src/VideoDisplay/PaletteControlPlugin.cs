@@ -578,8 +578,9 @@ public class PaletteControlPlugin : MessageViewModel, IVideoDisplayPlugin
     }
 
     /// <summary>
-    /// In continuous mode each frame supplies its own range. The maximum is set before the minimum
-    /// because each setter checks against the other bound's current value.
+    /// In continuous mode each frame supplies its own range. The maximum is set before the minimum,
+    /// unless the new maximum is not above the old minimum, because each setter checks against the
+    /// other bound's current value.
     /// </summary>
     public void OnNewFrame(ImageFrame frame)
     {
@@ -588,6 +589,10 @@ public class PaletteControlPlugin : MessageViewModel, IVideoDisplayPlugin
             AutoTemperatureMaxC = (int)frame.MetaData.AutoPaletteMaxC;
             AutoTemperatureMinC = (int)frame.MetaData.AutoPaletteMinC;
 
+            if (AutoTemperatureMaxC <= this.PaletteRangeMin)
+            {
+                this.PaletteRangeMin = AutoTemperatureMinC;
+            }
             this.PaletteRangeMax = AutoTemperatureMaxC;
             this.PaletteRangeMin = AutoTemperatureMinC;
 
@@ -624,6 +629,10 @@ public class PaletteControlPlugin : MessageViewModel, IVideoDisplayPlugin
             AutoTemperatureMaxC = (int)_pluginHost.CurrentFrame.MetaData.AutoPaletteMaxC;
             AutoTemperatureMinC = (int)_pluginHost.CurrentFrame.MetaData.AutoPaletteMinC;
 
+            if (AutoTemperatureMaxC <= this.PaletteRangeMin)
+            {
+                this.PaletteRangeMin = AutoTemperatureMinC;
+            }
             this.PaletteRangeMax = AutoTemperatureMaxC;
             this.PaletteRangeMin = AutoTemperatureMinC;
         }
