@@ -1,6 +1,7 @@
 using DalneTec.Common.Enumerations;
 using DalneTec.Common.Settings.ROIFunction;
 using DalneTec.Processors.ROIFunctions;
+using DalneTec.UI.Wpf.ViewModels.ROIFunctions;
 using Xunit;
 
 namespace DalneTec.Processors.Tests;
@@ -28,5 +29,18 @@ public class RoiFunctionTests
         Assert.Same(anchor, block.Settings);
         Assert.Same(block, service.GetFunction(anchor.Id));
         Assert.Null(service.GetFunction(wedge.Id));
+    }
+
+    [Fact]
+    public void AnchorTrackingSettingKeepsItsIntervalWhenTheIntervalBoxIsCleared()
+    {
+        var setting = new AnchorBasedRegionTrackingFunctionSetting { UpdateTimeInterval = TimeSpan.FromSeconds(30) };
+        var viewModel = new AnchorBasedRegionTrackingSettingViewModel(setting);
+
+        viewModel.UpdateTimeInterval = null;
+        Assert.Equal(TimeSpan.FromSeconds(30), setting.UpdateTimeInterval);
+
+        viewModel.UpdateTimeInterval = TimeSpan.FromMinutes(2);
+        Assert.Equal(TimeSpan.FromMinutes(2), setting.UpdateTimeInterval);
     }
 }
