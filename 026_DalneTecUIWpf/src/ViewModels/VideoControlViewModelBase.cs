@@ -511,7 +511,7 @@ public abstract class VideoControlViewModelBase : MessageViewModel
 
             if (_roiControlVM != null)
             {
-                _roiControlVM.IsVisible = !RoiConfiguration.ShowRois;
+                _roiControlVM.IsVisible = RoiConfiguration.ShowRois;
             }
 
             RaisePropertyChanged("ShowRoiPanel");
