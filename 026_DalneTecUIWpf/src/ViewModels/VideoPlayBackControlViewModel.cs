@@ -896,6 +896,7 @@ namespace DalneTec.UI.Wpf.ViewModels
                     // not written. Example: range 10 to 20 writes frames 10 to 19.
                     for (int frameIndex = _erfxMinRange; frameIndex < _erfxMaxRange; frameIndex++)
                     {
+                        ct.ThrowIfCancellationRequested();
                         _rfReader.ReadFrame(frameIndex, ref imageFrame);
                         newErfxWriter.WriteFrame(imageFrame);
                     }
