@@ -407,10 +407,10 @@ namespace DalneTec.UI.Wpf.Views
         {
             Dispatcher.Invoke(() =>
             {
-                // Row-major pixel index: with VideoWidth 640, x 10 and y 2 it is 2 × 640 + 10 =
+                // Row-major pixel index: with a frame Width of 640, x 10 and y 2 it is 2 × 640 + 10 =
                 // 1290. The coordinates come from the last MouseMove; this timer polls them every
                 // 100 ms, also while the mouse is still.
-                var index = _csrYCoordinate * _videoPlayBackControlVM.VideoWidth + _csrXCoordinate;
+                var index = _csrYCoordinate * (int)_videoPlayBackControlVM.Width + _csrXCoordinate;
 
                 // Only a positive index updates the cursor status.
                 if (index > 0)
