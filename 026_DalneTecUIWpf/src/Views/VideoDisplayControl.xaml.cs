@@ -246,11 +246,11 @@ namespace DalneTec.UI.Wpf.Views
             // until that work finishes.
             Dispatcher.Invoke(() =>
             {
-                // Row-major pixel index: row times video width plus column. For example, with
-                // VideoWidth 640 and the cursor at (10, 2), the index is 2 * 640 + 10 = 1290.
+                // Row-major pixel index: row times frame width plus column. For example, with
+                // Width 640 and the cursor at (10, 2), the index is 2 * 640 + 10 = 1290.
                 // Indices of zero or below are not written to the status, so the last shown value
                 // stays.
-                var pixelindex = _csrYCoordinate * _videoDisplayControlVM.VideoWidth + _csrXCoordinate;
+                var pixelindex = _csrYCoordinate * (int)_videoDisplayControlVM.Width + _csrXCoordinate;
                 if (pixelindex > 0)
                 {
                     _videoDisplayControlVM.VideoStatusLiveControlVM.UpdateCursorStatus(_csrXCoordinate.ToString(), _csrYCoordinate.ToString(),
