@@ -246,6 +246,10 @@ namespace DalneTec.UI.Wpf.Views
             // until that work finishes.
             Dispatcher.Invoke(() =>
             {
+                if (_videoDisplayControlVM == null)
+                {
+                    return;
+                }
                 // Row-major pixel index: row times frame width plus column. For example, with
                 // Width 640 and the cursor at (10, 2), the index is 2 * 640 + 10 = 1290.
                 // Indices of zero or below are not written to the status, so the last shown value
