@@ -231,7 +231,7 @@ namespace DalneTec.UI.Wpf.Views
             // only touched through the dispatcher.
             Dispatcher.Invoke(() =>
             {
-                _videoPlayBackControlVM.PlaybackNext();
+                _videoPlayBackControlVM?.PlaybackNext();
             });
             // The timer is one-shot, so it is re-armed here only while the button is still held;
             // after the first step, steps repeat every 33 ms. Dispatcher.Invoke waits for the step
@@ -247,7 +247,7 @@ namespace DalneTec.UI.Wpf.Views
         {
             Dispatcher.Invoke(() =>
             {
-                _videoPlayBackControlVM.PlaybackPrevious();
+                _videoPlayBackControlVM?.PlaybackPrevious();
             });
             if (_prevButtonPressed)
             {
@@ -407,6 +407,10 @@ namespace DalneTec.UI.Wpf.Views
         {
             Dispatcher.Invoke(() =>
             {
+                if (_videoPlayBackControlVM == null)
+                {
+                    return;
+                }
                 // Row-major pixel index: with a frame Width of 640, x 10 and y 2 it is 2 × 640 + 10 =
                 // 1290. The coordinates come from the last MouseMove; this timer polls them every
                 // 100 ms, also while the mouse is still.
