@@ -136,6 +136,10 @@ public partial class CalculatedImageDisplayControl : UserControl, IConfigurableV
         // thread.
         Dispatcher.Invoke(() =>
         {
+            if (_calculatedImageVM == null)
+            {
+                return;
+            }
             int pixelIndex = _csrYCoordinate * _calculatedImageVM!.VideoWidth + _csrXCoordinate;
             if (pixelIndex > 0)
             {
