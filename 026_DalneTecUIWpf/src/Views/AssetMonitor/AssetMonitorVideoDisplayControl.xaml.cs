@@ -236,6 +236,10 @@ namespace DalneTec.UI.Wpf.Views.AssetMonitor
         {
             Dispatcher.Invoke(new Action(() =>
             {
+                if (_viewModel == null)
+                {
+                    return;
+                }
                 tbxTemperature.Text = _viewModel.GetTemperatureAt((_csrYCoordinate * _viewModel.VideoWidth) + _csrXCoordinate);
 
             }));
