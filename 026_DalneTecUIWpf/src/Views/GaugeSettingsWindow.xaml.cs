@@ -20,12 +20,12 @@ namespace DalneTec.UI.Wpf.Views
 
         private void OKButton_Click(object sender, RoutedEventArgs e)
         {
-            DialogResult = true;
             GaugeSettingsViewModel viewModel = DataContext as GaugeSettingsViewModel;
             // Closes only when the settings validate; otherwise the window stays open for
             // correction.
             if (viewModel is not null && viewModel.ValidateSettings())
             {
+                DialogResult = true;
                 Close();
             }
         }
