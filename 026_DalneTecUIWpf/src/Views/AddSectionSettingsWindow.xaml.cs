@@ -19,16 +19,15 @@ namespace DalneTec.UI.Wpf.Views
 
         private void OKButton_Click(object sender, System.Windows.RoutedEventArgs e)
         {
-            // DialogResult is set before validation; if the settings are invalid, the window stays
-            // open so the user can correct them.
-            this.DialogResult = true;
-
+            // DialogResult is set only when the settings validate; if they are invalid, the window
+            // stays open so the user can correct them.
             var dataContext = this.DataContext as AddSectionSettingsViewModel;
             if (dataContext != null)
             {
                 bool validSettings = dataContext.ValidateSettings();
                 if (validSettings)
                 {
+                    this.DialogResult = true;
                     this.Close();
                 }
             }
