@@ -19,12 +19,13 @@ namespace DalneTec.UI.Wpf.Views
 
         private void OKButton_Click(object sender, RoutedEventArgs e)
         {
-            // DialogResult is true from here on, even if validation then fails.
-            this.DialogResult = true;
             var viewModel = this.DataContext as SimpleValueSettingsViewModel;
             // Close runs only when a view model is present and its settings validate.
             if (viewModel != null && viewModel.ValidateSettings())
+            {
+                this.DialogResult = true;
                 this.Close();
+            }
         }
 
         private void CancelButton_Click(object sender, RoutedEventArgs e)
