@@ -22,9 +22,9 @@ namespace DalneTec.UI.Wpf.Views
         {
             // The window closes only when the view model's settings validate; otherwise it stays
             // open so the user can correct them.
-            DialogResult = true;
             if (this.DataContext is TriggerConditionalSettingsViewModel vm && vm.ValidateSettings())
             {
+                DialogResult = true;
                 Close();
             }
         }
