@@ -21,13 +21,12 @@ namespace DalneTec.UI.Wpf.Views
         /// </summary>
         private void OKButton_Click(object sender, RoutedEventArgs e)
         {
-            DialogResult = true;
-            
             // Validate the settings before closing
             if (DataContext is TriggerPercentageSettingsViewModel viewModel)
             {
                 if (viewModel.ValidateSettings())
                 {
+                    DialogResult = true;
                     Close();
                 }
             }
