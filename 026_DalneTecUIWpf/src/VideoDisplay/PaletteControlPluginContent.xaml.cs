@@ -71,6 +71,10 @@ namespace DalneTec.UI.Wpf.VideoDisplay
             // capture mouse y-pos when mouse was clicked
             _startYPos = GetCurrentMouseYPosition();
 
+            // Reload both levels so a release without a drag pushes back the current values.
+            _splitTopLevel = plugin.PaletteSplitTop;
+            _splitMidLevel = plugin.PaletteSplitMid;
+
             // Only a press on one of the two cursors starts a drag.
             if (e.Source == TextBlockTopLevelCursor)
             {
