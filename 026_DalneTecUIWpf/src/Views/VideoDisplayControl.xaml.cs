@@ -642,13 +642,13 @@ namespace DalneTec.UI.Wpf.Views
                 {
                     if (e.ManipulationPoint.Type == ManipulationPointType.StartPoint)
                     {
-                        confRoi.EndPoint = newPosition;
-                        e.Connection.EndPoint = newPosition;
+                        confRoi.EndPoint = e.Connection.EndPoint;
+                        e.Connection.StartPoint = newPosition;
                     }
                     else if (e.ManipulationPoint.Type == ManipulationPointType.EndPoint)
                     {
-                        confRoi.StartPoint = newPosition;
-                        e.Connection.StartPoint = newPosition;
+                        confRoi.StartPoint = e.Connection.StartPoint;
+                        e.Connection.EndPoint = newPosition;
                     }
                 }
 
