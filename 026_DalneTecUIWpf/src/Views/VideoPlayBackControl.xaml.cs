@@ -740,13 +740,13 @@ namespace DalneTec.UI.Wpf.Views
                 {
                     if (e.ManipulationPoint.Type == ManipulationPointType.First)
                     {
-                        lineRoi.EndPoint = position;
-                        e.Connection.EndPoint = position;
+                        lineRoi.EndPoint = e.Connection.EndPoint;
+                        e.Connection.StartPoint = position;
                     }
                     else if (e.ManipulationPoint.Type == ManipulationPointType.Last)
                     {
-                        lineRoi.StartPoint = position;
-                        e.Connection.StartPoint = position;
+                        lineRoi.StartPoint = e.Connection.StartPoint;
+                        e.Connection.EndPoint = position;
                     }
                 }
                 if (e.ManipulationPoint.Type == ManipulationPointType.First)
