@@ -596,16 +596,12 @@ namespace DalneTec.UI.Wpf.ViewModels
             // maximum's lower-bound check.
             try
             {
-                if (_autoTemperatureMaxC > PaletteRangeMin)
-                {
-                    PaletteRangeMax = _autoTemperatureMaxC;
-                    PaletteRangeMin = _autoTemperatureMinC;
-                }
-                else
+                if (_autoTemperatureMaxC <= PaletteRangeMin)
                 {
                     PaletteRangeMin = _autoTemperatureMinC;
-                    PaletteRangeMax = _autoTemperatureMaxC;
                 }
+                PaletteRangeMax = _autoTemperatureMaxC;
+                PaletteRangeMin = _autoTemperatureMinC;
             }
             catch (Exception ex)
             {
