@@ -19,7 +19,7 @@ public class AlarmConfiguration
 
     #endregion
 
-    #region Constrcutor
+    #region Constructor
 
     /// <summary>
     /// Defaults: Max, 4000 / 3999 / 0 / -20.

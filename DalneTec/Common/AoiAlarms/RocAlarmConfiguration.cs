@@ -17,7 +17,7 @@ public class RocAlarmConfiguration
 
     #endregion
 
-    #region Constrcutor
+    #region Constructor
 
     /// <summary>
     /// Defaults: rising 2000, falling -20.
