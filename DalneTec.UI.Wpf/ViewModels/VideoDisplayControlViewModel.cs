@@ -1249,7 +1249,7 @@ namespace DalneTec.UI.Wpf.ViewModels
             if (roi.RoiApplicationType != RoiApplicationType.ImagePro) return;
 
             IRegionOfInterestNode roiNode;
-            if (Extensions.IsConnectonType(roi.RoiType))
+            if (Extensions.IsConnectionType(roi.RoiType))
             {
                 roiNode = new RegionOfInterestConnection(roi);
             }

@@ -1348,7 +1348,7 @@ namespace DalneTec.UI.Wpf.ViewModels
                 return;
             }
 
-            IRegionOfInterestNode roiNode = roi.RoiType.IsConnectonType() ? new RegionOfInterestConnection(roi) : new RegionOfInterestShape(roi);
+            IRegionOfInterestNode roiNode = roi.RoiType.IsConnectionType() ? new RegionOfInterestConnection(roi) : new RegionOfInterestShape(roi);
 
             Application.Current.Dispatcher.Invoke(() => RoiGraphSource?.AddRoi(roiNode));
         }

@@ -15,7 +15,7 @@ namespace DalneTec.Common
         /// <summary>
         /// True for the shapes drawn as diagram connections: lines, polylines and free forms.
         /// </summary>
-        public static bool IsConnectonType(this RoiType roiType) =>
+        public static bool IsConnectionType(this RoiType roiType) =>
             roiType is RoiType.Line or RoiType.Polyline or RoiType.FreeForm;
     }
 }

@@ -633,7 +633,7 @@ namespace DalneTec.UI.Wpf.ViewModels.AssetMonitor
             var rois = new AOI.RoiGraphSource(metaData.RoiConfiguration, new DisplaySettings.RoiSettings(true, true, Colors.White), roiSettings, image.CameraName, _assetManagerSettings.AssetManagerTableSettings);
             foreach (var roi in metaData.RoiConfiguration.Rois)
             {
-                if (roi.RoiType.IsConnectonType())
+                if (roi.RoiType.IsConnectionType())
                 {
                     rois.AddRoi(new AOI.RegionOfInterestConnection(roi));
                 }

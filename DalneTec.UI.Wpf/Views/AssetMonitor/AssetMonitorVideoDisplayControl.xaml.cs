@@ -435,7 +435,7 @@ namespace DalneTec.UI.Wpf.Views.AssetMonitor
             IRegionOfInterestNode roiNode;
             // Connection-type ROIs (lines) become diagram connections, and all others become
             // shapes. Both are added through the same graph source.
-            if (roi.RoiType.IsConnectonType())
+            if (roi.RoiType.IsConnectionType())
             {
                 roiNode = new RegionOfInterestConnection(roi);
             }

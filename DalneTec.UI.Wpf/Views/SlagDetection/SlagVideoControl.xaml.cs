@@ -205,7 +205,7 @@ namespace DalneTec.UI.Wpf.Views.SlagDetection
             IRegionOfInterestNode roiNode;
             // Connection types with no geometry are drawn as connections; every other region,
             // including a connection type that has geometry, is drawn as a shape.
-            if (roi.RoiType.IsConnectonType() && roi.Geometry == null)
+            if (roi.RoiType.IsConnectionType() && roi.Geometry == null)
             {
                 roiNode = new RegionOfInterestConnection(roi);
             }
