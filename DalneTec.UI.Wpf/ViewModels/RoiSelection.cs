@@ -593,7 +593,7 @@ public class RoiSelection : MessageViewModel
     /// </summary>
     public void UpdateRoi()
     {
-        _roi.UpdateEmissivityandBackgroundValues(RoiEmissivityMode, Emissivity, RoiEmissivityReferenceId,
+        _roi.UpdateEmissivityAndBackgroundValues(RoiEmissivityMode, Emissivity, RoiEmissivityReferenceId,
             RoiBackgroundMode, BackgroundTemperature, RoiBackgroundReferenceId, ShowRois, ShowRoiMinMax,
             IsRoiTemperatureSelected,
             RoiTemperatureParameter, DisplayColor, DisplayName, RoiLabelType,

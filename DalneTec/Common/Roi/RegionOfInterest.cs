@@ -156,7 +156,7 @@ namespace DalneTec.Common.Roi
         /// <summary>
         /// Writes the corrections, display and label settings edited for the region in one step.
         /// </summary>
-        public void UpdateEmissivityandBackgroundValues(RoiEmissivityMode emissivityMode, double emissivity, string emissivityReferenceId,
+        public void UpdateEmissivityAndBackgroundValues(RoiEmissivityMode emissivityMode, double emissivity, string emissivityReferenceId,
             RoiBackgroundMode backgroundMode, float backgroundTemperature, string backgroundReferenceId, bool showRoi, bool showRoiMinMax,
             bool isRoiTemperatureSelected, AlarmParameter roiTemperatureParameter, Color displayColor, string displayName, RoiLabelType roiLabelType,
             bool isCorrectionHighThreshold, int correctionHighThresholdC, bool isCorrectionLowThreshold, int correctionLowThresholdC,
