@@ -42,7 +42,7 @@ internal sealed class ProcessBlockAverage : ProcessBlock
         
         // A time constant of zero skips averaging and passes through the latest raw input, NaN
         // included; the accumulator is not cleared on this path.
-        if (_settings.TimeFucntionSettings.AveragerTimeConstant == 0)
+        if (_settings.TimeFunctionSettings.AveragerTimeConstant == 0)
         {
             UpdateOutput(_lastValue);
             return;
@@ -76,7 +76,7 @@ internal sealed class ProcessBlockAverage : ProcessBlock
 
         // n is clamped to at least 1 so the step never overshoots the new value. A time constant
         // no greater than twice the interval therefore outputs the interval mean directly.
-        var n = 0.5 * _settings.TimeFucntionSettings.AveragerTimeConstant / msInterval;
+        var n = 0.5 * _settings.TimeFunctionSettings.AveragerTimeConstant / msInterval;
         if (n < 1.0)
         {
             n = 1.0;

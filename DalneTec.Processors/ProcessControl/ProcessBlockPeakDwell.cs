@@ -34,7 +34,7 @@ namespace DalneTec.Processors.ProcessControl
             _dwellTime += msInterval;
             // When the dwell expires the peak resets, but the held output is cleared only if no
             // new input arrived during that dwell.
-            if (_dwellTime > _settings.TimeFucntionSettings.PeakPickDwellTimeMs)
+            if (_dwellTime > _settings.TimeFunctionSettings.PeakPickDwellTimeMs)
             {
                 if (double.IsNaN(_peakValue))
                 {

@@ -31,14 +31,14 @@ namespace DalneTec.Processors.ProcessControl
             _sampleInterval += msInterval;
             // The loop consumes whole periods, so a long interval spanning several periods does
             // not build up delay.
-            while (_sampleInterval > _settings.TimeFucntionSettings.PeakPickSampleTimeMs)
+            while (_sampleInterval > _settings.TimeFunctionSettings.PeakPickSampleTimeMs)
             {
                 if (!double.IsNaN(_peakValue))
                 {
                     _outputValue = _peakValue;
                 }
                 _peakValue = double.NaN;
-                _sampleInterval -= _settings.TimeFucntionSettings.PeakPickSampleTimeMs;
+                _sampleInterval -= _settings.TimeFunctionSettings.PeakPickSampleTimeMs;
             }
             UpdateOutput(_outputValue);
         }

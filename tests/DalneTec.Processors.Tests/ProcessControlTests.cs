@@ -22,7 +22,7 @@ public class ProcessControlTests
         compareSettings.ThresholdSettings.Mode = ThresholdModes.IsAbove;
         compareSettings.ThresholdSettings.Level = 100;
         var meanSettings = new ProcessControlBlockSettings { ProcessFunctionType = ProcessFunctionTypes.Averaging, InputTagName = temperature.ToString(), OutputTagName = "Mean" };
-        meanSettings.TimeFucntionSettings.AveragerTimeConstant = 500;
+        meanSettings.TimeFunctionSettings.AveragerTimeConstant = 500;
         ProcessBlock[] blocks = [new ProcessBlockCompare(compareSettings), new ProcessBlockAverage(meanSettings)];
         foreach (var block in blocks)
         {

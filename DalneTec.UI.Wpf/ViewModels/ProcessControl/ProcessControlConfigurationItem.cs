@@ -102,30 +102,30 @@ namespace DalneTec.UI.Wpf.ViewModels.ProcessControl
         public double AveragerTime
         {
             // Stored in milliseconds and shown in seconds, so entering 2.5 stores 2500.
-            get => ItemSettings.TimeFucntionSettings.AveragerTimeConstant / 1000.0;
+            get => ItemSettings.TimeFunctionSettings.AveragerTimeConstant / 1000.0;
             set
             {
-                ItemSettings.TimeFucntionSettings.AveragerTimeConstant = value * 1000.0;
+                ItemSettings.TimeFunctionSettings.AveragerTimeConstant = value * 1000.0;
                 NotifyPropertyChanged("AveragerTime");
             }
         }
 
         public double PeakDwellTime
         {
-            get => ItemSettings.TimeFucntionSettings.PeakPickDwellTimeMs / 1000.0;
+            get => ItemSettings.TimeFunctionSettings.PeakPickDwellTimeMs / 1000.0;
             set
             {
-                ItemSettings.TimeFucntionSettings.PeakPickDwellTimeMs = value * 1000.0;
+                ItemSettings.TimeFunctionSettings.PeakPickDwellTimeMs = value * 1000.0;
                 NotifyPropertyChanged("PeakDwellTime");
             }
         }
 
         public double PeakSampleTime
         {
-            get => ItemSettings.TimeFucntionSettings.PeakPickSampleTimeMs / 1000.0;
+            get => ItemSettings.TimeFunctionSettings.PeakPickSampleTimeMs / 1000.0;
             set
             {
-                ItemSettings.TimeFucntionSettings.PeakPickSampleTimeMs = value * 1000.0;
+                ItemSettings.TimeFunctionSettings.PeakPickSampleTimeMs = value * 1000.0;
                 NotifyPropertyChanged("PeakSampleTime");
             }
         }

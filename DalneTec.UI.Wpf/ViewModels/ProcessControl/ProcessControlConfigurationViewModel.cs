@@ -104,7 +104,7 @@ namespace DalneTec.UI.Wpf.ViewModels.ProcessControl
             } while (!isFree);
 
             item.InputTagName = null;
-            item.TimeFucntionSettings = new TimeFucntionSettings();
+            item.TimeFunctionSettings = new TimeFunctionSettings();
             item.ProcessFunctionType = ProcessFunctionTypes.NoFunction;
 
             var configurationItem = new ProcessControlConfigurationItem(item, DeleteFromList, ShowEditDialog);

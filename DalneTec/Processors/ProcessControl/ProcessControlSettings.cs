@@ -124,7 +124,7 @@ namespace DalneTec.Processors.ProcessControl
     /// <summary>
     /// Contains all the settings relative to Time Functions
     /// </summary>
-    public class TimeFucntionSettings
+    public class TimeFunctionSettings
     {
         private const int DEFAULT_AVG_TIME_MS = 1000;
         private const int DEFAULT_PEAK_ONDELAY_S = 0;
@@ -229,9 +229,9 @@ namespace DalneTec.Processors.ProcessControl
         /// </summary>
         /// <param name="timeSettingsRoot"></param>
         /// <returns></returns>
-        public static TimeFucntionSettings FromXml(XElement timeSettingsRoot)
+        public static TimeFunctionSettings FromXml(XElement timeSettingsRoot)
         {
-            TimeFucntionSettings sut = new TimeFucntionSettings();
+            TimeFunctionSettings sut = new TimeFunctionSettings();
             // Loading goes through the clamping setters, so stored values below the minimums come
             // back raised. For example, a PPDwellTime of 100 reads as 300.
             if (ElementPair.SetPropertiesFromPairList(sut, ElementPairs, timeSettingsRoot))
@@ -242,9 +242,9 @@ namespace DalneTec.Processors.ProcessControl
         /// Creates a shallow copy of the current instance
         /// </summary>
         /// <returns></returns>
-        public TimeFucntionSettings ShallowCopy()
+        public TimeFunctionSettings ShallowCopy()
         {
-            return (TimeFucntionSettings)MemberwiseClone();
+            return (TimeFunctionSettings)MemberwiseClone();
         }
         /// <summary>
         /// Converts this instance to an XElement

@@ -25,7 +25,7 @@ public class ProcessControlBlockSettings
     public string ProcessValueTagName1 { get; set; }
     public TagDataContext DataContext { get; set; }
     public ThresholdSettings ThresholdSettings { get; set; } = new ThresholdSettings();
-    public TimeFucntionSettings TimeFucntionSettings { get; set; } = new TimeFucntionSettings();
+    public TimeFunctionSettings TimeFunctionSettings { get; set; } = new TimeFunctionSettings();
     public object LastOutput { get; set; }
     public bool Changed { get; set; }
 
@@ -40,13 +40,13 @@ public class ProcessControlBlockSettings
         ProcessValueTagName1 = settings.ProcessValueTagName1;
         DataContext = settings.DataContext;
         ThresholdSettings = settings.ThresholdSettings.ShallowCopy();
-        TimeFucntionSettings = settings.TimeFucntionSettings.ShallowCopy();
+        TimeFunctionSettings = settings.TimeFunctionSettings.ShallowCopy();
     }
 
     public XElement ToXml()
     {
         var element = ElementPair.GetElementFromPairList(this, ElementPairs, "ProcessControlBlock");
-        element.Add(ThresholdSettings.ToXml(), TimeFucntionSettings.ToXml());
+        element.Add(ThresholdSettings.ToXml(), TimeFunctionSettings.ToXml());
         return element;
     }
 
@@ -58,7 +58,7 @@ public class ProcessControlBlockSettings
         var settings = new ProcessControlBlockSettings();
         ElementPair.SetPropertiesFromPairList(settings, ElementPairs, element);
         settings.ThresholdSettings = ThresholdSettings.FromXml(element.Element("ThresholdSettings")) ?? new ThresholdSettings();
-        settings.TimeFucntionSettings = TimeFucntionSettings.FromXml(element.Element("TimeSettings")) ?? new TimeFucntionSettings();
+        settings.TimeFunctionSettings = TimeFunctionSettings.FromXml(element.Element("TimeSettings")) ?? new TimeFunctionSettings();
         return settings;
     }
 }
