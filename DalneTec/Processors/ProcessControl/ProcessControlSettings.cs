@@ -129,7 +129,7 @@ namespace DalneTec.Processors.ProcessControl
         private const int DEFAULT_AVG_TIME_MS = 1000;
         private const int DEFAULT_PEAK_ONDELAY_S = 0;
         private const int DEFAULT_PEAK_OFFDELAY_S = 0;
-        private const int DEFAULT_PEAK_SAMPLERTIME_MS = 5000;
+        private const int DEFAULT_PEAK_SAMPLETIME_MS = 5000;
         private const int DEFAULT_PEAK_DWELLTIME_MS = 2000;
         private const int DEFAULT_PEAK_THRESHOLD_C = 0;
         private const PeakPickerModes DEFAULT_PEAK_PICKER_MODE = PeakPickerModes.Hold;
@@ -141,7 +141,7 @@ namespace DalneTec.Processors.ProcessControl
         private const int MIN_PEAK_SAMP_TIME_MS = 500;
         private const int MIN_PEAK_DWELL_TIME_MS = 300;
         private double _avgTimeConstant = DEFAULT_AVG_TIME_MS;
-        private double _peakpickSampleTimeMs = DEFAULT_PEAK_SAMPLERTIME_MS;
+        private double _peakpickSampleTimeMs = DEFAULT_PEAK_SAMPLETIME_MS;
         private double _peakpickDwellTimeMs = DEFAULT_PEAK_DWELLTIME_MS;
         /// <summary>
         /// Both delays start at 0 and are clamped at 0, so negative input becomes 0.
