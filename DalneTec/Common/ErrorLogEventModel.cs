@@ -26,10 +26,10 @@ namespace DalneTec.Common
 
                 // Only the first line of the message is shown. An index of 0 is ignored, so the
                 // whole text is kept in that case.
-                var firstCharreturnIndex = message.IndexOf("\r");
-                if (firstCharreturnIndex > 0)
+                var firstCarriageReturnIndex = message.IndexOf("\r");
+                if (firstCarriageReturnIndex > 0)
                 {
-                    message = message.Substring(0, firstCharreturnIndex);
+                    message = message.Substring(0, firstCarriageReturnIndex);
                 }
 
                 // If "Exception:" is missing, IndexOf gives -1 and this comes to 9. The check
