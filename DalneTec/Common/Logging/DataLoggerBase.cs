@@ -137,10 +137,10 @@ namespace DalneTec.Common.Logging
                 {
                     // Creation time is reset on every InitLogFile, so it marks the first record in
                     // the file.
-                    var fistDt = fileInfo.CreationTime;
+                    var firstDt = fileInfo.CreationTime;
                     var lastDt = fileInfo.LastWriteTime;
                     string destPath = Path.Combine(_logPath,
-                        LogFileName + "-" + fistDt.ToString("yyyy-MM-dd_HH-mm-ss", System.Globalization.CultureInfo.InvariantCulture) + "__" +
+                        LogFileName + "-" + firstDt.ToString("yyyy-MM-dd_HH-mm-ss", System.Globalization.CultureInfo.InvariantCulture) + "__" +
                         lastDt.ToString("yyyy-MM-dd_HH-mm-ss", System.Globalization.CultureInfo.InvariantCulture) + _ext);
                     MoveFile(_filePath, destPath);
                     InitLogFile();
