@@ -133,7 +133,7 @@ namespace DalneTec.Common.Recording
                 {
                     // This runs after ReadFrameMetadata has copied header.OnCameraEmissivity into
                     // this frame, so the updated values are copied into this frame again here.
-                    header.OnCameraEmissivity = (double)frame.MetaData.Emissivity;
+                    header.OnCameraEmissivity = frame.MetaData.Emissivity;
                     header.OnCameraBgMode = BackgroundMode.Off;
                     frame.MetaData.OnCameraEmissivity = header.OnCameraEmissivity;
                     frame.MetaData.OnCameraBgMode = header.OnCameraBgMode;
