@@ -134,12 +134,11 @@ public class AlarmConfiguration
         if (!string.IsNullOrEmpty(alarmConfigurationString) && alarmConfigurationString.Length >= 4)
         {
             string[] aryStr = alarmConfigurationString.Split(',');
-            var alarmConfig = new AlarmConfiguration((AlarmParameter)Enum.Parse(typeof(AlarmParameter), aryStr[0]),
+            return new AlarmConfiguration((AlarmParameter)Enum.Parse(typeof(AlarmParameter), aryStr[0]),
                                                     Convert.ToDouble(aryStr[1], CultureInfo.InvariantCulture),
                                                     Convert.ToDouble(aryStr[2], CultureInfo.InvariantCulture),
                                                     Convert.ToDouble(aryStr[3], CultureInfo.InvariantCulture),
                                                     Convert.ToDouble(aryStr[4], CultureInfo.InvariantCulture));
-            return alarmConfig;
         }
         else
         {
@@ -165,12 +164,11 @@ public class AlarmConfiguration
                     alarmParameter = paramTmp;
                 }
                 
-                var alarmConfig = new AlarmConfiguration(alarmParameter,
+                return new AlarmConfiguration(alarmParameter,
                                                 (double)alarmRoot.Element("HighAlarm"),
                                                 (double)alarmRoot.Element("HighWarning"),
                                                 (double)alarmRoot.Element("LowWarning"),
                                                 (double)alarmRoot.Element("LowAlarm"));
-                return alarmConfig;
             }
 
             return new AlarmConfiguration();
@@ -187,15 +185,13 @@ public class AlarmConfiguration
     /// </summary>
     public XElement AsXml()
     {
-        var xml = new XElement("Alarm",
+        return new XElement("Alarm",
                                 new XElement("Parameter", Parameter.ToString()),
                                 new XElement("HighAlarm", HighAlarmThreshold),
                                 new XElement("HighWarning", HighWarningThreshold),
                                 new XElement("LowWarning", LowWarningThreshold),
                                 new XElement("LowAlarm", LowAlarmThreshold)
                                 );
-
-        return xml;
     }
     #endregion
 }

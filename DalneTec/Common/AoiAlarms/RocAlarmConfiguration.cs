@@ -88,9 +88,8 @@ public class RocAlarmConfiguration
         if (!string.IsNullOrEmpty(rocAlarmConfigurationString))
         {
             var aryStr = rocAlarmConfigurationString.Split(',');
-            var rocAlarmConfig = new RocAlarmConfiguration(Convert.ToDouble(aryStr[0], CultureInfo.InvariantCulture),
+            return new RocAlarmConfiguration(Convert.ToDouble(aryStr[0], CultureInfo.InvariantCulture),
                                                     Convert.ToDouble(aryStr[1], CultureInfo.InvariantCulture));
-            return rocAlarmConfig;
         }
         else
         {
@@ -110,9 +109,8 @@ public class RocAlarmConfiguration
         {
             if (alarmRoot != null)
             {
-                var alarmConfig = new RocAlarmConfiguration((double)alarmRoot.Element("HighAlarm"),
+                return new RocAlarmConfiguration((double)alarmRoot.Element("HighAlarm"),
                                                 (double)alarmRoot.Element("LowAlarm"));
-                return alarmConfig;
             }
 
             return new RocAlarmConfiguration();
@@ -129,12 +127,10 @@ public class RocAlarmConfiguration
     /// </summary>
     public XElement AsXml()
     {
-        var xml = new XElement("RocAlarm",
+        return new XElement("RocAlarm",
                                 new XElement("HighAlarm", RisingAlarmThreshold),
                                 new XElement("LowAlarm", FallingAlarmThreshold)
                                 );
-
-        return xml;
     }
     #endregion
 }
