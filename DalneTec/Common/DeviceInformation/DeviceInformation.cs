@@ -204,7 +204,7 @@ public class DeviceInformation:INotifyPropertyChanged
     /// </summary>
     public override string ToString()
     {
-        string devInfoStr = Name + ";" +
+        return Name + ";" +
                             Type + ";" +
                             MacAddress + ";" +
                             IpAddress + ";" +
@@ -222,8 +222,6 @@ public class DeviceInformation:INotifyPropertyChanged
                             StopBits.ToString()+";" +
                             SubnetMask+";"+
                             IPMode.ToString();
-
-        return devInfoStr;
     }
 
     /// <summary>
