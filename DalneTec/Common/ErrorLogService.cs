@@ -112,9 +112,7 @@ public static class ErrorLogService
         // Casting assumes the "logfile" target from SetConfiguration is present.
         var logFile = (FileTarget)LogManager.Configuration.FindTargetByName("logfile");
         var logEventInfo = new LogEventInfo { TimeStamp = DateTime.Now };
-        var fileName = logFile.FileName.Render(logEventInfo);
-
-        return fileName;
+        return logFile.FileName.Render(logEventInfo);
     }
 
     private static string FormatException(Exception ex)
