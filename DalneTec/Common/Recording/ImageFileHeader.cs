@@ -232,8 +232,7 @@ namespace DalneTec.Common.Recording
 
             private static unsafe int GetStructSize()
             {
-                int bytes = sizeof(HeaderStructV8);
-                return bytes;
+                return sizeof(HeaderStructV8);
             }
  
         }
