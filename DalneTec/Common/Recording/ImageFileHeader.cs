@@ -21,8 +21,7 @@ namespace DalneTec.Common.Recording
 
             FrameMetaDataSize = 44;
 
-            int bytes = sizeof(HeaderStructV8);
-            HeaderSize = bytes;
+            HeaderSize = sizeof(HeaderStructV8);
         }
 
         /// <summary>
