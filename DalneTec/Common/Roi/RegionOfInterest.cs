@@ -347,7 +347,7 @@ namespace DalneTec.Common.Roi
         {
             string Text(string name) => (string)element.Element(name);
             TagId Tag(string name) => string.IsNullOrEmpty(Text(name)) ? null : TagId.TagIdFromString(Text(name));
-            var roi = new RegionOfInterest(Text("Id"), (int)element.Element("Number"), deviceName,
+            return new RegionOfInterest(Text("Id"), (int)element.Element("Number"), deviceName,
                 Enum.Parse<RoiType>(Text("RoiType")), Text("Name"))
             {
                 DisplayName = Text("DisplayName"),
@@ -384,7 +384,6 @@ namespace DalneTec.Common.Roi
                 LevelTemperatureC = (double)element.Element("LevelTemperatureC"),
                 LevelTemperatureType = Enum.Parse<ROILevelTemperatureType>(Text("LevelTemperatureType"))
             };
-            return roi;
         }
     }
 }
