@@ -140,8 +140,8 @@ namespace DalneTec.Common.Logging
                     var firstDt = fileInfo.CreationTime;
                     var lastDt = fileInfo.LastWriteTime;
                     string destPath = Path.Combine(_logPath,
-                        LogFileName + "-" + firstDt.ToString("yyyy-MM-dd_HH-mm-ss", System.Globalization.CultureInfo.InvariantCulture) + "__" +
-                        lastDt.ToString("yyyy-MM-dd_HH-mm-ss", System.Globalization.CultureInfo.InvariantCulture) + _ext);
+                        LogFileName + "-" + firstDt.ToString(Constant.Constants.DateTimeFileFormat, System.Globalization.CultureInfo.InvariantCulture) + "__" +
+                        lastDt.ToString(Constant.Constants.DateTimeFileFormat, System.Globalization.CultureInfo.InvariantCulture) + _ext);
                     MoveFile(_filePath, destPath);
                     InitLogFile();
                 }
@@ -169,7 +169,7 @@ namespace DalneTec.Common.Logging
                 (FileType)
                     Enum.Parse(typeof(FileType), logSettings.LogStorageConfiguration.FileType);
             _ext = GetFileExtension(fileType);
-            var now = DateTime.Now.ToString("yyyy-MM-dd-HH-mm-ss-ffffff");
+            var now = DateTime.Now.ToString(Constant.Constants.DateMilliSecFileFormat);
             if (logSettings.IsIncludeTagValueInFileName && logSettings.TagNameForFileName != null &&
                 logSettings.TagValueForFileName != null)
             {
