@@ -179,7 +179,7 @@ namespace DalneTec.UI.Wpf.Views
             }
             catch (Exception)
             {
-                //Do nothing, just avoid dieing
+                //Do nothing, just avoid dying
             }
         }
 
@@ -299,7 +299,7 @@ namespace DalneTec.UI.Wpf.Views
         #region preview controls event handler
 
         /// <summary>
-        /// Delete selcted node or connection by pressing the delete key without menu item click event.
+        /// Delete selected node or connection by pressing the delete key without menu item click event.
         /// </summary>
         /// <param name="sender">sender object</param>
         /// <param name="e">KeyEvent Args</param>
@@ -348,7 +348,7 @@ namespace DalneTec.UI.Wpf.Views
         }
 
         /// <summary>
-        /// Method to update zoom in dignostic window
+        /// Method to update zoom in diagram window
         /// </summary>
         /// <param name="rectangleView">rectangle view</param>
         private void UpdateDiagramZoom(Rect rectangleView)
