@@ -149,7 +149,7 @@ public partial class CalculatedImageDisplayControl : UserControl, IConfigurableV
     }
     #endregion Event Handlers
     #endregion
-    #region IDispose Members
+    #region IDisposable Members
     public void Dispose()
     {
         // Guarded so repeated calls release the timer and view model only once.

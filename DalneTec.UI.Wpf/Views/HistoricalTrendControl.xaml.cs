@@ -68,11 +68,11 @@ namespace DalneTec.UI.Wpf.Views
 
         #endregion Constructor and Destructor
 
-        #region Public Propeties
+        #region Public Properties
 
         public HistoricalTrendControlViewModel ViewModel => _viewModel;
 
-        #endregion Public Propeties
+        #endregion Public Properties
 
         #region IConfigurableView
 

@@ -40,7 +40,7 @@ namespace DalneTec.UI.Wpf.Views
 
         #endregion
 
-        #region Properteis
+        #region Properties
 
         public ViewConfiguration ViewConfiguration { get; set; }
 

@@ -45,7 +45,7 @@ namespace DalneTec.UI.Wpf.Views
         {
             get { return _viewModel; }
         }
-        #region Properteis
+        #region Properties
 
         public ViewConfiguration ViewConfiguration { get; set; }
 

@@ -14,7 +14,7 @@ namespace DalneTec.UI.Wpf.Views.Glass
 {
     public partial class MarkerLinesUserControl : UserControl, IDisposable
     {
-        #region DependencyPropertys
+        #region DependencyProperties
 
         public static readonly DependencyProperty NumberMarkersProperty
             = DependencyProperty.Register(nameof(NumberMarkers),
