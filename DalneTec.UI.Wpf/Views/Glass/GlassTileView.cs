@@ -7,12 +7,12 @@ namespace DalneTec.UI.Wpf.Views.Glass
 {
     public class GlassTileView : BindableBase, IDisposable
     {
-        #region Prefields
+        #region Fields
 
         private string _displayTitle;
         private bool _disposed = false;
 
-        #endregion Prefields
+        #endregion Fields
 
         #region Ctor
 
