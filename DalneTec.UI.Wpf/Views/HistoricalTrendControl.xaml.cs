@@ -52,7 +52,7 @@ namespace DalneTec.UI.Wpf.Views
             this.DataContext = _viewModel;
             this.ViewConfiguration = viewConfiguration;
 
-            // The chart theme is chosen once, here in the constructor. Theme1 gets BrightSpark and
+            // The chart theme is chosen once, here in the constructor. The Light theme gets BrightSpark and
             // every other theme gets SciChartv4Dark, for both the chart and its overview.
             if (ThemeController.CurrentTheme == ThemeStyle.Light)
             {
