@@ -963,8 +963,8 @@ namespace DalneTec.UI.Wpf.Views.Glass
             var query = from item in MarkerGrid.Children.OfType<Canvas>()
                         where item.Name.StartsWith(TargetlineContainerName, StringComparison.OrdinalIgnoreCase)
                         select item;
-            var asdlist = query.ToList();
-            foreach (var q in asdlist)
+            var targetlineList = query.ToList();
+            foreach (var q in targetlineList)
             {
                 if (q != null)
                 {   
