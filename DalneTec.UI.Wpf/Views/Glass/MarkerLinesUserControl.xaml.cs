@@ -1077,7 +1077,7 @@ namespace DalneTec.UI.Wpf.Views.Glass
                 // in a 480-row image, drawn in a 600-high control, lands at y = 240 / 480 * 600 =
                 // 300.
                 var newmarker = (float)(newMarkerList[i] / ImageHeight * ActualHeight);
-                relativeMarkerList.Add((float)newmarker);
+                relativeMarkerList.Add(newmarker);
             }
 
             if (_markerLines != null)
