@@ -729,9 +729,9 @@ namespace DalneTec.UI.Wpf.Views.Glass
         {
             if (_imageWidth == 0 || ImageHeight == 0)
                 return;
-            var relativeLTempPosition = rightTempPos / ImageHeight * ActualHeight;
+            var relativeRTempPosition = rightTempPos / ImageHeight * ActualHeight;
 
-            if (double.IsNaN(relativeLTempPosition))
+            if (double.IsNaN(relativeRTempPosition))
                 return;
 
             var markerUserControl = MarkerGrid.Children.OfType<FrameworkElement>().FirstOrDefault(e => e.Name.Equals(RightWallMaxTempContainerName, StringComparison.OrdinalIgnoreCase));
@@ -781,7 +781,7 @@ namespace DalneTec.UI.Wpf.Views.Glass
             // The right-wall group starts exactly at the image's right edge, MarginSpace +
             // _imageWidth.
             var X1 = MarginSpace + _imageWidth;
-            var tempIconY = relativeLTempPosition - _rightWallTempIcon.Height / 2;
+            var tempIconY = relativeRTempPosition - _rightWallTempIcon.Height / 2;
             Canvas.SetLeft(container, X1);
             Canvas.SetTop(container, tempIconY);
             container.RenderTransform = new TranslateTransform(X1, tempIconY);
