@@ -332,7 +332,7 @@ namespace DalneTec.UI.Wpf.Views.Glass
                     obj.CreateBatchPercentDifferenceLabel();
                     return;
                 }                    
-                obj.AdjustBatchPercentageDiffLabelPos();
+                obj.UpdateBatchPercentageDiffLabel();
             }
         }
 
@@ -942,10 +942,10 @@ namespace DalneTec.UI.Wpf.Views.Glass
             Canvas.SetLeft(container, leftPos);
             Canvas.SetTop(container, topPos);
             MarkerGrid.Children.Add(container);
-            AdjustBatchPercentageDiffLabelPos();
+            UpdateBatchPercentageDiffLabel();
         }
 
-        private void AdjustBatchPercentageDiffLabelPos()
+        private void UpdateBatchPercentageDiffLabel()
         {
             _batchPercentDifflabel.Content = $"{BatchPercentageDifference}";
             SetLabelColor();
