@@ -95,7 +95,7 @@ namespace DalneTec.UI.Wpf.Views.Glass
         }
         private bool LoadHistoricImageInImagePlayer(string fileLocation, ViewService service)
         {
-            var vewModel = service.ActiveViews;
+            var activeViews = service.ActiveViews;
             var imagePlaybackView = service.GetActiveViewsByType(DisplayView.ImagerPlayer).FirstOrDefault();
             if (imagePlaybackView == null)
                 return false;
