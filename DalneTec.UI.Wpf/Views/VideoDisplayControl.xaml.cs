@@ -738,13 +738,12 @@ namespace DalneTec.UI.Wpf.Views
                 var isothermColorSettingsH1 = new IsothermColorSettings();
                 var isothermColorSettingsH2 = new IsothermColorSettings();
                 var isothermColorSettingsAt = new IsothermColorSettings();
-                PaletteSettings paletteSettings = new PaletteSettings(paletteSettingVm.PaletteState
+                return new PaletteSettings(paletteSettingVm.PaletteState
                     , paletteSettingVm.PaletteRangeMin, paletteSettingVm.PaletteRangeMax,
                     paletteSettingVm.SelectedPalette, paletteSettingVm.IsPaletteInverted,
                     paletteSettingVm.PaletteSplitTop, paletteSettingVm.PaletteSplitMid,
                     isothermColorSettingsL1, isothermColorSettingsL2,
                     isothermColorSettingsH1, isothermColorSettingsH2, isothermColorSettingsAt);
-                return paletteSettings;
             }
             else
             {
