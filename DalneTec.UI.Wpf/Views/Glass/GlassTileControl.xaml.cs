@@ -66,10 +66,7 @@ namespace DalneTec.UI.Wpf.Views.Glass
         /// </summary>
         public PaletteSettings GetPaletteSettings()
         {
-            var paletteSettings = _viewModel.GlassViews[0].Content.GetPaletteSettingsVM();
-            if (paletteSettings != null)
-                return paletteSettings;
-            return null;
+            return _viewModel.GlassViews[0].Content.GetPaletteSettingsVM();
         }
     }
 }
