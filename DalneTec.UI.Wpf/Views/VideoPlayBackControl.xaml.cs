@@ -288,7 +288,7 @@ namespace DalneTec.UI.Wpf.Views
             }
         }
 
-        private void VideoDisplayCtrl_Loaded(object sender, System.Windows.RoutedEventArgs e)
+        private void VideoPlayBackControl_Loaded(object sender, System.Windows.RoutedEventArgs e)
         {
             //setting the visual element for image pan
             _videoPlayBackControlVM.VisualElement = viewBox;
