@@ -57,7 +57,7 @@ namespace DalneTec.UI.Wpf.Views.SlagDetection
             _viewModel.RoiVM.RoiSettingsDialog = new DialogService<RoiSettingsWindow>();
             _viewModel.RoiVM.ExceptionWindowDialog = new DialogService<ExceptionWindow>();
             _viewModel.PaletteViewModel.ExceptionWindowDialog = new DialogService<ExceptionWindow>();
-            _viewModel.DBRecordingWindowDialog = new DialogService<DBRecodingsListWindow>();
+            _viewModel.DBRecordingWindowDialog = new DialogService<DBRecordingsListWindow>();
             _viewModel.ExceptionWindowDialog = new DialogService<ExceptionWindow>();
             _viewModel.PlaybackSettingsDialog = new DialogService<SlagPlaybackSettingsWindow>();
             _viewModel.SettingsDialog = new DialogService<SlagSettingsWindowView>();

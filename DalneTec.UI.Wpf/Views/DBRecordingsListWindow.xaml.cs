@@ -7,11 +7,11 @@ using DalneTec.UI.Wpf.ViewModels;
 namespace DalneTec.UI.Wpf.Views
 {
     /// <summary>
-    /// Interaction logic for DBRecodingsListWindow.xaml
+    /// Interaction logic for DBRecordingsListWindow.xaml
     /// </summary>
-    public partial class DBRecodingsListWindow
+    public partial class DBRecordingsListWindow
     {
-        public DBRecodingsListWindow()
+        public DBRecordingsListWindow()
         {
             // The language is set before InitializeComponent, so bindings created while loading
             // the XAML already use the current culture.
