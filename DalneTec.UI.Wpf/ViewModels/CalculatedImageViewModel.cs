@@ -546,7 +546,7 @@ namespace DalneTec.UI.Wpf.ViewModels
 
         #endregion
 
-        #region Overriden Methods
+        #region Overridden Methods
 
         public override void Dispose()
         {

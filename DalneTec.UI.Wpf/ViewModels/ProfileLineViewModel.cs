@@ -73,7 +73,7 @@ namespace DalneTec.UI.Wpf.ViewModels
 
         #endregion Fields
 
-        #region Contructor
+        #region Constructor
 
         public ProfileLineViewModel(string viewId)
         {
@@ -103,7 +103,7 @@ namespace DalneTec.UI.Wpf.ViewModels
             StartMarkerTagUpdateTimer();
         }
 
-        #endregion Contructor
+        #endregion Constructor
 
         #region Properties
 

@@ -1308,7 +1308,7 @@ namespace DalneTec.UI.Wpf.ViewModels
             }
         }
 
-        #region Availble methods
+        #region Available methods
 
         public void LoadRegionsOfInterest()
         {

@@ -471,7 +471,7 @@ Position = new Point(200,200),
             }
         }
 
-        #region Idisposable
+        #region IDisposable
         private bool _disposed;
 
         public override void Dispose()

@@ -136,7 +136,7 @@ public class WallMeasurementChartControlViewModel : MessageViewModel
         get => $"{StringResources.GlassConfiguration_HeaderWallTemperature} ( {_appendUnitConverter.Convert(string.Empty, null, null, null)} )";
     }
 
-    #region PublicPropeties
+    #region Public Properties
 
     public bool ShowTargetLine
     {

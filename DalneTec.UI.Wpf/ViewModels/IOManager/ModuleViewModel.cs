@@ -135,7 +135,7 @@ namespace DalneTec.UI.Wpf.ViewModels.IOManager
 
         #endregion
 
-        #region Public Membeprs
+        #region Public Members
 
         public IIOModule Module { get; private set; }
 
