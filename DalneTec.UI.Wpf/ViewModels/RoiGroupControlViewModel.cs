@@ -20,7 +20,7 @@ namespace DalneTec.UI.Wpf.ViewModels
     {
         #region Private Fields
 
-        private RoiGroupWindowViewModel _roiGroupWindowVW;
+        private RoiGroupWindowViewModel _roiGroupWindowVM;
 
         #endregion Private Fields
 
@@ -28,18 +28,18 @@ namespace DalneTec.UI.Wpf.ViewModels
 
         public RoiGroupControlViewModel(DeviceConfiguration deviceConfiguration)
         {
-            _roiGroupWindowVW = new RoiGroupWindowViewModel(deviceConfiguration);
-            Initilize();
+            _roiGroupWindowVM = new RoiGroupWindowViewModel(deviceConfiguration);
+            Initialize();
         }
 
         /// <summary>
-        /// Both constructors build the inner view model before Initilize runs, so the commands
+        /// Both constructors build the inner view model before Initialize runs, so the commands
         /// never act on a null window view model.
         /// </summary>
         public RoiGroupControlViewModel(RoiGroupSettings roiGroupSettings, RoiConfiguration roiConfiguration, RoiConfiguration disabledRoiConfiguration)
         {
-            _roiGroupWindowVW = new RoiGroupWindowViewModel(roiGroupSettings, roiConfiguration, disabledRoiConfiguration);
-            Initilize();
+            _roiGroupWindowVM = new RoiGroupWindowViewModel(roiGroupSettings, roiConfiguration, disabledRoiConfiguration);
+            Initialize();
         }
 
         #endregion Constructors
@@ -50,11 +50,11 @@ namespace DalneTec.UI.Wpf.ViewModels
         {
             get
             {
-                return _roiGroupWindowVW;
+                return _roiGroupWindowVM;
             }
             set
             {
-                _roiGroupWindowVW = value;
+                _roiGroupWindowVM = value;
                 RaisePropertyChanged("RoiGroupWindowVW");
             }
         }
@@ -81,10 +81,10 @@ namespace DalneTec.UI.Wpf.ViewModels
 
         public void DeleteAllRoiGroups()
         {
-            _roiGroupWindowVW.DeleteAllRoiGroups();
+            _roiGroupWindowVM.DeleteAllRoiGroups();
         }
 
-        private void Initilize()
+        private void Initialize()
         {
             AddRoiGroupCommand = new DelegateCommand(OnAddRoiGroup);
             EditRoiGroupCommand = new DelegateCommand(OnEditRoiGroup);
@@ -104,12 +104,12 @@ namespace DalneTec.UI.Wpf.ViewModels
                 // IsEdit has to be set before the dialog opens, because the window view model
                 // reads it when loading checkboxes and validating the name. A stale true here
                 // would skip the duplicate-name check.
-                _roiGroupWindowVW.IsEdit = false;
+                _roiGroupWindowVM.IsEdit = false;
                 // ShowNewDialog returns a nullable bool, so only an explicit true (OK) commits.
                 // Both false and null mean the dialog was cancelled and change nothing.
-                if (RoiGroupWindowDialog.ShowNewDialog(_roiGroupWindowVW) == true)
+                if (RoiGroupWindowDialog.ShowNewDialog(_roiGroupWindowVM) == true)
                 {
-                    _roiGroupWindowVW.AddRoiGroup();
+                    _roiGroupWindowVM.AddRoiGroup();
                 }
             }
             catch (Exception exc)
@@ -126,10 +126,10 @@ namespace DalneTec.UI.Wpf.ViewModels
             {
                 // Edit mode relies on SelectedRoiGroup already being set in the window view model.
                 // The dialog's load step reads SelectedRoiGroup.Name.
-                _roiGroupWindowVW.IsEdit = true;
-                if (RoiGroupWindowDialog.ShowNewDialog(_roiGroupWindowVW) == true)
+                _roiGroupWindowVM.IsEdit = true;
+                if (RoiGroupWindowDialog.ShowNewDialog(_roiGroupWindowVM) == true)
                 {
-                    _roiGroupWindowVW.EditRoiGroup();
+                    _roiGroupWindowVM.EditRoiGroup();
                 }
             }
             catch (Exception exc)
@@ -148,7 +148,7 @@ namespace DalneTec.UI.Wpf.ViewModels
         {
             try
             {
-                _roiGroupWindowVW.DeleteRoiGroup();
+                _roiGroupWindowVM.DeleteRoiGroup();
             }
             catch (Exception exc)
             {
