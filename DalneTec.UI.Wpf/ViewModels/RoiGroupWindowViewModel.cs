@@ -44,7 +44,7 @@ namespace DalneTec.UI.Wpf.ViewModels
             _roiGroupSettings = deviceConfiguration.RoiGroupSettings;
             _roiConfiguration = deviceConfiguration.RoiConfiguration;
             _disabledRoiConfiguration = deviceConfiguration.DisabledRoiConfiguration;
-            Intialize();
+            Initialize();
         }
 
         public RoiGroupWindowViewModel(RoiGroupSettings roiGroupSettings, RoiConfiguration roiConfiguration, RoiConfiguration disabledRoiConfiguration)
@@ -52,7 +52,7 @@ namespace DalneTec.UI.Wpf.ViewModels
             _roiGroupSettings = roiGroupSettings;
             _roiConfiguration = roiConfiguration;
             _disabledRoiConfiguration = disabledRoiConfiguration;
-            Intialize();
+            Initialize();
         }
 
         #endregion Constructors
@@ -185,7 +185,7 @@ namespace DalneTec.UI.Wpf.ViewModels
 
         #region private methods
 
-        private void Intialize()
+        private void Initialize()
         {
             _deviceName = _roiGroupSettings.DeviceName;
             // With no device name, nothing is built: the lists and the dictionary stay null and no
