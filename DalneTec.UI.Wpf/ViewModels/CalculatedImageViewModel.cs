@@ -84,8 +84,8 @@ namespace DalneTec.UI.Wpf.ViewModels
             AnalysisGridControlVM.ShowAnalysisEmissivity = AnalysisGridControlVM.ShowAnalysisBackground = false;
             AnalysisGridControlVM.AllowEmissivityColumn = AnalysisGridControlVM.AllowBackgroundColumn = false;
 
-            InitilizeCommandInstance();
-            InitilizeDialogServiceInstance();
+            InitializeCommandInstance();
+            InitializeDialogServiceInstance();
             SetVideoReceiver();
         }
 
@@ -293,13 +293,13 @@ namespace DalneTec.UI.Wpf.ViewModels
 
         #region Private Methods
 
-        private void InitilizeCommandInstance()
+        private void InitializeCommandInstance()
         {
             PlayPauseToggleCommand = new DelegateCommand(TogglePlayPause);
             CalculatedImageSettingsCommand = new DelegateCommand(ShowCalculatedImageSettings);
         }
 
-        private void InitilizeDialogServiceInstance()
+        private void InitializeDialogServiceInstance()
         {
             CalculatedImageSettingsDialog = new DialogService<CalculatedImageSettingsWindow>();
             PaletteControlVM.PaletteSettingsDialog = new DialogService<PaletteSettingsWindow>();
@@ -615,14 +615,14 @@ namespace DalneTec.UI.Wpf.ViewModels
                     // arrive from more than one thread.
                     lock (_videoUpdateLock)
                     {
-                        ImageFrame calulatedImageFrame = _imageOperationManager.ExecuteOperation(liveImageFrame);
-                        _currentFrame = calulatedImageFrame;
+                        ImageFrame calculatedImageFrame = _imageOperationManager.ExecuteOperation(liveImageFrame);
+                        _currentFrame = calculatedImageFrame;
 
                         // IsPlaying is checked again inside the lock because it may have changed
                         // while the operation ran.
                         if (IsPlaying)
                         {
-                            UpdateVideoFrameCalculated(calulatedImageFrame);
+                            UpdateVideoFrameCalculated(calculatedImageFrame);
                         }
                     }
                 }
