@@ -167,13 +167,13 @@ public class HistogramSettingsWindowViewModel : BindableBase
 
     }
 
-    private int _percentageLableFontSize;
+    private int _percentageLabelFontSize;
     public int PercentageLabelFontSize
     {
-        get => _percentageLableFontSize;
+        get => _percentageLabelFontSize;
         set
         {
-            _percentageLableFontSize = value;
+            _percentageLabelFontSize = value;
             this.RaisePropertyChanged(nameof(this.PercentageLabelFontSize));
         }
     }
