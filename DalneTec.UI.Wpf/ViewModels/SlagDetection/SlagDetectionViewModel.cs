@@ -39,8 +39,8 @@ namespace DalneTec.UI.Wpf.ViewModels.SlagDetection
         private double _steelEmissivity;
         private double _slagEmissivity;
         private bool _isMeltMasterCalculation;
-        private bool _isPeakPickerForSteelSmothing;
-        private bool _isValleyPickerForSlagSmothing;
+        private bool _isPeakPickerForSteelSmoothing;
+        private bool _isValleyPickerForSlagSmoothing;
 
         public int MinimumTapTemperatureInput { get; set; } = 900;
 
@@ -305,20 +305,20 @@ namespace DalneTec.UI.Wpf.ViewModels.SlagDetection
 
         public bool IsPeakPickerForSteelSmoothing
         {
-            get => _isPeakPickerForSteelSmothing;
+            get => _isPeakPickerForSteelSmoothing;
             set
             {
-                _isPeakPickerForSteelSmothing = value;
+                _isPeakPickerForSteelSmoothing = value;
                 RaisePropertyChanged(nameof(IsPeakPickerForSteelSmoothing));
             }
         }
 
         public bool IsValleyPickerForSlagSmoothing
         {
-            get => _isValleyPickerForSlagSmothing;
+            get => _isValleyPickerForSlagSmoothing;
             set
             {
-                _isValleyPickerForSlagSmothing = value;
+                _isValleyPickerForSlagSmoothing = value;
                 RaisePropertyChanged(nameof(IsValleyPickerForSlagSmoothing));
             }
         }
