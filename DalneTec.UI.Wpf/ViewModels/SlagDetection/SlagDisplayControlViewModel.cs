@@ -48,7 +48,7 @@ namespace DalneTec.UI.Wpf.ViewModels.SlagDetection
         private int _totalTapTime;
         private bool _isAutoEndTap;
         private bool _enableTapNumberInPlayback;
-        private bool _isTapNUmberFromIO;
+        private bool _isTapNumberFromIO;
         private string _userDataTag1Name;
         private string _userDataTag2Name;
         private string _userDataTag3Name;
@@ -376,10 +376,10 @@ namespace DalneTec.UI.Wpf.ViewModels.SlagDetection
 
         public bool IsTapNumberFromIO
         {
-            get { return _isTapNUmberFromIO; }
+            get { return _isTapNumberFromIO; }
             set
             {
-                _isTapNUmberFromIO = value;
+                _isTapNumberFromIO = value;
                 RaisePropertyChanged("IsTapNumberFromIO");
             }
         }
