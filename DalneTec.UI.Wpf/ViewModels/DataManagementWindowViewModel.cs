@@ -49,7 +49,7 @@ namespace DalneTec.UI.Wpf.ViewModels
         private bool _isDeleteLoggedDataEnabled;
         private DateInterval _deleteLoggedDataInterval;
         private bool _isArchiveLoggedDataEnabled;
-        private DateInterval _archiveLoggedDataInteval;
+        private DateInterval _archiveLoggedDataInterval;
         private string _archiveLoggedDataPath;
         private bool _isDeleteVideoDataEnabled;
         private DateInterval _deleteVideoDataInterval;
@@ -311,10 +311,10 @@ namespace DalneTec.UI.Wpf.ViewModels
         /// </summary>
         public DateInterval ArchiveLoggedDataInterval
         {
-            get { return _archiveLoggedDataInteval; }
+            get { return _archiveLoggedDataInterval; }
             set
             {
-                _archiveLoggedDataInteval = value;
+                _archiveLoggedDataInterval = value;
                 RaisePropertyChanged(nameof(ArchiveLoggedDataInterval));
             }
         }
