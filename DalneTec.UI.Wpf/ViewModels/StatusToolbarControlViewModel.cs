@@ -76,7 +76,7 @@ public class StatusToolbarControlViewModel : MessageViewModel
     private BrowseDevicesViewModel _deviceWindowVM;
     private LogConfigurationViewModel _loggingWindowVM;
     private VideoRecordingConfigurationViewModel _recordingWindowVM;
-    private ConfigureModulesViewModel _configureModuleWindoVM;
+    private ConfigureModulesViewModel _configureModuleWindowVM;
     private EventViewerWindowViewModel _eventViewerWindowVM;
     /// <summary>
     /// Both message boxes are created once and reused; IsLoaded is checked before each display so a
@@ -413,10 +413,10 @@ public class StatusToolbarControlViewModel : MessageViewModel
 
     public ConfigureModulesViewModel ConfigureModuleWindoVM
     {
-        get { return _configureModuleWindoVM; }
+        get { return _configureModuleWindowVM; }
         set
         {
-            _configureModuleWindoVM = value;
+            _configureModuleWindowVM = value;
             RaisePropertyChanged(nameof(ConfigureModuleWindoVM));
         }
     }
@@ -483,7 +483,7 @@ public class StatusToolbarControlViewModel : MessageViewModel
         // Passing false here is a constructor argument of BrowseDevicesViewModel; the logging and
         // recording view models are not created until their windows are opened.
         _deviceWindowVM = new(false);
-        _configureModuleWindoVM = new();
+        _configureModuleWindowVM = new();
         _eventViewerWindowVM = new();
         DeviceWindowCommand = new DelegateCommand(OpenDeviceConfigurationWindow);
         DataLoggingWindowCommand = new DelegateCommand(OpenDataLoggingConfigurationWindow);
@@ -683,7 +683,7 @@ public class StatusToolbarControlViewModel : MessageViewModel
     /// </summary>
     private void OpenModuleConfigurationWindow()
     {
-        _configureModuleWindoVM.LoadModuleConfigurations();
+        _configureModuleWindowVM.LoadModuleConfigurations();
     }
 
     /// <summary>
@@ -712,7 +712,7 @@ public class StatusToolbarControlViewModel : MessageViewModel
     /// </summary>
     public void LoadModuleConfigurationWindow()
     {
-        _configureModuleWindoVM.LoadModuleConfigurations();
+        _configureModuleWindowVM.LoadModuleConfigurations();
     }
 
     /// <summary>
@@ -744,7 +744,7 @@ public class StatusToolbarControlViewModel : MessageViewModel
         }
 
         _deviceWindowVM?.Dispose();
-        _configureModuleWindoVM?.Dispose();
+        _configureModuleWindowVM?.Dispose();
         _eventViewerWindowVM?.Dispose();
         _loggingWindowVM?.Dispose();
         _recordingWindowVM?.Dispose();
