@@ -53,7 +53,7 @@ namespace DalneTec.UI.Wpf.ViewModels
         private readonly List<string> _tagList;
         private readonly TagStore _tagStore;
         private double _frameRate = 7.0;
-        private List<string> _timedAquisitionList;
+        private List<string> _timedAcquisitionList;
         private RecordingFormat _recordingFormat;
         private bool _isDeviceSpot;
         private string _recordingName;
@@ -136,18 +136,18 @@ namespace DalneTec.UI.Wpf.ViewModels
 
             // The names of timed-acquisition recordings that already exist are captured once,
             // here. ValidateTimedAcquisitionMode checks new names against this snapshot.
-            this.LoadTimedAquisitionRecordings();
+            this.LoadTimedAcquisitionRecordings();
         }
 
-        private void LoadTimedAquisitionRecordings()
+        private void LoadTimedAcquisitionRecordings()
         {
-            _timedAquisitionList = new List<string>();
+            _timedAcquisitionList = new List<string>();
             var processes = ServiceLocator.Current.GetInstance<VideoRecordingService>().RecordingProcesses;
             if (processes != null)
             {
                 // The list stays empty when the service has no processes, and then no name counts
                 // as a duplicate.
-                _timedAquisitionList = processes.Where(item => item.VideoRecordingSettings.RecordingMode == BackgroundRecordingMode.TimedAcquisition).Select(item => item.VideoRecordingSettings.RecordingName).ToList();
+                _timedAcquisitionList = processes.Where(item => item.VideoRecordingSettings.RecordingMode == BackgroundRecordingMode.TimedAcquisition).Select(item => item.VideoRecordingSettings.RecordingName).ToList();
             }
         }
 
@@ -825,7 +825,7 @@ namespace DalneTec.UI.Wpf.ViewModels
                     }
                 case BackgroundRecordingMode.TimedAcquisition:
                     {
-                        return VideoRecordingSettings.CreateTimedAcquisitionSettings(GetTimedAcuisitionSettings(recordingFormat));
+                        return VideoRecordingSettings.CreateTimedAcquisitionSettings(GetTimedAcquisitionSettings(recordingFormat));
                     }
                 default:
                     {
@@ -834,7 +834,7 @@ namespace DalneTec.UI.Wpf.ViewModels
             }
         }
 
-        private VideoRecordingTimedAcquisitionSettings GetTimedAcuisitionSettings(RecordingFormat recordingFormat)
+        private VideoRecordingTimedAcquisitionSettings GetTimedAcquisitionSettings(RecordingFormat recordingFormat)
         {
             var settings = new VideoRecordingTimedAcquisitionSettings()
             {
@@ -1008,7 +1008,7 @@ namespace DalneTec.UI.Wpf.ViewModels
 
             // When editing, the recording's own name is already in the snapshot, so the duplicate
             // check is skipped.
-            if (IsEditMode == false && _timedAquisitionList.Contains(RecordingName))
+            if (IsEditMode == false && _timedAcquisitionList.Contains(RecordingName))
             {
                 this.ErrorMessage = StringResources.NameAlreadyExist;
                 return false;
