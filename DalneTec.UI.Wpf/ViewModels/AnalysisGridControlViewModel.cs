@@ -23,7 +23,7 @@ namespace DalneTec.UI.Wpf.ViewModels
     public class AnalysisGridControlViewModel : MessageViewModel, IDisposable
     {
         #region Constants
-        private const int AnaysisControlUpdateRateMs = 500;
+        private const int AnalysisControlUpdateRateMs = 500;
         #endregion
         #region Private Fields
 
@@ -55,7 +55,7 @@ namespace DalneTec.UI.Wpf.ViewModels
             AnalysisDataExportCommand = new DelegateCommand(OnExport);
             // Refreshes the rows every 500 ms; the entry is disposed in Dispose to stop the
             // callbacks.
-            _globalTimerEntry = GlobalEventTimer.Instance.RegisterInterval(AnaysisControlUpdateRateMs, GlobalTimerElapsed);
+            _globalTimerEntry = GlobalEventTimer.Instance.RegisterInterval(AnalysisControlUpdateRateMs, GlobalTimerElapsed);
             SetAnalysis();
         }
 
