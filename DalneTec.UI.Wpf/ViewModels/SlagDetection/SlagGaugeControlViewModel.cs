@@ -87,7 +87,7 @@ namespace DalneTec.UI.Wpf.ViewModels.SlagDetection
                 WarningColor.Freeze();
             }
 
-            UpdateGuageSettings();
+            UpdateGaugeSettings();
         }
 
         private void UpdateGaugeAlarms(bool showHighAlarm, bool showLowAlarm)
@@ -126,7 +126,7 @@ namespace DalneTec.UI.Wpf.ViewModels.SlagDetection
             }
         }
 
-        private void UpdateGuageSettings()
+        private void UpdateGaugeSettings()
         {
             _displaySettings.TextColor = TextColor;
             _displaySettings.MinUpperThreshold = MinUpperThreshold;
