@@ -33,7 +33,7 @@ namespace DalneTec.UI.Wpf.ViewModels.OPC
         {
             _iOpcUAServer = CommonServiceLocator.ServiceLocator.Current.GetInstance<DalneTec.Common.OPC.IOpcUAServer>();
             _tagStore = CommonServiceLocator.ServiceLocator.Current.GetInstance<TagStore>();
-            LoadAvailbleIPAddresses();
+            LoadAvailableIPAddresses();
             ReadSettings();
             OKCommand = new DelegateCommand(Save);
             CancelCommand = new DelegateCommand(Cancel);
@@ -220,7 +220,7 @@ namespace DalneTec.UI.Wpf.ViewModels.OPC
             return settings;
 
         }
-        private void LoadAvailbleIPAddresses()
+        private void LoadAvailableIPAddresses()
         {
             _availableIPAddresses = new List<string>();
             IPHostEntry host;
