@@ -469,7 +469,7 @@ namespace DalneTec.UI.Wpf.ViewModels
         }
         private void RecordingProcess_StatusChanged(object sender, EventArgs e)
         {
-            bool isInSinglShotMode = !_isRecording && !_recordingProcess.IsRecording;
+            bool isInSingleShotMode = !_isRecording && !_recordingProcess.IsRecording;
             IsRecording = _recordingProcess.IsRecording;
 
             if (!_isRecording)
@@ -477,7 +477,7 @@ namespace DalneTec.UI.Wpf.ViewModels
                 _currentOpenFilePath = _recordingProcess.LastRecordFilePath;
                 IsRecordingFileCreated = true;
 
-                if (!isInSinglShotMode && !DisplaySettings.LiveImageSettings.IsTriggerEnabled)
+                if (!isInSingleShotMode && !DisplaySettings.LiveImageSettings.IsTriggerEnabled)
                 {
                     if (DisplaySettings.IsLooped)
                     {
@@ -489,7 +489,7 @@ namespace DalneTec.UI.Wpf.ViewModels
 
 
             //reset tcp register of "IsVideoRecording" when satisfied with the recording settings.
-            if ((ru.CommunicationSettings.IsTCPEnabled && DisplaySettings.IsLooped && isInSinglShotMode) && _tagStore.ReadTagValue<bool>(new TagId(DeviceName, "IsVideoRecording")))
+            if ((ru.CommunicationSettings.IsTCPEnabled && DisplaySettings.IsLooped && isInSingleShotMode) && _tagStore.ReadTagValue<bool>(new TagId(DeviceName, "IsVideoRecording")))
             {
                 _tagStore.UpdateTag(new TagId(DeviceName, "IsVideoRecording"), false);
             }
