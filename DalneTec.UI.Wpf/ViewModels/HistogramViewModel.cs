@@ -41,7 +41,7 @@ namespace DalneTec.UI.Wpf.ViewModels
         private const string SECOND_CURSOR_TAG = "SecondRangePercentage";
 
         private const int MAX_HISTOGRAM_BARS = 30;          // Max number of bars to display in the histogram
-        private const int MAX_HISTGRAM_BUCKETS = 65536;     // Total number of possible unique values
+        private const int MAX_HISTOGRAM_BUCKETS = 65536;     // Total number of possible unique values
 
         private readonly string _viewID;
 
@@ -507,7 +507,7 @@ namespace DalneTec.UI.Wpf.ViewModels
 
         private readonly FrameProcessPipeline _frameProcessor = new FrameProcessPipeline();
         // Using an array instead of a List<SizeValue> results in about 1.5ms updates instead of 11ms
-        readonly int[] _histogramBuckets = new int[MAX_HISTGRAM_BUCKETS];
+        readonly int[] _histogramBuckets = new int[MAX_HISTOGRAM_BUCKETS];
 
         internal void UpdateControlSetting()
         {
@@ -561,10 +561,10 @@ namespace DalneTec.UI.Wpf.ViewModels
 
                 Vector128<int> sum4 = Vector128.Create(0);
                 var tempSpan = temperatures;
-                // Sums all 65536 buckets four ints at a time. It relies on MAX_HISTGRAM_BUCKETS
+                // Sums all 65536 buckets four ints at a time. It relies on MAX_HISTOGRAM_BUCKETS
                 // being a multiple of 4 and on the buffer being pinned. Bucket 0 was zeroed just
                 // before, so the total counts only valid pixels.
-                for (int i = MAX_HISTGRAM_BUCKETS / 4; i > 0; --i)
+                for (int i = MAX_HISTOGRAM_BUCKETS / 4; i > 0; --i)
                 {
                     var t4 = Sse2.LoadVector128(tempSpan);
                     sum4 = Sse2.Add(sum4, t4);
