@@ -122,7 +122,7 @@ namespace DalneTec.UI.Wpf.ViewModels
             set
             {
                 _selectedMode = value;
-                EnableModeVisibilty(_selectedMode);
+                EnableModeVisibility(_selectedMode);
                 RaisePropertyChanged(nameof(SelectedMode));
             }
         }
@@ -197,7 +197,7 @@ namespace DalneTec.UI.Wpf.ViewModels
         /// Daily clears both. Manual leaves IsModeWeekly at its previous value, and an unknown mode
         /// changes nothing.
         /// </summary>
-        private void EnableModeVisibilty(string mode)
+        private void EnableModeVisibility(string mode)
         {
             if (mode == ReportFrequency.Manual.ToString())
             {
