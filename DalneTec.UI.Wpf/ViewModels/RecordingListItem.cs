@@ -118,14 +118,14 @@ namespace DalneTec.UI.Wpf.ViewModels
                 {
                     // Trigger details come only from a TriggerVideoRecordingProcess; any other
                     // process in triggered mode gets the heading line without a condition.
-                    TriggerSettings seletedTrigger = null;
+                    TriggerSettings selectedTrigger = null;
                     var triggerVideoRecordingProcess = _process as TriggerVideoRecordingProcess;
                     if (triggerVideoRecordingProcess != null)
                     {
-                        seletedTrigger = triggerVideoRecordingProcess.Trigger;
+                        selectedTrigger = triggerVideoRecordingProcess.Trigger;
                     }
                     buffer.AppendLine(string.Format(StringResources.VideoRecordingSettings_TriggerRecordFrom, backgroundRecordSetting.DeviceName));
-                    if (seletedTrigger != null)
+                    if (selectedTrigger != null)
                     {
                         buffer.Append(StringResources.VideoRecordingSettings_TriggeredWhen + " ");
 
@@ -133,47 +133,47 @@ namespace DalneTec.UI.Wpf.ViewModels
                         string lowValue;
                         // Internal signals carry no tag, so their thresholds are converted with no
                         // data context; other sources use the context of their tag.
-                        if (seletedTrigger.SelectedType == TriggerType.Percentage)
+                        if (selectedTrigger.SelectedType == TriggerType.Percentage)
                         {
-                            highValue = MetricToDisplayUnitConverter.ConvertAndAppendUnit(seletedTrigger.HighThreshold, TagDataContext.None, "F1");
-                            lowValue = MetricToDisplayUnitConverter.ConvertAndAppendUnit(seletedTrigger.LowThreshold, TagDataContext.None, "F1");
+                            highValue = MetricToDisplayUnitConverter.ConvertAndAppendUnit(selectedTrigger.HighThreshold, TagDataContext.None, "F1");
+                            lowValue = MetricToDisplayUnitConverter.ConvertAndAppendUnit(selectedTrigger.LowThreshold, TagDataContext.None, "F1");
                         }
                         else
                         {
-                            var sourceTag = ServiceLocator.Current.GetInstance<TagStore>().GetTag(seletedTrigger.Source);
+                            var sourceTag = ServiceLocator.Current.GetInstance<TagStore>().GetTag(selectedTrigger.Source);
                             if (sourceTag != null)
                             {
-                                highValue = MetricToDisplayUnitConverter.ConvertAndAppendUnit(seletedTrigger.HighThreshold, sourceTag.DataContext, "F1");
-                                lowValue = MetricToDisplayUnitConverter.ConvertAndAppendUnit(seletedTrigger.LowThreshold, sourceTag.DataContext, "F1");
+                                highValue = MetricToDisplayUnitConverter.ConvertAndAppendUnit(selectedTrigger.HighThreshold, sourceTag.DataContext, "F1");
+                                lowValue = MetricToDisplayUnitConverter.ConvertAndAppendUnit(selectedTrigger.LowThreshold, sourceTag.DataContext, "F1");
                             }
                             else
                             {
-                                highValue = seletedTrigger.HighThreshold.ToString();
-                                lowValue = seletedTrigger.LowThreshold.ToString();
+                                highValue = selectedTrigger.HighThreshold.ToString();
+                                lowValue = selectedTrigger.LowThreshold.ToString();
                             }
                         }
                         // Cross-above shows only the high threshold and cross-below only the low
                         // one; the range conditions show both, and the equality conditions show
                         // the bool value instead of a threshold.
-                        switch (seletedTrigger.Condition)
+                        switch (selectedTrigger.Condition)
                         {
                             case TriggerCondition.HighThreshold:
-                                buffer.AppendLine(string.Format("{0} > {1}", seletedTrigger.Source, highValue));
+                                buffer.AppendLine(string.Format("{0} > {1}", selectedTrigger.Source, highValue));
                                 break;
                             case TriggerCondition.LowThreshold:
-                                buffer.AppendLine(string.Format("{0} < {1}", seletedTrigger.Source, lowValue));
+                                buffer.AppendLine(string.Format("{0} < {1}", selectedTrigger.Source, lowValue));
                                 break;
                             case TriggerCondition.InsideRange:
-                                buffer.AppendLine(string.Format(StringResources.VideoRecordingSettings_TriggerInsideRange, seletedTrigger.Source, lowValue, highValue));
+                                buffer.AppendLine(string.Format(StringResources.VideoRecordingSettings_TriggerInsideRange, selectedTrigger.Source, lowValue, highValue));
                                 break;
                             case TriggerCondition.OutsideRange:
-                                buffer.AppendLine(string.Format(StringResources.VideoRecordingSettings_TriggerOutsideRange, seletedTrigger.Source, lowValue, highValue));
+                                buffer.AppendLine(string.Format(StringResources.VideoRecordingSettings_TriggerOutsideRange, selectedTrigger.Source, lowValue, highValue));
                                 break;
                             case TriggerCondition.EqualsTo:
-                                buffer.AppendLine(string.Format(StringResources.VideoRecordingSettings_TriggerEqual, seletedTrigger.Source, seletedTrigger.BoolValue));
+                                buffer.AppendLine(string.Format(StringResources.VideoRecordingSettings_TriggerEqual, selectedTrigger.Source, selectedTrigger.BoolValue));
                                 break;
                             case TriggerCondition.NotEqualTo:
-                                buffer.AppendLine(string.Format(StringResources.VideoRecordingSettings_TriggerNotEqual, seletedTrigger.Source, seletedTrigger.BoolValue));
+                                buffer.AppendLine(string.Format(StringResources.VideoRecordingSettings_TriggerNotEqual, selectedTrigger.Source, selectedTrigger.BoolValue));
                                 break;
                         }
                     }
