@@ -192,7 +192,7 @@ namespace DalneTec.UI.Wpf.ViewModels
         {
             // The separator follows the current culture's list separator, for example ";" where
             // the comma is the decimal mark.
-            string seperator = System.Globalization.CultureInfo.CurrentCulture.TextInfo.ListSeparator;
+            string separator = System.Globalization.CultureInfo.CurrentCulture.TextInfo.ListSeparator;
             using (StreamWriter newTask = new StreamWriter(fileName, false))
             {
                 int height = frame.MetaData.FrameHeight;
@@ -218,7 +218,7 @@ namespace DalneTec.UI.Wpf.ViewModels
                         // Each value goes deci-Kelvin to Celsius, then to the user's display unit.
                         var displayData = MetricToDisplayUnitConverter.ConvertMetric(TemperatureConverter.ConvertDeciKelvinToCelsius(deciKvalues[idx + i]));
                         lineData.Append(displayData);
-                        lineData.Append(seperator);
+                        lineData.Append(separator);
                     }
                     // This drops the separator after the last value of the row. It removes exactly
                     // one character.
