@@ -940,8 +940,8 @@ namespace DalneTec.UI.Wpf.ViewModels
                     if (System.IO.File.Exists(filePath))
                     {
                         var file = System.Xml.Linq.XDocument.Load(filePath);
-                        var importPalettSettings = PaletteSettings.FromXml(file.Root);
-                        ImportPaletteSettings(importPalettSettings);
+                        var importPaletteSettings = PaletteSettings.FromXml(file.Root);
+                        ImportPaletteSettings(importPaletteSettings);
                     }
                 }
             }
