@@ -44,8 +44,8 @@ public sealed class ROIFunctionConfigurationItem
     /// <summary>
     /// All rois from the configuration. They are already sorted for display
     /// </summary>
-    public ReadOnlyObservableCollection<TargetRoiConfiuration> EligibleRois { get; }
-    private readonly ObservableCollection<TargetRoiConfiuration> _eligibleRois = [];
+    public ReadOnlyObservableCollection<TargetRoiConfiguration> EligibleRois { get; }
+    private readonly ObservableCollection<TargetRoiConfiguration> _eligibleRois = [];
 
     public ICommand DeleteCommand { get; }
     public ICommand EditCommand { get; }
@@ -98,7 +98,7 @@ public sealed class ROIFunctionConfigurationItem
         _roiFunctionService = roiFunctionService;
 
         _originalDeviceName = settings.DeviceName;
-        EligibleRois = new ReadOnlyObservableCollection<TargetRoiConfiuration>(_eligibleRois);
+        EligibleRois = new ReadOnlyObservableCollection<TargetRoiConfiguration>(_eligibleRois);
 
         ItemSettings = settings;
 
@@ -247,7 +247,7 @@ public sealed class ROIFunctionConfigurationItem
     /// <summary>
     /// Return a display name as device name - display name
     /// </summary>
-    public string RoiDisplayName => $"{DeviceName} -  {TargetRoiConfiuration.GetDisplayName(_eligibleRois, ItemSettings.FunctionSetting?.InputROI ?? string.Empty)}";
+    public string RoiDisplayName => $"{DeviceName} -  {TargetRoiConfiguration.GetDisplayName(_eligibleRois, ItemSettings.FunctionSetting?.InputROI ?? string.Empty)}";
 
     /// <summary>
     /// Rendering the TargetRoi Setting to the UI for DataBinding.
@@ -341,7 +341,7 @@ public sealed class ROIFunctionConfigurationItem
                 // rotation of 0.005 passes and 0.02 does not.
                 if (roi.ShowRoi && roi.RoiType == RoiType.Rectangle && Math.Abs(roi.RotationAngle) < 0.01)
                 {
-                    _eligibleRois.Add(new TargetRoiConfiuration() { Name = roi.Name, DisplayName =roi.DisplayName});
+                    _eligibleRois.Add(new TargetRoiConfiguration() { Name = roi.Name, DisplayName =roi.DisplayName});
                 }
             }
         }

@@ -3,7 +3,7 @@ using System.Linq;
 
 namespace DalneTec.UI.Wpf.ViewModels.ROIFunctions
 {
-    public class TargetRoiConfiuration
+    public class TargetRoiConfiguration
     {
         public string Name { set; get; }
         public string DisplayName { set; get; }
@@ -12,7 +12,7 @@ namespace DalneTec.UI.Wpf.ViewModels.ROIFunctions
         /// Returns the display name of the first ROI whose Name matches exactly, falling back to
         /// the name itself, or an empty string when the name is null.
         /// </summary>
-        public static string GetDisplayName(IEnumerable<TargetRoiConfiuration> rois, string name)
+        public static string GetDisplayName(IEnumerable<TargetRoiConfiguration> rois, string name)
         {
             if (string.IsNullOrEmpty(name) || rois == null)
                 return name ?? string.Empty;
