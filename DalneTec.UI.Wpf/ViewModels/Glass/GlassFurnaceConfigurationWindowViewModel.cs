@@ -901,7 +901,7 @@ public class GlassFurnaceConfigurationWindowViewModel : VideoControlViewModelBas
         /// Subscribes only when the video service has a receiver for this device name. It does not
         /// drop an existing subscription; SetVideoReceiver does that first.
         /// </summary>
-        public void AddVideoReciever()
+        public void AddVideoReceiver()
         {
             var receiver = _videoService.GetVideoReceiver(DeviceName);
             if (receiver != null)
@@ -913,7 +913,7 @@ public class GlassFurnaceConfigurationWindowViewModel : VideoControlViewModelBas
         public void SetVideoReceiver()
         {
             UnregisterVideoReceiver();
-            AddVideoReciever();
+            AddVideoReceiver();
         }
 
         /// <summary>
@@ -1092,7 +1092,7 @@ public class GlassFurnaceConfigurationWindowViewModel : VideoControlViewModelBas
                 return;
             }
             
-            AddVideoReciever();
+            AddVideoReceiver();
             ReinitializeVideoPaneBase(cameraType, width, height);
 
             InitialiseAllRadDiagramItems();
