@@ -103,8 +103,7 @@ namespace DalneTec.UI.Wpf.ViewModels
             }
 
             SDSSupportedDevices sdsEnum;
-            bool isEnumValid = Enum.TryParse(device.SubType, out sdsEnum);
-            return isEnumValid;
+            return Enum.TryParse(device.SubType, out sdsEnum);
         }
 
         #endregion
