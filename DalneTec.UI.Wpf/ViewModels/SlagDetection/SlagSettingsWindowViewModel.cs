@@ -845,8 +845,7 @@ namespace DalneTec.UI.Wpf.ViewModels.SlagDetection
             var deviceName = deviceToConnect?.FirstOrDefault()?.DeviceName;
             var device = deviceService.GetDevice(deviceName);
             _camera = device as CameraBase;
-            var temperatureCorrectionValues = deviceService.GetTemperatureCorrection(_camera.Name);
-            return temperatureCorrectionValues;
+            return deviceService.GetTemperatureCorrection(_camera.Name);
         }
 
         private bool IsTriggerExist()
