@@ -604,7 +604,7 @@ public abstract class VideoControlViewModelBase : MessageViewModel
             {
                 if (_displaySettings.ImageRotation == 90 || _displaySettings.ImageRotation == 270)
                 {
-                    return (int)(_videoHeight * 0.5625f);
+                    return (int)(_videoHeight * VideoZoomControlViewModel.WideScreenModeAspect);
                 }
             }
 
@@ -1502,14 +1502,14 @@ public abstract class VideoControlViewModelBase : MessageViewModel
                     _mainImageSize = new Int32Rect
                     {
                         Width = _videoWidth,
-                        Height = (int)(_videoWidth * 0.5625f)
+                        Height = (int)(_videoWidth * VideoZoomControlViewModel.WideScreenModeAspect)
                     };
                 }
                 else
                 {
                     _mainImageSize = new Int32Rect
                     {
-                        Width = (int)(_videoHeight * 0.5625f),
+                        Width = (int)(_videoHeight * VideoZoomControlViewModel.WideScreenModeAspect),
                         Height = _videoHeight
                     };
                 }
