@@ -162,14 +162,14 @@ namespace DalneTec.UI.Wpf.ViewModels.IOManager
             LoadPairSettings();
             // The window can be loaded more than once; the Contains check keeps the handler from
             // being subscribed twice and raising the add check twice per register change.
-            if (!_eventAggregator.GetEvent<RegisterChangedEvent>().Contains(Onaddbutton))
+            if (!_eventAggregator.GetEvent<RegisterChangedEvent>().Contains(OnRegisterChanged))
             {
-                _eventAggregator?.GetEvent<RegisterChangedEvent>().Subscribe(Onaddbutton);
+                _eventAggregator?.GetEvent<RegisterChangedEvent>().Subscribe(OnRegisterChanged);
             }
             
         }
 
-        private void Onaddbutton()
+        private void OnRegisterChanged()
         {
             _addCommand?.RaiseCanExecuteChanged();
         }
@@ -353,7 +353,7 @@ namespace DalneTec.UI.Wpf.ViewModels.IOManager
             try
             {
                 OnCloseRequest(false);
-                _eventAggregator?.GetEvent<RegisterChangedEvent>().Unsubscribe(Onaddbutton);
+                _eventAggregator?.GetEvent<RegisterChangedEvent>().Unsubscribe(OnRegisterChanged);
             }
             catch (Exception ex)
             {
