@@ -322,10 +322,10 @@ namespace DalneTec.UI.Wpf.ViewModels
             }
 
             //Logo 2
-            var bitmpaImage = new BitmapImage(new Uri("pack://application:,,,/Resources/CYRIVIKLandLogoStrap.png"));
+            var bitmapImage = new BitmapImage(new Uri("pack://application:,,,/Resources/CYRIVIKLandLogoStrap.png"));
 
             var logo2Block = new Block();
-            var logo2source = new ImageSource(bitmpaImage);
+            var logo2source = new ImageSource(bitmapImage);
 
 
             logo2Block.HorizontalAlignment = HorizontalAlignment.Right;
