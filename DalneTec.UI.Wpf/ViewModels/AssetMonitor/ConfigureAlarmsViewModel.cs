@@ -197,18 +197,18 @@ namespace DalneTec.UI.Wpf.ViewModels.AssetMonitor
                     foreach (var camera in Cameras.Where(c => !c.IsCombined))
                     {
                         // Get All row pointer
-                        var allANchor = camera.RegionAlarms.FirstOrDefault(c => c.IsCombined);
+                        var allAnchor = camera.RegionAlarms.FirstOrDefault(c => c.IsCombined);
 
-                        if (allANchor != null)
+                        if (allAnchor != null)
                         {
                             // Each camera's combined row is rebuilt from scratch from its selected
                             // groups.
-                            ClearSettings(allANchor);
+                            ClearSettings(allAnchor);
 
                             // All selected rows
-                            foreach (var component in allANchor.Components.Where(c => c.Selection.IsSelected))
+                            foreach (var component in allAnchor.Components.Where(c => c.Selection.IsSelected))
                             {
-                                MergeSettings(component, allANchor);
+                                MergeSettings(component, allAnchor);
                             }
                         }
                     }
