@@ -13,7 +13,6 @@ namespace DalneTec.DALTATO.PresentationLayer.Common
     /// Converter for AA Analog Setup: Trigger 
     /// Source dropdown selection highlighting
     /// </summary>
-    /// <remarks>Added to support Bug #2473</remarks>
     public class SelectedTriggerSourceToBoolConverter : IMultiValueConverter
     {
         /// <summary>

@@ -11,7 +11,6 @@ namespace DalneTec.DALTATO.PresentationLayer.Common
     /// <summary>
     /// Converter for trigger mode TriggerCondition Enum to String
     /// </summary>
-    /// <remarks>Added to support Bug #4881</remarks>
     public class TriggerModeTypeToStringConverter : IValueConverter
     {
         /// <summary>

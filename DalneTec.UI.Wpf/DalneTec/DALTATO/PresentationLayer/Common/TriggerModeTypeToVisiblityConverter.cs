@@ -12,7 +12,6 @@ namespace DalneTec.DALTATO.PresentationLayer.Common
     /// <summary>
     /// Invisible trigger mode for differnt trigger condition
     /// </summary>
-    /// <remarks>Added to support Bug #4881</remarks>
     public class TriggerModeTypeToVisiblityConverter :IValueConverter
     {
         /// <summary>
