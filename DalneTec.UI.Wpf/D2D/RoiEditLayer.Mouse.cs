@@ -109,7 +109,7 @@ internal sealed class RoiBehaviourSelected(): IRoiBehaviour
 		    ))
 		{
 			var brush = state.GuidelineBrush;
-			var straleStrokeExtended = state.GuidelineStroke;
+			var guidelineStroke = state.GuidelineStroke;
 			var layer = state.ThermalImageLayer;
 			// One image-width in render units; the lines run that far both ways from the centre,
 			// which is long enough to cross the whole drawn image.
@@ -119,13 +119,13 @@ internal sealed class RoiBehaviourSelected(): IRoiBehaviour
 			var fromPos = normal * lineLength;
 			var toPos = geometryCenter + fromPos;
 			var fromNeg = geometryCenter - fromPos;
-			deviceContext.DrawLine(toPos,fromNeg, brush, 1.0f, straleStrokeExtended);
+			deviceContext.DrawLine(toPos,fromNeg, brush, 1.0f, guidelineStroke);
 			// Turning the vector 90° gives the second guide line at a right angle to the first.
 			normal = new Vector2(-normal.Y, normal.X);
 			fromPos = normal * lineLength;
 			toPos = geometryCenter + fromPos;
 			fromNeg = geometryCenter - fromPos;
-			deviceContext.DrawLine(toPos, fromNeg, brush, 1.0f, straleStrokeExtended);
+			deviceContext.DrawLine(toPos, fromNeg, brush, 1.0f, guidelineStroke);
 		}
 		DrawNodes(deviceContext, state);
 	}
