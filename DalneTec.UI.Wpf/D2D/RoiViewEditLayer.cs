@@ -273,9 +273,9 @@ internal sealed class RoiViewEditLayer : D2DLayer
     }
 
     // Triggers ROI creation "mode" based on specified ROI
-    public void CreateRoi(RenderableRoi roi, bool repeateCreateOnFinish = true)
+    public void CreateRoi(RenderableRoi roi, bool repeatCreateOnFinish = true)
     {
-        ChangeEditMode(RoiEditModes.Create, new RoiBehaviourCreate.CreationActivationData(roi, repeateCreateOnFinish));
+        ChangeEditMode(RoiEditModes.Create, new RoiBehaviourCreate.CreationActivationData(roi, repeatCreateOnFinish));
     }
 
     public override void Dispose()
