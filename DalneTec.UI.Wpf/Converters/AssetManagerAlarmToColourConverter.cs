@@ -9,12 +9,12 @@ namespace DalneTec.UI.Wpf.Converters
         /// <summary>
         /// The value is ignored, so every alarm shows the same blue brush.
         /// </summary>
-        public object Convert(object value, Type targetType, object paramater, System.Globalization.CultureInfo culture)
+        public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             return new SolidColorBrush(Colors.Blue);
         }
 
-        public object ConvertBack(object value, Type targetType, object paramater, System.Globalization.CultureInfo culture)
+        public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             throw new NotSupportedException();
         }
