@@ -494,12 +494,12 @@ internal sealed class RoiControlPlugin : VideoDisplayPluginWithContent
 
     internal void OnNotifyRoiLabelPositionChanged(RegionOfInterest roi, Vector offset, ThermalImageLayer thermalLayer)
     {
-        var renderble = GetRenderableRoiForRegion(roi);
-        if (renderble?.RoiRenderableLabel == null)
+        var renderable = GetRenderableRoiForRegion(roi);
+        if (renderable?.RoiRenderableLabel == null)
             return;
         var offsetVector = new SharpDX.Vector2((float)offset.X,(float)offset.Y);
-        renderble.RoiRenderableLabel.MoveLabelBy(offsetVector, thermalLayer);
-        renderble.LinkedRoi.RoiLabel.Position = renderble.RoiRenderableLabel.LabelLocation.ToWPFPoint();
+        renderable.RoiRenderableLabel.MoveLabelBy(offsetVector, thermalLayer);
+        renderable.LinkedRoi.RoiLabel.Position = renderable.RoiRenderableLabel.LabelLocation.ToWPFPoint();
     }
     #endregion
 
