@@ -649,10 +649,10 @@ internal sealed class RoiControlPlugin : VideoDisplayPluginWithContent
     }
 
     /// <summary>
-    /// Find the RenderableRoi instance in the _roiViewLayer matching the specified RegionOfInterest
+    /// Find the RenderableRoi instance in the _roiViewEditLayer matching the specified RegionOfInterest
     /// </summary>
     /// <param name="roi">The RegionOfInterest for which to locate the corresponding RenderableRoi</param>
-    /// <returns>The corresponding RenderbleRoi from the _roiViewlayer</returns>
+    /// <returns>The corresponding RenderableRoi from the _roiViewEditLayer</returns>
     private RenderableRoi GetRenderableRoiForRegion(RegionOfInterest roi)
     {
         // Regions are matched by reference, not by Id. A region loaded from file that equals one
