@@ -125,8 +125,8 @@ namespace DalneTec.UI.Wpf.D2D
             // loop checks Count again rather than assuming the pop succeeded.
             while (_disposableChildResources.Count > 0)
             {
-                if (_disposableChildResources.TryPop(out var dispoable))
-                    dispoable.Dispose();
+                if (_disposableChildResources.TryPop(out var disposable))
+                    disposable.Dispose();
             }
         }
 
@@ -448,8 +448,8 @@ namespace DalneTec.UI.Wpf.D2D
 
             while (_disposableResources.Count > 0)
             {
-                if (_disposableResources.TryPop(out var dispoable))
-                    dispoable.Dispose();
+                if (_disposableResources.TryPop(out var disposable))
+                    disposable.Dispose();
             }
 
             // Fields are cleared so the properties never hand out disposed objects.
