@@ -61,7 +61,7 @@ namespace DalneTec.DALTATO.PresentationLayer.UIControlPlugins
 		public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
 		{
 			// A null value collapses the element whatever IsAlarmNormal says.
-			Visibility visibileProperty = Visibility.Collapsed;
+			Visibility visibility = Visibility.Collapsed;
 
 			if(value != null)
 			{
@@ -69,27 +69,27 @@ namespace DalneTec.DALTATO.PresentationLayer.UIControlPlugins
 				{
 					if((AlarmStatus)value == AlarmStatus.Normal)
 					{
-						visibileProperty = Visibility.Visible;
+						visibility = Visibility.Visible;
 					}
 					else
 					{
-						visibileProperty = Visibility.Collapsed;
+						visibility = Visibility.Collapsed;
 					}
 				}
 				else // Alarm Normal false
 				{
 					if((AlarmStatus)value == AlarmStatus.Normal)
 					{
-						visibileProperty = Visibility.Collapsed;
+						visibility = Visibility.Collapsed;
 					}
 					else
 					{
-						visibileProperty = Visibility.Visible;
+						visibility = Visibility.Visible;
 					}
 				}
 			}
 
-			return visibileProperty;
+			return visibility;
 		}
 
 		/// <summary>
