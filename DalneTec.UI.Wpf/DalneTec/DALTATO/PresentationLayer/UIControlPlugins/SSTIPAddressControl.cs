@@ -276,8 +276,8 @@ namespace DalneTec.DALTATO.PresentationLayer.UIControlPlugins
                     string firstoctal = octals[0].PadLeft(3, '0');
                     string secondoctal = octals[1].PadLeft(3, '0'); ;
                     string thirdoctal = octals[2].PadLeft(3, '0'); ;
-                    string fouthoctal  = octals[3].PadLeft(3, '0'); ;
-                    convertedValue = firstoctal + secondoctal + thirdoctal + fouthoctal;
+                    string fourthoctal  = octals[3].PadLeft(3, '0'); ;
+                    convertedValue = firstoctal + secondoctal + thirdoctal + fourthoctal;
                 }
             }
             catch (Exception)
