@@ -594,9 +594,9 @@ namespace DalneTec.DALTATO.PresentationLayer.UIControlPlugins
                 // Math.Cos and Math.Sin take radians, so 4 here is about 229 degrees. The fixed
                 // offsets of -10 and -23 then shift the label up and left of that point.
                 double WidthLabelPoint = wMidpoint - Math.Abs(wMidpoint * Math.Cos(4)) + (-10);
-                double HieghtLabelPoint = hMidpoint - Math.Abs(hMidpoint * Math.Sin(4)) + (-23);
+                double HeightLabelPoint = hMidpoint - Math.Abs(hMidpoint * Math.Sin(4)) + (-23);
 
-                _currentShape.LabelPoint = new Point(WidthLabelPoint, HieghtLabelPoint);
+                _currentShape.LabelPoint = new Point(WidthLabelPoint, HeightLabelPoint);
                 _currentShape.Position = new Point(initialX, initialY);
                 _currentShape.Width = width;
                 _currentShape.Height = height;
