@@ -182,7 +182,7 @@ internal sealed class RoiControlPlugin : VideoDisplayPluginWithContent
     public override string IconToolTip => StringResources.VideoControl_ROIButtonTooltip;
     #endregion Icon, Content, and Perspective
 
-    #region IDisposable patter
+    #region IDisposable pattern
     /// <inherit/>
     public override void Dispose()
     {

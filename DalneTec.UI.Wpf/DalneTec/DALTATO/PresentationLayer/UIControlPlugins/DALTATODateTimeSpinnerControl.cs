@@ -147,7 +147,7 @@ namespace DalneTec.DALTATO.PresentationLayer.UIControlPlugins
         }
         #endregion
 
-        #region Overriden Methods
+        #region Overridden Methods
         /// <summary>
         /// Passes every value through unchanged. No range limit is applied here; the increase
         /// command enforces its own upper limits.
