@@ -85,7 +85,7 @@ internal sealed class RoiBehaviourLabelSelected : IRoiBehaviour
             {
                 case MouseEvent.MouseEventType.Move:
                 {
-                    var highlightedRoi = state.RoisList.GetFirsttRoiAt(imgLoc, tl);
+                    var highlightedRoi = state.RoisList.GetFirstRoiAt(imgLoc, tl);
                     if (highlightedRoi != null)
                     {
                         mouseEvent.Cursor = System.Windows.Input.Cursors.Arrow;

@@ -227,7 +227,7 @@ internal sealed class RoiBehaviourMultiSelected : IRoiBehaviour
                         {
                             // move roi to back/bottom of Z-order
                             state.RoisList.MoveRoiToBack(state.HighlightedRoi);
-                            state.HighlightedRoi = state.RoisList.GetFirsttRoiAt(imgXY, tl);
+                            state.HighlightedRoi = state.RoisList.GetFirstRoiAt(imgXY, tl);
                         }
                     }
                     else

@@ -95,7 +95,7 @@ internal sealed class RoiBehaviourSelect : IRoiBehaviour
             {
                 if (_manipulationMode == SelectManipulationModes.None)
                 {
-                    state.HighlightedRoi = state.RoisList.GetFirsttRoiAt(imgXY,state.ThermalImageLayer);
+                    state.HighlightedRoi = state.RoisList.GetFirstRoiAt(imgXY,state.ThermalImageLayer);
                     if (state.HighlightedRoi != null)
                     {
                         mouseEvent.Cursor = System.Windows.Input.Cursors.Arrow;

@@ -249,7 +249,7 @@ internal sealed class RoiBehaviourSelected(): IRoiBehaviour
 					if (roi.IsOverRoi(mouseImageLocation, thermalLayer.ScaleDrawToImage))
 					{
 						state.RoisList.MoveRoiToBack(roi);
-						var roiToSelect = state.RoisList.GetFirsttRoiAt(mouseImageLocation, thermalLayer);
+						var roiToSelect = state.RoisList.GetFirstRoiAt(mouseImageLocation, thermalLayer);
 						state.RoiLayer.SelectRoi(roiToSelect, true);
 					}
 					return;
@@ -561,7 +561,7 @@ internal sealed class RoiBehaviourSelected(): IRoiBehaviour
 					}
 					else
 					{
-						var roiToHighlight = state.RoisList.GetFirsttRoiAt(mouseImageLocation, state.ThermalImageLayer);
+						var roiToHighlight = state.RoisList.GetFirstRoiAt(mouseImageLocation, state.ThermalImageLayer);
 						// The selected region is not highlighted again under itself.
 						if (roiToHighlight == state.SelectedRoi)
 						{

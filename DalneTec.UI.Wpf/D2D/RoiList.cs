@@ -33,7 +33,7 @@ namespace DalneTec.UI.Wpf.D2D
         /// Returns the first visible region, in list order, that contains the point, or null if
         /// there is none. The scale lets the hit test work in drawing units.
         /// </summary>
-        public RenderableRoi GetFirsttRoiAt(Vector2 imageLocation, ThermalImageLayer thermalLayer)
+        public RenderableRoi GetFirstRoiAt(Vector2 imageLocation, ThermalImageLayer thermalLayer)
         {
             lock (_listLock)
             {

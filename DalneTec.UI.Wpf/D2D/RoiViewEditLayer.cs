@@ -204,7 +204,7 @@ internal sealed class RoiViewEditLayer : D2DLayer
     // Get the first ROI at specified location
     public RenderableRoi GetFirstRoiAtLocation(Vector2 imageLocation)
     {
-        return _layerState.RoisList.GetFirsttRoiAt(imageLocation, _layerState.ThermalImageLayer);
+        return _layerState.RoisList.GetFirstRoiAt(imageLocation, _layerState.ThermalImageLayer);
     }
 
     public void DeleteRoi(RenderableRoi roi)
