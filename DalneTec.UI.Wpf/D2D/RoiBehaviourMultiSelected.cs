@@ -12,16 +12,16 @@ namespace DalneTec.UI.Wpf.D2D;
 /// </summary>
 internal sealed class RoiBehaviourMultiSelected : IRoiBehaviour
 {
-    private enum ManupulationModes
+    private enum ManipulationModes
     {
         None,
         DragMove
     }
 
     
-    private ManupulationModes _manipulationMode = ManupulationModes.None;
+    private ManipulationModes _manipulationMode = ManipulationModes.None;
 
-    public bool IsManipulationActive => _manipulationMode != ManupulationModes.None;
+    public bool IsManipulationActive => _manipulationMode != ManipulationModes.None;
     
     private SharpDX.RectangleF _multiSelectRect = SharpDX.RectangleF.Empty;
 
@@ -31,7 +31,7 @@ internal sealed class RoiBehaviourMultiSelected : IRoiBehaviour
     /// </summary>
     public void Activate(RoiLayerState state, object activationData)
     {
-        _manipulationMode = ManupulationModes.None;
+        _manipulationMode = ManipulationModes.None;
         switch (state.SelectedRois.Count)
         {
             case 0:
@@ -114,7 +114,7 @@ internal sealed class RoiBehaviourMultiSelected : IRoiBehaviour
             {
                 state.HighlightedRoi = null;
 
-                if (_manipulationMode == ManupulationModes.DragMove)
+                if (_manipulationMode == ManipulationModes.DragMove)
                 {
                     mouseEvent.Cursor = System.Windows.Input.Cursors.ScrollAll;
                     // The drag step is measured in image coordinates from the previous move, not
@@ -198,14 +198,14 @@ internal sealed class RoiBehaviourMultiSelected : IRoiBehaviour
 
                 // A drag starts only without Ctrl and only from inside a picked region. Ctrl
                 // presses are kept for changing the set.
-                if (!mouseEvent.ModifierKeys.Control && _manipulationMode == ManupulationModes.None)
+                if (!mouseEvent.ModifierKeys.Control && _manipulationMode == ManipulationModes.None)
                 {
                     foreach (var roi in state.SelectedRois)
                     {
                         if (roi.IsOverRoi(imgXY, tl.ScaleDrawToImage))
                         {
                             mouseEvent.Cursor = System.Windows.Input.Cursors.ScrollAll;
-                            _manipulationMode = ManupulationModes.DragMove;
+                            _manipulationMode = ManipulationModes.DragMove;
                             _mouseLastLoc = imgXY;
                             break;
                         }
@@ -260,7 +260,7 @@ internal sealed class RoiBehaviourMultiSelected : IRoiBehaviour
                     mouseEvent.Handled = true;
                     break;
                 }
-                if (_manipulationMode == ManupulationModes.None)
+                if (_manipulationMode == ManipulationModes.None)
                 {
                     if (state.HighlightedRoi != null)
                     {
@@ -275,7 +275,7 @@ internal sealed class RoiBehaviourMultiSelected : IRoiBehaviour
                     // ends a drag skips it and keeps the group.
                     state.RoiLayer.SelectRoi(state.HighlightedRoi);
                 }
-                _manipulationMode = ManupulationModes.None;
+                _manipulationMode = ManipulationModes.None;
                 mouseEvent.Handled = true;
                 
                 break;
