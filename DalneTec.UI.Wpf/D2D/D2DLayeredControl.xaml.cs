@@ -75,7 +75,7 @@ namespace DalneTec.UI.Wpf.D2D
         // before allocating new ones.
         // WPF presenters - there were requiring the original surface to live
         // for a small time after resize event.
-        readonly Stopwatch _resizeSurfaceTimoutStopwatch = new Stopwatch();
+        readonly Stopwatch _resizeSurfaceTimeoutStopwatch = new Stopwatch();
 
         D3DImage? _wpfD3DImage;
         WriteableBitmap? _wpfSoftImage;
@@ -198,7 +198,7 @@ namespace DalneTec.UI.Wpf.D2D
                         _wpfSoftImage = null;
 
                         _softwareMode = _settingsBase.DisplaySettings.UseSoftwareUIUpdate;
-                        _resizeSurfaceTimoutStopwatch.Start();
+                        _resizeSurfaceTimeoutStopwatch.Start();
                     }
                 }                
             }
@@ -516,10 +516,10 @@ namespace DalneTec.UI.Wpf.D2D
                     // ones. During a continuous resize the surfaces are therefore rebuilt at most
                     // about every 100 ms, and the old surface stays alive for that time. A render
                     // mode change also starts it, to force new textures.
-                    if (_resizeSurfaceTimoutStopwatch.ElapsedMilliseconds > RegenAwaitMilliSecond)
+                    if (_resizeSurfaceTimeoutStopwatch.ElapsedMilliseconds > RegenAwaitMilliSecond)
                     {
-                        _resizeSurfaceTimoutStopwatch.Stop();
-                        _resizeSurfaceTimoutStopwatch.Reset();
+                        _resizeSurfaceTimeoutStopwatch.Stop();
+                        _resizeSurfaceTimeoutStopwatch.Reset();
                         ReleaseChildResources();
                     }
 
@@ -969,9 +969,9 @@ namespace DalneTec.UI.Wpf.D2D
 
             // Only the first size change of a burst starts the timer. Restarting it on every
             // change would keep postponing surface regeneration while the size keeps changing.
-            if (!_resizeSurfaceTimoutStopwatch.IsRunning)
+            if (!_resizeSurfaceTimeoutStopwatch.IsRunning)
             {
-                _resizeSurfaceTimoutStopwatch.Restart();
+                _resizeSurfaceTimeoutStopwatch.Restart();
             }
 
             WpfImageControl.InvalidateMeasure();
