@@ -169,21 +169,21 @@ namespace DalneTec.DALTATO.PresentationLayer.UIControlPlugins
             char[] arr = strCommSetting.ToCharArray();
             if (arr.Length == 12)
             {
-                string firstIPsegement = string.Empty;
+                string firstIPsegment = string.Empty;
                 // A leading '0' in an octet is dropped, and a numeric octet is then rewritten
                 // from its value, so "007" becomes "7" and IPAddress.TryParse never reads a
                 // leading zero as octal.
                 if (arr[0] != '0')
                 {
-                    firstIPsegement = firstIPsegement + arr[0].ToString();
+                    firstIPsegment = firstIPsegment + arr[0].ToString();
                 }
-                firstIPsegement = firstIPsegement + arr[1];
-                firstIPsegement = firstIPsegement + arr[2];
+                firstIPsegment = firstIPsegment + arr[1];
+                firstIPsegment = firstIPsegment + arr[2];
                 
                 int firstsegmentIntVal = 0;
-                if (int.TryParse(firstIPsegement, out firstsegmentIntVal))
+                if (int.TryParse(firstIPsegment, out firstsegmentIntVal))
                 {
-                    firstIPsegement = firstsegmentIntVal.ToString();
+                    firstIPsegment = firstsegmentIntVal.ToString();
                 }
 
                 // An octet over 255 makes the whole address empty rather than clamped. For
@@ -193,67 +193,67 @@ namespace DalneTec.DALTATO.PresentationLayer.UIControlPlugins
                     return string.Empty;
                 }
 
-                firstIPsegement = firstIPsegement + ".";
+                firstIPsegment = firstIPsegment + ".";
 
-                string secondIPsegement = string.Empty;
+                string secondIPsegment = string.Empty;
                 if (arr[3] != '0')
                 {
-                    secondIPsegement = secondIPsegement + arr[3].ToString();
+                    secondIPsegment = secondIPsegment + arr[3].ToString();
                 }
-                secondIPsegement = secondIPsegement + arr[4];
-                secondIPsegement = secondIPsegement + arr[5];
+                secondIPsegment = secondIPsegment + arr[4];
+                secondIPsegment = secondIPsegment + arr[5];
 
                 int secondsegmentIntVal = 0;
-                if (int.TryParse(secondIPsegement, out secondsegmentIntVal))
+                if (int.TryParse(secondIPsegment, out secondsegmentIntVal))
                 {
-                    secondIPsegement = secondsegmentIntVal.ToString();
+                    secondIPsegment = secondsegmentIntVal.ToString();
                 }
                 if (secondsegmentIntVal > 255)
                 {
                     return string.Empty;
                 }
 
-                secondIPsegement = secondIPsegement + ".";
+                secondIPsegment = secondIPsegment + ".";
 
-                string thirdIPsegement = string.Empty;
+                string thirdIPsegment = string.Empty;
                 if (arr[6] != '0')
                 {
-                    thirdIPsegement = thirdIPsegement + arr[6].ToString();
+                    thirdIPsegment = thirdIPsegment + arr[6].ToString();
                 }
-                thirdIPsegement = thirdIPsegement + arr[7];
-                thirdIPsegement = thirdIPsegement + arr[8];
+                thirdIPsegment = thirdIPsegment + arr[7];
+                thirdIPsegment = thirdIPsegment + arr[8];
 
                 int thirdsegmentIntVal = 0;
-                if (int.TryParse(thirdIPsegement, out thirdsegmentIntVal))
+                if (int.TryParse(thirdIPsegment, out thirdsegmentIntVal))
                 {
-                    thirdIPsegement = thirdsegmentIntVal.ToString();
+                    thirdIPsegment = thirdsegmentIntVal.ToString();
                 }
                 if (thirdsegmentIntVal > 255)
                 {
                     return string.Empty;
                 }
 
-                thirdIPsegement = thirdIPsegement + ".";
+                thirdIPsegment = thirdIPsegment + ".";
 
-                string fourthIPsegement = string.Empty;
+                string fourthIPsegment = string.Empty;
                 if (arr[9] != '0')
                 {
-                    fourthIPsegement = fourthIPsegement + arr[9].ToString();
+                    fourthIPsegment = fourthIPsegment + arr[9].ToString();
                 }
-                fourthIPsegement = fourthIPsegement + arr[10];
-                fourthIPsegement = fourthIPsegement + arr[11];
+                fourthIPsegment = fourthIPsegment + arr[10];
+                fourthIPsegment = fourthIPsegment + arr[11];
 
                 int fourthsegmentIntVal = 0;
-                if (int.TryParse(fourthIPsegement, out fourthsegmentIntVal))
+                if (int.TryParse(fourthIPsegment, out fourthsegmentIntVal))
                 {
-                    fourthIPsegement = fourthsegmentIntVal.ToString();
+                    fourthIPsegment = fourthsegmentIntVal.ToString();
                 }
                 if (fourthsegmentIntVal > 255)
                 {
                     return string.Empty;
                 }
 
-                IPAddress.TryParse(firstIPsegement + secondIPsegement + thirdIPsegement + fourthIPsegement, out ipAddress);
+                IPAddress.TryParse(firstIPsegment + secondIPsegment + thirdIPsegment + fourthIPsegment, out ipAddress);
             }
             return ipAddress == null ? string.Empty : ipAddress.ToString();
         }
