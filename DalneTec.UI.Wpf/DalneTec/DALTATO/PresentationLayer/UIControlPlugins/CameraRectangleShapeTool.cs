@@ -159,8 +159,7 @@ namespace DalneTec.DALTATO.PresentationLayer.UIControlPlugins
                         Position = new Point(InitialPoint.Value.X - 0.5, InitialPoint.Value.Y - 0.5)
                     };
                     // The result decides whether MouseDown keeps drawing or resets.
-                    var result = rs.AddRoi(_currentShape);
-                    return result;
+                    return rs.AddRoi(_currentShape);
                 }
             }
 
