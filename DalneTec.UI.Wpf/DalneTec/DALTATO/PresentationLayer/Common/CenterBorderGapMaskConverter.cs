@@ -106,9 +106,7 @@ namespace DalneTec.DALTATO.PresentationLayer.Common
             mask.Children.Add(rectangle3);
             
             // The brush paints black where the rectangles are and nothing elsewhere.
-            VisualBrush maskBrush = new VisualBrush(mask);
-
-            return maskBrush;
+            return new VisualBrush(mask);
         }
 
         public object[] ConvertBack(object value, Type[] targetTypes, object parameter, CultureInfo culture)
