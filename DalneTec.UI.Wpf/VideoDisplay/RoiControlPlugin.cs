@@ -428,7 +428,7 @@ internal sealed class RoiControlPlugin : VideoDisplayPluginWithContent
                         string.Format(
                             StringResources.RoiGraphSource_RoiLimit,
                                 // Max allowed roi for graph feature
-                                100)
+                                InterfaceConstants.MaxRoiPerDevice)
                         )
             )
         );
