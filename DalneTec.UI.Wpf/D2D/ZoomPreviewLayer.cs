@@ -22,7 +22,7 @@ internal sealed class ZoomPreviewLayer : D2DLayer
     private Brush _blackBrush;
     private Brush _opaqueOverlayBrush;
     private Brush _zoomedRegionBorderBrush;
-    private Brush _clearBush;
+    private Brush _clearBrush;
 
     private ThermalImageLayer _imageLayer;
    
@@ -80,7 +80,7 @@ internal sealed class ZoomPreviewLayer : D2DLayer
         _zoomedRegionBorderBrush?.Dispose();
         _whiteBrush?.Dispose();
         _zoomPreviewLayer?.Dispose();
-        _clearBush?.Dispose();
+        _clearBrush?.Dispose();
     }
 
     /// <summary>
@@ -197,7 +197,7 @@ internal sealed class ZoomPreviewLayer : D2DLayer
         {
             var clearRect = new RectangleF(0, 0, layerParam.ContentBounds.Right, _imageLayer.DrawingLocation.Y - 1);
             renderTarget.PrimitiveBlend = PrimitiveBlend.Copy;
-            renderTarget.FillRectangle(clearRect, _clearBush);
+            renderTarget.FillRectangle(clearRect, _clearBrush);
             renderTarget.PrimitiveBlend = PrimitiveBlend.SourceOver;
         }
 
@@ -260,7 +260,7 @@ internal sealed class ZoomPreviewLayer : D2DLayer
 
         _whiteBrush = new SolidColorBrush(deviceContext, new RawColor4(0.9f, 0.9f, 0.9f, 0.95f));
         _blackBrush = new SolidColorBrush(deviceContext, new RawColor4(0.2f, 0.2f, 0.2f, 0.95f));
-        _clearBush = new SolidColorBrush(deviceContext, new RawColor4(0, 0, 0, 0));
+        _clearBrush = new SolidColorBrush(deviceContext, new RawColor4(0, 0, 0, 0));
         _zoomedRegionBorderBrush = new SolidColorBrush(deviceContext, new RawColor4(0.7f, 0.2f, 0.2f, 0.95f));
         _opaqueOverlayBrush = new SolidColorBrush(deviceContext, new RawColor4(1f, 1f, 1f, 0.4f));
         _zoomPreviewLayer = new Layer(deviceContext);
