@@ -262,8 +262,8 @@ public sealed class ThermalImageLayer : D2DLayer
         get => _thermalImageRotated;
     }
 
-    public float ScaleImageToDraw => (float)_imageToZoomedLayoutScale;
-    public float ScaleDrawToImage => (float)_zoomedLayoutToImageScale;
+    public float ScaleImageToDraw => _imageToZoomedLayoutScale;
+    public float ScaleDrawToImage => _zoomedLayoutToImageScale;
     public RectangleF DrawingLocation => _drawLocation;
 
     public Size2F RenderTargetSize => _renderTargetSize;
