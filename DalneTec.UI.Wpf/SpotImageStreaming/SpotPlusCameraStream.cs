@@ -101,7 +101,7 @@ namespace DalneTec.UI.Wpf.SpotImageStreaming
                 StreamImage.Lock();
                 // Stride is four bytes per pixel because frames are decoded as BGRX into a Bgr32
                 // bitmap, for example 640 pixels wide gives 2560 bytes per row.
-                StreamImage.WritePixels(new Int32Rect(0, 0, id.Width, id.Height), id.Buffer, 4 * (int)id.Width, 0);
+                StreamImage.WritePixels(new Int32Rect(0, 0, id.Width, id.Height), id.Buffer, 4 * id.Width, 0);
                 StreamImage.Unlock();
             }
 
