@@ -31,7 +31,7 @@ internal sealed class RoiViewEditLayer : D2DLayer
     public delegate void NewRegionCreatedDelegate(RenderableRoi roi);
     public delegate void RegionChangedDelegate(RenderableRoi roi);
 
-    private readonly Vector3 BackgroundFadeColorVector = ((Color)Color.Black).ToVector3();
+    private readonly Vector3 BackgroundFadeColorVector = Color.Black.ToVector3();
 
     private readonly Dictionary<RoiEditModes, IRoiBehaviour> _behavioursMap = new()
         {
