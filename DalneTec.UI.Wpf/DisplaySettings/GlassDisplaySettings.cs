@@ -168,7 +168,7 @@ public class GlassDisplaySettings
 
     internal XElement AsXml()
     {
-        var xmlOut = new XElement("GlassBatchDisplay",
+        return new XElement("GlassBatchDisplay",
             new XElement("ShowBatchOverlay", ShowBatchOverlay),
             new XElement("OverlayColor", OverlayColor.ToString()),
             new XElement("ShowMarkerline", ShowMarkerline),
@@ -185,7 +185,6 @@ public class GlassDisplaySettings
             new XElement("ShowTableTotals", ShowTableTotals),
             new XElement("MatrixTextFont", MatixTextFont)
             );
-        return xmlOut;
     }
 
     #endregion

@@ -106,7 +106,7 @@ public class PlaybackSettings
     /// </summary>
     internal XElement AsXml()
     {
-        var xml = new XElement("PlaybackSettings",
+        return new XElement("PlaybackSettings",
             new XElement("IsImageIntegrated", IsImageIntegrated),
             new XElement("IntegrationFrames", IntegrationFrames),
 
@@ -128,7 +128,5 @@ public class PlaybackSettings
             new XElement("DisplayTime", DisplayTime),
             new XElement("LoadSteelSlagResults", LoadSteelSlagResults)
         );
-
-        return xml;
     }
 }

@@ -209,7 +209,7 @@ public class ProfileLineControlSettings
 
     internal XElement AsXml()
     {
-        var xml = new XElement("ProfileLineDisplay",
+        return new XElement("ProfileLineDisplay",
             new XElement("AutoScaleY", AutoScaleY),
             new XElement("MinY", MinY),
             new XElement("MaxY", MaxY),
@@ -227,6 +227,5 @@ public class ProfileLineControlSettings
                                                )
                                            )
             );
-        return xml;
     }
 }

@@ -47,11 +47,10 @@ public class RoiSettings
 
     internal XElement AsXml()
     {
-        var xml = new XElement("RoiSettings",
+        return new XElement("RoiSettings",
             new XElement("ShowRois", ShowRois),
             new XElement("DisplayColor", DisplayColor.ToString()),
             new XElement("ShowRoiGroup", ShowRoiGroup),
             new XElement("ShowRoiEditor", ShowRoiEditor));
-        return xml;
     }
 }

@@ -44,7 +44,7 @@ public class SimpleValueControlSettings
     internal XElement AsXml()
     {
         var brushConverter = new BrushConverter();
-        var xml = new XElement("SimpleValueControl",
+        return new XElement("SimpleValueControl",
             new XElement("SelectedTagId", SelectedTagId.ToString()),
             new XElement("DisplayTitle", DisplayTitle),
             new XElement("ShowDisplayTitle", ShowDisplayTitle),
@@ -52,7 +52,6 @@ public class SimpleValueControlSettings
             new XElement("TextBackgroundColor", brushConverter.ConvertToString(TextBackgroundColor)),
             new XElement("TextColor", brushConverter.ConvertToString(TextColor))
             );
-        return xml;
     }
 
     public static SimpleValueControlSettings FromString(string settings)

@@ -35,12 +35,11 @@ public class SimpleValueInputControlSettings : SimpleValueControlSettings
     /// </summary>
     internal new XElement AsXml()
     {
-        var xml = new XElement("SimpleValueInputControl",
+        return new XElement("SimpleValueInputControl",
             new XElement("SelectedTagId", SelectedTagId.ToString()),
             new XElement("DisplayTitle", DisplayTitle),
             new XElement("ShowDisplayTitle", ShowDisplayTitle)
             );
-        return xml;
     }
 
     public new static SimpleValueInputControlSettings FromString(string settings)

@@ -104,13 +104,11 @@ namespace DalneTec.UI.Wpf.DisplaySettings
         {
             // A null label writes an empty element, which reads back as an empty string. Element
             // names must match those read in FromXml.
-            var settingsRoot = new XElement("System5Display",
+            return new XElement("System5Display",
                 new XElement("TopLabel", TopLabel),
                 new XElement("BottomLabel", BottomLabel),
                 new XElement("ShowInstrumentPane", ShowInstrumentPane),
                 new XElement("ShowAdvancedPane", ShowAdvancedPane));
-
-            return settingsRoot;
         }
     }
 }

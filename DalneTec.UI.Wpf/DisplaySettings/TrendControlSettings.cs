@@ -289,7 +289,7 @@ namespace DalneTec.UI.Wpf.DisplaySettings
         {
             // DisplayPeriod is written in the XML duration form that the TimeSpan cast reads back.
             // SelectedTagIds must not be null here, or the query throws.
-            var settingsRoot = new XElement("TrendDisplay",
+            return new XElement("TrendDisplay",
                 new XElement("DisplayPeriod", DisplayPeriod),
                 new XElement("AutoScaleY", AutoScaleY),
                 new XElement("MinY", MinY),
@@ -309,8 +309,6 @@ namespace DalneTec.UI.Wpf.DisplaySettings
                         )
                     )
             );
-
-            return settingsRoot;
         }
     }
 
