@@ -395,11 +395,11 @@ namespace DalneTec.Devices.Camera.UI.ViewModels
             // Each config is rebuilt from its string form so the device gets a new object rather
             // than the one the setters keep changing.
             var alarmConfig = AlarmConfiguration.GetAlarmConfigurationFromString(_frameAlarmConfig.ToString());
-            var rocAlarmConfig = AlarmConfiguration.GetAlarmConfigurationFromString(_ambientAlarmConfig.ToString());
-            var rocconfig = RocAlarmConfiguration.GetAlarmConfigurationFromString(_rocAlarmConfig.ToString());
+            var ambientAlarmConfig = AlarmConfiguration.GetAlarmConfigurationFromString(_ambientAlarmConfig.ToString());
+            var rocAlarmConfig = RocAlarmConfiguration.GetAlarmConfigurationFromString(_rocAlarmConfig.ToString());
             _device.SetFrameAlarmConfiguration(alarmConfig);
-            _device.SetAmbientAlarmConfiguration(rocAlarmConfig);
-            _device.SetFrameRocAlarmConfiguration(rocconfig);
+            _device.SetAmbientAlarmConfiguration(ambientAlarmConfig);
+            _device.SetFrameRocAlarmConfiguration(rocAlarmConfig);
             _device.SetFrameRocTimePeriod(RocTimePeriod);
             _device.SetFrameRocParameter(RocAlarmParameter);
             // The ROC time period and parameter are set before the save, so they are written along
@@ -410,7 +410,7 @@ namespace DalneTec.Devices.Camera.UI.ViewModels
             _device.CameraSettings.FrameAlarmConfiguration = alarmConfig;
             // Only the frame and ambient configs are copied into the camera settings; the ROC
             // settings are not.
-            _device.CameraSettings.AmbientAlarmConfiguration = rocAlarmConfig;
+            _device.CameraSettings.AmbientAlarmConfiguration = ambientAlarmConfig;
 
             //Updating the camera's configuration in the settings file upon writing to device with device's configuration new values
             var settings = CommonServiceLocator.ServiceLocator.Current.GetInstance<SettingsBase>();
