@@ -4,7 +4,6 @@ using System.Globalization;
 using System.Windows.Controls;
 using System.Windows.Markup;
 using DalneTec.Devices.Api.Level1;
-using DalneTec.Devices.Api.Level2;
 using DalneTec.Devices.Eber.UI.ViewModels;
 using DalneTec.UI.Wpf.Resources;
 
@@ -38,7 +37,7 @@ public partial class Settings : UserControl, IDeviceSettingsUI, IDisposable
     /// <summary>
     /// Valid only after Device has been set to an EberCamera.
     /// </summary>
-    public string DeviceType => ((Device)ViewModel.Device).GetDeviceType();
+    public string DeviceType => ViewModel.Device.GetDeviceType();
 
     public string WindowTitle => $"{ViewModel.DeviceName} {StringResources.Settings}";
 
@@ -58,7 +57,7 @@ public partial class Settings : UserControl, IDeviceSettingsUI, IDisposable
     {
         if (InfoTab.IsVisible)
         {
-            InfoTab.ViewModel.Device = (CameraBase)ViewModel.Device;
+            InfoTab.ViewModel.Device = ViewModel.Device;
         }
         else if (SettingsTab.IsVisible)
         {
@@ -66,17 +65,17 @@ public partial class Settings : UserControl, IDeviceSettingsUI, IDisposable
         }
         else if (NetworkTab.IsVisible)
         {
-            NetworkTab.ViewModel.Device = (CameraBase)ViewModel.Device;
+            NetworkTab.ViewModel.Device = ViewModel.Device;
         }
         else if (AlarmsTab.IsVisible)
         {
-            AlarmsTab.ViewModel.Device = (CameraBase)ViewModel.Device;
+            AlarmsTab.ViewModel.Device = ViewModel.Device;
         }
         else
         {
             // This branch also runs when no tab is visible, so the Advanced tab then receives the
             // device.
-            AdvanceTab.ViewModel.Device = (CameraBase)ViewModel.Device;
+            AdvanceTab.ViewModel.Device = ViewModel.Device;
         }
     }
 

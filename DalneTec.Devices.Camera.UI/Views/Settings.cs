@@ -35,7 +35,7 @@ namespace DalneTec.Devices.Camera.UI.Views
         }
         public string DeviceType
         {
-            get { return ((Device)ViewModel.Device).GetDeviceType();}
+            get { return ViewModel.Device.GetDeviceType();}
         }
         public string WindowTitle
         {
