@@ -75,7 +75,7 @@ public partial class Settings : UserControl, IDeviceSettingsUI, IDisposable
         {
             // This branch also runs when no tab is visible, so the Advanced tab then receives the
             // device.
-            AdvanceTab.ViewModel.Device = ViewModel.Device;
+            AdvancedTab.ViewModel.Device = ViewModel.Device;
         }
     }
 

@@ -77,7 +77,7 @@ namespace DalneTec.Devices.Camera.UI.Views
                 NetworkTab.ViewModel.Device = ViewModel.Device;
             else if(AlarmsTab.IsVisible)
                 AlarmsTab.ViewModel.Device = ViewModel.Device;
-            else AdvanceTab.ViewModel.Device = ViewModel.Device;
+            else AdvancedTab.ViewModel.Device = ViewModel.Device;
         }
 
         private void btnClose_Click(object sender, RoutedEventArgs e)
