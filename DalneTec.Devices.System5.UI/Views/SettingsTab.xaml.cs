@@ -50,7 +50,7 @@ namespace DalneTec.Devices.System5.UI.Views
       if (this.radLbxFilteredEmissivityEntries.SelectedValue != null)
       {
         this.deleteEmissivityButton.IsEnabled = true;
-        Emissivity selectedEmissivty = this.radLbxFilteredEmissivityEntries.SelectedValue as Emissivity;
+        Emissivity selectedEmissivity = this.radLbxFilteredEmissivityEntries.SelectedValue as Emissivity;
 
         // InstrumentType must hold the exact name of a SpotInstruments member, or Enum.Parse
         // throws here.
@@ -63,30 +63,30 @@ namespace DalneTec.Devices.System5.UI.Views
           switch (selectedInstrument)
           {
             case SpotInstruments.ThermaSpot:
-              ViewModel.Emissivity1 = selectedEmissivty.Emissivity1;
-              ViewModel.Emissivity2 = selectedEmissivty.Emissivity2;
+              ViewModel.Emissivity1 = selectedEmissivity.Emissivity1;
+              ViewModel.Emissivity2 = selectedEmissivity.Emissivity2;
               break;
             case SpotInstruments.ThermaSpotTwinFMHT:
-              ViewModel.Emissivity1 = selectedEmissivty.Emissivity1;
-              ViewModel.Emissivity2 = selectedEmissivty.Emissivity2;
+              ViewModel.Emissivity1 = selectedEmissivity.Emissivity1;
+              ViewModel.Emissivity2 = selectedEmissivity.Emissivity2;
               break;
             // These two-detector models read their second value from the entry's Emissivity3
             // column, not Emissivity2.
             case SpotInstruments.ThermaSpotTwinFMLT:
-              ViewModel.Emissivity1 = selectedEmissivty.Emissivity1;
-              ViewModel.Emissivity2 = selectedEmissivty.Emissivity3;
+              ViewModel.Emissivity1 = selectedEmissivity.Emissivity1;
+              ViewModel.Emissivity2 = selectedEmissivity.Emissivity3;
               break;
             case SpotInstruments.ThermaSpotTwinFMS:
-              ViewModel.Emissivity1 = selectedEmissivty.Emissivity1;
-              ViewModel.Emissivity2 = selectedEmissivty.Emissivity3;
+              ViewModel.Emissivity1 = selectedEmissivity.Emissivity1;
+              ViewModel.Emissivity2 = selectedEmissivity.Emissivity3;
               break;
             case SpotInstruments.ThermaSpotMHTLT:
-              ViewModel.Emissivity1 = selectedEmissivty.Emissivity1;
-              ViewModel.Emissivity2 = selectedEmissivty.Emissivity2;
+              ViewModel.Emissivity1 = selectedEmissivity.Emissivity1;
+              ViewModel.Emissivity2 = selectedEmissivity.Emissivity2;
               break;
             case SpotInstruments.ThermaSpotMHTS:
-              ViewModel.Emissivity1 = selectedEmissivty.Emissivity1;
-              ViewModel.Emissivity2 = selectedEmissivty.Emissivity2;
+              ViewModel.Emissivity1 = selectedEmissivity.Emissivity1;
+              ViewModel.Emissivity2 = selectedEmissivity.Emissivity2;
               break;
           }
         }
@@ -95,26 +95,26 @@ namespace DalneTec.Devices.System5.UI.Views
           switch (selectedInstrument)
           {
             case SpotInstruments.ThermaSpotS100:
-              ViewModel.Emissivity1 = selectedEmissivty.Emissivity1;
+              ViewModel.Emissivity1 = selectedEmissivity.Emissivity1;
               break;
             case SpotInstruments.ThermaSpotL100:
-              ViewModel.Emissivity1 = selectedEmissivty.Emissivity1;
+              ViewModel.Emissivity1 = selectedEmissivity.Emissivity1;
               break;
             case SpotInstruments.ThermaSpotM100:
-              ViewModel.Emissivity1 = selectedEmissivty.Emissivity1;
+              ViewModel.Emissivity1 = selectedEmissivity.Emissivity1;
               break;
             // The 1000 models use the Emissivity3 column, the 100 models and FMT use Emissivity1.
             case SpotInstruments.ThermaSpotS1000:
-              ViewModel.Emissivity1 = selectedEmissivty.Emissivity3;
+              ViewModel.Emissivity1 = selectedEmissivity.Emissivity3;
               break;
             case SpotInstruments.ThermaSpotL1000:
-              ViewModel.Emissivity1 = selectedEmissivty.Emissivity3;
+              ViewModel.Emissivity1 = selectedEmissivity.Emissivity3;
               break;
             case SpotInstruments.ThermaSpotM1000:
-              ViewModel.Emissivity1 = selectedEmissivty.Emissivity3;
+              ViewModel.Emissivity1 = selectedEmissivity.Emissivity3;
               break;
             case SpotInstruments.ThermaSpotFMT:
-              ViewModel.Emissivity1 = selectedEmissivty.Emissivity1;
+              ViewModel.Emissivity1 = selectedEmissivity.Emissivity1;
               break;
           }
         }
@@ -202,8 +202,8 @@ namespace DalneTec.Devices.System5.UI.Views
       // The button may still be clicked with no selection, so a null selection is ignored here.
       if (this.radLbxFilteredEmissivityEntries.SelectedValue != null)
       {
-        Emissivity selectedEmissivty = this.radLbxFilteredEmissivityEntries.SelectedValue as Emissivity;
-        ViewModel.DeleteEmissivity(selectedEmissivty);
+        Emissivity selectedEmissivity = this.radLbxFilteredEmissivityEntries.SelectedValue as Emissivity;
+        ViewModel.DeleteEmissivity(selectedEmissivity);
       }
     }
   }
