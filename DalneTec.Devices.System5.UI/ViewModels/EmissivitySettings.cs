@@ -60,8 +60,7 @@ namespace DalneTec.Devices.System5.UI.ViewModels
                 return new EmissivitySettings();
 
             var xDoc = XElement.Parse(settings);
-            EmissivitySettings v = FromXml(xDoc);
-            return v;
+            return FromXml(xDoc);
         }
 
         /// <summary>
@@ -83,10 +82,8 @@ namespace DalneTec.Devices.System5.UI.ViewModels
             var categories = xEmissivitySettings.Element("Categories").Elements().Select(x => Category.FromXml(x)).ToList();
             var materials = xEmissivitySettings.Element("Materials").Elements().Select(x => Material.FromXml(x)).ToList();
 
-            var allCategories = categories;
-            var allMaterials = materials;
             var emissivities = xEmissivitySettings.Element("Emissivities").Elements()
-                .Select(x => Emissivity.FromXml(x, allMaterials, allCategories)).ToList();
+                .Select(x => Emissivity.FromXml(x, materials, categories)).ToList();
 
             return new EmissivitySettings(emissivities, categories, materials);
         }
