@@ -81,20 +81,20 @@ namespace DalneTec.Devices.System5.UI.ViewModels
         public Material Material { get; set; }
         public Category Category { get; set; }
 
-        internal static Emissivity FromXml(XElement deviceRoot, List<Material> materials, List<Category> categories)
+        internal static Emissivity FromXml(XElement xEmissivity, List<Material> materials, List<Category> categories)
         {
             var em = new Emissivity()
             {
-                DisplayName = (string)deviceRoot.Element("Name"),
-                Emissivity1 = (double?)deviceRoot.Element("E1") ?? 0,
-                Emissivity2 = (double?)deviceRoot.Element("E2") ?? 0,
-                Emissivity3 = (double?)deviceRoot.Element("E3") ?? 0,
+                DisplayName = (string)xEmissivity.Element("Name"),
+                Emissivity1 = (double?)xEmissivity.Element("E1") ?? 0,
+                Emissivity2 = (double?)xEmissivity.Element("E2") ?? 0,
+                Emissivity3 = (double?)xEmissivity.Element("E3") ?? 0,
             };
 
-            var materialId = (string)deviceRoot.Element("Material").Attribute("Id");
+            var materialId = (string)xEmissivity.Element("Material").Attribute("Id");
             // Entries without a Category attribute fall into category 4, the same id
             // AddNewEmissivity uses for user-added entries.
-            var categoryId = (int?)deviceRoot.Element("Material").Attribute("Category") ?? 4;
+            var categoryId = (int?)xEmissivity.Element("Material").Attribute("Category") ?? 4;
 
             // Unknown ids leave Material or Category null. AsXml, the filters and the import
             // matching all dereference these, so such an entry fails later, not here.
