@@ -21,7 +21,7 @@ namespace DalneTec.Devices.Bel.Api
         private bool _hasLoggedError;
         #endregion
 
-        #region Contructor
+        #region Constructor
         /// <summary>
         /// A static instance of the singleton class.
         /// </summary>
