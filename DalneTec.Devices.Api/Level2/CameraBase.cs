@@ -903,7 +903,7 @@ namespace DalneTec.Devices.Api.Level2
         }
         #endregion
 
-        #region Sub State Mahcine Calls
+        #region Sub State Machine Calls
 
         /// <summary>
         /// The background temperature read from the camera is cached here. The live loop uses the
