@@ -933,7 +933,7 @@ namespace DalneTec.Devices.System5.Api
         /// <summary>
         /// The step of the instrument's calibration is written to register 150.
         /// </summary>
-        public void CalbrationAction(short action) => WriteRegister(150, action);
+        public void CalibrationAction(short action) => WriteRegister(150, action);
 
         public string GetCalibrationStatus() => ReadText(151, 16);
 

@@ -482,7 +482,7 @@ namespace DalneTec.Devices.System5.UI.ViewModels
             else if (calibrationAction == System5CalibrationActions.FieldCalibration)
                 ThreadPool.QueueUserWorkItem(DoFieldCalibration);
             else
-                Device.CalbrationAction((short)calibrationAction);
+                Device.CalibrationAction((short)calibrationAction);
 
             // Only a cancel stops polling. Clearing the reference does not join the thread; it
             // exits after finishing its current pass and sleep.
@@ -504,7 +504,7 @@ namespace DalneTec.Devices.System5.UI.ViewModels
             IsFieldCalibrationRunning = true;
             try
             {
-                Device.CalbrationAction((short)System5CalibrationActions.FieldCalibration);
+                Device.CalibrationAction((short)System5CalibrationActions.FieldCalibration);
             }
             catch (Exception ex)
             {
@@ -525,7 +525,7 @@ namespace DalneTec.Devices.System5.UI.ViewModels
             IsLabCalibrationRunning = true;
             try
             {
-                Device.CalbrationAction((short)System5CalibrationActions.LabCalibration);
+                Device.CalibrationAction((short)System5CalibrationActions.LabCalibration);
                 String str = Device.GetLabCalibrationTemperatures();
                 // On an empty or whitespace result, the previous list and the unavailable flag are
                 // left unchanged.

@@ -80,7 +80,7 @@ namespace DalneTec.Devices.System5.UI.Views
             var device5 = ViewModel.Device;
             // Runs on a worker thread so the dialog below opens without waiting for the device
             // action; the two are not ordered against each other.
-            Task.Run(() => device5.CalbrationAction((short)System5CalibrationActions.MaterialCalibrationStarted));
+            Task.Run(() => device5.CalibrationAction((short)System5CalibrationActions.MaterialCalibrationStarted));
             // The control is disposed only after ShowDialog returns, that is, once the dialog has
             // closed.
             using (var uc = new MaterialCalibrationControl(ViewModel.Device))
