@@ -974,7 +974,7 @@ namespace DalneTec.Devices.System5.Api
         /// </summary>
         public void ApplyMaterialCalibration(double calibration) => SetMaterialOffset((short)Math.Round(calibration));
 
-        public short CurrrentMaterialOffset() => ReadRegister(180);
+        public short CurrentMaterialOffset() => ReadRegister(180);
 
         public void SetMaterialOffset(short offset) => WriteRegister(180, offset);
 

@@ -50,7 +50,7 @@ namespace DalneTec.Devices.System5.UI.ViewModels
             Units = _device.GetTemperatureUnits();
             // Captured before any selection, because selecting a material changes the device
             // offset straight away.
-            _lastOffset = _device.CurrrentMaterialOffset();
+            _lastOffset = _device.CurrentMaterialOffset();
             var settings = CommonServiceLocator.ServiceLocator.Current.GetInstance<SettingsBase>();
             _deviceConfiguration = settings.DeviceSettings.GetDeviceConfiguration(device.DeviceConfiguration.DeviceName);
             // With no stored element, editing starts from an empty settings object; nothing is
@@ -278,7 +278,7 @@ namespace DalneTec.Devices.System5.UI.ViewModels
                 {
                     double val = _selectedMaterial.Readings.Average(x => x.Calibration);
                     _device.ApplyMaterialCalibration(val);
-                    CurrentOffset = _device.CurrrentMaterialOffset();
+                    CurrentOffset = _device.CurrentMaterialOffset();
                 }
                 else
                 {
