@@ -618,11 +618,11 @@ namespace DalneTec.Devices.System5.Api
 
         public override double GetEmissivity1() => ReadScaled(60, 1000);
 
-        public override void SetEmissivity1(double emmisivity) => WriteScaled(60, emmisivity, 1000);
+        public override void SetEmissivity1(double emissivity) => WriteScaled(60, emissivity, 1000);
 
         public override double GetEmissivity2() => ReadScaled(61, 1000);
 
-        public override void SetEmissivity2(double emmisivity) => WriteScaled(61, emmisivity, 1000);
+        public override void SetEmissivity2(double emissivity) => WriteScaled(61, emissivity, 1000);
 
         public override double GetNonGreyness() => ReadScaled(62, 10000);
 

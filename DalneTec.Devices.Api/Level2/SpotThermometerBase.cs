@@ -53,11 +53,11 @@ public abstract class SpotThermometerBase : Device
 
     public abstract double GetEmissivity1();
 
-    public abstract void SetEmissivity1(double emmisivity);
+    public abstract void SetEmissivity1(double emissivity);
 
     public abstract double GetEmissivity2();
 
-    public abstract void SetEmissivity2(double emmisivity);
+    public abstract void SetEmissivity2(double emissivity);
 
     public abstract double GetNonGreyness();
 
