@@ -1178,9 +1178,9 @@ namespace DalneTec.Devices.Api.Level2
             return GetWindowTransmissionFactor();
         }
 
-        internal void SetWindowTransmissionDALTATO(double tranmissionFactor)
+        internal void SetWindowTransmissionDALTATO(double transmissionFactor)
         {
-            SetWindowTransmissionFactor(tranmissionFactor);
+            SetWindowTransmissionFactor(transmissionFactor);
         }
 
         #endregion
