@@ -37,7 +37,7 @@ namespace DalneTec.Devices.Api.Level2
         private readonly object _streamLock = new object();
         private readonly BindingFlags _flag = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
 
-        private Thread _liveStreamigThread;
+        private Thread _liveStreamingThread;
         private Thread _backgroundUpdateThread;
         private bool _runStreamThreads;
         private VideoServer _videoServer;
@@ -1216,16 +1216,16 @@ namespace DalneTec.Devices.Api.Level2
 
                 // A thread is only created when the previous one has cleared its field. A restart
                 // that follows a completed stop gets fresh threads.
-                if (_liveStreamigThread == null)
+                if (_liveStreamingThread == null)
                 {
                     // The thread names include the camera type so the threads can be told apart in
                     // diagnostics.
-                    _liveStreamigThread = new Thread(RunLiveStream)
+                    _liveStreamingThread = new Thread(RunLiveStream)
                     {
                         IsBackground = true,
                         Name = $"CameraLiveStream ({GetCameraType()})"
                     };
-                    _liveStreamigThread.Start();
+                    _liveStreamingThread.Start();
                 }
 
                 if (_backgroundUpdateThread == null)
@@ -1257,7 +1257,7 @@ namespace DalneTec.Devices.Api.Level2
 
                     // StopStreaming blocks until both stream threads clear their fields. It must
                     // not be called from either of those threads, or it would wait on itself.
-                    while ((_liveStreamigThread != null) || (_backgroundUpdateThread != null))
+                    while ((_liveStreamingThread != null) || (_backgroundUpdateThread != null))
                     {
                         Thread.Sleep(50);
                     }
@@ -1680,7 +1680,7 @@ namespace DalneTec.Devices.Api.Level2
 
             // Clearing this field is what StopStreaming waits for. It must stay the last step,
             // after the final tag update.
-            _liveStreamigThread = null;
+            _liveStreamingThread = null;
         }
 
         /// <summary>
