@@ -888,7 +888,7 @@ namespace DalneTec.Devices.Lmg.Api
                 while (_runBgThread && _pollingUpdateThread == Thread.CurrentThread)
                 {
                     UpdateConfigurationTags();
-                    int retuningIn = 1000;
+                    int returningIn = 1000;
                     // The elapsed time since the last pass is applied to every command. This
                     // includes time spent waiting for replies as well as the sleep.
                     int msIncrement = (int)intervalTimer.ElapsedMilliseconds;
@@ -914,15 +914,15 @@ namespace DalneTec.Devices.Lmg.Api
                                     break; // stop polling
                                 }
                             }
-                            int currRetun = _polledCommands[i].PollReadyIn;
-                            if (_polledCommands[i].PollReadyIn < retuningIn)
+                            int currReturn = _polledCommands[i].PollReadyIn;
+                            if (_polledCommands[i].PollReadyIn < returningIn)
                             {
-                                retuningIn = _polledCommands[i].PollReadyIn;
+                                returningIn = _polledCommands[i].PollReadyIn;
                             }
                             // A counter still negative after its period was added (a long stall)
                             // is reset to a full period, so the command does not fire back to
                             // back.
-                            if (currRetun < 0)
+                            if (currReturn < 0)
                             {
                                 _polledCommands[i].Reset();
                             }
@@ -931,11 +931,11 @@ namespace DalneTec.Devices.Lmg.Api
                         intervalTimer.Restart();
                         // The loop sleeps until the soonest command is due, capped at 1000 ms and
                         // at least 1 ms.
-                        if (retuningIn < 1)
+                        if (returningIn < 1)
                         {
-                            retuningIn = 1; // set a min of 1ms
+                            returningIn = 1; // set a min of 1ms
                         }
-                        Thread.Sleep(retuningIn);
+                        Thread.Sleep(returningIn);
                         // The 4000 ms window starts at the first new error and is not restarted by
                         // later ones. When it expires, the count is cleared, so errors only trip a
                         // disconnect if they cluster inside the window.
@@ -956,7 +956,7 @@ namespace DalneTec.Devices.Lmg.Api
                     {
                         // Called on every pass while not connected, once per second.
                         base.StartConnectionPolling();
-                        Thread.Sleep(retuningIn);
+                        Thread.Sleep(returningIn);
                     }
                 }
             }
