@@ -779,7 +779,7 @@ namespace DalneTec.Devices.Lmg.Api
                 // Reassembles three 8-bit bytes from the four 6-bit digits in rx[2]..rx[5]; each
                 // digit has already had '0' subtracted, so it is a raw 6-bit value.
                 outBytes[2] = (byte)((rx[4] << 6) + ((rx[5] &0x3F) >> 0));
-                bool isCelcius = (outBytes[0] & 0x80) != 0;
+                bool isCelsius = (outBytes[0] & 0x80) != 0;
                 // The temperature is a 12-bit magnitude: the low nibble of byte 0 is the high part
                 // and byte 1 is the low 8 bits. Bit 0x40 of byte 0 is a sign flag, not two's
                 // complement, so 0x41 0x2C gives -300.
@@ -806,7 +806,7 @@ namespace DalneTec.Devices.Lmg.Api
                     TagCreator.UpdateTag(new TagId(this.TagIdPrefix, RegisterParam.Alarm2.ToString()), axM2);
                     TagCreator.UpdateTag(new TagId(this.TagIdPrefix, RegisterParam.IsAlarm1High.ToString()), critSetHigh);
                     TagCreator.UpdateTag(new TagId(this.TagIdPrefix, RegisterParam.IsAlarm2High.ToString()), primSetHigh);
-                    TagCreator.UpdateTag(new TagId(this.TagIdPrefix, RegisterParam.CorF.ToString()), isCelcius ? "C" : "F");
+                    TagCreator.UpdateTag(new TagId(this.TagIdPrefix, RegisterParam.CorF.ToString()), isCelsius ? "C" : "F");
                 }
 
             }
