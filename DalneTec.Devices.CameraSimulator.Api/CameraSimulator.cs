@@ -220,7 +220,7 @@ namespace DalneTec.Devices.CameraSimulator.Api
                 if (_tcpCommsSettings != null && _tcpCommsSettings.Use)
                 {
                     var deviceEndPoint = new IPEndPoint(_tcpCommsSettings.DeviceIPAddress, _tcpCommsSettings.DevicePort);
-                    if (_tcpCommsSettings.IsDeviceEnable && _simClient.Connectionstate == CameraSimulatorClient.ConnectionStates.Disconnected)
+                    if (_tcpCommsSettings.IsDeviceEnable && _simClient.ConnectionState == CameraSimulatorClient.ConnectionStates.Disconnected)
                     {
                         this._simClient.Connect(deviceEndPoint);
                     }

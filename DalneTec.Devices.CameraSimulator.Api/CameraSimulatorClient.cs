@@ -61,7 +61,7 @@ namespace DalneTec.Devices.CameraSimulator.Api
 
         #region public properties
 
-        public ConnectionStates Connectionstate
+        public ConnectionStates ConnectionState
         {
             get { return _connectionState; }
         }
@@ -94,7 +94,7 @@ namespace DalneTec.Devices.CameraSimulator.Api
         }
 
 
-        private void ChangeConnectionstate(ConnectionStates newState)
+        private void ChangeConnectionState(ConnectionStates newState)
         {
             _connectionState = newState;
             try
@@ -140,7 +140,7 @@ namespace DalneTec.Devices.CameraSimulator.Api
 
         private  void ClientLoop()
         {
-            ChangeConnectionstate(ConnectionStates.Connecting);
+            ChangeConnectionState(ConnectionStates.Connecting);
 
             using UdpClient clientUdp = new UdpClient(0);
 
@@ -157,7 +157,7 @@ namespace DalneTec.Devices.CameraSimulator.Api
                 _serverEndpoint = null;
                 _clientThread = null;
                 _runComms = false;
-                ChangeConnectionstate(ConnectionStates.Disconnected);
+                ChangeConnectionState(ConnectionStates.Disconnected);
                 return;
             }
             // let the sim app know this client is here.
@@ -254,7 +254,7 @@ namespace DalneTec.Devices.CameraSimulator.Api
                             }
 
                             waitingForStartPacket = false;
-                            ChangeConnectionstate(ConnectionStates.Connected);
+                            ChangeConnectionState(ConnectionStates.Connected);
                             _workingIndx = 0;
     
                             continue;
@@ -302,7 +302,7 @@ namespace DalneTec.Devices.CameraSimulator.Api
             _serverEndpoint = null;
             _clientThread = null;
             _runComms = false;
-            ChangeConnectionstate(ConnectionStates.Disconnected);
+            ChangeConnectionState(ConnectionStates.Disconnected);
         }
         #endregion
 
