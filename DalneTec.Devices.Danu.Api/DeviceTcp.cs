@@ -577,9 +577,9 @@ namespace DalneTec.Devices.Danu.Api
             if (Double.TryParse(Encoding.UTF8.GetString(mellorTextBytes,
                 26 * MELLORTEXT_BYTECOUNT + MELLORTEXT_VALUEOFFSET,
                 MELLORTEXT_VALUECOUNT),
-                NumberStyles.Any, CultureInfo.InvariantCulture, out Double unused1))
+                NumberStyles.Any, CultureInfo.InvariantCulture, out Double thermocoupleTemperature))
             {
-                mellorText.ThermocoupleTemperature = unused1;
+                mellorText.ThermocoupleTemperature = thermocoupleTemperature;
             }
 
             // Thermocouple status
