@@ -276,8 +276,7 @@ namespace DalneTec.Devices.Bel.Api
             var bufInfo = new StringBuilder(1024 * 10);
             // Information beyond 10 kB is cut off by the buffer capacity.
             BelAccess.DDAQ_DEVICE_GET_INFORMATIONSTRING(deviceNumber, bufInfo, (uint)bufInfo.Capacity);
-            var info = BelCameraInfo.ParseDeviceInfo(deviceNumber, bufInfo.ToString());
-            return info;
+            return BelCameraInfo.ParseDeviceInfo(deviceNumber, bufInfo.ToString());
         }
         #endregion
     }
