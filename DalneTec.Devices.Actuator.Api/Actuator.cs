@@ -46,8 +46,7 @@ namespace DalneTec.Devices.Actuator.Api
         {
             get
             {
-                var deviceName = _tcpCommsSettings?.UserDeviceName;
-                return deviceName;
+                return _tcpCommsSettings?.UserDeviceName;
             }
         }
 
@@ -151,9 +150,7 @@ namespace DalneTec.Devices.Actuator.Api
         /// <inheritdoc />
         public override string GetSDKVersion()
         {
-            string versionStr = Assembly.GetAssembly(GetType()).GetName().Version.ToString();
-
-            return versionStr;
+            return Assembly.GetAssembly(GetType()).GetName().Version.ToString();
         }
 
         /// <inheritdoc />
