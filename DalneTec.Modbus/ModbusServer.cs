@@ -286,8 +286,7 @@ namespace DalneTec.Modbus
 					data[i - request.StartAddress] = _registerTable[i].Value;
 			}
 
-			var response = new ModbusResponse(request, null, data);
-			return response;
+			return new ModbusResponse(request, null, data);
 		}
 
 		/// <summary>
@@ -301,8 +300,7 @@ namespace DalneTec.Modbus
 			_registerTable[request.StartAddress].Value = request.Data[0];
 			RegisterTableUpdate?.Invoke(this, new RegisterTableUpdateEventArgs(request.StartAddress, 1));
 
-			var response = new ModbusResponse(request, null, request.Data.ToArray());
-			return response;
+			return new ModbusResponse(request, null, request.Data.ToArray());
 		}
 
 		/// <summary>
@@ -321,8 +319,7 @@ namespace DalneTec.Modbus
 
 			RegisterTableUpdate?.Invoke(this, new RegisterTableUpdateEventArgs(request.StartAddress, request.RegisterCount));
 
-			var response = new ModbusResponse(request, null, request.Data.ToArray());
-			return response;
+			return new ModbusResponse(request, null, request.Data.ToArray());
 		}
 
 		private void OnStopped(Task task)
