@@ -289,8 +289,7 @@ namespace DalneTec.Modbus
 			_writeBuffer[5] = bytes[0];
 
 			Array.Copy(request.ToPdu(), 0, _writeBuffer, _mbapHeaderSize, request.RequestSize);
-			var writeBufferSize = _mbapHeaderSize + request.RequestSize;
-			return writeBufferSize;
+			return _mbapHeaderSize + request.RequestSize;
 		}
 
 		/// <summary>
