@@ -426,11 +426,11 @@ namespace DalneTec.Devices.CameraSimulator.Api
         {
             if (calibrationLabelNum == 2 || string.IsNullOrEmpty(_simClient.StreamInfo.CalLabel1))
             {
-                return (string)_simClient.StreamInfo.CalLabel2;
+                return _simClient.StreamInfo.CalLabel2;
             }
             else
             {
-                return (string)_simClient.StreamInfo.CalLabel1;
+                return _simClient.StreamInfo.CalLabel1;
             }
         }
 
