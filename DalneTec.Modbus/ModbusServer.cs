@@ -398,7 +398,7 @@ namespace DalneTec.Modbus
 
 			public static ModbusTcpHeader FromBuffer(byte[] buffer)
 			{
-				if (buffer.Length < 7)
+				if (buffer.Length < MbapHeaderSize)
 					throw new Exception("Buffer too short");
 				var transactId = buffer[0] | buffer[1] << 8;
 				if (buffer[2] != 0 || buffer[3] != 0)
