@@ -61,27 +61,27 @@ namespace DalneTec.Devices.Api.WCA
             // The array sizes match NUM_ERROR_CODES, NUM_CNTRL_ZONES, NUM_ANLG_INPUTS and
             // NUM_SAMPLES. Buffer.BlockCopy writes into these arrays and throws if they are
             // smaller than the byte counts used when parsing.
-            mN1Data.errorCode = new Int16[6];
-            mN1Data.errorPosBitMap = new UInt16[6];
-            mN1Data.contextCode = new Int16[6];
+            mN1Data.errorCode = new Int16[NUM_ERROR_CODES];
+            mN1Data.errorPosBitMap = new UInt16[NUM_ERROR_POS];
+            mN1Data.contextCode = new Int16[NUM_CONTEXT_CODES];
             mN1Data.actualScannerSpeed = 0.0f;
             mN1Data.encoderCount = 0;
             mN1Data.n1IsAProduct = 0;
             mN1Data.lineNumber = 0;
             mN1Data.systemAlarm = 0;
-            mN1Data.controlZoneData = new Int16[14];
-            mN1Data.alarmData = new Int16[14];
-            mN1Data.analogInput = new float[8];
-            mN1Data.digitalInput = new Int16[8];
+            mN1Data.controlZoneData = new Int16[NUM_CNTRL_ZONES];
+            mN1Data.alarmData = new Int16[NUM_ALARMS];
+            mN1Data.analogInput = new float[NUM_ANLG_INPUTS];
+            mN1Data.digitalInput = new Int16[NUM_DIG_INPUTS];
             mN1Data.auxThermoData = 0;
             mN1Data.firstEdge = 0;
             mN1Data.lastEdge = 0;
-            mN1Data.zoneStart = new Int16[14];
-            mN1Data.zoneEnd = new Int16[14];
+            mN1Data.zoneStart = new Int16[NUM_CNTRL_ZONES];
+            mN1Data.zoneEnd = new Int16[NUM_CNTRL_ZONES];
             mN1Data.firstSamplePosition = 0;
             mN1Data.targetWidth = 0.0f;
             mN1Data.mm10PerLine = 0;
-            mN1Data.lineData = new Int16[1000];
+            mN1Data.lineData = new Int16[NUM_SAMPLES];
         }
 
         /// <summary>
