@@ -574,7 +574,7 @@ public class FrameProcessPipeline
             var destHandle = GCHandle.Alloc(this._imageIntegrationBuffer, GCHandleType.Pinned);
             var tempsDest = (int*)destHandle.AddrOfPinnedObject();
 
-            var iFrames = (int)_cameraSettings.FrameIntegration.IntegratedFrames;
+            var iFrames = _cameraSettings.FrameIntegration.IntegratedFrames;
             // A running average in 8-bit fixed point: new = (old*(256*(n-1)/n) + src*(256/n)) >>
             // 8. For n = 4 this gives weights 192 and 64, i.e. 0.75/0.25. Both divisions truncate,
             // so for n not dividing 256 the weights sum to less than 256 (n = 3: 170 + 85 = 255),
