@@ -768,7 +768,7 @@ namespace DalneTec.Devices.Lmg.Api
                 // Only the low 6 bits of the checksum are compared, offset by '0' to match the
                 // ASCII digit the device sends. For example, checksum 0x2A is expected as byte
                 // 0x2A + 0x30 = 0x5A.
-                if (rx[6] != (byte)((int)(checksum & 0x3F) + (int)'0'))
+                if (rx[6] != (byte)((checksum & 0x3F) + (int)'0'))
                 {
                     _errorCount++;
                     return;
