@@ -172,7 +172,7 @@ namespace DalneTec.Devices.Lmg.Api
         /// <summary>
         /// Gets the last error reported by the Lmg device
         /// </summary>
-        /// <returns>A DeviceSDKErrorArgs describing the last error.</returns>
+        /// <returns>A DeviceSDKErrorEventArgs describing the last error.</returns>
         public DeviceSDKErrorEventArgs GetLastError()
         {
             return _lastError;
