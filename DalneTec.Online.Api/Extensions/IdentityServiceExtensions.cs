@@ -8,7 +8,7 @@ using DalneTec.Online.Api.Authentication;
 
 namespace DalneTec.Online.Api.Extensions
 {
-    public static class IdendityServiceExtensions
+    public static class IdentityServiceExtensions
     {
         public static IServiceCollection AddIdentityServices(this IServiceCollection services, IConfiguration config)
         {
