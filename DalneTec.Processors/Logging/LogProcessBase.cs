@@ -118,7 +118,7 @@ namespace DalneTec.Processors.Logging
 
             // Order matters: the file-name tag must be known before InitializeStorage reads its
             // value into the settings.
-            IntializeTagValueInFileName();
+            InitializeTagValueInFileName();
             InitializeTagsToLog();
             InitializeStorage();
         }
@@ -229,7 +229,7 @@ namespace DalneTec.Processors.Logging
         /// <summary>
         /// Initializes the tag value in file name to be included in the file name.
         /// </summary>
-        private void IntializeTagValueInFileName()
+        private void InitializeTagValueInFileName()
         {
             _isIncludeTagValueInFileName = _logSettings.IsIncludeTagValueInFileName;
             if (_isIncludeTagValueInFileName && !string.IsNullOrEmpty(_logSettings.TagNameForFileName))
@@ -340,7 +340,7 @@ namespace DalneTec.Processors.Logging
                     // Timers are stopped before storage is swapped so no tick writes to a
                     // half-built logger.
                     StopLogging();
-                    IntializeFileName();
+                    InitializeFileName();
                     StartLogging();
                 }
             }
@@ -348,15 +348,15 @@ namespace DalneTec.Processors.Logging
             {
                 // When idle, storage is rebuilt without any comparison, so the next start uses the
                 // current settings.
-                IntializeFileName();
+                InitializeFileName();
             }
         }
 
-        private void IntializeFileName()
+        private void InitializeFileName()
         {
             if (_logSettings.IsIncludeTagValueInFileName)
             {
-                IntializeTagValueInFileName();
+                InitializeTagValueInFileName();
             }
             InitializeTagsToLog();
             InitializeStorage();
