@@ -17,11 +17,11 @@ public class RtspServer : IDisposable
     private bool _disposed;
     private readonly int _port;
 
-    public RtspServer(DeviceService deviceService, VideoService videoService, int port, bool isHardwareAccelerationDisbaled)
+    public RtspServer(DeviceService deviceService, VideoService videoService, int port, bool isHardwareAccelerationDisabled)
     {
         _port = port;
         _tcpListener = new TcpListener(IPAddress.Any, _port);
-        _streamManager = new StreamManager(deviceService, videoService, isHardwareAccelerationDisbaled);
+        _streamManager = new StreamManager(deviceService, videoService, isHardwareAccelerationDisabled);
         _clientManager = new ClientManager(_streamManager);
     }
 

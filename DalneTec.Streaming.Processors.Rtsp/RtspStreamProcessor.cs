@@ -72,7 +72,7 @@ namespace DalneTec.Streaming.Processors.Rtsp
         private ushort _calcPalMin;
         private ushort _calcPalMax;
         private CameraBase _camera;
-        private readonly bool _isHardwareAccelerationDisbaled;
+        private readonly bool _isHardwareAccelerationDisabled;
         private double _streamFramerate;
         private readonly double _defaultStreamFrameRate = 15;
         private bool _hasCustomStreamFramerate;
@@ -81,7 +81,7 @@ namespace DalneTec.Streaming.Processors.Rtsp
 
         public RtspStreamProcessor(DeviceService deviceService, VideoService videoService, string uri, bool isHardwareAccelerationDisabled)
         {
-            _isHardwareAccelerationDisbaled = isHardwareAccelerationDisabled;
+            _isHardwareAccelerationDisabled = isHardwareAccelerationDisabled;
             if (_viewService == null)
             {
                 _viewService = CommonServiceLocator.ServiceLocator.Current.GetInstance<IViewService>();
@@ -245,7 +245,7 @@ namespace DalneTec.Streaming.Processors.Rtsp
                     {
                         _ffmpegCompressor?.Dispose();
                         CreateStreamResources(CameraName);
-                        _ffmpegCompressor = FfmpegCompressor.CreateRtpStream(_streamFramerate, _frameDims[0], _frameDims[1], port,_isHardwareAccelerationDisbaled);
+                        _ffmpegCompressor = FfmpegCompressor.CreateRtpStream(_streamFramerate, _frameDims[0], _frameDims[1], port,_isHardwareAccelerationDisabled);
                         _ffmpegCompressor.StartProcess();
                         _needNewCompressor = false;
                         sw.Restart();
@@ -450,7 +450,7 @@ namespace DalneTec.Streaming.Processors.Rtsp
                 {
                     _ffmpegCompressor?.Dispose();
                     int port = GetAvailableUdpPort();
-                    _ffmpegCompressor = FfmpegCompressor.CreateRtpStream(_streamFramerate, _frameDims[0], _frameDims[1], port ,_isHardwareAccelerationDisbaled);
+                    _ffmpegCompressor = FfmpegCompressor.CreateRtpStream(_streamFramerate, _frameDims[0], _frameDims[1], port ,_isHardwareAccelerationDisabled);
                     _ffmpegCompressor.StartProcess();
                     _lastRtpPacketTime = DateTime.UtcNow;
                 }
