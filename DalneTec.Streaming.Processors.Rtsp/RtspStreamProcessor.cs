@@ -146,7 +146,7 @@ namespace DalneTec.Streaming.Processors.Rtsp
 
             _videoReceiver = server?.SubscribeObserver(this);
 
-            ReinitiazeCamera(CameraName);
+            ReinitializeCamera(CameraName);
 
             StartStreamingIfNeeded();
         }
@@ -669,7 +669,7 @@ namespace DalneTec.Streaming.Processors.Rtsp
             return true;
         }
 
-        private void GenerateDisconnetedImageResources()
+        private void GenerateDisconnectedImageResources()
         {
             try
             {
@@ -727,7 +727,7 @@ namespace DalneTec.Streaming.Processors.Rtsp
                 return;
             }
 
-            ReinitiazeCamera(uri);
+            ReinitializeCamera(uri);
 
             // Unless a stream frame rate was set, an offline camera streams at 15 fps; it streams
             // at 640x480 so the encoder can still run and show the disconnected picture.
@@ -762,10 +762,10 @@ namespace DalneTec.Streaming.Processors.Rtsp
                 }
             }
 
-            GenerateDisconnetedImageResources();
+            GenerateDisconnectedImageResources();
         }
 
-        private void ReinitiazeCamera(string deviceName)
+        private void ReinitializeCamera(string deviceName)
         {
             if (_deviceService.GetDevice(deviceName) is not CameraBase camera)
             {
