@@ -65,11 +65,11 @@ namespace DalneTec.Streaming.Processors.Rtsp
         /// </summary>
         private void ShutdownProcessor(string uri)
         {
-            if (_processors.TryRemove(uri, out var proccessor))
+            if (_processors.TryRemove(uri, out var processor))
             {
                 try
                 {
-                    proccessor.Dispose();
+                    processor.Dispose();
                 }
                 catch (Exception)
                 {
