@@ -193,11 +193,11 @@ namespace DalneTec.Streaming.Processors
 
                 using (var ffmpegProcess = Process.Start(startInfo))
                 {
-                    var messag = ffmpegProcess.StandardOutput.ReadToEnd();
+                    var message = ffmpegProcess.StandardOutput.ReadToEnd();
                     ffmpegProcess.WaitForExit();
                     // Reads again after exit to append anything left in stdout after the first
                     // read.
-                    _encoderSupport = messag + ffmpegProcess.StandardOutput.ReadToEnd();
+                    _encoderSupport = message + ffmpegProcess.StandardOutput.ReadToEnd();
                 }
             }
 
