@@ -23,7 +23,7 @@ namespace DalneTec.Processors
         /// <summary>
         /// Not set for XML export, so it stays '\0'.
         /// </summary>
-        public char Delimeter { get; set; }
+        public char Delimiter { get; set; }
 
         public DataExportOutputStructure OutputStructure { get; set; }
 

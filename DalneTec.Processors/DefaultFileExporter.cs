@@ -38,7 +38,7 @@ namespace DalneTec.Processors
 
         // Plain CSV always uses a comma, whatever delimiter is configured; only TXT uses the
         // configured one.
-        private char Delimiter => _config.FileFormat == DataExportFileFormat.TXT ? _config.Delimeter : ',';
+        private char Delimiter => _config.FileFormat == DataExportFileFormat.TXT ? _config.Delimiter : ',';
 
         public DefaultFileExporter(DataExportConfiguration config, ProgressReporter progressReporter, TemperatureUnits exportUnits)
         {

@@ -159,7 +159,7 @@ namespace DalneTec.Tags {
                             if (_streamWriter != null) {
                                 // Flushes the row pending for the old day into the old file before
                                 // closing it, so a day's last row stays in that day's file.
-                                _streamWriter.WriteLine(BuildDelimitedLine(_currentTime.Value, _config.Delimeter, _currentLine));
+                                _streamWriter.WriteLine(BuildDelimitedLine(_currentTime.Value, _config.Delimiter, _currentLine));
                                 Array.Clear(_currentLine, 0, _currentLine.Length);
                                 // Cleared so the next reading starts a fresh row in the new file.
                                 _currentTime = null;
@@ -172,7 +172,7 @@ namespace DalneTec.Tags {
                             _streamWriter = new StreamWriter(filePath);                            
                         }
                         // Each new CSV file gets its own header line.
-                        this.WriteHeaders(_config.Delimeter);
+                        this.WriteHeaders(_config.Delimiter);
                     }
                 }
             } catch (Exception ex) {
@@ -186,7 +186,7 @@ namespace DalneTec.Tags {
         private void WriteToFile(IEnumerable<DataTag> tags) {
             switch (this._config.FileFormat) {
                 case DataExportFileFormat.CSV:
-                    this.WriteDelimited(tags, _config.Delimeter);
+                    this.WriteDelimited(tags, _config.Delimiter);
                     break;
                 case DataExportFileFormat.XML:
                     this.WriteXml(tags);

@@ -109,7 +109,7 @@ public class ExportWizardFileFormatPageViewModel : BindableBase
         _exportConfig.FileFormat = SelectedExportFormat == Format_XML ? DataExportFileFormat.XML : DataExportFileFormat.CSV;
 
         // With XML the previous delimiter in the config is left as it was.
-        if (_exportConfig.FileFormat == DataExportFileFormat.CSV) _exportConfig.Delimeter = CsvSeparator;
+        if (_exportConfig.FileFormat == DataExportFileFormat.CSV) _exportConfig.Delimiter = CsvSeparator;
 
         return true;
     }

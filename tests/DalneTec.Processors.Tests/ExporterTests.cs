@@ -49,7 +49,7 @@ public class ExporterTests
         var config = new DataExportConfiguration
         {
             StartDate = first.AddHours(-1), EndDate = first.AddHours(1), ExportPath = folder, FileFormat = DataExportFileFormat.CSV,
-            Delimeter = ',', OutputStructure = DataExportOutputStructure.Single, Tags = [new TagId("Plant", "Inlet"), new TagId("Plant", "Outlet")]
+            Delimiter = ',', OutputStructure = DataExportOutputStructure.Single, Tags = [new TagId("Plant", "Inlet"), new TagId("Plant", "Outlet")]
         };
 
         new DefaultFileExporter(config, new ProgressReporter(), TemperatureUnits.C).RunExport().Wait();
@@ -88,7 +88,7 @@ public class ExporterTests
         var config = new DataExportConfiguration
         {
             StartDate = day.AddHours(-1), EndDate = day.AddHours(1), ExportPath = folder, FileFormat = DataExportFileFormat.CSV,
-            Delimeter = ';', OutputStructure = DataExportOutputStructure.Multiple, Tags = [new TagId("Plant", "Inlet")]
+            Delimiter = ';', OutputStructure = DataExportOutputStructure.Multiple, Tags = [new TagId("Plant", "Inlet")]
         };
 
         new DefaultFileExporter(config, new ProgressReporter(), TemperatureUnits.C).RunExport().Wait();
