@@ -14,7 +14,7 @@ namespace DalneTec.Processors.CalculatedImage
     /// </summary>
     public class ImageSubtractOperation : IImageOperation
     {
-        private class SubtractCalculationAtifacts
+        private class SubtractCalculationArtifacts
         {
             public ushort MinValue { get; set; }
             public ushort MaxValue { get; set; }
@@ -50,7 +50,7 @@ namespace DalneTec.Processors.CalculatedImage
             return calculatedFrame;
         }
 
-        private void UpdateMetadata(ImageFrame newImageFrame, SubtractCalculationAtifacts calcResults)
+        private void UpdateMetadata(ImageFrame newImageFrame, SubtractCalculationArtifacts calcResults)
         {
             // Removes the offset to get signed deci-kelvin differences, e.g. a stored 32150
             // becomes +150.
@@ -99,7 +99,7 @@ namespace DalneTec.Processors.CalculatedImage
         /// By specifying a center, negatives are avoided, and we can then use UINT16 to press the results.
         /// </summary>
         [MethodImpl(MethodImplOptions.AggressiveOptimization)]
-        private unsafe SubtractCalculationAtifacts SubtractFrames(ushort[] deciKValues1, ushort[] deciKValues2, ref ushort[] result)
+        private unsafe SubtractCalculationArtifacts SubtractFrames(ushort[] deciKValues1, ushort[] deciKValues2, ref ushort[] result)
         {
             if (deciKValues1 is null || deciKValues2 is null)
             {
@@ -219,7 +219,7 @@ namespace DalneTec.Processors.CalculatedImage
                         cMin = value;
                     }
                 }
-                return new SubtractCalculationAtifacts()
+                return new SubtractCalculationArtifacts()
                 {
                     MinValue = cMin, MaxValue = cMax, MinVectAvg = (ushort)avgValue1, MaxVectAvg = (ushort)avgValue2, FrameSum = sum
                 };
