@@ -29,7 +29,7 @@ namespace DalneTec.Processors.CalculatedImage
         /// Reused between frames and reallocated only when the pixel count changes, so the returned
         /// frame shares this buffer with the next call.
         /// </summary>
-        private ushort[] _calculatonBuffer = [];
+        private ushort[] _calculationBuffer = [];
 
         public ImageFrame ProcessImageFrames(ushort[] referenceImageDeciKValues, ImageFrame imageFrame, ImageOperandOrder order)
         {
@@ -42,9 +42,9 @@ namespace DalneTec.Processors.CalculatedImage
                 value1 = referenceImageDeciKValues;
                 value2 = imageFrame.FrameData.DeciKValues;
             }
-            var calcResults = SubtractFrames(value1, value2, ref _calculatonBuffer);
+            var calcResults = SubtractFrames(value1, value2, ref _calculationBuffer);
 
-            FrameData frameData = new FrameData(imageFrame.FrameData.RawValues, _calculatonBuffer);
+            FrameData frameData = new FrameData(imageFrame.FrameData.RawValues, _calculationBuffer);
             ImageFrame calculatedFrame = new ImageFrame(imageFrame) { FrameData = frameData, IsRelativeValues=true, Offset = DefaultCalculatedFrameOffset };
             UpdateMetadata(calculatedFrame, calcResults);
             return calculatedFrame;
