@@ -46,7 +46,7 @@ namespace DalneTec.Processors.ProcessControl
         private double _outputFilterAcc;
         private readonly object _lock = new();
 
-        private double _lastOuputValue;
+        private double _lastOutputValue;
         #endregion Private Members
 
         #region Internal Methods
@@ -151,7 +151,7 @@ namespace DalneTec.Processors.ProcessControl
                 // repeated instead once one exists.
                 if (peakValue <= FilterThreshold && _outputFilterCount > 0)
                 {
-                    result = _lastOuputValue;
+                    result = _lastOutputValue;
                 }
 
                 _outputFilterBuffer[_outputFilterWriteIndex] = result;
@@ -167,7 +167,7 @@ namespace DalneTec.Processors.ProcessControl
 
                 result = _outputFilterAcc / _outputFilterCount;
 
-                _lastOuputValue = result;
+                _lastOutputValue = result;
                 UpdateOutput(Math.Round(result, 1));
             }
         }
