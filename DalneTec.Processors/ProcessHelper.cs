@@ -33,8 +33,8 @@ namespace DalneTec.Processors
             var value = _tagStore.ReadTagValue<object>(tagId);
 
             // Doubles, plain or timed, are rounded to two decimals before conversion to text.
-            if (value is Tags.TimedDouble tagTimmedDouble)
-                value = Math.Round(tagTimmedDouble.Value, 2);
+            if (value is Tags.TimedDouble timedDouble)
+                value = Math.Round(timedDouble.Value, 2);
             else if (value is double td)
                 value = Math.Round(td, 2); 
 
