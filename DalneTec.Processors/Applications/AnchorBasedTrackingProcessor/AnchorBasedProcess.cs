@@ -215,7 +215,7 @@ namespace DalneTec.Processors.Applications.AnchorBasedTrackingProcessor
             double response = 0.0;
             Point2d difference = new Point2d(0.0,0.0);
             Mat refDstMat;
-            bool isInitalized = false;
+            bool isInitialized = false;
             if (imageFrame is null)
             {
                 return;
@@ -228,7 +228,7 @@ namespace DalneTec.Processors.Applications.AnchorBasedTrackingProcessor
                 if (!_referenceFrameResetted || ((_frameWidth != imageFrame.MetaData.FrameWidth) || (_frameHeight != imageFrame.MetaData.FrameHeight)))
                 {
                     refDstMat= InitialisingPrevFrame(imageFrame);
-                    isInitalized= true;
+                    isInitialized= true;
                 }
                 if (_targetRoi is null)
                 {
@@ -244,7 +244,7 @@ namespace DalneTec.Processors.Applications.AnchorBasedTrackingProcessor
                 }
                 // On a fresh reference the baseline is set to the current shift, so the difference
                 // is zero and nothing moves on this frame.
-                if (isInitalized)
+                if (isInitialized)
                 {
                     _previousShiftVal = shiftValue;
                 }
@@ -257,7 +257,7 @@ namespace DalneTec.Processors.Applications.AnchorBasedTrackingProcessor
                 UpdateRoiPos(displacementVal, response);
                 _previousShiftVal = shiftValue;
 
-                if (isInitalized || _timerElapsed)
+                if (isInitialized || _timerElapsed)
                 {
                     ResetReferenceImageFrame(imageFrame);
                     ErrorLogService.Info(GetType(), $"Reference resetted for AnchorBased Process @ {DateTime.Now}");
