@@ -146,7 +146,7 @@ namespace DalneTec.Processors.Logging
 
         private string GetUniqueFilename(string basePath)
         {
-            var basePathWithoutExtention = Path.GetFileNameWithoutExtension(basePath);
+            var basePathWithoutExtension = Path.GetFileNameWithoutExtension(basePath);
             var basePathDirectory = Path.GetDirectoryName(basePath);
             var extension = Path.GetExtension(basePath);
 
@@ -160,7 +160,7 @@ namespace DalneTec.Processors.Logging
             // "LandData x_1.csv".
             while (File.Exists(finalPath))
             {
-                var num = $"{basePathWithoutExtention}_{i}{extension}";
+                var num = $"{basePathWithoutExtension}_{i}{extension}";
 
                 finalPath = Path.Combine(basePathDirectory, num);
                 i++;
