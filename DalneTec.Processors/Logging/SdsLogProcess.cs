@@ -182,7 +182,6 @@ namespace DalneTec.Processors.Logging
 
         private string GetNewFileName()
         {
-            var fileName = string.Empty;
             // Create the SDS csv file name in the appropriate format.
             DateTime dateTimeSelected = DateTime.Now;
             DateTime dateTime;
@@ -219,8 +218,7 @@ namespace DalneTec.Processors.Logging
             }
 
             // If no interval matches, start stays empty and the name is "LandData .csv".
-            fileName = Path.Combine(_logPath, "LandData " + start + _ext);
-            return fileName;
+            return Path.Combine(_logPath, "LandData " + start + _ext);
         }
         #endregion
     }
