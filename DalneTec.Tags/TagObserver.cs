@@ -380,7 +380,7 @@ namespace DalneTec.Tags
                 // The callback is wired to OnTagDataChanged before the factory exists, so
                 // notifications sent right after Authenticate already have a target.
                 TagObserverServiceCallback tagServiceCallback = new TagObserverServiceCallback();
-                tagServiceCallback.SubscribeForTagDataChnaged(OnTagDataChanged);
+                tagServiceCallback.SubscribeForTagDataChanged(OnTagDataChanged);
                 InstanceContext instanceContext = new InstanceContext(tagServiceCallback);
 
                 NetTcpBinding tcpBinding = new NetTcpBinding();

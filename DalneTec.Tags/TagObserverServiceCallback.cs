@@ -13,7 +13,7 @@ namespace DalneTec.Tags
     {
         private ObservedTagDataChangedDelegate _tagDataChangedHandler;
 
-        public void SubscribeForTagDataChnaged(ObservedTagDataChangedDelegate handler)
+        public void SubscribeForTagDataChanged(ObservedTagDataChangedDelegate handler)
         {
             _tagDataChangedHandler = handler;
         }
