@@ -111,13 +111,13 @@ namespace DalneTec.Tags
         /// <param name="statusType">Current status of tag (eg. configuration, data, etc.)</param>
         /// <param name="opcVisible">Whether tag should be visible on opc server or not.</param>
         /// <param name="loggingVisible">Whether tag should be visible on the logging screen or not.</param>
-        /// <param name="dataPairVisisble">Whether tag can be used to pair it to another tag for example for available sources for expressions. </param>
+        /// <param name="dataPairVisible">Whether tag can be used to pair it to another tag for example for available sources for expressions. </param>
         /// <returns>The created tag.</returns>
-        public Tag AddTag(TagId id, string description, double value, double minValue, double maxValue, TagAccess access, TagDataWriteDelegate<double> writeDelegate, TagStatus statusType, bool opcVisible, bool loggingVisible, bool dataPairVisisble = true)
+        public Tag AddTag(TagId id, string description, double value, double minValue, double maxValue, TagAccess access, TagDataWriteDelegate<double> writeDelegate, TagStatus statusType, bool opcVisible, bool loggingVisible, bool dataPairVisible = true)
         {
             // Only this typed overload passes the data-pair flag on; the others keep the
             // constructor default of true.
-            var newTag = new Tag(id, description, typeof(double), value, minValue, maxValue, TagState.Good, access, TagUserLevel.Customer, statusType, opcVisible, loggingVisible, dataPairVisisble);
+            var newTag = new Tag(id, description, typeof(double), value, minValue, maxValue, TagState.Good, access, TagUserLevel.Customer, statusType, opcVisible, loggingVisible, dataPairVisible);
             newTag.TagWriteDelegateDouble = writeDelegate;
             _tagStore.AddTag(newTag);
             return newTag;
