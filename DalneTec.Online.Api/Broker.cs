@@ -18,7 +18,7 @@ namespace DalneTec.Online.Api
     /// </summary>
     public class Broker
     {
-        #region Class Memebers
+        #region Class Members
 
         private CommunicationSettings _communicationSettings = OnlineSettings.CommunicationSettings;
         private ConcurrentDictionary<string, FrameInformation> _dictImageData;
@@ -33,7 +33,7 @@ namespace DalneTec.Online.Api
         private Thread _onlineDeviceThread;
         private bool _runOnlineDeviceThread;
 
-        #endregion Class Memebers
+        #endregion Class Members
 
         #region Constructor
 
