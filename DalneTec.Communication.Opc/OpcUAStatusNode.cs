@@ -17,7 +17,7 @@ namespace DalneTec.Communication.Opc
         {
             // The Status folder is attached to the device folder at construction, so it exists
             // even before CreateStatusNodes is called.
-            _rootNode = new OpcFolderNode(deviceFolderNode, OpcUAContants.StatusFolderNode);
+            _rootNode = new OpcFolderNode(deviceFolderNode, OpcUAConstants.StatusFolderNode);
             _deviceName = deviceName;
         }
 

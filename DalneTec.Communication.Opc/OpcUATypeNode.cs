@@ -14,7 +14,7 @@ namespace DalneTec.Communication.Opc
 
         public OpcUATypeNode(OpcFolderNode deviceFolderNode, string deviceName)
         {
-            _rootNode = new OpcFolderNode(deviceFolderNode, OpcUAContants.TypeFolderNode);
+            _rootNode = new OpcFolderNode(deviceFolderNode, OpcUAConstants.TypeFolderNode);
             _deviceName = deviceName;
         }
 

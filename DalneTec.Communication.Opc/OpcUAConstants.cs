@@ -3,7 +3,7 @@ namespace DalneTec.Communication.Opc
     /// <summary>
     /// Folder names shared by the node builders; changing one renames the path that clients browse.
     /// </summary>
-    public static class OpcUAContants
+    public static class OpcUAConstants
     {
         public const string DevicesFolderNode = "Devices";
         public const string ApplicationFolderNode = "Application";
