@@ -13,7 +13,7 @@ namespace DalneTec.Communication.Opc
         public const string FrameFolderNode = "Frame";
         public const string RoisFolderNode = "Rois";
 
-        public const string GlassBatchFolderMode = "GlassBatch";
+        public const string GlassBatchFolderNode = "GlassBatch";
         public const string ProcessorName = "GlassFurnaceBatch";
 
         public const string UserDataFolderNode = "UserData";
