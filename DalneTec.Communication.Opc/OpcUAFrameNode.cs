@@ -19,7 +19,7 @@ namespace DalneTec.Communication.Opc
         /// </summary>
         public OpcUAFrameNode(OpcFolderNode deviceFolderNode, string deviceName)
         {
-            this._rootNode = new OpcFolderNode(deviceFolderNode, "Frame");
+            this._rootNode = new OpcFolderNode(deviceFolderNode, OpcUAConstants.FrameFolderNode);
             _deviceName = deviceName;
         }
 

@@ -15,7 +15,7 @@ namespace DalneTec.Communication.Opc
 
         public OpcUAGlassBatchNode(OpcFolderNode deviceFolderNode, string deviceName)
         {
-            this._rootNode = new OpcFolderNode(deviceFolderNode, "GlassBatch");
+            this._rootNode = new OpcFolderNode(deviceFolderNode, OpcUAConstants.GlassBatchFolderNode);
             _deviceName = deviceName;
         }
 

@@ -38,12 +38,12 @@ public class OpcUANodeManager : OpcNodeManager
     /// </summary>
     protected override IEnumerable<IOpcNode> CreateNodes(OpcNodeReferenceCollection references)
     {
-        _devicesFolderNode = new OpcFolderNode(DefaultNamespace.GetName("Devices"));
+        _devicesFolderNode = new OpcFolderNode(DefaultNamespace.GetName(OpcUAConstants.DevicesFolderNode));
         references.Add(_devicesFolderNode, OpcObjectTypes.RootFolder);
         // UserData hangs under Devices, not under Application, yet RemoveUserDataTagsNode looks
         // for "UserData" under Application.
-        _userDataFolderNode = new OpcFolderNode(_devicesFolderNode, "UserData");
-        _applicationFolderNode = new OpcFolderNode(_devicesFolderNode, "Application");
+        _userDataFolderNode = new OpcFolderNode(_devicesFolderNode, OpcUAConstants.UserDataFolderNode);
+        _applicationFolderNode = new OpcFolderNode(_devicesFolderNode, OpcUAConstants.ApplicationFolderNode);
         AddNode(SystemContext, _applicationFolderNode);
         return new IOpcNode[] { _devicesFolderNode };
     }
@@ -294,7 +294,7 @@ public class OpcUANodeManager : OpcNodeManager
             var context = SystemContext;
             if (context != null)
             {
-                var rois = _applicationFolderNode.Child(context, "GlassBatch");
+                var rois = _applicationFolderNode.Child(context, OpcUAConstants.GlassBatchFolderNode);
                 if (rois != null)
                 {
                     RemoveNode(context, rois);
@@ -350,7 +350,7 @@ public class OpcUANodeManager : OpcNodeManager
             var context = SystemContext;
             if (context != null)
             {
-                var userData = _applicationFolderNode.Child(context, "UserData");
+                var userData = _applicationFolderNode.Child(context, OpcUAConstants.UserDataFolderNode);
                 if (userData != null)
                 {
                     RemoveNode(context, userData);
@@ -410,7 +410,7 @@ public class OpcUANodeManager : OpcNodeManager
             var context = SystemContext;
             if (context != null)
             {
-                var node = _applicationFolderNode.Child(context, "SDSProcess");
+                var node = _applicationFolderNode.Child(context, OpcUAConstants.SDSProcessFolderNode);
                 if (node != null)
                 {
                     RemoveNode(context, node);
@@ -433,10 +433,10 @@ public class OpcUANodeManager : OpcNodeManager
     {
         var context = SystemContext;
         var deviceNode = _devicesFolderNode.Child(context, deviceName);
-        var roisNode = deviceNode.Child(context, "Rois");
+        var roisNode = deviceNode.Child(context, OpcUAConstants.RoisFolderNode);
         if (roisNode == null)
         {
-            roisNode = new OpcFolderNode(deviceNode, "Rois");
+            roisNode = new OpcFolderNode(deviceNode, OpcUAConstants.RoisFolderNode);
             AddNode(context, roisNode);
         }
 

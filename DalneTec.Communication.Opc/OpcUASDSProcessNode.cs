@@ -16,7 +16,7 @@ namespace DalneTec.Communication.Opc
             _deviceName = deviceName;
             // The folder is created under the device folder here, so constructing this object
             // already attaches the folder even if CreateSDSProcessNodes is never called.
-            _rootNode = new OpcFolderNode(deviceFolderNode, "SDSProcess");
+            _rootNode = new OpcFolderNode(deviceFolderNode, OpcUAConstants.SDSProcessFolderNode);
         }
 
         /// <summary>
