@@ -161,8 +161,7 @@ namespace DalneTec.Processors.Applications.ASPS
 
             // Coefficient of determination; if every peak has the same y, sum1 is zero and the
             // result is NaN, which fails the quality test.
-            double R = (sum1 - sum2) / sum1;
-            return R;
+            return (sum1 - sum2) / sum1;
         }
 
         /// <summary>

@@ -35,8 +35,7 @@ namespace Applications.Glass
         {
             var xdim = ModelInformation.InputDimensions.Item1;
             var ydim = ModelInformation.InputDimensions.Item2;
-            var outputDimensions = new ValueTuple<int, int>(xdim, ydim);
-            return outputDimensions;
+            return new ValueTuple<int, int>(xdim, ydim);
         }
 
         public bool InitializeSegmenter(int imageWidth, int imageHeight, GlassFurnaceSettings furnaceSettings)
