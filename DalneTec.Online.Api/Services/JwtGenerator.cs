@@ -35,9 +35,7 @@ namespace DalneTec.Online.Api.Services
                 signingCredentials: creds
                 );
 
-            string token = new JwtSecurityTokenHandler().WriteToken(securityToken);
-
-            return token;
+            return new JwtSecurityTokenHandler().WriteToken(securityToken);
         }
     }
 }
