@@ -20,8 +20,7 @@ public class OpcUAPairConfiguration
             {
                 // Wraps a copy taken under the lock, so the returned collection is a snapshot
                 // that callers can enumerate while another thread adds or removes.
-                var list = new ReadOnlyCollection<OpcUAPair>(new List<OpcUAPair>(_opcUAPairs));
-                return list;
+                return new ReadOnlyCollection<OpcUAPair>(new List<OpcUAPair>(_opcUAPairs));
             }
         }
     }
@@ -33,8 +32,7 @@ public class OpcUAPairConfiguration
             lock (_syncObj)
             {
                 // Copies under the lock, giving callers a snapshot they can enumerate safely.
-                var list = new List<OpcUAPair>(_opcUAPairs);
-                return list;
+                return new List<OpcUAPair>(_opcUAPairs);
             }
         }
     }
