@@ -55,7 +55,7 @@ namespace DalneTec.Processors.Applications
             _tagCreator = tagCreator;
             _settings = settings;
             // A null or blank stored setting gives the default distance of 10.
-            _extrusionSettings = ExtrusionSettings.FromString(_settings.ApplicationSettings.GetSetting(ExtrusionSettings.SettingsName).Value as string);
+            _extrusionSettings = ExtrusionSettings.FromString(_settings.ApplicationSettings.GetSetting(ExtrusionSettings.SettingsName).Value);
 
             // The handler replaces the whole settings object, so the loop picks up a new distance
             // on its next pass.
@@ -170,7 +170,7 @@ namespace DalneTec.Processors.Applications
 
         private void ApplicationSettings_SettingChanged(object sender, SettingChangedEventArgs e)
         {
-            _extrusionSettings = ExtrusionSettings.FromString(_settings.ApplicationSettings.GetSetting(ExtrusionSettings.SettingsName).Value as string);
+            _extrusionSettings = ExtrusionSettings.FromString(_settings.ApplicationSettings.GetSetting(ExtrusionSettings.SettingsName).Value);
         }
 
         #region IDisposable Support
