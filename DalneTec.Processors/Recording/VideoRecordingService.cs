@@ -326,10 +326,10 @@ public class VideoRecordingService : IDisposable
 
     private void DriveSpaceTimer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
     {
-        CheckforDiskSpace();
+        CheckForDiskSpace();
     }
 
-    private async void CheckforDiskSpace()
+    private async void CheckForDiskSpace()
     {
         await Task.Run(() =>
         {
