@@ -49,7 +49,7 @@ namespace DalneTec.Streaming.Processors.Rtsp
             }
         }
 
-        public string GetDefaultFirstdevice()
+        public string GetDefaultFirstDevice()
         {
             return _deviceService.GetDevicesInformation().Select(x => x.Name).ToList().FirstOrDefault();
         }

@@ -85,7 +85,7 @@ namespace DalneTec.Streaming.Processors.Rtsp.Utilities
         {
             if(string.IsNullOrWhiteSpace(streamUri))
             {
-                streamUri = streamManager.GetDefaultFirstdevice();
+                streamUri = streamManager.GetDefaultFirstDevice();
             }
             if (streamUri == null || !streamManager.IsDeviceAvailable(streamUri))
             {
