@@ -220,7 +220,7 @@ namespace DalneTec.Processors.Applications.Glass
             if (_furnaceSettings.LastFlameReversalDirection != _lastReversalDirection)
             {
                 _lastReversalDirection = _furnaceSettings.LastFlameReversalDirection;
-                ReversalFrameName = Path.GetFileName(CreateFilenameforLoggingBatchFrame.GenerateRecordingFileName(
+                ReversalFrameName = Path.GetFileName(CreateFilenameForLoggingBatchFrame.GenerateRecordingFileName(
                     string.Empty, "png", _lastReversalDirection, 'B', ++_reversalCount));
                 ReversalFrameNameChanged?.Invoke();
             }

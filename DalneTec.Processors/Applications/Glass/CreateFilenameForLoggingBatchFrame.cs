@@ -8,7 +8,7 @@ namespace DalneTec.Processors.Applications.Glass
   /// <summary>
   /// Class creating filename for logging frames
   /// </summary>
-  public static class CreateFilenameforLoggingBatchFrame
+  public static class CreateFilenameForLoggingBatchFrame
   {
     /// <summary>
     /// Method that creates filename for logging frame
