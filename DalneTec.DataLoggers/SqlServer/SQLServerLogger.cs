@@ -439,7 +439,7 @@ namespace DalneTec.DataLoggers.SqlServer
         
     #endregion
 
-    #region IDispose
+    #region IDisposable
 
         public void Dispose()
         {

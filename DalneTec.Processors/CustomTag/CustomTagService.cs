@@ -171,7 +171,7 @@ namespace DalneTec.Processors.CustomTag
         }
         #endregion
 
-        #region IDispose Members
+        #region IDisposable Members
         /// <summary>
         /// Writes the current value of each fixed tag back into its item's text so it is saved with
         /// the settings before the processes are torn down.
