@@ -123,7 +123,7 @@ namespace DalneTec.Streaming.Processors.Rtsp
                     var timeSinceActivity = DateTime.UtcNow - _lastActivity;
                     // Two minutes with neither a request nor a frame timestamp update removes the
                     // client from its processor and ends the session.
-                    if (timeSinceActivity.TotalSeconds > 120)
+                    if (timeSinceActivity.TotalSeconds > RtspConstants.SessionTimeoutSeconds)
                     {
                         _streamProcessor?.RemoveClient(this);
                         _cancellationTokenSource.Cancel();
