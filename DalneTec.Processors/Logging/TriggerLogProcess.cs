@@ -1,5 +1,6 @@
 using CommonServiceLocator;
 using DalneTec.Common;
+using DalneTec.Common.Constant;
 using DalneTec.Common.Settings;
 using DalneTec.Tags;
 using System;
@@ -58,7 +59,7 @@ namespace DalneTec.Processors.Logging
             // The trigger setting is null if no trigger has the configured name; the trigger tag
             // id is still built.
             _triggerSetting = _settings.TriggerConfiguration.Triggers.FirstOrDefault(x => x.Name == _logSettings.TriggerName);
-            _triggerTag = new TagId("Triggers", _logSettings.TriggerName);
+            _triggerTag = new TagId(Constants.TagPrefixTriggers, _logSettings.TriggerName);
             base.UpdateSettings();
         }
 

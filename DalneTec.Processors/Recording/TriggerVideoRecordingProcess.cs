@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading;
 using CommonServiceLocator;
 using DalneTec.Common;
+using DalneTec.Common.Constant;
 using DalneTec.Common.Enumerations;
 using DalneTec.Common.Imaging;
 using DalneTec.Common.Settings;
@@ -93,7 +94,7 @@ public class TriggerVideoRecordingProcess : VideoRecordingProcessBase, IObserver
             _trigger = _settings.TriggerConfiguration.Triggers.FirstOrDefault(x => x.Name == _recordingSettings.TriggerName);
 
             // tag used for check upon subsequent updated data values for an IWL Start Recording Trigger value of true
-            _triggerTag = new TagId("Triggers", _recordingSettings.TriggerName);
+            _triggerTag = new TagId(Constants.TagPrefixTriggers, _recordingSettings.TriggerName);
         }
         else
         {

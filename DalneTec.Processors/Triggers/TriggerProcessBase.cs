@@ -1,4 +1,5 @@
 using DalneTec.Common;
+using DalneTec.Common.Constant;
 using DalneTec.Common.Settings;
 using DalneTec.Tags;
 using System.Timers;
@@ -36,7 +37,7 @@ namespace DalneTec.Processors.Triggers
         #region Overrides
         public virtual void UpdateSettings()
         {
-            _triggerStatusTag = new TagId("Triggers", _triggerSettings.Name);
+            _triggerStatusTag = new TagId(Constants.TagPrefixTriggers, _triggerSettings.Name);
 
             if (!_tagStore.ContainsTag(_triggerStatusTag))
             {

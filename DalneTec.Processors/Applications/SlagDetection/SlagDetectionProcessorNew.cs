@@ -1,5 +1,6 @@
 using CommonServiceLocator;
 using DalneTec.Common;
+using DalneTec.Common.Constant;
 using DalneTec.Common.Enumerations;
 using DalneTec.Common.Imaging;
 using DalneTec.Common.Roi;
@@ -257,7 +258,7 @@ namespace DalneTec.Processors.Applications.SlagDetection
                             {
                                 continue;
                             }
-                            stateVariables.StopTriggerTagId = new TagId(@"Triggers", settings.DetectionSettings.TriggerName);
+                            stateVariables.StopTriggerTagId = new TagId(Constants.TagPrefixTriggers, settings.DetectionSettings.TriggerName);
                         }
 
                         // Clearing the cached ROI makes the image processor look the ROI up again
