@@ -1,4 +1,5 @@
 using DalneTec.Common;
+using DalneTec.Common.Constant;
 using Opc.UaFx;
 
 namespace DalneTec.Communication.Opc
@@ -35,7 +36,7 @@ namespace DalneTec.Communication.Opc
             // stops receiving values.
             var sDS_SlagPercentage = new OpcDataVariableNode<Double>(_rootNode, sdsSlagPercentageName, default)
             {
-                Tag = new TagId(_deviceName + "-SDS", "SlagPercentage"),
+                Tag = new TagId(_deviceName + Constants.SDSTagPostfix, "SlagPercentage"),
                 AccessLevel = OpcAccessLevel.CurrentRead,
                 Description = "Slag Percentage"
             };
@@ -44,7 +45,7 @@ namespace DalneTec.Communication.Opc
             var sdsSteelPercentageName = $"{_deviceName}-SDS_SteelPercentage";
             var sDS_SteelPercentage = new OpcDataVariableNode<Double>(_rootNode, sdsSteelPercentageName, default)
             {
-                Tag = new TagId(_deviceName + "-SDS", "SteelPercentage"),
+                Tag = new TagId(_deviceName + Constants.SDSTagPostfix, "SteelPercentage"),
                 AccessLevel = OpcAccessLevel.CurrentRead,
                 Description = "Steel Percentage"
             };
@@ -53,7 +54,7 @@ namespace DalneTec.Communication.Opc
             var sdsSteelTemperatureName = $"{_deviceName}-SDS_SteelTemperature";
             var sDS_SteelTemperature = new OpcDataVariableNode<Double>(_rootNode, sdsSteelTemperatureName, default)
             {
-                Tag = new TagId(_deviceName + "-SDS", "SteelTemperature"),
+                Tag = new TagId(_deviceName + Constants.SDSTagPostfix, "SteelTemperature"),
                 AccessLevel = OpcAccessLevel.CurrentRead,
                 Description = "Steel Temperature"
             };
@@ -64,7 +65,7 @@ namespace DalneTec.Communication.Opc
             // branch of the server's SetNodeValue, so the tag behind it must yield an int.
             var sDS_TapNumber = new OpcDataVariableNode<Int32>(_rootNode, sdsTapNumberName, default)
             {
-                Tag = new TagId(_deviceName + "-SDS", "TapNumber"),
+                Tag = new TagId(_deviceName + Constants.SDSTagPostfix, "TapNumber"),
                 AccessLevel = OpcAccessLevel.CurrentReadOrWrite,
                 Description = "Tap Number"
             };
@@ -73,7 +74,7 @@ namespace DalneTec.Communication.Opc
             var sdsTapRunTimeName = $"{_deviceName}-SDS_TapRunTime";
             var sDS_TapRunTime = new OpcDataVariableNode<Double>(_rootNode, sdsTapRunTimeName, default)
             {
-                Tag = new TagId(_deviceName + "-SDS", "TapRunTime"),
+                Tag = new TagId(_deviceName + Constants.SDSTagPostfix, "TapRunTime"),
                 AccessLevel = OpcAccessLevel.CurrentRead,
                 Description = "Tap RunTime"
             };
@@ -84,7 +85,7 @@ namespace DalneTec.Communication.Opc
             // percentages, steel temperature and run time, which are read only.
             var sDS_TapTemperature = new OpcDataVariableNode<Double>(_rootNode, sdsTapTemperatureName, default)
             {
-                Tag = new TagId(_deviceName + "-SDS", "TapTemperature"),
+                Tag = new TagId(_deviceName + Constants.SDSTagPostfix, "TapTemperature"),
                 AccessLevel = OpcAccessLevel.CurrentReadOrWrite,
                 Description = "Tap Temperature"
             };
@@ -93,7 +94,7 @@ namespace DalneTec.Communication.Opc
             var sdsTotalSlagPercentageName = $"{_deviceName}-SDS_TotalSlagPercentage";
             var sDS_TotalSlagPercentage = new OpcDataVariableNode<Double>(_rootNode, sdsTotalSlagPercentageName, default)
             {
-                Tag = new TagId(_deviceName + "-SDS", "TotalSlagPercentage"),
+                Tag = new TagId(_deviceName + Constants.SDSTagPostfix, "TotalSlagPercentage"),
                 AccessLevel = OpcAccessLevel.CurrentRead,
                 Description = "Total Slag Percentage"
             };
@@ -102,7 +103,7 @@ namespace DalneTec.Communication.Opc
             var sdsTotalSteelPercentageName = $"{_deviceName}-SDS_TotalSteelPercentage";
             var sDS_TotalSteelPercentage = new OpcDataVariableNode<Double>(_rootNode, sdsTotalSteelPercentageName, default)
             {
-                Tag = new TagId(_deviceName + "-SDS", "TotalSteelPercentage"),
+                Tag = new TagId(_deviceName + Constants.SDSTagPostfix, "TotalSteelPercentage"),
                 AccessLevel = OpcAccessLevel.CurrentRead,
                 Description = "Total Steel Percentage"
             };
@@ -113,7 +114,7 @@ namespace DalneTec.Communication.Opc
             // values.
             var sDS_UserDataTag1 = new OpcDataVariableNode<Double>(_rootNode, sdsUserDataTag1Name, default)
             {
-                Tag = new TagId(_deviceName + "-SDS", "UserDataTag1"),
+                Tag = new TagId(_deviceName + Constants.SDSTagPostfix, "UserDataTag1"),
                 AccessLevel = OpcAccessLevel.CurrentReadOrWrite,
                 Description = "SDS UserData Tag1"
             };
@@ -122,7 +123,7 @@ namespace DalneTec.Communication.Opc
             var sdsUserDataTag2Name = $"{_deviceName}-SDS_UserDataTag2";
             var sDS_UserDataTag2 = new OpcDataVariableNode<Double>(_rootNode, sdsUserDataTag2Name, default)
             {
-                Tag = new TagId(_deviceName + "-SDS", "UserDataTag2"),
+                Tag = new TagId(_deviceName + Constants.SDSTagPostfix, "UserDataTag2"),
                 AccessLevel = OpcAccessLevel.CurrentReadOrWrite,
                 Description = "SDS UserData Tag2"
             };
@@ -131,7 +132,7 @@ namespace DalneTec.Communication.Opc
             var sdsUserDataTag3Name = $"{_deviceName}-SDS_UserDataTag3";
             var sDS_UserDataTag3 = new OpcDataVariableNode<Double>(_rootNode, sdsUserDataTag3Name, default)
             {
-                Tag = new TagId(_deviceName + "-SDS", "UserDataTag3"),
+                Tag = new TagId(_deviceName + Constants.SDSTagPostfix, "UserDataTag3"),
                 AccessLevel = OpcAccessLevel.CurrentReadOrWrite,
                 Description = "SDS UserData Tag3"
             };
@@ -140,7 +141,7 @@ namespace DalneTec.Communication.Opc
             var sdsUserDataTag4Name = $"{_deviceName}-SDS_UserDataTag4";
             var sDS_UserDataTag4 = new OpcDataVariableNode<Double>(_rootNode, sdsUserDataTag4Name, default)
             {
-                Tag = new TagId(_deviceName + "-SDS", "UserDataTag4"),
+                Tag = new TagId(_deviceName + Constants.SDSTagPostfix, "UserDataTag4"),
                 AccessLevel = OpcAccessLevel.CurrentReadOrWrite,
                 Description = "SDS UserData Tag4"
             };
@@ -149,7 +150,7 @@ namespace DalneTec.Communication.Opc
             var sdsUserDataTag5Name = $"{_deviceName}-SDS_UserDataTag5";
             var sDS_UserDataTag5 = new OpcDataVariableNode<Double>(_rootNode, sdsUserDataTag5Name, default)
             {
-                Tag = new TagId(_deviceName + "-SDS", "UserDataTag5"),
+                Tag = new TagId(_deviceName + Constants.SDSTagPostfix, "UserDataTag5"),
                 AccessLevel = OpcAccessLevel.CurrentReadOrWrite,
                 Description = "SDS UserData Tag5"
             };

@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using DalneTec.Common;
+using DalneTec.Common.Constant;
 
 namespace DalneTec.Processors.Applications.SlagDetection;
 
@@ -20,7 +21,7 @@ public class SlagDetectionTagConfiguration
     /// </summary>
     public SlagDetectionTagConfiguration(string deviceName)
     {
-        deviceName += "-SDS";
+        deviceName += Constants.SDSTagPostfix;
         SlagDetectionTagIds = new Dictionary<SlagDetectionTagId, TagId>();
         var slagTagNames = Enum.GetNames(typeof(SlagDetectionTagId));
         var slagTagIds = Enum.GetValues(typeof(SlagDetectionTagId));
