@@ -75,7 +75,7 @@ namespace DalneTec.Processors.Applications.SlagDetection
             _thisId = Interlocked.Increment(ref _counter);
             // "SDSPlayer" marks the playback source. Every other name is treated as a live device
             // that must exist in the device service.
-            _isLiveDevice = _deviceName != "SDSPlayer";
+            _isLiveDevice = _deviceName != Constants.SDS_PLAYER_NAME;
             _imageProcessor = new SlagImageProcessor();
 
             _slagProcessThread.Name = "Slag Processing Thread";
@@ -571,7 +571,7 @@ namespace DalneTec.Processors.Applications.SlagDetection
             tapNumberTag.SetValue(tapNumber);
             _tagStore.NotifyTagChanged(tapNumberTag);
 
-            string configName = _deviceName == "SDSPlayer" ? SlagSettings.PlaybackSettingsName : SlagSettings.SettingsName;
+            string configName = _deviceName == Constants.SDS_PLAYER_NAME ? SlagSettings.PlaybackSettingsName : SlagSettings.SettingsName;
             _settings.ApplicationSettings.UpdateSetting(new SimpleConfiguration(configName, _slagSettings.AsString()));
             // Assigning the property to itself seems to be what triggers the settings to be
             // persisted.
@@ -1002,7 +1002,7 @@ namespace DalneTec.Processors.Applications.SlagDetection
 
             try
             {
-                string configName = _deviceName == "SDSPlayer" ? SlagSettings.PlaybackSettingsName : SlagSettings.SettingsName;
+                string configName = _deviceName == Constants.SDS_PLAYER_NAME ? SlagSettings.PlaybackSettingsName : SlagSettings.SettingsName;
                 // Settings that were staged but not yet applied are the ones saved, so a change
                 // made just before disposal is kept.
                 SlagSettings settingsToSave = _pendingSettings ?? _slagSettings;
