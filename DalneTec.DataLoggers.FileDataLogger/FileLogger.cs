@@ -8,6 +8,7 @@ using System.Text;
 using System.Threading;
 using System.Xml.Linq;
 using DalneTec.Common;
+using DalneTec.Common.Constant;
 using DalneTec.Common.Settings;
 using DalneTec.Common.TemperatureProcessing;
 using DalneTec.DALTATO.Common;
@@ -213,8 +214,8 @@ namespace DalneTec.DataLoggers.FileDataLogger
                     // The rolled name records the file's first and last write times in invariant
                     // culture, e.g. "LandData-2020-01-01_00-00-00__2020-01-02_00-00-00.csv". That
                     // makes names unique per time span and independent of locale.
-                    var storeTo = Path.Combine(_logPath, LogFileName + "-" + start.ToString("yyyy-MM-dd_HH-mm-ss", CultureInfo.InvariantCulture)
-                                                                    + "__" + end.ToString("yyyy-MM-dd_HH-mm-ss", CultureInfo.InvariantCulture) + _ext);
+                    var storeTo = Path.Combine(_logPath, LogFileName + "-" + start.ToString(Constants.DateTimeFileFormat, CultureInfo.InvariantCulture)
+                                                                    + "__" + end.ToString(Constants.DateTimeFileFormat, CultureInfo.InvariantCulture) + _ext);
                     MoveFile(_filePath, storeTo);
                     InitLogFile();
                 }
