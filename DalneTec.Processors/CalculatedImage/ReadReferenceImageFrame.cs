@@ -1,3 +1,4 @@
+using DalneTec.Common.Constant;
 using DalneTec.Common.Enumerations;
 using DalneTec.Common.Imaging;
 using DalneTec.Common.Recording;
@@ -39,7 +40,7 @@ namespace DalneTec.Processors.CalculatedImage
                 fileReader.ReadFrame(0, ref firstImageFrame);
 
                 TemperatureLUT frameLUT = new TemperatureLUT(tempCorrection, firstImageFrame.MetaData.Emissivity, firstImageFrame.MetaData.BgTempC, BackgroundMode.Manual, firstImageFrame.AmbientC);
-                ushort[] lut = new ushort[65536];
+                ushort[] lut = new ushort[Constants.B2TLUT_SIZE];
                 frameLUT.CopyLut(ref lut);
                 firstImageFrame.MetaData.FrameLUT = frameLUT;
                 FrameProcessPipeline pipeLine = new FrameProcessPipeline();
