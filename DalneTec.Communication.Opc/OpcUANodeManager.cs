@@ -294,10 +294,10 @@ public class OpcUANodeManager : OpcNodeManager
             var context = SystemContext;
             if (context != null)
             {
-                var rois = _applicationFolderNode.Child(context, OpcUAConstants.GlassBatchFolderNode);
-                if (rois != null)
+                var glassBatchNode = _applicationFolderNode.Child(context, OpcUAConstants.GlassBatchFolderNode);
+                if (glassBatchNode != null)
                 {
-                    RemoveNode(context, rois);
+                    RemoveNode(context, glassBatchNode);
                 }
 
                 RemoveOpcUAPairs(deviceName);
