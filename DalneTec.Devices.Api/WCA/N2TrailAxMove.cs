@@ -13,7 +13,7 @@ namespace DalneTec.Devices.Api.WCA
 
         public N2TrailAxMove()
         {
-            mN2TrailAxMove.On = (int)0;
+            mN2TrailAxMove.On = 0;
             mN2TrailAxMove.Alarm = new int[MAX_KILLN_AX_SENSORS];
             mN2TrailAxMove.Sensor = new int[MAX_KILLN_AX_SENSORS];
         }

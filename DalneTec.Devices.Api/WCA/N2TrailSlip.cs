@@ -14,8 +14,8 @@ namespace DalneTec.Devices.Api.WCA
 
         public N2TrailSlip()
         {
-            mN2TrailSlip.On = (int)0;
-            mN2TrailSlip.mmCircumference = (int)0;
+            mN2TrailSlip.On = 0;
+            mN2TrailSlip.mmCircumference = 0;
             mN2TrailSlip.Speed = (float)0.0;
             // Every array needs MAX_SLIP elements for the 32-byte copies to fill it.
             mN2TrailSlip.TotalTime = new int[MAX_SLIP];

@@ -33,18 +33,18 @@ namespace DalneTec.Devices.Api.WCA
         /// </summary>
         public N2Trailer()
         {
-            mN2Trailer.n2TrailerStruct = (int)0;
-            mN2Trailer.ErrorCode = (int)0;
-            mN2Trailer.MillStationNumber = (int)0;
+            mN2Trailer.n2TrailerStruct = 0;
+            mN2Trailer.ErrorCode = 0;
+            mN2Trailer.MillStationNumber = 0;
             mN2Trailer.ProductName = "";
             mN2Trailer.ProductNumber = (uint)0;
-            mN2Trailer.EmissCorrVal = (int)0;
-            mN2Trailer.ProductStatus = (int)0;
-            mN2Trailer.MinTempInProduct = (int)0;
-            mN2Trailer.MaxTempInProduct = (int)0;
+            mN2Trailer.EmissCorrVal = 0;
+            mN2Trailer.ProductStatus = 0;
+            mN2Trailer.MinTempInProduct = 0;
+            mN2Trailer.MaxTempInProduct = 0;
             mN2Trailer.TimeSampled = (ulong)0;
-            mN2Trailer.LinesSent = (int)0;
-            mN2Trailer.StorageOn = (int)0;
+            mN2Trailer.LinesSent = 0;
+            mN2Trailer.StorageOn = 0;
             mN2Trailer.NoOfTrigValues = (UInt32)0;
             mN2Trailer.NoOfNotTriggered = (UInt16)0;
             mN2Trailer.AlarmInData = (UInt32)0;

@@ -17,18 +17,18 @@ namespace DalneTec.Devices.Api.WCA
         /// </summary>
         public N3LineData()
         {
-            mN3Data.n3DataStruct = (int)0;
-            mN3Data.ErrorCode = (int)0;
-            mN3Data.LineNumber = (int)0;
+            mN3Data.n3DataStruct = 0;
+            mN3Data.ErrorCode = 0;
+            mN3Data.LineNumber = 0;
             mN3Data.RefValid = (uint)0;
             mN3Data.ReferenceLines.ProductNumber = (uint)0;
             mN3Data.ReferenceLines.PassInfo = (uint)0;
-            mN3Data.ReferenceLines.LineNumber = (int)0;
+            mN3Data.ReferenceLines.LineNumber = 0;
 
             mN3Data.RefValidFw = (uint)0;
             mN3Data.ReferenceLinesFw.ProductNumber = (uint)0;
             mN3Data.ReferenceLinesFw.PassInfo = (uint)0;
-            mN3Data.ReferenceLinesFw.LineNumber = (int)0;
+            mN3Data.ReferenceLinesFw.LineNumber = 0;
 
             mN3Data.n2Data = new N2LineData();
         }

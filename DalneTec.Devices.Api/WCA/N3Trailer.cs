@@ -27,12 +27,12 @@ namespace DalneTec.Devices.Api.WCA
 
         public N3Trailer()
         {
-            mN3Trailer.n3TrailerStruct = (int)0;
-            mN3Trailer.ErrorCode = (int)0;
-            mN3Trailer.MillProcLines = (int)0;
-            mN3Trailer.Lpu2Lines = (int)0;
-            mN3Trailer.LengthInmm = (int)0;
-            mN3Trailer.LengthInmsec = (int)0;
+            mN3Trailer.n3TrailerStruct = 0;
+            mN3Trailer.ErrorCode = 0;
+            mN3Trailer.MillProcLines = 0;
+            mN3Trailer.Lpu2Lines = 0;
+            mN3Trailer.LengthInmm = 0;
+            mN3Trailer.LengthInmsec = 0;
             // Created here because GetDataFromBuffer writes into it without checking for null.
             mN3Trailer.n2Trailer = new N2Trailer();
         }
