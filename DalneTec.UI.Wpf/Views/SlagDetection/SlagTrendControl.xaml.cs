@@ -30,7 +30,7 @@ namespace DalneTec.UI.Wpf.Views.SlagDetection
 
         #endregion
 
-        public SlagTrendControl(ViewConfiguration viewConfiguraion)
+        public SlagTrendControl(ViewConfiguration viewConfiguration)
         {
             InitializeComponent();
             Language = System.Windows.Markup.XmlLanguage.GetLanguage(System.Globalization.CultureInfo.CurrentCulture.Name);

@@ -47,13 +47,13 @@ namespace DalneTec.UI.Wpf.Views.SlagDetection
         Telerik.Windows.Diagrams.Core.ManipulationPointService _manipulationService;
         private Cursor _prevCursor;
 
-        public SlagVideoControl(ViewConfiguration viewConfiguraion, SlagDisplayControlViewModel displayControlVM, SlagTrendControlViewModel trendControlVM)
+        public SlagVideoControl(ViewConfiguration viewConfiguration, SlagDisplayControlViewModel displayControlVM, SlagTrendControlViewModel trendControlVM)
         {
             InitializeComponent();
             // WPF defaults Language to en-US regardless of the thread culture, so bindings would
             // format numbers and dates in en-US unless the current culture is applied here.
             Language = XmlLanguage.GetLanguage(CultureInfo.CurrentCulture.Name);
-            _viewModel = new SlagVideoControlViewModel(viewConfiguraion.DeviceName, viewConfiguraion.ViewId, displayControlVM, trendControlVM);
+            _viewModel = new SlagVideoControlViewModel(viewConfiguration.DeviceName, viewConfiguration.ViewId, displayControlVM, trendControlVM);
             _viewModel.ExceptionWindowDialog = new DialogService<ExceptionWindow>();
             PCAOIVideoDiagram.PreviewAdditionalContentActivated += OnPreviewAdditionalContentActivated;
             _viewModel.RoiVM.HostDiagram = PCAOIVideoDiagram;
