@@ -543,10 +543,10 @@ namespace DalneTec.DALTATO.PresentationLayer.UIControlPlugins
                     {
                         for (int point = _mapWidthMin; point <= _mapWidthMax; point++)
                         {
-                            int _collordsIndex = (int)((_linesData[line][point] / 10 - _viewModel.ProfileTemperatureScaleMin) / profileTemperatureScale * 256 + 0.5);
-                            if (_collordsIndex < 0) _collordsIndex = 0;
-                            else if (_collordsIndex > 255) _collordsIndex = 255;
-                            _bitmapData[(numLines - (line + 1)) * _mapWidth + (point - _mapWidthMin)] = _viewModel.ColorTable[_collordsIndex];
+                            int colorIndex = (int)((_linesData[line][point] / 10 - _viewModel.ProfileTemperatureScaleMin) / profileTemperatureScale * 256 + 0.5);
+                            if (colorIndex < 0) colorIndex = 0;
+                            else if (colorIndex > 255) colorIndex = 255;
+                            _bitmapData[(numLines - (line + 1)) * _mapWidth + (point - _mapWidthMin)] = _viewModel.ColorTable[colorIndex];
                         }
                     }
                 }
