@@ -116,7 +116,7 @@ public class StatusToolbarService : ISlowObserver<Tag>, IDisposable
     /// <summary>
     /// Event raised when data log file error occures
     /// </summary>
-    public event Action<string> FileErrorOccured;
+    public event Action<string> FileErrorOccurred;
 
     /// <summary>
     /// Event raised when trigger screenshot event occurs.
@@ -322,9 +322,9 @@ public class StatusToolbarService : ISlowObserver<Tag>, IDisposable
     {
         RecordingStatusChanged?.Invoke(isRecording);
     }
-    private void OnFileErrorOccured(string message)
+    private void OnFileErrorOccurred(string message)
     {
-        FileErrorOccured?.Invoke(message);
+        FileErrorOccurred?.Invoke(message);
     }
 
     private void OnTriggerScreenshotEvent(string fileName)
@@ -430,7 +430,7 @@ public class StatusToolbarService : ISlowObserver<Tag>, IDisposable
         foreach (LogProcessBase logProcess in listLogProcess)
         {
             logProcess.StatusChanged += LogProcess_StatusChanged;
-            logProcess.FileErrorOccured += LogProcess_FileErrorOccured;
+            logProcess.FileErrorOccurred += LogProcess_FileErrorOccurred;
         }
     }
     /// <summary>
@@ -442,7 +442,7 @@ public class StatusToolbarService : ISlowObserver<Tag>, IDisposable
         foreach (VideoRecordingProcessBase recordingProcess in listRecordingProcess)
         {
             recordingProcess.StatusChanged += RecordingProcess_StatusChanged;
-            recordingProcess.FileErrorOccured += RecordingProcess_FileErrorOccured;
+            recordingProcess.FileErrorOccurred += RecordingProcess_FileErrorOccurred;
             // The screenshot subscription depends on the recording format at the moment of
             // subscribing. A format change later does not add or remove it.
             if (recordingProcess.VideoRecordingSettings.RecordingFormat == RecordingFormat.CaptureFullScreen)
@@ -451,13 +451,13 @@ public class StatusToolbarService : ISlowObserver<Tag>, IDisposable
             }
         }
     }
-    private void LogProcess_FileErrorOccured(object sender,string e)
+    private void LogProcess_FileErrorOccurred(object sender,string e)
     {
-        OnFileErrorOccured(e);
+        OnFileErrorOccurred(e);
     }
-    private void RecordingProcess_FileErrorOccured(object sender, string e)
+    private void RecordingProcess_FileErrorOccurred(object sender, string e)
     {
-        OnFileErrorOccured(e);
+        OnFileErrorOccurred(e);
     }
 
     private void RecordingProcess_TriggerScreenshotEvent(object sender, string e)
@@ -619,11 +619,11 @@ public class StatusToolbarService : ISlowObserver<Tag>, IDisposable
         {
             case ProcessChangeType.Add:
                 e.LogProcess.StatusChanged += LogProcess_StatusChanged;
-                e.LogProcess.FileErrorOccured += LogProcess_FileErrorOccured;
+                e.LogProcess.FileErrorOccurred += LogProcess_FileErrorOccurred;
                 break;
             case ProcessChangeType.Remove:
                 e.LogProcess.StatusChanged -= LogProcess_StatusChanged;
-                e.LogProcess.FileErrorOccured -= LogProcess_FileErrorOccured;
+                e.LogProcess.FileErrorOccurred -= LogProcess_FileErrorOccurred;
                 break;
             default:
                 break;
@@ -638,7 +638,7 @@ public class StatusToolbarService : ISlowObserver<Tag>, IDisposable
         {
             case RecordingProcessChangeType.Add:
                 e.RecordingProcess.StatusChanged += RecordingProcess_StatusChanged;
-                e.RecordingProcess.FileErrorOccured += RecordingProcess_FileErrorOccured;
+                e.RecordingProcess.FileErrorOccurred += RecordingProcess_FileErrorOccurred;
                 if (e.RecordingProcess.VideoRecordingSettings.RecordingFormat == RecordingFormat.CaptureFullScreen)
                 {
                     e.RecordingProcess.TriggerScreenshotEvent += RecordingProcess_TriggerScreenshotEvent;
@@ -646,7 +646,7 @@ public class StatusToolbarService : ISlowObserver<Tag>, IDisposable
                 break;
             case RecordingProcessChangeType.Remove:
                 e.RecordingProcess.StatusChanged -= RecordingProcess_StatusChanged;
-                e.RecordingProcess.FileErrorOccured -= RecordingProcess_FileErrorOccured;
+                e.RecordingProcess.FileErrorOccurred -= RecordingProcess_FileErrorOccurred;
                 // The screenshot handler is removed regardless of format. Removing a handler that
                 // was never added has no effect on a C# event.
                 e.RecordingProcess.TriggerScreenshotEvent -= RecordingProcess_TriggerScreenshotEvent;
@@ -839,7 +839,7 @@ public class StatusToolbarService : ISlowObserver<Tag>, IDisposable
             foreach (var logProcess in _dataLogService.LogProcesses)
             {
                 logProcess.StatusChanged -= LogProcess_StatusChanged;
-                logProcess.FileErrorOccured -= LogProcess_FileErrorOccured;
+                logProcess.FileErrorOccurred -= LogProcess_FileErrorOccurred;
             }
 
             // Unsubscribe from data log service events
@@ -864,7 +864,7 @@ public class StatusToolbarService : ISlowObserver<Tag>, IDisposable
             foreach (var recordingProcess in _videoRecordingService.RecordingProcesses)
             {
                 recordingProcess.StatusChanged -= RecordingProcess_StatusChanged;
-                recordingProcess.FileErrorOccured -= RecordingProcess_FileErrorOccured;
+                recordingProcess.FileErrorOccurred -= RecordingProcess_FileErrorOccurred;
                 // The screenshot handler is removed from every process. For processes that never
                 // had it, the removal has no effect.
                 recordingProcess.TriggerScreenshotEvent -= RecordingProcess_TriggerScreenshotEvent;

@@ -84,7 +84,7 @@ namespace DalneTec.Processors.Logging
         /// <summary>
         /// File Error Event
         /// </summary>
-        public event EventHandler<string> FileErrorOccured;
+        public event EventHandler<string> FileErrorOccurred;
         #endregion
 
         #region Private Variables
@@ -186,7 +186,7 @@ namespace DalneTec.Processors.Logging
                 {
                     _errorMsgFirstInstance = false;
                     string errMessage = string.Format(StringResources.DataLogging_AccessPath, _logSettings.LogStorageConfiguration.FilePath) + ", " + string.Format(StringResources.DataLogging_DriveError, Helper.GetEnumDescription(_logSettings.LogMode));
-                    FireErrorOccured(errMessage);
+                    FireErrorOccurred(errMessage);
                 }
                 // Both stop and pause, so a timer that is still running stops writing.
                 StopLogging();
@@ -602,7 +602,7 @@ namespace DalneTec.Processors.Logging
                                 _databaseErrorNotified = true;
                                 var finalErrorMessage = string.Format(StringResources.DataLogging_Database_Final_Error_Message,
                                     MaxDatabaseRetries, dbEx.Message);
-                                FireErrorOccured(finalErrorMessage);
+                                FireErrorOccurred(finalErrorMessage);
                                 ErrorLogService.Error(GetType(), finalErrorMessage, dbEx, nameof(TimerTick));
                             }
                             
@@ -620,7 +620,7 @@ namespace DalneTec.Processors.Logging
                             // Show retry notification every 5th error to avoid spam
                             if (_databaseErrorCount == 1 || (_databaseErrorCount % 5) == 0)
                             {
-                                FireErrorOccured(detailedMessage);
+                                FireErrorOccurred(detailedMessage);
                             }
                         }
                     }
@@ -628,7 +628,7 @@ namespace DalneTec.Processors.Logging
                     {
                         // General database errors
                         ErrorLogService.Error(GetType(), "Unexpected error in data logging", ex, nameof(TimerTick));
-                        FireErrorOccured(string.Format(StringResources.DataLogging_Error, ex.Message));
+                        FireErrorOccurred(string.Format(StringResources.DataLogging_Error, ex.Message));
                     }
                 }
             }
@@ -656,9 +656,9 @@ namespace DalneTec.Processors.Logging
             }
         }
 
-        private void FireErrorOccured(string message)
+        private void FireErrorOccurred(string message)
         {
-            FileErrorOccured?.Invoke(this, message);
+            FileErrorOccurred?.Invoke(this, message);
         }
         #endregion
         #region IDisposable Members

@@ -76,11 +76,11 @@ namespace DalneTec.Processors.Recording
         protected bool _hasWriteAccess;
         protected bool _isSpaceAvailable;
         protected string _driveName;
-        private DateTime? _errorOccuredTime;
+        private DateTime? _errorOccurredTime;
         protected string _openFilePath;
         public event EventHandler<EventArgs> StatusChanged;
         protected VideoRecordingService _videoRecordingService;
-        public event EventHandler<string> FileErrorOccured;
+        public event EventHandler<string> FileErrorOccurred;
         public event EventHandler<string> TriggerScreenshotEvent;
 
         /// <summary>
@@ -609,9 +609,9 @@ namespace DalneTec.Processors.Recording
             StatusChanged?.Invoke(this, new EventArgs());
         }
 
-        private void FireErrorOccured(string message)
+        private void FireErrorOccurred(string message)
         {
-            FileErrorOccured?.Invoke(this, message);
+            FileErrorOccurred?.Invoke(this, message);
         }
 
         private void SaveScreenshotOnTrigger()
@@ -821,11 +821,11 @@ namespace DalneTec.Processors.Recording
         {
             // Error notifications are throttled to one per 30 seconds, so a failing path checked
             // every restart does not flood the user. Messages inside that window are dropped.
-            if (_errorOccuredTime == null || (DateTime.Now - _errorOccuredTime) > TimeSpan.FromSeconds(30))
+            if (_errorOccurredTime == null || (DateTime.Now - _errorOccurredTime) > TimeSpan.FromSeconds(30))
             {
                 string errorMessage = string.Format(StringResources.BackgroundRecording_DriveError, _recordingSettings.RecordingMode.GetEnumDescription()) + "." + message;
-                _errorOccuredTime = DateTime.Now;
-                FireErrorOccured(errorMessage);
+                _errorOccurredTime = DateTime.Now;
+                FireErrorOccurred(errorMessage);
             }
         }
 

@@ -120,13 +120,13 @@ namespace DalneTec.UI.Wpf.VideoDisplay
             
             _recordingProcess = new LiveVideoRecordingProcess(GetRecordingSettings());
             _recordingProcess.StatusChanged += RecordingProcess_StatusChanged;
-            _recordingProcess.FileErrorOccured += RecordingProcess_FileErrorOccured;
+            _recordingProcess.FileErrorOccurred += RecordingProcess_FileErrorOccurred;
             _recordingTimer = new Timer(500);
             InitRecordingTimer();
             SetRecordingImageSize();
         }
 
-        private void RecordingProcess_FileErrorOccured(object? sender, string msg)
+        private void RecordingProcess_FileErrorOccurred(object? sender, string msg)
         {
             // The recording process may raise this off the UI thread. The message box has to be
             // created and shown on the dispatcher thread.
@@ -434,7 +434,7 @@ namespace DalneTec.UI.Wpf.VideoDisplay
             if (_recordingProcess is null)
                 return;
             _recordingProcess.StatusChanged -= RecordingProcess_StatusChanged;
-            _recordingProcess.FileErrorOccured -= RecordingProcess_FileErrorOccured;
+            _recordingProcess.FileErrorOccurred -= RecordingProcess_FileErrorOccurred;
         }
 
         private void CreateCommandInstance()

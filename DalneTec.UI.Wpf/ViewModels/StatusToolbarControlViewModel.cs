@@ -461,7 +461,7 @@ public class StatusToolbarControlViewModel : MessageViewModel
         _statusToolbarService.SettingsChanged += StatusToolbarService_SettingsChanged;
         _statusToolbarService.SettingsChangedToNetworkDrive += StatusToolbarService_SettingsChangedToNetworkDrive;
         _statusToolbarService.NetworkDriveStatusChanged += StatusToolbarService_NetworkDriveStatusChanged;
-        _statusToolbarService.FileErrorOccured += StatusToolbarService_FileErrorOccurred;
+        _statusToolbarService.FileErrorOccurred += StatusToolbarService_FileErrorOccurred;
         _statusToolbarService.TriggerScreenshotEvent += StatusToolbarService_TriggerScreenshotEvent;
         // Initial values are read after subscribing, so a change that arrives between these reads
         // and the subscription is still applied.
@@ -739,7 +739,7 @@ public class StatusToolbarControlViewModel : MessageViewModel
             _statusToolbarService.SettingsChanged -= StatusToolbarService_SettingsChanged;
             _statusToolbarService.SettingsChangedToNetworkDrive -= StatusToolbarService_SettingsChangedToNetworkDrive;
             _statusToolbarService.NetworkDriveStatusChanged -= StatusToolbarService_NetworkDriveStatusChanged;
-            _statusToolbarService.FileErrorOccured -= StatusToolbarService_FileErrorOccurred;
+            _statusToolbarService.FileErrorOccurred -= StatusToolbarService_FileErrorOccurred;
             _statusToolbarService.TriggerScreenshotEvent -= StatusToolbarService_TriggerScreenshotEvent;
         }
 

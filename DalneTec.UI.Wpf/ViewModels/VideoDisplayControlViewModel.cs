@@ -119,7 +119,7 @@ namespace DalneTec.UI.Wpf.ViewModels
             CreateDialogServiceInstance();
             _recordingProcess = new LiveVideoRecordingProcess(GetRecordingSettings());
             _recordingProcess.StatusChanged += RecordingProcess_StatusChanged;
-            _recordingProcess.FileErrorOccured += RecordingProcess_FileErrorOccured;
+            _recordingProcess.FileErrorOccurred += RecordingProcess_FileErrorOccurred;
             InitRecordingTimer();
             SetVideoReceiver();
             VideoControlVM.ShowPlayButton = true;
@@ -500,7 +500,7 @@ namespace DalneTec.UI.Wpf.ViewModels
             }
         }
 
-        private void RecordingProcess_FileErrorOccured(object sender, string e)
+        private void RecordingProcess_FileErrorOccurred(object sender, string e)
         {
             Application.Current.Dispatcher.Invoke(() =>
             {
@@ -1232,7 +1232,7 @@ namespace DalneTec.UI.Wpf.ViewModels
             }
             RoiConfiguration.RoiConfigurationChanged -= RoiConfiguration_RoiConfigurationChanged;
             _recordingProcess.StatusChanged -= RecordingProcess_StatusChanged;
-            _recordingProcess.FileErrorOccured -= RecordingProcess_FileErrorOccured;
+            _recordingProcess.FileErrorOccurred -= RecordingProcess_FileErrorOccurred;
             _videoService.VideoServerChanged -= VideoService_VideoServerChanged;
             PaletteControlVM.PaletteChanged -= PaletteControlVM_PaletteChanged;
             RoiControlVM.ShapeComplete -= RoiControlVM_ShapeComplete;
