@@ -39,8 +39,8 @@ namespace DalneTec.Processors.Applications
         private SettingsBase _settings;
         private ExtrusionSettings _extrusionSettings;
         /// <summary>
-        /// These start invalid, so no rate is computed until real values arrive for both
-        /// temperature tags.
+        /// These start invalid, so no rate is computed until real values arrive for the
+        /// speed and both temperature tags.
         /// </summary>
         private TimedDouble _speed = new TimedDouble(0, DateTime.Now, false);
         private TimedDouble _exitTemp = new TimedDouble(0, DateTime.Now, false);
@@ -136,7 +136,7 @@ namespace DalneTec.Processors.Applications
                     break;
                 var time = DateTime.Now;
                 double distance = _extrusionSettings.Distance;
-                TimedDouble speed = new TimedDouble(1.3 , time, true, Common.Enumerations.TagDataContext.SpeedMetresSec);
+                TimedDouble speed = _speed;
                 // The shared readings are copied to locals so that one pass uses a consistent set
                 // even if OnNext replaces them meanwhile.
                 TimedDouble exitTemp = _exitTemp;

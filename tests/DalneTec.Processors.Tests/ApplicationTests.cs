@@ -64,9 +64,10 @@ public class ApplicationTests
 
         extrusion.OnNext(new Tag(new TagId("Exit", "Temperature"), "", typeof(TimedDouble), new TimedDouble(500), null, null));
         extrusion.OnNext(new Tag(new TagId("Quench", "Temperature"), "", typeof(TimedDouble), new TimedDouble(300), null, null));
+        extrusion.OnNext(new Tag(new TagId("Extrusion", "Speed"), "", typeof(TimedDouble), new TimedDouble(2.6), null, null));
 
-        // 360 F apart over 13 m at the loop's fixed 1.3 m/s
-        Assert.True(TestLocator.WaitFor(() => store.ReadTagValue<TimedDouble>(rate).Value == 36.0));
+        // 360 F apart over 13 m at the received 2.6 m/s
+        Assert.True(TestLocator.WaitFor(() => store.ReadTagValue<TimedDouble>(rate).Value == 72.0));
     }
 
     [Fact]
