@@ -206,6 +206,11 @@ public sealed class ROIFunctionService : IDisposable
         // old settings entry removed.
         if (!TryCreateFunctionBlock(updated, out RoiFunctionBlock? replacementBlock))
         {
+            // The old block was disposed above, so it is built again from its own settings.
+            if (oldBlock is not null && TryCreateFunctionBlock(oldBlock.Settings, out RoiFunctionBlock? restoredBlock))
+            {
+                _roiFunctionBlocks[id] = restoredBlock!;
+            }
             return false;
         }
 

@@ -9,7 +9,7 @@ namespace DalneTec.Processors.Tests;
 /// <summary>
 /// The anchor and wedge processes a block runs hold WPF-typed ROIs (Point, Rect, Vector), and saving the
 /// function list serializes its known WedgeFunctionSetting (WPF Color): moving or measuring the ROI and
-/// AddFunction/RemoveFunction/ReplaceFunction are followed through the code; building the blocks from settings runs here.
+/// AddFunction/RemoveFunction/ReplaceFunction are followed through the code; building the blocks from settings, and a replacement that cannot be built, run here.
 /// </summary>
 public class RoiFunctionTests
 {
@@ -29,6 +29,18 @@ public class RoiFunctionTests
         Assert.Same(anchor, block.Settings);
         Assert.Same(block, service.GetFunction(anchor.Id));
         Assert.Null(service.GetFunction(wedge.Id));
+    }
+
+    [Fact]
+    public void ReplacementThatCannotBeBuiltKeepsTheFunctionsBlock()
+    {
+        var settings = new TestSettings();
+        var anchor = Function(ROIFunctionTypes.AnchorBasedRegionTracking, new AnchorBasedRegionTrackingFunctionSetting());
+        settings.ROIFunctionSettings.Functions.Add(anchor);
+        using var service = new ROIFunctionService(settings, [new AnchorFunctionFactory()]);
+
+        Assert.False(service.ReplaceFunction(anchor.Id, Function(ROIFunctionTypes.Wedge, null)));
+        Assert.Same(anchor, service.GetFunction(anchor.Id)?.Settings);
     }
 
     [Fact]
