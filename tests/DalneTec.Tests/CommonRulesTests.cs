@@ -63,4 +63,17 @@ public class CommonRulesTests
 
         Assert.Equal(beeps, alarmSync.WaitOne(0));
     }
+
+    [Fact]
+    public void AnUninitializeNoticeThatCameBeforeTheWaitReleasesIt()
+    {
+        var broker = new DALTATO.Common.SystemStateServerCallbackBroker();
+        var callback = new DALTATO.Common.SystemStateServerCallback();
+        typeof(DALTATO.Common.SystemStateServerCallbackBroker).GetField("_systemStateServerCallback", BindingFlags.NonPublic | BindingFlags.Instance)!
+            .SetValue(broker, callback);
+
+        callback.Uninitialize(); // the server's notice, before the client waits for it
+
+        Assert.True(Task.Run(broker.WaitOnClientUninitializationStartEvent).Wait(5000));
+    }
 }

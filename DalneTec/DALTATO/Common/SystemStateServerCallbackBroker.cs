@@ -117,9 +117,8 @@ namespace DalneTec.DALTATO.Common
 
     public void WaitOnClientUninitializationStartEvent()
     {
-      // Reset discards a signal that arrived earlier, so this waits for the next server
-      // Uninitialize call and blocks with no timeout. Requires Initialize first.
-      _systemStateServerCallback._clientUninitializationStartEvent.Reset();
+      // A server Uninitialize call that arrived before this wait is kept by the event and
+      // releases it at once; otherwise this blocks with no timeout. Requires Initialize first.
       _systemStateServerCallback._clientUninitializationStartEvent.WaitOne();
     }
 
