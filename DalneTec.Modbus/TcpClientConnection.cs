@@ -326,17 +326,30 @@ namespace DalneTec.Modbus
 		{
 			try
 			{
-				_stream.EndRead(ar);
+				int bytesRead = _stream.EndRead(ar);
 				if (ar.AsyncState is ModbusRequest request)
 				{
-					byte[] pdu = new byte[request.ResponseSize];
+					// The reply may come in several segments, and an exception reply is shorter than the one asked for:
+					// the header is read whole, then the rest of the length it gives.
+					if (bytesRead < _mbapHeaderSize)
+					{
+						_stream.ReadExactly(_readBuffer, bytesRead, _mbapHeaderSize - bytesRead);
+						bytesRead = _mbapHeaderSize;
+					}
+					byte[] pdu = new byte[TypeHelper.SetBytes(_readBuffer[5], _readBuffer[4]) - 1];
+					if (bytesRead < _mbapHeaderSize + pdu.Length)
+						_stream.ReadExactly(_readBuffer, bytesRead, _mbapHeaderSize + pdu.Length - bytesRead);
 					Array.Copy(_readBuffer, _mbapHeaderSize, pdu, 0, pdu.Length);
 					var response = new ModbusResponse(request, pdu);
 
 					_inProgress = false;
 					if (DeviceEvent != null)
 					{
-						if (response.HasData)
+						if (response.IsError)
+						{
+							DeviceEvent(this, new DeviceEventArgs(response.ExceptionCode, request.IsRead ? Operation.Read : Operation.Write, request.StartAddress, request.RegisterCount, true));
+						}
+						else if (response.HasData)
 						{
 							DeviceEvent(this, new DeviceEventArgs(StatusCode.Success, request.FunctionCode, request.StartAddress, request.RegisterCount, true, response.Data.ToArray()));
 						}

@@ -82,4 +82,60 @@ public class ModbusTests
             server.ShutDown();
         }
     }
+
+    // Starts an asynchronous request and returns the event that ends it.
+    private static DeviceEventArgs Complete(ModbusClient client, Func<ModbusClient, DeviceEventArgs> begin)
+    {
+        var done = new TaskCompletionSource<DeviceEventArgs>();
+        client.DeviceEvent += (_, e) => done.TrySetResult(e);
+        Assert.True(begin(client).Succeeded);
+        Assert.True(done.Task.Wait(5000));
+        return done.Task.Result;
+    }
+
+    [Fact]
+    public void AnAsynchronousRequestThatIsRefusedEndsAsAModbusException()
+    {
+        var server = StartServer(out var port);
+        try
+        {
+            using var client = Connect(port);
+            var result = Complete(client, c => c.BeginWrite(13, 1)); // not in the register table
+            Assert.Equal(StatusCode.InvalidParameters, result.StatusCode);
+            Assert.Equal((byte)2, result.ExceptionCode);
+        }
+        finally
+        {
+            server.ShutDown();
+        }
+    }
+
+    [Fact]
+    public void AnAsynchronousReplyInTwoSegmentsIsReadWhole()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var device = Task.Run(() =>
+        {
+            using var socket = listener.AcceptTcpClient();
+            var request = new byte[12];
+            socket.GetStream().ReadExactly(request);
+            socket.GetStream().Write([request[0], request[1], 0, 0, 0, 7, 1]); // the header first
+            Thread.Sleep(200);
+            socket.GetStream().Write([3, 4, 0, 7, 0xFF, 0xFD]);
+            socket.GetStream().ReadByte(); // until the client closes
+        });
+        try
+        {
+            using var client = Connect(((IPEndPoint)listener.LocalEndpoint).Port);
+            var result = Complete(client, c => c.BeginRead(10, 2));
+            Assert.True(result.Succeeded);
+            Assert.EndsWith("Data: 0x0007 0xFFFD", result.ToString("o", null));
+        }
+        finally
+        {
+            listener.Stop();
+        }
+        Assert.True(device.Wait(5000));
+    }
 }
