@@ -37,8 +37,8 @@ namespace DalneTec.Tags.DataLogging
 
         /// <summary>
         /// Acts as the initializer. It must run before any other member, because it creates the
-        /// lists and the subscription and then calls InitConfig, which starts logging and the
-        /// timer.
+        /// lists and the subscription and then calls InitConfig, which starts the timer, and
+        /// logging for a group marked IsLogging.
         /// </summary>
         public void DataLoggingStrategy(LoggingGroupConfiguration logConfiguration)
         {
@@ -314,7 +314,10 @@ namespace DalneTec.Tags.DataLogging
             _databaseHost.Run();
             _dataLogger = GetLoggingInstance( _settings.DataManagementSettings.StorageType, settings );
 
-            StartLogging();
+            if (_loggingGroupConfiguration.IsLogging)
+            {
+                StartLogging();
+            }
             StartLogStorageIntervalTimer();
         }
 

@@ -178,8 +178,12 @@ namespace DalneTec.Tags.DataLogging
             // The interval is cast to int, so a span longer than about 24.8 days overflows.
             _logIntervalInMilliSeconds = (int)_loggingGroupConfiguration.StrategyConfiguration.TimeInterval.TotalMilliseconds;
             
-            // Logging is switched on here regardless of the group's IsLogging flag.
-            StartLogging();
+            // Logging is switched on here only for a group marked IsLogging; the service starts
+            // the others it adds.
+            if (_loggingGroupConfiguration.IsLogging)
+            {
+                StartLogging();
+            }
             StartLogIntervalTimer();
             StartLogStorageIntervalTimer();
 

@@ -103,6 +103,7 @@ public class TagsTests
         };
         configure(group.StrategyConfiguration);
         strategy.DataLoggingStrategy(group);
+        strategy.StartLogging();
         return (ConcurrentQueue<DataTag>)strategy.GetType().GetField("_loggedDataTags", BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(strategy);
     }
 
@@ -157,5 +158,29 @@ public class TagsTests
 
         Assert.Equal([60.0], queued.Select(t => t.Value));
         strategy.RemoveLogging();
+    }
+
+    [Fact]
+    public void OnlySavedGroupsMarkedLoggingStartLoggingWithTheService()
+    {
+        var settings = new Settings();
+        ServiceLocator.SetLocatorProvider(() => new Locator(settings, new TagStore()));
+        var storage = new LogStorageConfiguration(LogStorageType.FileStorage, Path.GetTempPath(), "CSV");
+        LoggingGroupConfiguration Group(DataLoggingStrategyEnum type, bool isLogging) => new()
+        {
+            IsLogging = isLogging, TagIDs = [Temperature], StorageConfiguration = storage,
+            StrategyConfiguration = { StrategyType = type, TimeInterval = TimeSpan.FromSeconds(1) }
+        };
+        settings.DataLoggingSettingsConfiguration = new DataLoggingSettings
+        {
+            LoggingGroups = [Group(DataLoggingStrategyEnum.TimeBased, false), Group(DataLoggingStrategyEnum.AllData, false),
+                Group(DataLoggingStrategyEnum.TimeBased, true)]
+        };
+
+        var service = new DataLoggingService(settings);
+
+        var strategies = service.LoggingGroups.Select(service.GetDataLoggingStrategy).ToList();
+        Assert.Equal([false, false, true], strategies.Select(s => s.IsLogging));
+        strategies.ForEach(s => s.RemoveLogging());
     }
 }
