@@ -427,7 +427,12 @@ public class GaugeSettingsViewModel : BindableBase
             this.Title, this.TextBackgroundColor, this.TextColor, this.SetPoint, this.ShowSetPoint,
             this.ShowHighAlarm, this.ShowHighWarning, this.ShowLowWarning, this.ShowLowAlarm,
             this.MaxUpperThreshold, this.NormalUpperThreshold, this.MinUpperThreshold, this.MinMinUpperThreshold, this.MarkerPeriod, 
-            this.ShowLowestRecordedValueMarker, this.ShowHighestRecordedValueMarker, this.RoundDigits);
+            this.ShowLowestRecordedValueMarker, this.ShowHighestRecordedValueMarker, this.RoundDigits)
+        {
+            WarningColor = this.WarningColor, AlarmColor = this.AlarmColor,
+            IsHighAlarmsEnabled = this.IsHighAlarmsEnabled, IsHighWarningEnabled = this.IsHighWarningEnabled,
+            IsLowWarningEnabled = this.IsLowWarningEnabled, IsLowAlarmsEnabled = this.IsLowAlarmsEnabled
+        };
     }
 
     /// <summary>
