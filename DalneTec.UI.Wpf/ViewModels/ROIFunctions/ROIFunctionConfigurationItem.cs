@@ -31,6 +31,7 @@ public sealed class ROIFunctionConfigurationItem
     /// </summary>
     private readonly Guid       _originalId;
     private readonly string     _originalDeviceName;
+    private readonly ROIFunctionTypes _originalFunctionType;
     private string              _validationErrorText = string.Empty;
 
     private PropertyChangedEventHandler? _childVmHandler;
@@ -98,6 +99,7 @@ public sealed class ROIFunctionConfigurationItem
         _roiFunctionService = roiFunctionService;
 
         _originalDeviceName = settings.DeviceName;
+        _originalFunctionType = settings.FunctionType;
         EligibleRois = new ReadOnlyObservableCollection<TargetRoiConfiguration>(_eligibleRois);
 
         ItemSettings = settings;
@@ -491,9 +493,9 @@ public sealed class ROIFunctionConfigurationItem
         if (string.IsNullOrWhiteSpace(TargetRoi))
             return (false, StringResources.ROIFunction_TargeROI_Validation);
 
-        // 5. If Wedge - the same device name cannot be used twice (if the wedge function was changed to any other devicename - it has to be corrected!)
+        // 5. If Wedge - the same device name cannot be used twice (if the wedge function was changed to any other devicename or type - it has to be corrected!)
         if (ItemSettings.FunctionType == ROIFunctionTypes.Wedge &&
-            !string.Equals(ItemSettings.DeviceName, _originalDeviceName, StringComparison.OrdinalIgnoreCase))
+            (!string.Equals(ItemSettings.DeviceName, _originalDeviceName, StringComparison.OrdinalIgnoreCase) || _originalFunctionType != ROIFunctionTypes.Wedge))
         {
             var wedgeConflict = _roiFunctionService.Settings.Functions.Any(item => item.FunctionType == ROIFunctionTypes.Wedge &&
                                                             string.Equals(item.DeviceName, ItemSettings.DeviceName, StringComparison.OrdinalIgnoreCase) &&
@@ -505,7 +507,7 @@ public sealed class ROIFunctionConfigurationItem
 
         //6. Anchor - one df per device only to prevent conflicting computations
         if (ItemSettings.FunctionType == ROIFunctionTypes.AnchorBasedRegionTracking &&
-            !string.Equals(ItemSettings.DeviceName, _originalDeviceName, StringComparison.OrdinalIgnoreCase))
+            (!string.Equals(ItemSettings.DeviceName, _originalDeviceName, StringComparison.OrdinalIgnoreCase) || _originalFunctionType != ROIFunctionTypes.AnchorBasedRegionTracking))
         {
             var anchorConflict = _roiFunctionService.Settings.Functions.Any(item => item.FunctionType == ROIFunctionTypes.AnchorBasedRegionTracking &&
                                                                                     string.Equals(item.DeviceName, ItemSettings.DeviceName, StringComparison.OrdinalIgnoreCase) &&
