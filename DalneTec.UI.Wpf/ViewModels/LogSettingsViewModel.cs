@@ -67,8 +67,8 @@ namespace DalneTec.UI.Wpf.ViewModels
 
         /// <summary>
         /// Order matters here. File formats are loaded first so CSV is already selected. The
-        /// default storage then follows UseDatabase alone. Triggers are loaded only for triggered
-        /// logs, so AvailableTriggers stays null for the other types.
+        /// default storage is the database only where its option shows. Triggers are loaded only
+        /// for triggered logs, so AvailableTriggers stays null for the other types.
         /// </summary>
         public LogSettingsViewModel(LogType logType)
         {
@@ -93,7 +93,7 @@ namespace DalneTec.UI.Wpf.ViewModels
 
             FileFormats = new List<string>();
             LoadFileFormats();
-            if (ru.DataManagementSettings.UseDatabase)
+            if (ShowDatabaseRadioButton())
             {
                 LogStorageSelected = LogStorageType.DatabaseStorage;
             }
