@@ -385,6 +385,8 @@ namespace DalneTec.UI.Wpf.ViewModels.IOManager
                 _channelId = 0;
             }
 
+            RaisePropertyChanged(nameof(InterfaceString));
+            RaisePropertyChanged(nameof(ChannelString));
             RaisePropertyChanged(nameof(InterfaceAndChannelString));
         }
     }
