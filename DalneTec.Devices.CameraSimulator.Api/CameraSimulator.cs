@@ -59,7 +59,7 @@ namespace DalneTec.Devices.CameraSimulator.Api
             if (frameData == null || frameData.Length != (vw *vh))
             {
                 _imageWidth = vw; _imageHeight = vh;
-
+                return false;
             }
 
             if (_lastFrame == _simClient.FrameCount) return false;
