@@ -33,7 +33,7 @@ namespace DalneTec.Devices.System5.Api.Configuration
         /// </summary>
         public DeviceConfiguration()
         {
-            _deviceCategory = DeviceLevel1Enumerations.DeviceCategory.Line;   
+            _deviceCategory = DeviceLevel1Enumerations.DeviceCategory.Instrument;   
             _versionSDK = Assembly.GetExecutingAssembly().GetName().Version.ToString();
         }
     }
