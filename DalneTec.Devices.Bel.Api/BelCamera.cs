@@ -413,16 +413,16 @@ namespace DalneTec.Devices.Bel.Api
 			var iTargetFocusPosition = (int)(1 / (6.3353E-05 * targetDistance + 2.21977E-06) + 7412.588144);
 			var focusTemp = GetFocusPosition();
 			var focusTempPrev = focusTemp;
-			// The first loop drives focus towards zero with far steps; it stops early only when a
-			// step leaves the position unchanged, which then also ends the whole method.
+			// The first loop drives focus towards zero with far steps; it stops early when a step
+			// leaves the position unchanged, at the motor's lower limit.
 			while (focusTempPrev != 0) // Adjust down until the camera won't go any further
 			{
 				AdjustFocus(DeviceCameraLevel2Enumerations.AdjustFocusType.FarStep);
 				focusTempPrev = GetFocusPosition();
 				if (focusTemp == focusTempPrev)
 				{
-					// Exit all condition (camera won't go any further)
-					return;
+					// Lower limit reached (camera won't go any further)
+					break;
 				}
 				focusTemp = focusTempPrev;
 			}
