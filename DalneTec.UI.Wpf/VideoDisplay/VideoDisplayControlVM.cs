@@ -851,7 +851,11 @@ namespace DalneTec.UI.Wpf.VideoDisplay
                         var exportFilePath = tag.GetValue<string>();
                         if (!string.IsNullOrWhiteSpace(exportFilePath))
                         {
-                            _roiControlPlugin?.ExportROIsCommand(exportFilePath);
+                            var roiSaveFilePath = Path.Combine(ru.DataManagementSettings.RecordingPath, exportFilePath);
+                            if (IsInsideRecordingPath(roiSaveFilePath))
+                            {
+                                _roiControlPlugin?.ExportROIsCommand(roiSaveFilePath);
+                            }
                             tag.SetValue(string.Empty);
                         }
                         break;

@@ -890,7 +890,12 @@ namespace DalneTec.UI.Wpf.ViewModels
                     string exportFilePath = tag.GetValue<string>();
                     if (!string.IsNullOrWhiteSpace(exportFilePath))
                     {
-                        RoiControlVM.ExportROIConfiguration(exportFilePath);
+                        var roiSaveFolderPath = ru.DataManagementSettings.RecordingPath;
+                        var roiSaveFilePath = System.IO.Path.Combine(roiSaveFolderPath, exportFilePath);
+                        if (IsPathInsideFolder(roiSaveFolderPath, roiSaveFilePath))
+                        {
+                            RoiControlVM.ExportROIConfiguration(roiSaveFilePath);
+                        }
                         tag.SetValue(string.Empty);
                     }
                     break;
