@@ -327,7 +327,6 @@ namespace DalneTec.UI.Wpf.SpotImageStreaming
                     // slot is resized.
                     if(w != nw)
                     {
-                        w = nw;
                         imageData.Regen = true;
                     }
 
@@ -339,6 +338,7 @@ namespace DalneTec.UI.Wpf.SpotImageStreaming
                         out width,
                         out height,
                         out stride);
+                    w = nw;
 
                     handle.Free();
 
