@@ -389,7 +389,7 @@ namespace DalneTec.UI.Wpf.VideoDisplay
 
         private void UpdateAnalysisItems()
         {
-	        // The field is copied once because OnVideoUpdate can replace it between the null check
+	        // The field is copied because OnVideoUpdate can replace it between the null check
 	        // and its use.
 	        ImageFrame imgFrame = _imageFrame;
 	        if (imgFrame == null)
@@ -419,6 +419,9 @@ namespace DalneTec.UI.Wpf.VideoDisplay
 			}
 			lock (_updateLock)
 			{
+				// Read again under the lock: a frame that arrived since the copy above has released
+				// the copied frame's buffers.
+				imgFrame = _imageFrame;
 				// The frame's buffers stay locked for the whole analysis and are released even if
 				// an update throws.
 				int lockId = imgFrame.LockBuffers();
