@@ -17,11 +17,9 @@ namespace DalneTec.DALTATO.PresentationLayer.UIControlPlugins
     {
         #region Events
         /// <summary>
-        /// The event is declared with Decimal, but OnValueChanged raises it with
-        /// RoutedPropertyChangedEventArgs&lt;DateTime?&gt;, so handlers must match what is raised
-        /// at run time.
+        /// Raised by OnValueChanged with RoutedPropertyChangedEventArgs&lt;DateTime?&gt;.
         /// </summary>
-        public event RoutedPropertyChangedEventHandler<Decimal> ValueChanged
+        public event RoutedPropertyChangedEventHandler<DateTime?> ValueChanged
         {
             add { this.AddHandler(ValueChangedEvent, value); }
             remove { this.RemoveHandler(ValueChangedEvent, value); }
@@ -93,7 +91,7 @@ namespace DalneTec.DALTATO.PresentationLayer.UIControlPlugins
             ValueChangedEvent = EventManager.RegisterRoutedEvent(                       
                                       "ValueChanged",
                                       RoutingStrategy.Bubble,
-                                      typeof(RoutedPropertyChangedEventHandler<Decimal>),
+                                      typeof(RoutedPropertyChangedEventHandler<DateTime?>),
                                       typeof(DALTATODateTimeSpinnerControl)
                                     );
 
