@@ -107,11 +107,11 @@ public class DialogService<T> : IDialogService, IDisposable where T : RadWindow,
                 WindowStartupLocation = WindowStartupLocation.CenterOwner
             };
             RadWindowInteropHelper.SetShowInTaskbar(_window, true);
-            _window.DataContext = viewModel;
         }
 
         if (!_window.IsVisible)
         {
+            _window.DataContext = viewModel;
             _window.Show();
         }
     }

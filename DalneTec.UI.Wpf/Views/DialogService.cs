@@ -123,8 +123,8 @@ namespace DalneTec.UI.Wpf.Views
         }
 
         /// <summary>
-        /// Non-modal. The view model is bound only when the window is first created; later calls
-        /// keep the first view model.
+        /// Non-modal. The view model is bound each time the window is shown; a call while it is
+        /// open keeps the shown view model.
         /// </summary>
         public void Show(object viewModel)
         {
@@ -138,11 +138,11 @@ namespace DalneTec.UI.Wpf.Views
                 // Shows the window in the taskbar, since non-modal windows can be left open behind
                 // the main window.
                 RadWindowInteropHelper.SetShowInTaskbar(_window, true);
-                _window.DataContext = viewModel;
             }
 
             if (!_window.IsVisible)
             {
+                _window.DataContext = viewModel;
                 _window.Show();
             }
         }
