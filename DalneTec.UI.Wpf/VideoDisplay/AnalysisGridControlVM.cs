@@ -500,18 +500,23 @@ namespace DalneTec.UI.Wpf.VideoDisplay
 		private void RoiConfiguration_RoiConfigurationChanged(object sender,
 			RoiConfigurationChangedEventArgs e)
 		{
-			switch (e.RoiChangeType)
+			// Items change under the same lock as the timer update, so it never iterates them
+			// while they are modified.
+			lock (_updateLock)
 			{
-				case RoiChangeType.Add:
-			        RoiVideoAnalysisItems.Add(new RoiVideoAnalysisItem(e.Roi));
-			        break;
-				case RoiChangeType.Remove:
+				switch (e.RoiChangeType)
 				{
-					IVideoAnalysisItem itemToRemove =
-						RoiVideoAnalysisItems.FirstOrDefault(x => x.Name == e.Roi.Name);
-					if (itemToRemove != null)
-						RoiVideoAnalysisItems.Remove(itemToRemove);
-					break;
+					case RoiChangeType.Add:
+				        RoiVideoAnalysisItems.Add(new RoiVideoAnalysisItem(e.Roi));
+				        break;
+					case RoiChangeType.Remove:
+					{
+						IVideoAnalysisItem itemToRemove =
+							RoiVideoAnalysisItems.FirstOrDefault(x => x.Name == e.Roi.Name);
+						if (itemToRemove != null)
+							RoiVideoAnalysisItems.Remove(itemToRemove);
+						break;
+					}
 				}
 			}
 		}
