@@ -100,9 +100,6 @@ namespace DalneTec.UI.Wpf.ViewModels
       set
       {
         _minScanRange = value;
-        // Setting the minimum also moves the displayed actuator position to that value, which can
-        // clear a pending requested position.
-        ActuatorPosition = value;
         RaisePropertyChanged ("MinScanRange");
       }
     }
