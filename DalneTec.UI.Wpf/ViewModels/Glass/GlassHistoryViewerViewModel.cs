@@ -297,8 +297,8 @@ namespace DalneTec.UI.Wpf.ViewModels.Glass
             get { return _selectedDate; }
             set
             {
-                // Setting the date reloads that day's folder at once. A date with no folder leaves
-                // the current list unchanged.
+                // Setting the date reloads that day's folder at once. A date with no folder empties
+                // the list.
                 _selectedDate = value;
                 LoadImages();
                 RaisePropertyChanged("SelectedDate");
@@ -412,13 +412,17 @@ namespace DalneTec.UI.Wpf.ViewModels.Glass
             // Day folders are named yyyy-MM-dd, for example 2024-03-07.
             var directoryPath = Path.Combine(_baseFileLocation, SelectedDate.ToString("yyyy-MM-dd"));
 
-            if (!Directory.Exists(directoryPath))
-                return;
+            // A date without a day folder lists no images, and the watcher stops following the
+            // previous day's folder.
+            var dayFolderExists = Directory.Exists(directoryPath);
+            _imageFileWatcher.EnableRaisingEvents = false;
+            if (dayFolderExists)
+            {
+                _imageFileWatcher.Path = directoryPath;
+                _imageFileWatcher.EnableRaisingEvents = true;
+            }
 
-            _imageFileWatcher.Path = directoryPath;
-            _imageFileWatcher.EnableRaisingEvents = true;
-
-            var files = Directory.GetFiles(directoryPath, "*.*");
+            var files = dayFolderExists ? Directory.GetFiles(directoryPath, "*.*") : Array.Empty<string>();
 
             // Old items are unhooked and disposed before the list is cleared, so that their
             // resources and handlers are released.
