@@ -588,6 +588,10 @@ namespace DalneTec.UI.Wpf.ViewModels
                 _deviceConfiguration.RoiGroupSettings.RoiGroupEnabledChanged -= RoiGroupEnabledChanged;
             }
             _deviceConfiguration = ru.DeviceSettings.GetDeviceConfiguration(deviceName);
+            if (_deviceConfiguration.RoiGroupSettings != null)
+            {
+                _deviceConfiguration.RoiGroupSettings.RoiGroupEnabledChanged += RoiGroupEnabledChanged;
+            }
             AnalysisGridControlVM?.UpdateRoiConfiguration(_deviceConfiguration.RoiConfiguration);
             RoiControlVM.UpdateRoiConfiguration(_deviceConfiguration.RoiConfiguration);
             RoiControlVM.DeviceName = deviceName;
