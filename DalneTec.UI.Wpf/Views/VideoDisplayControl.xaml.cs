@@ -42,7 +42,7 @@ namespace DalneTec.UI.Wpf.Views
         private double _originalTop;
         private bool _isDragging = false;
         private Cursor _prevCursor;
-        private readonly RoiGraphSource _source;
+        private RoiGraphSource _source => _videoDisplayControlVM.RoiGraphSource;
         private ROIDraggingService _roiDraggingService;
         private ManipulationPointService _manipulationService;
 
@@ -261,7 +261,7 @@ namespace DalneTec.UI.Wpf.Views
                         _videoDisplayControlVM.GetTemperatureAt(pixelindex));
                 }
 
-                if (_videoDisplayControlVM.VideoControlVM.IsShowCrossCursor && this._source != null)
+                if (_videoDisplayControlVM.VideoControlVM.IsShowCrossCursor && this._source != null && _videoDisplayControlVM.CurrentFrame != null)
                 {
                     _videoDisplayControlVM.VideoCrossCursorControlVM.AnnotationLabelToolTip = _videoDisplayControlVM.GetTemperatureAt(pixelindex);
 

@@ -114,7 +114,7 @@ namespace DalneTec.UI.Wpf.Views
         /// <summary>
         /// Raw graph source of ROIs
         /// </summary>
-        RoiGraphSource _source;
+        RoiGraphSource _source => _videoPlayBackControlVM.RoiGraphSource;
 
         //ViewConfiguration
         public ViewConfiguration ViewConfiguration { get; set; }
@@ -421,7 +421,7 @@ namespace DalneTec.UI.Wpf.Views
                 {
                     _videoPlayBackControlVM.VideoStatusPlayBackControlVM.UpdateCursorStatus(_csrXCoordinate.ToString(), _csrYCoordinate.ToString(), _videoPlayBackControlVM.GetTemperatureAt(index));
                 }
-                if (_videoPlayBackControlVM.VideoControlVM.IsShowCrossCursor && _source != null)
+                if (_videoPlayBackControlVM.VideoControlVM.IsShowCrossCursor && _source != null && _videoPlayBackControlVM.CurrentFrame != null)
                 {
                     _videoPlayBackControlVM.VideoCrossCursorControlVM.AnnotationLabelToolTip = _videoPlayBackControlVM.GetTemperatureAt(index);
                     // When a quarter turn swaps the image axes, the vertical profile is refreshed
