@@ -96,6 +96,8 @@ namespace DalneTec.Modbus
 					var result = _client.BeginConnect(Address, Port, ConnectionCallback, null);
 
 					_timeoutTimer = new Timer(OnConnectionTimer, result, (long)_asynchronousTimeout, -1L);
+					if (result.IsCompleted)
+						_timeoutTimer.Dispose();
 				}
 				catch
 				{
@@ -111,7 +113,7 @@ namespace DalneTec.Modbus
 		{
 			try
 			{
-				_timeoutTimer.Dispose();
+				_timeoutTimer?.Dispose();
 				_client.EndConnect(ar);
 				_stream = _client.GetStream();
                 _inProgress = false;

@@ -138,4 +138,30 @@ public class ModbusTests
         }
         Assert.True(device.Wait(5000));
     }
+
+    [Fact]
+    public void AConnectThatCompletesBeforeItsTimeoutTimerIsSetSucceeds()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        try
+        {
+            // A local device can answer before BeginConnect has set the timeout timer: the callback then finds none.
+            var type = typeof(ModbusClient).Assembly.GetType("DalneTec.Modbus.TcpClientConnection")!;
+            var connection = Activator.CreateInstance(type, Private, null, [IPAddress.Loopback, port], null)!;
+            var events = new List<DeviceEventArgs>();
+            type.GetEvent("DeviceEvent", Private)!.GetAddMethod(true)!.Invoke(connection, [new EventHandler<DeviceEventArgs>((_, e) => events.Add(e))]);
+            using var client = new TcpClient();
+            type.GetField("_client", Private)!.SetValue(connection, client);
+            var result = client.BeginConnect(IPAddress.Loopback, port, null, null);
+            Assert.True(result.AsyncWaitHandle.WaitOne(5000));
+            type.GetMethod("ConnectionCallback", Private)!.Invoke(connection, [result]);
+            Assert.True(events.Single().Succeeded);
+        }
+        finally
+        {
+            listener.Stop();
+        }
+    }
 }
