@@ -187,8 +187,10 @@ namespace DalneTec.Modbus
 				{
 					try
 					{
-						// Send the request
+						// Drop any late reply to an earlier attempt or request, then send the request
 						int writeBufferSize = SetupWriteBuffer(request);
+						while (_stream.DataAvailable)
+							_stream.Read(_readBuffer, 0, _readBuffer.Length);
 						_stream.Write(_writeBuffer, 0, writeBufferSize); //All of buffer sent at once
 
 						// Prepare readbuffer

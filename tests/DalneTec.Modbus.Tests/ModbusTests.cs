@@ -164,4 +164,34 @@ public class ModbusTests
             listener.Stop();
         }
     }
+
+    [Fact]
+    public void AReplyLaterThanTheReadTimeoutDoesNotAnswerTheRetry()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var device = Task.Run(() =>
+        {
+            using var socket = listener.AcceptTcpClient();
+            var request = new byte[12];
+            for (var delay = 800; socket.GetStream().ReadAtLeast(request, 12, false) == 12; delay = 0)
+            {
+                Thread.Sleep(delay); // the first request is answered late, once the client has timed out
+                socket.GetStream().Write([request[0], request[1], 0, 0, 0, 5, 1, 3, 2, 0, request[1]]);
+            }
+        });
+        try
+        {
+            using var client = Connect(((IPEndPoint)listener.LocalEndpoint).Port);
+            Assert.True(client.Read(10, out var value).Succeeded);
+            Assert.Equal(1, value); // the retry's transaction id, as the device echoes it
+            Assert.True(client.Read(10, out value).Succeeded);
+            Assert.Equal(2, value);
+        }
+        finally
+        {
+            listener.Stop();
+        }
+        Assert.True(device.Wait(5000));
+    }
 }
