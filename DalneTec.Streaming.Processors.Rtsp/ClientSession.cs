@@ -37,6 +37,7 @@ namespace DalneTec.Streaming.Processors.Rtsp
         public int ServerRtpPort { get; set; }
         public int ServerRtcpPort { get; set; }
         public UdpClient? RtpSender { get; set; }
+        public UdpClient? RtcpClient { get; set; }
 
         public event Action<ClientSession> SessionEnded;
 
@@ -257,6 +258,7 @@ namespace DalneTec.Streaming.Processors.Rtsp
             _cancellationTokenSource.Cancel(); // triggers final cleanup of ProcessAsync and MonitorIdleTimeoutAsync
             _stream?.Dispose();
             _tcpClient?.Close();
+            RtcpClient?.Dispose();
             RtpSender?.Dispose();
             _streamProcessor?.RemoveClient(this);
             _cancellationTokenSource.Dispose();

@@ -174,6 +174,7 @@ namespace DalneTec.Streaming.Processors.Rtsp.Utilities
             session.ServerRtpPort = serverRtpPort;
             session.ServerRtcpPort = serverRtcpPort;
             session.RtpSender = rtpClient; // Store for PLAY initialization
+            session.RtcpClient = rtcpClient; // Keeps the RTCP port bound until the session ends
             return new RtspResponse
             {
                 StatusCode = RtspStatusCode.OK,

@@ -78,4 +78,22 @@ public class RtspServerTests
         Assert.StartsWith("RTSP/1.0 461 Unsupported Transport", Send(stream, $"SETUP {url}/Cam RTSP/1.0\r\nCSeq: 7\r\nTransport: RTP/AVP/TCP;interleaved=0-1"));
         Assert.Equal(0, stream.Read(new byte[16]));
     }
+
+    [Fact]
+    public void AnEndedSessionFreesItsServerPorts()
+    {
+        var free = new TcpListener(IPAddress.Loopback, 0);
+        free.Start();
+        var port = ((IPEndPoint)free.LocalEndpoint).Port;
+        free.Stop();
+        using var server = new RtspServer(null, null, port, true);
+        server.StartRtspServer();
+        var client = new TcpClient("127.0.0.1", port);
+        var setup = Send(client.GetStream(), $"SETUP rtsp://127.0.0.1:{port}/Cam/trackID=0 RTSP/1.0\r\nCSeq: 1\r\nTransport: RTP/AVP;unicast;client_port=50000-50001");
+        var ports = System.Text.RegularExpressions.Regex.Match(setup, @"server_port=(\d+)-(\d+)").Groups;
+        client.Close();
+        // The session ends with the connection; the RTP port is released as it is disposed.
+        Assert.True(SpinWait.SpinUntil(() => { try { new UdpClient(int.Parse(ports[1].Value)).Dispose(); return true; } catch (SocketException) { return false; } }, 5000));
+        new UdpClient(int.Parse(ports[2].Value)).Dispose();
+    }
 }
