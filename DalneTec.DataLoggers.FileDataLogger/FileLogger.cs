@@ -311,8 +311,7 @@ namespace DalneTec.DataLoggers.FileDataLogger
             {
                 var currentFile = new FileInfo(_filePath);
                 var directory = new DirectoryInfo(_logPath);
-                // FileInfo.Extension already includes the dot, so this pattern reads "*..csv".
-                var files = directory.GetFiles("*." + currentFile.Extension).OrderBy(p => p.CreationTime); ;
+                var files = directory.GetFiles("*" + currentFile.Extension).OrderBy(p => p.CreationTime); ;
                 foreach (var file in files)
                 {
                     if (file.Name != currentFile.Name)

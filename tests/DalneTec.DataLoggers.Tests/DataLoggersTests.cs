@@ -182,6 +182,22 @@ public class DataLoggersTests
     }
 
     [Fact]
+    public void ArchivingTheFileDataLoggerPlugInMovesOutTheEarlierLogFiles()
+    {
+        var folder = Start();
+        var host = new DatabasePluginHost();
+        host.Run();
+        ServiceLocator.Current.GetInstance<SettingsBase>().DataManagementSettings.StorageType = "CSV";
+        var logger = host.GetLoggingInstance("CSV", new DataLogSettings(true, 100, 100, folder, 90, "Archive", false, 200, "", false));
+        var earlier = Path.Combine(folder, "LandData 2026-04-30-14-00-00.csv");
+        File.WriteAllText(earlier, "");
+
+        logger.Archive();
+
+        Assert.False(File.Exists(earlier));
+    }
+
+    [Fact]
     public void TheSqliteLoggerPlugInCreatesItsDatabaseAndStoresRowsAQueryReadsBack()
     {
         var folder = Start();
