@@ -147,7 +147,7 @@ public sealed class ROIFunctionService : IDisposable
 
         lock (_settingsLock)
         {
-            // Re-check under the lock — Dispose could have cleared settings between
+            // Re-check under the lock — Dispose could have run between
             // the fast-exit and the lock acquire.
             if (_disposed)
             {
@@ -286,8 +286,7 @@ public sealed class ROIFunctionService : IDisposable
     }
 
     /// <summary>
-    /// Clears the saved function list as well as the runtime blocks, so any later save would
-    /// persist an empty list.
+    /// Disposes the runtime blocks; the saved function list is left as it is.
     /// </summary>
     public void Dispose()
     {
@@ -302,11 +301,6 @@ public sealed class ROIFunctionService : IDisposable
         // a single block's Dispose throws.
         RoiFunctionBlock[] snapshot = _roiFunctionBlocks.Values.ToArray();
         _roiFunctionBlocks.Clear();
-
-        lock (_settingsLock)
-        {
-            _roiFunctionSettings.Functions.Clear();
-        }
 
         foreach (RoiFunctionBlock? blk in snapshot)
         {

@@ -44,6 +44,18 @@ public class RoiFunctionTests
     }
 
     [Fact]
+    public void DisposingTheServiceKeepsTheSavedFunctions()
+    {
+        var settings = new TestSettings();
+        var anchor = Function(ROIFunctionTypes.AnchorBasedRegionTracking, new AnchorBasedRegionTrackingFunctionSetting());
+        settings.ROIFunctionSettings.Functions.Add(anchor);
+
+        new ROIFunctionService(settings, [new AnchorFunctionFactory()]).Dispose();
+
+        Assert.Same(anchor, Assert.Single(settings.ROIFunctionSettings.Functions));
+    }
+
+    [Fact]
     public void AnchorTrackingSettingKeepsItsIntervalWhenTheIntervalBoxIsCleared()
     {
         var setting = new AnchorBasedRegionTrackingFunctionSetting { UpdateTimeInterval = TimeSpan.FromSeconds(30) };
