@@ -54,6 +54,20 @@ public class ApplicationTests
     }
 
     [Fact]
+    public void AWarningOfACameraInAGroupRaisesTheGroupWarningAtWarningLevel()
+    {
+        var settings = new TestSettings();
+        settings.AssetManagerSettings = new AssetManagerSettings { Groups = [new GroupSettings { Name = "Line", Cameras = ["Cam1"] }] };
+        var store = new TagStore();
+        TestLocator.Set(settings, new TagCreator(store));
+        var manager = new AlarmManager(store, new Archive());
+
+        manager.UpdateConnectionAlarm("Cam1 Connection", "Cam1", false);
+
+        Assert.Equal(AlarmLevelId.Warning, Assert.Single(manager.Alarms, a => a.Name == "Line Group Warning").Level);
+    }
+
+    [Fact]
     public void ExtrusionPublishesTheQuenchRateOverTheSetDistance()
     {
         var settings = new TestSettings();

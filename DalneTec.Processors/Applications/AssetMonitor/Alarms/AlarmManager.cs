@@ -468,10 +468,9 @@ namespace DalneTec.Processors.Applications.AssetMonitor.Alarms
                                          AlarmTemperatureTypeId.GroupWarning, new AlarmStatus(false, false, false, false), 0);
                     if (systemAlarm == null && warningCount > 0)
                     {
-                        // The group warning is raised at alarm level, not warning level.
                         AddAlarm(info, new AssetMonitorAlarm(alarmName, group.Name, -1, 
                                                               AlarmTemperatureTypeId.GroupWarning,
-                                                              AlarmLevelId.Alarm, Double.NaN));
+                                                              AlarmLevelId.Warning, Double.NaN));
                     }
                     else if (systemAlarm != null && warningCount == 0)
                     {
