@@ -438,6 +438,7 @@ namespace DalneTec.Processors.Recording
                     Helper.CreateDirectoryIfNotExist(recordingPath);
                     CreateRecordingFile(recordingPath);
                     _rfWriter.WriteFrame(currentRecordingFrame);
+                    _isFirstFrame = false;
                     CloseRecordingFile();
                 }
                 catch (Exception ex)
@@ -942,8 +943,8 @@ namespace DalneTec.Processors.Recording
                 _rfWriter = null;
             }
             // _isFirstFrame still true means no frame was queued since the file was created, so
-            // the empty file is deleted. Single-frame saves never set this flag, so they rely on
-            // its prior value.
+            // the empty file is deleted. Single-frame saves clear the flag once their frame is
+            // written.
             if (_isFirstFrame) //if no frames have been written
             {
                 //if the recording file exists, that means an exception occurred.
