@@ -24,6 +24,9 @@ public class VideoRecordingService : IDisposable
 
     private readonly List<VideoRecordingProcessBase> _videoRecordingProcesses;
 
+    // Guards the process and drive lists, which the drive space timer reads from its own thread.
+    private readonly object _syncObj = new object();
+
     private bool _disposed;
 
     public event EventHandler<RecordingProcessConfigurationChangedEventArgs> RecordingProcessChanged;
@@ -127,7 +130,10 @@ public class VideoRecordingService : IDisposable
     {
         _settings.VideoRecordingConfiguration.AddVideoRecordingSetting(settings);
         var process = CreateRecordingProcess(settings);
-        _videoRecordingProcesses.Add(process);
+        lock (_syncObj)
+        {
+            _videoRecordingProcesses.Add(process);
+        }
         _settings.VideoRecordingConfiguration = _settings.VideoRecordingConfiguration;
         RecordingProcessConfigurationChanged(process, RecordingProcessChangeType.Add);
 
@@ -186,7 +192,10 @@ public class VideoRecordingService : IDisposable
     {
         if (process is null) return;
 
-        _videoRecordingProcesses.Remove(process);
+        lock (_syncObj)
+        {
+            _videoRecordingProcesses.Remove(process);
+        }
         _settings.VideoRecordingConfiguration.RemoveVideoRecordingSetting(process.VideoRecordingSettings);
         _settings.VideoRecordingConfiguration = _settings.VideoRecordingConfiguration;
         RecordingProcessConfigurationChanged(process, RecordingProcessChangeType.Remove);
@@ -238,7 +247,10 @@ public class VideoRecordingService : IDisposable
         {
             process.Dispose();
         }
-        _videoRecordingProcesses.Clear();
+        lock (_syncObj)
+        {
+            _videoRecordingProcesses.Clear();
+        }
 
         if (_driveSpaceTimer != null)
         {
@@ -283,7 +295,10 @@ public class VideoRecordingService : IDisposable
 
         if (changeType == RecordingProcessChangeType.Add)
         {
-            RecordingDriveInfoList.Add(RecordingDriveInfo(settings.FileSaveLocation, recordingTypeName, recordingID));
+            lock (_syncObj)
+            {
+                RecordingDriveInfoList.Add(RecordingDriveInfo(settings.FileSaveLocation, recordingTypeName, recordingID));
+            }
             return;
         }
 
@@ -292,7 +307,10 @@ public class VideoRecordingService : IDisposable
             var driveInfo = RecordingDriveInfoList.FirstOrDefault(x => x.RecordingID == recordingID);
             if (driveInfo != null)
             {
-                RecordingDriveInfoList.Remove(driveInfo);
+                lock (_syncObj)
+                {
+                    RecordingDriveInfoList.Remove(driveInfo);
+                }
             }
         }
     }
@@ -335,12 +353,12 @@ public class VideoRecordingService : IDisposable
         {
             void UpdateDrive(string driveName, Action<RecordingDriveInfo> update)
             {
-                RecordingDriveInfoList.Where(x => x.DriveName == driveName).ToList().ForEach(update);
+                Snapshot(RecordingDriveInfoList).Where(x => x.DriveName == driveName).ToList().ForEach(update);
             }
 
             // The IsBlocked and IsDriveNotFoundMessageDisplayed flags make the alert and the pause
             // happen once per change of state, not every minute.
-            foreach (var driveInfo in RecordingDriveInfoList.Distinct())
+            foreach (var driveInfo in Snapshot(RecordingDriveInfoList).Distinct())
             {
                 try
                 {
@@ -380,9 +398,17 @@ public class VideoRecordingService : IDisposable
         });
     }
 
+    private List<T> Snapshot<T>(List<T> list)
+    {
+        lock (_syncObj)
+        {
+            return list.ToList();
+        }
+    }
+
     private void StopAndPauseRecordingProcess(string drivePath)
     {
-        foreach (var process in _videoRecordingProcesses)
+        foreach (var process in Snapshot(_videoRecordingProcesses))
         {
             var path = process.VideoRecordingSettings.FileSaveLocation;
             if (process.VideoRecordingSettings.RecordingMode != BackgroundRecordingMode.Triggered)
@@ -409,7 +435,7 @@ public class VideoRecordingService : IDisposable
 
     private void PlayRecordingProcess(string drivePath)
     {
-        foreach (var process in _videoRecordingProcesses)
+        foreach (var process in Snapshot(_videoRecordingProcesses))
         {
             var path = process.VideoRecordingSettings.FileSaveLocation;
             if (process.VideoRecordingSettings.RecordingMode != BackgroundRecordingMode.Triggered)
