@@ -30,6 +30,7 @@ namespace DalneTec.Tags.DataLogging
 
         private string _conditionId;
         private TriggerSettings _condition;
+        private bool _isConditionMet;
         private LoggingGroupConfiguration _loggingGroupConfiguration;
 
         public bool IsLogging { get; set; }
@@ -96,11 +97,16 @@ namespace DalneTec.Tags.DataLogging
         {
             if (IsLogging)
             {
-                // A tag from a different source, or a strategy that is not conditional, is logged
-                // without a check. Only the trigger source tag goes through CheckCondition.
-                if (IsConditionalLogging && _conditionId != null && _condition != null && _condition.Source == tag.Id)
+                // Only the trigger source tag goes through CheckCondition. Every tag is then logged
+                // while the last source value met the condition. A strategy that is not
+                // conditional logs without a check.
+                if (IsConditionalLogging && _conditionId != null && _condition != null)
                 {
-                    if (CheckCondition(tag.GetUnconvertedValue()))
+                    if (_condition.Source == tag.Id)
+                    {
+                        _isConditionMet = CheckCondition(tag.GetUnconvertedValue());
+                    }
+                    if (_isConditionMet)
                     {
                         LogData(tag);
                     }

@@ -161,6 +161,36 @@ public class TagsTests
     }
 
     [Fact]
+    public void ConditionalLoggingLogsTheGroupsTagsOnlyWhileTheSourceMeetsTheCondition()
+    {
+        var store = new TagStore();
+        var creator = new TagCreator(store);
+        var source = TagId.TagIdFromString("Camera", "Switch");
+        creator.AddTag(Temperature, "Spot", 0.0, 0.0, 100.0, TagAccess.Read, null, TagStatus.DataTag, false, true);
+        creator.AddTag(source, "Spot", 0.0, 0.0, 100.0, TagAccess.Read, null, TagStatus.DataTag, false, true);
+        var settings = new Settings();
+        var trigger = new TriggerSettings { Source = source, Condition = TriggerCondition.HighThreshold, HighThreshold = 50 };
+        settings.TriggerConfiguration = new TriggerConfiguration { Triggers = [trigger] };
+        var strategy = new ConditionalDataLoggingStrategy();
+        var queued = StartLogging(strategy, store, settings, c =>
+        {
+            c.StrategyType = DataLoggingStrategyEnum.Conditional;
+            c.ConditionID = trigger.Id;
+        });
+        var seen = new BlockingCollection<double>();
+        using var subscription = store.Subscribe(new Observer(t => seen.Add(t.GetValue<double>())));
+
+        foreach (var (id, value) in new[] { (source, 10.0), (Temperature, 40.0), (source, 60.0), (Temperature, 45.0) })
+        {
+            store.UpdateTag(id, value);
+            Assert.True(seen.TryTake(out var delivered, 5000) && delivered == value);
+        }
+
+        Assert.Equal([45.0], queued.Select(t => t.Value));
+        strategy.RemoveLogging();
+    }
+
+    [Fact]
     public void OnlySavedGroupsMarkedLoggingStartLoggingWithTheService()
     {
         var settings = new Settings();
