@@ -26,9 +26,8 @@ namespace DalneTec.UI.Wpf.Views
             {
                 DialogResult = true;
                 Close();
+                ViewModel?.Dispose();
             }
-
-            ViewModel?.Dispose();
         }
 
         private void CancelButton_Click(object sender, System.Windows.RoutedEventArgs e)
