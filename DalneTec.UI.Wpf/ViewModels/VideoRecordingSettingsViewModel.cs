@@ -107,7 +107,6 @@ namespace DalneTec.UI.Wpf.ViewModels
             _deviceService = ServiceLocator.Current.GetInstance<DeviceService>();
 
             DeviceNames = _deviceService.GetDevicesInformation().Select(x => x.Name).ToList();
-            DeviceName = DeviceNames.FirstOrDefault();
 
             if (recordingMode == BackgroundRecordingMode.Triggered)
             {
@@ -116,10 +115,10 @@ namespace DalneTec.UI.Wpf.ViewModels
             else
             {
                 // Spot thermometers are offered only in triggered mode. Every other mode drops
-                // them from the device list after DeviceName has already been set from that list,
-                // so DeviceName can still name a removed spot device.
+                // them from the device list before DeviceName is set from that list.
                 DeviceNames.RemoveAll(d => _deviceService.GetDevice(d) is SpotThermometerBase);
             }
+            DeviceName = DeviceNames.FirstOrDefault();
 
             this.CreateCommandInstance();
 
