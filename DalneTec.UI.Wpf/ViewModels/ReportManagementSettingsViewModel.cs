@@ -193,15 +193,15 @@ namespace DalneTec.UI.Wpf.ViewModels
         }
 
         /// <summary>
-        /// Flag names do not follow the mode: Manual sets IsModeDaily, Weekly sets IsModeWeekly,
-        /// Daily clears both. Manual leaves IsModeWeekly at its previous value, and an unknown mode
+        /// Daily sets IsModeDaily, Weekly sets IsModeWeekly, Manual clears both. An unknown mode
         /// changes nothing.
         /// </summary>
         private void EnableModeVisibility(string mode)
         {
             if (mode == ReportFrequency.Manual.ToString())
             {
-                IsModeDaily = true;
+                IsModeDaily = false;
+                IsModeWeekly = false;
             }
             else if (mode == ReportFrequency.Weekly.ToString())
             {
@@ -210,7 +210,7 @@ namespace DalneTec.UI.Wpf.ViewModels
             }
             else if (mode == ReportFrequency.Daily.ToString())
             {
-                IsModeDaily = false;
+                IsModeDaily = true;
                 IsModeWeekly = false;
             }
         }
