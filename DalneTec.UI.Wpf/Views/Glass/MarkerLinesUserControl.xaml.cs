@@ -402,15 +402,15 @@ namespace DalneTec.UI.Wpf.Views.Glass
             set => SetValue(MaxRightWallTemperaturePositionProperty, value);
         }
 
-        public double MaxLeftWallTemperature
+        public string MaxLeftWallTemperature
         {
-            get => (double)GetValue(MaxLeftWallTemperatureProperty);
+            get => (string)GetValue(MaxLeftWallTemperatureProperty);
             set => SetValue(MaxLeftWallTemperatureProperty, value);
         }
 
-        public double MaxRightWallTemperature
+        public string MaxRightWallTemperature
         {
-            get => (double)GetValue(MaxRightWallTemperatureProperty);
+            get => (string)GetValue(MaxRightWallTemperatureProperty);
             set => SetValue(MaxRightWallTemperatureProperty, value);
         }
 
