@@ -79,73 +79,81 @@ namespace DalneTec.Devices.Api
             {
                 while (!cancellationToken.IsCancellationRequested)
                 {
-                    // This lock is exited without a finally, so an exception other than
-                    // OperationCanceledException thrown inside the sweep leaves the read lock held
-                    // and ends the thread.
+                    // Each device is handled in its own try block, so a device call that throws
+                    // cannot leave the read lock held or end the thread.
                     _listReadWriteLockSlim.EnterReadLock();
 
                     foreach (var deviceInfo in _connectedDeviceInfoList)
                     {
-                        if (deviceInfo == null)
+                        try
                         {
-                            continue;
-                        }
-
-                        if (deviceInfo.DeviceInstance is not DalneTec.Devices.Api.Level1.Device device)
-                        {
-                            continue;
-                        }
-
-                        if (!deviceInfo.IsEnable)
-                        {
-                            continue; // Skip processing if the device is disabled
-                        }
-
-                        if (device.GetConnectionStatus() == DeviceLevel1Enumerations.ConnectionStatus.Disconnected)
-                        {
-                            // A device is retried only once more than ReconnectIntervalSeconds (5)
-                            // have passed since the last attempt, e.g. an attempt at 10:00:00
-                            // allows the next one at 10:00:05 or later.
-                            var elapsed = DateTime.Now.Subtract(deviceInfo.LastConnectAttempt);
-                            if (elapsed.TotalSeconds > ReconnectIntervalSeconds)
+                            if (deviceInfo == null)
                             {
-                                try
-                                {
-                                    // The attempt time is stamped before Connect so a Connect that
-                                    // throws still counts as an attempt and waits the full
-                                    // interval.
-                                    deviceInfo.LastConnectAttempt = DateTime.Now;
-                                    device.Connect();
-                                }
-                                catch
-                                {
-                                    // Connection attempt failed -- will retry after interval
-                                }
+                                continue;
+                            }
 
-                                // Stamped again after Connect returns, so the interval is measured
-                                // from the end of a slow connect, not its start.
-                                deviceInfo.LastConnectAttempt = DateTime.Now;
+                            if (deviceInfo.DeviceInstance is not DalneTec.Devices.Api.Level1.Device device)
+                            {
+                                continue;
+                            }
+
+                            if (!deviceInfo.IsEnable)
+                            {
+                                continue; // Skip processing if the device is disabled
+                            }
+
+                            if (device.GetConnectionStatus() == DeviceLevel1Enumerations.ConnectionStatus.Disconnected)
+                            {
+                                // A device is retried only once more than ReconnectIntervalSeconds (5)
+                                // have passed since the last attempt, e.g. an attempt at 10:00:00
+                                // allows the next one at 10:00:05 or later.
+                                var elapsed = DateTime.Now.Subtract(deviceInfo.LastConnectAttempt);
+                                if (elapsed.TotalSeconds > ReconnectIntervalSeconds)
+                                {
+                                    try
+                                    {
+                                        // The attempt time is stamped before Connect so a Connect that
+                                        // throws still counts as an attempt and waits the full
+                                        // interval.
+                                        deviceInfo.LastConnectAttempt = DateTime.Now;
+                                        device.Connect();
+                                    }
+                                    catch
+                                    {
+                                        // Connection attempt failed -- will retry after interval
+                                    }
+
+                                    // Stamped again after Connect returns, so the interval is measured
+                                    // from the end of a slow connect, not its start.
+                                    deviceInfo.LastConnectAttempt = DateTime.Now;
+                                }
+                            }
+                            else if (device.GetConnectionStatus() == DeviceLevel1Enumerations.ConnectionStatus.Connected)
+                            {
+                                deviceInfo.SubType = deviceInfo.SubType;
+                            }
+
+                            // Tags are registered once per DeviceInformation, on the first sweep that
+                            // finds the device connected; FirstConnect is only true again for a new
+                            // DeviceInformation built by ConnectDevice.
+                            if (deviceInfo.FirstConnect && device.IsConnected)
+                            {
+                                device.RegisterAllTags();
+                                deviceInfo.FirstConnect = false;
+
+                                // After tag registration a forced, blocking, compacting full
+                                // collection is run, including a one-time large object heap
+                                // compaction; this runs on the management thread while the read lock
+                                // is held.
+                                GCSettings.LargeObjectHeapCompactionMode = GCLargeObjectHeapCompactionMode.CompactOnce;
+                                GC.Collect(2, GCCollectionMode.Forced, true, true);
                             }
                         }
-                        else if (device.GetConnectionStatus() == DeviceLevel1Enumerations.ConnectionStatus.Connected)
+                        catch (Exception ex)
                         {
-                            deviceInfo.SubType = deviceInfo.SubType;
-                        }
-
-                        // Tags are registered once per DeviceInformation, on the first sweep that
-                        // finds the device connected; FirstConnect is only true again for a new
-                        // DeviceInformation built by ConnectDevice.
-                        if (deviceInfo.FirstConnect && device.IsConnected)
-                        {
-                            device.RegisterAllTags();
-                            deviceInfo.FirstConnect = false;
-
-                            // After tag registration a forced, blocking, compacting full
-                            // collection is run, including a one-time large object heap
-                            // compaction; this runs on the management thread while the read lock
-                            // is held.
-                            GCSettings.LargeObjectHeapCompactionMode = GCLargeObjectHeapCompactionMode.CompactOnce;
-                            GC.Collect(2, GCCollectionMode.Forced, true, true);
+                            // A device call that fails is tried again on the next sweep; the
+                            // other devices are still handled and the read lock is released below.
+                            ErrorLogService.Error(GetType(), $"Device management failed for {deviceInfo.Name}", ex, "DeviceManagementLoop");
                         }
                     }
 

@@ -1,11 +1,14 @@
 using System.Collections.Concurrent;
 using System.IO.Pipes;
+using System.Reflection;
 using System.Text;
 using CommonServiceLocator;
+using DalneTec.Common.DeviceInformation;
 using DalneTec.Common.Enumerations;
 using DalneTec.Common.Imaging;
 using DalneTec.Common.Settings;
 using DalneTec.Devices.Api.Level2;
+using DalneTec.Tags;
 using Xunit;
 
 namespace DalneTec.Devices.Api.Tests;
@@ -90,6 +93,28 @@ public class DevicesApiTests
         Assert.Equal([("Cam", camera.Frame)], frames);
         Assert.Equal(["Cam", "Cam"], changes);
         Assert.Null(videoService.GetVideoServer("Cam"));
+    }
+
+    [Fact]
+    public void ADeviceWhoseTagRegistrationFailsIsTriedAgainAndCanBeRemoved()
+    {
+        var store = new TagStore();
+        var settings = new TestSettings();
+        ServiceLocator.SetLocatorProvider(() => new TestLocator(settings, store));
+        using var service = new DeviceService(settings, new TagCreator(store));
+        // A configured device needs a DeviceConfiguration, which holds a WPF Color: the device
+        // is put in the connected list as ConnectDevice leaves it.
+        var list = (DeviceInformationList)typeof(DeviceService).GetField("_connectedDeviceInfoList", BindingFlags.NonPublic | BindingFlags.Static)!.GetValue(null);
+        var gate = (ReaderWriterLockSlim)typeof(DeviceService).GetField("_listReadWriteLockSlim", BindingFlags.NonPublic | BindingFlags.Static)!.GetValue(null);
+        var device = new DeviceStandIn { FailingRegistrations = 1 };
+        gate.EnterWriteLock();
+        list.Add(new DeviceInformation { Name = "Spot1", DeviceInstance = device, FirstConnect = true });
+        gate.ExitWriteLock();
+
+        Assert.True(SpinWait.SpinUntil(() => device.Registrations == 2, 5000));
+        Assert.True(gate.TryEnterWriteLock(5000));
+        list.Clear();
+        gate.ExitWriteLock();
     }
 
     private class Camera : IVideoHost

@@ -5,6 +5,7 @@ using CommonServiceLocator;
 using DalneTec.Common;
 using DalneTec.Common.Licensing;
 using DalneTec.Common.Settings;
+using DalneTec.Devices.Api.Level1;
 using DalneTec.Devices.Api.WCA.Line;
 
 namespace DalneTec.Devices.Api.Tests;
@@ -81,6 +82,40 @@ internal class N1StreamFactory : IScanStreamFactory
         {
             pipe.WriteByte(1);
             return 1;
+        }
+    }
+}
+
+/// <summary>
+/// A device that connects at once and counts its tag registrations, the first
+/// FailingRegistrations of which time out.
+/// </summary>
+internal class DeviceStandIn : Device
+{
+    public DeviceStandIn() => _connectionStatus = DeviceLevel1Enumerations.ConnectionStatus.Disconnected;
+
+    public int FailingRegistrations { get; set; }
+    public int Registrations { get; private set; }
+    public override IEnumerable<SupportedDevice> SupportedDevices => [];
+    public override string TagIdPrefix => "Spot1";
+    public override void Connect() => _connectionStatus = DeviceLevel1Enumerations.ConnectionStatus.Connected;
+    public override void Disconnect() => _connectionStatus = DeviceLevel1Enumerations.ConnectionStatus.Disconnected;
+    public override DeviceLevel1Enumerations.DeviceCategory GetDeviceCategory() => DeviceLevel1Enumerations.DeviceCategory.Pyrometer;
+    public override string GetDeviceType() => "Spot";
+    public override string GetFirmwareVersion() => "1";
+    public override Type GetCommsType() => typeof(TCPCommsSettings);
+    public override void SetCommsSettings(CommsSettings commsSettings) { }
+    public override string Tunnel(string password, string command) => "";
+    public override void DeregisterAllTags() { }
+    protected override IEnumerable<CommsSettings> Discovery() => [];
+    protected override void UpdateConfigurationTags() { }
+    protected override void UpdateTagsAfterReConnection() { }
+
+    public override void RegisterAllTags()
+    {
+        if (++Registrations <= FailingRegistrations)
+        {
+            throw new TimeoutException("The device did not answer");
         }
     }
 }
