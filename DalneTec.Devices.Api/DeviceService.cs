@@ -728,9 +728,13 @@ namespace DalneTec.Devices.Api
                     deviceInformation.DeviceInstance ??= _connectedDeviceInfoList.FirstOrDefault(x => x.Name == deviceInformation.Name)?.DeviceInstance;
                     deviceConfiguration.IsEnabled = deviceInformation.IsEnable;
                     DisconnectDevice(deviceInformation.DeviceInstance as Device);
-                    // IPAddress.Parse throws on an empty or malformed address, which aborts the
-                    // rest of ChangeDevices and skips the save.
-                    deviceConfiguration.IPAddress = IPAddress.Parse(deviceInformation.IpAddress);
+                    // A serial or virtual device's identity is no IP address; its stored address
+                    // is kept.
+                    if (IPAddress.TryParse(deviceInformation.IpAddress, out var ipAddress))
+                    {
+                        deviceConfiguration.IPAddress = ipAddress;
+                    }
+
                     deviceConfiguration.SubnetMask = IPAddress.Parse(deviceInformation.SubnetMask);
                     deviceConfiguration.IPMode = (IPMode)deviceInformation.IPMode;
                     if (int.TryParse(deviceInformation.Port, out var port))
