@@ -1,6 +1,7 @@
 using System.Collections.Concurrent;
 using System.IO.Pipes;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Text;
 using CommonServiceLocator;
 using DalneTec.Common.DeviceInformation;
@@ -68,6 +69,13 @@ public class DevicesApiTests
 
         Assert.Equal(("BAR 12", 70000u, (ushort)5, 2.5, 3u), (a.ProductName, a.NoOfTrigValues, a.NoOfNotTriggered, a.m_HSPrcntBadSize, a.m_HSNumHotSpots));
         Assert.Equal(("BAR 12", 70000u, (ushort)5, 2.5, 3u), (b.ProductName, b.NoOfTrigValues, b.NoOfNotTriggered, b.m_HSPrcntBadSize, b.m_HSNumHotSpots));
+    }
+
+    [Fact]
+    public void N3HeaderLaysOutTheN2HeaderInlineAtOffset12()
+    {
+        Assert.Equal(12, (int)Marshal.OffsetOf<WCA.Header.N3HeaderStruct>(nameof(WCA.Header.N3HeaderStruct.n2Header)));
+        Assert.Equal(12 + Marshal.SizeOf<WCA.Header.N2HeaderStruct>(), Marshal.SizeOf<WCA.Header.N3HeaderStruct>());
     }
 
     // CameraBase streams into a VideoServer registered with the VideoService; the camera itself

@@ -137,7 +137,7 @@ namespace DalneTec.Devices.Api.WCA.Header
         public  int ErrorCode;				/* Non-zero if there is a problem with 
                                                       the monitor or if the device isn’t sending data */
         public int MaxSamples;				/* Maximum number of samples. WCA = 512 */
-        public N2Header n2Header;                  
+        public N2HeaderStruct n2Header;
     }
 
 }

@@ -15,7 +15,7 @@ namespace DalneTec.Devices.Api.WCA.Header
             mN3Header.ErrorCode = 0;
             mN3Header.MaxSamples = 0;
 
-            mN3Header.n2Header = new N2Header();
+            mN3Header.n2Header = new N2Header().mN2Header;
         }
 
         public void GetDataFromBuffer(byte[] nDataBuffer, int len ,int offset = 0)
@@ -27,7 +27,9 @@ namespace DalneTec.Devices.Api.WCA.Header
             mN3Header.MaxSamples = BitConverter.ToInt32(nDataBuffer, c += sizeof(Int32));
 
             // The three 4-byte N3 fields take 12 bytes, so the N2 header begins at offset + 12.
-            mN3Header.n2Header.GetDataFromBuffer(nDataBuffer, len, c += sizeof(Int32));
+            var n2Header = new N2Header();
+            n2Header.GetDataFromBuffer(nDataBuffer, len, c += sizeof(Int32));
+            mN3Header.n2Header = n2Header.mN2Header;
         }
     }
 }
