@@ -113,10 +113,13 @@ namespace DalneTec.UI.Wpf.ViewModels
                 // Edit is done as delete plus add: the old row and store tag go away and a new
                 // item with a fresh identity takes their place.
                 DeleteUserData(userDataConfigurationItem);
+                // The dialog does not edit units or the temperature flag, so they carry over.
                 var item = new UserDataItem
                 {
                     Name = viewModel.Name,
                     TagType = viewModel.SelectedTagType,
+                    Units = userDataConfigurationItem.UserDataItem.Units,
+                    TemperatureTag = userDataConfigurationItem.UserDataItem.TemperatureTag,
                 };
                 if (item.TagType == Common.Enumerations.TypeOfTag.Bool)
                 {
