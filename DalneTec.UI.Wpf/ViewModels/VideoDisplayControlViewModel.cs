@@ -693,6 +693,12 @@ namespace DalneTec.UI.Wpf.ViewModels
         }
         private void ShowRecordingSettings()
         {
+            // Without a camera its maximum frame rate is unknown, and the dialog would cap the
+            // stored rate at zero.
+            if (_camera == null)
+            {
+                return;
+            }
             if (FrameRate < 1 || FrameRate > _camera.GetFrameRate())
             {
                 FrameRate = _camera.GetFrameRate();
