@@ -68,6 +68,23 @@ public class ApplicationTests
     }
 
     [Fact]
+    public void AlarmsTakenBeforeANewAlarmCanStillBeEnumerated()
+    {
+        var settings = new TestSettings();
+        settings.AssetManagerSettings = new AssetManagerSettings();
+        var store = new TagStore();
+        TestLocator.Set(settings, new TagCreator(store));
+        var manager = new AlarmManager(store, new Archive());
+        manager.UpdateConnectionAlarm("Cam1 Connection", "Cam1", false);
+
+        using var alarms = manager.Alarms.GetEnumerator();
+        Assert.True(alarms.MoveNext());
+        manager.UpdateConnectionAlarm("Cam2 Connection", "Cam2", false);
+
+        while (alarms.MoveNext()) { }
+    }
+
+    [Fact]
     public void ExtrusionPublishesTheQuenchRateOverTheSetDistance()
     {
         var settings = new TestSettings();

@@ -47,8 +47,8 @@ namespace DalneTec.Processors.Applications.AssetMonitor.Alarms
         }
 
         /// <summary>
-        /// Wraps the live list rather than a copy, so later changes show through and enumeration is
-        /// not guarded by the lock.
+        /// Wraps a copy of the list taken under the lock, so it can be enumerated while alarms
+        /// are added or removed.
         /// </summary>
         public ReadOnlyCollection<AssetMonitorAlarm> Alarms
         {
@@ -56,7 +56,7 @@ namespace DalneTec.Processors.Applications.AssetMonitor.Alarms
             {
                 lock (_syncObj)
                 {
-                    return new ReadOnlyCollection<AssetMonitorAlarm>(_alarms);
+                    return new ReadOnlyCollection<AssetMonitorAlarm>(_alarms.ToList());
                 }
             }
         }
