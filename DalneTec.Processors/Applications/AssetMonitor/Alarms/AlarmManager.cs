@@ -87,19 +87,22 @@ namespace DalneTec.Processors.Applications.AssetMonitor.Alarms
         /// </summary>
         public void UpdateConnectionAlarm(string name, string cameraName, bool isConnected)
         {
-            // Read outside the lock, so a concurrent update could add a second alarm with the same
-            // name.
-            var alarm = _alarms.FirstOrDefault(a => a.Name == name && a.Active);
-            if (!isConnected && alarm == null)
+            // The look-up and the add share one lock, so concurrent updates add one alarm per name.
+            AssetMonitorAlarm alarm, added = null;
+            lock (_syncObj)
             {
-                var a = new AssetMonitorAlarm(name, cameraName, -1, 
-                                              AlarmTemperatureTypeId.Connection, 
-                                              AlarmLevelId.Alarm, Double.NaN);
-                lock (_syncObj)
+                alarm = _alarms.FirstOrDefault(a => a.Name == name && a.Active);
+                if (!isConnected && alarm == null)
                 {
-                    _alarms.Add(a);
+                    added = new AssetMonitorAlarm(name, cameraName, -1, 
+                                                  AlarmTemperatureTypeId.Connection, 
+                                                  AlarmLevelId.Alarm, Double.NaN);
+                    _alarms.Add(added);
                 }
-                _eventAggregator?.GetEvent<AlarmEvent>().Publish(a);
+            }
+            if (added != null)
+            {
+                _eventAggregator?.GetEvent<AlarmEvent>().Publish(added);
 
                 UpdateCameraState(cameraName, CameraAlarmStatus.Status.Disconnected);
             }
