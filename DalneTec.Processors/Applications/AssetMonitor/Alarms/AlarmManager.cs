@@ -352,18 +352,22 @@ namespace DalneTec.Processors.Applications.AssetMonitor.Alarms
                 return;
             }
 
-            if (_cameraStates.ContainsKey(name))
+            CameraAlarmStatus cameraStatus;
+            lock (_syncObj)
             {
-                if (_cameraStates[name].State == status)
+                if (_cameraStates.ContainsKey(name))
                 {
-                    return;
+                    if (_cameraStates[name].State == status)
+                    {
+                        return;
+                    }
+
+                    _cameraStates.Remove(name);
                 }
 
-                _cameraStates.Remove(name);
+                cameraStatus = new CameraAlarmStatus(name, status);
+                _cameraStates.Add(name, cameraStatus);
             }
-
-            var cameraStatus = new CameraAlarmStatus(name, status);
-            _cameraStates.Add(name, cameraStatus);
 
             _eventAggregator?.GetEvent<CameraStatusEvent>().Publish(cameraStatus);
         }
