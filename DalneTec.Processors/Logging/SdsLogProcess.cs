@@ -121,8 +121,8 @@ namespace DalneTec.Processors.Logging
         public void ReInitialize(LogSettings logsettings)
         { 
             LogSettings = logsettings;
-            LogInterval = _slagSettings.LogSettings.SelectedLogInterval;
             InitializeStorage(false);
+            LogInterval = _slagSettings.LogSettings.SelectedLogInterval;
             base.Initialize(logsettings);
             InitializeSdsCsvLogger(true);
 
