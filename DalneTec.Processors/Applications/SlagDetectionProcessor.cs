@@ -558,10 +558,10 @@ namespace DalneTec.Processors.Applications
             _slagPixels = 0;
             _steelPixels = 0;
 
-            //Make sure the values are all Kelvin
-            int steelLowTemp = _slagSettings.T1;
-            int steelHighTemp = _slagSettings.T2;
-            int slagHighTemp = _slagSettings.T3;
+            // T1 to T3 are in Celsius and the pixels in deci-Kelvin, so the limits are converted
+            int steelLowTemp = TemperatureConverter.ConvertCelsiusToDeciKelvin(_slagSettings.T1);
+            int steelHighTemp = TemperatureConverter.ConvertCelsiusToDeciKelvin(_slagSettings.T2);
+            int slagHighTemp = TemperatureConverter.ConvertCelsiusToDeciKelvin(_slagSettings.T3);
             
             int startX = _slagSettings.DetectionArea.Left;
             int endX = _slagSettings.DetectionArea.Right;
