@@ -78,6 +78,12 @@ public class DevicesApiTests
         Assert.Equal(12 + Marshal.SizeOf<WCA.Header.N2HeaderStruct>(), Marshal.SizeOf<WCA.Header.N3HeaderStruct>());
     }
 
+    [Fact]
+    public void N2HeaderLaysOutTheFourByteTimeSampledAsTheWireCarriesIt()
+    {
+        Assert.Equal(748, (int)Marshal.OffsetOf<WCA.Header.N2HeaderStruct>(nameof(WCA.Header.N2HeaderStruct.StorageOn)));
+    }
+
     // CameraBase streams into a VideoServer registered with the VideoService; the camera itself
     // cannot run here (its DeviceConfiguration holds a WPF Color), so a host stands in for it.
     [Fact]

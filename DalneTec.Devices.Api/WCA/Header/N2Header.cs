@@ -113,9 +113,8 @@ namespace DalneTec.Devices.Api.WCA.Header
             mN2Header.ScanAngle = BitConverter.ToInt16(nDataBuffer, c += sizeof(Int16));
             mN2Header.EmissCorrMode = BitConverter.ToInt16(nDataBuffer, c += sizeof(Int16));
             mN2Header.Spare3 = BitConverter.ToInt16(nDataBuffer, c += sizeof(Int16));
-            // TimeSampled is stored as 4 unsigned bytes on the wire and is widened to ulong only
-            // in memory.
-            mN2Header.TimeSampled = Convert.ToUInt64(BitConverter.ToUInt32(nDataBuffer, c += sizeof(Int16)));
+            // TimeSampled is stored as 4 unsigned bytes on the wire.
+            mN2Header.TimeSampled = BitConverter.ToUInt32(nDataBuffer, c += sizeof(Int16));
             mN2Header.StorageOn = BitConverter.ToInt32(nDataBuffer, c += sizeof(Int32));
             mN2Header.SpeedOfProductInmmPer_ms = BitConverter.ToSingle(nDataBuffer, c += sizeof(Int32));
             mN2Header.ActualScannerFrequency = BitConverter.ToSingle(nDataBuffer, c += sizeof(Int32));

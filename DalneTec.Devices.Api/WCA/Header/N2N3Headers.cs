@@ -5,8 +5,8 @@ using System.Runtime.InteropServices;
 namespace DalneTec.Devices.Api.WCA.Header
 {
     /// <summary>
-    /// Pack = 2 aligns every field on at most a 2-byte boundary, so ints, floats and the ulong
-    /// follow shorts with no padding. Field order and sizes form the byte layout, and any reorder
+    /// Pack = 2 aligns every field on at most a 2-byte boundary, so ints and floats follow
+    /// shorts with no padding. Field order and sizes form the byte layout, and any reorder
     /// or resize shifts every later offset. ByValArray sizes are fixed element counts, so PDI
     /// always holds 500 Int16 values (1,000 bytes) whatever LenPDI says.
     /// </summary>
@@ -49,7 +49,7 @@ namespace DalneTec.Devices.Api.WCA.Header
         /// Spare3 above is reserved but occupies two bytes. Removing it would move TimeSampled and
         /// every field after it.
         /// </summary>
-        public ulong TimeSampled;			/* The time the scan's data is sampled 
+        public uint TimeSampled;			/* The time the scan's data is sampled 
                                                       until the scan is complete */
         public int StorageOn;				/* Whether data logging is enabled (1 ON, 0 OFF) */
         /// <summary>

@@ -27,9 +27,9 @@ namespace DalneTec.Devices.Api.WCA.Trailer
         public int MinTempInProduct;        /* The minimum screening level for temperature in product */
         public int MaxTempInProduct;        /* The maximum screening level for temperature in product */
         /// <summary>
-        /// Under Pack = 2 this ulong starts directly after ProductStatus with no padding.
+        /// Four bytes, as on the wire, starting directly after MaxTempInProduct.
         /// </summary>
-        public ulong TimeSampled;        /* The time of monitoring */
+        public uint TimeSampled;        /* The time of monitoring */
         /// <summary>
         /// At most 2,048 lines.
         /// </summary>

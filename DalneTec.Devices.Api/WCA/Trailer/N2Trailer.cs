@@ -92,7 +92,7 @@ namespace DalneTec.Devices.Api.WCA.Trailer
             mN2Trailer.ProductStatus = BitConverter.ToInt32(nDataBuffer, i += 4);
             mN2Trailer.MinTempInProduct = BitConverter.ToInt32(nDataBuffer, i += 4);
             mN2Trailer.MaxTempInProduct = BitConverter.ToInt32(nDataBuffer, i += 4);
-            mN2Trailer.TimeSampled = Convert.ToUInt64(BitConverter.ToUInt32(nDataBuffer, i += 4));
+            mN2Trailer.TimeSampled = BitConverter.ToUInt32(nDataBuffer, i += 4);
             mN2Trailer.LinesSent = BitConverter.ToInt32(nDataBuffer, i += 4);
             mN2Trailer.StorageOn = BitConverter.ToInt32(nDataBuffer, i += 4);
             mN2Trailer.NoOfTrigValues = BitConverter.ToUInt32(nDataBuffer, i += 4);
