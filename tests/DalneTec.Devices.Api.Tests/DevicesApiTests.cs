@@ -84,6 +84,12 @@ public class DevicesApiTests
         Assert.Equal(748, (int)Marshal.OffsetOf<WCA.Header.N2HeaderStruct>(nameof(WCA.Header.N2HeaderStruct.StorageOn)));
     }
 
+    [Fact]
+    public void N2HeaderLaysOutThePdiFieldsPastTheirPadding()
+    {
+        Assert.Equal(1166, (int)Marshal.OffsetOf<WCA.Header.N2HeaderStruct>(nameof(WCA.Header.N2HeaderStruct.LenPDI)));
+    }
+
     // CameraBase streams into a VideoServer registered with the VideoService; the camera itself
     // cannot run here (its DeviceConfiguration holds a WPF Color), so a host stands in for it.
     [Fact]

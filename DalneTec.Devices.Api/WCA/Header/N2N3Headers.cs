@@ -5,12 +5,13 @@ using System.Runtime.InteropServices;
 namespace DalneTec.Devices.Api.WCA.Header
 {
     /// <summary>
-    /// Pack = 2 aligns every field on at most a 2-byte boundary, so ints and floats follow
-    /// shorts with no padding. Field order and sizes form the byte layout, and any reorder
-    /// or resize shifts every later offset. ByValArray sizes are fixed element counts, so PDI
-    /// always holds 500 Int16 values (1,000 bytes) whatever LenPDI says.
+    /// Pack = 4 aligns ints and floats on 4-byte boundaries as the wire does, so 2 bytes of
+    /// padding follow NumberOfSamples and PdiProductMinDisplayTemp. Field order and sizes form
+    /// the byte layout, and any reorder or resize shifts every later offset. ByValArray sizes
+    /// are fixed element counts, so PDI always holds 500 Int16 values (1,000 bytes) whatever
+    /// LenPDI says.
     /// </summary>
-    [StructLayout(LayoutKind.Sequential,CharSet = CharSet.Unicode, Pack = 2)]
+    [StructLayout(LayoutKind.Sequential,CharSet = CharSet.Unicode, Pack = 4)]
     public struct N2HeaderStruct
     {
         /// <summary>
