@@ -743,11 +743,17 @@ namespace DalneTec.Devices.Api
                     }
 
                     _listReadWriteLockSlim.EnterWriteLock();
-                    // The entry is replaced in place so its list position is kept; if
-                    // ConnectDevice returns null, a null is stored, which the management loop
-                    // skips.
-                    _connectedDeviceInfoList[_connectedDeviceInfoList.FindIndex(di => di.Name == deviceInformation.Name)] = ConnectDevice(deviceConfiguration, (deviceInformation.DeviceInstance as Device)!.TagCreator, (deviceInformation.DeviceInstance as Device))!;
-                    _listReadWriteLockSlim.ExitWriteLock();
+                    try
+                    {
+                        // The entry is replaced in place so its list position is kept; if
+                        // ConnectDevice returns null, a null is stored, which the management loop
+                        // skips. The write lock is released even if the plugin throws.
+                        _connectedDeviceInfoList[_connectedDeviceInfoList.FindIndex(di => di.Name == deviceInformation.Name)] = ConnectDevice(deviceConfiguration, (deviceInformation.DeviceInstance as Device)!.TagCreator, (deviceInformation.DeviceInstance as Device))!;
+                    }
+                    finally
+                    {
+                        _listReadWriteLockSlim.ExitWriteLock();
+                    }
                     _deviceSettings.OnConfigurationChanged(deviceConfiguration, DeviceChangeType.Change);
                 }
             }
