@@ -79,14 +79,10 @@ public class DevicesApiTests
     }
 
     [Fact]
-    public void N2HeaderLaysOutTheFourByteTimeSampledAsTheWireCarriesIt()
+    public void N2HeaderLaysOutItsFieldsAtTheOffsetsTheDecoderReads()
     {
+        // TimeSampled takes 4 bytes, and the PDI fields sit past the padding the decoder skips.
         Assert.Equal(748, (int)Marshal.OffsetOf<WCA.Header.N2HeaderStruct>(nameof(WCA.Header.N2HeaderStruct.StorageOn)));
-    }
-
-    [Fact]
-    public void N2HeaderLaysOutThePdiFieldsPastTheirPadding()
-    {
         Assert.Equal(1166, (int)Marshal.OffsetOf<WCA.Header.N2HeaderStruct>(nameof(WCA.Header.N2HeaderStruct.LenPDI)));
     }
 
